@@ -1,0 +1,50 @@
+using Domino.AppConfig.Pakage;
+using Domino.DataLayer.Context;
+using Domino.DataLayer.Contracts;
+using MongoDB.Bson.Serialization;
+using SimpleInjector;
+using SimpleInjector.Packaging;
+
+namespace Domino.AppConfig.Pakage
+{
+    public static class MongoDbConfig
+    {
+        public static void Config()
+        {
+            if (!BsonClassMap.IsClassMapRegistered(typeof(ViewModels.ComputationalDocumentProperties)))
+            {
+                BsonClassMap.RegisterClassMap<ViewModels.ComputationalDocumentProperties>();
+            }
+
+            if (!BsonClassMap.IsClassMapRegistered(typeof(ViewModels.ApportionmentDocumentProperties)))
+            {
+                BsonClassMap.RegisterClassMap<ViewModels.ApportionmentDocumentProperties>();
+            }
+
+            if (!BsonClassMap.IsClassMapRegistered(typeof(ViewModels.AggregationDocumentProprties)))
+            {
+                BsonClassMap.RegisterClassMap<ViewModels.AggregationDocumentProprties>();
+            }
+
+            if (!BsonClassMap.IsClassMapRegistered(typeof(ViewModels.ColumnDocumentProperties)))
+            {
+                BsonClassMap.RegisterClassMap<ViewModels.ColumnDocumentProperties>();
+            }
+
+            if (!BsonClassMap.IsClassMapRegistered(typeof(ViewModels.DeleteCostDocumentProperties)))
+            {
+                BsonClassMap.RegisterClassMap<ViewModels.DeleteCostDocumentProperties>();
+            }
+        }
+    }
+
+    public class MongoDbDependancyResolver : IPackage
+    {
+        public void RegisterServices(Container container)
+        {
+            MongoDbConfig.Config();
+
+            container.Register(typeof(INoSqlContext), typeof(NoSqlContext), Lifestyle.Singleton);
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace Domino.CommonResource.Attributes
+{
+    [AttributeUsage(AttributeTargets.Field)]
+    public class AdministrativePermission : Attribute
+    {
+        public AdministrativePermission()
+        {
+        }
+    }
+}

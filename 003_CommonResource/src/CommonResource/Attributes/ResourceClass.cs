@@ -1,0 +1,12 @@
+using System;
+
+namespace Domino.CommonResource.Attributes
+{
+    [AttributeUsage(AttributeTargets.Class)]
+    public class ResourceClass : Attribute
+    {
+        public ResourceClass()
+        {
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Domino.CommonResource.Contracts
+{
+    public interface IComparativePeriod
+    {
+        int Order { get; set; }
+        int Id { get; set; }
+    }
+}

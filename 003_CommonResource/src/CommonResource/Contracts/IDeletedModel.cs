@@ -1,0 +1,7 @@
+namespace Domino.CommonResource.Contracts
+{
+    public interface IDeletedModel
+    {
+        bool Deleted { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Domino.CommonResource.Contracts
+{
+    public interface IIdHolder<T>
+    {
+        T Id { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Domino.CommonResource.Contracts
+{
+    public interface ILockByUserInfo
+    {
+        string LockedByUserId { get; set; }
+        string LockedBy { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Domino.CommonResource.Contracts
+{
+    public interface IMappingStructureInfo
+    {
+        int Id { get; set; }
+        string Name { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Domino.CommonResource.Contracts
+{
+    public interface INameHolder
+    {
+        string Name { get; set; }
+    }
+}

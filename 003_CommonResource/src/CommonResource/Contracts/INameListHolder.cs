@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Domino.CommonResource.Contracts
+{
+    public interface INameListHolder
+    {
+        List<string> NameList { get; set; }
+    }
+}

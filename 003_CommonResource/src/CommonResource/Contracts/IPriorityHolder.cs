@@ -1,0 +1,7 @@
+namespace Domino.CommonResource.Contracts
+{
+    public interface IPriorityHolder
+    {
+        int Priority { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Domino.CommonResource.Contracts
+{
+    public interface ISavedFinancialStatement : ITimeCreated
+    {
+        string Id { get; set; }
+        string FileName { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Domino.CommonResource.Contracts
+{
+    public interface ITimeCreated
+    {
+        DateTime TimeCreated { get; set; }
+    }
+}

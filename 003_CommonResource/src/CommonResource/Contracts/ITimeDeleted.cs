@@ -1,0 +1,9 @@
+using System;
+
+namespace Domino.CommonResource.Contracts
+{
+    public interface ITimeDeleted
+    {
+        DateTime? TimeDeleted { get; set; }
+    }
+}

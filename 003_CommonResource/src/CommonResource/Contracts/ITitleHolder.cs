@@ -1,0 +1,7 @@
+namespace Domino.CommonResource.Contracts
+{
+    public interface ITitleHolder
+    {
+        string Title { get; set; }
+    }
+}

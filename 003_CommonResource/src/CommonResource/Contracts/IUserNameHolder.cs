@@ -1,0 +1,7 @@
+namespace Domino.CommonResource.Contracts
+{
+    public interface IUserNameHolder
+    {
+        string UserName { get; set; }
+    }
+}

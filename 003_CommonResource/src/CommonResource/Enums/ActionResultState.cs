@@ -1,0 +1,13 @@
+using Domino.CommonResource.Attributes;
+
+namespace Domino.CommonResource.Enums
+{
+    [ResourceEnum(ArrayName = "actionResultStates")]
+    public enum ActionResultState
+    {
+        [ResourceEnumField(FaName = "موفق")]
+        Successful = 1,
+        [ResourceEnumField(FaName = "ناموفق")]
+        Failed = 2
+    }
+}

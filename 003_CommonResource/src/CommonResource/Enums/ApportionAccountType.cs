@@ -1,0 +1,13 @@
+using Domino.CommonResource.Attributes;
+
+namespace Domino.CommonResource.Enums
+{
+    [ResourceEnum(ArrayName = "apportionAccountTypes")]
+    public enum ApportionAccountType
+    {
+        [ResourceEnumField(FaName = "معین مقصد")]
+        DestinationAccount = 0,
+        [ResourceEnumField(FaName = "معین مبدا")]
+        SourceAccount = 1
+    }
+}

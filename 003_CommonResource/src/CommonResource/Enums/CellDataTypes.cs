@@ -1,0 +1,21 @@
+namespace Domino.CommonResource.Enums
+{
+    /// <summary>
+    /// نوع محتوا
+    /// </summary>
+    public enum CellDataTypes
+    {
+        /// <summary>
+        /// عدد
+        /// </summary>
+        Numeric = 0,
+        /// <summary>
+        /// عدد ریالی
+        /// </summary>
+        Money = 1,
+        /// <summary>
+        /// متن
+        /// </summary>
+        Text = 2
+    }
+}

@@ -1,0 +1,8 @@
+namespace Domino.CommonResource.Enums
+{
+    public enum ChangePriorityDirection
+    {
+        Up = 1,
+        Down = 2
+    }
+}

@@ -1,0 +1,27 @@
+using Domino.CommonResource.Attributes;
+
+namespace Domino.CommonResource.Enums
+{
+    [ResourceEnum(ArrayName = "conditionalOperator")]
+    public enum ConditionalOperator
+    {
+        [ResourceEnumField(Name = "-")]
+        None = 0,
+        [ResourceEnumField(Name = ">", FaName = ">")]
+        GreaterThan = 1,
+        [ResourceEnumField(Name = "<", FaName = "<")]
+        LessThan = 2,
+        [ResourceEnumField(Name = "=", FaName = "=")]
+        Equal = 3,
+        [ResourceEnumField(Name = "<>", FaName = "<>")]
+        Unequal = 4,
+        [ResourceEnumField(Name = ">=", FaName = ">=")]
+        GreaterThanOrEqual = 5,
+        [ResourceEnumField(Name = "<=", FaName = "<=")]
+        LessThanOrEqual = 6,
+        [ResourceEnumField(FaName = "بدهکار")]
+        IsDebtor = 7,
+        [ResourceEnumField(FaName = "بستانکار")]
+        IsCreditor = 8
+    }
+}

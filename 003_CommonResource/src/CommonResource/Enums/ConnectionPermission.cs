@@ -1,0 +1,9 @@
+namespace Domino.CommonResource.Enums
+{
+    public enum ConnectionPermission
+    {
+        SqlConnectionString = 1,
+        SqlQuery = 2,
+        ManageConnection = 3
+    }
+}

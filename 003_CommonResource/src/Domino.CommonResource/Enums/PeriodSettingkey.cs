@@ -1,0 +1,11 @@
+namespace Domino.CommonResource.Enums
+{
+    public enum PeriodSettingKey
+    {
+        Unknown,
+        CustomReportInfo,
+        DefaultTemplateStyle,
+        DefaultMagazineStyle,
+        DefaultTemplatePreviewOptions
+    }
+}

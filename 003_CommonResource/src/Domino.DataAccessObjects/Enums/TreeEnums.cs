@@ -1,0 +1,7 @@
+namespace Domino.CommonResource.Enums.TreeEnums
+{
+    public enum NodeIdListType
+    {
+        LeavesUnderNode = 1
+    }
+}

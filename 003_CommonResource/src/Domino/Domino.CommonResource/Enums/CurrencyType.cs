@@ -1,0 +1,14 @@
+using Domino.CommonResource.Attributes;
+
+namespace Domino.CommonResource.Enums
+{
+    [ResourceEnum(ArrayName = "currencyTypes")]
+    public enum CurrencyType
+    {
+        [ResourceEnumField(FaName = "ریال")]
+        Rial = 1,
+
+        [ResourceEnumField(FaName = "سایر ارزها")]
+        OtherCurrencies = 2
+    }
+}

@@ -1,0 +1,14 @@
+using Domino.CommonResource.Attributes;
+
+namespace Domino.CommonResource.Enums
+{
+    [ResourceEnum(ArrayName = "destinationCalculationType")]
+    public enum DestinationCalculationType
+    {
+        [ResourceEnumField(FaName = "ایجاد")]
+        Create = 1,
+
+        [ResourceEnumField(FaName = "مقداردهی")]
+        SetValue = 2
+    }
+}

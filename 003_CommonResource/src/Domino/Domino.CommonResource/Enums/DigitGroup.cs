@@ -1,0 +1,11 @@
+namespace Domino.CommonResource.Enums
+{
+    public enum DigitGroup
+    {
+        Ones,
+        Teens,
+        Tens,
+        Hundreds,
+        Thousands
+    }
+}

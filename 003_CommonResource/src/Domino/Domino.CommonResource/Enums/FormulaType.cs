@@ -1,0 +1,11 @@
+namespace Domino.CommonResource.Enums
+{
+    public enum FormulaType
+    {
+        Parent,
+        NodeFormula,
+        AutomaticAdjustmentItem,
+        VarianceAdjustmentItem,
+        BalanceAdjustmentItem
+    }
+}

@@ -1,0 +1,8 @@
+namespace Domino.CommonResource.Enums
+{
+    public enum GroupType
+    {
+        CompleteMatch,
+        StartMatch
+    }
+}

@@ -1,0 +1,9 @@
+namespace Domino.CommonResource.Enums
+{
+    public enum HierarchyEntity
+    {
+        Tree = 1,
+        Company,
+        Period
+    }
+}

@@ -1,0 +1,10 @@
+namespace Domino.CommonResource.Enums
+{
+    public enum HierarchyType
+    {
+        AncestorsIdList = 1,
+        DescendentsIdList,
+        AncestorsDetail,
+        DescendentsDetail
+    }
+}

@@ -1,0 +1,9 @@
+namespace Domino.CommonResource.Enums
+{
+    public enum MappingSide
+    {
+        BalanceSheetTree = 0,
+        Destination = 1,
+        Source = 2
+    }
+}

@@ -1,0 +1,12 @@
+namespace Domino.CommonResource.Enums
+{
+    public enum MappingTreeFilterType
+    {
+        TreeCode = 0,
+        FileCode = 1,
+        TreeTitle = 2,
+        FileTitle = 3,
+        SourceTreeCode= 4,
+        SourceTreeTitle = 5,
+    }
+}

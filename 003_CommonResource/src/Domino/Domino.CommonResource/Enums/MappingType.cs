@@ -1,0 +1,17 @@
+using Domino.CommonResource.Attributes;
+
+namespace Domino.CommonResource.Enums
+{
+
+    [ResourceEnum(ArrayName = "mappingType")]
+    public enum MappingType
+    {
+        None = 0,
+
+        [ResourceEnumField(FaName = "نگاشت فایل تراز")]
+        BalanceSheetMapping,
+
+        [ResourceEnumField(FaName = "نگاشت درخت")]
+        TreeMapping
+    }
+}

@@ -1,0 +1,9 @@
+namespace Domino.CommonResource.Enums
+{
+    public enum MessageType
+    {
+        Error = 1,
+
+        Warning = 2
+    }
+}

@@ -1,0 +1,8 @@
+namespace Domino.CommonResource.Enums
+{
+    public enum ModuleOutputType
+    {
+        Insert =1,
+        Update=2
+    }
+}

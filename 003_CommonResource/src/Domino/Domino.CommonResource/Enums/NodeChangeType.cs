@@ -1,0 +1,10 @@
+namespace Domino.CommonResource.Enums
+{
+    public enum NodeChangeType
+    {
+        Unchanged=0,
+        Added,
+        Modified,
+        Deleted
+    }
+}

@@ -1,0 +1,10 @@
+namespace Domino.CommonResource.Enums
+{
+    public enum NodeDependencyType
+    {
+        None = 0,
+        Parent = 1,
+        NodeFormula = 2,
+        AdjustmentItemFormula
+    }
+}

@@ -1,0 +1,14 @@
+using Domino.CommonResource.Attributes;
+
+namespace Domino.CommonResource.Enums
+{
+    [ResourceEnum(ArrayName = "nodeTemplates")]
+    public enum NodeTemplate
+    {
+        [ResourceEnumField(FaName = "_")]
+        Normal = 0,
+
+        [ResourceEnumField(FaName = "شاخه مشمول تلفیق")]
+        Consolidation
+    }
+}

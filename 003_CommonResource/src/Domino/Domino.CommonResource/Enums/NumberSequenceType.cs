@@ -1,0 +1,8 @@
+namespace Domino.CommonResource.Enums
+{
+    public enum NumberSequenceType
+    {
+        Cardinal=0,
+        Ordinal=1
+    }
+}

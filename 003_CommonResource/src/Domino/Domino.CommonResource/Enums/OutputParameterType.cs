@@ -1,0 +1,10 @@
+namespace Domino.CommonResource.Enums
+{
+    public enum OutputParameterType
+    {
+        Input = 1,
+        TableSelect,
+        TableMultiSelect,
+        Select,
+    }
+}

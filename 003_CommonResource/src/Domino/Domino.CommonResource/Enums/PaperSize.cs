@@ -1,0 +1,8 @@
+namespace Domino.CommonResource.Enums
+{
+    public enum PaperSize
+    {
+        A4 = 1,
+        A3 = 2
+    }
+}

@@ -1,0 +1,8 @@
+namespace Domino.CommonResource.Enums
+{
+    public enum PdfMode
+    {
+        Single = 1,
+        Merge
+    }
+}

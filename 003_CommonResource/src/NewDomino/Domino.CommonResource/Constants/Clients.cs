@@ -1,0 +1,11 @@
+using System.Web;
+
+namespace Domino.CommonResource.Constants
+{
+    public static class Clients
+    {
+        public const string Daldevel = "Daldevel";
+        public const string Ixbefen = "Ixbefen";
+        public const string Test = "Test";
+    }
+}

@@ -1,0 +1,7 @@
+namespace Domino.DataLayer.ProcedureInputs.CommonInputs
+{
+    public class SpPeriodCopyUserIdCompanyIdInput : SpPeriodCopyUserIdInput
+    {
+        public int CompanyId { get; set; }
+    }
+}

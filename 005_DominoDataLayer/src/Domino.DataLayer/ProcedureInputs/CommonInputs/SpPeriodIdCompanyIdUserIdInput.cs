@@ -1,0 +1,7 @@
+namespace Domino.DataLayer.ProcedureInputs.CommonInputs
+{
+    public class SpPeriodIdCompanyIdUserIdInput : SpPeriodIdCompanyIdInput
+    {
+        public string UserId { get; set; }
+    }
+}

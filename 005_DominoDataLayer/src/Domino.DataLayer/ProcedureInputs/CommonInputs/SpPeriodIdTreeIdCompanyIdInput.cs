@@ -1,0 +1,7 @@
+namespace Domino.DataLayer.ProcedureInputs.CommonInputs
+{
+    public class SpPeriodIdTreeIdCompanyIdInput : SpPeriodIdTreeIdInput
+    {
+        public int CompanyId { get; set; }
+    }
+}

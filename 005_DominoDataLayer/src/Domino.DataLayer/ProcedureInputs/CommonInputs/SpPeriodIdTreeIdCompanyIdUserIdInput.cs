@@ -1,0 +1,7 @@
+namespace Domino.DataLayer.ProcedureInputs.CommonInputs
+{
+    public class SpPeriodIdTreeIdCompanyIdUserIdInput : SpPeriodIdTreeIdCompanyIdInput
+    {
+        public string UserId { get; set; }
+    }
+}

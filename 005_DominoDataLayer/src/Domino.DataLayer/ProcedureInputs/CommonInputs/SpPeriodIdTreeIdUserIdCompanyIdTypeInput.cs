@@ -1,0 +1,7 @@
+namespace Domino.DataLayer.ProcedureInputs.CommonInputs
+{
+    public class SpPeriodIdTreeIdUserIdCompanyIdTypeInput : SpPeriodIdTreeIdCompanyIdTypeInput
+    {
+        public string UserId { get; set; }
+    }
+}

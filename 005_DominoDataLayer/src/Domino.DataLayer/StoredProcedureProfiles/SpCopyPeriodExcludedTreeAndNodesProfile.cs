@@ -1,0 +1,30 @@
+using Domino.DataLayer.Procedures.BaseProfiles;
+using Domino.DataLayer.ProcedureInputs.CommonInputs;
+using System;
+
+namespace Domino.DataLayer.Procedures
+{
+    public class SpCopyPeriodExcludedTreeAndNodesProfile : BaseProcedureProfile
+    {
+        public SpCopyPeriodExcludedTreeAndNodesProfile()
+        {
+            Parameters = new[]
+            {
+                new System.Data.SqlClient.SqlParameter
+                {
+                    ParameterName = "@sourcePeriodId",
+                    SqlDbType = System.Data.SqlDbType.Int
+                },
+                new System.Data.SqlClient.SqlParameter
+                {
+                    ParameterName = "@destinationPeriodId",
+                    SqlDbType = System.Data.SqlDbType.Int
+                }
+            };
+        }
+        public override string Name { get { return "[dbo].[SP_CopyPeriodExcludedTreeAndNodes]"; } }
+        public override Int32 ResultSet { get { return 2; } }
+        public override bool HasInput { get { return true; } }
+        public override Type InputDataType { get { return typeof(SpPeriodCopyInput); } }
+    }
+}

@@ -1,0 +1,36 @@
+using Domino.DataLayer.Procedures.BaseProfiles;
+using Domino.DataLayer.ProcedureInputs;
+using System;
+
+namespace Domino.DataLayer.Procedures
+{
+    public class SpGetConsolidatedNodesDescendentProfile: BaseProcedureProfile
+    {
+        public SpGetConsolidatedNodesDescendentProfile()
+        {
+            Parameters = new[]
+            {
+                new System.Data.SqlClient.SqlParameter
+                {
+                    ParameterName = "@masters",
+                    SqlDbType = System.Data.SqlDbType.Structured,
+                    TypeName = "[dbo].[IdListModel]"
+                },
+                new System.Data.SqlClient.SqlParameter
+                {
+                    ParameterName = "@periodId",
+                    SqlDbType = System.Data.SqlDbType.Int
+                },
+                new System.Data.SqlClient.SqlParameter
+                {
+                    ParameterName = "@consolidateCompany",
+                    SqlDbType = System.Data.SqlDbType.Int
+                }
+            };
+        }
+        public override string Name { get { return "[dbo].[SP_GetConsolidatedNodesDescendent]"; } }
+        public override Int32 ResultSet { get { return 1; } }
+        public override bool HasInput { get { return true; } }
+        public override Type InputDataType { get { return typeof(SpGetConsolidatedNodesDescendentInput); } }
+    }
+}

@@ -1,0 +1,23 @@
+using System.Data;
+using System.Data.SqlClient;
+using Domino.DataLayer.ProcedureInputs.CommonInputs;
+
+namespace Domino.DataLayer.Procedures
+{
+    /// <inheritdoc />
+    public class SpGetOwnershipsProfile : BaseProcedureProfile
+    {
+
+        public SpGetOwnershipsProfile()
+        {
+            Parameters = new[] {
+                new SqlParameter() { ParameterName = "@periodId", SqlDbType = SqlDbType.Int },
+            };
+        }
+
+        public override string Name { get { return "[dbo].[SP_GetOwnershipsToCheck]"; } }
+        public override int ResultSet { get { return 1; } }
+        public override bool HasInput { get { return true; } }
+        public override System.Type InputDataType { get { return typeof(SpPeriodIdInput); } }
+    }
+}

@@ -1,0 +1,17 @@
+using Domino.CommonResource.Contracts;
+using Domino.CommonResource.Enums;
+using Domino.DomainClasses.BaseModels;
+
+namespace Domino.DomainClasses
+{
+    public class MappingResult : CreateInfoBase, ISqlEntity
+    {
+        public int Id { get; set; }
+        public int PeriodId { get; set; }
+        public int TreeId { get; set; }
+        public int NodeId { get; set; }
+        public int BalancSheetId { get; set; }
+        public decimal TotalCreditor { get; set; }
+        public decimal TotalDebtor { get; set; }
+    }
+}

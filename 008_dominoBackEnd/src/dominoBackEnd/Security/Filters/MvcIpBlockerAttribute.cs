@@ -1,0 +1,41 @@
+using System.Net.Http;
+using System.Web.Http;
+using System.Web.Http.Dependencies;
+using System.Web.Mvc;
+using Domino.DomainClasses;
+using Domino.FileStorage.Storage;
+using Domino.Utility.Extensions;
+using Domino.Utility.Helper;
+
+namespace Domino.Security.Filters
+{
+    public class MvcIpBlockerAttribute : ActionFilterAttribute
+    {
+        public override void OnActionExecuting(ActionExecutingContext actionContext)
+        {
+            if (!SystemConfigs.EnableIpBlock)
+            {
+                return;
+            }
+            var ip = actionContext.GetClientIp();
+
+            var validator = (ICacheableFileStorage)GlobalConfiguration.Configuration.DependencyResolver
+                .GetService(typeof(ICacheableFileStorage));
+            var ipRange = validator.FindAll<IpModel>("ipmodel", string.Empty);
+            if (ipRange != null)
+            {
+                foreach (var range in ipRange)
+                {
+                    if (IpHelper.IsIpInRange(ip, range.FirstHostIp, range.LastHostIp))
+                    {
+                        actionContext.HttpContext.Response.StatusCode = 403;
+                        actionContext.HttpContext.Response.End();
+                        base.OnActionExecuting(actionContext);
+                        return;
+                    }
+                }
+            }
+            base.OnActionExecuting(actionContext);
+        }
+    }
+}

@@ -1,0 +1,150 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Data.Entity;
+using Domino.DomainClasses.DomainClasses;
+using Domino.DomainClasses;
+using Domino.DataLayer;
+using Domino.ViewModels;
+using AutoMapper;
+using Domino.Utility.Extentions;
+using Domino.CommonResource.Enums;
+using Domino.Utility.Helper;
+
+namespace Domino.ServiceLayer
+{
+    public partial class AdjustmentService : BaseSqlStoredService, IAdjustmentService
+    {
+        List<int> AssignUniqueCodes(int periodId, int count)
+        {
+            var result = new List<int>();
+            for (int i = 0; i < count; i++)
+            {
+                var code = GenerateRandomCode();
+                while (result.Any(c => c == code))
+                    code = GenerateRandomCode();
+
+                result.Add(code);
+            }
+
+            var codes = adjustmentSet.Where(op => op.PeriodId == periodId && result.Contains(op.Code)).ToList();
+            while (codes.Any())
+            {
+                foreach (var item in codes)
+                {
+                    result.Remove(item.Code);
+                    var code = GenerateRandomCode();
+                    while (result.Any(c => c == code))
+                        code = GenerateRandomCode();
+
+                    result.Add(code);
+                }
+                codes = adjustmentSet.Where(op => op.PeriodId == periodId && result.Contains(op.Code)).ToList();
+            }
+
+            return result;
+        }
+
+        public void ResetOwnershipsInFormulas()
+        {
+
+        }
+
+        public void ReformatFormulas()
+        {
+            bool isChanged = false;
+            var autoitems = adjustmentItemSet.Include(c => c.AdjustmentAutoItem).Where(c => c.AdjustmentAutoItem != null).ToList().Select(c => c.AdjustmentAutoItem);
+            bool needToChange;
+
+            foreach (var autoitem in autoitems)
+            {
+                needToChange = false;
+                if (!string.IsNullOrWhiteSpace(autoitem.BaseFormula))
+                {
+                    autoitem.BaseFormula = NormalizeFormula(autoitem.BaseFormula, out needToChange);
+                    isChanged |= needToChange;
+                }
+
+                if (!string.IsNullOrWhiteSpace(autoitem.IfTrueFormula))
+                {
+                    autoitem.IfTrueFormula = NormalizeFormula(autoitem.IfTrueFormula, out needToChange);
+                    isChanged |= needToChange;
+                }
+
+                if (!string.IsNullOrWhiteSpace(autoitem.IfFalseFormula))
+                {
+                    autoitem.IfFalseFormula = NormalizeFormula(autoitem.IfFalseFormula, out needToChange);
+                    isChanged |= needToChange;
+                }
+
+                if (!string.IsNullOrWhiteSpace(autoitem.LeftSidePhrase))
+                {
+                    autoitem.LeftSidePhrase = NormalizeFormula(autoitem.LeftSidePhrase, out needToChange);
+                    isChanged |= needToChange;
+                }
+
+                if (!string.IsNullOrWhiteSpace(autoitem.RightSidePhrase))
+                {
+                    autoitem.RightSidePhrase = NormalizeFormula(autoitem.RightSidePhrase, out needToChange);
+                    isChanged |= needToChange;
+                }
+
+                if (isChanged)
+                {
+                    _uow.MarkAsChanged(autoitem);
+                }
+
+                isChanged = false;
+            }
+
+            _uow.BulkCommit();
+        }
+
+        string NormalizeFormula(string content, out bool isChanged)
+        {
+            string pattern = @"((?:OwnerPost|OwnerShare)\[\d+((.|·)\d+)?\])";
+            var ss = @"(^|[^\d\w]){1}\d+((.|·)\d+)?((?:-L|-R|-Bot|-Top|-NO)[\d])({1}[^\d\w]|$)";
+            string pattern1 = $@"({ss})";
+            isChanged = false;
+
+            List<string> matches = RegexHandler.FindMatches(content, @"(?!^|[^\d])\d+((.|·)\d+)?(?![\d]|(OF))");
+
+            if (matches.Any())
+            {
+                isChanged = true;
+
+                matches.ForEach(match =>
+                {
+                    content = content.Replace(match, "{" + match + "}");
+                });
+            }
+
+            matches = RegexHandler.FindMatches(content, pattern);
+
+            if (matches.Any())
+            {
+                isChanged = true;
+                matches.ForEach(match =>
+                {
+                    content = content.Replace(match, "{" + match + "}");
+                });
+            }
+
+            matches = RegexHandler.FindMatches(content, pattern1);
+
+            if (matches.Any())
+            {
+                isChanged = true;
+                matches.ForEach(match =>
+                {
+                    var newMatch = match.Replace("·", ".");
+                    newMatch = newMatch.Substring(0, newMatch.LastIndexOf("-"));
+                    newMatch = "{" + newMatch + "}";
+                    content = content.Replace(match, newMatch);
+                });
+            }
+
+            return content;
+        }
+    }
+}

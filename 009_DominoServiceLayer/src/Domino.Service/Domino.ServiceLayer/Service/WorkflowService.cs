@@ -1,0 +1,756 @@
+using AutoMapper;
+using Domino.ActionLogger;
+using Domino.CommonResource.Constants;
+using Domino.CommonResource.Enums;
+using Domino.DataLayer.Contracts;
+using Domino.DomainClasses;
+using Domino.FileIO.Html;
+using Domino.ServiceLayer.Contract;
+using Domino.Utility.Extensions;
+using Domino.Utility.Helper;
+using Domino.ViewModels;
+using Domino.ViewModels.ViewModels;
+using MongoDB.Driver;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+
+namespace Domino.ServiceLayer
+{
+    public partial class WorkflowService : IWorkflowService
+    {
+        #region Constructor
+        private readonly IUnitOfWork unitOfWork;
+        private readonly IMapper mapper;
+        private readonly IBalanceSheetService balanceSheetService;
+        private readonly IMappingService mappingService;
+        private readonly IAdjustmentService adjustmentService;
+        private readonly IAdjustmentItemService adjustmentItemService;
+        private readonly IReportGeneratorService reportGeneratorService;
+        private readonly IProcessService processService;
+        private readonly IFinancialStatementService financialStatementService;
+        private readonly ITreeService treeService;
+        private readonly IPeriodService periodService;
+        private readonly IOwnershipService ownershipService;
+        private readonly INodeService nodeService;
+        private readonly IHistoryService historyService;
+        private readonly IFolderService folderService;
+        private readonly ITableTemplateService tableTemplateService;
+        private readonly IDynamicDocumentService dynamicDocumentService;
+        private readonly ICompanyService companyService;
+        private readonly IDynamicTableService dynamicTableService;
+        private readonly ISettingService settingService;
+
+        public WorkflowService(IUnitOfWork uow, IBalanceSheetService balanceSheetService, IMappingService mappingService, IAdjustmentService adjustmentService, IReportGeneratorService reportGeneratorService
+            , IProcessService processService, IFinancialStatementService financialStatementService, ITreeService treeService, IPeriodService periodService, IOwnershipService ownershipService, INodeService nodeService, IMapper mapper, IHistoryService historyService
+            , IFolderService folderService, ITableTemplateService tableTemplateService, IDynamicDocumentService dynamicDocumentService, ICompanyService companyService, IDynamicTableService dynamicTableService, ISettingService settingService, IAdjustmentItemService adjustmentItemService)
+        {
+            this.balanceSheetService = balanceSheetService;
+            this.mappingService = mappingService;
+            this.adjustmentService = adjustmentService;
+            this.reportGeneratorService = reportGeneratorService;
+            this.processService = processService;
+            this.financialStatementService = financialStatementService;
+            this.treeService = treeService;
+            this.periodService = periodService;
+            this.ownershipService = ownershipService;
+            this.nodeService = nodeService;
+            this.mapper = mapper;
+            this.historyService = historyService;
+            this.folderService = folderService;
+            this.tableTemplateService = tableTemplateService;
+            this.dynamicDocumentService = dynamicDocumentService;
+            this.companyService = companyService;
+            this.dynamicTableService = dynamicTableService;
+            this.settingService = settingService;
+            this.adjustmentItemService = adjustmentItemService;
+            unitOfWork = uow;
+        }
+        #endregion Constructor
+
+        /// <summary>
+        /// UpdateBalanceCodesWorkflow
+        /// </summary>
+        /// <param name="model"></param>
+        /// <returns></returns>
+        public async Task<List<ErrorMessage>> UpdateBalanceCodesWorkflow(AutoBalanceSheetUpdateModel model)
+        {
+            var messages = new List<ErrorMessage> { ValidateBalanceSheetUpdate(model) };
+
+            if (messages.All(p => p == null))
+            {
+                messages.Add(await adjustmentService.CheckAdjustmentChanges(model.PeriodId));
+            }
+
+            if (messages.Any(p => p != null))
+            {
+                return messages;
+            }
+
+            var result = await adjustmentItemService.GetList(new AdjustmentItemGetListRequirements() { SheetId = model.SheetId, IncludeSystemReports = true });
+            await financialStatementService.CheckTableValues(result, model.PeriodId);
+            await tableTemplateService.SetSavedTableDataType(model.PeriodId);
+
+            messages.Add(await mappingService.UpdateBalanceSheetCodesAndRecalculate(model));
+
+            if (messages.Any(p => p != null))
+            {
+                return messages;
+            }
+
+            var isEffected = mappingService.CheckIfMappingResultIsEffective(model.PeriodId, model.SheetId);
+            if (isEffected)
+            {
+                messages.Add(await mappingService.MappingResultChange(new MappingResultProcessModel
+                {
+                    PeriodId = model.PeriodId,
+                    SheetIds = new int[] { model.SheetId },
+                    SelectMode = false,
+                    EffectChange = true
+                }));
+            }
+            unitOfWork.SaveChanges();
+            return messages;
+        }
+
+        /// <summary>
+        /// ValidateBalanceSheetUpdate
+        /// </summary>
+        /// <param name="model"></param>
+        /// <returns></returns>
+        private ErrorMessage ValidateBalanceSheetUpdate(AutoBalanceSheetUpdateModel model)
+        {
+            var check1 = balanceSheetService.CheckPeriodForBalancesheet(model.PeriodId);
+            if (check1 != null)
+            {
+                return check1;
+            }
+
+            var balanceSheet = (BalanceSheetAddModel)balanceSheetService.Get(model.SheetId);
+            var balanceSheetContent = model.FileBytes != null ? balanceSheetService.ReadBalanceData(model.FileBytes, model.FileType, balanceSheet.CurrencyType) :
+                balanceSheetService.ReadSelectedRecords(model.FileAddressList, balanceSheet.CurrencyType);
+            if (!string.IsNullOrEmpty(balanceSheetContent.ErrorMessage?.Code))
+            {
+                return balanceSheetContent.ErrorMessage;
+            }
+
+            var check2 = balanceSheetService.CheckCodesCompatibility(balanceSheetContent.BalanceData, model.SheetId);
+            if (check2 != null)
+            {
+                return check2;
+            }
+
+            var codeList = balanceSheetContent.BalanceData.Select(p => p.Code).ToList();
+            var checkMappingTemplate = mappingService.CheckMappingTemplates(codeList, model.PeriodId, model.SheetId);
+            if (checkMappingTemplate != null)
+            {
+                return checkMappingTemplate;
+            }
+
+            //All checks have been done
+            balanceSheetContent.Id = model.SheetId;
+            balanceSheetService.ResetBalanceDataList(balanceSheetContent);
+            return null;
+        }
+
+        #region Contract variables
+
+        /// <summary>
+        /// GeneratePdf
+        /// </summary>
+        /// <param name="processInput"></param>
+        /// <param name="processUpdateModel"></param>
+        public void GenerateMagazinePdf(StatementPdfRequirements processInput, ProcessingUpdateModel processUpdateModel)
+        {
+            try
+            {
+                List<TableTemplateDataReturnModel> tableTemplateDataReturnModels;
+                switch (processInput.MagazineType)
+                {
+                    case MagazineType.FinancialStatement:
+                        var usedReportTemplates = reportGeneratorService.GetReportTemplates(processInput.UsedReportTemplates, processInput.Options.CurrentCompanyPeriodId, true);
+                        var chartHtmlModels = HtmlParser.GetChartList(processInput.Pages);
+                        var calculationResult = reportGeneratorService.CalculateLinkSourcesProcess(usedReportTemplates, processInput.Options, processUpdateModel);
+                        tableTemplateDataReturnModels = reportGeneratorService.GetReportTemplateContentsProcess(usedReportTemplates, processInput.Options, processUpdateModel, calculationResult);
+                        var cellBindDescriptions = tableTemplateDataReturnModels.SelectMany(_ => _.CellDescriptions).ToList();
+                        reportGeneratorService.GenerateCellBindExcelReport(cellBindDescriptions, processUpdateModel);
+                        if (cellBindDescriptions.Any(_ => _.HasError))
+                        {
+                            processUpdateModel.Percent = 100;
+                            processUpdateModel.Output.Errors.Add(new ErrorMessage { Code = ErrorCodes.PdfGenerationCanceledDueToCellBindError });
+                            processService.UpdateProcess(processUpdateModel);
+                        }
+                        else
+                        {
+                            var tableTemplateHtmlModels = reportGeneratorService.GetReportTemplateContentsHtml(tableTemplateDataReturnModels);
+                            var tableTemplateDataViewModels = tableTemplateDataReturnModels.Select(_ => new TableTemplateDataViewModel
+                            {
+                                TableContent = _.TableContent,
+                                ReportTemplateCode = _.ReportTemplateCode,
+                                ReportTemplateTitle = _.ReportTemplateTitle,
+                                TableCode = _.TableCode,
+                                TableTitle = _.TableTitle,
+                                ReportTemplateRow = _.ReportTemplateRow,
+                                ReportTemplateColumn = _.ReportTemplateColumn,
+                                TableStartRow = _.TableStartRow,
+                                TableStartColumn = _.TableStartColumn,
+                                TableEndRow = _.TableEndRow,
+                                TableEndColumn = _.TableEndColumn,
+                                ShowTitle = _.ShowTitle,
+                                Type = _.Type,
+                                CellDescriptions = _.CellDescriptions,
+                                TableTemplateCells = _.TableTemplateCells
+                            }).ToList();
+                            reportGeneratorService.GetReportTemplateChartsHtml(tableTemplateDataViewModels, chartHtmlModels, processInput.SiteName, processInput.RequestScheme);
+                            if (processService.GetProcessStatus(processUpdateModel.Id) != ProcessStatus.Cancelled)
+                            {
+                                financialStatementService.GetFinancialStatementPdfProcess(processInput, tableTemplateHtmlModels, chartHtmlModels, processUpdateModel);
+                            }
+                        }
+                        break;
+                    case MagazineType.TotalCost:
+                        var tableTemplateContents = reportGeneratorService.GetTotalCostTemplateContentsProcess(processInput.UsedReportTemplates, processInput.Options, processUpdateModel);
+                        if (processService.GetProcessStatus(processUpdateModel.Id) == ProcessStatus.Done)
+                        {
+                            financialStatementService.GetTotalCostStatementPdfProcess(processInput, tableTemplateContents, processUpdateModel);
+                        }
+                        break;
+                    default:
+                        break;
+                }
+
+                if (processService.GetProcessStatus(processUpdateModel.Id) == ProcessStatus.Cancelled)
+                {
+                    processUpdateModel.Percent = 0;
+                    processService.UpdateProcess(processUpdateModel);
+                }
+            }
+            catch (Exception ex)
+            {
+                Logger.WriteEntry("GenerateMagazinePdf", "Ex: " + ex.Message + ", Ex: " + ex.StackTrace);
+                processUpdateModel.Output.Errors.Add(new ErrorMessage { Code = ErrorCodes.PdfGeneratingUnhandledException });
+                processService.UpdateProcess(processUpdateModel);
+            }
+        }
+        #endregion Contract variables
+
+        #region Consolidation service
+
+        /// <summary>
+        /// ConsolidationProcessAsync
+        /// </summary>
+        /// <param name="processInput"></param>
+        /// <param name="processUpdateModel"></param>
+        /// <returns></returns>
+        public async Task ConsolidationProcessAsync(ConsolidationProcessModel processInput, ProcessingUpdateModel processUpdateModel)
+        {
+            LogActivityHelper.LogActivityForProcess(processInput.ProcessActionName, processUpdateModel.Id, processInput.PeriodId, processInput.SheetId, null, ActionLoggerConstants.TreeActionName);
+            var period = treeService.GetNode(processInput.PeriodId);
+            await mappingService.DeactivateMappingResult(new MappingResultProcessModel
+            {
+                PeriodId = processInput.PeriodId,
+                SheetIds = new[] { processInput.SheetId },
+            });
+            var descendantPeriods = treeService.GetBaseTreeDescendants(processInput.PeriodId, true);
+            if (ContinueProcessing(processUpdateModel)) await ExecuteConsolidationAsync(processInput, processUpdateModel, ProcessStatus.Done);
+            if (ContinueProcessing(processUpdateModel))
+            {
+                var levelOnePeriods = GetLevelOneNodeIds(period.Children);
+                await ConsolidationCalculateProcessAsync(processInput, descendantPeriods, processUpdateModel, ProcessStatus.Done);
+                await CreateGroupNodeUpdatesAsync(processInput, levelOnePeriods, processUpdateModel, ProcessStatus.Done);
+                var levelOnePeriodDescendants = treeService.GetBaseTreeDescendants(levelOnePeriods);
+                var spGroupNodeUpdates = await CreateGroupNodeUpdatesAsync(processInput, levelOnePeriodDescendants, processUpdateModel, ProcessStatus.Done);
+                var formulas = await BuildNodeFormulasAsync(processInput, processUpdateModel, new List<KeyValuePair>(), spGroupNodeUpdates, ProcessStatus.Done);
+                await SaveNodeFormulasAsync(processInput, processUpdateModel, formulas, ProcessStatus.Done);
+            }
+            var spCompanyNodeUpdates = await GetSpCompanyProcessAsync(processInput, processUpdateModel);
+            await CompanyConsolidationProcessAsync(processInput, descendantPeriods, processUpdateModel, ProcessStatus.Done, spCompanyNodeUpdates);
+            ContinueProcessing(processUpdateModel);
+        }
+
+        /// <summary>
+        /// ContinueProcessing
+        /// </summary>
+        /// <param name="processUpdateModel"></param>
+        /// <returns></returns>
+        public bool ContinueProcessing(ProcessingUpdateModel processUpdateModel)
+        {
+            if (CollectionHelpers.HasItems(processUpdateModel.Output.Errors))
+            {
+                SetConsolidationPointStatus(processUpdateModel, ConsolidationPoint.Error, false);
+                return false;
+            }
+            if (processService.GetProcessStatus(processUpdateModel.Id) == ProcessStatus.Cancelled)
+            {
+                return false;
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// RollbackConsolidationProcessAsync
+        /// </summary>
+        /// <param name="processInput"></param>
+        /// <param name="processUpdateModel"></param>
+        /// <param name="lastPoint"></param>
+        /// <returns></returns>
+        public async Task RollbackConsolidationProcessAsync(ConsolidationProcessModel processInput, ProcessingUpdateModel processUpdateModel, ConsolidationPoint lastPoint)
+        {
+            LogActivityHelper.LogActivityForProcess(processInput.ProcessActionName, processUpdateModel.Id, processInput.PeriodId, processInput.SheetId, null, ActionLoggerConstants.TreeActionName);
+            var period = treeService.GetNode(processInput.PeriodId);
+            var descendantPeriods = treeService.GetBaseTreeDescendants(processInput.PeriodId, true);
+            var levelOnePeriods = GetLevelOneNodeIds(period.Children);
+            var levelOnePeriodDescendants = treeService.GetBaseTreeDescendants(levelOnePeriods);
+
+            switch (lastPoint)
+            {
+                case ConsolidationPoint.Ownership:
+                    DeleteOwnershipConsolidationUpdates(processInput, descendantPeriods, processUpdateModel);
+                    break;
+
+                case ConsolidationPoint.Mapping:
+                    DeleteMappingResults(processInput, descendantPeriods, processUpdateModel);
+                    break;
+
+                case ConsolidationPoint.ConsolidationCalculate:
+                    DeleteConsolidationCalculate(processInput, descendantPeriods, processUpdateModel);
+                    DeleteMappingResults(processInput, descendantPeriods, processUpdateModel);
+                    break;
+
+                case ConsolidationPoint.GroupConsolidation:
+                    DeleteGroupConsolidation(processInput, levelOnePeriods, processUpdateModel);
+                    DeleteConsolidationCalculate(processInput, descendantPeriods, processUpdateModel);
+                    DeleteMappingResults(processInput, descendantPeriods, processUpdateModel);
+                    break;
+
+                default:
+                    DeleteBspAdjustments(processInput.SheetId);
+                    DeleteGroupConsolidation(processInput, levelOnePeriodDescendants, processUpdateModel);
+                    DeleteConsolidationCalculate(processInput, descendantPeriods, processUpdateModel);
+                    DeleteMappingResults(processInput, descendantPeriods, processUpdateModel);
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// SetConsolidationPointStatus
+        /// </summary>
+        /// <param name="processUpdateModel"></param>
+        /// <param name="point"></param>
+        /// <param name="done"></param>
+        private void SetConsolidationPointStatus(ProcessingUpdateModel processUpdateModel, ConsolidationPoint point, bool done)
+        {
+            if (CollectionHelpers.HasItems(processUpdateModel.Output.Errors))
+            {
+                processService.UpdateProcess(processUpdateModel);
+                return;
+            }
+
+            var steps = new List<ConsolidationProcessStep>();
+            if (processUpdateModel.Output.Output != null)
+            {
+                steps = (processUpdateModel.Output.Output as List<ConsolidationProcessStep>) ?? new List<ConsolidationProcessStep>();
+            }
+            if (processUpdateModel.Percent == 100)
+            {
+                var currentStep = steps.LastOrDefault();
+                if (currentStep != null)
+                {
+                    currentStep.Done = true;
+                }
+                processUpdateModel.Output.Output = steps;
+                processService.UpdateProcess(processUpdateModel);
+                return;
+            }
+
+            var prevStep = steps.LastOrDefault(p => p.Description == point.GetDescription());
+            if (prevStep == null)
+            {
+                steps.Add(new ConsolidationProcessStep { Description = point.GetDescription(), Done = done });
+            }
+            else
+            {
+                prevStep.Done = done;
+            }
+            processUpdateModel.Output.Output = steps;
+            processService.UpdateProcess(processUpdateModel);
+        }
+
+        /// <summary>
+        /// GetEquityPeriodIds
+        /// </summary>
+        /// <param name="nodes"></param>
+        /// <returns></returns>
+        private List<int> GetEquityPeriodIds(List<ConsolidatedPeriodModel> nodes)
+        {
+            return nodes.Where(_ => _.NodeType == NodeType.Period).Select(_ => _.Id).ToList();
+        }
+
+        /// <summary>
+        /// GetLockedPeriodIds
+        /// </summary>
+        /// <param name="nodes"></param>
+        /// <returns></returns>
+        private List<int> GetLockedPeriodIds(List<ConsolidatedPeriodModel> nodes)
+        {
+            return nodes.Where(_ => _.NodeType == NodeType.BaseCurrencyPeriod).Select(_ => _.Id).ToList();
+        }
+
+        /// <summary>
+        /// GetOpenPeriodIds
+        /// </summary>
+        /// <param name="nodes"></param>
+        /// <returns></returns>
+        private List<int> GetOpenPeriodIds(List<ConsolidatedPeriodModel> nodes)
+        {
+            return nodes.Where(_ => _.NodeType == NodeType.GroupPeriod).Select(_ => _.Id).ToList();
+        }
+
+        /// <summary>
+        /// GetDraftPeriodIds
+        /// </summary>
+        /// <param name="nodes"></param>
+        /// <returns></returns>
+        private List<int> GetDraftPeriodIds(List<ConsolidatedPeriodModel> nodes)
+        {
+            return nodes.Where(_ => _.NodeType == NodeType.Node).Select(_ => _.Id).ToList();
+        }
+
+        /// <summary>
+        /// GetApprovedPeriodIds
+        /// </summary>
+        /// <param name="nodes"></param>
+        /// <returns></returns>
+        private List<int> GetApprovedPeriodIds(List<ConsolidatedPeriodModel> nodes)
+        {
+            return nodes.Where(_ => _.NodeType == NodeType.TaxPeriod).Select(_ => _.Id).ToList();
+        }
+
+        /// <summary>
+        /// GetArchivedPeriodIds
+        /// </summary>
+        /// <param name="nodes"></param>
+        /// <returns></returns>
+        private List<int> GetArchivedPeriodIds(List<ConsolidatedPeriodModel> nodes)
+        {
+            return nodes.Where(_ => _.NodeType == NodeType.TaxGroupNode).Select(_ => _.Id).ToList();
+        }
+
+        /// <summary>
+        /// Consolidation process process
+        /// </summary>
+        /// <param name="processInput"></param>
+        /// <param name="processUpdateModel"></param>
+        /// <param name="processStatus"></param>
+        /// <returns></returns>
+        private async Task ExecuteConsolidationAsync(ConsolidationProcessModel processInput, ProcessingUpdateModel processUpdateModel, ProcessStatus processStatus)
+        {
+            if (processInput.CheckForConsolidation)
+            {
+                bool check1, check2;
+                List<Task<bool>> syncAsyncTasks = new List<Task<bool>>()
+                {
+                    Task.Run(()=>CheckFinancialStatementValues(processInput.SheetId)),
+                    periodService.CheckStructureNameForPeriod(processInput.PeriodId,processInput.CompanyId)
+                };
+                await Task.WhenAll(syncAsyncTasks);
+                (check1, check2) = (syncAsyncTasks[0].Result, syncAsyncTasks[1].Result);
+                if (!check1)
+                {
+                    processUpdateModel.Output.Errors.Add(new ErrorMessage
+                    {
+                        Code = ErrorCodes.TheFinancialStatementValuesAreNotSet
+                    });
+                    return;
+                }
+                if (!check2)
+                {
+                    processUpdateModel.Output.Errors.Add(new ErrorMessage
+                    {
+                        Code = ErrorCodes.NotAllPeriodNodesHaveStructureName
+                    });
+                    return;
+                }
+            }
+
+            await dynamicDocumentService.ConsolidationPrepareProcess(processInput.SheetId);
+            SetConsolidationPointStatus(processUpdateModel, ConsolidationPoint.Prepare, true);
+        }
+
+        /// <summary>
+        /// ConsolidationCalculateProcessAsync
+        /// </summary>
+        /// <param name="processInput"></param>
+        /// <param name="processUpdateModel"></param>
+        /// <param name="periods"></param>
+        /// <param name="processStatus"></param>
+        /// <returns></returns>
+        private async Task ConsolidationCalculateProcessAsync(ConsolidationProcessModel processInput, List<Period> periods, ProcessingUpdateModel processUpdateModel, ProcessStatus processStatus)
+        {
+            var dynamicProcessModel = new ConsolidationUpdateModel
+            {
+                PeriodId = processInput.PeriodId,
+                SheetId = processInput.SheetId,
+                NotesValuesLatest = GetNotesValueLatestList(processInput.SheetId),
+                PeriodIds = periods.Select(_ => _.Id).ToList(),
+                SelectMode = false,
+                EffectChange = false,
+                MappingResultEffects = new MappingResultEffectModel
+                {
+                    ChangedCodes = new List<string>(),
+                }
+            };
+            await mappingService.EffectMappingResult(dynamicProcessModel);
+            SetConsolidationPointStatus(processUpdateModel, ConsolidationPoint.ConsolidationCalculate, true);
+            await dynamicDocumentService.ConsolidationCalculateProcess(processInput.PeriodId, processInput.SheetId);
+        }
+
+        /// <summary>
+        ///  GroupConsolidation
+        /// </summary>
+        /// <param name="processInput"></param>
+        /// <param name="nodeIds"></param>
+        /// <param name="processUpdateModel"></param>
+        /// <param name="processStatus"></param>
+        /// <returns></returns>
+        private async Task<List<SpGroupNodeUpdate>> CreateGroupNodeUpdatesAsync(ConsolidationProcessModel processInput, List<int> nodeIds, ProcessingUpdateModel processUpdateModel, ProcessStatus processStatus)
+        {
+            var period = treeService.GetNode(processInput.PeriodId);
+            var ownership = ownershipService.GetOwnershipIndirectNodeIds(nodeIds);
+            var updates = await periodService.ConsolidationGroup(
+                processInput.SheetId,
+                period.Id,
+                GetEquityPeriodIds(ownership),
+                GetLockedPeriodIds(ownership),
+                GetOpenPeriodIds(ownership),
+                GetDraftPeriodIds(ownership)
+                );
+            var lastPoint = ConsolidationPoint.GroupConsolidation;
+            if (period.NodeType == NodeType.Period || period.NodeType == NodeType.GrandPeriod) lastPoint = ConsolidationPoint.Ownership;
+            SetConsolidationPointStatus(processUpdateModel, lastPoint, true);
+            return updates;
+        }
+
+        /// <summary>
+        /// BuildNodeFormulasAsync
+        /// </summary>
+        /// <param name="processInput"></param>
+        /// <param name="processUpdateModel"></param>
+        /// <param name="companyPeriodIdsByGroupId"></param>
+        /// <param name="spGroupNodeUpdates"></param>
+        /// <param name="processStatus"></param>
+        /// <returns></returns>
+        private async Task<Dictionary<int, List<NodeFormulaModel>>> BuildNodeFormulasAsync(ConsolidationProcessModel processInput, ProcessingUpdateModel processUpdateModel, List<KeyValuePair> companyPeriodIdsByGroupId, List<SpGroupNodeUpdate> spGroupNodeUpdates, ProcessStatus processStatus)
+        {
+            var tasks = new List<Task<List<NodeFormulaModel>>>();
+            var treeAccount = treeService.GetTreeAccount(new List<int> { processInput.PeriodId });
+            foreach (var period in spGroupNodeUpdates.Where(_ => !_.IsDetailNode))
+            {
+                var companyPeriodIds = companyPeriodIdsByGroupId.FirstOrDefault(_ => _.Key == period.PeriodId)?.Value;
+                tasks.Add(Task.Run(() =>financialStatementService.GetFormula(processInput.SheetId, processInput.PeriodId, period.PeriodId, companyPeriodIds, period.NodeIds, treeAccount)));
+            }
+            await Task.WhenAll(tasks);
+            var formulas = tasks.SelectMany(_ => _.Result).GroupBy(_ => _.PeriodId).ToDictionary(g => g.Key, g => g.ToList());
+            SetConsolidationPointStatus(processUpdateModel, ConsolidationPoint.GetFormula, true);
+            return formulas;
+        }
+
+        /// <summary>
+        /// SaveNodeFormulasAsync
+        /// </summary>
+        /// <param name="processInput"></param>
+        /// <param name="processUpdateModel"></param>
+        /// <param name="formulas"></param>
+        /// <param name="processStatus"></param>
+        /// <returns></returns>
+        private async Task SaveNodeFormulasAsync(ConsolidationProcessModel processInput, ProcessingUpdateModel processUpdateModel, Dictionary<int, List<NodeFormulaModel>> formulas, ProcessStatus processStatus)
+        {
+            await financialStatementService.SaveFormula(formulas);
+            SetConsolidationPointStatus(processUpdateModel, ConsolidationPoint.SaveFormula, true);
+        }
+
+        #endregion Consolidation service
+
+        #region Mapping Result Effect
+        /// <summary>
+        /// MappingResultChangeAsync
+        /// </summary>
+        /// <param name="model"></param>
+        /// <returns></returns>
+        public async Task<List<MappingResultMessage>> MappingResultChangeAsync(MappingResultProcessModel model)
+        {
+            var result = new List<MappingResultMessage>();
+            var spCompanyNodeUpdates = new List<SpCompanyNodeUpdate>();
+            var companies = model.CompanyId == null ? companyService.Search(null, 1, 10000, false, model.PeriodId).GridViewModels.Select(_ => _.Id).ToList() : new List<int> { model.CompanyId.GetValueOrDefault() };
+            foreach (var company in companies)
+            {
+                (List<MappingResultMessage> messages, List<SpCompanyNodeUpdate> spCompanyUpdates) = await ProcessMappingResultAsync(company, model, null);
+                result.AddRange(messages);
+                spCompanyNodeUpdates.AddRange(spCompanyUpdates);
+                if (model.CompanyId == null) await companyService.GetNormalizedCompanyFormula(company, model.PeriodId, model.SheetIds?.FirstOrDefault() ?? 0, spCompanyUpdates);
+            }
+            if (model.CompanyId != null) await companyService.GetNormalizedCompanyFormula(model.CompanyId.GetValueOrDefault(), model.PeriodId, model.SheetIds?.FirstOrDefault() ?? 0, spCompanyNodeUpdates);
+            return FilterMappingResultMessages(result);
+        }
+
+        /// <summary>
+        /// FilterMappingResultMessages
+        /// </summary>
+        /// <param name="messages"></param>
+        /// <returns></returns>
+        private List<MappingResultMessage> FilterMappingResultMessages(List<MappingResultMessage> messages)
+        {
+            return messages.All(_ => _ == null) ? new List<MappingResultMessage>() : messages;
+        }
+
+        private async Task<Tuple<List<MappingResultMessage>, List<SpCompanyNodeUpdate>>> ProcessMappingResultAsync(int companyId, MappingResultProcessModel model, MappingResultItems items)
+        {
+            var messages = new List<MappingResultMessage>();
+            var period = treeService.Get((int)TreeType.Consolidation, companyId);
+            var sheets = balanceSheetService.GetAll();
+            var removedIds = new List<int>();
+
+            messages.Add(settingService.GetSettingInProcess(model.ProcessUpdateModel, companyId));
+            if (messages.All(_ => _ == null))
+            {
+                var childrenIds = period.NodeType == NodeType.GrandPeriod || period.NodeType == NodeType.Company ? treeService.GetTreeAncestors(period.Id) : treeService.GetTreeDescendants(period.Id);
+                foreach (int sheetId in model.SheetIds ?? sheets.Select(_ => _.Id).ToArray())
+                {
+                    var balanceSheet = mapper.Map<BalanceSheet, SelectItem>(sheets.First(node => node.Id == sheetId));
+                    var notesValuesLatest = dynamicTableService.GetDynamicTableUsedCodes(adjustmentItemService.GetAll(sheetId));
+                    var notNormalChildNodeIds = await periodService.GetNotNormalizedChildNodeIds(sheetId, period.Id);
+                    var childrenIdsToCalculate = financialStatementService.GetNotNormalizedChildNodeBranchIds(childrenIds, notNormalChildNodeIds);
+                    var normalizedChildrenNodeIds = childrenIds.Except(notNormalChildNodeIds).ToList();
+                    var effects = await mappingService.GetNotNormalizedNodeEffects(
+                        new MappingResultEffectRequirements
+                        {
+                            SheetId = sheetId,
+                            PeriodId = period.Id,
+                            Title = balanceSheet.Title,
+                            SelectMode = model.SomeMapping,
+                            NotesValuesLatest = notesValuesLatest,
+                            EffectChange = model.EffectChange,
+                            NodeIds = childrenIdsToCalculate
+                        }
+                        , model.ProcessUpdateModel);
+                    model.SheetId = sheetId;
+                    if (model.AccessTokenLog.IsNullOrEmpty() && model.ActionLog?.ProcessId == 0)
+                    {
+                        LogActivityHelper.LogActivityForProcess(ActionLoggerConstants.MappingResultItemManual, model.ProcessUpdateModel.Id, period.Id, sheetId, null, ActionLoggerConstants.GeneralMappingResultChangeName);
+                    }
+                    messages.Add(await mappingService.CheckEffectProcess(effects, model, effects.NonMappedFiles));
+                    (List<MappingResultMessage> fileMessages, List<int> idsToRemove) = CheckMappingEffects(effects, model, sheets.Select(_ => mapper.Map<BalanceSheet, SelectItem>(_)).ToList());
+                    messages.AddRange(fileMessages);
+                    removedIds.AddRange(idsToRemove);
+                    effects.NonMappedFiles = effects.NonMappedFiles.Except(removedIds).ToList();
+
+                    var processResult = new ConsolidationProcessModel
+                    {
+                        NodeIds = childrenIds.ToArray(),
+                        CompanyId = companyId,
+                        PeriodId = period.Id,
+                        ProcessActionName = ActionLoggerConstants.MappingResultGeneralConsolidationName,
+                        SheetId = sheetId,
+                    };
+
+                    LogActivityHelper.LogActivityForProcess(processResult.ProcessActionName, model.ProcessUpdateModel.Id, period.Id, sheetId, null, ActionLoggerConstants.TreeActionName);
+                    await mappingService.DeactivateMappingResult(new MappingResultProcessModel
+                    {
+                        CompanyId = companyId,
+                        SheetIds = new[] { sheetId },
+                        PeriodId = period.Id
+                    });
+                    UpdateProgress(model.ProcessUpdateModel, 60);
+
+                    await financialStatementService.RecalculationTableTemplateCell(period.Id, sheetId, normalizedChildrenNodeIds);
+                    UpdateProgress(model.ProcessUpdateModel, 60);
+
+                    await dynamicDocumentService.ConsolidationCalculateProcess(period, processResult.SheetId, effects, normalizedChildrenNodeIds);
+                    UpdateProgress(model.ProcessUpdateModel, 60);
+
+                    var descendantPeriods = await periodService.GetBaseTreeDescendants(period.Id, true, sheetId, normalizedChildrenNodeIds);
+                    var levelOnePeriods = GetLevelOneNodeIds(period.Children);
+                    await ExecuteConsolidationAsync(processResult, model.ProcessUpdateModel, ProcessStatus.Done);
+                    await Task.WhenAll(new[]
+                    {
+                        CreateGroupNodeUpdatesAsync(processResult, levelOnePeriods, model.ProcessUpdateModel, ProcessStatus.Done),
+                        ConsolidationCalculateProcessAsync(processResult, descendantPeriods, model.ProcessUpdateModel, ProcessStatus.Done),
+                    }).ConfigureAwait(false);
+                    var levelOnePeriodDescendants = await periodService.GetBaseTreeDescendants(levelOnePeriods, sheetId, normalizedChildrenNodeIds);
+                    var spGroupNodeUpdates = await CreateGroupNodeUpdatesAsync(processResult, levelOnePeriodDescendants, model.ProcessUpdateModel, ProcessStatus.Done);
+                    var parentDescendantPeriodIds = GetParentDescendantPeriodIds(levelOnePeriodDescendants, model.ProcessUpdateModel, ProcessStatus.Done);
+                    var parentPeriods = await mappingService.GetNotNormalizedNodeEffects(
+                        new MappingResultEffectRequirements
+                        {
+                            SheetId = sheetId,
+                            PeriodId = period.Id,
+                            Title = balanceSheet.Title,
+                            SelectMode = model.SomeMapping,
+                            NotesValuesLatest = notesValuesLatest,
+                            EffectChange = model.EffectChange,
+                            NodeIds = parentDescendantPeriodIds.Where(_ => !childrenIds.Contains(_)).ToList()
+                        },
+                        model.ProcessUpdateModel
+                    );
+                    foreach (var change in spGroupNodeUpdates)
+                    {
+                        var regenerateFormulas = financialStatementService.RegenerateFormulaOnChange(change, childrenIds, period.Id);
+                        await financialStatementService.SaveRegeneratedFormula(sheetId, regenerateFormulas, process: model.ProcessUpdateModel);
+                    }
+
+                    var formulas = await BuildNodeFormulasAsync(processResult, model.ProcessUpdateModel, new List<KeyValuePair>(), spGroupNodeUpdates, ProcessStatus.Done);
+                    var formulasParent = await financialStatementService.GetFormulaForParents(sheetId: sheetId, period.Id, parentPeriods, normalizedChildrenNodeIds);
+                    await SaveNodeFormulasAsync(processResult, model.ProcessUpdateModel, formulas, ProcessStatus.Done);
+                    foreach (var parentFormula in formulasParent)
+                    {
+                        await financialStatementService.SaveParentFormula(sheetId, parentFormula.Value, process: model.ProcessUpdateModel);
+                    }
+
+                    var periodDatas = periodService.GetPeriodBySheetIdAndConsolidationPeriodId(sheetId, childrenIds, normalizedChildrenNodeIds).ToList();
+                    dynamicDocumentService.GenerateBalanceAndProfitLossNodesColumn(periodDatas, sheetId, process: model.ProcessUpdateModel);
+                    dynamicDocumentService.GenerateSystemReportForNotes(periodDatas, sheetId, process: model.ProcessUpdateModel);
+                    dynamicDocumentService.GenerateSystemReportForNotesAfterGrouping(sheetId, process: model.ProcessUpdateModel);
+                }
+            }
+
+            return Tuple.Create(messages, new List<SpCompanyNodeUpdate>());
+        }
+
+        /// <summary>
+        /// CheckMappingEffects
+        /// </summary>
+        /// <param name="effectModel"></param>
+        /// <param name="requirements"></param>
+        /// <param name="sheets"></param>
+        /// <returns></returns>
+        private Tuple<List<MappingResultMessage>, List<int>> CheckMappingEffects(MappingResultEffectModel effectModel, MappingResultRequirements requirements, List<SelectItem> sheets)
+        {
+            var messages = new List<MappingResultMessage>();
+            var removedList = new List<int> { };
+            foreach (var item in effectModel.NonMappedFiles)
+            {
+                requirements.Sheet = sheets.First(_ => _.Id == item);
+                var message = mappingService.CheckMappingResult(requirements);
+                if (message != null)
+                {
+                    messages.Add(message);
+                    continue;
+                }
+                var mappingResultMessage = mappingService.CancelMappingResult(requirements);
+                if (!string.IsNullOrEmpty(mappingResultMessage.Code))
+                {
+                    messages.Add(mappingResultMessage);
+                    if (mappingResultMessage.Code == ErrorCodes.FileEffectHasBeenCancelled)
+                    {
+                        removedList.Add(item);
+                    }
+                }
+            }
+
+            return Tuple.Create(messages, removedList);
+        }
+
+        #endregion Mapping Result Effect
+    }
+}

@@ -1,0 +1,6 @@
+namespace Domino.ServiceLayer
+{
+    public partial class AdjustmentService : BaseSqlStoredService, IAdjustmentService
+    {
+    }
+}

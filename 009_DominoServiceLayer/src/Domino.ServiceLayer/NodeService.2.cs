@@ -1,0 +1,405 @@
+using System;
+using System.Collections.Generic;
+using System.Data.Entity;
+using System.Linq;
+using System.Threading.Tasks;
+using Domino.Cache;
+using Domino.DataLayer.Contracts;
+using Domino.DomainClasses;
+using Domino.ViewModels;
+using Domino.CommonResource;
+using Domino.CommonResource.Enums;
+using Domino.CommonResource.Logging;
+using Domino.DataLayer;
+using Domino.DataLayer.SqlUserDefinedDataTypes;
+using Domino.FileStorage;
+using Domino.FileStorage.Repository;
+using Domino.ViewModels.VariableManagement;
+using Domino.FileStorage.Interface;
+using Domino.FileStorage.Model.Common;
+using Domino.ViewModels.VariableManagement.CommonModels;
+using Domino.ViewModels.ViewModels.BalanceReport;
+using Domino.ViewModels.ViewModels.VariableManagement;
+using MongoDB.Bson;
+using MongoDB.Driver.Core.Operations;
+using Utility = Domino.Utility.Utility;
+using Newtonsoft.Json;
+using Domino.DataLayer.ProcedureInputs;
+
+namespace Domino.ServiceLayer
+{
+    public partial class NodeService : INodeService
+    {
+        public void RecalculateVarianceAdjustmentItem(AdjustmentItem targetItem,
+            List<AdjustmentItem> adjustmentItems, NodeViewModel node)
+        {
+            var creditor = adjustmentItems
+                .Where(g => g.AccountType == AccountType.Creditor)
+                .Sum(g => g.Creditor);
+
+            var debtor = adjustmentItems
+                .Where(g => g.AccountType == AccountType.Debtor)
+                .Sum(g => g.Debtor);
+
+            var amount = creditor - debtor;
+            var accountType = AccountType.Debtor;
+
+            if (amount < 0)
+            {
+                accountType = AccountType.Creditor;
+                amount = Math.Abs(amount);
+            }
+
+            targetItem.AccountType = accountType;
+            targetItem.SetAmount(amount, node.CurrencyType);
+
+            unitOfWork.MarkAsChanged(targetItem);
+        }
+
+        private void ApplyBalanceVariance(AdjustmentItem adjustmentItem,
+            NodeViewModel node, CompanyType companyType, int userCompanyId)
+        {
+            decimal variance = 0;
+
+            if (node.TreeType == TreeType.Balance)
+            {
+                var nodeValues = GetReportResult(adjustmentItem.PeriodId, companyType, new List<int>() {node.Id});
+
+                var nodeValuesResult = companyType != CompanyType.Cumulative ?
+                    adjustmentItem.CompanyId == userCompanyId ?
+                        nodeValues
+                            .Where(p => p.NodeId == adjustmentItem.NodeId)
+                            .ToList() :
+                        nodeValues
+                            .Where(p => p.NodeId == adjustmentItem.NodeId && p.CompanyId == adjustmentItem.CompanyId)
+                            .ToList() :
+                    nodeValues
+                        .Where(p => p.NodeId == adjustmentItem.NodeId)
+                        .ToList();
+
+                if (!nodeValuesResult.Any())
+                    variance = 0;
+                else
+                {
+                    var value = nodeValuesResult.Sum(p => p.Creditor) - adjustmentItem.Creditor;
+                    var value2 = nodeValuesResult.Sum(p => p.Debtor) - adjustmentItem.Debtor;
+                    variance = node.AccountType == AccountType.Creditor ? value - value2 : value2 - value;
+                }
+            }
+            else if (node.TreeType == TreeType.Income)
+            {
+                var nodeValues = CollectionHelpers.GetFirstItem(
+                    GetNodeValues(adjustmentItem.PeriodId, companyType, new List<int> {node.Id}, null));
+
+                var value = nodeValues.Creditor - adjustmentItem.Creditor;
+                var value2 = nodeValues.Debtor - adjustmentItem.Debtor;
+                variance = node.AccountType == AccountType.Creditor ? value - value2 : value2 - value;
+            }
+
+            var accountType = variance > 0
+                ? node.AccountType == AccountType.Creditor ? AccountType.Debtor : AccountType.Creditor
+                : node.AccountType;
+
+            adjustmentItem.AccountType = accountType;
+            adjustmentItem.SetAmount(variance, node.CurrencyType);
+
+            unitOfWork.MarkAsChanged(adjustmentItem);
+        }
+
+        private async Task SaveWorksheetAsync(WorksheetUpdateModel model)
+        {
+            var maxParentOrder = _variableManagementRepository.MaxOrderOfParent(model.NodeId, model.ParentId);
+            var topOrder = (maxParentOrder ?? 0) + 1;
+
+            var dataAnnotatedSheetOrder = new DataAnnotatedSheetOrder()
+            {
+                ParentId = model.ParentId,
+                NodeId = model.NodeId,
+                Order = topOrder
+            };
+
+            dataAnnotatedSheetOrder = await InsertSheetOrder(dataAnnotatedSheetOrder);
+
+            var nodeSaveModel = new NodeFormulaModel();
+            Utility.CopyByPropertyName(dataAnnotatedSheetOrder, nodeSaveModel);
+            nodeSaveModel.FormulaOrder = topOrder;
+            var naviNode = _variableManagementRepository.InsertNodeFormula(nodeSaveModel);
+
+            var dataAnnotatedSheetNaviNode = new DataAnnotatedSheetNaviNode
+            {
+                NodeId = naviNode.TargetNode,
+                OriginalNodeId = naviNode.OriginalNodeId,
+                SheetName = naviNode.TargetSheet,
+                SheetNodeId = dataAnnotatedSheetOrder.Id,
+                NaviNodeId = naviNode.Id
+            };
+
+            await InsertOrUpdateDataAnnotatedSheetNaviNode(dataAnnotatedSheetNaviNode);
+
+            if (naviNode.FormulaType == (int)FormulaType.Journal)
+                naviNode.TargetNode = model.NodeId;
+
+            if (naviNode.TargetCompany != (int)CompanyType.Cumulative && naviNode.FormulaType != (int)FormulaType.Unknown && naviNode.FormulaType != (int)FormulaType.Journal)
+            {
+                var node = GetNodeById(naviNode.TargetNode);
+                var nodeFormula = _variableManagementRepository.GetById(model.ParentId);
+                var queryModel = new FormulaInputVisitorModel()
+                {
+                    CompanyId = nodeFormula.CompanyId,
+                    ParentNodeId = nodeFormula.NodeId
+                };
+                var formulaDescription = _formulaBuilderService
+                    .GetFormulaDisplayName(naviNode.Formula, (FormulaType)naviNode.FormulaType, queryModel);
+
+                model.TargetTitle = node.Title;
+                model.FormulaDescription = formulaDescription;
+
+                await _fileOfNodeRepository.CreateFileForNode(model);
+            }
+        }
+
+        private async Task UpdateWorksheetAsync(WorksheetUpdateModel model)
+        {
+            var nodeFormula = _variableManagementRepository.FinById(model.Id);
+
+            var dataAnnotatedSheetNaviNode = new DataAnnotatedSheetNaviNode
+            {
+                NodeId = nodeFormula.TargetNode,
+                OriginalNodeId = nodeFormula.OriginalNodeId,
+                SheetName = nodeFormula.TargetSheet
+            };
+
+            if (nodeFormula.TargetNode != model.NodeId ||
+                (nodeFormula.FormulaType == (int)FormulaType.Journal &&
+                 (model.FormulaType != (int)FormulaType.Journal || model.TargetTab != nodeFormula.TargetTab)))
+            {
+                if (nodeFormula.TargetCompany != (int)CompanyType.Cumulative &&
+                    nodeFormula.FormulaType != (int)FormulaType.Unknown)
+                    _fileOfNodeRepository.RemoveOldFiles(nodeFormula.TargetNode, nodeFormula.ItemId,
+                        nodeFormula.FormulaOrder ?? 0);
+
+                dataAnnotatedSheetNaviNode.IsDeleted = true;
+                await SaveWorksheetAsync(model);
+            }
+            else
+            {
+                if (model.IsDelTargetTab)
+                {
+                    nodeFormula.Formula = model.Formula;
+                    nodeFormula.TargetTab = TargetTab.Last;
+                }
+                else
+                {
+                    var onlyTargetTabEveryThingIsEquals = model.Formula == nodeFormula.Formula &&
+                                                          nodeFormula.BaseTemplateId == model.BaseTemplateId &&
+                                                          nodeFormula.OriginalNodeId == model.OriginalNodeId &&
+                                                          nodeFormula.Divisor == model.Divisor &&
+                                                          nodeFormula.IsSubtract == model.IsSubtract &&
+                                                          nodeFormula.SelfCompanyId == model.SelfCompanyId &&
+                                                          nodeFormula.TargetCompany == model.TargetCompany &&
+                                                          nodeFormula.TargetSheet == model.TargetSheet &&
+                                                          nodeFormula.TemplateCompany == model.TemplateCompany &&
+                                                          nodeFormula.FormulaType == model.FormulaType &&
+                                                          nodeFormula.Coefficient == model.Coefficient &&
+                                                          nodeFormula.Index == model.Index;
+
+                    var targetTab = nodeFormula.TargetTab;
+
+                    Utility.CopyByPropertyName(model, nodeFormula);
+
+                    nodeFormula.FormulaOrder = model.Order;
+
+                    if (onlyTargetTabEveryThingIsEquals &&
+                        nodeFormula.FormulaType != (int)FormulaType.Journal &&
+                        model.TargetTab != TargetTab.None &&
+                        nodeFormula.TargetTab != model.TargetTab)
+                    {
+                        _fileOfNodeRepository.RemoveOldFiles(nodeFormula.TargetNode, nodeFormula.ItemId,
+                            nodeFormula.FormulaOrder ?? 0);
+                        nodeFormula.TargetTab = model.TargetTab;
+                    }
+
+                    if (nodeFormula.FormulaType == (int)FormulaType.Journal && (targetTab != model.TargetTab))
+                    {
+                        var node = GetNodeById(nodeFormula.TargetNode);
+
+                        model.TargetTitle = node.Title;
+
+                        await _fileOfNodeRepository.CreateFileForNode(model);
+                    }
+                }
+
+                nodeFormula.TargetSheet = model.TargetSheet;
+
+                var naviNode = await _variableManagementRepository.UpsertAsync(nodeFormula);
+
+                dataAnnotatedSheetNaviNode.NaviNodeId = naviNode.Id;
+            }
+
+            await InsertOrUpdateDataAnnotatedSheetNaviNode(dataAnnotatedSheetNaviNode);
+        }
+
+        private Dictionary<string, string> BuildBalanceValues(List<KeyValuePair<string, string>> keyValueList,
+            int periodId, List<NodeViewModel> nodes, AccountType reportVarianceAccountType)
+        {
+            var result = new Dictionary<string, string>();
+            var nodeIds = nodes.Select(x => x.Id).ToList();
+            var nodeValues = GetReportResult(periodId, CompanyType.Cumulative, nodeIds);
+
+            foreach (var item in keyValueList)
+            {
+                if (!result.ContainsKey(item.Key))
+                {
+                    var node = nodes.FirstOrDefault(p => p.Code == item.Value);
+                    var nodevalue = nodeValues.Where(p => p.NodeId == node?.Id).ToList();
+                    if (!nodevalue.Any())
+                    {
+                        result.Add(item.Key, Text.NoData);
+                        continue;
+                    }
+
+                    var fixedValue = node.AccountType == AccountType.Creditor
+                        ? nodevalue.Sum(x => x.Creditor) - nodevalue.Sum(x => x.Debtor)
+                        : nodevalue.Sum(x => x.Debtor) - nodevalue.Sum(x => x.Creditor);
+
+
+                    var res = reportVarianceAccountType == AccountType.None
+                        ? Math.Abs(nodevalue.Sum(x => x.Value))
+                        : reportVarianceAccountType == node.AccountType
+                            ? fixedValue
+                            : -1 * fixedValue;
+                    result.Add(item.Key, res.ToString());
+                }
+            }
+
+            return result;
+        }
+
+        private Dictionary<string, string> BuildNodeValueStrings(List<KeyValuePair<string, string>> keyValueList,
+            int periodId, List<NodeViewModel> nodes, AccountType reportVarianceAccountType)
+        {
+            var result = new Dictionary<string, string>();
+            var nodeIds = nodes.Select(x => x.Id).ToList();
+            var nodeValues = GetNodeValues(periodId, CompanyType.Self, nodeIds, null);
+
+            foreach (var item in keyValueList)
+            {
+                if (!result.ContainsKey(item.Key))
+                {
+                    var node = nodes.FirstOrDefault(p => p.Code == item.Value);
+                    if (node == null)
+                    {
+                        result.Add(item.Key, Text.NoData);
+                        continue;
+                    }
+
+                    var nodevalue = nodeValues.FirstOrDefault(p => p.NodeId == node.Id);
+                    if (string.IsNullOrEmpty(nodevalue?.Value))
+                    {
+                        result.Add(item.Key, Text.NoData);
+                        continue;
+                    }
+
+                    var fixedValue = node.TreeType == TreeType.CashFlow
+                        ? node.AccountType == AccountType.Creditor
+                            ? nodevalue.Creditor - nodevalue.Debtor
+                            : nodevalue.Debtor - nodevalue.Creditor
+                        : decimal.Parse(nodevalue.Value);
+
+                    var res = reportVarianceAccountType == AccountType.None
+                        ? Math.Abs(fixedValue)
+                        : reportVarianceAccountType == node.AccountType
+                            ? fixedValue
+                            : -1 * fixedValue;
+                    result.Add(item.Key, res.ToString());
+                }
+            }
+
+            return result;
+        }
+
+        private Dictionary<string, string> BuildNodeValues(List<KeyValuePair<string, string>> keyValueList,
+            int periodId, List<NodeViewModel> nodes)
+        {
+            var result = new Dictionary<string, string>();
+            var nodeIds = nodes.Select(x => x.Id).ToList();
+            var nodeValues = GetNodeValues(periodId, CompanyType.Self, nodeIds, null);
+
+            foreach (var item in keyValueList)
+            {
+                if (!result.ContainsKey(item.Key))
+                {
+                    var node = nodes.FirstOrDefault(p => p.Code == item.Value);
+                    if (node == null)
+                    {
+                        result.Add(item.Key, Text.NoData);
+                        continue;
+                    }
+
+                    var nodevalue = nodeValues.FirstOrDefault(p => p.NodeId == node?.Id);
+
+                    var value = string.IsNullOrEmpty(nodevalue?.Value) ? Text.NoData : nodevalue.Value;
+
+                    result.Add(item.Key, value);
+                }
+            }
+
+            return result;
+        }
+
+        private List<NodeValue> GetNodeValues(int periodId, CompanyType companyType, List<int> nodeIdList, List<int> periodIdList = null)
+        {
+            var cacheKey = FormatItemKey(periodId);
+
+            var values = cacheProvider.GetFromCache<List<NodeValue>>(cacheKey);
+
+            if (values != null)
+            {
+                switch (companyType)
+                {
+                    case CompanyType.Self:
+                        return periodIdList != null && periodIdList.Any() ? values
+                            .Where(p => nodeIdList.Contains(p.NodeId) && periodIdList.Contains(p.PeriodId))
+                            .ToList() : values
+                                .Where(p => nodeIdList.Contains(p.NodeId) && p.PeriodId == periodId).ToList();
+                    case CompanyType.Cumulative:
+                        return values.Where(p => nodeIdList.Contains(p.NodeId) && p.PeriodId == periodId).ToList();
+                }
+            }
+
+            return CallNodeValuesProcedure<NodeValue>(periodId, companyType, false, nodeIdList, periodIdList);
+        }
+
+        private List<T> CallNodeValuesProcedure<T>(int periodId, CompanyType companyType, bool isMapping,
+            List<int> nodeIdList, List<int> periodIdList)
+        {
+            return unitOfWork.CallProcedure<T>(Get_Node_Values,
+                new SpGetNodeValuesInput
+                {
+                    IsMapping = isMapping,
+                    PeriodId = periodId,
+                    CompanyType = companyType,
+                    NodeIdList = nodeIdList.Select(x => new DbIdListModel { Id = x }).ToList(),
+                    PeriodIdList = (periodIdList ?? new List<int>()).Select(x => new DbIdListModel { Id = x }).ToList()
+                }, false).ToList();
+        }
+
+        private List<KeyValuePair<int, TreeType>> GetTreeTypes(List<int> nodeIdList, int periodId)
+        {
+            return treeSet.Where(p => p.PeriodId == periodId &&
+                                             nodeIdList.Contains(p.Id))
+                .Select(p => new
+                {
+                    p.Id,
+                    p.TreeType
+                }).ToList()
+                .Select(p => new KeyValuePair<int, TreeType>(p.Id, p.TreeType))
+                .ToList();
+        }
+
+        public async Task<List<NodePathViewModel>> GetPathOfNodesAsync(List<int> nodeIdList, bool withRoot, int periodId)
+        {
+            return null;
+        }
+    }
+}

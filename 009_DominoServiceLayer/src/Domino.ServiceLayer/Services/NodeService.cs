@@ -1,0 +1,463 @@
+using AutoMapper;
+using Domino.ActionLogger;
+using Domino.ActionLogger.ActionLogs;
+using Domino.ActionLogger.Contracts;
+using Domino.ChartHandler;
+using Domino.CommonResource.Constants;
+using Domino.CommonResource.Enums;
+using Domino.CommonResource.Resources;
+using Domino.CommonResource.StaticHelper;
+using Domino.DataLayer;
+using Domino.DomainClasses;
+using Domino.FileIO.FileIO;
+using Domino.FileStorage.Contracts;
+using Domino.Security.Security;
+using Domino.Utility.StaticHelper;
+using Domino.ViewModels;
+using Domino.ViewModels.Common;
+using Domino.ViewModels.ViewModels.BalanceReport;
+using MongoDB.Bson;
+using MongoDB.Driver;
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+
+namespace Domino.ServiceLayer
+{
+    /// <summary>
+    ///     Node Service which deal with Node Service Layer
+    ///     This service have all related functionalities of Node
+    /// </summary>
+    public partial class NodeService : INodeService
+    {
+        private bool AddDependencyEdge(Graph<NodeFormulaModel> g, string childName, GraphNode<NodeFormulaModel> parentNode)
+        {
+            GraphNode<NodeFormulaModel> childNode = g.GetNode(childName);
+            if (childNode == null)
+            {
+                childNode = new GraphNode<NodeFormulaModel>(childName);
+                g.AddNode(childNode);
+            }
+
+            if (g.HasReversePath(parentNode, childNode))
+            {
+                return false;
+            }
+            g.AddDirectedEdge(parentNode, childNode);
+            return true;
+        }
+
+        private List<string[]> CollectAllPaths(Graph<NodeFormulaModel> g, List<string> customSourceTree)
+        {
+            var result = new List<string[]>();
+            var startFromCustomNodeCollection = g.GraphNodes.Where(x => customSourceTree.Contains(x.Key.Split('_')[2]) || customSourceTree.Contains(x.Key));
+            var filteredGraphNodes = startFromCustomNodeCollection.ToList();
+            foreach (var node in filteredGraphNodes)
+            {
+                var list = g.FindAllPathsFrom(node);
+                result.AddRange(list);
+            }
+            return result;
+        }
+
+        private Dictionary<int, List<NodeFormulaModel>> BuildLevelGroups(Graph<NodeFormulaModel> g, List<string[]> allGarph, CompanyType companyType, int period)
+        {
+            var layer = 1;
+            var sourceNodeList = new List<GraphNode<NodeFormulaModel>>();
+            var graphCorrected = new Dictionary<int, List<NodeFormulaModel>>();
+            var parentKeyList = new List<string>();
+            do
+            {
+                var tempChildKeys = allGarph.Where(x => x.Length > layer).Select(x => x[layer]).Distinct().ToList();
+                var parentKeys = allGarph.Where(x => x.Length == layer).SelectMany(x => x).ToList();
+                tempChildKeys = tempChildKeys.Except(parentKeys).ToList();
+                var filteredGraphNodes = g.GraphNodes.Where(x => tempChildKeys.Contains(x.Key.Split('_')[2]) || tempChildKeys.Contains(x.Key)).ToList();
+                if (layer == 1 || !sourceNodeList.Any())
+                {
+                    graphCorrected.Add(layer, filteredGraphNodes.Where(x => x.GetData() != null).SelectMany(x => x.GetDataList()).ToList());
+                }
+                else if (sourceNodeList.Any())
+                {
+                    var parentKeyLists = sourceNodeList.Select(x => x.Key).ToList();
+                    parentKeyList.AddRange(parentKeyLists);
+                    var formulaModels = new List<NodeFormulaModel>();
+                    foreach (var node in filteredGraphNodes)
+                    {
+                        if (node.GetData() == null)
+                        {
+                            continue;
+                        }
+                        var temp = node.GetDataList();
+                        formulaModels.AddRange(temp.Where(x => x.Formula != FormulaValueSource.Profit));
+                        formulaModels.AddRange(temp.Where(x => x.Formula == FormulaValueSource.Profit && parentKeyLists.Contains(x.ParentKey)));
+                        formulaModels.AddRange(temp.Where(x => parentKeyLists.Contains(x.ParentKey)));
+                        formulaModels.AddRange(temp.Where(x => parentKeyList.Contains(x.ParentKey)));
+                        if (companyType == CompanyType.Normal && node.Key.Contains(string.Format("{0}_", period)))
+                        {
+                            var anyChild = parentKeyLists.Where(x => x.StartsWith("TreeNote_")).Any(x => node.Key.StartsWith(x));
+                            if (anyChild)
+                            {
+                                formulaModels.AddRange(temp);
+                            }
+                        }
+                        formulaModels = formulaModels.Distinct().OrderBy(x => x.Formula).ToList();
+                    }
+                    graphCorrected.Add(layer, formulaModels);
+                }
+                sourceNodeList.Clear();
+                sourceNodeList.AddRange(filteredGraphNodes);
+                layer++;
+            } while (sourceNodeList.Any());
+            return graphCorrected;
+        }
+
+        private Dictionary<int, List<NodeFormulaModel>> SplitGroupsByLevel(Dictionary<int, List<NodeFormulaModel>> graphCorrected)
+        {
+            if (!graphCorrected.Any())
+            {
+                return graphCorrected;
+            }
+            var expectedResult = new Dictionary<int, List<NodeFormulaModel>>();
+            var layer = 1;
+            foreach (var val in graphCorrected)
+            {
+                var correctList = PartitionFormulas(val.Value);
+                expectedResult.Add(layer, correctList.Item1);
+                if (correctList.Item2.Any())
+                {
+                    expectedResult.Add(layer = layer + 1, correctList.Item2);
+                }
+                layer++;
+            }
+            return expectedResult;
+        }
+
+        private Tuple<List<NodeFormulaModel>, List<NodeFormulaModel>> PartitionFormulas(List<NodeFormulaModel> formulaModels)
+        {
+            var valueNodeCollection = formulaModels.Where(x => x.OpType == OperationType.Value).ToList();
+            var nonValueNodeCollection = formulaModels.Where(x => x.OpType != OperationType.Value).ToList();
+            var cyclicNode = new List<NodeFormulaModel>();
+            foreach (var node in valueNodeCollection)
+            {
+                if (nonValueNodeCollection.Any(x => x.ParentKey == node.ParentKey))
+                {
+                    cyclicNode.Add(node);
+                }
+                else
+                {
+                    nonValueNodeCollection.Add(node);
+                }
+            }
+            return new Tuple<List<NodeFormulaModel>, List<NodeFormulaModel>>(nonValueNodeCollection, cyclicNode);
+        }
+
+        private async Task CalculateNodeAsync(NodeViewModel node, InfoToCalculateModel calculationModel)
+        {
+            var nodeValue = new NodeValue
+            {
+                AccountType = node.AccountType,
+                AllowAction = node.AllowAction,
+                Ancestor = node.Ancestor,
+                AncestorDisplayName = node.AncestorDisplayName,
+                CompanyType = node.CompanyType,
+                DisplayName = node.DisplayDetails.DisplayName,
+                LayerNo = node.LayerNo,
+                TreeId = node.TreeId,
+                TreeType = node.TreeType,
+                NodeId = calculationModel.Key,
+                Period = calculationModel.Period,
+                LastUpdated = DateTimeOffset.Now,
+                Visiblity = node.Visiblity,
+                NodeType = node.NodeType,
+                PersonId = calculationModel.PersonId
+            };
+            switch (node.TreeType)
+            {
+                case TreeType.FlatAccrual:
+                    nodeValue.Value = node.Flat.ToString();
+                    break;
+
+                case TreeType.USDAccrual:
+                    nodeValue.CurrencyAccrualRate = node.CurrencyAccrualRate;
+                    nodeValue.Value = node.USD.ToString();
+                    break;
+
+                default:
+                    nodeValue.Creditor = calculationModel.Creditor;
+                    nodeValue.Debtor = calculationModel.Debtor;
+                    nodeValue.Value = calculationModel.Amount.ToString();
+                    break;
+            }
+            await nodeDl.SetNodeValue(nodeValue);
+            var logValue = new NodeCalculateLog(nodeValue.CompanyType, nodeValue.Period, logParams.PersonId, nodeValue);
+            await logBatchHandler.InsertAsync(logValue);
+        }
+
+        /// <summary>
+        ///     Gets the value of the node.
+        /// </summary>
+        /// <param name="formula">The formula.</param>
+        /// <param name="targetAccount">The target account type.</param>
+        /// <param name="calcModel">The calculation model.</param>
+        /// <returns></returns>
+        private async Task<decimal> ComputeAccountBalanceAsync(string formula, AccountType targetAccount, InfoToCalculateModel calcModel)
+        {
+            var returnValue = decimal.Zero;
+            var splitFormula = formula.Split(';');
+            if (splitFormula[0] == FormulaValueSource.BaseValue)
+            {
+                returnValue = await ValueOfNode(splitFormula[1], targetAccount, calcModel);
+            }
+            return returnValue;
+        }
+
+        /// <summary>
+        ///     Gets the value of the node.
+        /// </summary>
+        /// <param name="calculationModel">The calculation model.</param>
+        /// <param name="key">The key.</param>
+        /// <param name="targetAccount">The target account type.</param>
+        /// <returns></returns>
+        private async Task<decimal?> ComputeNullableBalanceAsync(InfoToCalculateModel calculationModel, string key, AccountType targetAccount)
+        {
+            var nodeValue = await nodeDl.GetNodeValue(calculationModel.Period, calculationModel.CompanyType, key);
+            if (nodeValue == null)
+            {
+                return null;
+            }
+
+            switch (calculationModel.NodeModel.TreeType)
+            {
+                case TreeType.FlatAccrual:
+                    return nodeValue.Flat;
+
+                case TreeType.USDAccrual:
+                    decimal usd;
+                    if (decimal.TryParse(nodeValue.Value, out usd))
+                    {
+                        return usd * calculationModel.NodeModel.CurrencyAccrualRate;
+                    }
+                    break;
+
+                default:
+                    decimal response;
+                    if (!decimal.TryParse(nodeValue.Value, out response))
+                    {
+                        return null;
+                    }
+
+                    if (calculationModel.NodeModel.TreeType != TreeType.NetIncome
+                        && nodeValue.DebtorOrCreditor > 0)
+                    {
+                        response = (calculationModel.NodeModel.AccountType == AccountType.Debit)
+                            ? nodeValue.Debtor - nodeValue.Creditor
+                            : nodeValue.Creditor - nodeValue.Debtor;
+                    }
+                    if (targetAccount != AccountType.Both && calculationModel.NodeModel.AccountType != AccountType.Both)
+                    {
+                        if (targetAccount != calculationModel.NodeModel.AccountType)
+                        {
+                            response = decimal.MinusOne * response;
+                        }
+                    }
+                    else
+                    {
+                        response = Math.Abs(response);
+                    }
+                    return response;
+            }
+            return null;
+        }
+
+        /// <summary>
+        ///     Gets the node return value.
+        /// </summary>
+        /// <param name="calculationModel">The calculation model.</param>
+        /// <param name="nodeFormulaAllowNull">The node formulas.</param>
+        /// <param name="targetAccount">The target account type.</param>
+        /// <returns></returns>
+        private async Task<Dictionary<string, string>> ResolveFormulaValuesAsync(InfoToCalculateModel calculationModel, List<KeyValuePair<string, string[]>> nodeFormulaAllowNull, AccountType targetAccount)
+        {
+            var finalResult = new Dictionary<string, string>();
+            var nodeIdList = calculationModel.NodeRange.Select(x => x.NodeId).ToList();
+            var balanceReportList = GetBalanceReportBasicByFilterBy(calculationModel.Period, CompanyType.Normal, nodeIdList);
+            foreach (var node in nodeFormulaAllowNull)
+            {
+                var splitFormula = node.Value;
+                if (finalResult.ContainsKey(node.Key))
+                {
+                    continue;
+                }
+                var nodeMatch = calculationModel.NodeRange.FirstOrDefault(x => x.NodeId.ToString() == node.Key);
+                if (nodeMatch == null)
+                {
+                    continue;
+                }
+                var nodeNotePeriod = splitFormula[1] == string.Format("TreeNote_{0}_", calculationModel.Period) ? 0 : int.Parse(splitFormula[1]);
+                var groupedBalanceReportList = nodeNotePeriod == 0
+                    ? balanceReportList.Where(x => x.NodeId == nodeMatch.DisplayDetails.DisplayName).ToList()
+                    : balanceReportList.Where(x => x.DisplayName == nodeMatch.DisplayDetails.DisplayName).ToList();
+
+                if (!groupedBalanceReportList.Any())
+                {
+                    finalResult.Add(node.Key, "NO_VALUE");
+                    continue;
+                }
+                if (targetAccount == AccountType.Both)
+                {
+                    var amount = splitFormula[2] == FormulaValueSource.BaseValue
+                        ? groupedBalanceReportList.Sum(x => x.Debit) - groupedBalanceReportList.Sum(x => x.Credit)
+                        : groupedBalanceReportList.Sum(x => x.CreditedDebitedBalance);
+                    var absAmount = Math.Abs(amount);
+                    var resultSet = absAmount.ToString();
+                    finalResult.Add(node.Key, resultSet);
+                }
+                else
+                {
+                    var amount = splitFormula[2] == FormulaValueSource.BaseValue
+                        ? ((nodeMatch as NodeAddModel).AccountType == AccountType.Debit)
+                        ? groupedBalanceReportList.Sum(x => x.Debit) - groupedBalanceReportList.Sum(x => x.Credit)
+                        : groupedBalanceReportList.Sum(x => x.Credit) - groupedBalanceReportList.Sum(x => x.Debit)
+                        : (nodeMatch as NodeAddModel).AccountType == AccountType.Debit
+                        ? groupedBalanceReportList.Sum(x => x.CreditedDebitedBalanceDebit) - groupedBalanceReportList.Sum(x => x.CreditedDebitedBalanceCredit)
+                        : groupedBalanceReportList.Sum(x => x.CreditedDebitedBalanceCredit) - groupedBalanceReportList.Sum(x => x.CreditedDebitedBalanceDebit);
+                    string resultSet;
+                    if (targetAccount == (nodeMatch as NodeAddModel).AccountType)
+                    {
+                        resultSet = amount.ToString();
+                    }
+                    else
+                    {
+                        var final = decimal.MinusOne * amount;
+                        resultSet = final.ToString();
+                    }
+                    finalResult.Add(node.Key, resultSet);
+                }
+            }
+            return finalResult;
+        }
+
+        /// <summary>
+        ///     Gets the balance report values of the formula nodes.
+        /// </summary>
+        /// <param name="nodeFormulaAllowNull">The node formulas.</param>
+        /// <param name="period">The period of the balance reports.</param>
+        /// <param name="notePeriod">The period used in the note key.</param>
+        /// <param name="nodes">all tree nodes</param>
+        /// <param name="targetAccount">The target account type.</param>
+        /// <returns></returns>
+        private Dictionary<string, string> FormatBalanceValues(List<KeyValuePair<string, string[]>> nodeFormulaAllowNull, int period, int notePeriod, List<NodeViewModel> nodes, AccountType targetAccount)
+        {
+            var finalResult = new Dictionary<string, string>();
+            var nodeIdList = nodes.Select(x => x.NodeId).ToList();
+            var balanceReportList = GetBalanceReportBasicByFilterBy(period, CompanyType.Normal, nodeIdList);
+            foreach (var node in nodeFormulaAllowNull)
+            {
+                if (finalResult.ContainsKey(node.Key))
+                {
+                    continue;
+                }
+                var splitFormula = node.Value;
+                var nodeMatch = nodes.FirstOrDefault(x => x.NodeId.ToString() == splitFormula[0]);
+                if (nodeMatch == null)
+                {
+                    continue;
+                }
+                var companyId = splitFormula[1] == string.Format("TreeNote_{0}_", notePeriod) ? 0 : int.Parse(splitFormula[1]);
+                var groupedBalanceReportList = companyId == 0
+                    ? balanceReportList.Where(x => x.NodeId == nodeMatch.DisplayDetails.DisplayName).ToList()
+                    : balanceReportList.Where(x => x.DisplayName == nodeMatch.DisplayDetails.DisplayName && x.CompanyId == companyId).ToList();
+
+                if (!groupedBalanceReportList.Any())
+                {
+                    finalResult.Add(node.Key, "NO_VALUE");
+                    continue;
+                }
+                if (targetAccount != AccountType.Both)
+                {
+                    var nodeAccountType = (nodeMatch as NodeAddModel).AccountType;
+                    var amount = splitFormula[2] == FormulaValueSource.BaseValue
+                        ? nodeAccountType == AccountType.Debit
+                        ? groupedBalanceReportList.Sum(x => x.Debit) - groupedBalanceReportList.Sum(x => x.Credit)
+                        : groupedBalanceReportList.Sum(x => x.Credit) - groupedBalanceReportList.Sum(x => x.Debit)
+                        : nodeAccountType == AccountType.Debit
+                        ? groupedBalanceReportList.Sum(x => x.CreditedDebitedBalanceDebit) - groupedBalanceReportList.Sum(x => x.CreditedDebitedBalanceCredit)
+                        : groupedBalanceReportList.Sum(x => x.CreditedDebitedBalanceCredit) - groupedBalanceReportList.Sum(x => x.CreditedDebitedBalanceDebit);
+                    var resultSet = targetAccount == nodeAccountType
+                        ? amount.ToString()
+                        : (decimal.MinusOne * amount).ToString();
+                    finalResult.Add(node.Key, resultSet);
+                }
+                else
+                {
+                    var amount = splitFormula[2] == FormulaValueSource.BaseValue
+                        ? groupedBalanceReportList.Sum(x => x.Debit) - groupedBalanceReportList.Sum(x => x.Credit)
+                        : groupedBalanceReportList.Sum(x => x.CreditedDebitedBalance);
+                    finalResult.Add(node.Key, Math.Abs(amount).ToString());
+                }
+            }
+            return finalResult;
+        }
+
+        /// <summary>
+        ///     Gets the stored values of the formula nodes.
+        /// </summary>
+        /// <param name="nodeFormulaAllowNull">The node formulas.</param>
+        /// <param name="period">The period.</param>
+        /// <param name="nodes">all tree nodes</param>
+        /// <param name="targetAccount">The target account type.</param>
+        /// <returns></returns>
+        private Dictionary<string, string> BuildBalanceValues(List<KeyValuePair<string, string[]>> nodeFormulaAllowNull, int period, List<NodeViewModel> nodes, AccountType targetAccount)
+        {
+            var finalResult = new Dictionary<string, string>();
+            var nodeIdList = nodes.Select(x => x.NodeId).ToList();
+            var nodeValue = GetNodeValues(period, CompanyType.Normal, nodeIdList, null);
+            foreach (var node in nodeFormulaAllowNull)
+            {
+                if (finalResult.ContainsKey(node.Key))
+                {
+                    continue;
+                }
+                var nodeMatch = nodes.FirstOrDefault(x => x.NodeId.ToString() == node.Key);
+                if (nodeMatch == null)
+                {
+                    finalResult.Add(node.Key, "NO_VALUE");
+                    continue;
+                }
+                var matchNodeValue = nodeValue.FirstOrDefault(x => x.NodeId == nodeMatch.NodeId);
+                if (string.IsNullOrEmpty(matchNodeValue?.Value))
+                {
+                    finalResult.Add(node.Key, "NO_VALUE");
+                    continue;
+                }
+                var value = (nodeMatch as NodeAddModel).TreeType == TreeType.NetIncome
+                    ? (nodeMatch as NodeAddModel).AccountType == AccountType.Debit
+                    ? matchNodeValue.Creditor - matchNodeValue.Debtor
+                    : matchNodeValue.Debtor - matchNodeValue.Creditor
+                    : decimal.Parse(matchNodeValue.Value);
+                var resultSet = string.Empty;
+                if (targetAccount != AccountType.Both && (nodeMatch as NodeAddModel).AccountType != AccountType.Both)
+                {
+                    if (targetAccount == (nodeMatch as NodeAddModel).AccountType)
+                    {
+                        resultSet = value.ToString();
+                    }
+                    else
+                    {
+                        var final = decimal.MinusOne * value;
+                        resultSet = final.ToString();
+                    }
+                }
+                else
+                {
+                    var absAmount = Math.Abs(value);
+                    resultSet = absAmount.ToString();
+                }
+                finalResult.Add(node.Key, resultSet);
+            }
+            return finalResult;
+        }
+    }
+}

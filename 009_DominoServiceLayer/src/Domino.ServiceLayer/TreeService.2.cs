@@ -1,0 +1,98 @@
+using System.Threading.Tasks;
+using Domino.DomainClasses;
+using Domino.ViewModels;
+using System.Collections.Generic;
+using System.Data.Entity;
+using System.Linq;
+using Domino.CommonResource.Constants;
+using Domino.CommonResource.Enums;
+using Domino.DataLayer.Contracts;
+using ErrorMessage = Domino.ViewModels.ErrorMessage;
+using Domino.Utility.Extensions;
+using Domino.DataLayer.ProcedureInputs;
+using Domino.DataLayer.SqlUserDefinedDataTypes;
+using Domino.DataLayer.StoredProcedures;
+
+namespace Domino.ServiceLayer
+{
+    public partial class TreeService : ITreeService
+    {
+        #region Report
+        public async Task<ReturnModel<string>> ConsolidateNodesReport(int periodId, List<int> companyIdList, int filter)
+        {
+            var result = new ReturnModel<string>();
+            if (!CollectionHelpers.HasItems(companyIdList))
+            {
+                result.Errors.Add(new ErrorMessage
+                {
+                    Code = ErrorCodes.ShouldSelectSomeCompany
+                });
+                return result;
+            }
+            var nodes = await GetConsolidateNodeUsagesAsync(periodId, companyIdList);
+            var shareNodes = BuildConsolidateNodeUsages(periodId, companyIdList, filter);
+            if (!CollectionHelpers.HasItems(nodes) && !CollectionHelpers.HasItems(shareNodes))
+            {
+                result.Errors.Add(new ErrorMessage
+                {
+                    Code = ErrorCodes.LoadPdfEmptyFileError
+                });
+                return result;
+            }
+            await GetLeafUsages(periodId, nodes);
+            var companiesNodesReport = BuildCompanyUsageReports(filter, nodes);
+
+            var title = TreeReportConstants.ConsolidateNodesReport.Span.SpacesToHyphen().AddDateTimeToFileName() +
+                TreeReportConstants.ConsolidateNodesReport;
+            return excelWriter.ConsolidateNodesReport(nodes, companiesNodesReport, shareNodes, title);
+
+        }
+        #endregion
+
+        private async Task<List<ConsolidateNodeUsage>>
+            GetConsolidateNodeUsagesAsync(int periodId, List<int> companyIds)
+        {
+            var input = new SpGetConsolidatedNodesDependenciesInput
+            {
+                PeriodId = periodId,
+                CompanyIdList = companyIds.Select(x => new DbIdListModel(x)).ToList()
+            };
+            var result = (await unitOfWork
+                .CallProcedureAsync<ConsolidateNodeUsage>(StoreProcedureConstants
+                    .SpGetConsolidatedNodesDependencies, input)).ToList();
+
+            return result;
+        }
+
+        private async Task<List<NodePathViewModel>> GetNodePathsAsync(int periodId, bool withRoot, List<int> nodeIds)
+        {
+            var input = new SpGetPathNodesInput
+            {
+                PeriodId = periodId,
+                WithRoot = withRoot,
+                NodeIdList = nodeIds.Select(x => new DbIdListModel(x)).ToList()
+            };
+            var paths = (await unitOfWork
+                .CallProcedureAsync<NodePathViewModel>(StoreProcedureConstants
+                    .SpGetPathNodes, input)).ToList();
+            paths.ForEach(NormalizePathCopy);
+
+            return paths;
+        }
+
+        #region TreeSettings
+        private async Task<TreeSetting> GetTreeSetting(int periodId, TreeSettingType settingType)
+        {
+            return await treeSettingSet
+                .FirstOrDefaultAsync(s => s.PeriodId == periodId && s.TreeSettingType == settingType);
+        }
+
+        private async Task<List<TreeSetting>> GetTreeSettings(int periodId)
+        {
+            return await treeSettingSet
+                .Where(s => s.PeriodId == periodId)
+                .ToListAsync();
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,102 @@
+using AutoMapper;
+using Domino.CommonResource.Constants;
+using Domino.CommonResource.Enums;
+using Domino.FileIO.Utility;
+using Domino.ViewModels;
+using Newtonsoft.Json;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Domino.ServiceLayer
+{
+    public partial class UserHelpService : IUserHelpService
+    {
+        private readonly IMapper _mapper;
+
+        public UserHelpService(IMapper mapper)
+        {
+            _mapper = mapper;
+        }
+
+        /// <inheritdoc />
+        /// <summary>
+        /// Searching in help file
+        /// </summary>
+        /// <param name="model"></param>
+        public List<HelpViewModel> Filterby(HelpFilterModel model)
+        {
+            var path = Titles.DominoClientSideDirectory + Titles.HelpFileName;
+            var flag = FileUtility.CheckFile(path);
+            var downloaded = false;
+            var jsonContent = string.Empty;
+            if (!flag)
+            {
+                downloaded = FileUtility.DownloadFile(Titles.UserGuideLocal + $"domino-help-product{model.ProductId}.json", path);
+            }
+
+            if (flag || downloaded)
+            {
+                jsonContent = FileUtility.ReadFileString(path);
+            }
+
+            var userTips = JsonConvert.DeserializeObject<List<UserTip>>(jsonContent);
+
+            var inSimpleMode = model.Menu != null && model.Menu != Menu.Home || model.Tab != null && model.Tab != ControllerName.Generic;
+            var inSearchMode = !string.IsNullOrEmpty(model.SimpleSearchKey);
+
+            return inSimpleMode && inSearchMode
+                ? SearchTips(model, userTips)
+                : FilterTips(model, userTips);
+        }
+
+        private List<HelpViewModel> GetHelpTrees(List<HelpViewModel> helps)
+        {
+            var authorities = new List<HelpViewModel>();
+            var roots = helps.Where(x => string.IsNullOrEmpty(x.RootId)).ToList();
+            foreach (var item in roots)
+            {
+                var subRows = helps.Where(x => !string.IsNullOrEmpty(x.RootId) && x.RootId == item.Id).ToList();
+                var help = AddChildren(subRows, item);
+                if (help != null)
+                {
+                    authorities.Add(help);
+                }
+            }
+
+            return authorities;
+        }
+
+        private HelpViewModel AddChildren(List<HelpViewModel> allHelps, HelpViewModel selectedHelp)
+        {
+            var subRows = allHelps.Where(x => !string.IsNullOrEmpty(x.ParentId) && x.ParentId == selectedHelp.Id).ToList();
+            if (subRows.Any())
+            {
+                foreach (var item in subRows)
+                {
+                    var helps = AddChildren(allHelps, item);
+                    if (helps != null)
+                    {
+                        selectedHelp.Children.Add(helps);
+                    }
+                }
+            }
+
+            return selectedHelp;
+        }
+
+        private List<HelpViewModel> BuildSubTrees(List<HelpViewModel> allHelps, List<HelpViewModel> subRows)
+        {
+            var result = new List<HelpViewModel>();
+            foreach (var item in allHelps)
+            {
+                var subHelps = !string.IsNullOrEmpty(item.ParentId)
+                    ? subRows.Where(x => x.RootId == item.RootId && x.Depth > item.Depth).ToList()
+                    : subRows.Where(x => x.RootId == item.Id).ToList();
+
+                result.Add(AddChildren(subHelps, item));
+            }
+
+            return result;
+        }
+    }
+}

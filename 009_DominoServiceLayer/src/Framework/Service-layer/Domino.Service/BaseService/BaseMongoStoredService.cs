@@ -1,0 +1,67 @@
+using AutoMapper;
+using Domino.CommonResource.Constants;
+using Domino.CommonResource.Contracts;
+using Domino.CommonResource.Enums;
+using Domino.Utility.Extensions;
+using Domino.ViewModels;
+using MongoDB.Bson;
+using MongoDB.Driver;
+using System.Linq;
+using System.Linq.Expressions;
+
+namespace Domino.ServiceLayer
+{
+    public class BaseMongoStoredService:BaseService
+    {
+
+        protected readonly IMapper _mapper;
+
+        public BaseMongoStoredService(IMapper mapper)
+        {
+            _mapper = mapper;
+        }
+
+        protected virtual ResponseWithPriorityModel<TN> IncreaseOrDecreasePriority<T, TN>(IMongoCollection<T> collection,
+         FilterDefinition<T> filterDefinition,
+         string targetId,
+         ChangePriorityDirection direction)
+            where T : class, IPriorityHolder, IMongoModel 
+            where TN : class, new()
+        {
+            var response = new ResponseWithPriorityModel<TN>();
+            var targetObjectDB = collection.Find(filterDefinition).ToList().AsQueryable().Where(x => x.Id == ObjectId.Parse(targetId)).FirstOrDefault();
+
+            if (targetObjectDB == null)
+            {
+                response.Errors.Add(new ErrorMessage
+                {
+                    Code = ErrorCodes.RecordNotFound
+                });
+
+                return response;
+            }
+
+            var data2 = collection.Find(filterDefinition).ToList().AsQueryable();
+            var result = targetObjectDB.IncreaseOrDecreasePriority(direction, data2);
+
+            var filterBuilder = Builders<T>.Filter;
+
+            foreach (var item in result)
+            {
+                var update = Builders<T>.Update
+                    .Set(x => x.Priority, item.Priority);
+
+                var newFilterDefinition = filterDefinition & filterBuilder.Eq(x => x.Id, item.Id);
+
+                collection.UpdateOne(newFilterDefinition, update);
+
+                response.Models.Add(_mapper.Map<TN>(item));
+            }
+
+            response.LastPriority = data2.GetLastPriority();
+
+            return response;
+        }
+
+    }
+}

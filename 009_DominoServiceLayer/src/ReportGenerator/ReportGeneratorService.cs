@@ -1,0 +1,429 @@
+using Domino.ActionLogger;
+using Domino.CommonResource;
+using Domino.CommonResource.Constants;
+using Domino.CommonResource.Enums;
+using Domino.Security;
+using Domino.DataLayer.Contracts;
+using Domino.DomainClasses;
+using Domino.DomainClasses.DomainClasses;
+using Domino.Utility;
+using Domino.ViewModels;
+using Domino.ViewModels.CalculateEngine;
+using Domino.ViewModels.CalculateRunners;
+using Domino.ViewModels.Utility;
+using Domino.ViewModels.ViewModels;
+using Domino.ViewModels.Validators;
+using AutoMapper;
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using MongoDB.Bson;
+
+namespace Domino.ServiceLayer
+{
+    public partial class ReportGeneratorService : IReportGeneratorService
+    {
+        #region Private Methods
+
+        private Dictionary<int, List<string>> BuildNodeTooltips(List<TableTemplateDataViewModel> models)
+        {
+            Dictionary<int, List<string>> dictionary = new Dictionary<int, List<string>>();
+            foreach (TableTemplateDataViewModel model in models)
+            {
+                List<string> values =
+                    model.ReportRows.SelectMany(row => row.ToList())
+                        .ToList()
+                        .Where(cell => cell.LinkType == LinkType.InternalLink)
+                        .Select(cell => cell.Value).ToList();
+                dictionary.Add(model.Id, values);
+            }
+            return dictionary;
+        }
+
+        private Dictionary<string, string> CreateTagMap(List<string> oldValues, int generatedNumber)
+        {
+            Dictionary<string, string> replaceValues = new Dictionary<string, string>();
+            List<string> assignValues = BuildNodePaths(oldValues, generatedNumber);
+            if (!CollectionHelpers.HasItems(assignValues))
+            {
+                return replaceValues;
+            }
+
+            List<string> newValues = GenerateUniqueTags(generatedNumber, assignValues.Count);
+            int i = 0;
+            foreach (string assignValue in assignValues)
+            {
+                replaceValues.Add(assignValue, newValues[i]);
+                i++;
+            }
+
+            return replaceValues;
+        }
+
+        private void ReplaceTagsInTables
+            (Dictionary<int, List<string>> oldValues, Dictionary<string, string> replaceValues, List<TableTemplateDataViewModel> models
+            )
+        {
+            List<string> oldValueList = replaceValues.Keys.ToList();
+            if (!replaceValues.Any())
+            {
+                return;
+            }
+
+            foreach (TableTemplateDataViewModel model in models)
+            {
+                if (!oldValues[model.Id].Intersect(oldValueList).Any())
+                {
+                    continue;
+                }
+
+                foreach (TableTemplateCellViewModel cellViewModel in model.ReportRows
+                    .SelectMany(row => row.ToList())
+                    .ToList()
+                    .Where(cell => cell.LinkType == LinkType.InternalLink).ToList())
+                {
+                    if (oldValueList.Contains(cellViewModel.Tag))
+                    {
+                        cellViewModel.Tag = replaceValues[cellViewModel.Tag];
+                    }
+                }
+            }
+        }
+
+        private void AddLinkSources(TableTemplateDataViewModel model, ReportTemplate reportTemplate,
+            int currentPeriodId,
+            int currentCompanyId, CompanyType currentCompanyType
+        )
+        {
+            CalculateCellValues(model, reportTemplate, currentPeriodId, currentCompanyId, currentCompanyType);
+            List<TableTemplateCellViewModel> cells = model.ReportRows.SelectMany(row => row.ToList()).ToList();
+            List<TableTemplateCellViewModel> cellWhere =
+                cells.Where(cell => cell.LinkType == LinkType.FormulaExternalLink).ToList();
+            List<LinkSource> linkSources = GetInternalLinksPerPeriod(cellWhere, cells, currentPeriodId, model.Id);
+            unitOfWork.AddThisRange(linkSources);
+        }
+
+        private List<string> BuildNodeTooltips(List<TableTemplateData> models)
+        {
+            List<string> values = new List<string>();
+            foreach (TableTemplateData model in models)
+            {
+                List<string> embeddedValues =
+                    model.ReportRows.SelectMany(row => row.Cells)
+                        .Where(cell => cell.LinkType == LinkType.InternalLink)
+                        .Select(cell => cell.Value)
+                        .ToList();
+                values.AddRange(embeddedValues);
+            }
+
+            return values;
+        }
+
+        private bool ApplyTagValues(TableTemplateData model, List<string> oldNames, Dictionary<string, string> replaceValue)
+        {
+            List<TableTemplateCell> cells = model.ReportRows
+                .SelectMany(r => r.ToList())
+                .ToList()
+                .Where(cell => cell.LinkType == LinkType.InternalLink)
+                .ToList();
+
+            if (!CollectionHelpers.HasItems(cells))
+            {
+                return false;
+            }
+
+            foreach (TableTemplateCell cell in cells)
+            {
+                string tagName = cell.Value.GetLinkTag();
+                if (!oldNames.Contains(tagName))
+                {
+                    cell.Value = String.Empty;
+                    if (CollectionHelpers.HasItems(cell.CellInfos))
+                    {
+                        cell.CellInfos.RemoveAll(x => x.Mode == CalculateMode.PeriodMasterTable);
+                    }
+                }
+                else if (replaceValue.ContainsKey(tagName))
+                {
+                    cell.Value = Constants.WrapTag + replaceValue[tagName] + Constants.WrapTag;
+                }
+            }
+
+            return true;
+        }
+
+        #endregion
+        #region public methods
+        #region ReportGenerator
+
+        public ReportPreviewResponseModel CalculateDynamicReportTableData(TableTemplatePreviewOptions model)
+        {
+            var operationResult = new ReportPreviewResponseModel();
+            model.ShouldCompareCells = true;
+            ReturnModel<TableTemplateDataViewModel> previewReportModel = CalculateReportTableData(model);
+            if (CollectionHelpers.HasItems(previewReportModel.Errors))
+            {
+                operationResult.Errors = previewReportModel.Errors;
+                return operationResult;
+            }
+
+            if (CollectionHelpers.HasItems(previewReportModel.Warnings))
+            {
+                string errorKeyValues = CollectionHelpers.GetFirstItem(previewReportModel.Warnings.ExtractValuesOfErrorKey(ErrorCodes.NotEqualCellValue, "RowIds"));
+                errorKeyValues?.Split(',').ToList().ForEach(rowId =>
+               {
+                   var result = new DynamicReportCell(rowId);
+                   operationResult.Models.Add(result);
+               });
+            }
+
+            List<TableTemplateCellViewModel> rowsCells = previewReportModel.Model.ReportRows.SelectMany(tableRow => tableRow.ToList()).ToList();
+
+            List<TableTemplateCellViewModel> allCells = new List<TableTemplateCellViewModel>();
+            allCells = rowsCells.Where(cell => cell.sType == SpreadSheetLineType.DynamicValue).ToList();
+            allCells.AddRange(rowsCells.Where(c => c.Function != null && c.Function.Count > 0));
+            allCells.AddRange(rowsCells.Where(c => c.CellInfos != null && c.CellInfos.Count > 0));
+            allCells.AddRange(previewReportModel.Model.ReportRows.Where(r => r.ContainsLink > 0)
+                                                        .SelectMany(r => r.ToList()).Except(allCells));
+            allCells.AddRange(rowsCells.Where(c => c.ContainsLink == LinkType.InternalLink));
+            allCells.AddRange(rowsCells.Where(c => c.ContainsLink == LinkType.ExternalLink));
+
+            operationResult.Models = allCells.Distinct().Select(c => new DynamicReportCell(c)).ToList();
+
+            operationResult.HiddenRows = previewReportModel.Model.HiddenRows;
+            operationResult.HiddenCols = previewReportModel.Model.HiddenCols;
+            return operationResult;
+        }
+
+
+        public List<TableTemplateDataReturnModel> GetReportTemplateContentsProcess(
+        List<ReportTemplate> reportTemplates, TableTemplatePreviewOptions options, ProcessingUpdateModel processingUpdate,
+            Dictionary<int, List<TableTemplateCellViewModel>> preCalculatedCells = null)
+        {
+            processService.SetIncrementValue(processingUpdate.Id, 1);
+            reportTemplates = reportTemplates.Distinct().ToList();
+
+            var portion = reportTemplates.Count / processingUpdate.Share;
+
+            portion = portion == 0 ? 1 : portion;
+
+            var reportTableData = new List<TableTemplateDataReturnModel>();
+            var cnt = 0;
+            var then = portion;
+            var opt = BuildInterpretingOptions(options);
+            opt.ShouldCompareCells = true;
+            opt.UsePreCalculatedCells = true;
+            opt.NeedReportOfCompareCell = true;
+            foreach (ReportTemplate reportTemplate in reportTemplates)
+            {
+                if (processService.GetProcessStatus(processingUpdate.Id) == ProcessStatus.Canceled)
+                {
+                    return reportTableData;
+                }
+                ApplyTemplate(opt, reportTemplate);
+                if (reportTemplate.ReportContent != null)
+                {
+                    SetGridSize(opt, reportTemplate.ReportContent.Cols, reportTemplate.ReportContent.Rows);
+                }
+                TableTemplateDataReturnModel reportTable = BuildTemplateData(opt, reportTemplate, preCalculatedCells);
+                if (reportTable != null)
+                {
+                    reportTable.Model.ExtractCells();
+                    reportTableData.Add(reportTable);
+                }
+
+                cnt++;
+                if (cnt != then)
+                {
+                    continue;
+                }
+
+                processService.UpdateProcess(processingUpdate);
+                then += portion;
+            }
+
+            if (reportTemplates.Count < processingUpdate.Share)
+            {
+                processingUpdate.Share += (processingUpdate.Share - reportTemplates.Count);
+            }
+            return reportTableData;
+        }
+
+        private TableTemplateDataReturnModel BuildTemplateData(ReportInterpretingOptions opt, ReportTemplate reportTemplate, Dictionary<int, List<TableTemplateCellViewModel>> preCalculatedCells)
+        {
+            var tableReport = new TableTemplateDataReturnModel();
+            if (reportTemplate == null || reportTemplate.ReportContent == null)
+            {
+                return tableReport;
+            }
+            TableTemplateData reportContent = BuildTableTemplateData(reportTemplate.ReportContent,
+                reportTemplate.AccountType, opt.CurrentCompanyType);
+            var viewModel = mapper.Map<TableTemplateDataViewModel>(reportContent);
+            viewModel.Name = reportTemplate.Title;
+            if (reportTemplate.TemplateTableType == TemplateTableType.MasterTable)
+            {
+                var then = reportContent.ReportRows;
+                opt.TableId = reportTemplate.ReportContent.ContentSummary.TableId;
+                viewModel.ReportRows = GetExpandedReportRows(opt, then, viewModel.TotalCostProperties);
+            }
+            else
+            {
+                var then = viewModel.ReportRows;
+                CalculateCellValues(viewModel, reportTemplate, opt.Periods.CurrentPeriod.Id,
+                    opt.CurrentCompanyId, opt.CurrentCompanyType);
+                InterpretCells(opt, then, preCalculatedCells);
+                ApplyRegionSorting(viewModel);
+            }
+
+            if (opt.ShouldCompareCells)
+            {
+                var rows = viewModel.ReportRows;
+                ResponseModel<CelLBindDescription> report = BuildCellBindDescriptions(reportTemplate, rows, viewModel.CellBinds, opt.NeedReportOfCompareCell);
+                if (report != null)
+                {
+                    tableReport.Warnings.AddRange(report.Warnings);
+                    tableReport.CellBindDescriptions.AddRange(report.Models);
+                }
+            }
+
+            ApplySpanAdjustments(viewModel, viewModel.HiddenRows, viewModel.HiddenCols);
+            ApplyHiddenRowsAndColumns(viewModel, viewModel.HiddenRows,
+                viewModel.HiddenCols, opt.JustDynamicValues, opt.ForExcel, opt.RemoveHiddens);
+
+            tableReport.Model = viewModel;
+            return tableReport;
+        }
+
+        public ReturnModel<TableTemplateDataViewModel> CalculateReportTableData(TableTemplatePreviewOptions model)
+        {
+            TableTemplateDataViewModel viewModel;
+            var operationResult = new ReturnModel<TableTemplateDataViewModel>();
+            if (model.TableTemplateId == 0 && model.Data == null)
+            {
+                return null;
+            }
+            ReportTemplate reportTemplate = FindReportTemplate(model.TableTemplateId);
+            if (reportTemplate == null)
+            {
+                return null;
+            }
+
+            TableTemplateData reportContent = BuildPreviewData(model, reportTemplate);
+            if (reportContent == null)
+            {
+                operationResult.Errors.Add(new ErrorMessage(ErrorCodes.ReportTemplateContentIsNull,
+                    new KeyValuePair { Key = "Repport", Value = reportTemplate.Title }
+                ));
+                return operationResult;
+            }
+
+            try
+            {
+                ReportInterpretingOptions ops = BuildInterpretingOptions(model, reportTemplate, reportContent);
+                if (model.Data != null)
+                {
+                    ExtractDistinctNodeIds(reportContent.ReportRows.SelectMany(tableRow => tableRow.Cells).ToList(), model.UsedNodes);
+                }
+
+                viewModel = mapper.Map<TableTemplateDataViewModel>(reportContent);
+                viewModel.Name = reportTemplate.Title;
+
+                if (reportTemplate.TemplateTableType == TemplateTableType.MasterTable)
+                {
+                    var then = reportContent.ReportRows;
+                    ops.TableId = reportContent.TableId;
+                    viewModel.ReportRows = GetExpandedReportRows(ops, then, viewModel.TotalCostProperties);
+                }
+                else
+                {
+                    var reportRowList = viewModel.ReportRows;
+                    CalculateCellValues(viewModel, reportTemplate, model.CurrentCompanyPeriodId,
+                        model.CurrentCompanyId, model.CurrentCompanyType);
+                    InterpretCells(ops, reportRowList, null);
+                    ApplyRegionSorting(viewModel);
+                }
+
+                if (model.ShouldCompareCells)
+                {
+                    var rows = viewModel.ReportRows;
+                    ResponseModel<CelLBindDescription> report = BuildCellBindDescriptions(reportTemplate, rows, viewModel.CellBinds, model.NeedReportOfCompareCell);
+                    if (report != null)
+                    {
+                        operationResult.Warnings.AddRange(report.Warnings);
+                    }
+                }
+
+                if (model.ForExcel)
+                {
+                    viewModel.ExtractCells();
+                    ApplyCellTooltips(model.TableTemplateId, viewModel.Cells, reportTemplate.TemplateTableType,
+                        model.CurrentCompanyPeriodId,
+                        reportContent.TableId, model.ReferencePeriod, model.ComparativePeriods.ToComparativePeriod());
+
+                    string styles = settingService.GetPeriodSettingValue(reportTemplate.PeriodId, PeriodSettingKey.DefaultTemplateStyle);
+                    DefaultTemplateStyleModel filter =
+                        !string.IsNullOrWhiteSpace(styles)
+                            ? JsonConvert.DeserializeObject<DefaultTemplateStyleModel>(styles)
+                            : null;
+                    viewModel.FillMissingStyles(filter);
+
+                    if (viewModel.Linked)
+                    {
+                        AddExcelLinks(viewModel, model.CurrentCompanyPeriodId);
+                    }
+                }
+
+                ApplySpanAdjustments(viewModel, viewModel.HiddenRows, viewModel.HiddenCols);
+                ApplyHiddenRowsAndColumns(viewModel, viewModel.HiddenRows,
+                    viewModel.HiddenCols, ops.JustDynamicValues, ops.ForExcel, model.RemoveHiddens);
+
+                operationResult.Model = viewModel;
+            }
+            catch (Exception)
+            {
+                operationResult.Errors.Add(new ErrorMessage(ErrorCodes.ErrorInCalculatingReportTemplate,
+                    new KeyValuePair { Key = "Repport", Value = reportTemplate.Title }
+                ));
+            }
+
+            return operationResult;
+        }
+        #endregion
+
+        #endregion
+        #region Private Methods
+
+        private void AddExcelLinks(TableTemplateDataViewModel viewModel, int currentPeriodId)
+        {
+            List<TableTemplateCellViewModel> cellsRowInternalLinkType =
+                    viewModel.Cells.Where(x => x.LinkType == LinkType.InternalLink).ToList();
+            List<string> tagsDistinct =
+                    cellsRowInternalLinkType.Select(x => x.Tag)
+                        .Distinct()
+                        .ToList();
+            List<LinkSource> linkSources = GetInternalLinksPerPeriod(tagsDistinct, currentPeriodId);
+            foreach (TableTemplateCellViewModel cell in cellsRowInternalLinkType)
+            {
+                string tagName = cell.Value.GetLinkTag();
+                var source = linkSources.FirstOrDefault(l => l.Tag == tagName);
+                if (source != null)
+                {
+                    viewModel.ExcelLinks.Add(new TableTemplateExcelLinkModel
+                    {
+                        DestinationCellAddress = cell.Address, SourceCellAddress = source.CellAddress, SourceTableTemplateId = source.ReportTemplateId
+                    });
+                }
+            }
+        }
+
+        private ReportInterpretingOptions BuildInterpretingOptions(TableTemplatePreviewOptions model, ReportTemplate reportTemplate, TableTemplateData reportContent)
+        {
+            ReportInterpretingOptions options = BuildInterpretingOptions(model);
+            ApplyTemplate(options, reportTemplate);
+            SetGridSize(options, reportContent.Cols, reportContent.Rows);
+            return options;
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,167 @@
+#region Using
+
+using System;
+using System.Collections.Generic;
+using System.Data.Entity;
+using System.Linq;
+using System.Linq.Expressions;
+using System.Web;
+using Domino.CommonResource;
+using Domino.CommonResource.Enums;
+using Domino.DataLayer;
+using Domino.DataLayer.Attributes;
+using Domino.DataLayer.Contracts;
+using Domino.DataLayer.ProcedureInputs.CommonInputs;
+using Domino.DataLayer.ProcedureOutputs.CommonOutputs;
+using Domino.DomainClasses;
+using Domino.FileIO.Factory;
+using Domino.FileIO.Statics;
+using Domino.ServiceLayer.ServiceContracts;
+using Domino.ActionLogger;
+using Domino.ServiceLayer.Relational;
+using Domino.Utility;
+using Domino.ViewModels;
+
+#endregion
+
+namespace Domino.ServiceLayer
+{
+    public partial class MappingService : BaseSqlStoredService, IMappingService
+    {
+        public void DeleteNodeMappingHistories(MappingDataDeleteModel model)
+        {
+            _uow.DeleteFromQuery<NodeMappingHistory>(lnm => lnm.PeriodId == model.PeriodId && lnm.TreeId == model.TreeId && model.IdList.Contains(lnm.SourceNodeId));
+        }
+
+        public ReturnModel<string> GetNodeMappingReport(int periodId, int treeId, int companyId, CompanyType companyType)
+        {
+            SearchTreeViewModel node = new SearchTreeViewModel
+            {
+                Id = treeId,
+                CompanyType = companyType,
+                CompanyId = companyId,
+                PeriodId = periodId,
+                BranchSelectable = false,
+                ToDisplay = true,
+                WithFullConsolidation = true
+            };
+
+            var mapABs = GetHistoriesByPeriodAndTree(periodId, treeId);
+
+            var treeNodes = treeService.GeTFlatTreeNodes(node);
+            var historyMappedNodes = new List<NodeMappingHistoryModel>();
+            string activePeriod = string.Empty, treeName = string.Empty;
+            if (treeNodes.IsAny())
+            {
+                var period = periodSet.FirstOrDefault(lnm => lnm.Id == periodId);
+                activePeriod = period?.Title;
+                historyMappedNodes = BuildHistoryModels(mapABs, periodId, period.GroupPeriod.Value, treeNodes);
+                treeName = treeService.GetTree<TreeViewModel>(treeId, periodId).Name;
+            }
+
+            return ExportHistoryToExcel(historyMappedNodes, treeName, activePeriod);
+        }
+
+        public List<MappingTreeViewModel> DecorateConsolidationNodes(List<MappingTreeViewModel> nodes, SearchTreeViewModel model)
+        {
+            if (!nodes.IsAny())
+            {
+                return nodes;
+            }
+
+            var rootId = nodes.FirstOrDefault()?.RootId ?? 0;
+            switch (model.MappingSide)
+            {
+                case MappingSide.Destination:
+                    {
+                        var existedNodes = nodes.Where(lnm => lnm.IsReadOnly == false).Select(lnm => lnm.NodeId).ToList();
+                        var nodeMappings = GetNodeMappingList(rootId, model.SheetId, model.PeriodId, existedNodes);
+                        FindUnmappedBranchIds(nodes, nodeMappings, model.SheetId);
+                    }
+                    break;
+                case MappingSide.Source:
+                    {
+                        var existedNodes = nodes.Where(lnm => lnm.IsReadOnly == false).Select(lnm => lnm.NodeId).ToList();
+                        var nodeMappings = GetNodeMappings(model.PeriodId, rootId, existedNodes);
+                        FindUnmappedBranchIds(nodes, nodeMappings, model.PeriodId);
+
+                    }
+                    break;
+                case MappingSide.Both:
+                    {
+                        var nodeMappings = GetNodeMappings(model.PeriodId, rootId, null);
+                        ApplyMappingSelection(nodes, nodeMappings, model.PeriodId, rootId, model.ShowMapped);
+
+                    }
+                    break;
+            }
+            return AttachTreeNodes(nodes, model.Id);
+        }
+
+        public List<int> GetMappedNodesUnderDestinationNode(int periodId, int treeId, int companyId, int destinationNode, List<int> leavesUnderNode = null)
+        {
+            if (leavesUnderNode == null || !leavesUnderNode.IsAny())
+            {
+                return nodeMappingSet.Include(lnmclndnss => lnmclndnss.NodeMappingSources).Where(lnm => lnm.PeriodId == periodId && lnm.TreeId == treeId && lnm.DestinationNodeId == destinationNode).SelectMany(lnm => lnm.NodeMappingSources).Select(lnms => lnms.SourceNodeId).ToList();
+            }
+
+            return nodeMappingSet.Include(lnmclndnss => lnmclndnss.NodeMappingSources).Where(lnm => lnm.PeriodId == periodId && lnm.TreeId == treeId && leavesUnderNode.Contains(lnm.DestinationNodeId)).SelectMany(lnm => lnm.NodeMappingSources).Select(lnm => lnm.SourceNodeId).ToList();
+        }
+
+        public void CopyPeriodNodeMappings(int sourcePeriodId, int destinationPeriodId, string userId, List<int> excludedNodes)
+        {
+            _uow.CallProcedure(CommonStoreProcedures.SpPeriodCopy, new SpPeriodCopyUserIdExcludeNodeIdInput(sourcePeriodId, destinationPeriodId, userId, excludedNodes));
+        }
+
+        public MappingDataAddModel AutoSetNodeMappingBasedOnParentMapping(int treeId, int periodId, List<int> newNodes)
+        {
+            var nodes = treeService.GetNodesByIdList(newNodes, periodId);
+            var parents = nodes.Where(lnm => lnm.ParentId != null).Select(lnm => lnm.ParentId.Value).Distinct().ToList();
+            if (!parents.IsAny())
+            {
+                return null;
+            }
+
+            var parentMappings = GetNodeMappings(periodId, treeId, null);
+            if (!parentMappings.IsAny())
+            {
+                return null;
+            }
+
+            var destinationNodes = parentMappings.SelectMany(lnm => lnm.NodeMappingSources).Where(lnm => parents.Contains(lnm.SourceNodeId)).Select(lnm => lnm.SourceNodeId).ToList();
+            if (!destinationNodes.IsAny())
+            {
+                return null;
+            }
+
+            var model = new MappingDataAddModel
+            {
+                PeriodId = periodId,
+                TreeId = treeId
+            };
+
+            foreach (var mapping in parentMappings.Where(lnm => destinationNodes.Contains(lnm.DestinationNodeId)).ToList())
+            {
+                var failiarSourceNodeIds = mapping.NodeMappingSources.Select(lnm => lnm.SourceNodeId).Intersect(parents).ToList();
+                var ultimateSourceNodeIds = new List<int>();
+                while (failiarSourceNodeIds.IsAny())
+                {
+                    var failiarNodes = nodes.Where(lnm => failiarSourceNodeIds.Contains(lnm.ParentId.Value)).ToList();
+
+                    ultimateSourceNodeIds.AddRange(failiarNodes.Select(lnm => lnm.NodeId));
+
+                    failiarSourceNodeIds.Clear();
+                    failiarSourceNodeIds = failiarNodes.Where(lnm => lnm.IsNonLeaf() == true).Select(lnm => lnm.NodeId).ToList();
+                }
+
+                ultimateSourceNodeIds.ForEach(lnm => NodeMappingAdd(mapping, lnm));
+
+                _uow.MarkAsChanged(mapping);
+                model.SuccessfulMappedNodeList.Add(mapping.DestinationNodeId, ultimateSourceNodeIds);
+            }
+            _uow.BulkCommit();
+
+            return model;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Domino.ViewModels
+{
+    public class SheetNameCheck : NameCheckModel
+    {
+        public int PeriodId { get; set; }
+    }
+}

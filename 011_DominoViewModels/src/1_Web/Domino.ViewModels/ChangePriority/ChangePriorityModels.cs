@@ -1,0 +1,9 @@
+namespace Domino.ViewModels
+{
+    using Domino.CommonResource.Enums;
+
+    public class ChangePriorityFiscalModel : ChangePriorityInPeriodModel<int>
+    {
+        public AmountType AmountType { get; set; }
+    }
+}

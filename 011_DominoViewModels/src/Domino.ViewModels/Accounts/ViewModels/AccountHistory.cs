@@ -1,0 +1,7 @@
+namespace Domino.ViewModels
+{
+    public class AccountHistory : LogBase
+    {
+        public string AccountId { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Domino.ViewModels
+{
+    public class AdjustmentItemUniquenessCheckModel: PropertyUniquenessCheckModel
+    {
+        public int AdjustmentId { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Domino.ViewModels
+{
+    public class ApiResetPasswordModel
+    {
+        public string ServiceUserName { get; set; }
+        public string ServicePassword { get; set; }
+        public string PasswordToReset { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Domino.ViewModels
+{
+    public class CellConcept
+    {
+        public string Id { get; set; }
+        public string Title { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Domino.ViewModels
+{
+    public class ChangeStateTypeInPeriodModel<T> : BaseChangeStateTypeModel<T>
+    {
+        public int PeriodId { get; set; }
+    }
+}

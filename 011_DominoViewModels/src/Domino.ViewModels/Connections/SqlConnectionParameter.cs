@@ -1,0 +1,8 @@
+namespace Domino.ViewModels
+{
+    public class SqlConnectionParameter
+    {
+        public string Name { get; set; }
+        public string Key { get; set; }
+    }
+}

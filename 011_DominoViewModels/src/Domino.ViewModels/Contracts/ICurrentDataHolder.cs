@@ -1,0 +1,7 @@
+namespace Domino.ViewModels.Contracts
+{
+    public interface ICurrentDataHolder
+    {
+        ICurrentData CurrentData { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+using Newtonsoft.Json;
+
+namespace Domino.ViewModels.Contracts
+{
+    public interface IExcelDataModel
+    {
+        [JsonIgnore]
+        bool DecimalWithSeparator { get; set; }
+    }
+}

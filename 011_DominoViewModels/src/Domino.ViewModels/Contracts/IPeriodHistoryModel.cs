@@ -1,0 +1,9 @@
+using Domino.CommonResource.Contracts;
+
+namespace Domino.ViewModels.Contracts
+{
+    public interface IPeriodHistoryModel : ICreatedByInfo
+    {
+        int PeriodId { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace Domino.ViewModels.Contracts
+{
+    public interface ITagHolder
+    {
+        string Tag { get; set; }
+        List<string> Tags { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Domino.ViewModels.Contracts
+{
+    public interface ITokenHolder
+    {
+        TokenViewModel Token { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Domino.ViewModels
+{
+    public class TablePageModel : PageModel<TableViewModel>
+    {
+        public int LastPriority { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Domino.ViewModels
+{
+    public class DynamicTableChangePriorityModel : ChangePriorityInPeriodModel<string>
+    {
+        public int CompanyId { get; set; }
+    }
+}

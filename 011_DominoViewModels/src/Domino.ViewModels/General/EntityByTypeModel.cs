@@ -1,0 +1,10 @@
+using Domino.CommonResource.Contracts;
+using Domino.CommonResource.Enums;
+
+namespace Domino.ViewModels
+{
+    public class EntityByTypeModel<T> : IdCollectionContainerModel<int>
+    {
+        public T Type { get; set; }
+    }
+}

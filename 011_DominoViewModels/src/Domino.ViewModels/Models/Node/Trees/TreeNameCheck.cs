@@ -1,0 +1,6 @@
+namespace Domino.ViewModels;
+
+public class TreeNameCheck : NameCheckModel
+{
+    public int PeriodId { get; set; }
+}

@@ -1,0 +1,9 @@
+namespace Domino.ViewModels
+{
+    public class SpGroupNodeUpdate
+    {
+        public int NodeId { get; set; }
+        public int CompanyId { get; set; }
+
+    }
+}

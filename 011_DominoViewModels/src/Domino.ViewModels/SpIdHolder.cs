@@ -1,0 +1,7 @@
+namespace Domino.ViewModels
+{
+    public class SpIdHolder
+    {
+        public int Id { get; set; }
+    }
+}

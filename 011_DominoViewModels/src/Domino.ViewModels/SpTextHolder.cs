@@ -1,0 +1,7 @@
+namespace Domino.ViewModels
+{
+    public class SpTextHolder
+    {
+        public string Text { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Domino.ViewModels
+{
+    public class SsoTempTokenHolder
+    {
+        public string tt { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Domino.ViewModels
+{
+    public class CommonSelectItem<T>
+    {
+        public string Text { get; set; }
+        public T Value { get; set; }
+    }
+}

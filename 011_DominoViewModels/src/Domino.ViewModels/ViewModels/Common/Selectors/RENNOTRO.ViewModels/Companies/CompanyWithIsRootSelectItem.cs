@@ -1,0 +1,7 @@
+namespace Domino.ViewModels
+{
+    public class CompanyWithIsRootSelectItem : SelectItem
+    {
+        public bool IsRoot { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Domino.ViewModels
+{
+    public class CompanyWithParentSelectItem : SelectItem
+    {
+        public int? ParentId { get; set; }
+    }
+}

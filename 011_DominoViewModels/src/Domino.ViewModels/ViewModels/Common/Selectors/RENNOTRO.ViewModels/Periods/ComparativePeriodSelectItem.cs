@@ -1,0 +1,7 @@
+namespace Domino.ViewModels
+{
+    public class ComparativePeriodSelectItem : SelectItem
+    {
+        public bool IsCurrent { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Domino.ViewModels
+{
+    public class PeriodResponseModel : ResponseModel<PeriodViewModel>
+    {
+        public bool CompleteDelete { get; set; }
+    }
+}

@@ -1,0 +1,15 @@
+using Domino.ViewModels;
+
+
+namespace Domino.ViewModels
+{
+    public class NodeDeleteResponseModel : CommonResponse
+    {
+
+        public bool NodeIsInUse { get; set; }
+        public LeafDeleteError Usages { get; set; }
+    }
+
+
+
+}

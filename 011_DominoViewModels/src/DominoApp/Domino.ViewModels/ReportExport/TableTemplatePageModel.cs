@@ -1,0 +1,7 @@
+namespace Domino.ViewModels
+{
+    public class TableTemplatePageModel : PageModel<TableTemplateViewModel>
+    {
+        public int LastPriority { get; set; }
+    }
+}

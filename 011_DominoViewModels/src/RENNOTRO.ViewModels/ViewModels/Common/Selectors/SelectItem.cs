@@ -1,0 +1,4 @@
+namespace Domino.ViewModels
+{
+    public class SelectItem : CommonSelectItem<int> { }
+}

@@ -1,0 +1,7 @@
+namespace Domino.ViewModels
+{
+    public class SelectiveSelectItem : SelectItem
+    {
+        public bool Selected { get; set; }
+    }
+}

@@ -1,0 +1,16 @@
+using Newtonsoft.Json;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Domino.ViewModels
+{
+    public class ReportPreviewModel
+    {
+        public List<ReportColumn> Columns { get; set; }
+
+        public List<ReportRow> Rows { get; set; }
+        [JsonIgnore]
+        public int MaxRowLength { get { return Rows.Max(a => a.RowLength); } }
+
+    }
+}

@@ -1,0 +1,7 @@
+namespace Domino.ViewModels
+{
+	public class DynamicDocumentPageModel : PageModel<DynamicDocumentViewModel>
+	{
+		public int LastPriority { get; set; }
+	}
+}

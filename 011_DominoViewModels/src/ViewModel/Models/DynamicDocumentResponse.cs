@@ -1,0 +1,7 @@
+namespace Domino.ViewModels
+{
+  public class DynamicDocumentResponse : ResponseModel<DynamicDocumentViewModel>
+  {
+    public int LastPriority { get; set; }
+  }
+}

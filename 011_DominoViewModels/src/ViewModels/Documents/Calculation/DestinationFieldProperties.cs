@@ -1,0 +1,9 @@
+namespace Domino.ViewModels
+{
+	public class DestinationFieldProperties
+	{
+		public int DestinationField { get; set; }
+		public string SelectedTable { get; set; }
+		public int SelectedField { get; set; }
+	}
+}

@@ -1,0 +1,9 @@
+namespace Domino.ViewModels
+{
+	public class DocumentCalculated
+	{
+		public string Id { get; set; }
+
+		public bool Succeed { get; set; }
+	}
+}

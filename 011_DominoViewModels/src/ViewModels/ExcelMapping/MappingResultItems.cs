@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace Domino.ViewModels
+{
+    public class MappingResultItems
+    {
+        public List<SelectItem> Trees { get; set; }
+        public List<SelectItem> Sheets { get; set; }
+        public int IncrementValue { get; set; }
+    }
+}

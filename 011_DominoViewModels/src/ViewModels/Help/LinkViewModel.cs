@@ -1,0 +1,7 @@
+namespace Domino.ViewModels
+{
+    public class LinkViewModel
+    {
+        public string link { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using Domino.CommonResource.Contracts;
+
+namespace Domino.ViewModels
+{
+    public class IdHolderModel<T> : IIdHolder<T>
+    {
+        public T Id { get; set; }
+    }
+}

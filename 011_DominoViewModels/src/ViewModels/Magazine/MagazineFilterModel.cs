@@ -1,0 +1,10 @@
+namespace Domino.ViewModels
+{
+    public class MagazineFilterModel : GroupingFilterModel
+    {
+
+        public int PeriodId { get; set; }
+
+        public int CompanyId { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+
+namespace Domino.ViewModels
+{
+    public class TreeLevelsAndFilesModel : TreeWithLevelModel
+    {
+        public List<SelectItem> EffectedFiles { get; set; }
+    }
+
+}

@@ -1,0 +1,9 @@
+using Domino.ViewModels.Contracts;
+
+namespace Domino.ViewModels
+{
+    public class ProcessStartResponse : CommonResponse
+    {
+        public string ProcessId { get; set; }
+    }
+}

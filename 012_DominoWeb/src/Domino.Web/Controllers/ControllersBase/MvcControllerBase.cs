@@ -1,0 +1,14 @@
+using Domino.Security.Filters;
+using System.Web.Mvc;
+
+namespace Domino.Web.Controllers.ControllersBase
+{
+    [MvcIpBlocker]
+    public class MvcControllerBase : Controller
+    {
+        public MvcControllerBase() : base()
+        {
+
+        }
+    }
+}
