@@ -1,0 +1,38 @@
+namespace Domino.CommonResource.Patterns
+{
+    /// <summary>
+    /// Building blocks of the table patterns: table and column names, table functions and the report's node constants.
+    /// </summary>
+    public static class TablePatterns
+    {
+        public const string TableName = @"table";
+        public const string TableColumnName = @"[A-Za-z_][A-Za-z0-9_]*";
+        public const string TableColumn = TableColumnName + @"\[";
+        public const string IsTableColumn = @"^" + TableColumnName + @"\[[^\[\]]+\]$";
+        public const string AcceptableColumnName = @"^[A-Za-z\u0600-\u06FF_][A-Za-z0-9\u0600-\u06FF_ ]*$";
+        public const string AcceptableColumnTypes = @"^(T|C|D|V|N|L|E)$";
+        public const string Variable = @"\[[^\[\]]+\]";
+        public const string TableColumnFunctionName = @"(sum|avg|max|min)";
+        public const string GeneralTableColumnFunctionName = @"(sum|avg|max|min|count|G?sum)";
+        public const string ExactCompareFunctionName = @"(Exact)";
+        public const string VariantCompareFunctionName = @"(Variant)";
+        public const string ConstantNameBeginning = @"\[node:";
+        public const string IterableTableName = @"table";
+        public const string IterableTableColumnNameBeginning = @"\[row:";
+    }
+
+    public static class ListEnumrablePatterns
+    {
+        public const string Enumerations = @"(\([^\(\)]+\))?";
+    }
+
+    public static class ReportingPatterns
+    {
+        public const string ConstantPattern = @"^=";
+    }
+
+    public static class TokenizationPatterns
+    {
+        public const string TotalWrapperSymbol = @"(\$)";
+    }
+}
