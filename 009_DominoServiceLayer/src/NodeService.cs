@@ -7,7 +7,6 @@ using Domino.DataLayer.ProcedureInputs;
 using Domino.DataLayer.ProcedureInputs.CommonInputs;
 using Domino.DataLayer.SqlUserDefinedDataTypes;
 using Domino.DomainClasses;
-using Domino.ServiceLayer.Contracts;
 using Domino.ViewModels;
 
 namespace Domino.ServiceLayer
@@ -40,29 +39,6 @@ namespace Domino.ServiceLayer
             unitOfWork.MarkAsChanged(adjustmentItem);
         }
 
-        private async Task CalculateNodeAsync(NodeViewModel nodeViewModel, InfoToCalculateModel infoToCalculateModel)
-        {
-            var nodeValues = GetNodeValue(nodeViewModel.Id, infoToCalculateModel.PeriodId);
-            NodeValue nodeValue = nodeValues.FirstOrDefault(a => a.FormulaType == FormulaType.OpeningOrClosing);
-
-            var calculatedValue = await ComputeAccountBalanceAsync(nodeValue.Formula, nodeViewModel.AccountType, infoToCalculateModel);
-
-            if (nodeViewModel.TreeType == TreeType.IncomeStatement)
-            {
-                decimal priorAccountValue = GetCashFlowAmount(nodeViewModel, infoToCalculateModel.FirstComparativePeirod, infoToCalculateModel.SecondComparativePeriod);
-                decimal priorCompanyTransaction = GetAdjustmentBalance(nodeViewModel.Id, nodeViewModel.RootId.Value, infoToCalculateModel.PeriodId, nodeViewModel.AccountType);
-                decimal priorValue = ApplyCashFlow(calculatedValue, priorAccountValue, priorCompanyTransaction, nodeViewModel.CashFlowCalculation);
-                
-                NodeValue priorNodeValue = nodeValues.FirstOrDefault(a => a.FormulaType == FormulaType.Prior);
-                SaveNodeValue(nodeViewModel, infoToCalculateModel.PeriodId, nodeValue.Formula, calculatedValue, ValueState.PriorOpenClose, priorNodeValue);
-                SaveNodeValue(nodeViewModel, infoToCalculateModel.PeriodId, nodeValue.Formula, priorValue, ValueState.RealValue, nodeValue);
-            }
-            else
-            {
-                SaveNodeValue(nodeViewModel, infoToCalculateModel.PeriodId, nodeValue.Formula, calculatedValue, ValueState.RealValue, nodeValue);
-            }
-        }
-
         private async Task RefreshCashFlowNodeValues(int periodId, int treeId, List<int> nodeIdList)
         {
             await unitOfWork.CallProcedureAsync("c_sp_RefreshCashFlowNodeValues",
@@ -72,23 +48,6 @@ namespace Domino.ServiceLayer
                     TreeId = treeId,
                     NodeIdList = nodeIdList.Select(a => new DbIdListModel { Id = a }).ToList()
                 });
-        }
-
-        private async Task SaveWorksheetAsync(WorksheetUpdateModel worksheetUpdateModel)
-        {
-            var input = new SpRefreshCompanyWorksheetFlowInput
-            {
-                PeriodId = worksheetUpdateModel.PeriodId,
-                TreeId = worksheetUpdateModel.TreeId,
-                CompanyId = worksheetUpdateModel.CreatedByCategoryId
-            };
-            ((SpPeriodIdTreeIdCompanyIdUserIdInput)input).UserId = worksheetUpdateModel.CreatedByUserId;
-            input.NodeUpdates = worksheetUpdateModel.CompanyNodeUpdates
-                .Distinct()
-                .Select(a => Mapper.Map<DbCompanyNodeUpdate>(a))
-                .ToList();
-
-            await unitOfWork.CallProcedureAsync("UNREADABLE_PROCEDURE_NAME", input);
         }
 
         #endregion

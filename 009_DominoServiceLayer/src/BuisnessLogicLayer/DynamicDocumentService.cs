@@ -3,9 +3,7 @@ using Domino.CommonResource.Enums;
 using Domino.DataLayer;
 using Domino.DomainClasses;
 using Domino.DomainClasses.DocumentBaseModels;
-using Domino.ServiceLayer.IServices;
 using Domino.ViewModels;
-using Domino.ViewModels.FilterModel;
 using MongoDB.Bson;
 using MongoDB.Driver;
 using System;
@@ -14,15 +12,9 @@ using System.Linq;
 using Domino.CommonResource.Enums.DynaimcTableEnums;
 using Domino.CommonResource.Constants;
 using Domino.Utility.Extensions;
-using Domino.ServiceLayer.DynamicTablesScheme;
-using Domino.BuisnessLayer;
 using Domino.CommonResource.Enums.TableEnums;
-using Domino.ViewModels.GridViewModel.OutPutFilter;
 using static Domino.ServiceLayer.Constants.FileHandlingConstants;
 using Domino.CommonResource;
-using Domino.ServiceLayer.IConnection;
-using Domino.ServiceLayer.IConnection.ServiceConnection;
-using Domino.DomainClasses.DynamicDocuments;
 using System.Web;
 
 namespace Domino.ServiceLayer

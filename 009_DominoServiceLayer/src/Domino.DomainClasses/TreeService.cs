@@ -1,17 +1,13 @@
 using Domino.CommonResource.Enums;
-using Domino.CommonResource.Server.MainConstant;
 using Domino.DomainClasses;
 using Domino.Utility.Helper;
 using Domino.ViewModels;
-using Domino.ViewModels.Filter;
-using Domino.ViewModels.Tree;
 using ExcelDataReader;
 using FluentValidation;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Domino.DataLayer.Helper;
 
 namespace Domino.ServiceLayer
 {

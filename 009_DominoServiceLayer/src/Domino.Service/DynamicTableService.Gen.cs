@@ -11,24 +11,14 @@ using System.Linq.Expressions;
 using Domino.ActionLogger;
 using Domino.CommonResource;
 using Domino.CommonResource.Constants;
-using Domino.CommonResource.Constants.MessageKeys;
 using Domino.CommonResource.Enums;
 using Domino.CommonResource.Enums.DynaimcTableEnums;
-using Domino.CommonResource.ObjectProduction;
-using Domino.ChartHandler.PivotTableClasses;
 using Domino.DataLayer;
-using Domino.Cache.Interface;
-using Domino.ChartHandler.Chart.Exceptions;
 using Domino.DomainClasses.DocumentBaseModels;
-using Domino.DomainClasses.DynamicToDeclarative;
 using Domino.FileIO;
 using Domino.Utility.Extensions;
 using Domino.ViewModels;
-using Domino.ViewModels.CreateReportModels;
-using Domino.ViewModels.DynamicDocumentModels;
-using Domino.ViewModels.DynamicDocumentModels.DynamicDocumentViewModels;
 using Domino.ViewModels.ViewModels;
-using Domino.Security.SecurityBase.Enums;
 
 namespace Domino.ServiceLayer
 {

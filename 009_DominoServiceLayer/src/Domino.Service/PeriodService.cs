@@ -1,15 +1,10 @@
 using AutoMapper;
-using Domino.ActionLogger.Models;
-using Domino.ChartHandler.Models;
-using Domino.ChartHandler.Services;
 using Domino.CommonResource.Enums;
-using Domino.CommonResource.Models;
 using Domino.DataLayer;
 using Domino.DataLayer.Procedures;
 using Domino.DataLayer.SqlUserDefinedDataTypes;
 using Domino.DomainClasses;
 using Domino.FileStorage;
-using Domino.ServiceLayer.Exceptions;
 using Domino.Utility;
 using Domino.Utility.Extensions;
 using Domino.ViewModels;

@@ -11,7 +11,6 @@ using Domino.CommonResource.Enums;
 
 using Domino.ViewModels;
 using Domino.DomainClasses;
-using Domino.DomainClasses.ExternalUsers;
 using Domino.DomainClasses.DomainClasses;
 
 using Domino.DataLayer.Contracts;
@@ -19,8 +18,6 @@ using Domino.Utility;
 using Domino.Utility.Helper;
 using DocumentFormat.OpenXml.Drawing.Charts;
 using Domino.ViewModels.Utility;
-using Domino.Cache.Cache;
-using Domino.ViewModels.Cel;
 
 namespace Domino.ServiceLayer
 {

@@ -8,6 +8,7 @@ using Domino.DomainClasses.DomainClasses;
 using Domino.ViewModels;
 using Domino.ViewModels.Utility;
 using Domino.ViewModels.ViewModels.Report;
+using TableEnums = Domino.CommonResource.Enums.TableEnums;
 
 namespace Domino.ServiceLayer
 {

@@ -7,7 +7,6 @@ using Domino.CommonResource.Constants;
 using Domino.CommonResource.Enums;
 using Domino.DataLayer;
 using Domino.DomainClasses;
-using Domino.DomainClasses.FormulaValidation;
 using Domino.FileIO;
 using Domino.ViewModels;
 using CommonComparer = Domino.ViewModels.CommonComparer;
@@ -63,30 +62,6 @@ namespace Domino.ServiceLayer
 			AddSubmitStateHistory(newPeriod.Id, model.CompanyId, model.UserId, SubmitState.Current);
 			await unitOfWork.CommitAsync();
 			return response;
-		}
-
-		private async Task<Dictionary<int, List<NodeFormulaModel>>> BuildNodeFormulasAsync(MappingResultProcessModel model, List<KeyValuePair> changedSources,
-			 List<SpCompanyNodeUpdate> spValues)
-		{
-			var valuesAfterOperation = await nodeService.GetUsedValuesInFormulasAsync(model.PeriodId, CompanyType.Company);
-			var graph = await nodeService.GetCalculationGraph(model.PeriodId, model.CompanyId, CompanyType.Company, true);
-			if (graph?.GraphNodes?.Any() != true)
-				return null;
-
-			var changedTreeIds = nodeService.CompareUsedValuesInFormulaAfterOperation(changedSources, valuesAfterOperation);
-
-			if (spValues?.Any() == true)
-			{
-				var nodes = await nodeService.GetAllNodesOfPeriodAsync(model.PeriodId, false);
-				foreach (var sp in spValues)
-				{
-					var node = nodes.FirstOrDefault(x => x.TreeId == sp.TreeId);
-					if (node != null)
-						changedTreeIds.Add(node.Code ?? string.Empty);
-				}
-				changedTreeIds = changedTreeIds.Distinct().ToList();
-			}
-			return nodeService.FindFormulasRecalculationSteps(graph, changedTreeIds, model.CompanyType, model.CompanyId);
 		}
 
 		public async Task<List<MappingResultMessage>> StoreMappingChangesAsync(MappingResultProcessModel model)

@@ -5,17 +5,9 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Web;
 using AutoMapper;
-using Domino.Caching;
 using Domino.CommonResource;
-using Domino.DataLayer.Entity;
 using Domino.DomainClasses;
 using Domino.DomainClasses.DomainClasses;
-using Domino.Excel;
-using Domino.IRepository;
-using Domino.IService;
-using Domino.Messages;
-using Domino.Model.IModel;
-using Domino.Model.Model;
 using Domino.Utility;
 using Domino.ViewModels;
 

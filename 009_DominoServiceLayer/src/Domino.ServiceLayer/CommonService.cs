@@ -18,7 +18,6 @@ using Domino.FileIO.Utility;
 using Domino.FileStorage.Storage;
 using Domino.Security.Handler;
 using Domino.Security.Utility;
-using Domino.Utility.Contracts;
 using Domino.Utility.Extensions;
 using Domino.Utility.Helper;
 using Domino.ViewModels;

@@ -1,6 +1,5 @@
+using Domino.DataLayer.Constants;
 using AutoMapper;
-using Domino.ActionLogger.Contracts;
-using Domino.ActionLogger.Models;
 using Domino.CommonResource.Constants;
 using Domino.CommonResource.Enums;
 using Domino.DataLayer.Contracts;
@@ -417,7 +416,7 @@ namespace Domino.ServiceLayer
       {
         CompanyId = id
       };
-      uow.CallProcedure(SpNames.CompanyDeleteAllPeriods, parameter);
+      uow.CallProcedure(SqlStoreProcedures.SpDeleteCompanyInformation, parameter);
     }
 
     #endregion
@@ -439,7 +438,7 @@ namespace Domino.ServiceLayer
         IdList = idList.Select(item => new Domino.DataLayer.SqlUserDefinedDataTypes.DbIdListModel() { Id = item }).ToList()
       };
 
-      return uow.CallProcedure<CompanyViewModel>(SpNames.GetEntityList, parameter).ToList();
+      return uow.CallProcedure<CompanyViewModel>(SqlStoreProcedures.SpGetListOfEntities, parameter).ToList();
     }
 
     /// <summary>
@@ -464,7 +463,7 @@ namespace Domino.ServiceLayer
         PeriodId = periodId ?? 0
       };
 
-      return uow.CallProcedure<CompanyViewModel>(SpNames.GetEntityHierarchyInfo, parameter).ToList();
+      return uow.CallProcedure<CompanyViewModel>(SqlStoreProcedures.SpGetHierarchy, parameter).ToList();
     }
 
     /// <summary>
@@ -813,7 +812,7 @@ namespace Domino.ServiceLayer
         CompanyId = companyId,
       };
 
-      return uow.CallProcedure<SelectItem>(SpNames.CompanyGetCreatedByPeriod, parameter).FirstOrDefault();
+      return uow.CallProcedure<SelectItem>(SqlStoreProcedures.SpGetCompanyCreatedByPeriod, parameter).FirstOrDefault();
     }
 
     #endregion

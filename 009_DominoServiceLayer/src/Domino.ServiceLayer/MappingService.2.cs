@@ -1,11 +1,9 @@
 using Domino.CommonResource.Constants;
 using Domino.CommonResource.Enums;
 using Domino.DomainClasses;
-using Domino.DomainClasses.Enum;
 using Domino.FileIO.Excel;
 using Domino.FileIO.ReportProfiles.BaseProfiles;
 using Domino.FileIO.ReportProfiles.ExcelProfiles;
-using Domino.Resources.Constants;
 using Domino.ViewModels;
 using Domino.ViewModels.Utility;
 using System;

@@ -4,9 +4,7 @@ using System.Data.Entity;
 using System.Linq;
 using Domino.CommonResource.Contracts;
 using Domino.CommonResource.Enums;
-using Domino.DataAccess;
 using Domino.DomainClasses;
-using Domino.ServiceLayer.Contracts;
 using Domino.ViewModels;
 using Domino.ViewModels.Utility;
 

@@ -3,16 +3,13 @@ using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
 using AutoMapper;
-using Domino.ActionLogger.Contracts;
 using Domino.CommonResource.Enums;
 using Domino.DataLayer.Contracts;
 using Domino.DomainClasses;
 using Domino.ViewModels;
 using Domino.ViewModels.Utility;
-using Domino.Security.Contracts;
 using MongoDB.Bson;
 using MongoDB.Driver;
-using Domino.Cache.Contracts;
 using Domino.CommonResource.Contracts;
 
 namespace Domino.ServiceLayer

@@ -1,13 +1,9 @@
-using Domino.ActionLogger.Contract;
+using Domino.DataLayer.Constants;
 using Domino.CommonResource.Constants;
-using Domino.CommonResource.Tool;
 using Domino.DataLayer;
-using Domino.DataLayer.IRepo;
 using Domino.DataLayer.ProcedureInputs;
 using Domino.DataLayer.SqlUserDefinedDataTypes;
 using Domino.DomainClasses;
-using Domino.Security.Contract;
-using Domino.ServiceLayer.Abstraction;
 using Domino.ViewModels;
 using System;
 using System.Collections.Generic;
@@ -43,7 +39,7 @@ namespace Domino.ServiceLayer
                 searchKey = SearchHelper.GetSimpleSearchKey(searchKey);
             }
             var mappedData = _uow.CallProcedure<BalanceDataTemp, int>(
-                        Routines.spGetMappingBalanceData,
+                        SqlStoreProcedures.SpGetMappingBalanceData,
                         new SpGetMappingBalanceDataInput(
                         )
                         {

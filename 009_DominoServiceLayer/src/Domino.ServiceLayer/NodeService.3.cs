@@ -2,22 +2,16 @@ using AutoMapper;
 using Domino.ActionLogger;
 using Domino.CommonResource.Constants;
 using Domino.CommonResource.Enums;
-using Domino.DataLayer.Repository.Interface;
 using Domino.DomainClasses;
-using Domino.Utility.Helpers.ServiceResult;
 using Domino.ViewModels;
-using Domino.Cache.Interface;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using LogItemParams = Domino.ViewModels.Params.LogItemParams;
-using Domino.ServiceLayer.Interface;
-using Domino.Utility.Exceptions;
 using static Domino.Utility.Constants.ResultMessages.AppResMsg;
 using CompanyData = Domino.ViewModels.Graph<Domino.ViewModels.NodeFormulaModel>;
 using Domino.Utility.Extensions;
-using Domino.Utility.Helpers;
 
 namespace Domino.ServiceLayer
 {

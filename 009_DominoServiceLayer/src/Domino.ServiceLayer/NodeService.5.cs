@@ -1,20 +1,13 @@
 using AutoMapper;
 using Domino.ActionLogger;
-using Domino.ActionLogger.Attribute;
 using Domino.ActionLogger.Utility;
 using Domino.CommonResource;
 using Domino.CommonResource.Constants;
 using Domino.CommonResource.Enums;
-using Domino.CommonResource.Messages;
 using Domino.DataLayer;
 using Domino.DataLayer.Contracts;
-using Domino.DataLayer.ProcedureInputs.AccountingValueInputs;
 using Domino.DataLayer.ProcedureInputs.CommonInputs;
-using Domino.DataLayer.ProcedureInputs.NodeInputs;
-using Domino.DataLayer.ProcedureInputs.NotesInputs;
-using Domino.DataLayer.ProcedureInputs.TreeInputs;
 using Domino.DomainClasses;
-using Domino.FileIO.Writer;
 using Domino.ViewModels;
 using Domino.ViewModels.ViewModels.BalanceReport;
 using System;
@@ -171,65 +164,6 @@ namespace Domino.ServiceLayer
             }
 
             return errors;
-        }
-
-        public async Task AddOrUpdateCachedFormulasAsync(int periodId)
-        {
-            var formulas = await this.unitOfWork.CallProcedureAsync<NodeFormulaModel>("", new SpPeriodIdInput { PeriodId = periodId });
-
-            var cacheKey = this.FormatCompanyKey(periodId);
-            this.cacheProvider.ClearCache(cacheKey);
-            this.cacheProvider.SetCache<IList<NodeFormulaModel>>(cacheKey, formulas);
-        }
-
-        public async Task AddOrUpdateCachedNodeValuesAsync(int periodId, CompanyType companyType)
-        {
-            var nodeValues = await this.unitOfWork.CallProcedureAsync<NodeValue>("", new SpPeriodIdCompanyTypeInput { PeriodId = periodId, CompanyType = companyType });
-
-            var cacheKey = this.FormatItemKey(periodId);
-            this.cacheProvider.ClearCache(cacheKey);
-            this.cacheProvider.SetCache<IList<NodeValue>>(cacheKey, nodeValues);
-        }
-
-        public async Task AddOrUpdateCachedNodesAsync(int periodId, int? treeId)
-        {
-            var cacheKey = this.FormatNodeKey(periodId);
-            var cachedNodes = this.cacheProvider.GetFromCache<List<CachedNode>>(cacheKey);
-
-            if (cachedNodes == null || !CollectionHelpers.HasItems(cachedNodes))
-            {
-                treeId = null;
-            }
-
-            var nodes = await this.unitOfWork.CallProcedureAsync<CachedNode>("", new SpPeriodIdTreeIdInput { PeriodId = periodId, TreeId = treeId.GetValueOrDefault() });
-
-            if (!treeId.HasValue)
-            {
-                this.cacheProvider.SetCache<IList<CachedNode>>(cacheKey, nodes);
-            }
-            else
-            {
-                cachedNodes.RemoveAll(w => w.RootId == treeId);
-                cachedNodes.AddRange(nodes);
-                this.cacheProvider.SetCache<List<CachedNode>>(cacheKey, cachedNodes);
-            }
-        }
-
-        public async Task AddOrUpdateCachedWorksheetAsync(int periodId, CompanyType companyType)
-        {
-            var report = await this.unitOfWork.CallProcedureAsync<BalanceReportBasic>("", new SpPeriodIdCompanyTypeInput { PeriodId = periodId, CompanyType = companyType });
-
-            if (companyType == CompanyType.Group)
-            {
-                foreach (var row in report)
-                {
-                    row.ConvertValues();
-                }
-            }
-
-            var cacheKey = this.FormatPeriodKey(periodId);
-            this.cacheProvider.ClearCache(cacheKey);
-            this.cacheProvider.SetCache<IList<BalanceReportBasic>>(cacheKey, report);
         }
     }
 }

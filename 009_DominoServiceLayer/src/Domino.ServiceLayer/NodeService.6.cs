@@ -7,12 +7,10 @@ using Domino.CommonResource.Enums;
 using Domino.DataLayer;
 using Domino.DataLayer.Contracts;
 using Domino.DataLayer.ProcedureInputs;
-using Domino.DataLayer.ProcedureOutputs;
 using Domino.DataLayer.SqlUserDefinedDataTypes;
 using Domino.DomainClasses;
 using Domino.DomainClasses.DomainClasses;
 using Domino.FileStorage;
-using Domino.ServiceLayer.Contracts;
 using Domino.Utility.Helper;
 using Domino.ViewModels;
 using MongoDB.Driver;
@@ -28,7 +26,6 @@ using ResourceVariables = Domino.CommonResource.LocalizedString.Utility.Variable
 using CacheKeyConstants = Domino.CommonResource.Constants.CacheKeyConstants;
 using static Domino.Utility.Helper.FormulaExtractor;
 using Domino.CommonResource;
-using Domino.ServiceLayer.Contracts.Converters;
 
 namespace Domino.ServiceLayer
 {
@@ -94,27 +91,6 @@ namespace Domino.ServiceLayer
         }
 
         /// <summary>
-        /// Calculate amount of an adjustment item by its auto item
-        /// </summary>
-        /// <param name="adjustmentItem">Adjustment item</param>
-        /// <param name="accountType">Type of account</param>
-        /// <param name="info">Information to calculate</param>
-        /// <returns>Calculated amount</returns>
-        private async Task<decimal> CalculateItemAmountAsync(AdjustmentItem adjustmentItem, AccountType accountType, InfoToCalculateModel info)
-        {
-            var autoItem = adjustmentItem.AdjustmentAutoItem;
-            decimal? amount;
-            if (!autoItem.IsConditional)
-                amount = await ComputeAccountBalanceAsync(autoItem.BaseFormula, accountType, info);
-            else if (autoItem.ConditionalOperator == ConditionalOperator.Minimum || autoItem.ConditionalOperator == ConditionalOperator.Maximum)
-                amount = await CalculateBalanceAsync(adjustmentItem, accountType, info);
-            else
-                amount = await CalculateAmountAsync(adjustmentItem, accountType, info);
-
-            return amount.GetValueOrDefault();
-        }
-
-        /// <summary>
         /// Calculate formula by balances of the period
         /// </summary>
         /// <param name="formula">Formula</param>
@@ -151,29 +127,6 @@ namespace Domino.ServiceLayer
                 amount = await GetBalanceAmountAsync(formula, info.PeriodId, accountType);
 
             return amount.GetValueOrDefault();
-        }
-
-        /// <summary>
-        /// Calculate formula by balances and ownerships
-        /// </summary>
-        /// <param name="info">Information to calculate</param>
-        /// <param name="formula">Formula</param>
-        /// <param name="accountType">Type of account</param>
-        /// <returns>Calculated amount</returns>
-        private async Task<decimal?> ComputeNullableBalanceAsync(InfoToCalculateModel info, string formula, AccountType accountType)
-        {
-            var values = new Dictionary<string, string>();
-            var codeDetails = FormulaExtractor.ExtractCodeDetails(formula);
-            var ownerships = FormulaExtractor.ExtractOwnerships(formula).Select(x => x.Value).ToList();
-            if (CollectionHelpers.HasItems(ownerships))
-            {
-                var ownerCodes = ownerships.Select(x => x.Item2).ToList();
-                values = info.Ownerships.Where(x => ownerCodes.Contains(x.Key)).ToDictionary(x => x.Key, x => x.Value);
-            }
-
-            var balances = await ResolveFormulaValuesAsync(info, codeDetails, accountType);
-            values = values.Concat(balances).ToDictionary(x => x.Key, x => x.Value);
-            return FormulaCalculator.Calculate(formula, values, true);
         }
 
         /// <summary>

@@ -164,19 +164,6 @@ namespace Domino.ServiceLayer
             unitOfWork.MarkAsChanged(nodeValue);
         }
 
-        private async Task<decimal> CalculateItemAmountAsync(AdjustmentItem item, AccountType accountType, InfoToCalculateModel command)
-        {
-            if (item == null)
-            {
-                return 0;
-            }
-
-            var remainValue = accountType != AccountType.OffBalanceSheet ? item.Creditor - item.Debtor : item.Debtor - item.Creditor;
-
-            var prevRemain = await CalculateItemAmountAsync(item.PreviousAdjustmentItem, accountType, command);
-
-            return command.BusinessMode != BusinessMode.Copy ? remainValue + prevRemain : item.PreviousAdjustmentItem == null && item.Adjustment.ParentId != null ? item.PreviousValue ?? 0 : prevRemain;
-        }
         private async Task<decimal?> CalculateAmountAsync(AdjustmentItem item, AccountType accountType, InfoToCalculateModel command)
         {
             if (item == null)
@@ -189,20 +176,6 @@ namespace Domino.ServiceLayer
             var prevRemain = await CalculateAmountAsync(item.PreviousAdjustmentItem, accountType, command);
 
             return command.BusinessMode != BusinessMode.Copy ? debitorAmount + prevRemain : item.PreviousAdjustmentItem == null && item.Adjustment.ParentId != null ? item.PreviousValue ?? 0 : prevRemain;
-        }
-
-        private async Task<decimal?> CalculateBalanceAsync(AdjustmentItem item, AccountType accountType, InfoToCalculateModel command)
-        {
-            if (item == null)
-            {
-                return null;
-            }
-
-            var creditorAmount = accountType != AccountType.OffBalanceSheet ? item.Debtor : item.Creditor;
-
-            var prevRemain = await CalculateBalanceAsync(item.PreviousAdjustmentItem, accountType, command);
-
-            return command.BusinessMode != BusinessMode.Copy ? creditorAmount + prevRemain : item.PreviousAdjustmentItem == null && item.Adjustment.ParentId != null ? item.PreviousValue ?? 0 : prevRemain;
         }
     }
 }

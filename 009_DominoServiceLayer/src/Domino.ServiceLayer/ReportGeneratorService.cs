@@ -8,7 +8,6 @@ using System.Linq;
 using System;
 using Domino.Utility.Helper;
 using Domino.ViewModels.Utility;
-using Domino.ViewModels.Custom;
 
 namespace Domino.ServiceLayer
 {

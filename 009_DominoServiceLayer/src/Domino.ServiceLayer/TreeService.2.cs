@@ -1,3 +1,4 @@
+using Domino.DataLayer.Constants;
 using System.Threading.Tasks;
 using Domino.DomainClasses;
 using Domino.ViewModels;
@@ -11,7 +12,6 @@ using ErrorMessage = Domino.ViewModels.ErrorMessage;
 using Domino.Utility.Extensions;
 using Domino.DataLayer.ProcedureInputs;
 using Domino.DataLayer.SqlUserDefinedDataTypes;
-using Domino.DataLayer.StoredProcedures;
 
 namespace Domino.ServiceLayer
 {
@@ -58,8 +58,7 @@ namespace Domino.ServiceLayer
                 CompanyIdList = companyIds.Select(x => new DbIdListModel(x)).ToList()
             };
             var result = (await unitOfWork
-                .CallProcedureAsync<ConsolidateNodeUsage>(StoreProcedureConstants
-                    .SpGetConsolidatedNodesDependencies, input)).ToList();
+                .CallProcedureAsync<ConsolidateNodeUsage>(SqlStoreProcedures.SpGetConsolidatedNodesDependencies, input)).ToList();
 
             return result;
         }
@@ -73,20 +72,13 @@ namespace Domino.ServiceLayer
                 NodeIdList = nodeIds.Select(x => new DbIdListModel(x)).ToList()
             };
             var paths = (await unitOfWork
-                .CallProcedureAsync<NodePathViewModel>(StoreProcedureConstants
-                    .SpGetPathNodes, input)).ToList();
+                .CallProcedureAsync<NodePathViewModel>(SqlStoreProcedures.SpGetNodePath, input)).ToList();
             paths.ForEach(NormalizePathCopy);
 
             return paths;
         }
 
         #region TreeSettings
-        private async Task<TreeSetting> GetTreeSetting(int periodId, TreeSettingType settingType)
-        {
-            return await treeSettingSet
-                .FirstOrDefaultAsync(s => s.PeriodId == periodId && s.TreeSettingType == settingType);
-        }
-
         private async Task<List<TreeSetting>> GetTreeSettings(int periodId)
         {
             return await treeSettingSet

@@ -1,7 +1,4 @@
 using AutoMapper;
-using Domino.ActionLogger.Classes;
-using Domino.CacheHandler;
-using Domino.CommonResource.Classes.Extensions;
 using Domino.CommonResource.Constants;
 using Domino.CommonResource.Enums;
 using Domino.DataLayer;
@@ -10,12 +7,8 @@ using Domino.DataLayer.Contracts;
 using Domino.DataLayer.ProcedureInputs;
 using Domino.DataLayer.SqlUserDefinedDataTypes;
 using Domino.DomainClasses;
-using Domino.ServiceLayer.Classes.Exceptions;
-using Domino.ServiceLayer.Classes.Extensions;
-using Domino.ServiceLayer.Classes.Extenstions;
 using Domino.Utility.Helper;
 using Domino.ViewModels;
-using Domino.ViewModels.Models;
 using Domino.ViewModels.Utility;
 using MongoDB.Bson;
 using MongoDB.Driver;
@@ -346,7 +339,7 @@ namespace Domino.ServiceLayer
                 Nodes = nodes
             };
 
-            return unitOfWork.CallProcedure<int>(StoreProcedures.SpNodeCrud,parameters,false).ToList();
+            return unitOfWork.CallProcedure<int>(SqlStoreProcedures.SpNodeCrud,parameters,false).ToList();
         }
     }
 }

@@ -1,12 +1,7 @@
 using AutoMapper;
 using Domino.ActionLogger;
-using Domino.CacheData;
-using Domino.CommonResource.Constants.ResourceScripts;
-using Domino.CommonResource.Constants.ResourceText;
 using Domino.CommonResource.Enums;
-using Domino.DataLayer.InterfaceRepository;
 using Domino.DomainClasses;
-using Domino.ServiceLayer.InterfaceServices;
 using Domino.ViewModels;
 using Domino.ViewModels.ViewModels;
 using System;
@@ -17,8 +12,6 @@ using System.Threading.Tasks;
 using ExcelDataReader;
 using Domino.Security;
 using Domino.Utility.Extensions;
-using Domino.ViewModels.ViewModels.Validation;
-using Domino.ViewModels.ViewModels.Workflow;
 using static Domino.Utility.Extensions.ExecuteHandler;
 using Domino.ChartHandler;
 

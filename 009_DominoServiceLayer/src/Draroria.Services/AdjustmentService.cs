@@ -1,11 +1,9 @@
 using Domino.ActionLogger;
 using Domino.CommonResource.Constants;
 using Domino.CommonResource.Enums;
-using Domino.DataLayer.Contracts.StoredProcedureRepository;
 using Domino.DomainClasses;
 using Domino.FileIO.Excel;
 using Domino.FileIO.Html;
-using Domino.ServiceLayer.Mappings;
 using Domino.ViewModels;
 using Domino.ViewModels.Utility;
 using System;

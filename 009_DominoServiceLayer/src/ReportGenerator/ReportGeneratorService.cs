@@ -8,8 +8,6 @@ using Domino.DomainClasses;
 using Domino.DomainClasses.DomainClasses;
 using Domino.Utility;
 using Domino.ViewModels;
-using Domino.ViewModels.CalculateEngine;
-using Domino.ViewModels.CalculateRunners;
 using Domino.ViewModels.Utility;
 using Domino.ViewModels.ViewModels;
 using Domino.ViewModels.Validators;

@@ -10,13 +10,7 @@ using Domino.DataLayer.Contracts;
 using Domino.DataLayer.ProcedureInputs;
 using Domino.DataLayer.SqlUserDefinedDataTypes;
 using Domino.DomainClasses;
-using Domino.DomainClasses.Helpers;
-using Domino.DomainClasses.Structure;
-using Domino.DomainClasses.ViewModels;
-using Domino.DomainClasses.ViewModels.WorkpaperConsolidation;
-using Domino.ServiceLayer.Helpers;
 using Domino.ViewModels;
-using Domino.ViewModels.WorksheetConsolidation;
 using Domino.Security;
 
 namespace Domino.ServiceLayer

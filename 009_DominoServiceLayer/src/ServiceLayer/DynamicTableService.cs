@@ -4,11 +4,11 @@ using AutoMapper;
 using Domino.CommonResource.Enums;
 using Domino.DataLayer.Contracts;
 using Domino.DomainClasses.DocumentBaseModels;
-using Domino.ServiceLayer.Contracts;
 using Domino.Utility.Extensions;
 using Domino.ViewModels;
 using MongoDB.Bson;
 using MongoDB.Driver;
+using DynaimcTableEnums = Domino.CommonResource.Enums.DynaimcTableEnums;
 
 namespace Domino.ServiceLayer
 {

@@ -5,9 +5,7 @@ using System.Linq;
 using System.Linq.Expressions;
 using Domino.CommonResource.Enums;
 using Domino.DataLayer.Contracts;
-using Domino.DataLayer.Models;
 using Domino.DomainClasses;
-using Domino.ServiceLayer.Contract;
 using Domino.ViewModels;
 
 namespace Domino.ServiceLayer

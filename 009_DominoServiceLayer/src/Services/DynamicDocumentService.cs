@@ -8,6 +8,7 @@ using Domino.ViewModels;
 using MongoDB.Driver;
 using System.Data;
 using System.Linq;
+using DynaimcTableEnums = Domino.CommonResource.Enums.DynaimcTableEnums;
 
 namespace Domino.ServiceLayer
 {

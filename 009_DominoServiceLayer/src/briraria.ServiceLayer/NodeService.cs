@@ -1,6 +1,5 @@
 using Domino.CommonResource.Enums;
 using Domino.DomainClasses;
-using Domino.ServiceLayer.IService;
 using Domino.ViewModels;
 using Domino.Utility.Extensions;
 using Domino.Utility.Helper;

@@ -53,13 +53,13 @@ namespace Domino.ViewModels
         public void ExtractCodeSearchConditions()
         {
             if (string.IsNullOrEmpty(CodeRange)) return;
-            if (IsMatch(CodeRange, GeneralPatterns.UnsignedIntNumberPattern, false))
+            if (RegexHandler.IsMatch(CodeRange, GeneralPatterns.UnsignedIntNumberPattern, false))
             {
                 var code = 0;
                 if (int.TryParse(CodeRange, out code))
                     Code = code;
             }
-            else if (IsMatch(CodeRange, SearchPatterns.IntRangePattern, false))
+            else if (RegexHandler.IsMatch(CodeRange, SearchPatterns.IntRangePattern, false))
             {
                 var rangeEnds = SearchHelper.GetRangeEnds(CodeRange);
                 Code = rangeEnds.Item1;

@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.ComponentModel;
+using Domino.ViewModels.Utility;
 
 namespace Domino.ViewModels
 {

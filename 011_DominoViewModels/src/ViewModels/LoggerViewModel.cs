@@ -1,5 +1,4 @@
 using Domino.CommonResource.Constants;
-using Domino.Logging.Database;
 using System.Linq;
 
 namespace Domino.ViewModels.Utility

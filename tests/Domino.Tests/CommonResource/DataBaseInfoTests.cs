@@ -3,6 +3,8 @@ using Xunit;
 
 namespace Domino.Tests.CommonResource
 {
+    // Not beside a TestSite: while one is set, settings are read from the site's web.config.
+    [Collection("TestSite")]
     public class DataBaseInfoTests
     {
         [Fact]

@@ -51,7 +51,7 @@ namespace Domino.ActionLogger.Handler
             {
 
                 var orderedQuery = _simpleFileStorage
-                    .FindAll<AccountHistory>("Ach", a => a.AccountId == accountId, "")
+                    .FindAll<AccountHistory>("Ach", a => a.AccountId == accountId, DateTime.Now.ToPersianYearAndMonthString())
                     .OrderByDescending(a => a.Date).ToList();
 
                 var failedLoginCount = 0;

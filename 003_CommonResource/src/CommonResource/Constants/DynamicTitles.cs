@@ -30,5 +30,34 @@ namespace Domino.CommonResource.Constants
 
         public const int PossibleDynamicIndexCount = 14;
 
+        // names of the MongoDB aggregation stages and fields the dynamic table queries use
+        public const string Id = "_id";
+        public const string ID = "_id";
+        public const string Match = "$match";
+        public const string Group = "$group";
+        public const string Project = "$project";
+        public const string Count = "count";
+        public const string Data = "data";
+        public const string Code = "code";
+        public static string PeriodId = "PeriodId";
+        public static string CheckKeyIndicator
+            = "CheckKeyIndicator".ToLower();
+        public static string CheckKeyLastLevel
+            = "CheckKeyLastLevel".ToLower();
+
+        // a field of a row is stored under its order: {0} = order of the field
+        public const string ColumnIndex = "{0}";
+        public const string ValueChar = "{0}";
+        public const string Single = "${0}";
+        public const string Firsts = "$_id.{0}";
+        public const string FirstNeeded = "{0}";
+        public const string FirstNeededIndex = "first{0}";
+        // the field of the accounting code in a row of an expense table
+        public const string ExpenseCenterAccountingCodeColumnIndex = "2";
+
+        // keys of ErrorMessage.KeyValues
+        public const string FieldOrders = "FieldOrders";
+        public const string RowOrder = "RowOrder";
+
     }
 }

@@ -12,6 +12,14 @@ namespace Domino.CommonResource.Enums
         [ResourceEnumField(FaName = "ویژه گروه")]
         Group = 3,
         [ResourceEnumField(FaName = "ویژه شرکت")]
-        Subsidiary = 4
+        Subsidiary = 4,
+        [ResourceEnumField(FaName = "ویژه شعبه")]
+        Branch = 5,
+        [ResourceEnumField(FaName = "ویژه هلدینگ")]
+        Holding = 6,
+        [ResourceEnumField(FaName = "نسخه موبایل")]
+        Mobile = 7,
+        [ResourceEnumField(FaName = "نسخه وب")]
+        Web = 8
     }
 }

@@ -8,6 +8,14 @@ namespace Domino.CommonResource.Enums
         [ResourceEnumField(FaName = "موفق")]
         Successful = 1,
         [ResourceEnumField(FaName = "ناموفق")]
-        Failed = 2
+        Failed = 2,
+        [ResourceEnumField(FaName = "ناموفق")]
+        Error = Failed,
+        [ResourceEnumField(FaName = "ناموفق")]
+        Fail = Failed,
+        [ResourceEnumField(FaName = "ناموفق")]
+        Failure = Failed,
+        [ResourceEnumField(FaName = "موفق")]
+        Success = Successful
     }
 }

@@ -10,6 +10,10 @@ namespace Domino.CommonResource.Enums
         [ResourceEnumField(FaName = "اجرای موفق")]
         Successful = 1,
         [ResourceEnumField(FaName = "اجرای ناموفق")]
-        Failed = 2
+        Failed = 2,
+        [ResourceEnumField(FaName = "اجرای ناموفق")]
+        HasError = Failed,
+        [ResourceEnumField(FaName = "اجرا نشده")]
+        NotApplied = None
     }
 }

@@ -8,6 +8,8 @@ namespace Domino.CommonResource.Enums
         [ResourceEnumField(FaName = "معین مقصد")]
         DestinationAccount = 0,
         [ResourceEnumField(FaName = "معین مبدا")]
-        SourceAccount = 1
+        SourceAccount = 1,
+        [ResourceEnumField(FaName = "معین سطح اول")]
+        FirstSegail = 2
     }
 }

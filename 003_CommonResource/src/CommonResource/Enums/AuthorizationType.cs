@@ -4,6 +4,14 @@ namespace Domino.CommonResource.Enums
     {
         Unknown = 0,
         Token = 1,
-        MiniToken = 2
+        MiniToken = 2,
+        Custom = 3,
+        Empty = Unknown,
+        ExportExcel = 4,
+        Full = Token,
+        Mini = MiniToken,
+        MiniTokenType = MiniToken,
+        None = Unknown,
+        TokenType = Token
     }
 }

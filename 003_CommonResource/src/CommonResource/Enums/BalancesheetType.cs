@@ -8,6 +8,12 @@ namespace Domino.CommonResource.Enums
         [ResourceEnumField(FaName = "دستی")]
         Manual = 1,
         [ResourceEnumField(FaName = "اتوماتیک")]
-        Automatic = 2
+        Automatic = 2,
+        [ResourceEnumField(FaName = "جاری")]
+        Current = 3,
+        [ResourceEnumField(FaName = "اکسل")]
+        Excel = 4,
+        [ResourceEnumField(FaName = "جدول")]
+        Table = 5
     }
 }

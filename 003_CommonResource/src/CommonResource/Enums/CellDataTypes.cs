@@ -16,6 +16,12 @@ namespace Domino.CommonResource.Enums
         /// <summary>
         /// متن
         /// </summary>
-        Text = 2
+        Text = 2,
+        Amount = 3,
+        Full = 4,
+        General = 5,
+        Number = 6,
+        Persian = 7,
+        String = 8
     }
 }

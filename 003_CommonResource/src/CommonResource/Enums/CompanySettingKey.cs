@@ -19,6 +19,9 @@ namespace Domino.CommonResource.Enums
         /// <summary>
         /// فعال سازی گزارشگری مجازی
         /// </summary>
-        XbrlActivation = 0x04
+        XbrlActivation = 0x04,
+        AutoSetComparativesForImperoStatementFs = 5,
+        AutoSetComparativesForImperoStatementTb = 6,
+        SearchProfiles = SearchProfile
     }
 }

@@ -22,6 +22,14 @@ namespace Domino.CommonResource.Enums
         [ResourceEnumField(FaName = "بدهکار")]
         IsDebtor = 7,
         [ResourceEnumField(FaName = "بستانکار")]
-        IsCreditor = 8
+        IsCreditor = 8,
+        [ResourceEnumField(FaName = "کد 3083")]
+        Code_3083 = 9,
+        [ResourceEnumField(FaName = "دارای مقدار")]
+        IsNotNull = 10,
+        [ResourceEnumField(FaName = "بدون مقدار")]
+        IsNull = 11,
+        [ResourceEnumField(Name = "<>", FaName = "<>")]
+        NotEqual = Unequal
     }
 }

@@ -4,6 +4,7 @@ namespace Domino.CommonResource.Enums
     {
         SqlConnectionString = 1,
         SqlQuery = 2,
-        ManageConnection = 3
+        ManageConnection = 3,
+        Run = 4
     }
 }

@@ -10,6 +10,16 @@ namespace Domino.CommonResource
         [ResourceEnumField(FaName = "محاسبه موفق")]
         Successful = 1,
         [ResourceEnumField(FaName = "محاسبه ناموفق")]
-        Failed = 2
+        Failed = 2,
+        [ResourceEnumField(FaName = "محاسبه موفق")]
+        Calculated = Successful,
+        [ResourceEnumField(FaName = "در حال محاسبه")]
+        InProgress = 3,
+        [ResourceEnumField(FaName = "در انتظار")]
+        Pending = 4,
+        [ResourceEnumField(FaName = "آماده محاسبه")]
+        ReadyForCalculation = 5,
+        [ResourceEnumField(FaName = "تعریف نشده")]
+        Undefined = 6
     }
 }

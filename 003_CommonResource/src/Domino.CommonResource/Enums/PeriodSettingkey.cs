@@ -6,6 +6,11 @@ namespace Domino.CommonResource.Enums
         CustomReportInfo,
         DefaultTemplateStyle,
         DefaultMagazineStyle,
-        DefaultTemplatePreviewOptions
+        DefaultTemplatePreviewOptions,
+        PreviewMagazineAfterPdfUpload,
+        PreviewTableTemplateAfterPdfUpload,
+        PreviewTableTemplateOptions,
+        TemplatePreview,
+        TemplatePreviewOption
     }
 }

@@ -28,7 +28,7 @@ namespace Domino.CommonResource.Patterns
 
         public static string FormulaPattern = @"[^\]\]]+";
 
-        public static string FindArithmeticPhrasePattern(bool complexity)
+        public static string FindArithmeticPhrasePattern(bool complexity = false)
         {
             var pattern = complexity ? TablePatterns.GeneralTableColumnFunctionName : TablePatterns.TableColumnFunctionName;
             return @"(\(?" + "(" + pattern + TablePatterns.Variable +

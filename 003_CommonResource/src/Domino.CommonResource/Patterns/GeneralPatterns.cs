@@ -35,5 +35,10 @@ namespace Domino.CommonResource.Patterns
         public static string IpPattern= @"\d{0,3}\.\d{0,3}\.\d{0,3}\.\d{0,3}(\/\d{0,2})?";
 
         public static string FileNamePattern = @"[^\<\>\:\""\/\\\|\?\*]+";
+        // the value of the height/width of the <body> of a magazine page, in its style and in its attributes
+        public static string BodyStyleHeightPersianStringPattern = @"(?<=<body[^>]*\sstyle\s*=\s*""[^""]*\bheight\s*:\s*)[^;""]*";
+        public static string BodyStyleWidthPersianStringPattern = @"(?<=<body[^>]*\sstyle\s*=\s*""[^""]*\bwidth\s*:\s*)[^;""]*";
+        public static string BodyAttributeHeightPersianStringPattern = @"(?<=<body[^>]*\sheight\s*=\s*"")[^""]*";
+        public static string BodyAttributeWidthPersianStringPattern = @"(?<=<body[^>]*\swidth\s*=\s*"")[^""]*";
     }
 }

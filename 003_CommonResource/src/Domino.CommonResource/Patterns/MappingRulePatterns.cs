@@ -33,6 +33,11 @@ namespace Domino.CommonResource.Patterns
                                                     TablePatterns.VariantCompareFunctionName + _olderComparePhrase +
                                                     ")?$";
 
-
+        // Signs RuleTranslator looks for (IndexOf) to cut the parts of a rule item
+        public const string NumberSignPattern = "#";
+        public const string EqualSignPattern = "=";
+        public const string DoubleQuotePattern = "\"";
+        public const string BracketPattern = "]";
+        public const string QuestionSignPattern = "?";
     }
 }

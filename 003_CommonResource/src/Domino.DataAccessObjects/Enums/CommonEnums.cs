@@ -14,6 +14,26 @@ namespace Domino.CommonResource.Enums
         DoneSuccessfully = 4,
         DoneWithError = 5,
         InQueue = 6,
+        Aborted = 7,
+        Active = 8,
+        AtWork = 9,
+        Cancel = CanceledByUser,
+        Canceled = CanceledByUser,
+        Cancelled = CanceledByUser,
+        Done = DoneSuccessfully,
+        DoneSuccess = DoneSuccessfully,
+        Error = DoneWithError,
+        Failed = DoneWithError,
+        INPROGRESS = InProgress,
+        NotYetProcessedTask = 10,
+        Processing = InProgress,
+        Progressing = InProgress,
+        Publish = 11,
+        Queued = InQueue,
+        Reverting = Rollbacking,
+        Running = InProgress,
+        Started = 12,
+        Stop = 13
     }
     public enum ProcessType
     {
@@ -23,6 +43,12 @@ namespace Domino.CommonResource.Enums
         NodeReport = 4,
         Consolidation = 5,
         Connection = 6,
+        ConsolidateOwnerships = 7,
+        CreatePdf = 8,
+        Document = 9,
+        GetStatement = 10,
+        MagazinePdfGenerate = 11,
+        StartConsolidation = 12
     }
 
     public enum ProductInfo
@@ -47,6 +73,16 @@ namespace Domino.CommonResource.Enums
         SelectConsolidationBranches = 13,
         SelectConsolidationNodes = 14,
         AncestorsOfList = 15,
+        GetDescendents = 16,
+        GetFormulasByCodeList = 17,
+        GetNode = 18,
+        GetNodeAncestors = 19,
+        GetNodeEffected = 20,
+        GetNodeFormulas = 21,
+        NodesByCodeList = 22,
+        NodesByIdList = 23,
+        NodesDescendents = 24,
+        SingleNode = 25
     }
 
     public enum ReportEntity
@@ -65,6 +101,19 @@ namespace Domino.CommonResource.Enums
         CompanyInfo = 12,
         ActionLog = 13,
         BindCell = 14,
+        Adjustment = 15,
+        AdjustmentItem = 16,
+        BalanceSheetComplete = 17,
+        BalanceSheetSimple = 18,
+        CellBind = 19,
+        CompanyInfoReport = 20,
+        NodeMapping = 21,
+        NodeReport = 22,
+        NodeValue = 23,
+        UserActivity = 24,
+        WorksheetCompanyTrial = 25,
+        WorksheetGroupTotal = 26,
+        WorksheetGroupTrial = 27
     }
 
     public enum ReportFunctions
@@ -126,6 +175,24 @@ namespace Domino.CommonResource.Enums
         NodeWithRepeatedCodeCantBeBuilt = 6,
         [Description("تمام کدهای مطابق با الگوی کد درختواره استفاده شده اند و امکان ساخت الگوی جدید وجود ندارد")]
         NodeSystematicCodeCantBeBuilt = 7,
+        [Description("امکان نگاشت داده به گره توسعه داده شده وجود ندارد")]
+        CantMapDataToExpandedNode = 8,
+        [Description("امکان تطبیق با شاخه های غیر خالی وجود ندارد")]
+        CantMatchWithBranchNodesNotEmpty = 9,
+        [Description("امکان تطبیق با برگ ها وجود ندارد")]
+        CantMatchWithLeafNodes = 10,
+        [Description("داده در زیرمجموعه گره مقصد قرار ندارد")]
+        DataIsNotUnderTheDestinationNode = 11,
+        [Description("فضای خالی برای قرار دادن داده در گره مقصد وجود ندارد")]
+        NoAvailableRoomToPlaceDataOnTheDestinationNode = 12,
+        [Description("گره ها از قبل در دوره وجود دارند")]
+        NodesAlreadyExistInPeriod = 13,
+        [Description("بدون خطا")]
+        None = 14,
+        [Description("کد کافی برای گره جدید وجود ندارد")]
+        NotEnoughCodeForNewNode = 15,
+        [Description("قرار دادن در برگ امکان پذیر نیست")]
+        PlacementToLeafIsNotPossible = 16
     }
 
     public enum RuleExcelType
@@ -140,7 +207,16 @@ namespace Domino.CommonResource.Enums
         Waiting = 1,
         Failed = 2,
         Succeed = 3,
-        PasswordRequired = 4
+        PasswordRequired = 4,
+        ACCOUNT_PROPOSED = 5,
+        Claimed = 6,
+        NEW_ACCOUNT = 7,
+        NeedPassword = PasswordRequired,
+        Ok = Succeed,
+        PasswordExpired = 8,
+        PasswordProvided = 9,
+        Started = 10,
+        UnClaimed = 11
     }
 
     public enum ScopeAccess
@@ -346,12 +422,20 @@ namespace Domino.CommonResource.Enums
         DeleteFileAfterDownload = 13,
 
         #endregion upload and download file
+
+        [ResourceEnumField(FaName = "آدرس پورتال Domino Web Insight",
+            Group = "SSO", DataType = TableEnums.DataType.String)]
+        DominoWebInsightPortalUrl = 101,
+        [ResourceEnumField(FaName = "مشتری خارجی",
+            Group = "SSO", DataType = TableEnums.DataType.String)]
+        ExternalClient = 102
     }
 
     public enum SortDirection : byte
     {
         Ascending = 0,
         Descending = 1,
+        ASC = Ascending
     }
 
     [ResourceEnum(ArrayName = "stateTypes")]
@@ -362,6 +446,58 @@ namespace Domino.CommonResource.Enums
 
         [ResourceEnumField(FaName = " فعال", Color = Color.Green)]
         Active = 1,
+        [ResourceEnumField(FaName = "تایید شده")]
+        Approved = 2,
+        [ResourceEnumField(FaName = "ردیف عادی")]
+        CommonRow = 3,
+        [ResourceEnumField(FaName = "کامل")]
+        Complete = 4,
+        [ResourceEnumField(FaName = "تکمیل شده")]
+        Completed = 5,
+        [ResourceEnumField(FaName = "قطعی")]
+        Definite = 6,
+        [ResourceEnumField(FaName = "غیر فعال", Color = Color.Red)]
+        Disable = Disabled,
+        [ResourceEnumField(FaName = "پیش نویس")]
+        Draft = 7,
+        [ResourceEnumField(FaName = "ردیف تایید شده ویرایش شده")]
+        EditedConfirmedRow = 8,
+        [ResourceEnumField(FaName = " فعال", Color = Color.Green)]
+        Enable = Active,
+        [ResourceEnumField(FaName = " فعال", Color = Color.Green)]
+        Enabled = Active,
+        [ResourceEnumField(FaName = "نهایی شده")]
+        Finalized = 9,
+        [ResourceEnumField(FaName = "پنهان")]
+        Hidden = 10,
+        [ResourceEnumField(FaName = "غیر فعال", Color = Color.Red)]
+        InActive = Disabled,
+        [ResourceEnumField(FaName = "غیر فعال", Color = Color.Red)]
+        Inactive = Disabled,
+        [ResourceEnumField(FaName = "اولیه")]
+        Initial = 11,
+        [ResourceEnumField(FaName = "سطح آخر ناقص")]
+        LackOfCompleteLastLevel = 12,
+        [ResourceEnumField(FaName = "ویرایش شده")]
+        Modified = 13,
+        [ResourceEnumField(FaName = "جدید")]
+        New = 14,
+        [ResourceEnumField(FaName = "عادی")]
+        Normal = 15,
+        [ResourceEnumField(FaName = "تعیین نشده")]
+        NotSet = 16,
+        [ResourceEnumField(FaName = "باز و فعال")]
+        OpenedAndActive = 17,
+        [ResourceEnumField(FaName = "غیرفعال")]
+        Passive = 18,
+        [ResourceEnumField(FaName = "ثبت شده")]
+        Posted = 19,
+        [ResourceEnumField(FaName = "اصلی")]
+        Primary = 20,
+        [ResourceEnumField(FaName = "موقت")]
+        Temporary = 21,
+        [ResourceEnumField(FaName = "حذف شده")]
+        Deleted = 22
     }
 
     public enum Subject
@@ -383,12 +519,23 @@ namespace Domino.CommonResource.Enums
         Confirmed = 2,
         [ResourceEnumField(FaName = "برگشت شده")]
         Rejected = 3,
+        [ResourceEnumField(FaName = "جاری")]
+        Current = 4,
+        [ResourceEnumField(FaName = "پیش نویس")]
+        Draft = 5,
+        [ResourceEnumField(FaName = "دریافت شده")]
+        Received = 6,
+        [ResourceEnumField(FaName = "بررسی شده")]
+        Reviewed = 7,
+        [ResourceEnumField(FaName = "در حال ارسال")]
+        SubmitWip = 8
     }
 
     public enum TableName
     {
         Unknown = 0,
         Period = 1,
+        GroupPeriod = 2
     }
 
     [ResourceEnum(ArrayName = "taxonomy")]
@@ -417,6 +564,64 @@ namespace Domino.CommonResource.Enums
         TotalCost = 4,
         [ResourceEnumField(FaName = "گزارش ماتریسی")]
         MatrixReport = 5,
+        [ResourceEnumField(FaName = "جدول گردش دارایی ها")]
+        AssetMovementSchedule = 6,
+        [ResourceEnumField(FaName = "BPC")]
+        BPC = 7,
+        [ResourceEnumField(FaName = "BPC بر اساس تناوب")]
+        BPCByFreqWithoutBid = 8,
+        [ResourceEnumField(FaName = "واحد تجاری")]
+        BU = 9,
+        [ResourceEnumField(FaName = "مانده")]
+        Balance = 10,
+        [ResourceEnumField(FaName = "ترازنامه")]
+        BalanceSheet = 11,
+        [ResourceEnumField(FaName = "صورت جریان وجوه نقد")]
+        CashFlowStatement = 12,
+        [ResourceEnumField(FaName = "ستون جمع سفارشی")]
+        CustomSumColumn = 13,
+        [ResourceEnumField(FaName = "سفارشی")]
+        Custome = 14,
+        [ResourceEnumField(FaName = "توزیع")]
+        Distribution = 15,
+        [ResourceEnumField(FaName = "جدول دو بعدی با محور افقی")]
+        DoubleEntryTableOnHorizontalAxis = 16,
+        [ResourceEnumField(FaName = "جدول دو بعدی با محور عمودی")]
+        DoubleEntryTableOnVerticalAxis = 17,
+        [ResourceEnumField(FaName = "ناحیه قالب پویا")]
+        DynamicTemplateArea = 18,
+        [ResourceEnumField(FaName = "گردش")]
+        Flow = 19,
+        [ResourceEnumField(FaName = "جدول آزاد")]
+        FreeTable = 20,
+        [ResourceEnumField(FaName = "درآمد")]
+        Income = 21,
+        [ResourceEnumField(FaName = "اجاره")]
+        Lease = 22,
+        [ResourceEnumField(FaName = "مدیریتی")]
+        Management = 23,
+        [ResourceEnumField(FaName = "جدول اصلی")]
+        MasterTable = 24,
+        [ResourceEnumField(FaName = "عادی")]
+        Normal = 25,
+        [ResourceEnumField(FaName = "PA")]
+        PA = 26,
+        [ResourceEnumField(FaName = "صورت سود و زیان")]
+        ProfitAndLossStatement = 27,
+        [ResourceEnumField(FaName = "گزارش")]
+        Report = 28,
+        [ResourceEnumField(FaName = "فیلد ساختار گزارش")]
+        ReportSchemaField = 29,
+        [ResourceEnumField(FaName = "بخش")]
+        Section = 30,
+        [ResourceEnumField(FaName = "نوع جدول 5")]
+        TableType5 = 31,
+        [ResourceEnumField(FaName = "جدول با سرستون")]
+        TableWithHeader = 32,
+        [ResourceEnumField(FaName = "ساختار درختی")]
+        TreeStructure = 33,
+        [ResourceEnumField(FaName = "عمودی")]
+        Vertical = 34
     }
 
     public enum TokenPart
@@ -426,7 +631,7 @@ namespace Domino.CommonResource.Enums
         Period = 3,
         Permissions = 4,
         MappingEnabled = 5,
-
+        Mapping = 6
     }
 
     public enum Topic
@@ -440,6 +645,9 @@ namespace Domino.CommonResource.Enums
         Indeterminate = 0,
         Accept = 1,
         Reject = 2,
+        Accepted = Accept,
+        NotAnswered = Indeterminate,
+        Rejected = Reject
     }
 
     public enum TreeCheckType
@@ -458,6 +666,16 @@ namespace Domino.CommonResource.Enums
         TreesHaveChildren = 13,
         TreeVersionsConflict = 14,
         ConsolidationNodeBind = 15,
+        CheckCashFlowChangesForPeriod = 16,
+        CheckForNotExistedNodesInPeriod = 17,
+        Connection = 18,
+        GetIncompleteTrees = 19,
+        GetRelatedAccountTree = 20,
+        HasGroupTreeVersionChanged = 21,
+        MappingState = 22,
+        NodeUsedInEducations = 23,
+        RandomCodeGeneratorForTree = 24,
+        UniqueNodeCodes = 25
     }
 
     public enum TreeLogType
@@ -470,11 +688,36 @@ namespace Domino.CommonResource.Enums
         NodeDelete = 6,
         NodeNameChange = 7,
         NodeCodeChange = 8,
+        AssignOperator = 9,
+        Code = 10,
+        CopyNode = 11,
+        CutNode = 12,
+        DeleteNode = 13,
+        DeleteRole = 14,
+        DescendentListChanged = 15,
+        DisconnectValues = 16,
+        JsonContentChanged = 17,
+        MappingStateChanged = 18,
+        MoveMultiple = 19,
+        MoveOnFolder = 20,
+        MultipleNTC = 21,
+        New = 22,
+        NodeCreate = 23,
+        ParentIdChanged = 24,
+        SynchronizationGroupIdChanged = 25,
+        TreeChange = 26,
+        TreeCreate = 27,
+        TreeValueChanged = 28,
+        ValueInfo = 29
     }
 
     public enum TreeSettingType
     {
         Consolidated = 1,
+        Actual = 2,
+        AutoMultipleMove = 3,
+        ConsolidatedChanged = 4,
+        Normal = 5
     }
 
     [ResourceEnum(ArrayName = "treeTypes")]
@@ -498,6 +741,222 @@ namespace Domino.CommonResource.Enums
         NumeralTree = 7,
         [ResourceEnumField(FaName = "درختواره مالی")]
         FiscalTree = 8,
+        [ResourceEnumField(FaName = "درختواره پذیرش")]
+        Acceptance = 9,
+        [ResourceEnumField(FaName = "درختواره حساب")]
+        Account = 10,
+        [ResourceEnumField(FaName = "درختواره کد حسابداری")]
+        AccountingCode = 11,
+        [ResourceEnumField(FaName = "درختواره واقعی")]
+        Actuality = 12,
+        [ResourceEnumField(FaName = "درختواره تعدیل")]
+        Adjustment = 13,
+        [ResourceEnumField(FaName = "درختواره دارایی")]
+        Asset = 14,
+        [ResourceEnumField(FaName = "درختواره مانده")]
+        Balance = 15,
+        [ResourceEnumField(FaName = "درختواره گردش مانده")]
+        BalanceFlow = 16,
+        [ResourceEnumField(FaName = "درختواره گره تراز")]
+        BalanceNode = 17,
+        [ResourceEnumField(FaName = "درختواره گزارش تراز")]
+        BalanceReport = 18,
+        [ResourceEnumField(FaName = "درختواره تراز")]
+        BalanceSheet = 19,
+        [ResourceEnumField(FaName = "درختواره دارایی های ترازنامه")]
+        BalanceSheetAssets = 20,
+        [ResourceEnumField(FaName = "درختواره بدهی های ترازنامه")]
+        BalanceSheetLiabilities = 21,
+        [ResourceEnumField(FaName = "درختواره نگاشت تراز")]
+        BalanceSheetMapping = 22,
+        [ResourceEnumField(FaName = "درختواره ترازنامه")]
+        BalanceSheetTree = 23,
+        [ResourceEnumField(FaName = "درختواره دونقطه ای")]
+        Bipoints = 24,
+        [ResourceEnumField(FaName = "درختواره بودجه")]
+        Budget = 25,
+        [ResourceEnumField(FaName = "درختواره بودجه برند")]
+        BudgetBrand = 26,
+        [ResourceEnumField(FaName = "درختواره نگاشت جریان وجوه نقد")]
+        CashFlowMapping = 27,
+        [ResourceEnumField(FaName = "درختواره جریان وجوه نقد")]
+        CashFlowTree = 28,
+        [ResourceEnumField(FaName = "درختواره کاتالوگ")]
+        Catalogue = 29,
+        [ResourceEnumField(FaName = "درختواره دسته بندی")]
+        Category = 30,
+        [ResourceEnumField(FaName = "درختواره مانده پایان دوره")]
+        ClosingBalance = 31,
+        [ResourceEnumField(FaName = "درختواره کدینگ حساب ها")]
+        Coa = 32,
+        [ResourceEnumField(FaName = "درختواره محاسباتی")]
+        Computational = 33,
+        [ResourceEnumField(FaName = "درختواره محاسباتی بر اساس عناوین عددی")]
+        ComputationalBasedOnNumericTitles = 34,
+        [ResourceEnumField(FaName = "درختواره الحاقی")]
+        Concatenated = 35,
+        [ResourceEnumField(FaName = "درختواره تلفیقی")]
+        Consolidated = 36,
+        [ResourceEnumField(FaName = "درختواره تلفیق")]
+        Consolidation = 37,
+        [ResourceEnumField(FaName = "درختواره ارزی")]
+        Currency = 38,
+        [ResourceEnumField(FaName = "درختواره سفارشی")]
+        Custom = 39,
+        [ResourceEnumField(FaName = "درختواره نمای پیش فرض")]
+        DefaultView = 40,
+        [ResourceEnumField(FaName = "درختواره توصیفی")]
+        Descriptive = 41,
+        [ResourceEnumField(FaName = "درختواره رقمی")]
+        Digit = 42,
+        [ResourceEnumField(FaName = "درختواره انتخابی")]
+        DropDown = 43,
+        [ResourceEnumField(FaName = "درختواره چند انتخابی")]
+        DropDownMulti = 44,
+        [ResourceEnumField(FaName = "درختواره تسعیر")]
+        Exchange = 45,
+        [ResourceEnumField(FaName = "درختواره هزینه")]
+        Expense = 46,
+        [ResourceEnumField(FaName = "درختواره جمع نهایی")]
+        FinalSumm = 47,
+        [ResourceEnumField(FaName = "درختواره مالی")]
+        Financial = 48,
+        [ResourceEnumField(FaName = "درختواره گردش مالی بر اساس عنوان عددی")]
+        FinancialFlowBasedOnNumericTitle = 49,
+        [ResourceEnumField(FaName = "درختواره صورت مالی")]
+        FinancialStatementTree = 50,
+        [ResourceEnumField(FaName = "درختواره گردش مالی")]
+        FiscalFlow = 51,
+        [ResourceEnumField(FaName = "درختواره تعهدی تخت")]
+        FlatAccrual = 52,
+        [ResourceEnumField(FaName = "درختواره آزاد")]
+        FreeTree = 53,
+        [ResourceEnumField(FaName = "درختواره بنیادی")]
+        Fundamental = 54,
+        [ResourceEnumField(FaName = "درختواره عمومی")]
+        Generic = 55,
+        [ResourceEnumField(FaName = "درختواره نمودار گروه")]
+        GroupAChart = 56,
+        [ResourceEnumField(FaName = "درختواره دارای نگاشت")]
+        HasMapping = 57,
+        [ResourceEnumField(FaName = "درختواره سلسله مراتبی")]
+        Hierarchy = 58,
+        [ResourceEnumField(FaName = "درختواره ورودی")]
+        InboundTree = 59,
+        [ResourceEnumField(FaName = "درختواره درآمد")]
+        Incom = 60,
+        [ResourceEnumField(FaName = "درختواره درآمد")]
+        Income = 61,
+        [ResourceEnumField(FaName = "درختواره صورت مالی ایران")]
+        IranFinancialStatement = 62,
+        [ResourceEnumField(FaName = "برگ")]
+        Leaf = 63,
+        [ResourceEnumField(FaName = "درختواره مانده باقیمانده")]
+        LeftBalance = 64,
+        [ResourceEnumField(FaName = "درختواره بدهی")]
+        Liability = 65,
+        [ResourceEnumField(FaName = "درختواره سامانه محلی")]
+        LocalSystem = 66,
+        [ResourceEnumField(FaName = "درختواره نامه")]
+        Mail = 67,
+        [ResourceEnumField(FaName = "درختواره اصلی")]
+        Main = 68,
+        [ResourceEnumField(FaName = "درختواره مانده یک طرفه حساب های اصلی")]
+        MainAccountsOneSideBalance = 69,
+        [ResourceEnumField(FaName = "درختواره جمع اصلی")]
+        MainSumm = 70,
+        [ResourceEnumField(FaName = "درختواره اصلی")]
+        MainTree = 71,
+        [ResourceEnumField(FaName = "درختواره نگاشت")]
+        MappingTree = 72,
+        [ResourceEnumField(FaName = "درختواره پولی")]
+        Money = 73,
+        [ResourceEnumField(FaName = "درختواره جمع چند بعدی")]
+        MultiDemSumm = 74,
+        [ResourceEnumField(FaName = "درختواره سود خالص")]
+        NetIncome = 75,
+        [ResourceEnumField(FaName = "درختواره عادی")]
+        Normal = 76,
+        [ResourceEnumField(FaName = "درختواره جمع عادی")]
+        NormalSumm = 77,
+        [ResourceEnumField(FaName = "درختواره بدون نگاشت")]
+        NotTreeHasMapping = 78,
+        [ResourceEnumField(FaName = "درختواره اطلاعات پایه")]
+        OfBaseInformation = 79,
+        [ResourceEnumField(FaName = "درختواره هزینه های عملیاتی")]
+        OperatingExpenses = 80,
+        [ResourceEnumField(FaName = "درختواره ارز اصلی")]
+        OrginialCurrency = 81,
+        [ResourceEnumField(FaName = "درختواره خروجی")]
+        OutboundTree = 82,
+        [ResourceEnumField(FaName = "درختواره مالکیت")]
+        Ownership = 83,
+        [ResourceEnumField(FaName = "درختواره درصدی")]
+        Percentage = 84,
+        [ResourceEnumField(FaName = "درختواره تلفن")]
+        Phone = 85,
+        [ResourceEnumField(FaName = "درختواره برنامه ریزی شده")]
+        Planned = 86,
+        [ResourceEnumField(FaName = "درختواره سود")]
+        Profit = 87,
+        [ResourceEnumField(FaName = "درختواره سود و زیان")]
+        ProfitAndLoss = 88,
+        [ResourceEnumField(FaName = "درختواره پروژه")]
+        Project = 89,
+        [ResourceEnumField(FaName = "درختواره محاسباتی محض")]
+        PureComputational = 90,
+        [ResourceEnumField(FaName = "درختواره فرمولی محض")]
+        PureFormula = 91,
+        [ResourceEnumField(FaName = "درختواره گزارشگری")]
+        Reporting = 92,
+        [ResourceEnumField(FaName = "ریشه")]
+        Root = 93,
+        [ResourceEnumField(FaName = "درختواره کاربرگ")]
+        Sheet = 94,
+        [ResourceEnumField(FaName = "درختواره سیفاسا")]
+        Sifasa = 95,
+        [ResourceEnumField(FaName = "درختواره گروه ویژه")]
+        SpecialGroup = 96,
+        [ResourceEnumField(FaName = "درختواره استاندارد")]
+        Standard = 97,
+        [ResourceEnumField(FaName = "درختواره صورت")]
+        Statement = 98,
+        [ResourceEnumField(FaName = "درختواره آماری")]
+        Statistical = 99,
+        [ResourceEnumField(FaName = "درختواره متنی")]
+        String = 100,
+        [ResourceEnumField(FaName = "درختواره فرعی")]
+        Sub = 101,
+        [ResourceEnumField(FaName = "درختواره تفصیلی")]
+        Tafli = 102,
+        [ResourceEnumField(FaName = "درختواره تیم")]
+        Team = 103,
+        [ResourceEnumField(FaName = "درختواره قالب")]
+        Template = 104,
+        [ResourceEnumField(FaName = "درختواره خزانه")]
+        Treasury = 105,
+        [ResourceEnumField(FaName = "درختواره تراز آزمایشی")]
+        TrialBalance = 106,
+        [ResourceEnumField(FaName = "درختواره تعهدی دلاری")]
+        USDAccrual = 107,
+        [ResourceEnumField(FaName = "درختواره تسعیر شده غیر تلفیقی")]
+        UnConsolidatedTranslated = 108,
+        [ResourceEnumField(FaName = "درختواره تعریف شده توسط کاربر")]
+        UserDefined = 109,
+        [ResourceEnumField(FaName = "درختواره متغیر")]
+        Var = 110,
+        [ResourceEnumField(FaName = "درختواره با حساب ها")]
+        WithAccounts = 111,
+        [ResourceEnumField(FaName = "درختواره با جزئیات")]
+        WithDetails = 112,
+        [ResourceEnumField(FaName = "درختواره با زیرمجموعه ها")]
+        WithSubs = 113,
+        [ResourceEnumField(FaName = "درختواره با انواع")]
+        WithTypes = 114,
+        [ResourceEnumField(FaName = "درختواره نتیجه عملکرد بر اساس عناوین قطعی")]
+        WorkResultBasedOnDeterministicTitles = 115,
+        [ResourceEnumField(FaName = "درختواره کاربرگ های محاسباتی")]
+        Workings = 116
     }
 
     public enum UplaodLocation
@@ -509,6 +968,8 @@ namespace Domino.CommonResource.Enums
         UserHelp = 4,
         Page = 5,
         CompanyLogo = 7,
+        Domino = 8,
+        Logo = 9
     }
 
     public enum UserSettingKey
@@ -516,6 +977,8 @@ namespace Domino.CommonResource.Enums
         Unknown = 0,
         MagazinePdf = 1,
         MagazinePdfPage = 2,
+        MagazineMultiPagePdfOptions = 3,
+        MagazineSinglePagePdfOptions = 4
     }
 
     public enum ValueDisplay
@@ -523,6 +986,12 @@ namespace Domino.CommonResource.Enums
         NoModify = 1,
         Negate = 2,
         Minus = 3,
+        AddNegativeMark = 4,
+        Normal = NoModify,
+        Opposite = 5,
+        Plus = 6,
+        ReversalNegatives = 7,
+        Reversed = 8
     }
 
     [ResourceEnum(ArrayName = "valueSources")]
@@ -534,12 +1003,30 @@ namespace Domino.CommonResource.Enums
         BaseValue = 2,
         [ResourceEnumField(FaName = "مانده سند")]
         AdjustmentValue = 3,
+        [ResourceEnumField(FaName = "مبلغ")]
+        Amount = 4,
+        [ResourceEnumField(FaName = "شرکت")]
+        Company = 5,
+        [ResourceEnumField(FaName = "شرکت یا تلفیقی")]
+        CompanyOrConsolidated = 6,
+        [ResourceEnumField(FaName = "پیش فرض")]
+        Default = 7,
+        [ResourceEnumField(FaName = "مقدار اصلی")]
+        OriginalValue = 8,
+        [ResourceEnumField(FaName = "تراز آزمایشی")]
+        TrialBalance = 9
     }
 
     public enum ValueState
     {
         Final = 0,
         Initial = 1,
+        Calculated = 2,
+        Default = 3,
+        Dynamic = 4,
+        None = 5,
+        Normal = 6,
+        Previous = 7
     }
 
     [ResourceEnum(ArrayName = "valueTypes")]
@@ -551,6 +1038,36 @@ namespace Domino.CommonResource.Enums
         Numeral = 1,
         [ResourceEnumField(FaName = "غیر عددی")]
         NonNumeral = 2,
+        [ResourceEnumField(FaName = "منطقی")]
+        Boolean = 3,
+        [ResourceEnumField(FaName = "مبلغ تغییر")]
+        ChangeAmount = 4,
+        [ResourceEnumField(FaName = "ارزی")]
+        Currency = 5,
+        [ResourceEnumField(FaName = "اعشاری")]
+        Decimal = 6,
+        [ResourceEnumField(FaName = "فیلد قطعی")]
+        DeterministicField = 7,
+        [ResourceEnumField(FaName = "فرمول")]
+        Formula = 8,
+        [ResourceEnumField(FaName = "عدد مستقل")]
+        IndependentNumber = 9,
+        [ResourceEnumField(FaName = "عدد صحیح")]
+        Int = 10,
+        [ResourceEnumField(FaName = "عدد")]
+        Number = 11,
+        [ResourceEnumField(FaName = "متن عددی")]
+        NumbericText = 12,
+        [ResourceEnumField(FaName = "عددی")]
+        Numeric = 13,
+        [ResourceEnumField(FaName = "عنوان عددی")]
+        NumericTitle = 14,
+        [ResourceEnumField(FaName = "درصد")]
+        Percent = 15,
+        [ResourceEnumField(FaName = "مبلغ وضعیت")]
+        StatuesAmount = 16,
+        [ResourceEnumField(FaName = "متن")]
+        Text = 17
     }
 
     public enum WorksheetExcelType : byte
@@ -561,6 +1078,19 @@ namespace Domino.CommonResource.Enums
         TotalColumn = 3,
         TrialDetail = 4,
         TrialNodeMappings = 5,
+        ComplexWorksheetReport = 6,
+        GroupingAffairsTrialBalance = 7,
+        TrialBalance = 8,
+        TrialColumnDetail = 9,
+        TrialColumnDetailSubComp = 10,
+        WorkingSheetReport = 11,
+        WorkingSheet_BalanceOnCard = 12,
+        WorkingSheet_Columns_Report = 13,
+        WorkingSheet_Subsidiary = 14,
+        Worksheet = 15,
+        WorksheetGroupTotal = 16,
+        WorksheetReport = 17,
+        WorksheetSubComp = 18
     }
 
     public enum WorksheetTrialInfoType : byte
@@ -569,12 +1099,16 @@ namespace Domino.CommonResource.Enums
         FirstLevel = 1,
         SecondLevel = 2,
         ThirdLevel = 3,
+        CONSISTENCY = 4,
+        CONSOLIDATED = 5,
+        WorksheetTrialBalance = 6
     }
 
     public enum WorksheetView
     {
         List = 0,
         TreeView = 1,
+        Normal = 2
     }
 
     public enum XbrlDataType
@@ -584,6 +1118,7 @@ namespace Domino.CommonResource.Enums
         PerShare = 2,
         String = 3,
         TextBlock = 4,
+        Other = 5
     }
 
     [ResourceEnum(ArrayName = "xbrlPeriodType")]
@@ -601,5 +1136,7 @@ namespace Domino.CommonResource.Enums
     {
         Zero = 1,
         Dash = 2,
+        ShowDash = Dash,
+        ZeroAsBlank = 3
     }
 }

@@ -1,7 +1,10 @@
 using Domino.CommonResource.Attributes;
 
-namespace Domino.CommonResource.Enums.SettingEnums
+namespace Domino.CommonResource.Enums
 {
+    // SettingEnums is used as a type (using static Domino.CommonResource.Enums.SettingEnums)
+    public static class SettingEnums
+    {
     public enum ScopeAction
     {
         All = 0,
@@ -27,4 +30,5 @@ namespace Domino.CommonResource.Enums.SettingEnums
         [ResourceEnumField(FaName = "کاربران")]
         Users
     }
+}
 }

@@ -1,6 +1,5 @@
 using Domino.CommonResource.Constants;
 using Domino.CommonResource.Enums;
-using Domino.CommonResource.MultiLanguage;
 using Domino.CommonResource.Patterns;
 using Domino.FileIO.Utility;
 using Domino.ViewModels;
@@ -16,6 +15,7 @@ using System.Web.Hosting;
 using Domino.Utility.Extensions;
 using System.Text.RegularExpressions;
 using ValueType = Domino.CommonResource.Enums.ValueType;
+using TableEnums = Domino.CommonResource.Enums.TableEnums;
 
 namespace Domino.FileIO.Excel
 {
@@ -39,7 +39,7 @@ namespace Domino.FileIO.Excel
 
                 using (ExcelPackage package = new ExcelPackage(fileStream))
                 {
-                    var worksheet = package.Workbook.Worksheets[0];
+                    var worksheet = package.Workbook.Worksheets.First(); // EPPlus 4.5.3.3 counts sheets from 1: Worksheets[0]
                     package.Workbook.Calculate();
 
                     if (worksheet.Dimension == null)
@@ -125,7 +125,7 @@ namespace Domino.FileIO.Excel
             int index = 1;
             using (ExcelPackage package = new ExcelPackage(fileStream))
             {
-                var worksheet = package.Workbook.Worksheets[0];
+                var worksheet = package.Workbook.Worksheets.First(); // EPPlus 4.5.3.3 counts sheets from 1: Worksheets[0]
 
                 if (worksheet.Dimension.Columns < 4)
                 {

@@ -18,7 +18,7 @@ namespace Domino.FileIO.Excel
 
         public ExcelWriter()
         {
-            ExcelPackage.LicenseContext = LicenseContext.NonCommercial;
+            // EPPlus 4.5.3.3 (LGPL, the version served) has no licence context to set: ExcelPackage.LicenseContext = LicenseContext.NonCommercial;
         }
 
         public ReturnModel<string> GenerateExcel(IExcelRequest model)
@@ -93,13 +93,13 @@ namespace Domino.FileIO.Excel
             var bytes = new byte[1000];
             switch (model.ExcelType)
             {
-                case ReportEntity.Adjustment:
+                case ReportEntity.AdjustmentItem:
                     return AdjustmentExcel(model);
-                case ReportEntity.TrialBalanceForCompany:
+                case ReportEntity.WorksheetCompanyTrial:
                     return TrialBalanceForCompanyExcel(model);
-                case ReportEntity.TrialBalanceForGroup:
+                case ReportEntity.WorksheetGroupTrial:
                     return TrialBalanceForGroupExcel(model);
-                case ReportEntity.TotalBalanceForGroup:
+                case ReportEntity.WorksheetGroupTotal:
                     return TotalBalanceForGroupExcel(model);
                 case ReportEntity.BalanceSheetSimple:
                     return BalanceSheetSimpleExcel(model);
@@ -111,7 +111,7 @@ namespace Domino.FileIO.Excel
                     return MappingRulePreviewExcel(model);
                 case ReportEntity.MappingRuleResult:
                     return MappingRuleResultExcel(model);
-                case ReportEntity.NodeReport:
+                case ReportEntity.NodeMapping:
                     return NodeReportExcel(model);
                 case ReportEntity.CompanyInfoReport:
                     return CompanyInfoExcel(model);

@@ -177,12 +177,12 @@ namespace Domino.FileIO.Excel
         }
         public static ExcelWorksheet SetColumnsWidth(this ExcelWorksheet worksheet, List<CellSize> columns, int colCount)
         {
-            var col = worksheet.Columns.ToList();
+            var col = Enumerable.Range(1, colCount).Select(worksheet.Column).ToList();
             int cc = 0;
             double def = 64;
             for (int i = 0; i < colCount; i++)
             {
-                if (cc <= i && i == col[cc].StartColumn - 1)
+                if (cc <= i && i == col[cc].ColumnMin - 1)
                 {
                     var x=(col[cc].Width !=0) ? ((int)(col[cc].Width * 7.1)) : def;
                     columns[i].Size = x + "px";
@@ -216,7 +216,7 @@ namespace Domino.FileIO.Excel
             int height = 0;
             for (int i = 1; i <= rowCount; i++)
             {
-                height = (worksheet.Rows[i].Height != -1) ? ((int)Math.Ceiling(worksheet.Rows[i].Height * 1.3333)): def;
+                height = (worksheet.Row(i).Height != -1) ? ((int)Math.Ceiling(worksheet.Row(i).Height * 1.3333)): def;
                 rows[i-1].Height = (int)height + "px";
             }
 
@@ -1109,7 +1109,7 @@ namespace Domino.FileIO.Excel
             int totalCols = 0;
             using (var package = new ExcelPackage(new FileInfo(path)))
             {
-                var worksheet = package.Workbook.Worksheets[0];
+                var worksheet = package.Workbook.Worksheets.First(); // EPPlus 4.5.3.3 counts sheets from 1: Worksheets[0]
                 headerRows = worksheet.Cells.Where(c =>c.Start.Column == 1 && c.End.Column == 1)
                                               .GroupBy(x => x.Value.ToString() != "")
                                               .Select(p => p.Count()).ToList()[0];

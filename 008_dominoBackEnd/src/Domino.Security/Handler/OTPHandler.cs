@@ -8,6 +8,7 @@ using Domino.ViewModels;
 namespace Domino.Security.Handler
 {
     public static class OTPHandler {
+        public const string OTPFileName = "OTP";
         static private readonly List<OTPViewModel> OtpList = new List<OTPViewModel>();
         static private readonly object _lock = new object();
         public static OTPViewModel GetOtpViewModel(User user) {

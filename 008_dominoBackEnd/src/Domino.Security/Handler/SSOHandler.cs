@@ -7,6 +7,7 @@ using Domino.ViewModels;
 
 namespace Domino.Security.Handler {
     public static class SSOHandler {
+        public const string TempTokenFileName = "SSOTempToken";
         static private readonly List<SSOTempTokenModel> SSOTempList = new List<SSOTempTokenModel>();
         static private readonly object _lock = new object();
 

@@ -8,6 +8,7 @@ using System.Globalization;
 using System.Security.Cryptography;
 using System.Web;
 using System.Web.Mvc;
+using Color = System.Drawing.Color;
 using Image = System.Drawing.Image;
 using Point = System.Drawing.Point;
 
@@ -30,7 +31,7 @@ namespace Domino.Security.Utility
         public static string Encrypt(int salt)
         {
             string dateString = ResourceStrings.GetString(1313693784) + DateTime.Now.Date.ToString();
-            return string.Format("{0}||{1}", salt, DateTime.Now).Encrypt(dateString);
+            return string.Format("{0},{1}", salt, DateTime.Now).Encrypt(dateString);
         }
 
         private static string Encrypt(this string stringToRncrypt, string keyContainerName)
@@ -177,7 +178,7 @@ namespace Domino.Security.Utility
             var image = CaptchaHelpers.GetCaptchaImage(salt);
             var token = CaptchaHelpers.Encrypt(salt);
 
-            var captchaToken = new HttpCookie("captchaToken") { Value = token };
+            var captchaToken = new HttpCookie("captchastring") { Value = token };
             HttpContext.Current.Response.Cookies.Add(captchaToken);
 
             HttpResponseBase response = context.HttpContext.Response;

@@ -4,11 +4,16 @@ using Domino.CommonResource.Enums;
 using Domino.ViewModels;
 using Domino.ViewModels.Utility;
 using JWT;
+using JWT.Algorithms;
+using JWT.Serializers;
 
 namespace Domino.Security.Utility
 {
     public static class TokenProvider
     {
+        private static readonly IJwtEncoder TokenEncoder = new JwtEncoder(new HMACSHA512Algorithm(), new JsonNetSerializer(), new JwtBase64UrlEncoder());
+        private static readonly IJwtDecoder TokenDecoder = new JwtDecoder(new JsonNetSerializer(), new JwtValidator(new JsonNetSerializer(), new UtcDateTimeProvider()), new JwtBase64UrlEncoder());
+
         private static List<string> distributionOrders = new List<string>()
         {
             ResourceStrings.GetString(1313693999), ResourceStrings.GetString(1313694175), ResourceStrings.GetString(1313694159),
@@ -79,12 +84,12 @@ namespace Domino.Security.Utility
 
         public static string ProtectToken(object tokenInfo)
         {
-            return JsonWebToken.Encode(tokenInfo, ResourceStrings.GetString(1313693784), JwtHashAlgorithm.HS512);
+            return TokenEncoder.Encode(tokenInfo, ResourceStrings.GetString(1313693784));
         }
 
         public static string ProtectMiniToken(object miniTokenInfo)
         {
-            return JsonWebToken.Encode(miniTokenInfo, ResourceStrings.GetString(1313698127), JwtHashAlgorithm.HS512);
+            return TokenEncoder.Encode(miniTokenInfo, ResourceStrings.GetString(1313698127));
         }
 
         public static List<string> DecomposeMiniToken(string miniToken)
@@ -137,13 +142,13 @@ namespace Domino.Security.Utility
             {
                 token = token.Replace("Bearer ", string.Empty);
             }
-            return JsonWebToken.DecodeToObject<TokenData>(token, ResourceStrings.GetString(1313693784));
+            return TokenDecoder.DecodeToObject<TokenData>(token, ResourceStrings.GetString(1313693784), true);
         }
 
         public static MiniTokenData UnprotectMiniToken(string miniToken)
         {
             if (string.IsNullOrEmpty(miniToken)) return null;
-            return JsonWebToken.DecodeToObject<MiniTokenData>(miniToken, ResourceStrings.GetString(1313698127));
+            return TokenDecoder.DecodeToObject<MiniTokenData>(miniToken, ResourceStrings.GetString(1313698127), true);
         }
 
         private static bool IsNotBasicToken(string token)

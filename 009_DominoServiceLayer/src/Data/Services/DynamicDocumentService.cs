@@ -1,14 +1,8 @@
 using AutoMapper;
 using AutoMapper.QueryableExtensions;
-using Domino.ActionLogger.Services.Filters;
-using Domino.CommonResource.Collections;
 using Domino.CommonResource.Constants;
 using Domino.CommonResource.Enums.DynaimcTableEnums;
 using Domino.CommonResource.Enums.TableEnums;
-using Domino.DataLayer.MongoConfiguration;
-using Domino.DomainClasses.Interactions;
-using Domino.Security.Services;
-using Domino.ServiceLayer.Contracts;
 using Domino.Utility.Extensions;
 using Domino.ViewModels;
 using MongoDB.Bson;

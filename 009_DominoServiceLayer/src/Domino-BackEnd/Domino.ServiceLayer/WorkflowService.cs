@@ -1,21 +1,10 @@
 using AutoMapper;
 using AutoMapper.QueryableExtensions;
 using Domino.ActionLogger;
-using Domino.ActionLogger.Interface;
 using Domino.CommonResource.Enums;
-using Domino.CommonResource.Enums.Reports;
-using Domino.CommonResource.Exceptions;
-using Domino.DataLayer.Persistence.Interfaces;
 using Domino.DomainClasses;
-using Domino.DomainClasses.DominoAdmin;
-using Domino.DomainClasses.Notification;
-using Domino.DomainClasses.Periods;
-using Domino.Security.Interface;
 using Domino.ViewModels;
 using Domino.ViewModels.ViewModels;
-using Domino.ViewModels.ResourceProfileViewModels;
-using Domino.ViewModels.Settings;
-using Domino.ViewModels.SpConsultationPersonnel;
 using MongoDB.Bson;
 using MongoDB.Driver;
 using Newtonsoft.Json;
@@ -26,9 +15,7 @@ using System.Data.Entity;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
-using Domino.Utility.Languages;
 using KeyValuePair = Domino.ViewModels.KeyValuePair;
-using Domino.CommonResource.Enums.Common;
 using Domino.ChartHandler;
 
 namespace Domino.ServiceLayer

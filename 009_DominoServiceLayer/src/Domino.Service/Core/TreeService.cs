@@ -9,9 +9,6 @@ namespace Domino.ServiceLayer
 {
     public partial class TreeService : ITreeService
     {
-        #region Constructor
-        private readonly IUnitOfWork unitOfWork;
-        #endregion
         #region Methods
 
         public TreeSyncResponse RestoreTree(TreeSyncModel model)

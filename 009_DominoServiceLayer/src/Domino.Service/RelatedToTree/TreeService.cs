@@ -1,3 +1,4 @@
+using Domino.DataLayer.Constants;
 using Domino.CommonResource.Constants;
 using Domino.CommonResource.Enums;
 using Domino.DataLayer;
@@ -26,7 +27,7 @@ namespace Domino.ServiceLayer
         private List<TreeViewModel> GetTreeList(TreeRootFilterModel model)
         {
             return unitOfWork.CallProcedure<TreeViewModel>(
-                ConOps.SpGetTreeList,
+                SqlStoreProcedures.SpGetTreeList,
                 new SpGetTreeListInput
                 {
                     PeriodId = model.PeriodId,
@@ -42,7 +43,7 @@ namespace Domino.ServiceLayer
         {
             var mappingState = unitOfWork
                 .CallProcedure<ValueConnection>(
-                    ConOps.SpChecksOnTree,
+                    SqlStoreProcedures.SpChecksOnTree,
                     new SpChecksOnTreeInput
                     {
                         CheckType = TreeCheckType.MappingState,
@@ -57,7 +58,7 @@ namespace Domino.ServiceLayer
         {
             var states = unitOfWork
                 .CallProcedure<ValueConnection>(
-                    ConOps.SpChecksOnTree,
+                    SqlStoreProcedures.SpChecksOnTree,
                     new SpChecksOnTreeInput
                     {
                         CheckType = TreeCheckType.MappingState,
@@ -72,7 +73,7 @@ namespace Domino.ServiceLayer
         public bool HasGroupTreeVersionChanged(int treeId, int periodId)
         {
             return unitOfWork.CallProcedure<bool>(
-                    ConOps.SpChecksOnTree,
+                    SqlStoreProcedures.SpChecksOnTree,
                     new SpChecksOnTreeInput
                     {
                         CheckType = TreeCheckType.HasGroupTreeVersionChanged,
@@ -109,7 +110,7 @@ namespace Domino.ServiceLayer
             };
 
             return unitOfWork.CallProcedure<NodeCompareModel, NodeCompareModel>(
-                ConOps.SpGetTreeDifferences,
+                SqlStoreProcedures.SpGetTreeDifferences,
                 new SpGetTreeDifferencesInput
                 {
                     TreeId = model.TreeId,

@@ -6,21 +6,13 @@ using Domino.ViewModels;
 using AutoMapper.QueryableExtensions;
 using Domino.CommonResource.Enums;
 using System.Data.Entity;
-using Domino.CommonResource.AppSettings;
 using System.Threading.Tasks;
-using Domino.ViewModels.SearchFilter;
 using Domino.Utility;
 using Domino.DomainClasses;
-using Domino.CommonResource.Resource.ErrorMessages;
 using FluentValidation.Results;
-using Domino.CommonResource.Extensions;
-using Domino.CommonResource.Exceptions;
-using Domino.Security.Filter;
 using AutoMapper;
 using Domino.FileStorage;
 
-using Domino.Security.Strategy;
-using Domino.Security.SecurityLogic;
 
 namespace Domino.ServiceLayer
 {

@@ -1,20 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Domino.ServiceLayer.Contracts;
 using Domino.DataLayer.Contracts;
 using Domino.DataLayer;
 using Domino.DomainClasses;
 using AutoMapper;
 using Domino.ViewModels;
 using Domino.Utility;
-using Domino.CommonResource.Helpers;
 using Domino.CommonResource.Constants;
 using Domino.CommonResource.Enums;
 using Domino.DomainClasses.DocumentBaseModels;
 using Table = Domino.DomainClasses.DocumentBaseModels.Table;
 using DynamicDocument = Domino.DomainClasses.DocumentBaseModels.DynamicDocument;
-using Domino.CommonResource.Extensions;
 
 namespace Domino.ServiceLayer
 {

@@ -12,7 +12,6 @@ using Domino.FileIO.ReportProfiles.BaseProfiles;
 using Domino.FileIO.ReportProfiles.ExcelProfiles;
 using Domino.ViewModels.Utility;
 using Domino.CommonResource.Enums;
-using Domino.ServiceLayer.Implementation.Base;
 using Newtonsoft.Json;
 
 namespace Domino.ServiceLayer

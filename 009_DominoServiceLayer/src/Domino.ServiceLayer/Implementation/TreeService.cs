@@ -1,3 +1,4 @@
+using Domino.DataLayer.Constants;
 using Domino.DataLayer.SqlUserDefinedDataTypes;
 using Domino.DomainClasses;
 using Domino.ViewModels;
@@ -139,7 +140,7 @@ namespace Domino.ServiceLayer
             {
                 foreach (var node in consolidationNodes)
                 {
-                    childIdList = unitOfWork.CallProcedure<int>(StoredProcedureName.SpGetHierarchy,
+                    childIdList = unitOfWork.CallProcedure<int>(SqlStoreProcedures.SpGetHierarchy,
                         new SpGetHierarchyInput
                         {
                             Entity = HierarchyEntity.Node,
@@ -176,7 +177,7 @@ namespace Domino.ServiceLayer
         /// </summary>
         private List<LeafUsage> FindLeafUsages(NodeDeleteModel model)
         {
-            return unitOfWork.CallProcedure<LeafUsage>(StoredProcedureName.SpGetBoundLeaves,
+            return unitOfWork.CallProcedure<LeafUsage>(SqlStoreProcedures.SpCheckNodeBeforeDelete,
                 new SpCheckNodeBeforeDeleteInput
                 {
                     TreeId = model.TreeId,
@@ -219,7 +220,7 @@ namespace Domino.ServiceLayer
 
         public void RemoveGroupNodes(List<int> idList, int periodId)
         {
-            unitOfWork.CallProcedure<int>(StoredProcedureName.SpRemoveTreeNodes,
+            unitOfWork.CallProcedure<int>(SqlStoreProcedures.SpNodeCrud,
                    new SpNodeCrudInput
                    {
                        ActionType = NodeActionType.Delete,
@@ -340,7 +341,7 @@ namespace Domino.ServiceLayer
 
             foreach (var parent in ocToCopy)
             {
-                var relatedCons = unitOfWork.CallProcedure<NodeViewModel>(StoredProcedureName.SpGetHierarchy,
+                var relatedCons = unitOfWork.CallProcedure<NodeViewModel>(SqlStoreProcedures.SpGetHierarchy,
                     new SpGetHierarchyInput
                     {
                         Entity = HierarchyEntity.Node,

@@ -7,12 +7,10 @@ using System.Collections.Generic;
 using System.Linq;
 using Domino.ViewModels;
 using Domino.Utility.Helper;
-using Domino.ViewModels.Reporting;
 using Domino.CommonResource.Constants;
 using Domino.CommonResource.Enums;
 using System.Data.Entity;
 using Domino.Utility;
-using Domino.ViewModels.Tree;
 
 namespace Domino.ServiceLayer
 {

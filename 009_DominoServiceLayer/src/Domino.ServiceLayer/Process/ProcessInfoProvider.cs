@@ -7,6 +7,7 @@ using Domino.CommonResource.Constants;
 using MongoDB.Bson;
 using MongoDB.Driver;
 using System.Web.Configuration;
+using ProcessStatus = Domino.CommonResource.Enums.ProcessStatus;
 
 namespace Domino.ServiceLayer.Process
 {

@@ -7,12 +7,10 @@ using Domino.Cache;
 using Domino.CommonResource.Contracts;
 using Domino.CommonResource.Enums;
 using Domino.DataLayer.Contracts;
-using Domino.DataLayer.Services;
 using Domino.DomainClasses;
 using Domino.DomainClasses.DocumentBaseModels;
 using Domino.FileIO;
 using Domino.FileStorage;
-using Domino.ServiceLayer.Contracts;
 using Domino.ViewModels;
 using MongoDB.Bson;
 using MongoDB.Driver;
@@ -20,9 +18,7 @@ using AuthorizationPermission = Domino.DomainClasses.AuthorizationPermission;
 using ComputationalColumns = Domino.DomainClasses.ComputationalColumns;
 using File = Domino.DomainClasses.File;
 using System.Transactions;
-using Domino.ViewModels.Attributes;
 using Domino.CommonResource.Constants;
-using Domino.CommonResource.Properties;
 using Domino.Utility;
 using Newtonsoft.Json;
 using System.Data;
@@ -30,7 +26,7 @@ using System.Data.SqlClient;
 using ExcelDataReader;
 using DocumentFormat.OpenXml.Drawing;
 using MongoDB.Driver.Linq;
-using Domino.ViewModels.View;
+using DynaimcTableEnums = Domino.CommonResource.Enums.DynaimcTableEnums;
 
 namespace Domino.ServiceLayer
 {

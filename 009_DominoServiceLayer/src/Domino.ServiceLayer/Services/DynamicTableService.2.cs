@@ -15,7 +15,8 @@ using static Domino.CommonResource.Constants.CommonFormat;
 using static Domino.CommonResource.Constants.DynamicTitles;
 using static Domino.CommonResource.Constants.ErrorCodes;
 using static Domino.CommonResource.Enums.AccountingEnums;
-using static Domino.CommonResource.Enums.DynaimcTableEnums;
+using Domino.CommonResource.Enums.DynaimcTableEnums;
+using StateType = Domino.CommonResource.Enums.StateType;
 
 namespace Domino.ServiceLayer
 {

@@ -4,7 +4,6 @@ using Domino.ViewModels;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Domino.CommonResource.Messaging;
 using MongoDB.Driver.Linq;
 using Domino.CommonResource.Enums;
 using MongoDB.Bson;
@@ -14,17 +13,16 @@ using Domino.Utility.Extensions;
 using Domino.CommonResource.Constants;
 using Domino.DomainClasses.DocumentBaseModels;
 using Domino.FileIO.Excel;
-using Domino.DataLayer.Migrations;
 using System.Text.RegularExpressions;
 using MongoDB.Driver.Core.Operations;
 using static System.Net.Mime.MediaTypeNames;
 using MongoDB.Bson.Serialization.Serializers;
 using MongoDB.Bson.Serialization;
-using Domino.Utility.Helper.ConversionFormula;
 using Newtonsoft.Json;
 using Domino.CommonResource.Patterns;
-using static Domino.CommonResource.Enums.DynaimcTableEnums;
+using Domino.CommonResource.Enums.DynaimcTableEnums;
 using SortDirection = Domino.CommonResource.Enums.SortDirection;
+using TableEnums = Domino.CommonResource.Enums.TableEnums;
 
 namespace Domino.ServiceLayer
 {

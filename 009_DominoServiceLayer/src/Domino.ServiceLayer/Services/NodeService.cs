@@ -1,20 +1,11 @@
 using AutoMapper;
 using Domino.ActionLogger;
-using Domino.ActionLogger.ActionLogs;
-using Domino.ActionLogger.Contracts;
 using Domino.ChartHandler;
 using Domino.CommonResource.Constants;
 using Domino.CommonResource.Enums;
-using Domino.CommonResource.Resources;
-using Domino.CommonResource.StaticHelper;
 using Domino.DataLayer;
 using Domino.DomainClasses;
-using Domino.FileIO.FileIO;
-using Domino.FileStorage.Contracts;
-using Domino.Security.Security;
-using Domino.Utility.StaticHelper;
 using Domino.ViewModels;
-using Domino.ViewModels.Common;
 using Domino.ViewModels.ViewModels.BalanceReport;
 using MongoDB.Bson;
 using MongoDB.Driver;
@@ -193,24 +184,6 @@ namespace Domino.ServiceLayer
             await nodeDl.SetNodeValue(nodeValue);
             var logValue = new NodeCalculateLog(nodeValue.CompanyType, nodeValue.Period, logParams.PersonId, nodeValue);
             await logBatchHandler.InsertAsync(logValue);
-        }
-
-        /// <summary>
-        ///     Gets the value of the node.
-        /// </summary>
-        /// <param name="formula">The formula.</param>
-        /// <param name="targetAccount">The target account type.</param>
-        /// <param name="calcModel">The calculation model.</param>
-        /// <returns></returns>
-        private async Task<decimal> ComputeAccountBalanceAsync(string formula, AccountType targetAccount, InfoToCalculateModel calcModel)
-        {
-            var returnValue = decimal.Zero;
-            var splitFormula = formula.Split(';');
-            if (splitFormula[0] == FormulaValueSource.BaseValue)
-            {
-                returnValue = await ValueOfNode(splitFormula[1], targetAccount, calcModel);
-            }
-            return returnValue;
         }
 
         /// <summary>

@@ -5,7 +5,6 @@ using Domino.Cache;
 using Domino.DataLayer;
 using Domino.DomainClasses;
 using Domino.DomainClasses.DomainClasses;
-using Domino.ServiceLayer.Contracts;
 using Domino.ViewModels;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -1,7 +1,5 @@
 using AutoMapper;
-using Domino.ActionLogger.Services;
 using Domino.CommonResource.Constants;
-using Domino.CommonResource.Constants.Resources;
 using Domino.CommonResource.Enums;
 using Domino.DataLayer.Contracts;
 using Domino.DataLayer.ProcedureInputs.CommonInputs;
@@ -9,9 +7,7 @@ using Domino.DataLayer.SqlUserDefinedDataTypes;
 using Domino.DomainClasses;
 using Domino.FileIO.Excel;
 using Domino.FileIO.Utility;
-using Domino.ServiceLayer.Contracts;
 using Domino.Utility.Extensions;
-using Domino.Utility.Extensions.Linq;
 using Domino.Utility.Helper;
 using Domino.ViewModels;
 using System;

@@ -8,7 +8,6 @@ using Domino.DataLayer;
 using Domino.DataLayer.ProcedureInputs;
 using Domino.DataLayer.SqlUserDefinedDataTypes;
 using Domino.DomainClasses;
-using Domino.ServiceLayer.Contracts;
 using Domino.ViewModels;
 
 namespace Domino.ServiceLayer
@@ -72,42 +71,6 @@ namespace Domino.ServiceLayer
                 errors = await ValidateConsolidationChangesAsync(model, dbModel);
             }
             return errors;
-        }
-
-        /* Refresh CompanyWorksheetFlow procedure */
-        private async Task CallCompanyWorksheetProcedureAsync(WorksheetUpdateModel worksheetUpdateModel)
-        {
-            await unitOfWork.CallProcedureAsync(nameof(Procedures.Tree_RefreshCompanyWorksheetFlow), new SpRefreshCompanyWorksheetFlowInput()
-            {
-                PeriodId = worksheetUpdateModel.PeriodId,
-                TreeId = worksheetUpdateModel.TreeId,
-                CompanyId = worksheetUpdateModel.CreatedByCategoryId,
-                UserId = worksheetUpdateModel.CreatedByUserId,
-                NodeUpdates = worksheetUpdateModel.CompanyNodeUpdates.Distinct().Select(x => new DbCompanyNodeUpdate()
-                {
-                    FormulaId = x.FormulaId,
-                    NodeId = x.NodeId,
-                    Value = x.Value
-                }).ToList()
-            });
-        }
-
-        /* Refresh GroupWorksheetFlow procedure */
-        private async Task CallGroupWorksheetProcedureAsync(WorksheetUpdateModel worksheetUpdateModel)
-        {
-            await unitOfWork.CallProcedureAsync(nameof(Procedures.Tree_RefreshGroupWorksheetFlow), new SpRefreshGroupWorksheetFlowInput()
-            {
-                PeriodId = worksheetUpdateModel.PeriodId,
-                TreeId = worksheetUpdateModel.TreeId,
-                CompanyId = worksheetUpdateModel.CreatedByCategoryId,
-                UserId = worksheetUpdateModel.CreatedByUserId,
-                NodeUpdates = worksheetUpdateModel.GroupNodeUpdates.Distinct().Select(x => new DbGroupNodeUpdate()
-                {
-                    FormulaId = x.FormulaId,
-                    NodeId = x.NodeId,
-                    Value = x.Value
-                }).ToList()
-            });
         }
 
         /* Refresh Worksheet flow procedures */

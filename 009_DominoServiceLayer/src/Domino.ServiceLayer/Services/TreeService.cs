@@ -5,7 +5,6 @@ using System.Linq;
 using AutoMapper;
 using Domino.CommonResource.Constants;
 using Domino.CommonResource.Enums;
-using Domino.CommonResource.Extensions;
 using Domino.DataLayer.Contracts;
 using Domino.DataLayer.ProcedureInputs;
 using Domino.DataLayer.SqlUserDefinedDataTypes;

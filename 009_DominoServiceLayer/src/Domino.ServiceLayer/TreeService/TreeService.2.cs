@@ -1,9 +1,9 @@
+using Domino.DataLayer.Constants;
 using AutoMapper;
 using Domino.DataLayer.Contracts;
 using Domino.DataLayer.ProcedureInputs;
 using Domino.FileIO.Excel;
 using Domino.FileIO.ReportProfiles.ExcelProfiles;
-using Domino.ServiceLayer.Contracts;
 using Domino.ViewModels;
 using Domino.ViewModels.ViewModels;
 using System;
@@ -18,7 +18,6 @@ using Domino.Utility;
 using Domino.ViewModels.Utility;
 using Domino.FileIO.ReportProfiles.BaseProfiles;
 using Domino.Security.Utility;
-using Domino.ViewModels.AutoMapper;
 
 namespace Domino.ServiceLayer
 {
@@ -52,7 +51,7 @@ namespace Domino.ServiceLayer
 
         private void CutNodeInDatabase(int a, int b, int c, int d)
         {
-            unitOfWork.CallProcedure(CommonProcedures.Tree_UpdateNodeHierarchy, new SpCutNodeInput
+            unitOfWork.CallProcedure(SqlStoreProcedures.SpCutNode, new SpCutNodeInput
             {
                 NodeId = a,
                 PeriodId = b,
@@ -235,7 +234,7 @@ namespace Domino.ServiceLayer
 
         public bool NodeIsParent(int id, int periodId)
         {
-            return Convert.ToBoolean(unitOfWork.CallProcedure<int>(CommonProcedures.Tree_NodeChecks, new SpChecksOnTreeInput
+            return Convert.ToBoolean(unitOfWork.CallProcedure<int>(SqlStoreProcedures.SpChecksOnTree, new SpChecksOnTreeInput
             {
                 CheckType = TreeCheckType.NodeIsParent,
                 NodeId = id,
@@ -245,7 +244,7 @@ namespace Domino.ServiceLayer
 
         public List<SelectItem> GetTreesWithIncompleteMapping(int periodId)
         {
-            return unitOfWork.CallProcedure<SelectItem>(CommonProcedures.Tree_NodeChecks, new SpChecksOnTreeInput
+            return unitOfWork.CallProcedure<SelectItem>(SqlStoreProcedures.SpChecksOnTree, new SpChecksOnTreeInput
             {
                 CheckType = TreeCheckType.GetIncompleteTrees,
                 PeriodId = periodId
@@ -254,7 +253,7 @@ namespace Domino.ServiceLayer
 
         public List<CommonSelectItem<string>> GetNotExistedNodesInPeriod(int periodId, int currentPeriodId, List<string> currentNodes)
         {
-            return unitOfWork.CallProcedure<CommonSelectItem<string>>(CommonProcedures.Tree_NodeChecks, new SpChecksOnTreeInput
+            return unitOfWork.CallProcedure<CommonSelectItem<string>>(SqlStoreProcedures.SpChecksOnTree, new SpChecksOnTreeInput
             {
                 CheckType = TreeCheckType.CheckForNotExistedNodesInPeriod,
                 CurrentPeriodId = currentPeriodId,
@@ -268,7 +267,7 @@ namespace Domino.ServiceLayer
 
         private List<LeafUsage> GetLeafUsages(int periodId, List<int> nodeIds)
         {
-            return unitOfWork.CallProcedure<LeafUsage>(CommonProcedures.Tree_NodeChecks, new SpChecksOnTreeInput
+            return unitOfWork.CallProcedure<LeafUsage>(SqlStoreProcedures.SpChecksOnTree, new SpChecksOnTreeInput
             {
                 CheckType = TreeCheckType.NodeUsedInEducations,
                 PeriodId = periodId,
@@ -281,7 +280,7 @@ namespace Domino.ServiceLayer
 
         private List<ValueConnection> GetValueConnections(int periodId, List<int> nodeIds)
         {
-            return unitOfWork.CallProcedure<ValueConnection>(CommonProcedures.Tree_NodeChecks, new SpChecksOnTreeInput
+            return unitOfWork.CallProcedure<ValueConnection>(SqlStoreProcedures.SpChecksOnTree, new SpChecksOnTreeInput
             {
                 CheckType = TreeCheckType.GetRelatedAccountTree,
                 NodeIdList = nodeIds.Select(s => new DbIdListModel
@@ -339,7 +338,7 @@ namespace Domino.ServiceLayer
                 }
             }
 
-            unitOfWork.CallProcedure<int>(CommonProcedures.Tree_NodeCrud, new SpNodeCrudInput
+            unitOfWork.CallProcedure<int>(SqlStoreProcedures.SpNodeCrud, new SpNodeCrudInput
             {
                 ActionType = NodeActionType.Insert,
                 PeriodId = periodId,
@@ -349,7 +348,7 @@ namespace Domino.ServiceLayer
 
         private List<string> GetPeriodNodeCodes(int periodId)
         {
-            return unitOfWork.CallProcedure<string>(CommonProcedures.Tree_Node, new SpPeriodIdInput
+            return unitOfWork.CallProcedure<string>(SqlStoreProcedures.SpGetPeriodNodeCodes, new SpPeriodIdInput
             {
                 PeriodId = periodId
             }).ToList();
@@ -398,7 +397,7 @@ namespace Domino.ServiceLayer
 
         private ReportGroup BuildDependencyReport(int treeId, int periodId, CompanyType companyType, NodeUseType checkItem, List<int> ids, int companyId)
         {
-            var usage = unitOfWork.CallProcedure<LeafUsage>(CommonProcedures.Tree_CheckNodeDependencies, new SpCheckNodeDependenciesInput
+            var usage = unitOfWork.CallProcedure<LeafUsage>(SqlStoreProcedures.SpCheckNodeDependencies, new SpCheckNodeDependenciesInput
             {
                 CheckItem = checkItem,
                 TreeId = treeId,

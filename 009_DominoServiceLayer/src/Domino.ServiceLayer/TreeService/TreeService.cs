@@ -1,3 +1,4 @@
+using Domino.DataLayer.Constants;
 using System.Collections.Generic;
 using System.Linq;
 using AutoMapper;
@@ -73,7 +74,7 @@ namespace Domino.ServiceLayer
 
         public void CopyPeriodReferenceTrees(int periodId, int companyId, string userId)
         {
-            unitOfWork.CallProcedure(SpList.SpCopyRefTreesToPeriod,
+            unitOfWork.CallProcedure(SqlStoreProcedures.SpCopyReferencePeriodTrees,
                 new SpPeriodIdCompanyIdUserIdInput
                 {
                     PeriodId = periodId,
@@ -84,7 +85,7 @@ namespace Domino.ServiceLayer
 
         public void CopyPrivateTrees(int sourcePeriodId, int destinationPeriodId, int companyId, string userId)
         {
-            unitOfWork.CallProcedure(SpList.SpCopyPrivateTreesToPeriod,
+            unitOfWork.CallProcedure(SqlStoreProcedures.SpCopyPeriodPrivateTrees,
                 new SpPeriodCopyUserIdCompanyIdInput
                 {
                     SourcePeriodId = sourcePeriodId,
@@ -96,7 +97,7 @@ namespace Domino.ServiceLayer
 
         public void CopyInheritedTrees(int sourcePeriodId, int destinationPeriodId, int companyId, string userId)
         {
-            unitOfWork.CallProcedure(SpList.SpCopyInheritedTreesToPeriod,
+            unitOfWork.CallProcedure(SqlStoreProcedures.SpCopyPeriodInheritedTrees,
                 new SpPeriodCopyUserIdCompanyIdInput
                 {
                     SourcePeriodId = sourcePeriodId,
@@ -108,7 +109,7 @@ namespace Domino.ServiceLayer
 
         public Tuple<List<int>, List<SelectItem>> GetCopyExclusions(int sourcePeriodId, int destinationPeriodId)
         {
-            return unitOfWork.CallProcedure<int, SelectItem>(SpList.SpGetPeriodCopyWarnings,
+            return unitOfWork.CallProcedure<int, SelectItem>(SqlStoreProcedures.SpCopyPeriodExcludedTreeAndNodes,
                 new SpPeriodCopyInput
                 {
                     SourcePeriodId = sourcePeriodId,
@@ -203,7 +204,7 @@ namespace Domino.ServiceLayer
 
         public NodeViewModel GetNode(int id, int periodId)
         {
-            return unitOfWork.CallProcedure<NodeViewModel>(SpList.SpGetNodes,
+            return unitOfWork.CallProcedure<NodeViewModel>(SqlStoreProcedures.SpGetNodes,
                 new SpGetNodesInput
                 {
                     PeriodId = periodId,
@@ -214,7 +215,7 @@ namespace Domino.ServiceLayer
 
         public NodeViewModel GetNode(string code, int periodId)
         {
-            return unitOfWork.CallProcedure<NodeViewModel>(SpList.SpGetNodes,
+            return unitOfWork.CallProcedure<NodeViewModel>(SqlStoreProcedures.SpGetNodes,
                 new SpGetNodesInput
                 {
                     PeriodId = periodId,
@@ -229,7 +230,7 @@ namespace Domino.ServiceLayer
         public List<NodeViewModel> GetNodesByIdList(List<int> idList, int periodId, bool withValue = false,
             bool toDisplay = false)
         {
-            return unitOfWork.CallProcedure<NodeViewModel>(SpList.SpGetNodes,
+            return unitOfWork.CallProcedure<NodeViewModel>(SqlStoreProcedures.SpGetNodes,
                 new SpGetNodesInput
                 {
                     QueryType = QueryType.NodesByIdList,
@@ -245,7 +246,7 @@ namespace Domino.ServiceLayer
 
         public List<NodeViewModel> GetNodesByCodeList(List<string> codeList, int periodId)
         {
-            return unitOfWork.CallProcedure<NodeViewModel>(SpList.SpGetNodes,
+            return unitOfWork.CallProcedure<NodeViewModel>(SqlStoreProcedures.SpGetNodes,
                 new SpGetNodesInput
                 {
                     QueryType = QueryType.NodesByCodeList,
@@ -259,7 +260,7 @@ namespace Domino.ServiceLayer
 
         public NodeViewModel GetParentOfNode(int childId, int periodId, bool withPath = false, bool pathWithRoot = false)
         {
-            var node = unitOfWork.CallProcedure<NodeViewModel>(SpList.SpGetNodes,
+            var node = unitOfWork.CallProcedure<NodeViewModel>(SqlStoreProcedures.SpGetNodes,
                 new SpGetNodesInput
                 {
                     QueryType = QueryType.Parent,
@@ -283,7 +284,7 @@ namespace Domino.ServiceLayer
 
         public List<NodeViewModel> GetNodeDescendents(int nodeId, int periodId, bool justLeaves = false)
         {
-            var nodeDescendentList = unitOfWork.CallProcedure<NodeViewModel>(SpList.SpGetHierarchy,
+            var nodeDescendentList = unitOfWork.CallProcedure<NodeViewModel>(SqlStoreProcedures.SpGetHierarchy,
                 new SpGetHierarchyInput
                 {
                     Entity = HierarchyEntity.Node,
@@ -298,7 +299,7 @@ namespace Domino.ServiceLayer
         {
             if (!justLeaves)
             {
-                return unitOfWork.CallProcedure<int>(SpList.SpGetHierarchy,
+                return unitOfWork.CallProcedure<int>(SqlStoreProcedures.SpGetHierarchy,
                     new SpGetHierarchyInput
                     {
                         Entity = HierarchyEntity.Node,
@@ -312,7 +313,7 @@ namespace Domino.ServiceLayer
 
         public List<NodeViewModel> GetNodesDescendents(List<int> branches, int periodId, bool withValue, bool toDisplay)
         {
-            return unitOfWork.CallProcedure<NodeViewModel>(SpList.SpGetNodes,
+            return unitOfWork.CallProcedure<NodeViewModel>(SqlStoreProcedures.SpGetNodes,
                 new SpGetNodesInput
                 {
                     QueryType = QueryType.NodesDescendents,
@@ -333,7 +334,7 @@ namespace Domino.ServiceLayer
 
         public List<NodeViewModel> GetAncestorsWithChildren(List<int> descendents, int periodId, bool toDisplay)
         {
-            return unitOfWork.CallProcedure<NodeViewModel>(SpList.SpGetNodes,
+            return unitOfWork.CallProcedure<NodeViewModel>(SqlStoreProcedures.SpGetNodes,
                 new SpGetNodesInput
                 {
                     QueryType = QueryType.AncestorsWithChildren,

@@ -1,7 +1,6 @@
 using Domino.CommonResource.Enums;
 using Domino.DataLayer.SqlUserDefinedDataTypes;
 using Domino.DomainClasses;
-using Domino.ServiceLayer.Interfaces;
 using Domino.ViewModels;
 using System;
 using System.Collections.Generic;

@@ -1,3 +1,4 @@
+using Domino.DataLayer.Constants;
 using AutoMapper;
 using Domino.DataLayer;
 using Domino.DataLayer.Contracts;
@@ -5,7 +6,6 @@ using Domino.DataLayer.ProcedureInputs;
 using Domino.DataLayer.ProcedureInputs.CommonInputs;
 using Domino.DataLayer.SqlUserDefinedDataTypes;
 using Domino.DomainClasses;
-using Domino.ServiceLayer.Contracts;
 using Domino.Utility;
 using Domino.ViewModels;
 using Domino.ViewModels.Utility;
@@ -52,13 +52,13 @@ namespace Domino.ServiceLayer
 
         public List<OwnershipCheckModel> GetOwnershipsToCheck(int periodId)
         {
-            return _UoW.CallProcedure<OwnershipCheckModel>(ProcedureNames.SpGetAllOwnershipsForCheck,
+            return _UoW.CallProcedure<OwnershipCheckModel>(SqlStoreProcedures.SpGetOwnerships,
                 new SpPeriodIdInput { PeriodId = periodId }).ToList();
         }
 
         public async Task<List<OwnershipCheckModel>> GetOwnershipsToCheckAsync(int periodId)
         {
-            return (await _UoW.CallProcedureAsync<OwnershipCheckModel>(ProcedureNames.SpGetAllOwnershipsForCheck,
+            return (await _UoW.CallProcedureAsync<OwnershipCheckModel>(SqlStoreProcedures.SpGetOwnerships,
                 new SpPeriodIdInput { PeriodId = periodId })).ToList();
         }
 
@@ -159,7 +159,7 @@ namespace Domino.ServiceLayer
 
         public List<NodeUpdateChainItem> GetOwnershipUpdateChain(int periodId, int groupId, List<ValueConnection> updatedCompanies)
         {
-            return _UoW.CallProcedure<NodeUpdateChainItem>(ProcedureNames.SpGetOwnershipUpdateChain,
+            return _UoW.CallProcedure<NodeUpdateChainItem>(SqlStoreProcedures.SpGetOwnershipUpdateChain,
                 new SpGetOwnershipUpdateChainInput
                 {
                     PeriodId = periodId,
@@ -174,7 +174,7 @@ namespace Domino.ServiceLayer
 
         public List<OwnershipPercentageModel> GetOwnerPercentages(int periodId, List<int> ownerIdList, List<int> affiliateIdList)
         {
-            return _UoW.CallProcedure<OwnershipPercentageModel>(ProcedureNames.SpGetOwnershipPercentages,
+            return _UoW.CallProcedure<OwnershipPercentageModel>(SqlStoreProcedures.SpGetOwnershipPercentages,
                 new SpGetOwnershipPercentagesInput()
                 {
                     PeriodId = periodId,

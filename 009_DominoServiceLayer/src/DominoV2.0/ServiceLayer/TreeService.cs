@@ -1,3 +1,4 @@
+using Domino.DataLayer.Constants;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -6,14 +7,12 @@ using AutoMapper;
 using Domino.CommonResource;
 using Domino.CommonResource.Constants;
 using Domino.CommonResource.Enums;
-using Domino.CommonResource.Resources.Service.TreeService;
 using Domino.DataLayer.Contracts;
 using Domino.DataLayer.ProcedureInputs;
 using Domino.DataLayer.ProcedureInputs.CommonInputs;
 using Domino.DataLayer.SqlUserDefinedDataTypes;
 using Domino.Utility.Extensions;
 using Domino.ViewModels;
-using Domino.ViewModels.Resources.TreeView;
 using Domino.ViewModels.Utility;
 
 namespace Domino.ServiceLayer
@@ -29,7 +28,7 @@ namespace Domino.ServiceLayer
         /// <returns></returns>
         public List<NodeViewModel> GetNodeAncestors(List<int> descendents, int periodId, bool toDisplay)
         {
-            return unitOfWork.CallProcedure<NodeViewModel>(StoreProcedures.SpGetNodes,
+            return unitOfWork.CallProcedure<NodeViewModel>(SqlStoreProcedures.SpGetNodes,
                 new SpGetNodesInput
                 {
                     QueryType = QueryType.GetNodeAncestors, //get ancestors of node
@@ -61,7 +60,7 @@ namespace Domino.ServiceLayer
             }
 
             var model = unitOfWork
-                .CallProcedure<NodeViewModel>(StoreProcedures.SpGetCompleteTree, spInput
+                .CallProcedure<NodeViewModel>(SqlStoreProcedures.SpGetCompleteTree, spInput
                     ).ToList();
             if (!model.HasItems()) return model;
 
@@ -80,7 +79,7 @@ namespace Domino.ServiceLayer
         /// <returns></returns>
         private int GetSingleNodeId(int nodeId, int periodId)
         {
-            return unitOfWork.CallProcedure<NodeViewModel>(StoreProcedures.SpGetNodes,
+            return unitOfWork.CallProcedure<NodeViewModel>(SqlStoreProcedures.SpGetNodes,
                     new SpGetNodesInput
                     {
                         QueryType = QueryType.GetNode, //get node with id
@@ -99,7 +98,7 @@ namespace Domino.ServiceLayer
         /// <returns></returns>
         private List<NodeViewModel> GetSingleNodeWithValue(int nodeId, int periodId, bool withValue)
         {
-            return unitOfWork.CallProcedure<NodeViewModel>(StoreProcedures.SpGetNodes,
+            return unitOfWork.CallProcedure<NodeViewModel>(SqlStoreProcedures.SpGetNodes,
                 new SpGetNodesInput
                 {
                     QueryType = QueryType.GetDescendents,
@@ -118,7 +117,7 @@ namespace Domino.ServiceLayer
         /// <returns></returns>
         public List<NodeCompanyBind> GetConsolidateNodesDescendnets(List<int> nodeIdList, int periodId, int consolidatedCompany)
         {
-            return unitOfWork.CallProcedure<NodeCompanyBind>(StoreProcedures.SpGetConsolidatedNodesDescendent,
+            return unitOfWork.CallProcedure<NodeCompanyBind>(SqlStoreProcedures.SpGetConsolidatedNodesDescendent,
                 new SpGetConsolidatedNodesDescendentInput
                 {
                     PeriodId = periodId,
@@ -136,7 +135,7 @@ namespace Domino.ServiceLayer
         /// <returns></returns>
         private List<NodeViewModel> GetSingleNodeDescendants(int periodId, int? nodeId)
         {
-            return unitOfWork.CallProcedure<NodeViewModel>(StoreProcedures.SpGetNodes,
+            return unitOfWork.CallProcedure<NodeViewModel>(SqlStoreProcedures.SpGetNodes,
                 new SpGetNodesInput
                 {
                     QueryType = QueryType.GetNodeEffected,
@@ -153,7 +152,7 @@ namespace Domino.ServiceLayer
         /// <returns></returns>
         private List<NodeViewModel> GetSingleNodeParents(int periodId, int? nodeId)
         {
-            return unitOfWork.CallProcedure<NodeViewModel>(StoreProcedures.SpGetNodes,
+            return unitOfWork.CallProcedure<NodeViewModel>(SqlStoreProcedures.SpGetNodes,
                 new SpGetNodesInput
                 {
                     QueryType = QueryType.GetNodeFormulas,
@@ -171,7 +170,7 @@ namespace Domino.ServiceLayer
         /// <returns></returns>
         private List<NodeViewModel> GetConsolidateCompanyNodes(int periodId, List<int> nodeIds, int? nodeId)
         {
-            return unitOfWork.CallProcedure<NodeViewModel>(StoreProcedures.SpGetNodes,
+            return unitOfWork.CallProcedure<NodeViewModel>(SqlStoreProcedures.SpGetNodes,
                 new SpGetNodesInput
                 {
                     QueryType = QueryType.GetFormulasByCodeList,
@@ -190,7 +189,7 @@ namespace Domino.ServiceLayer
         /// <returns></returns>
         public List<NodePathViewModel> GetPathOfNodes(List<int> nodeIdList, bool withRoot, int periodId)
         {
-            var result = unitOfWork.CallProcedure<NodePathViewModel>(StoreProcedures.SpGetPathNodes,
+            var result = unitOfWork.CallProcedure<NodePathViewModel>(SqlStoreProcedures.SpGetNodePath,
                 new SpGetPathNodesInput
                 {
                     PeriodId = periodId,
@@ -212,7 +211,7 @@ namespace Domino.ServiceLayer
         /// <returns></returns>
         public async Task<List<NodePathViewModel>> GetPathOfNodesAsync(List<int> nodeIdList, bool withRoot, int periodId)
         {
-            var result = (await unitOfWork.CallProcedureAsync<NodePathViewModel>(StoreProcedures.SpGetPathNodes,
+            var result = (await unitOfWork.CallProcedureAsync<NodePathViewModel>(SqlStoreProcedures.SpGetNodePath,
                 new SpGetPathNodesInput
                 {
                     PeriodId = periodId,
@@ -288,7 +287,7 @@ namespace Domino.ServiceLayer
         /// <param name="periodId">The period identifier.</param>
         private void ExecuteNodeCrud(List<SelectItem> valueUpdates, int treeId, int periodId)
         {
-            unitOfWork.CallProcedure(StoreProcedures.SpUpdateNodeValues,
+            unitOfWork.CallProcedure(SqlStoreProcedures.SpUpdateNodeValues,
                 new SpUpdateNodeValuesInput
                 {
                     PeriodId = periodId,
@@ -306,7 +305,7 @@ namespace Domino.ServiceLayer
         /// <param name="periodId">The period identifier.</param>
         public void CalculateGroupNodeAncestors(List<int> nodeIdList, int treeId, int periodId)
         {
-            unitOfWork.CallProcedure(StoreProcedures.SpCalculateNodesAncestors,
+            unitOfWork.CallProcedure(SqlStoreProcedures.SpCalculateNodesAncestors,
                 new SpCalculateNodesAncestorsInput
                 {
                     PeriodId = periodId,
@@ -325,7 +324,7 @@ namespace Domino.ServiceLayer
         /// <param name="removeDestValues">if set to <c>true</c> [remove dest values].</param>
         public void CopyNodeValues(int sourcePeriodId, int destinationPeriodId, int companyId, bool removeDestValues)
         {
-            unitOfWork.CallProcedure(StoreProcedures.SpPeriodCopyCompanyIdPreValue,
+            unitOfWork.CallProcedure(SqlStoreProcedures.SpCopyPeriodNodeValues,
                 new SpPeriodCopyCompanyIdPreValueInput
                 {
                     SourcePeriodId = sourcePeriodId,
@@ -346,7 +345,7 @@ namespace Domino.ServiceLayer
         public void CopyNodeFormulas(int sourcePeriodId, int destinationPeriodId, bool removeDestFormulas,
             List<SelectItem> excludedFormulas)
         {
-            unitOfWork.CallProcedure(StoreProcedures.SpCopyPeriodNodeFormulas,
+            unitOfWork.CallProcedure(SqlStoreProcedures.SpCopyPeriodNodeFormulas,
                 new SpCopyPeriodNodeFormulasInput
                 {
                     SourcePeriodId = sourcePeriodId,
@@ -421,7 +420,7 @@ namespace Domino.ServiceLayer
         /// <returns></returns>
         private List<NodeViewModel> LoadRefreshedNodes(GetRefreshedNodesModel model)
         {
-            return unitOfWork.CallProcedure<NodeViewModel>(StoreProcedures.SpGetRefreshedNodes,
+            return unitOfWork.CallProcedure<NodeViewModel>(SqlStoreProcedures.SpGetRefreshedNodes,
                 new SpGetRefreshedNodesInput
                 {
                     PeriodId = model.PeriodId,

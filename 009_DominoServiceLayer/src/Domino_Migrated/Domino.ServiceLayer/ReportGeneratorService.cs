@@ -2,10 +2,8 @@ namespace Domino.ServiceLayer
 {
     using AutoMapper;
     using Domino.CommonResource.Enums;
-    using Domino.CommonResource.Utility;
     using Domino.DataLayer;
     using Domino.DomainClasses;
-    using Domino.FileIO.IO;
     using Domino.Utility.Extensions;
     using Domino.ViewModels;
     using Domino.ViewModels.Utility;
@@ -17,10 +15,7 @@ namespace Domino.ServiceLayer
     using TableEnums = Domino.CommonResource.Enums.TableEnums;
     using ServiceResources = Domino.CommonResource.MessageResources.ServicesResources;
     using Domino.Cache;
-    using Domino.CommonResource.Consts;
     using MongoDB.Bson;
-    using Domino.CommonResource.Exceptions;
-    using Domino.CommonResource.CacheDataKey;
     using System.Web;
 
 

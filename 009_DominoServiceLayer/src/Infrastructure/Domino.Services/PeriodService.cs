@@ -2,7 +2,6 @@ using AutoMapper;
 using Domino.ActionLogger;
 using Domino.CommonResource;
 using Domino.CommonResource.Constants;
-using Domino.DataLayer.UnitOfWorks;
 using Domino.DomainClasses;
 using Domino.Utility.Extensions;
 using Domino.ViewModels;

@@ -1,13 +1,14 @@
+using Domino.CommonResource.Enums.DynaimcTableEnums;
 using AutoMapper;
 using Domino.ActionLogger;
 using Domino.CommonResource.Constants;
 using Domino.CommonResource.Enums;
 using Domino.DomainClasses;
 using Domino.DomainClasses.DocumentBaseModels;
-using Domino.Security.Core;
 using Domino.ViewModels;
 using MongoDB.Bson;
 using MongoDB.Driver;
+using SortDirection = Domino.CommonResource.Enums.SortDirection;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -5,9 +5,6 @@ using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
 using AutoMapper;
-using Domino.CacheRepository.Interfaces;
-using Domino.ChartHandler.HighChart.Models;
-using Domino.ChartHandler.HighChart.Tableau;
 using Domino.CommonResource.Enums;
 using Domino.DataLayer;
 using Domino.DataLayer.Contracts;
@@ -15,16 +12,9 @@ using Domino.DataLayer.ProcedureInputs;
 using Domino.DataLayer.ProcedureInputs.CommonInputs;
 using Domino.DataLayer.SqlUserDefinedDataTypes;
 using Domino.DomainClasses;
-using Domino.DomainClasses.Security;
-using Domino.FileIO.Interfaces;
-using Domino.FileStorage.Interfaces;
-using Domino.Security.Interface;
-using Domino.ServiceLayer.Utilities;
 using Domino.ViewModels;
-using Domino.ViewModels.Security;
 using Domino.ViewModels.Utility;
 using Domino.Utility.Extensions;
-using Domino.ServiceLayer.ServiceContracts;
 
 #endregion
 

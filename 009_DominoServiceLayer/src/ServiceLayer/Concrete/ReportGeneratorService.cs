@@ -7,7 +7,6 @@ using Domino.DomainClasses.DomainClasses;
 using Domino.FileIO.Excel;
 using Domino.Utility.Helper;
 using Domino.ViewModels;
-using Domino.ViewModels.TreeConfiguration;
 using Domino.ViewModels.Utility;
 using Newtonsoft.Json;
 using Domino.CommonResource;

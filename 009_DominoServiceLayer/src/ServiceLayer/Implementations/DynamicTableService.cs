@@ -1,10 +1,6 @@
-using Domino.ActionLogger.Interfaces;
 using Domino.CommonResource.Constants;
 using Domino.CommonResource.Enums;
 using Domino.CommonResource.Patterns;
-using Domino.DomainClasses.Entities;
-using Domino.DomainClasses.Utilities;
-using Domino.ServiceLayer.Interfaces;
 using Domino.Utility.Extensions;
 using Domino.Utility.Helper;
 using Domino.ViewModels;

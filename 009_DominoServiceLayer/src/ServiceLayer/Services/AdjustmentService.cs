@@ -1,3 +1,4 @@
+using Domino.DataLayer.Constants;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
@@ -78,7 +79,7 @@ namespace Domino.ServiceLayer
         }
         public List<Adjustment> GetAdjustments(List<int> idList)
         {
-            return _uow.CallProcedure<Adjustment>(StProcedures.GetListOfEntities, new SpGetListOfEntitiesInput
+            return _uow.CallProcedure<Adjustment>(SqlStoreProcedures.SpGetListOfEntities, new SpGetListOfEntitiesInput
             {
                 PeriodId = 0,
                 EntityType = EntityType.Adjustment,

@@ -1,20 +1,19 @@
+using Domino.DataLayer.Constants;
 using AutoMapper;
-using Domino.ActionLogger.Concretes;
 using Domino.CommonResource;
 using Domino.CommonResource.Enums;
-using Domino.DataLayer.Concretes;
 using Domino.DataLayer.Contracts;
 using Domino.DataLayer.ProcedureInputs;
 using Domino.DataLayer.ProcedureInputs.CommonInputs;
 using Domino.DataLayer.SqlUserDefinedDataTypes;
 using Domino.DomainClasses;
 using Domino.DomainClasses.DomainClasses;
-using Domino.ServiceLayer.Contracts.ValueRefresherConcretes;
 using Domino.Utility;
 using Domino.Utility.Extensions;
 using Domino.Utility.Helper;
 using Domino.ViewModels;
 using System;
+using ValueType = Domino.CommonResource.Enums.ValueType;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
@@ -336,7 +335,7 @@ namespace Domino.ServiceLayer
         private void CallGroupWorksheetProcedure(WorksheetUpdateModel model)
         {
             var uow = unitOfWork;
-            const string procedureName = SpNames.SpRefreshGroupWorksheetFlow;
+            const string procedureName = SqlStoreProcedures.SpRefreshGroupWorksheetFlow;
 
             var procedureInput = new SpRefreshGroupWorksheetFlowInput()
             {
@@ -366,7 +365,7 @@ namespace Domino.ServiceLayer
         private async Task CallGroupWorksheetProcedureAsync(WorksheetUpdateModel model)
         {
             var uow = unitOfWork;
-            const string procedureName = SpNames.SpRefreshGroupWorksheetFlow;
+            const string procedureName = SqlStoreProcedures.SpRefreshGroupWorksheetFlow;
 
             var procedureInput = new SpRefreshGroupWorksheetFlowInput()
             {
@@ -396,7 +395,7 @@ namespace Domino.ServiceLayer
         private void CallCompanyWorksheetProcedure(WorksheetUpdateModel model)
         {
             var uow = unitOfWork;
-            const string procedureName = SpNames.SpRefreshCompanyWorksheetFlow;
+            const string procedureName = SqlStoreProcedures.SpRefreshCompanyWorksheetFlow;
 
             var procedureInput = new SpRefreshCompanyWorksheetFlowInput()
             {
@@ -427,7 +426,7 @@ namespace Domino.ServiceLayer
         private async Task CallCompanyWorksheetProcedureAsync(WorksheetUpdateModel model)
         {
             var uow = unitOfWork;
-            const string procedureName = SpNames.SpRefreshCompanyWorksheetFlow;
+            const string procedureName = SqlStoreProcedures.SpRefreshCompanyWorksheetFlow;
 
             var procedureInput = new SpRefreshCompanyWorksheetFlowInput()
             {

@@ -1,4 +1,5 @@
 using Domino.CommonResource.Enums;
+using DynaimcTableEnums = Domino.CommonResource.Enums.DynaimcTableEnums;
 using Domino.DomainClasses;
 using Domino.DomainClasses.DocumentBaseModels;
 using Domino.ViewModels;

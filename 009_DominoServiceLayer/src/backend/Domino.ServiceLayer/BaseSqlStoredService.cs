@@ -3,12 +3,11 @@ using Domino.CommonResource.Constants;
 using Domino.CommonResource.Contracts;
 using Domino.CommonResource.Enums;
 using Domino.DataLayer.Contracts;
-using Domino.DomainClasses.SQL;
 using Domino.Utility.Extensions;
 using Domino.ViewModels;
-using Domino.ViewModels.GeneralSetting;
 using System;
 using System.Collections.Generic;
+using System.Data.Entity;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
@@ -74,6 +73,17 @@ namespace Domino.ServiceLayer
             return response;
         }
 
+        protected virtual IEnumerable<TN> DecreasePriorityIfFoundRepetitivePriority<T, TN>(IQueryable<T> collection, int targetPriority, int? recordsToReturn = null) where T : class, IPriorityHolder, ISqlEntity where TN : class, new()
+        {
+            var changedRecords = DecreasePriorityIfFoundRepetitive(collection, targetPriority).ToList();
+            changedRecords.ForEach(record => _uow.MarkAsChanged(record));
+
+            if (recordsToReturn != null)
+                changedRecords = changedRecords.Take(recordsToReturn.Value).ToList();
+
+            return _mapper.Map<List<TN>>(changedRecords);
+        }
+
         protected virtual async Task<IEnumerable<TN>> DecreasePriorityIfFoundRepetitivePriorityAsync<T, TN>(IQueryable<T> collection, int targetPriority, int? recordsToReturn = null) where T : class, IPriorityHolder, ISqlEntity where TN : class, new()
         {
             var lastPriority = await collection.GetLastPriorityAsync();
@@ -108,7 +118,7 @@ namespace Domino.ServiceLayer
             return await GetRelatedRecordsAsync<T, TN>(collection, recordsToReturn);
         }
 
-        protected async Task<IEnumerable<TN>> ChangePriorityAsync<T, TN>(IQueryable<T> collection, int oldPriority, int newPriority, int? recordsToReturn = null) where T : class, IPriorityHolder, ISqlEntity where TN : class
+        protected async Task<IEnumerable<TN>> ChangePriorityAsync<T, TN>(IQueryable<T> collection, int oldPriority, int newPriority, int? recordsToReturn = null) where T : class, IPriorityHolder, ISqlEntity, IIntegralIdHolder where TN : class
         {
             var entityId = collection.Where(x => x.Priority == oldPriority).Select(x => x.Id).FirstOrDefault();
             if (entityId > 0)
@@ -131,6 +141,17 @@ namespace Domino.ServiceLayer
             }
 
            return await GetRelatedRecordsAsync<T, TN>(collection, recordsToReturn);
+        }
+
+        protected async Task<IEnumerable<TN>> GetRelatedRecordsAsync<T, TN>(IQueryable<T> collection, int? recordsToReturn) where T : class, IPriorityHolder, ISqlEntity where TN : class
+        {
+            await _uow.CommitAsync();
+
+            IQueryable<T> records = collection.OrderBy(x => x.Priority);
+            if (recordsToReturn != null)
+                records = records.Take(recordsToReturn.Value);
+
+            return _mapper.Map<List<TN>>(await records.ToListAsync());
         }
 
         protected virtual IEnumerable<int> ResetPriorities<T>(IQueryable<T> collection, int? recordsToReturn) where T : class, IPriorityHolder, ISqlEntity, IIntegralIdHolder

@@ -7,7 +7,7 @@ using AutoMapper;
 using Domino.ActionLogger;
 using Domino.CommonResource.Constants;
 using Domino.CommonResource.Enums;
-using Domino.CommonResource.ResourceManagement;
+using Enums = Domino.CommonResource.Enums;
 using Domino.DataLayer.Contracts;
 using Domino.DomainClasses;
 using Domino.DomainClasses.DocumentBaseModels;
@@ -15,17 +15,13 @@ using Domino.FileIO;
 using MongoDB.Bson;
 using MongoDB.Driver;
 using Domino.ViewModels;
-using Domino.Security.ActionContracts;
 using Domino.CommonResource;
-using Domino.Security.Permission.Action;
 using Domino.Utility;
-using Domino.ChartHandler.Models;
 using System.IO;
 using MongoDB.Driver.Linq;
 using System.IO.Compression;
 using Newtonsoft.Json;
 using Domino.FileStorage;
-using Domino.ChartHandler.Contract;
 using ExcelDataReader;
 
 namespace Domino.ServiceLayer

@@ -10,7 +10,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Domino.CommonResource.Enums.DynaimcTableEnums;
 using System.Web;
-using ActionLogger;
 using System.Data;
 using Newtonsoft.Json;
 using Domino.CommonResource;

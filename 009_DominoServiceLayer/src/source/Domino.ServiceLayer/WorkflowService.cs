@@ -1,14 +1,8 @@
 using Domino.ActionLogger;
 using Domino.CommonResource.Constants;
 using Domino.CommonResource.Enums;
-using Domino.Convertor;
-using Domino.DataLayer.UnitOfWork;
 using Domino.DomainClasses;
-using Domino.ServiceLayer.Interfaces;
-using Domino.Utility.BsonHandler;
 using Domino.Utility.Extensions;
-using Domino.Utility.HelperClasses;
-using Domino.Utility.HelperClasses.SingaltonClasses;
 using Domino.ViewModels;
 using Domino.ViewModels.ViewModels;
 using System;

@@ -1,5 +1,7 @@
 #region Using
 
+using Domino.DataLayer.Constants;
+
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
@@ -9,16 +11,10 @@ using System.Web;
 using Domino.CommonResource;
 using Domino.CommonResource.Enums;
 using Domino.DataLayer;
-using Domino.DataLayer.Attributes;
 using Domino.DataLayer.Contracts;
 using Domino.DataLayer.ProcedureInputs.CommonInputs;
-using Domino.DataLayer.ProcedureOutputs.CommonOutputs;
 using Domino.DomainClasses;
-using Domino.FileIO.Factory;
-using Domino.FileIO.Statics;
-using Domino.ServiceLayer.ServiceContracts;
 using Domino.ActionLogger;
-using Domino.ServiceLayer.Relational;
 using Domino.Utility;
 using Domino.ViewModels;
 
@@ -110,7 +106,7 @@ namespace Domino.ServiceLayer
 
         public void CopyPeriodNodeMappings(int sourcePeriodId, int destinationPeriodId, string userId, List<int> excludedNodes)
         {
-            _uow.CallProcedure(CommonStoreProcedures.SpPeriodCopy, new SpPeriodCopyUserIdExcludeNodeIdInput(sourcePeriodId, destinationPeriodId, userId, excludedNodes));
+            _uow.CallProcedure(SqlStoreProcedures.SpCopyPeriodNodeMappings, new SpPeriodCopyUserIdExcludeNodeIdInput(sourcePeriodId, destinationPeriodId, userId, excludedNodes));
         }
 
         public MappingDataAddModel AutoSetNodeMappingBasedOnParentMapping(int treeId, int periodId, List<int> newNodes)

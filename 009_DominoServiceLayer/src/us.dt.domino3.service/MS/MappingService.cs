@@ -3,7 +3,6 @@ using System.Linq;
 using AutoMapper;
 using Domino.CommonResource.Constants;
 using Domino.CommonResource.Enums;
-using Domino.CommonResource.Helper;
 using Domino.DataLayer.Contracts;
 using Domino.DomainClasses;
 using Domino.FileIO.Excel;

@@ -31,13 +31,13 @@ namespace Domino.Utility.Helper
                 { SecurityItem.HttpsEnabled, false },
                 { SecurityItem.EnableIpBlock, false },
                 { SecurityItem.EnableElmah, false },
-                { SecurityItem.TokenExpireHour, 72 },
+                { SecurityItem.TokenExpirationHours, 72 },
                 { SecurityItem.ForIsIran, false },
                 { SecurityItem.LoginAutoComplete, false },
                 { SecurityItem.ShowCaptcha, false },
                 { SecurityItem.IgnoreCaptcha, false },
                 { SecurityItem.PasswordMinChar, 8 },
-                { SecurityItem.ShouldPasswordExpires, false },
+                { SecurityItem.PasswordExpiration, false },
                 { SecurityItem.PasswordDueMonth, 1 },
                 { SecurityItem.ShowOneTimePassword, false },
                 { SecurityItem.EnableAutoUserUnLock, true },
@@ -46,7 +46,7 @@ namespace Domino.Utility.Helper
                 { SecurityItem.IgnoreAccountLog, false },
                 { SecurityItem.IgnoreLoginLog, false },
                 { SecurityItem.ShouldCheckLogCapacity, false },
-                { SecurityItem.LogCapacityMb, 1024 },
+                { SecurityItem.LogCapacityMB, 1024 },
                 { SecurityItem.ShouldCheckLogException, false },
                 { SecurityItem.ShowLoginHistoryAfterLogin, false },
                 { SecurityItem.LoginHistoryMonths, 2 },
@@ -146,7 +146,7 @@ namespace Domino.Utility.Helper
         public static bool ShowCaptcha => Convert.ToBoolean(GetSecurityItemValue(SecurityItem.ShowCaptcha));
         public static bool IgnoreCaptcha => Convert.ToBoolean(GetSecurityItemValue(SecurityItem.IgnoreCaptcha));
         public static bool ShowOneTimePassword => Convert.ToBoolean(GetSecurityItemValue(SecurityItem.ShowOneTimePassword));
-        public static bool ShouldPasswordExpires => Convert.ToBoolean(GetSecurityItemValue(SecurityItem.ShouldPasswordExpires));
+        public static bool ShouldPasswordExpires => Convert.ToBoolean(GetSecurityItemValue(SecurityItem.PasswordExpiration));
         public static int PasswordDueMonth => Convert.ToInt32(GetSecurityItemValue(SecurityItem.PasswordDueMonth));
         public static int PasswordMinChar => Convert.ToInt32(GetSecurityItemValue(SecurityItem.PasswordMinChar));
         public static bool SecureMode => Convert.ToBoolean(GetSecurityItemValue(SecurityItem.SecureMode));
@@ -168,7 +168,7 @@ namespace Domino.Utility.Helper
         public static bool ShouldCheckFileName => Convert.ToBoolean(GetSecurityItemValue(SecurityItem.ShouldCheckFileName));
         public static bool ShouldCheckLogCapacity => Convert.ToBoolean(GetSecurityItemValue(SecurityItem.ShouldCheckLogCapacity));
         public static bool ShouldCheckLogException => Convert.ToBoolean(GetSecurityItemValue(SecurityItem.ShouldCheckLogException));
-        public static int LogCapacityMb => Convert.ToInt32(GetSecurityItemValue(SecurityItem.LogCapacityMb));
+        public static int LogCapacityMb => Convert.ToInt32(GetSecurityItemValue(SecurityItem.LogCapacityMB));
         public static bool EnableSSO => Convert.ToBoolean(GetSecurityItemValue(SecurityItem.EnableSSO));
         public static bool EnableIpBlock => Convert.ToBoolean(GetSecurityItemValue(SecurityItem.EnableIpBlock));
         public static bool EnableFileUploadBlocking => Convert.ToBoolean(GetSecurityItemValue(SecurityItem.EnableFileUploadBlocking));

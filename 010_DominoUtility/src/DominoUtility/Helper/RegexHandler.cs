@@ -8,6 +8,9 @@ namespace Domino.Utility.Helper
 {
     public static class RegexHandler
     {
+        // ستون و سطر آدرس سلول جدول، مانند AB12
+        public const string TABLE_CELL_ADDRESS_COLUMN = @"^[A-Za-z]+";
+        public const string TABLE_CELL_ADDRESS_ROW = @"\d+$";
 
         private static readonly Regex SpaceRegex = new Regex(@"\s", RegexOptions.Compiled);
 
@@ -15,7 +18,7 @@ namespace Domino.Utility.Helper
             new Regex(GeneralPatterns.ArithmeticPattern, RegexOptions.Compiled);
 
         private static readonly Regex SimpleArithmetic =
-            new Regex(FormulaGeneratorPatterns.FindArithmeticPhrasePattern(), RegexOptions.Compiled);
+            new Regex(FormulaGeneratorPatterns.FindArithmeticPhrasePattern(false), RegexOptions.Compiled);
 
         private static readonly Regex ComplexArithmetic =
             new Regex(FormulaGeneratorPatterns.FindArithmeticPhrasePattern(true), RegexOptions.Compiled);

@@ -1,4 +1,3 @@
-using Domino.CommonResource.Extensions;
 
 namespace Domino.ViewModels
 {

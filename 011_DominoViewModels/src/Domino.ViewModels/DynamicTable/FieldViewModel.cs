@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Domino.CommonResource.Constants;
 using Domino.CommonResource.Enums;
+using TableEnums = Domino.CommonResource.Enums.TableEnums;
 using Domino.CommonResource.Patterns;
 using Domino.Utility.Extensions;
 using Domino.Utility.Helper;

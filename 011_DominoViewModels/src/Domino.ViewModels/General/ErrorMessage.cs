@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Domino.CommonResource.Constants;
 using Domino.CommonResource.Enums;
-using Domino.CommonResource.GeneralModel;
 using Domino.Utility.Extensions;
 
 namespace Domino.ViewModels

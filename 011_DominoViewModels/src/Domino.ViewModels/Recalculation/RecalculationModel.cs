@@ -1,6 +1,5 @@
 using Domino.CommonResource.Enums;
 using System.Collections.Generic;
-using Domino.CommonResource.StaticMembers;
 
 namespace Domino.ViewModels
 {

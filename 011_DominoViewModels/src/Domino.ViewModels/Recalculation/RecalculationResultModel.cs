@@ -1,4 +1,3 @@
-using Domino.CommonResource.StaticMembers;
 using System.Collections.Generic;
 
 namespace Domino.ViewModels

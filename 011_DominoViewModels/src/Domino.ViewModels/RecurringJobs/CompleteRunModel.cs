@@ -1,5 +1,4 @@
 using Domino.CommonResource.Enums;
-using Domino.CommonResource.StaticMembers;
 using System.Collections.Generic;
 
 namespace Domino.ViewModels

@@ -1,4 +1,3 @@
-using Domino.CommonResource.CommonClasses;
 using Domino.CommonResource.Enums;
 using Domino.ViewModels.Contracts;
 

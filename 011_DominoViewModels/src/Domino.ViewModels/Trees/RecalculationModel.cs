@@ -1,4 +1,3 @@
-using Domino.CommonResource.StaticMembers;
 using Domino.CommonResource.Enums;
 using Domino.ViewModels.Contracts;
 using System.Collections.Generic;

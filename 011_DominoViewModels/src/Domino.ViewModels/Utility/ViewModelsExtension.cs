@@ -1,5 +1,4 @@
 using Domino.CommonResource.Contracts;
-using Domino.CommonResource.Miscellaneous;
 using Domino.Utility.Extensions;
 using Domino.ViewModels.Contracts;
 using System;

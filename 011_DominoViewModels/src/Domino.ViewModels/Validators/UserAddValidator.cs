@@ -19,7 +19,7 @@ namespace Domino.ViewModels.Validators
             RuleFor(u => u.Password).Cascade(CascadeMode.StopOnFirstFailure).NotEmpty().WithErrorCode(ErrorCodes.RequiredPassword)
       .Must((user, s) => HavePasswordWithValidLength(user)).WithErrorCode(ErrorCodes.PasswordLengthNotCorrect)
       .Matches(GeneralPatterns.PasswordPattern).WithErrorCode(ErrorCodes.PasswordMustBeContainsSuitableLetters);
-            RuleFor(u => u.Email).EmailAddress().When(u => !string.IsNullOrWhiteSpace(u.Email)).WithErrorCode(ErrorCodes.EmailNotValid);
+            RuleFor(u => u.Email).EmailAddress(FluentValidation.Validators.EmailValidationMode.Net4xRegex).When(u => !string.IsNullOrWhiteSpace(u.Email)).WithErrorCode(ErrorCodes.EmailNotValid);
             RuleFor(u => u.Mobile).Matches(GeneralPatterns.NumberPatternValidation).When(u => !string.IsNullOrWhiteSpace(u.Mobile))
       .WithErrorCode(ErrorCodes.MobileMustBeNumeric)
       .Matches(GeneralPatterns.MobilePattern).When(u => !string.IsNullOrWhiteSpace(u.Mobile)).WithErrorCode(ErrorCodes.MobileNotCorrect);

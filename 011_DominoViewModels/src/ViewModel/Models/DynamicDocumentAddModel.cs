@@ -180,7 +180,7 @@ namespace Domino.ViewModels
                         AccountCode = properties.DestinationAccountCode,
                         Default = true,
                         WithFlow = properties.DestinationAccountCodeWithFlow,
-                        Value = Constants.Titles.Default
+                        Value = CommonResource.Constants.Titles.Default
                     }
                 };
             }

@@ -1,7 +1,6 @@
 using Domino.CommonResource;
 using Domino.CommonResource.Contracts;
 using Domino.CommonResource.Enums;
-using Domino.CommonResource.ErrorMessages;
 using System.Collections.Generic;
 
 namespace Domino.ViewModels

@@ -1,5 +1,6 @@
 using Domino.CommonResource.Constants;
 using Domino.CommonResource.Enums;
+using DynaimcTableEnums = Domino.CommonResource.Enums.DynaimcTableEnums;
 using FluentValidation;
 
 namespace Domino.ViewModels.Validators

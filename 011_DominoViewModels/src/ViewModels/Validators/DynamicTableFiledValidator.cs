@@ -1,5 +1,6 @@
 using Domino.CommonResource.Constants;
 using Domino.CommonResource.Enums;
+using TableEnums = Domino.CommonResource.Enums.TableEnums;
 using FluentValidation;
 
 namespace Domino.ViewModels.Validators

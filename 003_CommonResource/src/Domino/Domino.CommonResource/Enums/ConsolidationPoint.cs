@@ -35,5 +35,69 @@ namespace Domino.CommonResource.Enums
         Rollback,
         [Description("بازگردانی عملیات به دلیل بروز خطا ...")]
         RollbackAfterError,
+        [Description("اعمال اسناد تعدیل")]
+        AffectAdjustments,
+        [Description("محاسبه")]
+        Calculation,
+        [Description("تلفیق AP")]
+        ConsolidationAP,
+        [Description("تلفیق BC")]
+        ConsolidationBC,
+        [Description("محاسبه تلفیق")]
+        ConsolidationCalculate,
+        [Description("تلفیق KG")]
+        ConsolidationKG,
+        [Description("تلفیق KK")]
+        ConsolidationKK,
+        [Description("تلفیق KM")]
+        ConsolidationKM,
+        [Description("تلفیق KQ")]
+        ConsolidationKQ,
+        [Description("تلفیق Ki")]
+        ConsolidationKi,
+        [Description("ایجاد درختواره نگاشت و تراکنش")]
+        CreatingMappingTreeAndTransaction,
+        [Description("ایجاد درختواره تلفیقی و تراکنش")]
+        CreatingSubTreeAndTransaction,
+        [Description("خطا")]
+        Error,
+        [Description("محاسبه فرمول ها ناموفق بود")]
+        FormulaCalculationFailed,
+        [Description("تلفیق گروه")]
+        GroupConsolidation,
+        [Description("غیرفعال کردن امضاها و صفر کردن مقادیر")]
+        InActiveSignaturesAndFillZeroes,
+        [Description("بررسی داده های ورودی")]
+        InputDataCheck,
+        [Description("نگاشت")]
+        Mapping,
+        [Description("-")]
+        None,
+        [Description("مالکیت")]
+        Ownership,
+        [Description("آماده سازی")]
+        Prepare,
+        [Description("توقف فرآیند")]
+        ProcessDown,
+        [Description("بازمحاسبه اسناد تعدیل گروه")]
+        RecalculateGroupAdjustments,
+        [Description("بازمحاسبه پیوندهای دوره گروه")]
+        RecalculatePeriodGroupLinks,
+        [Description("بازگردانی ناموفق بود")]
+        RollbackFailed,
+        [Description("در حال بازگردانی")]
+        RollingBack,
+        [Description("در حال بازگردانی پس از خطا")]
+        RollingBackAfterError,
+        [Description("بازگردانی ثبت های دفتر کل درختواره نگاشت")]
+        RollingBackGlEntriesForMappingTree,
+        [Description("بازگردانی درختواره نگاشت")]
+        RollingBackMappingTree,
+        [Description("اجرای محاسبات نهایی")]
+        RunningFinalCalculations,
+        [Description("ذخیره فرمول ها")]
+        SaveFormula,
+        [Description("آغاز شد")]
+        Started
     }
 }

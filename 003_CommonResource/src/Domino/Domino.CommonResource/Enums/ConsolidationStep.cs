@@ -15,6 +15,8 @@ namespace Domino.CommonResource.Enums
         CalculateOwnerships,
 
         [ResourceEnumField(FaName = "تلفیق")]
-        Consolidate
+        Consolidate,
+        [ResourceEnumField(FaName = "تلفیق")]
+        Consolidation
     }
 }

@@ -88,5 +88,173 @@ namespace Domino.CommonResource.Enums
         Process = 55,
         [ResourceEnumField(FaName = "لیست ها", Group = "سایر", Hidden = true)]
         SelectList = 57,
+        [ResourceEnumField(FaName = "حساب ها", Group = "سایر")]
+        AccountController = 63,
+        [ResourceEnumField(FaName = "گروه حساب ها", Group = "سایر")]
+        AccountGroupController = 64,
+        [ResourceEnumField(FaName = "ارتباط حساب ها", Group = "سایر")]
+        AccountRelationController = 65,
+        [ResourceEnumField(FaName = "حسابداری", Group = "سایر")]
+        Accounting = 66,
+        [ResourceEnumField(FaName = "اسناد تعدیل", Group = "سایر")]
+        Adjustment = 67,
+        [ResourceEnumField(FaName = "اسناد تعدیل", Group = "سایر")]
+        AdjustmentController = 68,
+        [ResourceEnumField(FaName = "بندهای سند تعدیل", Group = "سایر")]
+        AdjustmentItem = 69,
+        [ResourceEnumField(FaName = "بندهای سند تعدیل", Group = "سایر")]
+        AdjustmentItemController = 70,
+        [ResourceEnumField(FaName = "قالب هشدار", Group = "سایر")]
+        AlertTemplate = 71,
+        [ResourceEnumField(FaName = "مدیریت پیوست ها", Group = "سایر")]
+        AnnexManagement = 72,
+        [ResourceEnumField(FaName = "اتصال سرویس", Group = "سایر")]
+        ApiConnection = 73,
+        [ResourceEnumField(FaName = "بانک", Group = "سایر")]
+        Bank = 74,
+        [ResourceEnumField(FaName = "اطلاعات جداول پایه", Group = "سایر")]
+        BaseTableInformation = 75,
+        [ResourceEnumField(FaName = "کدینگ حساب ها", Group = "سایر")]
+        COA = 76,
+        [ResourceEnumField(FaName = "دسته بندی ها", Group = "سایر")]
+        CategoryController = 77,
+        [ResourceEnumField(FaName = "چک", Group = "سایر")]
+        Cheque = 78,
+        [ResourceEnumField(FaName = "لیست انتخابی", Group = "سایر")]
+        Combo = 79,
+        [ResourceEnumField(FaName = "مدیریت زبان شرکت", Group = "سایر")]
+        CompanyCultureManagement = 80,
+        [ResourceEnumField(FaName = "گروه شرکت ها", Group = "سایر")]
+        CompanyGroup = 81,
+        [ResourceEnumField(FaName = "مدیریت گره های شرکت", Group = "سایر")]
+        CompanyNodeManagement = 82,
+        [ResourceEnumField(FaName = "شرکای شرکت", Group = "سایر")]
+        CompanyPartner = 83,
+        [ResourceEnumField(FaName = "صورت های مقایسه ای", Group = "سایر")]
+        ComparativeStatements = 84,
+        [ResourceEnumField(FaName = "شرح شرط ها", Group = "سایر")]
+        ConditionDescriptionController = 85,
+        [ResourceEnumField(FaName = "نقشه تلفیق", Group = "سایر")]
+        ConsolidationMap = 86,
+        [ResourceEnumField(FaName = "محتوا", Group = "سایر")]
+        ContentController = 87,
+        [ResourceEnumField(FaName = "نوع محتوا", Group = "سایر")]
+        ContentType = 88,
+        [ResourceEnumField(FaName = "ارز", Group = "سایر")]
+        Currency = 89,
+        [ResourceEnumField(FaName = "کارمزد مشتری", Group = "سایر")]
+        CustomerFee = 90,
+        [ResourceEnumField(FaName = "اتصال داده", Group = "سایر")]
+        DataConnection = 91,
+        [ResourceEnumField(FaName = "بخش روال های محاسباتی", Group = "سایر")]
+        DynamicDocumentSection = 92,
+        [ResourceEnumField(FaName = "مقادیر جدول شرکت", Group = "سایر")]
+        DynamicTableCompanyValue = 93,
+        [ResourceEnumField(FaName = "جستجوی جداول", Group = "سایر")]
+        DynamicTableSearch = 94,
+        [ResourceEnumField(FaName = "سرویس ها", Group = "سایر")]
+        Endpoint = 95,
+        [ResourceEnumField(FaName = "حقوق مالکانه", Group = "سایر")]
+        Equity = 96,
+        [ResourceEnumField(FaName = "اسناد بارگذاری شده خارجی", Group = "سایر")]
+        ExternalDocumentUploadsCategoryDocuments = 97,
+        [ResourceEnumField(FaName = "جداول پشتیبان خارجی", Group = "سایر")]
+        ExternalSupportingSchedulesCategoryTables = 98,
+        [ResourceEnumField(FaName = "بارگذاری فایل", Group = "سایر")]
+        FileUploaderController = 99,
+        [ResourceEnumField(FaName = "فیلترها", Group = "سایر")]
+        FilterController = 100,
+        [ResourceEnumField(FaName = "مجله ها", Group = "سایر")]
+        FinancialStatement = 101,
+        [ResourceEnumField(FaName = "فرم", Group = "سایر")]
+        Form = 102,
+        [ResourceEnumField(FaName = "داده های فرم", Group = "سایر")]
+        FormData = 103,
+        [ResourceEnumField(FaName = "عمومی", Group = "سایر")]
+        Generic = 104,
+        [ResourceEnumField(FaName = "گروه", Group = "سایر")]
+        Group = 105,
+        [ResourceEnumField(FaName = "تاریخچه", Group = "سایر")]
+        HistoryController = 106,
+        [ResourceEnumField(FaName = "اتصال محلی", Group = "سایر")]
+        LocalConnection = 107,
+        [ResourceEnumField(FaName = "مکان", Group = "سایر")]
+        Location = 108,
+        [ResourceEnumField(FaName = "نگاشت کدینگ حساب ها", Group = "سایر")]
+        MappingChartOfAccount = 109,
+        [ResourceEnumField(FaName = "نگاشت کاربرگ", Group = "سایر")]
+        MappingSheet = 110,
+        [ResourceEnumField(FaName = "اتصال ماژول", Group = "سایر")]
+        ModuleConnection = 111,
+        [ResourceEnumField(FaName = "مقادیر گره شرکت", Group = "سایر")]
+        NodeCompanyValue = 112,
+        [ResourceEnumField(FaName = "اعلان ها", Group = "سایر")]
+        NotificationController = 113,
+        [ResourceEnumField(FaName = "سفارش", Group = "سایر")]
+        Order = 114,
+        [ResourceEnumField(FaName = "PP", Group = "سایر")]
+        PP = 115,
+        [ResourceEnumField(FaName = "PPB", Group = "سایر")]
+        PPB = 116,
+        [ResourceEnumField(FaName = "اشخاص", Group = "سایر")]
+        Person = 117,
+        [ResourceEnumField(FaName = "فهرست قیمت", Group = "سایر")]
+        PriceMenu = 118,
+        [ResourceEnumField(FaName = "اولویت", Group = "سایر")]
+        Priority = 119,
+        [ResourceEnumField(FaName = "پروژه", Group = "سایر")]
+        Project = 120,
+        [ResourceEnumField(FaName = "پرسش ها", Group = "سایر")]
+        QuestionController = 121,
+        [ResourceEnumField(FaName = "گزینه های پرسش", Group = "سایر")]
+        QuestionOptionController = 122,
+        [ResourceEnumField(FaName = "نقشه ارتباطات", Group = "سایر")]
+        RelationsMap = 123,
+        [ResourceEnumField(FaName = "جدول گزارش", Group = "سایر")]
+        ReportTable = 124,
+        [ResourceEnumField(FaName = "قالب های جدول", Group = "سایر")]
+        ReportTemplate = 125,
+        [ResourceEnumField(FaName = "قالب های جدول", Group = "سایر")]
+        ReportTemplateController = 126,
+        [ResourceEnumField(FaName = "گزارشات", Group = "سایر")]
+        Reports = 127,
+        [ResourceEnumField(FaName = "جستجو", Group = "سایر")]
+        SearchController = 128,
+        [ResourceEnumField(FaName = "بخش", Group = "سایر")]
+        Segment = 129,
+        [ResourceEnumField(FaName = "موضوعات", Group = "سایر")]
+        SubjectController = 130,
+        [ResourceEnumField(FaName = "سازنده قالب جدول", Group = "سایر")]
+        TableTemplateBuilder = 131,
+        [ResourceEnumField(FaName = "قالب های جدول", Group = "سایر")]
+        TableTemplateController = 132,
+        [ResourceEnumField(FaName = "قالب های جدول", Group = "سایر")]
+        TableTemplates = 133,
+        [ResourceEnumField(FaName = "گروه قالب ها", Group = "سایر")]
+        TemplateGroup = 134,
+        [ResourceEnumField(FaName = "اشخاص ثالث", Group = "سایر")]
+        Thirdparty = 135,
+        [ResourceEnumField(FaName = "پرسش های پرتکرار", Group = "سایر")]
+        TopQuestionController = 136,
+        [ResourceEnumField(FaName = "درختواره", Group = "سایر")]
+        TreeController = 137,
+        [ResourceEnumField(FaName = "ارتباط درختواره ها", Group = "سایر")]
+        TreesRelation = 138,
+        [ResourceEnumField(FaName = "فعالیت کاربر", Group = "سایر")]
+        UserAction = 139,
+        [ResourceEnumField(FaName = "مدیریت کاربران", Group = "سایر")]
+        UserManagement = 140,
+        [ResourceEnumField(FaName = "خودرو", Group = "سایر")]
+        Vehicle = 141,
+        [ResourceEnumField(FaName = "برند خودرو", Group = "سایر")]
+        VehicleBrand = 142,
+        [ResourceEnumField(FaName = "مدل خودرو", Group = "سایر")]
+        VehicleModel = 143,
+        [ResourceEnumField(FaName = "گردش کار", Group = "سایر")]
+        WorkFlow = 144,
+        [ResourceEnumField(FaName = "کاربرگ", Group = "سایر")]
+        Worksheet = 145,
+        [ResourceEnumField(FaName = "نامشخص", Group = "سایر")]
+        None = NoName
     }
 }

@@ -12,6 +12,18 @@ namespace Domino.CommonResource.Enums
         WithFlow = 2,
 
         [ResourceEnumField(FaName = "بدون گردش")]
-        WithoutFlow = 3
+        WithoutFlow = 3,
+        [ResourceEnumField(FaName = "بستانکار")]
+        Creditor = 4,
+        [ResourceEnumField(FaName = "انباشته")]
+        Cumulative = 5,
+        [ResourceEnumField(FaName = "بدهکار")]
+        Debtor = 6,
+        [ResourceEnumField(FaName = "سلسله مراتبی")]
+        Hierarchical = 7,
+        [ResourceEnumField(FaName = "عنوان")]
+        Label = 8,
+        [ResourceEnumField(FaName = "ساده")]
+        Simple = 9
     }
 }

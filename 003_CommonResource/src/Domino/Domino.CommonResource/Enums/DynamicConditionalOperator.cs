@@ -54,6 +54,30 @@ namespace Domino.CommonResource.Enums
         Like = 15,
 
         [ResourceEnumField(Name = "= not like", FaName = "Not Like")]
-        NotLike = 16
+        NotLike = 16,
+        [ResourceEnumField(Name = ">", FaName = ">")]
+        GreatThan = GreaterThan,
+        [ResourceEnumField(Name = ">=", FaName = ">=")]
+        GreaterThanAndEqual = GreaterThanOrEqual,
+        [ResourceEnumField(FaName = "شامل فهرست")]
+        IncludeList = 17,
+        [ResourceEnumField(FaName = "شامل الگوهای فهرست")]
+        IncludeListRegex = 18,
+        [ResourceEnumField(FaName = "شامل الگو")]
+        IncludeRegex = 19,
+        [ResourceEnumField(FaName = "شامل متن")]
+        IncludeString = 20,
+        [ResourceEnumField(Name = "<=", FaName = "<=")]
+        LessThanAndEqual = LessThanOrEqual,
+        [ResourceEnumField(Name = "<>", FaName = "<>")]
+        NotEqual = Unequal,
+        [ResourceEnumField(FaName = "شامل فهرست نباشد")]
+        NotIncludeList = 21,
+        [ResourceEnumField(FaName = "شامل الگوهای فهرست نباشد")]
+        NotIncludeListRegex = 22,
+        [ResourceEnumField(FaName = "الگو")]
+        Regex = 23,
+        [ResourceEnumField(FaName = "تعریف نشده")]
+        Undefined = 24
     }
 }

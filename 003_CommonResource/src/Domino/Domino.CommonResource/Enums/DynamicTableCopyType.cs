@@ -9,6 +9,8 @@ namespace Domino.CommonResource.Enums
         CopyScheme = 1,
 
         [ResourceEnumField(FaName = "کپی جدول و محتوا")]
-        CopySchmeData = 2
+        CopySchmeData = 2,
+        [ResourceEnumField(FaName = "کپی جدول و داده")]
+        TableWithData = 3
     }
 }

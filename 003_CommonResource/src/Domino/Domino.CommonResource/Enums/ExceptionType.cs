@@ -17,6 +17,14 @@ namespace Domino.CommonResource.Enums
         OutOfDiskSpace = 3,
 
         [Description("خطا در دیتابیس لایت")]
-        LiteDbException = 4
+        LiteDbException = 4,
+        [Description("خطای پایگاه داده")]
+        DataBase = 5,
+        [Description("خطا در خواندن/نوشتن فایل یا ورودی")]
+        DiskIOError = FileReadWriteException,
+        [Description("خطای پر شدن فضای هارد دیسک")]
+        DiskIsFull = OutOfDiskSpace,
+        [Description("سایر خطاها")]
+        Other = 6
     }
 }

@@ -8,6 +8,7 @@ namespace Domino.CommonResource.Enums
 
         Date = 3,
 
-        File = 4
+        File = 4,
+        Quantitative = 5
     }
 }

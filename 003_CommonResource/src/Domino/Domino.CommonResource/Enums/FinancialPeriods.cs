@@ -13,6 +13,16 @@ namespace Domino.CommonResource.Enums
         [Description("دوره مقایسه ای دوم")]
         SecondComparative = 3,
         [Description("دوره مقایسه ای سوم")]
-        ThirdComparative = 4
+        ThirdComparative = 4,
+        [Description("عملکرد واقعی")]
+        Actual = 5,
+        [Description("عملکرد واقعی دو سال قبل")]
+        ActualBeforLastYear = 6,
+        [Description("عملکرد واقعی سال قبل")]
+        ActualLastYear = 7,
+        [Description("بودجه")]
+        Budget = 8,
+        [Description("پیش بینی")]
+        Projection = 9
     }
 }

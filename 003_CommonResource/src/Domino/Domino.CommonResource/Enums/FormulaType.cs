@@ -6,6 +6,19 @@ namespace Domino.CommonResource.Enums
         NodeFormula,
         AutomaticAdjustmentItem,
         VarianceAdjustmentItem,
-        BalanceAdjustmentItem
+        BalanceAdjustmentItem,
+        AdjustmentItemFormula,
+        Calculate,
+        CalculatedFormula,
+        Journal,
+        Node,
+        NodeValue,
+        None,
+        Range,
+        Sum,
+        TreeNodeValue,
+        Unknown,
+        ValueFormula,
+        Variance
     }
 }

@@ -3,6 +3,7 @@ namespace Domino.CommonResource.Enums
     public enum GroupType
     {
         CompleteMatch,
-        StartMatch
+        StartMatch,
+        Year
     }
 }

@@ -4,6 +4,7 @@ namespace Domino.CommonResource.Enums
     {
         Tree = 1,
         Company,
-        Period
+        Period,
+        Node = 4
     }
 }

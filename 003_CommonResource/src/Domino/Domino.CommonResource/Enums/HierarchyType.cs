@@ -5,6 +5,11 @@ namespace Domino.CommonResource.Enums
         AncestorsIdList = 1,
         DescendentsIdList,
         AncestorsDetail,
-        DescendentsDetail
+        DescendentsDetail,
+        Descendent = 5,
+        DescendentId = 6,
+        NodeChildren = 7,
+        NodeParent = 8,
+        SelfAndDescendants = 9
     }
 }

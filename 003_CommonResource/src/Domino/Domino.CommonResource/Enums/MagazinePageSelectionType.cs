@@ -11,6 +11,10 @@ namespace Domino.CommonResource.Enums
         Complete = 1,
 
         [ResourceEnumField(FaName = "صفحات انتخابی")]
-        Selective = 2
+        Selective = 2,
+        [ResourceEnumField(FaName = "همه صفحات")]
+        AllPages = Complete,
+        [ResourceEnumField(FaName = "همه صفحات")]
+        PrintAll = Complete
     }
 }

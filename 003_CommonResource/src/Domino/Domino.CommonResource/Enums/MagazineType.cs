@@ -9,6 +9,18 @@ namespace Domino.CommonResource.Enums
         FinancialStatement,
 
         [ResourceEnumField(FaName = "گزارش محاسبات")]
-        TotalCostReport
+        TotalCostReport,
+        [ResourceEnumField(FaName = "مالی")]
+        Financial,
+        [ResourceEnumField(FaName = "کنترل بدهی")]
+        IndebtednessControl,
+        [ResourceEnumField(FaName = "عادی")]
+        Normal,
+        [ResourceEnumField(FaName = "قالب های جدول")]
+        TableTemplates,
+        [ResourceEnumField(FaName = "محاسبات")]
+        TotalCost,
+        [ResourceEnumField(FaName = "محاسبات")]
+        Total_Cost
     }
 }

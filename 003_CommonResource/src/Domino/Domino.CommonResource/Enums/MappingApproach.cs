@@ -8,6 +8,10 @@ namespace Domino.CommonResource.Enums
         Manual = 0,
 
         [ResourceEnumField(FaName = "خودکار")]
-        Automatic = 1
+        Automatic = 1,
+        [ResourceEnumField(FaName = "خودکار شرطی")]
+        ConditionalAutoMapping = 2,
+        [ResourceEnumField(FaName = "نگاشت کامل")]
+        FullMapping = 3
     }
 }

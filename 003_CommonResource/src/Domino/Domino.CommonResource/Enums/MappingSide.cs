@@ -4,6 +4,8 @@ namespace Domino.CommonResource.Enums
     {
         BalanceSheetTree = 0,
         Destination = 1,
-        Source = 2
+        Source = 2,
+        Both = 3,
+        NotSpecified = 4
     }
 }

@@ -12,6 +12,20 @@ namespace Domino.CommonResource.Enums
         BalanceSheetMapping,
 
         [ResourceEnumField(FaName = "نگاشت درخت")]
-        TreeMapping
+        TreeMapping,
+        [ResourceEnumField(FaName = "تراز")]
+        BalanceSheet = 3,
+        [ResourceEnumField(FaName = "کدینگ حساب ها")]
+        ChartOfAccount = 4,
+        [ResourceEnumField(FaName = "تجمیعی")]
+        Cumulative = 5,
+        [ResourceEnumField(FaName = "فایل")]
+        File = 6,
+        [ResourceEnumField(FaName = "قانون")]
+        Rule = 7,
+        [ResourceEnumField(FaName = "کاربرگ")]
+        Sheet = 8,
+        [ResourceEnumField(FaName = "درختواره")]
+        Tree = 9
     }
 }

@@ -27,6 +27,8 @@ namespace Domino.CommonResource.Enums
         Users = 6,
 
         [ResourceEnumField(FaName = "محاسبات")]
-        Tables = 7
+        Tables = 7,
+        [ResourceEnumField(FaName = "صفحه اصلی")]
+        Home = 8
     }
 }

@@ -3,6 +3,7 @@ namespace Domino.CommonResource.Enums
     public enum ModuleOutputType
     {
         Insert =1,
-        Update=2
+        Update=2,
+        Permanent = 3
     }
 }

@@ -12,6 +12,14 @@ namespace Domino.CommonResource.Enums
         UpdateAccountType,
         UpdateAliasCode,
         UpdateAliasName,
-        RejectNodes
+        RejectNodes,
+        AccountTypeUpdate = 12,
+        ChangeNodeType = 13,
+        FlowTypeUpdate = 14,
+        PriorityUpdate = 15,
+        Save = 16,
+        Update = 17,
+        ValueUpdate = 18,
+        ValueUpdateWithForeign = 19
     }
 }

@@ -5,6 +5,9 @@ namespace Domino.CommonResource.Enums
         None = 0,
         Parent = 1,
         NodeFormula = 2,
-        AdjustmentItemFormula
+        AdjustmentItemFormula,
+        AutoAdjustment = 4,
+        Default = 5,
+        Formula = 6
     }
 }

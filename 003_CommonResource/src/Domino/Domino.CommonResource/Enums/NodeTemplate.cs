@@ -9,6 +9,20 @@ namespace Domino.CommonResource.Enums
         Normal = 0,
 
         [ResourceEnumField(FaName = "شاخه مشمول تلفیق")]
-        Consolidation
+        Consolidation,
+        [ResourceEnumField(FaName = "خالی")]
+        Blank = 2,
+        [ResourceEnumField(FaName = "گره مشمول تلفیق")]
+        ConsolidationNode = 3,
+        [ResourceEnumField(FaName = "آزاد")]
+        FreeForm = 4,
+        [ResourceEnumField(FaName = "کامل")]
+        Full = 5,
+        [ResourceEnumField(FaName = "گروه")]
+        Group = 6,
+        [ResourceEnumField(FaName = "نگاشت")]
+        Mapping = 7,
+        [ResourceEnumField(FaName = "پولی")]
+        Monetary = 8
     }
 }

@@ -15,6 +15,27 @@ namespace Domino.CommonResource.Enums
         NodeMappingSource,
         NodeMappingDestination,
         NodeMapping,
-        MappingRule
+        MappingRule,
+        Balance = 14,
+        Children = 15,
+        DeleteLeaves = 16,
+        DeleteLeavesOrNodes = 17,
+        Formula = 18,
+        FreeFormula = 19,
+        MultipersonNodeMappingDestination = 20,
+        MultipersonNodeMappingSource = 21,
+        NodeMappingRule = 22,
+        NodeMappingRuleSubdivision = 23,
+        NoteProperty = 24,
+        NotePropertyFrom = 25,
+        NotePropertyTo = 26,
+        ReferenceAccount = 27,
+        ReferenceAmount = 28,
+        ReferenceBranch = 29,
+        ReferenceFreeFormula = 30,
+        ReferenceNote = 31,
+        ReferenceNoteFormula = 32,
+        ReferenceTable = 33,
+        Standard = 34
     }
 }

@@ -3,6 +3,7 @@ namespace Domino.CommonResource.Enums
     public enum NumberSequenceType
     {
         Cardinal=0,
-        Ordinal=1
+        Ordinal=1,
+        Serial = 2
     }
 }

@@ -4,6 +4,10 @@ namespace Domino.CommonResource.Enums
     {
         Unknown = 0,
         PeriodCloseStateChange = 101,
-        PeriodSubmitStateChange = 102
+        PeriodSubmitStateChange = 102,
+        Period = 103,
+        PeriodClose = 104,
+        PeriodSubmit = 105,
+        SubmitStateChange = 106
     }
 }

@@ -9,6 +9,8 @@ namespace Domino.CommonResource.Enums
         Portrait = 1,
 
         [ResourceEnumField(FaName = "افقی")]
-        Landscape = 2
+        Landscape = 2,
+        [ResourceEnumField(FaName = "افقی")]
+        Horizontal = 3
     }
 }

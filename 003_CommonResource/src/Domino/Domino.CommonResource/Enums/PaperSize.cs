@@ -3,6 +3,7 @@ namespace Domino.CommonResource.Enums
     public enum PaperSize
     {
         A4 = 1,
-        A3 = 2
+        A3 = 2,
+        Large = 3
     }
 }

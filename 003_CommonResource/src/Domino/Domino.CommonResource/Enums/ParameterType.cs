@@ -22,6 +22,16 @@ namespace Domino.CommonResource.Enums
         CustomSelect = 5,
 
         [ResourceEnumField(FaName = "فایل")]
-        File = 6
+        File = 6,
+        [ResourceEnumField(FaName = "عدد صحیح")]
+        Int = 7,
+        [ResourceEnumField(FaName = "گره")]
+        Node = 8,
+        [ResourceEnumField(FaName = "پیوند کوتاه")]
+        ShortLink = 9,
+        [ResourceEnumField(FaName = "متن")]
+        String = 10,
+        [ResourceEnumField(FaName = "جدول")]
+        Table = 11
     }
 }

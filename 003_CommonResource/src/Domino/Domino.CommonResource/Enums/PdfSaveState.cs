@@ -11,6 +11,10 @@ namespace Domino.CommonResource.Enums
         JustDownload,
 
         [ResourceEnumField(FaName = "دانلود و ذخیره")]
-        DownloadAndSave
+        DownloadAndSave,
+        [ResourceEnumField(FaName = "پیش نمایش")]
+        Preview,
+        [ResourceEnumField(FaName = "ذخیره شده")]
+        Saved
     }
 }

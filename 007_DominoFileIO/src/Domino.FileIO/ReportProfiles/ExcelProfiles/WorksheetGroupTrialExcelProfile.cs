@@ -5,6 +5,7 @@ using Domino.ViewModels;
 using OfficeOpenXml.Style;
 using System.Collections.Generic;
 using System.Drawing;
+using Color = System.Drawing.Color;
 
 namespace Domino.FileIO.ReportProfiles.ExcelProfiles
 {

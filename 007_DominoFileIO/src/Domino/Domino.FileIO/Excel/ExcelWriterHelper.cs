@@ -18,6 +18,7 @@ using Domino.Utility.Helper;
 using Domino.ViewModels;
 using Domino.ViewModels.Contracts;
 using Domino.ViewModels.Utility;
+using Color = System.Drawing.Color;
 
 namespace Domino.FileIO.Excel
 {
@@ -179,7 +180,7 @@ namespace Domino.FileIO.Excel
                 return range;
             }
 
-            range.AddComment(comment).AutoFit = true;
+            range.AddComment(comment, "-").AutoFit = true;
 
             return range;
         }
@@ -1555,7 +1556,7 @@ namespace Domino.FileIO.Excel
             }
 
             range.Style.Font.SetFromFont(fontName, fontSize, style.TextBold, style.TextItalic, style.TextUnderline);
-            range.Style.Font.Charset = 178;
+            // EPPlus 4.5.3.3 has no Font.Charset (178, Arabic): range.Style.Font.Charset = 178;
 
             if (!string.IsNullOrEmpty(style.TextColor))
             {
@@ -1805,6 +1806,19 @@ namespace Domino.FileIO.Excel
             else
             {
                 chart.Title.Text = string.Empty;
+            }
+        }
+
+        private static void SetChartLabels(ExcelChart chart)
+        {
+            foreach (var chartType in chart.PlotArea.ChartTypes)
+            {
+                var dataLabel = (chartType as ExcelBarChart)?.DataLabel ?? (chartType as ExcelLineChart)?.DataLabel ??
+                                (chartType as ExcelPieChart)?.DataLabel ?? (chartType as ExcelRadarChart)?.DataLabel;
+                if (dataLabel != null)
+                {
+                    dataLabel.ShowValue = true;
+                }
             }
         }
 

@@ -66,7 +66,7 @@ namespace Domino.Security.Filters
                     .GetService(typeof(ISimpleFileStorage));
 
             var administrativeLog = 
-                exceptionHandler.Find<AdministrativeLogModel>("AdministrativeLog", 1, string.Empty) 
+                exceptionHandler.Find<AdministrativeLogModel>("AdMsg", 1, string.Empty) 
                 ?? new AdministrativeLogModel {Id = 1};
 
             administrativeLog.LogExceptionType = exception.GetExceptionType();
@@ -74,7 +74,7 @@ namespace Domino.Security.Filters
             administrativeLog.LogExceptionMessage = exception.Message;
             administrativeLog.LogExceptionStackTrace = exception.StackTrace;
             
-            exceptionHandler.AddOrUpdate("AdministrativeLog", administrativeLog, string.Empty);
+            exceptionHandler.AddOrUpdate("AdMsg", administrativeLog, string.Empty);
         }
         
         protected virtual bool ShouldRegisterSecondaryLog(int statusCode)
@@ -98,7 +98,7 @@ namespace Domino.Security.Filters
                 StatusCode = (int)HttpStatusCode.OK
             };
 
-            Log(extraAccountHistoryData, "AccountHistory");
+            Log(extraAccountHistoryData, "Ach");
         }
     }
 }

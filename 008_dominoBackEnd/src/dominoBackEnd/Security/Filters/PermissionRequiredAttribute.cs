@@ -19,6 +19,7 @@ namespace Domino.Security.Filters
         private readonly bool _checkAllController;
         private readonly ControllerName[] _controllersToCheck;
         private readonly PermissionType _permissionType;
+        private readonly PermissionType[] _permissionTypes;
 
 
         public PermissionRequiredAttribute()
@@ -33,7 +34,12 @@ namespace Domino.Security.Filters
             _checkAllController = true;
         }
 
-        public PermissionRequiredAttribute(ControllerName[] controllersToCheck)
+        public PermissionRequiredAttribute(params PermissionType[] permissionTypes) : this(permissionTypes.FirstOrDefault())
+        {
+            _permissionTypes = permissionTypes;
+        }
+
+        public PermissionRequiredAttribute(params ControllerName[] controllersToCheck)
         {
             _controllersToCheck = controllersToCheck;
             _checkAllController = (controllersToCheck.Length == 0);
@@ -74,6 +80,7 @@ namespace Domino.Security.Filters
                         (ITokenService)GlobalConfiguration.Configuration.DependencyResolver.GetService(typeof(ITokenService));
 
                         var permissions = tokenService.GetPermissionsByToken(token, authorizationType);
+                        if (_permissionTypes != null && permissions != null) mainPermission = _permissionTypes.Where(permissions.Contains).DefaultIfEmpty(mainPermission).First();
 
                         if ((permissions == null)
                             || (!permissions.Any()) 

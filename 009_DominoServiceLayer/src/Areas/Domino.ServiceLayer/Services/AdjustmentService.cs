@@ -5,7 +5,6 @@ using Domino.CommonResource;
 using Domino.DataLayer;
 using Domino.DomainClasses;
 using Domino.ViewModels;
-using Domino.ViewModels.Enums;
 using Domino.CommonResource.Enums;
 using Domino.ViewModels.Utility;
 

@@ -7,7 +7,6 @@ using Domino.DomainClasses;
 using Domino.DataLayer;
 using Domino.ViewModels;
 using AutoMapper;
-using Domino.Utility.Extentions;
 using Domino.CommonResource.Enums;
 using Domino.Utility.Helper;
 

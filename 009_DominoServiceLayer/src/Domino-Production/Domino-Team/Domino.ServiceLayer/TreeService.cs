@@ -1,3 +1,4 @@
+using Domino.DataLayer.Constants;
 using AutoMapper;
 using Domino.CommonResource.Enums;
 using Domino.CommonResource.Patterns;
@@ -6,9 +7,9 @@ using Domino.DataLayer;
 using Domino.DataLayer.Contracts;
 using Domino.DataLayer.ProcedureInputs;
 using Domino.DataLayer.ProcedureInputs.CommonInputs;
-using Domino.ServiceLayer.Results;
 using Domino.ViewModels;
 using System;
+using ValueType = Domino.CommonResource.Enums.ValueType;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
@@ -214,7 +215,7 @@ namespace Domino.ServiceLayer
 
         public void RefreshCashFlowNodeValue(int periodId, int treeId, List<int> nodeIdList)
         {
-            unitOfWork.CallProcedure(SPFunctions.spRefreshCashFlowNodeValues,
+            unitOfWork.CallProcedure(SqlStoreProcedures.SpRefreshCashFlowNodeValues,
                 new SpRefreshCashFlowNodeValuesInput
                 {
                     PeriodId = periodId,
@@ -225,7 +226,7 @@ namespace Domino.ServiceLayer
 
         public List<ValueConnection> RecalculateAllCashFlowNodes(int periodId)
         {
-            return unitOfWork.CallProcedure<ValueConnection>(SPFunctions.spRecalculateAllCashFlowNodes,
+            return unitOfWork.CallProcedure<ValueConnection>(SqlStoreProcedures.SpRecalculateCashFlowTrees,
                 new SpPeriodIdInput
                 {
                     PeriodId = periodId

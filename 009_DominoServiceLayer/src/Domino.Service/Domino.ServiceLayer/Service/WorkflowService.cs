@@ -5,7 +5,6 @@ using Domino.CommonResource.Enums;
 using Domino.DataLayer.Contracts;
 using Domino.DomainClasses;
 using Domino.FileIO.Html;
-using Domino.ServiceLayer.Contract;
 using Domino.Utility.Extensions;
 using Domino.Utility.Helper;
 using Domino.ViewModels;
@@ -504,56 +503,6 @@ namespace Domino.ServiceLayer
             await mappingService.EffectMappingResult(dynamicProcessModel);
             SetConsolidationPointStatus(processUpdateModel, ConsolidationPoint.ConsolidationCalculate, true);
             await dynamicDocumentService.ConsolidationCalculateProcess(processInput.PeriodId, processInput.SheetId);
-        }
-
-        /// <summary>
-        ///  GroupConsolidation
-        /// </summary>
-        /// <param name="processInput"></param>
-        /// <param name="nodeIds"></param>
-        /// <param name="processUpdateModel"></param>
-        /// <param name="processStatus"></param>
-        /// <returns></returns>
-        private async Task<List<SpGroupNodeUpdate>> CreateGroupNodeUpdatesAsync(ConsolidationProcessModel processInput, List<int> nodeIds, ProcessingUpdateModel processUpdateModel, ProcessStatus processStatus)
-        {
-            var period = treeService.GetNode(processInput.PeriodId);
-            var ownership = ownershipService.GetOwnershipIndirectNodeIds(nodeIds);
-            var updates = await periodService.ConsolidationGroup(
-                processInput.SheetId,
-                period.Id,
-                GetEquityPeriodIds(ownership),
-                GetLockedPeriodIds(ownership),
-                GetOpenPeriodIds(ownership),
-                GetDraftPeriodIds(ownership)
-                );
-            var lastPoint = ConsolidationPoint.GroupConsolidation;
-            if (period.NodeType == NodeType.Period || period.NodeType == NodeType.GrandPeriod) lastPoint = ConsolidationPoint.Ownership;
-            SetConsolidationPointStatus(processUpdateModel, lastPoint, true);
-            return updates;
-        }
-
-        /// <summary>
-        /// BuildNodeFormulasAsync
-        /// </summary>
-        /// <param name="processInput"></param>
-        /// <param name="processUpdateModel"></param>
-        /// <param name="companyPeriodIdsByGroupId"></param>
-        /// <param name="spGroupNodeUpdates"></param>
-        /// <param name="processStatus"></param>
-        /// <returns></returns>
-        private async Task<Dictionary<int, List<NodeFormulaModel>>> BuildNodeFormulasAsync(ConsolidationProcessModel processInput, ProcessingUpdateModel processUpdateModel, List<KeyValuePair> companyPeriodIdsByGroupId, List<SpGroupNodeUpdate> spGroupNodeUpdates, ProcessStatus processStatus)
-        {
-            var tasks = new List<Task<List<NodeFormulaModel>>>();
-            var treeAccount = treeService.GetTreeAccount(new List<int> { processInput.PeriodId });
-            foreach (var period in spGroupNodeUpdates.Where(_ => !_.IsDetailNode))
-            {
-                var companyPeriodIds = companyPeriodIdsByGroupId.FirstOrDefault(_ => _.Key == period.PeriodId)?.Value;
-                tasks.Add(Task.Run(() =>financialStatementService.GetFormula(processInput.SheetId, processInput.PeriodId, period.PeriodId, companyPeriodIds, period.NodeIds, treeAccount)));
-            }
-            await Task.WhenAll(tasks);
-            var formulas = tasks.SelectMany(_ => _.Result).GroupBy(_ => _.PeriodId).ToDictionary(g => g.Key, g => g.ToList());
-            SetConsolidationPointStatus(processUpdateModel, ConsolidationPoint.GetFormula, true);
-            return formulas;
         }
 
         /// <summary>

@@ -3,22 +3,18 @@ using System.Collections.Generic;
 using System.Linq;
 using AutoMapper;
 using AutoMapper.QueryableExtensions;
-using BaseLog;
 using Domino.ActionLogger;
-using Domino.CacheHandler.Common;
 using Domino.CommonResource;
 using Domino.CommonResource.Constants;
 using Domino.CommonResource.Enums;
 using Domino.CommonResource.Enums.DynaimcTableEnums;
 using Domino.CommonResource.Enums.TableEnums;
 using Domino.DataLayer;
-using Domino.DocumentSecurity;
 using Domino.DomainClasses.BaseModels;
 using Domino.DomainClasses.DocumentBaseModels;
 using Domino.FileIO;
 using Domino.FileStorage;
 using Domino.Security;
-using Domino.ServiceLayer.Interfaces.BaseServices;
 using Domino.Utility;
 using Domino.ViewModels;
 using DocumentFormat.OpenXml.Office2010.ExcelAc;
@@ -30,7 +26,6 @@ using MongoDB.Bson.Serialization;
 using MongoDB.Driver;
 using MongoDB.Driver.Core.Operations;
 using Newtonsoft.Json;
-using Domino.DomainClasses.Accounting;
 
 
 namespace Domino.ServiceLayer

@@ -1,5 +1,4 @@
 using AutoMapper;
-using Domino.ChartHandler.Model;
 using Domino.CommonResource;
 using Domino.CommonResource.Attributes;
 using Domino.CommonResource.Constants;
@@ -8,10 +7,7 @@ using Domino.DataLayer;
 using Domino.DomainClasses;
 using Domino.DomainClasses.DocumentBaseModels;
 using Domino.ServiceLayer;
-using Domino.ServiceLayer.ChartService.Models;
 using Domino.ViewModels;
-using Domino.ViewModels.DashboardVM;
-using Domino.ViewModels.DynamicTableEntitiesVMs;
 using MongoDB.Bson;
 using MongoDB.Bson.Serialization;
 using MongoDB.Bson.Serialization.Serializers;
@@ -20,6 +16,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using DynaimcTableEnums = Domino.CommonResource.Enums.DynaimcTableEnums;
 
 namespace Domino.ServiceLayer
 {

@@ -147,11 +147,6 @@ namespace Domino.ServiceLayer
             return model;
         }
 
-        public async Task<List<Period>> GetPeriodListAsync(List<int> idList)
-        {
-            return await periods.AsNoTracking().Where(item => idList.Contains(item.Id)).ToListAsync();
-        }
-
         public List<Period> GetPeriodList(List<int> idList)
         {
             return periods.AsNoTracking().Where(item => idList.Contains(item.Id)).ToList();

@@ -6,6 +6,7 @@ using MongoDB.Bson;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using DynaimcTableEnums = Domino.CommonResource.Enums.DynaimcTableEnums;
 
 namespace Domino.ServiceLayer
 {

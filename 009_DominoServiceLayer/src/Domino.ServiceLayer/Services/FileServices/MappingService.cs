@@ -8,12 +8,8 @@ using Domino.CommonResource.Constants;
 using Domino.CommonResource.Enums;
 using Domino.DomainClasses;
 using Domino.DomainClasses.BaseModels;
-using Domino.DomainClasses.Node;
-using Domino.ServiceLayer.Services.BaseServices;
-using Domino.ServiceLayer.Translators;
 using Domino.Utility.Extensions;
 using Domino.ViewModels;
-using Domino.ViewModels.Cache;
 using MappingTreeViewModel = Domino.ViewModels.MappingTreeViewModel;
 
 namespace Domino.ServiceLayer

@@ -1,10 +1,6 @@
 using Domino.ActionLogger;
-using Domino.DataAccessLayer.Interfaces;
 using Domino.DomainClasses;
-using Domino.FileIO.Interfaces;
 using Domino.FileStorage;
-using Domino.ServiceLayer.Interfaces;
-using Domino.ServiceLayer.Interfaces.QueryServices.Entities;
 using Domino.ViewModels;
 using Domino.ViewModels.Utility;
 using System;

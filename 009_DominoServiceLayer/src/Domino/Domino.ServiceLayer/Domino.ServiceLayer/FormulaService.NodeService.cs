@@ -1,20 +1,12 @@
 using Domino.CommonResource.Constants;
 using Domino.CommonResource.Enums;
-using Domino.DataLayer.UnitOfWork;
 using Domino.DomainClasses;
-using Domino.DomainClasses.BalanceSheet;
-using Domino.Utility.Constants;
-using Domino.Utility.Helper.Calculation;
-using Domino.Utility.Helper.Extension;
-using Domino.Utility.Helper.FormulaValidation;
 using Domino.ViewModels;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Domino.Utility.Helper.NonPersistent;
-using Domino.Utility.Helper.WaterFallValidation;
 
 namespace Domino.ServiceLayer
 {

@@ -1,7 +1,6 @@
 using Domino.CommonResource.Constants;
 using Domino.CommonResource.Enums;
 using Domino.DomainClasses;
-using Domino.ServiceLayer.Interface.ConsolidateServiceInterface;
 using Domino.ViewModels;
 using System;
 using System.Collections.Generic;

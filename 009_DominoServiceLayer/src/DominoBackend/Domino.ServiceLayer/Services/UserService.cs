@@ -4,10 +4,7 @@ namespace Domino.ServiceLayer
     using Domino.DataLayer.Contracts;
     using Domino.DomainClasses;
     using Domino.DomainClasses.BaseModels;
-    using Domino.DomainClasses.DominoModels;
-    using Domino.Security.Contracts;
     using Domino.Security.Handler;
-    using Domino.ServiceLayer.Contracts;
     using Domino.Utility.Extensions;
     using Domino.Utility.Helper;
     using Domino.ViewModels;

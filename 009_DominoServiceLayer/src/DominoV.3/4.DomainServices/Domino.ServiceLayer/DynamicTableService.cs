@@ -1,7 +1,6 @@
 using Domino.CommonResource;
 using Domino.CommonResource.Enums;
 using Domino.CommonResource.Enums.DynaimcTableEnums;
-using Domino.CommonResource.Helpers;
 using Domino.DomainClasses.DocumentBaseModels;
 using Domino.ViewModels;
 using MongoDB.Bson;

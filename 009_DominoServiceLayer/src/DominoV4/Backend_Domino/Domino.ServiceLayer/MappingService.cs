@@ -1,3 +1,4 @@
+using Domino.DataLayer.Constants;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
@@ -8,7 +9,6 @@ using Domino.ViewModels;
 using Domino.DomainClasses;
 using Domino.FileIO.Excel;
 using Domino.DataLayer.ProcedureInputs.CommonInputs;
-using Domino.DataLayer.ProcedureInputs.MappingInputs;
 using System.Linq.Expressions;
 using Domino.CommonResource;
 using Domino.CommonResource.Constants;
@@ -47,7 +47,7 @@ namespace Domino.ServiceLayer
 
         public List<MappedFileModel> GetMappedFilesInPeriod(int periodId)
         {
-            var result = _uow.CallProcedure<MappedFileModel>(SpNames.GetMappedFilesList,
+            var result = _uow.CallProcedure<MappedFileModel>(SqlStoreProcedures.SpGetMappedFilesInPeriod,
                 new SpPeriodIdInput { PeriodId = periodId }, false);
 
             return result.ToList();

@@ -15,9 +15,6 @@ using Domino.Utility.Helper;
 using Domino.CommonResource;
 using Domino.CommonResource.Enums;
 using Domino.CommonResource.Patterns;
-using Domino.DomainClasses.Types;
-using Domino.ViewModels.ExcelExportModels;
-using Domino.ViewModels.ExcelExportModels.BalanceSheetExcelModels;
 
 namespace Domino.ServiceLayer
 {

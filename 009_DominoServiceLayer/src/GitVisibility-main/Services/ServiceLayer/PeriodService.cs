@@ -1,18 +1,9 @@
 using AutoMapper;
-using Domino.ActionLogger.Contracts;
 using Domino.CommonResource.Enums;
 using Domino.DataLayer.Contracts;
 using Domino.DomainClasses;
-using Domino.DomainClasses.Localization;
-using Domino.FileIO.Contracts;
-using Domino.FileStorage.Contracts;
-using Domino.FileStorage.CustomExceptions;
-using Domino.Security.Contracts;
 using Domino.Utility.Helper;
 using Domino.ViewModels;
-using Domino.ViewModels.DTO;
-using Domino.ViewModels.Entities;
-using Domino.ViewModels.Export;
 using ExcelDataReader;
 using Newtonsoft.Json;
 using System;
@@ -62,11 +53,6 @@ namespace Domino.ServiceLayer
         public List<ConsolidatedPeriod> GetConsolidatedPeriods(int groupPeriodId)
         {
             return consolidatedPeriods.AsNoTracking().Where(a => a.GroupPeriodId == groupPeriodId).ToList();
-        }
-
-        public async Task<List<ConsolidatedPeriod>> GetConsolidatedPeriodsAsync(int groupPeriodId)
-        {
-            return await consolidatedPeriods.Where(a => a.GroupPeriodId == groupPeriodId).ToListAsync();
         }
 
         public List<ConsolidatedPeriod> GetConsolidatedPeriods(int groupPeriodId, List<int> companyIdList)

@@ -1,3 +1,4 @@
+using Domino.DataLayer.Constants;
 using AutoMapper;
 using Domino.ActionLogger;
 using Domino.CommonResource;
@@ -7,15 +8,9 @@ using Domino.DataLayer.Contracts;
 using Domino.DataLayer.ProcedureInputs.CommonInputs;
 using Domino.DomainClasses;
 using Domino.DomainClasses.BaseModels;
-using Domino.DomainClasses.Factories;
-using Domino.DomainClasses.Identities;
-using Domino.DomainClasses.ServiceLayer;
 using Domino.Security;
-using Domino.ServiceLayer.Contracts.ServiceContracts;
 using Domino.Utility.Extensions;
 using Domino.ViewModels;
-using Domino.ViewModels.Options;
-using Domino.ViewModels.Tree;
 using FluentValidation;
 using System;
 using System.Collections.Generic;
@@ -119,7 +114,7 @@ namespace Domino.ServiceLayer
 
         public void CopyPeriodMappingTemplate(int sourcePeriodId, int destinationPeriodId, List<int> excludedNodes)
         {
-            _uow.CallProcedure(SpNames.spPeriodCopyExcludeNodeId,
+            _uow.CallProcedure(SqlStoreProcedures.SpCopyPeriodMappingTemplate,
                        new SpPeriodCopyExcludeNodeIdInput(sourcePeriodId, destinationPeriodId, excludedNodes));
         }
 

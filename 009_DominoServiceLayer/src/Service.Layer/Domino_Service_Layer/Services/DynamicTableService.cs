@@ -12,7 +12,6 @@ using Domino.CommonResource.Enums.DynaimcTableEnums;
 using Domino.ViewModels.ViewModels;
 using System.Threading.Tasks;
 using MongoDB.Bson.Serialization;
-using Domino.ViewModels.Reports;
 
 namespace Domino.ServiceLayer
 {

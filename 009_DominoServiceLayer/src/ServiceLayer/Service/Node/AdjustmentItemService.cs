@@ -1,6 +1,5 @@
+using Domino.DataLayer.Constants;
 using Domino.ActionLogger;
-using Domino.ActionLogger.DataModels;
-using Domino.ActionLogger.LogData.Models;
 using Domino.CommonResource.Constants;
 using Domino.CommonResource.Contracts;
 using Domino.CommonResource.Enums;
@@ -9,7 +8,6 @@ using Domino.DataLayer.ProcedureInputs;
 using Domino.DataLayer.ProcedureInputs.CommonInputs;
 using Domino.DomainClasses;
 using Domino.DomainClasses.DomainClasses;
-using Domino.ServiceLayer.Contracts;
 using Domino.Utility.Extensions;
 using Domino.ViewModels;
 using Domino.ViewModels.Utility;
@@ -155,7 +153,7 @@ namespace Domino.ServiceLayer
                 return updatableItems;
             }
 
-            var (items, autoItems) = _uow.CallProcedure<AdjustmentItem, AdjustmentAutoItem>(Procedures.SpGetListOfEntities
+            var (items, autoItems) = _uow.CallProcedure<AdjustmentItem, AdjustmentAutoItem>(SqlStoreProcedures.SpGetListOfEntities
                 , new SpGetListOfEntitiesInput
                 {
                     PeriodId = 0,
@@ -286,7 +284,7 @@ namespace Domino.ServiceLayer
             }
 
             var (balanceItems, pageModels, adjustments) = _uow.CallProcedure<AdjustmentItemShowModel,
-                AdjustmentItemPageModel, AdjustmentSelectItem>(Procedures.SpAdjustmentItemFiltering,
+                AdjustmentItemPageModel, AdjustmentSelectItem>(SqlStoreProcedures.SpAdjustmentItemFiltering,
                 new SpAdjustmentItemFilteringInput
                 {
                     AdjustmentId = model.AdjustmentId,

@@ -4,18 +4,13 @@ using System.Data.Entity;
 using System.Linq;
 using Domino.ActionLogger;
 using Domino.CommonResource.Constants;
-using Domino.CommonResource.DataAnnotationExtensions;
 using Domino.CommonResource.Enums;
 using Domino.DataLayer;
 using Domino.DomainClasses;
-using Domino.FileIO.Interfaces;
 using Domino.FileStorage;
 using Domino.Security;
 using Domino.ViewModels;
 using Domino.Utility;
-using Domino.CommonResource.Extensions;
-using Excel;
-using FluentValidation.Attributes;
 using FluentValidation.Results;
 
 namespace Domino.ServiceLayer

@@ -1,4 +1,3 @@
-using Domino.ActionLogger.TraceHandler;
 using Domino.ChartHandler;
 using Domino.CommonResource.Constants;
 using Domino.CommonResource.Enums;
@@ -10,8 +9,6 @@ using Domino.FileIO.Pdf;
 using Domino.FileIO.ReportProfiles.BaseProfiles;
 using Domino.FileIO.ReportProfiles.ExcelProfiles;
 using Domino.FileIO.Utility;
-using Domino.FileStorage.Contracts;
-using Domino.ServiceLayer.Services.Interfaces;
 using Domino.Utility.Extensions;
 using Domino.ViewModels;
 using Domino.ViewModels.Utility;

@@ -1,13 +1,9 @@
-using Domino.ActionLogger.Contracts;
-using Domino.CommonResource.Consts;
+using Domino.DataLayer.Constants;
 using Domino.CommonResource.Enums;
 using Domino.DataLayer.Contracts;
-using Domino.DataLayer.Models;
 using Domino.DataLayer.ProcedureInputs;
 using Domino.DataLayer.SqlUserDefinedDataTypes;
 using Domino.DomainClasses;
-using Domino.DomainClasses.Extensions;
-using Domino.FileIO.Contracts;
 using Domino.Utility.Extensions;
 using Domino.ViewModels;
 using System;
@@ -104,7 +100,7 @@ namespace Domino.ServiceLayer
         private List<NodeViewModel> CallReportTemplateProcedure(NodeCalculationOption item, CompanyType currentCompanyType, bool accountingValue, bool signed)
         {
             return unitOfWork
-                .CallProcedure<NodeViewModel>(Procedures.SpGetNodeValuesForReportTemplate, new SpGetNodeValuesForReportTemplateInput
+                .CallProcedure<NodeViewModel>(SqlStoreProcedures.SpGetNodeValuesForReportTemplate, new SpGetNodeValuesForReportTemplateInput
                 {
                     PeriodId = item.PeriodId,
                     CompanyType = currentCompanyType,

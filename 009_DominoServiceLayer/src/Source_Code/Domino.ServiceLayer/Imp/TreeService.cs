@@ -6,7 +6,6 @@ using Domino.DataLayer.SqlUserDefinedDataTypes;
 using Domino.CommonResource.Enums;
 using Domino.CommonResource.Constants;
 using Domino.DataLayer.Contracts;
-using Domino.ServiceLayer.Contracts;
 using Domino.ViewModels;
 using Domino.ViewModels.Utility;
 using Domino.Utility.Helper;

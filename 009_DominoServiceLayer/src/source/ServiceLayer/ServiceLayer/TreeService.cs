@@ -1,17 +1,14 @@
+using Domino.DataLayer.Constants;
 using AutoMapper;
 using Domino.ActionLogger;
 using Domino.CommonResource;
 using Domino.CommonResource.Enums;
 using Domino.DataLayer;
-using Domino.DataLayer.Cache;
 using Domino.DataLayer.Contracts;
 using Domino.DataLayer.ProcedureInputs.CommonInputs;
 using Domino.DomainClasses;
-using Domino.ServiceLayer.StaticServices;
 using Domino.Utility;
 using Domino.ViewModels;
-using Domino.ViewModels.Dto;
-using Domino.ViewModels.Filtering;
 using Domino.ViewModels.Utility;
 using System;
 using System.Collections.Generic;
@@ -140,7 +137,7 @@ namespace Domino.ServiceLayer
 
         private void RunTreeProcedure(int treeId, int periodId, int companyId)
         {
-            unitOfWork.CallProcedure(StoredProcedures.RemoveNodeFromTreeChangeLogState, new SpPeriodIdTreeIdCompanyIdInput { TreeId = treeId, PeriodId = periodId, CompanyId = companyId });
+            unitOfWork.CallProcedure(SqlStoreProcedures.SpRemoveNodeFromTreeChangeLogState, new SpPeriodIdTreeIdCompanyIdInput { TreeId = treeId, PeriodId = periodId, CompanyId = companyId });
         }
 
         private void GetTreeChangeCounts(List<TreeChangeLogViewModel> changeLogs, int periodId, int treeId, string companyId)

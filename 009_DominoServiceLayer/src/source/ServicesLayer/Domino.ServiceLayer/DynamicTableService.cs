@@ -1,11 +1,8 @@
 using Domino.DomainClasses.DocumentBaseModels;
-using Domino.ServiceLayer.BaseService;
 using Domino.CommonResource.Constants;
 using Domino.CommonResource.Enums;
-using Domino.ServiceLayer.Interfaces;
 using Domino.DataLayer.Contracts;
 using Domino.ViewModels;
-using Domino.ViewModels.Dynamictable;
 using MongoDB.Bson;
 using MongoDB.Driver;
 using System.Collections.Generic;

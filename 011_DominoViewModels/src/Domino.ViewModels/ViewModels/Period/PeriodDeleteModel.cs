@@ -1,6 +1,5 @@
 using Domino.CommonResource.Attributes;
 using Domino.CommonResource.Enums;
-using Domino.CommonResource.Resource;
 using System.Collections.Generic;
 
 namespace Domino.ViewModels

@@ -1,5 +1,4 @@
 using Domino.CommonResource.Enums;
-using Domino.ViewModels.ViewModels.ConsolidationProcess;
 
 namespace Domino.ViewModels
 {

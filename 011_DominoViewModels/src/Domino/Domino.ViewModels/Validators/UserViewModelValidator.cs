@@ -17,7 +17,7 @@ namespace Domino.ViewModels.Validators
                 .Matches(GeneralPatterns.PersianText).WithErrorCode(ErrorCodes.LastNameMustBePersian);
             RuleFor(u => u.Description).Length(0, 1000)
                 .WithErrorCode(ErrorCodes.DescriptionIsTooLong);
-            RuleFor(u => u.Email).EmailAddress().WithErrorCode(ErrorCodes.EmailNotValid).When(u => !String.IsNullOrWhiteSpace(u.Email));
+            RuleFor(u => u.Email).EmailAddress(FluentValidation.Validators.EmailValidationMode.Net4xRegex).WithErrorCode(ErrorCodes.EmailNotValid).When(u => !String.IsNullOrWhiteSpace(u.Email));
             RuleFor(u => u.Mobile).Matches(GeneralPatterns.NumberPatternValidation).WithErrorCode(ErrorCodes.MobileMustBeNumeric).Matches(GeneralPatterns.MobilePattern).
                 WithErrorCode(ErrorCodes.MobileNotCorrect).When(u => !String.IsNullOrWhiteSpace(u.Mobile)); 
             RuleFor(u => u.PhoneNumber).Matches(GeneralPatterns.NumberPatternValidation).WithErrorCode(ErrorCodes.PhoneMustBeNumeric).Length(8, 11).WithErrorCode(ErrorCodes.PhoneLengthNotCorrect);

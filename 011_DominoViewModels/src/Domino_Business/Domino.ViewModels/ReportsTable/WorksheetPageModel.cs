@@ -19,17 +19,17 @@ namespace Domino.ViewModels
         public decimal TotalDebtorBalance { get; set; }
 
         [JsonProperty("totalCreditor")]
-        public string TotalCreditorToShow => Utility.Extensions.NumberExtensions.DecimalToShowFormat(TotalCreditor, 2, true);
+        public string TotalCreditorToShow => Domino.Utility.Extensions.NumberExtensions.DecimalToShowFormat(TotalCreditor, 2, true);
         [JsonProperty("totalDebtor")]
-        public string TotalDebtorToShow => Utility.Extensions.NumberExtensions.DecimalToShowFormat(TotalDebtor, 2, true);
+        public string TotalDebtorToShow => Domino.Utility.Extensions.NumberExtensions.DecimalToShowFormat(TotalDebtor, 2, true);
         [JsonProperty("totalCreditorFlow")]
-        public string TotalCreditorFlowToShow => Utility.Extensions.NumberExtensions.DecimalToShowFormat(TotalCreditorFlow, 2, true);
+        public string TotalCreditorFlowToShow => Domino.Utility.Extensions.NumberExtensions.DecimalToShowFormat(TotalCreditorFlow, 2, true);
         [JsonProperty("totalDebtorFlow")]
-        public string TotalDebtorFlowToShow => Utility.Extensions.NumberExtensions.DecimalToShowFormat(TotalDebtorFlow, 2, true);
+        public string TotalDebtorFlowToShow => Domino.Utility.Extensions.NumberExtensions.DecimalToShowFormat(TotalDebtorFlow, 2, true);
         [JsonProperty("totalCreditorBalance")]
-        public string TotalCreditorBalanceToShow => Utility.Extensions.NumberExtensions.DecimalToShowFormat(TotalCreditorBalance, 2, true);
+        public string TotalCreditorBalanceToShow => Domino.Utility.Extensions.NumberExtensions.DecimalToShowFormat(TotalCreditorBalance, 2, true);
         [JsonProperty("totalDebtorBalance")]
-        public string TotalDebtorBalanceToShow => Utility.Extensions.NumberExtensions.DecimalToShowFormat(TotalDebtorBalance, 2, true);
+        public string TotalDebtorBalanceToShow => Domino.Utility.Extensions.NumberExtensions.DecimalToShowFormat(TotalDebtorBalance, 2, true);
         #endregion
     };
 }

@@ -7,22 +7,15 @@ using Domino.CommonResource;
 using Domino.CommonResource.Enums;
 using System.Data;
 using System.Data.Entity.Core.Objects;
-using Domino.Utility.Extentions;
-using Domino.CommonResource.Resources;
 using System.Data.Entity.Infrastructure;
-using Domino.CommonResource.StaticModels;
 using Domino.Utility.Helper;
 using Domino.Security;
 using System.Collections.Concurrent;
-using Domino.DataLayer.SqlLazyLoad;
 using Domino.Cache;
 using Domino.DomainClasses;    
-using Domino.DomainClasses.DtoClasses;
 using Domino.ViewModels;
 using FluentValidation;
-using Domino.ViewModels.Journal;
 using Domino.ChartHandler;
-using Domino.ViewModels.BalanceData;
 
 namespace Domino.ServiceLayer
 {

@@ -1,23 +1,16 @@
 using AutoMapper;
 using Domino.CommonResource.Enums;
-using Domino.DataLayer.Models.Views;
-using Domino.DomainClassModels.Actions;
 using Domino.DomainClasses;
 using Domino.CommonResource;
 using Domino.CommonResource.Constants;
-using Domino.DomainClassModels;
-using Domino.DomainClassModels.Views;
-using Domino.ServiceLayer.Helpers;
 using Domino.ViewModels;
 using Domino.ActionLogger;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web;
+using ProcessStatus = Domino.CommonResource.Enums.ProcessStatus;
 using Domino.CommonResource.Enums.DynaimcTableEnums;
 using System;
-using Domino.CommonResource.Enums.ConsolidationEnums;
-using Domino.CommonResource.Enums.Ownership;
-using Domino.CommonResource.Enums.Rules;
 using Domino.ViewModels.ViewModels;
 using System.Threading.Tasks;
 

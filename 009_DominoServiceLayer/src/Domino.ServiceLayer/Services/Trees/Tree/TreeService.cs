@@ -6,21 +6,14 @@ using Domino.CommonResource.Enums;
 using Domino.DataLayer;
 using Domino.DataLayer.SqlUserDefinedDataTypes;
 using Domino.DomainClasses;
-using Domino.DomainClasses.Interfaces.DbContexts;
-using Domino.DomainClasses.Interfaces.Repositories;
 using Domino.FileIO;
-using Domino.ServiceLayer.Services.Chart.ConsolidateCharts;
 using Domino.Utility;
 using Domino.ViewModels;
-using Domino.ViewModels.Reports.ConsolidateCompanyReports;
 using MongoDB.Driver;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
-using Domino.ViewModels.Reports;
-using Domino.ViewModels.Validation;
-using Domino.ViewModels.Validation.TreeSettingValidations;
 
 namespace Domino.ServiceLayer
 {

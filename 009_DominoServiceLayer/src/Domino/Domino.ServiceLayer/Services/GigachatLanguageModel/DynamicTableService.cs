@@ -4,13 +4,11 @@ using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
 using Domino.CommonResource.Constants;
 using Domino.CommonResource.Enums;
-using Domino.CommonResource.Enums.ExceptionEnums;
 using Domino.CommonResource.Enums.TableEnums;
 using Domino.CommonResource.Patterns;
 using Domino.DomainClasses;
 using Domino.DomainClasses.DocumentBaseModels;
 using Domino.FileIO.Excel;
-using Domino.ServiceLayer.Exceptions;
 using Domino.Utility.Extensions;
 using Domino.ViewModels;
 using MongoDB.Bson;
@@ -24,7 +22,6 @@ using System.Text.RegularExpressions;
 using System.Web;
 using System.Web.Hosting;
 using Table = Domino.DomainClasses.DocumentBaseModels.Table;
-using Domino.CommonResource.Utilities;
 using Domino.CommonResource.Enums.DynaimcTableEnums;
 
 namespace Domino.ServiceLayer

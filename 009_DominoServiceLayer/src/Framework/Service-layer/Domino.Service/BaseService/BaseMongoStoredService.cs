@@ -6,6 +6,7 @@ using Domino.Utility.Extensions;
 using Domino.ViewModels;
 using MongoDB.Bson;
 using MongoDB.Driver;
+using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 
@@ -61,6 +62,32 @@ namespace Domino.ServiceLayer
             response.LastPriority = data2.GetLastPriority();
 
             return response;
+        }
+
+        protected virtual IEnumerable<TN> DecreasePriorityIfFoundRepetitivePriority<T, TN>(IMongoCollection<T> collection,
+         FilterDefinition<T> filterDefinition,
+         int targetPriority,
+         int? recordsToReturn = null)
+            where T : class, IPriorityHolder, IMongoModel
+            where TN : class, new()
+        {
+            var records = collection.Find(filterDefinition).ToList().AsQueryable();
+            var changedRecords = DecreasePriorityIfFoundRepetitive(records, targetPriority).ToList();
+
+            var filterBuilder = Builders<T>.Filter;
+
+            foreach (var item in changedRecords)
+            {
+                var update = Builders<T>.Update
+                    .Set(x => x.Priority, item.Priority);
+
+                collection.UpdateOne(filterDefinition & filterBuilder.Eq(x => x.Id, item.Id), update);
+            }
+
+            if (recordsToReturn != null)
+                changedRecords = changedRecords.Take(recordsToReturn.Value).ToList();
+
+            return _mapper.Map<List<TN>>(changedRecords);
         }
 
     }

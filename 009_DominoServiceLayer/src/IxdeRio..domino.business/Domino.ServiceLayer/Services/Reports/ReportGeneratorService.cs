@@ -4,7 +4,6 @@ namespace Domino.ServiceLayer
     using Domino.DataLayer.Contracts;
     using Domino.DomainClasses;
     using Domino.DomainClasses.DomainClasses;
-    using Domino.ServiceLayer.Contracts;
     using System;
     using AutoMapper;
     using Domino.ViewModels;
@@ -13,8 +12,6 @@ namespace Domino.ServiceLayer
     using System.Linq;
     using System.Data.Entity;
     using Domino.CommonResource.Enums;
-    using System.Web.Services;
-    using Domino.ServiceLayer.Domain_services;
     using MongoDB.Bson.IO;
     using WritingContext = Domino.DomainClasses.WritingContext;
     using System.Web;

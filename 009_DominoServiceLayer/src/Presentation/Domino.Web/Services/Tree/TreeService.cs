@@ -5,7 +5,6 @@ using Domino.CommonResource.Constants;
 using Domino.CommonResource.Enums;
 using Domino.DataLayer.SqlUserDefinedDataTypes;
 using Domino.DomainClasses;
-using Domino.ServiceLayer.Interface;
 using Domino.Utility;
 using Domino.ViewModels;
 

@@ -1,5 +1,5 @@
+using Domino.DataLayer.Constants;
 using AutoMapper;
-using Domino.ActionLogger.Contracts;
 using Domino.CommonResource.Constants;
 using Domino.CommonResource.Enums;
 using Domino.DataLayer;
@@ -9,12 +9,10 @@ using Domino.DataLayer.ProcedureInputs.CommonInputs;
 using Domino.DataLayer.SqlUserDefinedDataTypes;
 using Domino.DomainClasses;
 using Domino.DomainClasses.BaseModels;
-using Domino.ServiceLayer.Contracts;
 using Domino.ViewModels;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
-using Domino.CommonResource.Resources;
 using Domino.Utility;
 using System;
 
@@ -30,7 +28,7 @@ namespace Domino.ServiceLayer
                     .Select(item => new DbTextListModel { Text = item })
                     .ToList();
 
-            unitOfWork.CallProcedure(Sp.PeriodDelete, new SpPeriodDeleteInput
+            unitOfWork.CallProcedure(SqlStoreProcedures.SpPeriodDelete, new SpPeriodDeleteInput
             {
                 PeriodId = model.Id,
                 CompleteDelete = model.CompleteDelete,
@@ -359,7 +357,7 @@ namespace Domino.ServiceLayer
 
         public List<SelectItem> GetPeriodSummary(int periodId, CompanyType companyType)
         {
-            return unitOfWork.CallProcedure<SelectItem>(Sp.PeriodSummaryDelete, new SpPeriodIdCompanyTypeInput
+            return unitOfWork.CallProcedure<SelectItem>(SqlStoreProcedures.SpGetPeriodSummary, new SpPeriodIdCompanyTypeInput
             {
                 PeriodId = periodId,
                 CompanyType = companyType

@@ -9,8 +9,6 @@ using Domino.CommonResource.Enums;
 using Domino.DataLayer.Contracts;
 using Domino.Cache;
 using Domino.CommonResource;
-using Domino.CommonResource.Dtos;
-using Domino.ControllersHelpers;
 using Domino.DomainClasses;
 using Domino.FileStorage.Storage;
 using Domino.Utility;

@@ -1,23 +1,16 @@
 using Domino.ActionLogger;
-using Domino.CacheHandler.Contracts;
 using Domino.CommonResource;
 using Domino.CommonResource.Enums;
-using Domino.CommonResource.Exceptions;
 using Domino.DomainClasses;
-using Domino.Utility.Contracts.Repositories;
 using Domino.ViewModels;
 using Domino.ViewModels.Utility;
-using Domino.ViewModels.ViewModelsMapping;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
 using System.Linq.Expressions;
 using Constants = Domino.CommonResource.Constants;
-using Domino.CommonResource.Extensions.CollectionExtensions;
-using Domino.Utility.Contracts;
 using Domino.Utility.Extensions;
-using Domino.ServiceLayer.Contracts;
 
 namespace Domino.ServiceLayer
 {

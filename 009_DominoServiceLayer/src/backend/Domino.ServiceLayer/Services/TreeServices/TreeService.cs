@@ -7,8 +7,6 @@ using Domino.DataLayer.ProcedureInputs;
 using Domino.DataLayer.SqlUserDefinedDataTypes;
 using Domino.DomainClasses;
 using Domino.FileIO.Excel;
-using Domino.Security.Contracts;
-using Domino.ServiceLayer.Tools.Caches.OwnershipCaches;
 using Domino.Utility.Extensions;
 using Domino.Utility.Helper;
 using Domino.ViewModels;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Domino.CommonResource.Enums;
-using Domino.CommonResource.Models;
 using Domino.ViewModels.Contracts;
 using Newtonsoft.Json;
 

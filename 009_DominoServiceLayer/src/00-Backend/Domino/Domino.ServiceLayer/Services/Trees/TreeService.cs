@@ -1,35 +1,17 @@
+using Domino.DataLayer.Constants;
 using AutoMapper;
-using Domino.ActionLogger.Contracts;
 using Domino.CommonResource;
 using Domino.CommonResource.Constants;
 using Domino.CommonResource.Enums;
-using Domino.Data;
 using Domino.DataLayer.Contracts;
 using Domino.DataLayer.ProcedureInputs;
 using Domino.DataLayer.SqlUserDefinedDataTypes;
 using Domino.DomainClasses;
 using Domino.DomainClasses.BaseModels;
-using Domino.DomainClasses.BusinessModels;
-using Domino.DomainClasses.BusinessModels.ExcelRepository;
 using Domino.FileIO;
 using Domino.FileStorage;
-using Domino.FileStorage.Factories;
-using Domino.FileStorage.Helpers;
-using Domino.FileStorage.Models;
-using Domino.FileStorage.ValueObject;
 using Domino.Security;
-using Domino.Security.Contracts;
-using Domino.ServiceLayer.PublishServices.Exports;
-using Domino.ServiceLayer.Services.FileUploads.Decorators.Headers;
-using Domino.ServiceLayer.Services.FileUploads.Decorators.ValueObjects;
-using Domino.ServiceLayer.Services.FileUploads.FileManagers;
-using Domino.ServiceLayer.Services.Tasks;
-using Domino.ServiceLayer.Services.Trees;
-using Domino.ServiceLayer.Utils;
-using Domino.Syntax.Services;
-using Domino.Tools;
 using Domino.Utility;
-using Domino.ValueListSyntax.Services;
 using Domino.ViewModels;
 using ExcelDataReader;
 using FluentValidation.Results;
@@ -41,7 +23,6 @@ using System.Dynamic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using TreeValidation;
 
 namespace Domino.ServiceLayer
 {
@@ -86,7 +67,7 @@ namespace Domino.ServiceLayer
         public async Task<List<ErrorMessage>> GetConsolidateNodesUsageAsErrorMessageAsync(int periodId, int companyId, CompanyType companyType, List<int> companyIds)
         {
             var errorMessages = new List<ErrorMessage>();
-            IList<LeafUsage> consolidateNodeUsages = await this.unitOfWork.CallProcedureAsync<LeafUsage>(ProcedureNames.SpCheckConsolidatedNodeBeforeDelete, new SpCheckConsolidatedNodeBeforeDeleteInput()
+            IList<LeafUsage> consolidateNodeUsages = await this.unitOfWork.CallProcedureAsync<LeafUsage>(SqlStoreProcedures.SpCheckConsolidatedNodeBeforeDelete, new SpCheckConsolidatedNodeBeforeDeleteInput()
             {
                 PeriodId = periodId,
                 CompanyId = companyId,

@@ -5,17 +5,13 @@ namespace Domino.ServiceLayer
     using ActionLogger;
     using AutoMapper;
     using Cache;
-    using ChartHandler.Charts;
-    using Contracts;
     using CommonResource;
     using CommonResource.Enums;
     using DataLayer;
     using DataLayer.Contracts;
     using DataLayer.ProcedureInputs;
     using DataLayer.SqlUserDefinedDataTypes;
-    using DataLayer.ViewModels.PagedMessages;
     using DomainClasses;
-    using DomainClasses.ViewModels.ViewModels.OrgCharts;
     using DocumentFormat.OpenXml;
     using DocumentFormat.OpenXml.Drawing;
     using DocumentFormat.OpenXml.Drawing.Spreadsheet;
@@ -23,8 +19,6 @@ namespace Domino.ServiceLayer
     using DocumentFormat.OpenXml.Spreadsheet;
     using ExcelDataReader;
     using FileIO;
-    using FileIO.FileHandlers;
-    using FileIO.ViewModels;
     using FileStorage;
     using MongoDB.Driver;
     using MongoDB.Driver.Linq;
@@ -41,38 +35,14 @@ namespace Domino.ServiceLayer
 
     using AttachmentData = FileIO.ViewModels.AttachmentData;
     using ViewModels;
-    using ViewModels.BasicServices;
-    using ViewModels.BeforeRecalculation;
-    using ViewModels.Cache;
     using ViewModels.ViewModels.BalanceReport;
-    using Security.EncryptionModule;
     using Utility.Helper;
-    using ViewModels.ViewModels.AuditTrailReport;
 
     #endregion
 
 
     public partial class NodeService : INodeService
     {
-        private async Task UpdateWorksheetAsync(WorksheetUpdateModel combinedModel)
-        {
-            await unitOfWork.CallProcedureAsync(ProcedureName.RefreshGroupWorksheetFlows,
-                new SpRefreshGroupWorksheetFlowInput
-                {
-                    PeriodId = combinedModel.PeriodId,
-                    TreeId = combinedModel.TreeId,
-                    CompanyId = combinedModel.CreatedByCategoryId,
-                    UserId = combinedModel.CreatedByUserId,
-                    NodeUpdates = combinedModel.GroupNodeUpdates
-                        .Distinct().Select(
-                            a => new DbGroupNodeUpdate
-                            {
-                                CompanyId = a.CompanyId,
-                                NodeId = a.NodeId
-                            }).ToList()
-                });
-        }
-
         private async Task RefreshGroupOrCompanyWorksheetFlows(WorksheetUpdateModel combinedModel)
         {
             if (combinedModel.CompanyType == CompanyType.Group)

@@ -1,12 +1,11 @@
+using Domino.CommonResource.Enums.TableEnums;
 using Domino.CommonResource.Constants;
 using Domino.CommonResource.Enums;
 using Domino.CommonResource.Enums.DynaimcTableEnums;
-using Domino.DataLayer.Storages;
 using Domino.DomainClasses;
 using Domino.DomainClasses.DocumentBaseModels;
 using Domino.FileIO.Excel;
 using Domino.FileStorage;
-using Domino.Security.Services;
 using Domino.Utility;
 using Domino.Utility.Extensions;
 using Domino.ViewModels;

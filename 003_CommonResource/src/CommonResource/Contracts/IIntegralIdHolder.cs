@@ -1,0 +1,7 @@
+namespace Domino.CommonResource.Contracts
+{
+    public interface IIntegralIdHolder
+    {
+        int Id { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Domino.DataLayer.SqlUserDefinedDataTypes
+{
+    /// <summary>
+    /// Row of the table type [dbo].[TextListModel]
+    /// </summary>
+    public class DbTextListModel
+    {
+        public string Text { get; set; }
+    }
+}

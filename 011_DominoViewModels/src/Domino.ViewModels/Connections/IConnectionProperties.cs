@@ -1,0 +1,9 @@
+namespace Domino.ViewModels
+{
+    /// <summary>
+    /// The properties of a data connection (SqlConnectionProperties, ModuleConnectionProperties).
+    /// </summary>
+    public interface IConnectionProperties
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Domino.ViewModels.Contracts
+{
+    /// <summary>
+    /// An item listed in a usage report (e.g. LeafUsage).
+    /// </summary>
+    public interface IReportItem
+    {
+    }
+}
