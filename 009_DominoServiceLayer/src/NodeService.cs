@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using AutoMapper;
 using Domino.CommonResource.Enums;
+using Domino.DataLayer.Constants;
 using Domino.DataLayer.ProcedureInputs;
 using Domino.DataLayer.ProcedureInputs.CommonInputs;
 using Domino.DataLayer.SqlUserDefinedDataTypes;
@@ -41,7 +42,7 @@ namespace Domino.ServiceLayer
 
         private async Task RefreshCashFlowNodeValues(int periodId, int treeId, List<int> nodeIdList)
         {
-            await unitOfWork.CallProcedureAsync("c_sp_RefreshCashFlowNodeValues",
+            await unitOfWork.CallProcedureAsync(SqlStoreProcedures.SpRefreshCashFlowNodeValues,
                 new SpRefreshCashFlowNodeValuesInput
                 {
                     PeriodId = periodId,

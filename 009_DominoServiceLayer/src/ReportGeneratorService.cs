@@ -142,7 +142,7 @@ namespace Domino.ServiceLayer
 
         private bool HasLinkertable(List<TableTemplateRow> templateDataRows)
         {
-            return templateDataRows.SelectMany(p => p.Cells)
+            return templateDataRows.SelectMany(p => p.RowCells)
                 .ToList()
                 .Any(p => p.IsLinker == true);
         }

@@ -13,7 +13,6 @@ using Domino.CommonResource.Enums.DynaimcTableEnums;
 using Domino.CommonResource.Constants;
 using Domino.Utility.Extensions;
 using Domino.CommonResource.Enums.TableEnums;
-using static Domino.ServiceLayer.Constants.FileHandlingConstants;
 using Domino.CommonResource;
 using System.Web;
 
@@ -65,7 +64,7 @@ namespace Domino.ServiceLayer
             {
                 var validationResult =
                     conditionTranslator.IsValidExpression(deleteDestinationProperties.SourceTableCondition, tableViewModel.Fields) ??
-                    ValidateDeleteConditionTemplates(deleteDestinationProperties.SourceTableCondition);
+                    IsConditionAggregtationValid(deleteDestinationProperties.SourceTableCondition);
 
                 if (validationResult != null)
                 {
@@ -90,8 +89,8 @@ namespace Domino.ServiceLayer
                 }
 
 
-                var sourceField = tableViewModel.Fields.FirstOrDefault(f => f.FieldOrder == deleteDestinationValue.SourceFieldOrder);
-                var destinationField = tableViewModel.Fields.FirstOrDefault(f => f.FieldOrder == deleteDestinationValue.DestinationFieldOrder);
+                var sourceField = tableViewModel.Fields.FirstOrDefault(f => f.Order == deleteDestinationValue.SourceFieldOrder);
+                var destinationField = tableViewModel.Fields.FirstOrDefault(f => f.Order == deleteDestinationValue.DestinationFieldOrder);
 
                 switch (destinationField.DataType)
                 {
@@ -117,8 +116,8 @@ namespace Domino.ServiceLayer
 
                     case DataType.Text:
 
-                        var sourceFormatsTitle = sourceField.DataFormats.Select(d => d.Title).ToList();
-                        var destinationFormatsTitles = destinationField.DataFormats.Select(d => d.Title).ToList();
+                        var sourceFormatsTitle = sourceField.DataFormats.Select(d => d.Text).ToList();
+                        var destinationFormatsTitles = destinationField.DataFormats.Select(d => d.Text).ToList();
 
                         if (sourceFormatsTitle.Any(s => !destinationFormatsTitles.Contains(s))
                             || destinationFormatsTitles.Any(d => !sourceFormatsTitle.Contains(d)))
@@ -139,8 +138,8 @@ namespace Domino.ServiceLayer
 
 
 
-                        var sourceFormatsCaption = sourceField.DataFormats.Select(d => d.Caption.ToString()).ToList();
-                        var destinationFormatsCaptions = destinationField.DataFormats.Select(d => d.Caption.ToString()).ToList();
+                        var sourceFormatsCaption = sourceField.DataFormats.Select(d => d.Text.ToString()).ToList();
+                        var destinationFormatsCaptions = destinationField.DataFormats.Select(d => d.Text.ToString()).ToList();
 
                         if (sourceFormatsCaption.Any(s => !destinationFormatsCaptions.Contains(s))
                             || destinationFormatsCaptions.Any(d => !sourceFormatsCaption.Contains(d)))
@@ -335,7 +334,7 @@ namespace Domino.ServiceLayer
             int periodId)
         {
 
-            FillViewModelDetails(response.Models, periodId, referencePeriodId, null);
+            FillViewModels(response.Models, periodId, referencePeriodId, null);
 
             response.LastPriority = GetLastPriority(periodId, referencePeriodId);
         }

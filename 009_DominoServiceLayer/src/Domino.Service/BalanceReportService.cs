@@ -35,10 +35,10 @@ namespace Domino.ServiceLayer
             switch (displayType)
             {
                 case DisplayType.Creditor:
-                    list = list.Where(x => x.Creditor != 0).ToList();
+                    list = list.Where(x => x.CreditorBalance != 0).ToList();
                     break;
                 case DisplayType.Debtor:
-                    list = list.Where(x => x.Debtor != 0).ToList();
+                    list = list.Where(x => x.DebtorBalance != 0).ToList();
                     break;
             }
             return list;
@@ -72,8 +72,8 @@ namespace Domino.ServiceLayer
 
         private List<TrialColumnDataModel> FilterTotalColumns(List<TrialColumnDataModel> list, string searchKey)
         {
-            return list.Where(x => (x.Detail.DisplayString?.ToUpper().Contains(searchKey.ToUpper()) ?? false)
-                                   || ((x.Detail.Description?.ToUpper().Contains(searchKey.ToUpper()) ?? false)))
+            return list.Where(x => (x.Code?.ToUpper().Contains(searchKey.ToUpper()) ?? false)
+                                   || ((x.Title?.ToUpper().Contains(searchKey.ToUpper()) ?? false)))
                 .ToList();
         }
 
@@ -85,30 +85,30 @@ namespace Domino.ServiceLayer
                 if (model.IsPatternSearch)
                 {
                     var result = SearchHelper.GetRegexSearchParts(model.SearchKey);
-                    list = list.Where(x => x.Detail.NodeFormat.Equals(result.Item1)).ToList();
+                    list = list.Where(x => x.Code.Equals(result.Item1)).ToList();
                     if (result.Item2.Any())
                     {
-                        list = list.Where(x => x.Detail.NodeFormat.ToUpper().Contains(result.Item2[0].ToUpper())).ToList();
+                        list = list.Where(x => x.Code.ToUpper().Contains(result.Item2[0].ToUpper())).ToList();
                     }
                 }
                 else
                 {
-                    list = list.Where(x => (x.Detail.DisplayString?.ToUpper().Contains(model.SearchKey.ToUpper()) ?? false)
-                                        || (x.Detail.Description?.ToUpper().Contains(model.SearchKey.ToUpper()) ?? false))
+                    list = list.Where(x => (x.Code?.ToUpper().Contains(model.SearchKey.ToUpper()) ?? false)
+                                        || (x.Title?.ToUpper().Contains(model.SearchKey.ToUpper()) ?? false))
                         .ToList();
                 }
             }
             if (!string.IsNullOrWhiteSpace(nodeId))
             {
-                list = list.Where(x => x.Detail.ParentId.Equals(nodeId)).ToList();
+                list = list.Where(x => x.Code.StartsWith(nodeId)).ToList();
             }
             return list;
         }
 
         private List<TotalColumnDataModel> FilterTotalColumns(List<TotalColumnDataModel> list, string searchKey)
         {
-            return list.Where(x => (x.Detail.DisplayString?.ToUpper().Contains(searchKey.ToUpper()) ?? false)
-                                   || (x.Detail.Description?.ToUpper().Contains(searchKey.ToUpper()) ?? false))
+            return list.Where(x => (x.CompanyTitle?.ToUpper().Contains(searchKey.ToUpper()) ?? false)
+                                   || (x.Title?.ToUpper().Contains(searchKey.ToUpper()) ?? false))
                 .ToList();
         }
 
@@ -143,10 +143,10 @@ namespace Domino.ServiceLayer
             retModel.Total = list.Count;
             retModel.TotalCreditor = list.Sum(x => x.CreditorBalance);
             retModel.TotalDebtor = list.Sum(x => x.DebtorBalance);
-            retModel.TotalCreditorFlow = list.Sum(x => x.Creditor);
-            retModel.TotalDebtorFlow = list.Sum(x => x.Debtor);
-            retModel.TotalCreditorBalance = list.Sum(x => x.ProcessedCreditorBalance);
-            retModel.TotalDebtorBalance = list.Sum(x => x.ProcessedDebtorBalance);
+            retModel.TotalCreditorFlow = list.Sum(x => x.CreditorFlow);
+            retModel.TotalDebtorFlow = list.Sum(x => x.DebtorFlow);
+            retModel.TotalCreditorBalance = list.Sum(x => x.CreditorBalance);
+            retModel.TotalDebtorBalance = list.Sum(x => x.DebtorBalance);
             retModel.List = pagedData;
             return retModel;
         }
@@ -157,10 +157,10 @@ namespace Domino.ServiceLayer
             if (list == null)
                 return retModel;
             retModel.Total = list.Count;
-            retModel.TotalCreditor = list.Sum(x => x.CreditorBalance);
-            retModel.TotalDebtor = list.Sum(x => x.DebtorBalance);
-            retModel.TotalCreditorFlow = list.Sum(x => x.Creditor);
-            retModel.TotalDebtorFlow = list.Sum(x => x.Debtor);
+            retModel.TotalCreditor = list.Sum(x => x.Creditor);
+            retModel.TotalDebtor = list.Sum(x => x.Debtor);
+            retModel.TotalCreditorFlow = list.Sum(x => x.CreditorFlow);
+            retModel.TotalDebtorFlow = list.Sum(x => x.DebtorFlow);
             retModel.List = list;
             return retModel;
         }
@@ -173,8 +173,8 @@ namespace Domino.ServiceLayer
                 return retModel;
             var pagedData = startIndex != 0 ? list.Paging(startIndex, length).ToList() : list;
             retModel.Total = list.Count;
-            retModel.TotalCreditor = list.Sum(x => x.Creditor.GetValueOrDefault());
-            retModel.TotalDebtor = list.Sum(x => x.Debtor.GetValueOrDefault());
+            retModel.TotalCreditor = list.Sum(x => x.Creditor);
+            retModel.TotalDebtor = list.Sum(x => x.Debtor);
             retModel.List.AddRange(pagedData);
             return retModel;
         }

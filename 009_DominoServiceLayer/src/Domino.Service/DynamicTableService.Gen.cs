@@ -34,15 +34,15 @@ namespace Domino.ServiceLayer
             ExecuteHandler.TryExecute
                 ((() =>
                 {
-                    foreach (string documentId in model.DocumentIds)
+                    foreach (string documentId in model.DocumentsIdList)
                     {
-                        var document = _baseService.GetDynamicDocument(documentId);
-                        RemoveResultTable(document);
-                        if (document.CalculationState != DocumentCalculationState.ReadyForCalculation || !document.DynamicDocumentShares.Any(a => (a.LicensedUserId == model.UserId && a.PeriodId == model.PeriodId)))
+                        var document = GetDynamicDocument(documentId, model.PeriodId, model.ReferencePeriodId);
+                        RemoveDocumentCalculationResult(new List<string> { documentId }, model.PeriodId, model.ReferencePeriodId, model.CompanyType, model.UserId);
+                        if (document.DocumentCalculationState != DocumentCalculationState.ReadyForCalculation || document.PeriodId != model.PeriodId)
                         {
                             continue;
                         }
-                        if (model.DocumentIds.Count == 1)
+                        if (model.DocumentsIdList.Count == 1)
                         {
                             indexOfStartLocation = calculationDocuments.Count;
                         }
@@ -311,10 +311,10 @@ namespace Domino.ServiceLayer
                 AccountCodes = BuildConditionalAccountCodes(properties.DestinationAccountCodes, document.PeriodId, referencePeriodId),
                 ReferencePeriodId = referencePeriodId
             };
-            model.ApportionBaseName = properties.ApportionBase == 0 ? "Total" : model.ExpenseTable.Fields.FirstOrDefault(a => a.FieldId == properties.ApportionBase)?.FieldName;
-            model.DefaultAccountCode = properties.DestinationAccountCodes == null || !properties.DestinationAccountCodes.Any(a => a.IsDefault) ? string.Empty :
-                properties.DestinationAccountCodes.FirstOrDefault(c => c.IsDefault)?.AccountCode;
-            model.WithFlow = properties.DestinationAccountCodes == null || !properties.DestinationAccountCodes.Any(a => !a.IsDefault) ? properties.DestinationAccountCodes?.FirstOrDefault(a => a.IsDefault)?.WithFlow ?? false : false;
+            model.ApportionBaseName = properties.ApportionBase == 0 ? "Total" : model.ExpenseTable.Fields.FirstOrDefault(a => a.Order == properties.ApportionBase)?.FieldName;
+            model.DefaultAccountCode = properties.DestinationAccountCodes == null || !properties.DestinationAccountCodes.Any(a => a.Default) ? string.Empty :
+                properties.DestinationAccountCodes.FirstOrDefault(c => c.Default)?.AccountCode;
+            model.WithFlow = properties.DestinationAccountCodes == null || !properties.DestinationAccountCodes.Any(a => !a.Default) ? properties.DestinationAccountCodes?.FirstOrDefault(a => a.Default)?.WithFlow ?? false : false;
             return model;
         }
 

@@ -30,7 +30,7 @@ namespace Domino.ServiceLayer
 
             var dbDataCells = sources.Where(x => tags.Contains(x.Tag)).ToList();
 
-            var reportLinkList = rowsReportRows.ReportRows.SelectMany(p => p.Cells).ToList();
+            var reportLinkList = rowsReportRows.ReportRows.SelectMany(p => p.RowCells).ToList();
 
             foreach (var dataCell in dataCells)
             {
@@ -63,31 +63,31 @@ namespace Domino.ServiceLayer
         }
         private void AddLinkDestinationsForTemplate(TableTemplateData rows, int periodId)
         {
-            DeleteTemplateLinkDestinations(periodId, rows.Id);
-            var cells = rows.ReportRows.SelectMany(p => p.Cells).Where(x => x.IsFormula()).ToList();
+            DeleteLinkDestinationsOfTemplate(periodId, rows.Id);
+            var cells = rows.ReportRows.SelectMany(p => p.RowCells).Where(x => x.Value.IsFormula()).ToList();
 
             if (!cells.Any())
             {
                 return;
             }
 
-            var distinctLinkDestinations = BuildLinkDestinations(cells, periodId, rows.Id);
+            var distinctLinkDestinations = GetLinkDestinationForTemplate(cells, periodId, rows.Id);
 
             unitOfWork.AddThisRange(distinctLinkDestinations);
         }
         private ReportContentSummary BuildTableSummary(List<TableTemplateRow> reportRows, string templateId)
         {
-            var allReportRows = reportRows.SelectMany(p => p.Cells).ToList().Where(x => x.IsFormula()).ToList();
+            var allReportRows = reportRows.SelectMany(p => p.RowCells).ToList().Where(x => x.Value.IsFormula()).ToList();
             return new ReportContentSummary()
             {
                 TableId = templateId,
-                TableColumns = allReportRows.Select(x => x.Column).Distinct().ToList(),
+                TableColumns = allReportRows.Select(x => x.Col).Distinct().ToList(),
             };
         }
         private ReportContentSummary BuildSummaryWithNodes(List<TableTemplateRow> reportRows, Dictionary<int, List<NodeViewModel>> links)
         {
             var reportContentSummary = new ReportContentSummary();
-            var allReportRows = reportRows.SelectMany(p => p.Cells).ToList();
+            var allReportRows = reportRows.SelectMany(p => p.RowCells).ToList();
 
             FillNodeLists(reportContentSummary, links);
             var linkedTags = GetReportLinks(allReportRows);
@@ -103,7 +103,7 @@ namespace Domino.ServiceLayer
             {
                 var key = item.Key;
                 var usedRelatedTags = item.Value.Where(r => r.IsSigned).Select(r => r.TagId).Distinct().ToList();
-                var usedRelatedNodes = item.Value.Select(r => r.NodeId).Distinct().ToList();
+                var usedRelatedNodes = item.Value.Select(r => r.Id).Distinct().ToList();
                 sourceAndUsedTags.Add(new NodesInCellModel() { SourcePeriod = key, Nodes = usedRelatedTags });
                 sourceAndUsedNodes.Add(new NodesInCellModel() { SourcePeriod = key, Nodes = usedRelatedNodes });
             }
@@ -153,36 +153,36 @@ namespace Domino.ServiceLayer
         public List<SelectItem> LinkedTemplatesReport(int id, int periodId)
         {
             var output = new List<SelectItem>();
-            var linkSources = GetLinkSources(periodId, id);
+            var linkSources = GetCachedSources(periodId, id);
             if (!CollectionHelpers.HasItems(linkSources))
                 return output;
             var tags = linkSources.Select(x => x.Tag).ToList();
-            var linkDestinations = GetLinkDestinations(tags, 0, periodId);
+            var linkDestinations = GetCachedDestinationBasedOnTags(tags, periodId, 0);
             if (!CollectionHelpers.HasItems(linkDestinations))
                 return output;
             var destinationTemplatesIds =
                 linkDestinations.Select(x => x.ReportTemplateId).Distinct().ToList();
             output = GetReportTemplates(destinationTemplatesIds, periodId, false).Select(x => new SelectItem()
             {
-                Title = x.ReportTemplateView?.Title,
+                Text = x.Title,
                 Value = x.Id
             }).ToList();
             return output;
         }
         public ErrorMessage IsReportTemplateUsedForLink(int id, int periodId)
         {
-            var linkSources = GetLinkSources(periodId, id);
+            var linkSources = GetCachedSources(periodId, id);
             if (!CollectionHelpers.HasItems(linkSources))
                 return null;
             var tags = linkSources.Select(x => x.Tag).ToList();
-            var linkDestinations = GetLinkDestinations(tags, 0, periodId);
+            var linkDestinations = GetCachedDestinationBasedOnTags(tags, periodId, 0);
             if (!CollectionHelpers.HasItems(linkDestinations))
                 return null;
             var destinationTemplatesIds =
                 linkDestinations.Select(x => x.ReportTemplateId).Distinct().ToList();
             var destinationTemplates = GetReportTemplates(destinationTemplatesIds, periodId, false);
 
-            var templateTitleList = destinationTemplates.Select(x => x.ReportTemplateView?.Title).ToList();
+            var templateTitleList = destinationTemplates.Select(x => x.Title).ToList();
             var error = new ErrorMessage()
             {
                 Code = ErrorCodes.TemplateIsUsedAsReferenceOfLink,

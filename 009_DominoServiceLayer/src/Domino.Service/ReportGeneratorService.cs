@@ -19,7 +19,7 @@ namespace Domino.ServiceLayer
         /// </summary>
         private ErrorMessage ValidateCellsContainOnlyNodes(TableTemplateData tableData)
         {
-            var allCells = tableData.ReportRows.SelectMany(r => r.Cells).ToList();
+            var allCells = tableData.ReportRows.SelectMany(r => r.RowCells).ToList();
 
             var allNodeCells = allCells.Where(c => c.IsNodeParsableCell()).Select(c => c.Tag).ToList();
 
@@ -41,7 +41,7 @@ namespace Domino.ServiceLayer
 
         private ErrorMessage ValidateGroupSumColumn(GroupColumn column, List<TableTemplateCell> columnCells)
         {
-            var sumCells = columnCells.Where(cell => cell.Value.IsSumFunctionParsableCell()).ToList();
+            var sumCells = columnCells.Where(cell => cell.Value.IsCustomSumFunction()).ToList();
 
             if (sumCells.Count <= 0) return null;
 
@@ -74,9 +74,9 @@ namespace Domino.ServiceLayer
                 TableEnums.DataType.Money
             };
 
-            var sumCells = allCells.Where(cell => cell.Value.IsTotalCostSumFunctionParsableCell()).ToList();
+            var sumCells = allCells.Where(cell => cell.Value.IsTotalSumFunction()).ToList();
 
-            sumCells.AddRange(allCells.Where(cell => cell.Value.IsGroupCostSumFunctionParsableCell()));
+            sumCells.AddRange(allCells.Where(cell => cell.Value.IsGroupSumFunction()));
 
             foreach (var sumCell in sumCells)
             {
@@ -108,7 +108,7 @@ namespace Domino.ServiceLayer
 
         public ErrorMessage CheckTotalCostSumPositions(List<TableTemplateCell> allCells)
         {
-            var firstSumCells = allCells.Where(cell => cell.Value.IsTotalCostSumFunctionParsableCell()).ToList();
+            var firstSumCells = allCells.Where(cell => cell.Value.IsTotalSumFunction()).ToList();
 
             //check if there are no multiple sum functions in the same column
             var alreadyUsedColumns = new List<int>();
@@ -126,7 +126,7 @@ namespace Domino.ServiceLayer
                         }
                     };
 
-            var secondSumCells = allCells.Where(cell => cell.Value.IsGroupCostSumFunctionParsableCell()).ToList();
+            var secondSumCells = allCells.Where(cell => cell.Value.IsGroupSumFunction()).ToList();
 
             //check if there are no multiple sum functions in the same column
             var alreadyUsedColumns2 = new List<int>();
@@ -165,7 +165,7 @@ namespace Domino.ServiceLayer
             //key == financialperiod , value == nodes
             var usedNodes = new Dictionary<int, List<NodeViewModel>>();
 
-            var allCells = model.ReportRows.SelectMany(r => r.Cells).Where(c => c.IsNodeParsableCell()).ToList();
+            var allCells = model.ReportRows.SelectMany(r => r.RowCells).Where(c => c.IsNodeParsableCell()).ToList();
 
             if (!allCells.Any()) return usedNodes;
 
@@ -202,7 +202,7 @@ namespace Domino.ServiceLayer
 
             existedContent.Rows = reportTable.Rows;
             existedContent.Cols = reportTable.Cols;
-            existedContent.Linked = (HasLinkedCell(reportTable.ReportRows));
+            existedContent.Linked = (HasLinkertable(reportTable.ReportRows));
 
             existedContent.UpdateRows(reportTable.ReportRows);
 
@@ -239,7 +239,7 @@ namespace Domino.ServiceLayer
                 return errorResponse;
             }
 
-            var allCells = reportTable.ReportRows.SelectMany(r => r.Cells).ToList();
+            var allCells = reportTable.ReportRows.SelectMany(r => r.RowCells).ToList();
             ManageNodesCells(allCells, usedNodes);
 
             ManageFinancialReportCells(reportTable, oldTemplate, periodId, companyId, companyType);
@@ -248,7 +248,7 @@ namespace Domino.ServiceLayer
 
             existedContent.Rows = reportTable.Rows;
             existedContent.Cols = reportTable.Cols;
-            existedContent.Linked = (HasLinkedCell(reportTable.ReportRows));
+            existedContent.Linked = (HasLinkertable(reportTable.ReportRows));
 
             existedContent.UpdateRows(reportTable.ReportRows);
 
@@ -271,7 +271,7 @@ namespace Domino.ServiceLayer
 
             var response = new ReportSaveResponseModel
             {
-                CellsTag = reportTable.ReportRows.SelectMany(r => r.Cells)
+                CellsTag = reportTable.ReportRows.SelectMany(r => r.RowCells)
                     .Select(c => new KeyValuePair { Key = c.Address, Value = c.Value })
                     .ToList()
             };
@@ -358,7 +358,7 @@ namespace Domino.ServiceLayer
         private void DeleteLinks(List<LinkSource> sources, List<string> addresses, int templateId)
         {
             var filteredSources = sources
-                .Where(s => addresses.Contains(s.CurrentValueTag)).ToList();
+                .Where(s => addresses.Contains(s.Tag)).ToList();
 
             var destinations = GetLinkToDestinations(addresses, 0, templateId);
 
@@ -385,9 +385,9 @@ namespace Domino.ServiceLayer
                 i++;
             }
 
-            var allCells = model.ReportRows.SelectMany(r => r.Cells).ToList();
+            var allCells = model.ReportRows.SelectMany(r => r.RowCells).ToList();
 
-            var newSources = GetDestinationCurrentSources(cells, allCells, templateId, model.Id);
+            var newSources = GetLinkSourceForTemplate(cells, allCells, templateId, model.Id);
 
             unitOfWork.AddThisRange(newSources);
         }

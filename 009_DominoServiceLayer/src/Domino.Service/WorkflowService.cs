@@ -9,7 +9,6 @@ using Domino.DataLayer;
 using Domino.DomainClasses;
 using Domino.FileIO;
 using Domino.ViewModels;
-using CommonComparer = Domino.ViewModels.CommonComparer;
 using Domino.Utility;
 using System.Threading.Tasks;
 using Domino.ActionLogger;
@@ -18,7 +17,7 @@ namespace Domino.ServiceLayer
 {
 	public partial class WorkflowService : IWorkflowService
 	{
-		public async Task CopyPeriod(PeriodCopyModel model)
+		public async Task FinishPeriodCopyAsync(PeriodCopyModel model)
 		{
 			var consolidateId = model.BasePeriodId;
 			var optionalId = model.DestinationPeriodId ?? 0;
@@ -35,14 +34,14 @@ namespace Domino.ServiceLayer
 				ownershipService.CopyOwnerships(consolidateId, optionalId, model.UserId, childCompanyIds);
 
 				await unitOfWork.BulkCommitAsync();
-				var consolidated = periodService.GetConsolidatedCompanies(optionalId).Select(i => i.Id).ToList();
+				var consolidated = periodService.GetConsolidatedCompanies(optionalId).Select(i => i.Value).ToList();
 				await ownershipService.EnableOwnershipAsync(optionalId, consolidated);
 
 				ownershipService.UpdateIndirectOwnerships(optionalId, model.CompanyId, model.UserId);
 				await unitOfWork.BulkCommitAsync();
 			}
 		}
-		public async Task<ResponseModel<PeriodViewModel>> CloneWorkflow(PeriodCopyModel model)
+		public async Task<ResponseModel<PeriodViewModel>> StartPeriodCopyAsync(PeriodCopyModel model)
 		{
 			var response = new ResponseModel<PeriodViewModel>();
 

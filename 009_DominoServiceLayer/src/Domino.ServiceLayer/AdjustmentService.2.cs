@@ -18,7 +18,6 @@ using System.Text.RegularExpressions;
 using System.Transactions;
 using System.Data.SqlClient;
 using DocumentFormat.OpenXml.Spreadsheet;
-using static Domino.DataLayer.BaseSqlRepository;
 using Domino.Cache;
 using AutoMapper.Configuration;
 using Domino.Security;
@@ -92,7 +91,7 @@ namespace Domino.ServiceLayer
                 updateCompanies.AddRange(itemNodes.Select(c => new SpCompanyNodeUpdate()
                 {
                     NodeId = c.NodeId,
-                    CompanyId = c.CompanyId
+                    SheetId = c.BalanceSheetId ?? 0
                 }));
             }
             updateCompanies = updateCompanies.Distinct().ToList();
@@ -114,17 +113,17 @@ namespace Domino.ServiceLayer
         public async Task ConfirmNodeAdjustment(int treeId, int periodId, string createdByUser)
         {
             
-            var adjustmentQuery = _uow.GetQuery<Adjustment>(c => c.TreeId == treeId && c.PeriodId == periodId);
-            var adjustmentItemQuery = _uow.GetQuery<AdjustmentItem>(c=> adjustmentQuery.Any(d=> d.Id == c.AdjustmentId) );
+            var adjustmentQuery = adjustmentSet.Where(c => c.TreeId == treeId && c.PeriodId == periodId).Select(c => c.Id).ToList();
+            var adjustmentItemQuery = adjustmentItemSet.Where(c => adjustmentQuery.Contains(c.AdjustmentId)).Select(c => c.Id).ToList();
             
-            await _uow.UpdateFromQueryAsync(adjustmentQuery, c => new Adjustment()
+            await _uow.UpdateFromQueryAsync<Adjustment>(c => adjustmentQuery.Contains(c.Id), c => new Adjustment()
             {
                 Ineffective = true,
                 ConfirmationState = ConfirmationState.Confirmed,
                 ConfirmedByUserId = String.Empty
             });
 
-            await _uow.UpdateFromQueryAsync(adjustmentItemQuery, c => new AdjustmentItem()
+            await _uow.UpdateFromQueryAsync<AdjustmentItem>(c => adjustmentItemQuery.Contains(c.Id), c => new AdjustmentItem()
             {
                 Ineffective = true,
             });

@@ -228,14 +228,14 @@ namespace Domino.ServiceLayer
             if (companyType == CompanyType.Holding)
             {
                 accessPermissionList =
-                    _accessDbSet.Where(e => accessIdList.Contains(e.Id) && e.AccessType != (int) AccessType.Branch)
+                    _accessDbSet.Where(e => accessIdList.Contains(e.Id) && (int)e.AccessType != (int) AccessType.Branch)
                                 .SelectMany(e => e.Permissions)
                                 .ToList(); //get holding and custom accesses
             }
             else
             {
                 accessPermissionList =
-                    _accessDbSet.Where(e => accessIdList.Contains(e.Id) && e.AccessType != (int) AccessType.Holding)
+                    _accessDbSet.Where(e => accessIdList.Contains(e.Id) && (int)e.AccessType != (int) AccessType.Holding)
                                 .SelectMany(e => e.Permissions)
                                 .ToList(); //get branch and custom accesses
             }
@@ -260,13 +260,13 @@ namespace Domino.ServiceLayer
             }
             if (activePeriodId != 0)
             {
-                var period = _periodDbSet.FirstOrDefault(e => e.Id == activePeriodId && e.StateType == (int)StateType.Approved && e.Archived == false);
+                var period = _periodDbSet.FirstOrDefault(e => e.Id == activePeriodId && (int)e.StateType == (int)StateType.Approved && e.Archived == false);
                 if (period != null && period.Id != 0)
                 {
                     return _mapper.Map<TokenPeriodInfo>(period);
                 }
             }
-            var periodsList = _periodDbSet.Where(e => e.CreatedByCategoryId == activeCompanyId && e.StateType == (int)StateType.Approved && e.Archived == false);
+            var periodsList = _periodDbSet.Where(e => e.CreatedByCategoryId == activeCompanyId && (int)e.StateType == (int)StateType.Approved && e.Archived == false);
             var result = periodsList.OrderByDescending(e => e.TimeCreated).FirstOrDefault();
             if (result != null)
             {
@@ -331,7 +331,7 @@ namespace Domino.ServiceLayer
 
         private bool GetMappingEnabled(int tree2Id, int period1Id)
         {
-            var valueConnection = _uow.CallProcedure<ValueConnection>(Consts.SpChecksOnTreeSp,
+            var valueConnection = _uow.CallProcedure<ValueConnection>(Domino.DataLayer.Constants.SqlStoreProcedures.SpChecksOnTree,
                                                                       new SpChecksOnTreeInput
                                                                       {
                                                                           CheckType = TreeCheckType.Connection,
@@ -357,7 +357,7 @@ namespace Domino.ServiceLayer
             do
             {
                 saveFile.Code = RandomGenerator.GenerateRandomString(5);
-            } while (_simpleFileStorage.Any(Consts.SaveFileFolderName, x => x.Code == saveFile.Code, String.Empty));
+            } while (_simpleFileStorage.Any<SavedFileModel>(Consts.SaveFileFolderName, x => x.Code == saveFile.Code, String.Empty));
 
             return _simpleFileStorage.AddOrUpdate(Consts.SaveFileFolderName, saveFile).Code;
         }
@@ -540,6 +540,45 @@ namespace Domino.ServiceLayer
                                                                    1, string.Empty);
         }
         
+        public List<IpViewModel> GetBlockedIpList()
+        {
+            return (_cacheableFileStorage.FindAll<IpModel>(Consts.BlockedIpFileName, string.Empty) ?? new List<IpModel>())
+                .Select(ip => new IpViewModel { Id = ip.Id, RawIp = ip.RawIp }).ToList();
+        }
+
+        public CommonResponse SetBlockedIpList(List<IpViewModel> ipList)
+        {
+            var response = new CommonResponse();
+            var ipModels = new List<IpModel>();
+            foreach (var ip in ipList ?? new List<IpViewModel>())
+            {
+                var ipModel = new IpModel { RawIp = ip.RawIp };
+                try
+                {
+                    ipModel.InterpretRawIp();
+                }
+                catch (FormatException)
+                {
+                    response.Errors.Add(new ErrorMessage(CommonResource.Constants.ErrorCodes.InvalidValueForField,
+                        new KeyValuePair { Key = "RequiredField", Value = ip.RawIp }));
+                    continue;
+                }
+                ipModels.Add(ipModel);
+            }
+
+            if (response.Errors.Any())
+            {
+                return response;
+            }
+
+            _simpleFileStorage.DeleteDb(Consts.BlockedIpFileName);
+            if (ipModels.Any())
+            {
+                _simpleFileStorage.StoreData(Consts.BlockedIpFileName, ipModels);
+            }
+            return response;
+        }
+
         public List<User> GetUserByIdList(List<string> idList)
         {
             return _userDbSet.Where(x => idList.Contains(x.Id)).ToList();

@@ -116,6 +116,26 @@ namespace Domino.ServiceLayer
       #endregion
     }
 
+
+    /// <summary>
+    /// Copies the companies of the source period that the destination period lacks
+    /// </summary>
+    /// <returns>true if any company was copied</returns>
+    public bool CopyCompanies(int sourcePeriodId, int destinationPeriodId)
+    {
+      List<int> existingIds = db_Company.AsQueryable().Where(item => item.PeriodId == destinationPeriodId).Select(item => item.Id).ToList();
+      List<Company> companies = db_Company.AsNoTracking()
+        .Where(item => item.PeriodId == sourcePeriodId && !existingIds.Contains(item.Id)).ToList();
+
+      foreach (Company company in companies)
+      {
+        company.PeriodId = destinationPeriodId;
+        db_Company.Add(company);
+      }
+
+      uow.Commit();
+      return companies.Any();
+    }
     #endregion
 
     #region [ - Get - ]
@@ -132,6 +152,18 @@ namespace Domino.ServiceLayer
         return new T();
       }
     }
+    public PageModel<CompanyShowModel> FilterBy(CompanyFilterModel model)
+    {
+      List<CompanyViewModel> companies = FilterCompanies(GetGroupDescendants(model.ActiveCompanyId, model.ReferencePeriod).Where(item => item != null).ToList(), model);
+
+      return new PageModel<CompanyShowModel>
+      {
+        Total = companies.Count,
+        List = mapper.Map<List<CompanyShowModel>>(companies.OrderBy(model.SortProperty, (int)model.SortDirection)
+          .Paging(model.PageNumber, model.PageSize).ToList())
+      };
+    }
+
     private List<CompanyViewModel> FilterCompanies(List<CompanyViewModel> result, CompanyFilterModel filterModel)
     {
       List<CompanyViewModel> ret = new List<CompanyViewModel>();
@@ -441,6 +473,11 @@ namespace Domino.ServiceLayer
       return uow.CallProcedure<CompanyViewModel>(SqlStoreProcedures.SpGetListOfEntities, parameter).ToList();
     }
 
+    public List<T> GetByIdList<T>(List<int> idList, int? periodId)
+    {
+      return mapper.Map<List<T>>(GetByIdList(idList, periodId));
+    }
+
     /// <summary>
     /// Gets the ids of the given companies that are active
     /// </summary>
@@ -661,7 +698,7 @@ namespace Domino.ServiceLayer
       List<int> periodIds = sidIdList.Select(item => item.Id).ToList();
 
       List<TreeSetting> treeSettings = db_TreeSetting.AsQueryable()
-        .Where(item => (int)item.TreeSettingType == (int)PeriodTreeConfigType.Consolidated
+        .Where(item => (int)item.TreeSettingType == (int)TreeSettingType.Consolidated
         && periodIds.Contains(item.PeriodId)).ToList();
 
       TreeSetting treeSetting = treeSettings.FirstOrDefault(
@@ -812,7 +849,7 @@ namespace Domino.ServiceLayer
         CompanyId = companyId,
       };
 
-      return uow.CallProcedure<SelectItem>(SqlStoreProcedures.SpGetCompanyCreatedByPeriod, parameter).FirstOrDefault();
+      return uow.CallProcedure<SelectItem>(SqlStoreProcedures.SpCheckCompanyDependencies, parameter).FirstOrDefault();
     }
 
     #endregion
@@ -916,6 +953,16 @@ namespace Domino.ServiceLayer
       
       return result;
     }
+    public List<T> GetGroupDescendants<T>(int groupId, int? referencePeriodId)
+    {
+      return mapper.Map<List<T>>(GetHierarchy(groupId, referencePeriodId).Where(item => item.Id != groupId).ToList());
+    }
+
+    public List<T> GetGroupChildren<T>(int groupId, int periodId)
+    {
+      return mapper.Map<List<T>>(GetHierarchy(groupId, periodId).Where(item => item.ParentId == groupId).ToList());
+    }
+
     public int GetCompanyRootId()
     {
       return db_CompanyBasic.AsQueryable().FirstOrDefault(item => item.IsRoot == true)?.Id ?? 0;

@@ -31,7 +31,7 @@ namespace Domino.ServiceLayer
             var documentTitle = FindComputationalDocumentId(tableId, periodId, referencePeriodId);
             if (!string.IsNullOrEmpty(documentTitle))
             {
-                errorMessage.Code = Constants.ErrorCodes.TableCantBeArchivedDueToComputationalDocument;
+                errorMessage.Code = ErrorCodes.TableCantBeArchivedDueToComputationalDocument;
                 hasError = true;
             }
             if (!hasError)
@@ -39,7 +39,7 @@ namespace Domino.ServiceLayer
                 documentTitle = FindApportionmentDocumentId(tableId, periodId, referencePeriodId);
                 if (!string.IsNullOrEmpty(documentTitle))
                 {
-                    errorMessage.Code = Constants.ErrorCodes.TableCantBeArchivedDueToApportionmentDocument;
+                    errorMessage.Code = ErrorCodes.TableCantBeArchivedDueToApportionmentDocument;
                     hasError = true;
                 }
             }
@@ -48,7 +48,7 @@ namespace Domino.ServiceLayer
                 documentTitle = GetAggregationDocumentTitleByTableId(tableId, periodId, referencePeriodId);
                 if (!string.IsNullOrEmpty(documentTitle))
                 {
-                    errorMessage.Code = Constants.ErrorCodes.TableCantBeArchivedDueToAggregationDocument;
+                    errorMessage.Code = ErrorCodes.TableCantBeArchivedDueToAggregationDocument;
                     hasError = true;
                 }
             }
@@ -57,7 +57,7 @@ namespace Domino.ServiceLayer
                 documentTitle = GetColumnDocumentTitleByTableId(tableId, periodId, referencePeriodId);
                 if (!string.IsNullOrEmpty(documentTitle))
                 {
-                    errorMessage.Code = Constants.ErrorCodes.TableCantBeArchivedDueToColumnDocument;
+                    errorMessage.Code = ErrorCodes.TableCantBeArchivedDueToColumnDocument;
                     hasError = true;
                 }
             }
@@ -67,7 +67,7 @@ namespace Domino.ServiceLayer
                 documentTitle = GetDeleteCostDocumentTitleByTableId(tableId, periodId, referencePeriodId);
                 if (!string.IsNullOrEmpty(documentTitle))
                 {
-                    errorMessage.Code = Constants.ErrorCodes.TableCantBeArchivedDueToDeleteCostDocument;
+                    errorMessage.Code = ErrorCodes.TableCantBeArchivedDueToDeleteCostDocument;
                     hasError = true;
                 }
             }
@@ -81,7 +81,7 @@ namespace Domino.ServiceLayer
         /// </summary>
         public SelectItem NumberOfDocumentsInPeriod(int periodId, int referencePeriodId)
         {
-            var query = _dynamicMongoDocumentRepository(referencePeriodId).AsQueryable().Count(d => d.PeriodId == periodId);
+            var query = getCollection(referencePeriodId).AsQueryable().Count(d => d.PeriodId == periodId);
             return new SelectItem()
             {
                 Text = PeriodSummaryFields.DynamicDocuments,
@@ -94,7 +94,7 @@ namespace Domino.ServiceLayer
         /// </summary>
         public void DeleteDocumentsInPeriod(int periodId, int referencePeriodId)
         {
-            _dynamicMongoDocumentRepository(referencePeriodId).DeleteMany(d => d.PeriodId == periodId);
+            getCollection(referencePeriodId).DeleteMany(d => d.PeriodId == periodId);
         }
 
     }

@@ -64,7 +64,7 @@ namespace Domino.ServiceLayer
                         var groupKey = GetGroupKey(calcModel.Document);
                         var groupPhrase = GetAggregationCalculationGroup(properties.DestinationValues, groupKey);
                         var groupOutput = GetCalculationGroupOutput(calcModel.CalculationTable.Code,
-                            calcModel.PeriodId, calcModel.ReferencePeriodId, calcRows, groupPhrase, properties.DestinationValues, groupFirstRows);
+                            calcModel.Document.PeriodId, calcModel.ReferencePeriodId, calcRows, groupPhrase, properties.DestinationValues, groupFirstRows);
                         var results = ExtractFromAggregationResult(calcModel.Document, calcModel.DestinationTable, sourceRow, groupOutput, groupFirstRows);
                         lock (lockingObj)
                         {
@@ -77,7 +77,7 @@ namespace Domino.ServiceLayer
                             if (per > percent)
                             {
                                 percent = (int)per;
-                                SetProcessPercentage(percent + (processObj.Share / 2), processObj.Id);
+                                processService.SetPercent(processObj.Id, percent + (processObj.Share / 2));
                             }
 
                         }
@@ -255,7 +255,7 @@ namespace Domino.ServiceLayer
 
             if (calcRows != null && calcRows.Any())
             {
-                var groupValueConditions = conditionTranslator.GetConditionPresentationForm(properties.CalculationTableCondition).ConditionSets.Where(i => !i.IsConstant).ToList();
+                var groupValueConditions = conditionTranslator.GetConditionPresentationForm(properties.CalculationTableCondition).ConditionSets.Where(i => i.RightSidePhraseType == Domino.CommonResource.Enums.DynaimcTableEnums.DocumentConditionalPhraseType.SourceTable).ToList();
                 var aggrValues = properties.DestinationValues.Where(i => i.GroupingType != GroupingType.GroupBy).ToList();
 
                 for (int j = 0; j < sourceRows.Count; j++)
@@ -294,9 +294,9 @@ namespace Domino.ServiceLayer
                         {
                             foreach (var aggrColumn in aggrValues)
                             {
-                                var field = destTable.Fields.FirstOrDefault(i => i.Code == aggrColumn.DestinationField.Code);
+                                var field = destTable.Fields.FirstOrDefault(i => i.Order == aggrColumn.DestinationField);
                                 BsonValue aggrValue = BsonNull.Value;
-                                var values = calcRow.Select(i => i.GetElement(aggrColumn.Value.Code).Value).ToList();
+                                var values = calcRow.Select(i => i.GetElement(aggrColumn.Value.ToString()).Value).ToList();
                                 switch (aggrColumn.CalculationValueType)
                                 {
                                     case CalculationValueType.Count:

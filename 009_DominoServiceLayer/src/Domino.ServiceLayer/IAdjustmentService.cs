@@ -244,6 +244,13 @@ namespace Domino.ServiceLayer
         EffectedItemsContainer GetGroupEffectedItems(AdjustmentChangeEffect model);
 
         /// <summary>
+        /// Checks whether the adjustments of a period allow balance sheet code changes.
+        /// </summary>
+        /// <param name="periodId">The period id.</param>
+        /// <returns>An error when a permanently confirmed adjustment exists, otherwise null.</returns>
+        Task<ErrorMessage> CheckAdjustmentChanges(int periodId);
+
+        /// <summary>
         /// Changes effectiveness of relevant items in a group by using sp result for resetting.
         /// </summary>
         /// <param name="container">Resulting container of GetConsolidationEffectedItems.</param>

@@ -6,6 +6,7 @@ using Domino.FileIO.ReportProfiles.BaseProfiles;
 using Domino.FileIO.ReportProfiles.ExcelProfiles;
 using Domino.ViewModels;
 using Domino.ViewModels.Utility;
+using Domino.Utility.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -108,9 +109,9 @@ namespace Domino.ServiceLayer
 				return response;
 			}
 
-			var allRules = CheckAccountTypeMismatch(model.TreeId, model.PeriodId, model.IdList).OrderBy(rule => rule.PriorityNo).ToList();
+			var allRules = CheckAccountTypeMismatch(model.TreeId, model.PeriodId, model.IdList).OrderBy(rule => rule.Priority).ToList();
 
-			var matchResults = ApplyMatchGroupsToNodes(allRules, unmappedBalanceDataList);
+			var matchResults = FindMatchedBalanceDatas(allRules, unmappedBalanceDataList);
 
 			if (matchResults.Item2 != null && matchResults.Item2.Any())
 			{
@@ -183,16 +184,11 @@ namespace Domino.ServiceLayer
 
 			var shortHistories = histories.Join(balanceDataList, history => history.BalanceDataId, data => data.Id, (history, data) => new RuleShortHistory
 			{
-				AccountCode = data.AccountCode,
-				AccountName = data.AccountName,
-				ControlName = data.ControlName,
-				Description1 = data.AccountDetail1,
-				Description2 = data.AccountDetail2,
-				OriginalAmount = data.OriginalAmount,
-				Amount = data.Amount,
-				BalanceDataId = data.Id,
-				ErrorType = history.ErrorType,
-				BuiltNode = history.BuiltNode,
+				Code = data.Code,
+				Title = data.Title,
+				Creditor = data.Creditor.DecimalToShowFormat(2, true),
+				Debtor = data.Debtor.DecimalToShowFormat(2, true),
+				MappingState = history.ErrorType == 0 ? ApplyState.Successful.GetDescription() : history.ErrorType.GetDescription(),
 				NodeId = history.NodeId
 			}).ToList();
 
@@ -207,7 +203,7 @@ namespace Domino.ServiceLayer
 					continue;
 				}
 
-				var node = nodes.FirstOrDefault(nodeModel => nodeModel.NodeId == history.NodeId);
+				var node = nodes.FirstOrDefault(nodeModel => nodeModel.Id == history.NodeId);
 				history.NodeCode = node?.Code;
 				history.NodeName = node?.Name;
 			}

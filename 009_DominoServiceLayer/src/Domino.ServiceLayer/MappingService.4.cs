@@ -25,7 +25,7 @@ namespace Domino.ServiceLayer
 			}
 			foreach (var mapping in mappings)
 			{
-				var afilterGroup = balances.Join(mapping.MappingCodes, m => m.AccountId, codes => codes.AccountId, (balance, code) => balance).ToList();
+				var afilterGroup = balances.Join(mapping.MappingCodes, m => m.Id, codes => codes.BalanceDataId, (balance, code) => balance).ToList();
 
 				var plus = results.FirstOrDefault(m => m.TreeId == requirements.Tree.Value && m.BalancSheetId == requirements.Sheet.Value && m.PeriodId == requirements.PeriodId
 					   && m.NodeId == mapping.NodeId && requirements.CreatedByCategoryId == requirements.CreatedByCategoryId &&
@@ -40,14 +40,14 @@ namespace Domino.ServiceLayer
 						NodeId = mapping.NodeId,
 						CreatedByCategoryId = requirements.CreatedByCategoryId,
 						CreatedByUserId = requirements.CreatedByUserId,
-						TotalCreditor = afilterGroup.Sum(m => m.TotalCreditor),
-						TotalDebtor = afilterGroup.Sum(m => m.TotalDebtor)
+						TotalCreditor = afilterGroup.Sum(m => m.Creditor),
+						TotalDebtor = afilterGroup.Sum(m => m.Debtor)
 					});
 				}
 				else
 				{
-					plus.TotalCreditor += afilterGroup.Sum(m => m.TotalCreditor);
-					plus.TotalDebtor += afilterGroup.Sum(m => m.TotalDebtor);
+					plus.TotalCreditor += afilterGroup.Sum(m => m.Creditor);
+					plus.TotalDebtor += afilterGroup.Sum(m => m.Debtor);
 				}
 			}
 			results.SetCreatedDate();
@@ -148,8 +148,8 @@ namespace Domino.ServiceLayer
 			var orginalAndMastercodeMapping = GetNodeMappings(serviceCategoryId, treeId, companyId, null);
 			foreach (var origenalItem in listOrigenal)
 			{
-				var orginalCurret = orginalAndMastercodeMapping.FirstOrDefault(m => m.NodeId == origenalItem.NodeId);
-				var masterCurret = orginalAndMastercodeMapping.FirstOrDefault(m => m.NodeId == origenalItem.MasterCode);
+				var orginalCurret = orginalAndMastercodeMapping.FirstOrDefault(m => m.DestinationNodeId == origenalItem.NodeId);
+				var masterCurret = orginalAndMastercodeMapping.FirstOrDefault(m => m.DestinationNodeId == origenalItem.MasterCode);
 				var masterCurretModel = listMasterCode.FirstOrDefault(m => m.NodeId == origenalItem.MasterCode);
 				var origenalCurretModel = listMasterCode.FirstOrDefault(m => m.NodeId == origenalItem.NodeId);
 
@@ -166,24 +166,24 @@ namespace Domino.ServiceLayer
 		}
 		private void SyncMappingCodes(MappingTemplateModel model, Mapping sourceMapping, Mapping targetMapping)
 		{
-			var intersect = model.Codes.Intersect(sourceMapping.MappingCodes.Select(m => m.Code)).ToList();
+			var intersect = model.Codes.Intersect(sourceMapping.MappingCodes.Select(m => m.BalanceDataCode)).ToList();
 			if (!intersect.Any())
 				return;
-			var transferCodeModel = sourceMapping.MappingCodes.Join(intersect, m => m.Code, n => n, (m, n) => m).ToList();
+			var transferCodeModel = sourceMapping.MappingCodes.Join(intersect, m => m.BalanceDataCode, n => n, (m, n) => m).ToList();
 			if (targetMapping == null)
 			{
 				targetMapping = _mapper.Map<Mapping>(sourceMapping);
 				targetMapping.NodeId = model.NodeId;
 				targetMapping.MappingCodes = transferCodeModel.Select(p=>new MappingCode
                 {
-					AccountId = p.AccountId,Code = p.Code
+					BalanceDataId = p.BalanceDataId,BalanceDataCode = p.BalanceDataCode
 				}).ToList();
 				mappings.Add(targetMapping);
 				return;
 			}
 			foreach (var nodeId in intersect)
 			{
-				var transferCodeItem = sourceMapping.MappingCodes.FirstOrDefault(m => m.Code == nodeId);
+				var transferCodeItem = sourceMapping.MappingCodes.FirstOrDefault(m => m.BalanceDataCode == nodeId);
 				if (transferCodeItem != null)
 				{
 					mappingCodes.Attach(transferCodeItem);

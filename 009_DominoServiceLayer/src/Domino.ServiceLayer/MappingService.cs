@@ -191,7 +191,7 @@ namespace Domino.ServiceLayer
                 if (mapping == null || !mapping.Any())
                     return result;
 
-                result.AddRange(mapping.Select(m => m.Code));
+                result.AddRange(mapping.Select(m => m.BalanceDataCode));
             }
 
             return result;

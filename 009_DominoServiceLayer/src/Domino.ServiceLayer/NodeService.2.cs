@@ -114,7 +114,7 @@ namespace Domino.ServiceLayer
             dataAnnotatedSheetOrder = await InsertSheetOrder(dataAnnotatedSheetOrder);
 
             var nodeSaveModel = new NodeFormulaModel();
-            Utility.CopyByPropertyName(dataAnnotatedSheetOrder, nodeSaveModel);
+            Domino.Utility.Utility.CopyByPropertyName(dataAnnotatedSheetOrder, nodeSaveModel);
             nodeSaveModel.FormulaOrder = topOrder;
             var naviNode = _variableManagementRepository.InsertNodeFormula(nodeSaveModel);
 
@@ -198,7 +198,7 @@ namespace Domino.ServiceLayer
 
                     var targetTab = nodeFormula.TargetTab;
 
-                    Utility.CopyByPropertyName(model, nodeFormula);
+                    Domino.Utility.Utility.CopyByPropertyName(model, nodeFormula);
 
                     nodeFormula.FormulaOrder = model.Order;
 

@@ -8,8 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using LogItemParams = Domino.ViewModels.Params.LogItemParams;
-using static Domino.Utility.Constants.ResultMessages.AppResMsg;
 using CompanyData = Domino.ViewModels.Graph<Domino.ViewModels.NodeFormulaModel>;
 using Domino.Utility.Extensions;
 

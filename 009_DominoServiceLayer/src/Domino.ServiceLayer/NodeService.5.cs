@@ -5,7 +5,9 @@ using Domino.CommonResource;
 using Domino.CommonResource.Constants;
 using Domino.CommonResource.Enums;
 using Domino.DataLayer;
+using Domino.DataLayer.Constants;
 using Domino.DataLayer.Contracts;
+using Domino.DataLayer.ProcedureInputs;
 using Domino.DataLayer.ProcedureInputs.CommonInputs;
 using Domino.DomainClasses;
 using Domino.ViewModels;
@@ -164,6 +166,65 @@ namespace Domino.ServiceLayer
             }
 
             return errors;
+        }
+
+        public async Task AddOrUpdateCachedFormulasAsync(int periodId)
+        {
+            var formulas = await this.unitOfWork.CallProcedureAsync<NodeFormulaModel>(SqlStoreProcedures.SpGetFormulasToCache, new SpPeriodIdInput { PeriodId = periodId });
+
+            var cacheKey = this.FormatCompanyKey(periodId);
+            this.cacheProvider.ClearCache(cacheKey);
+            this.cacheProvider.SetCache<IList<NodeFormulaModel>>(cacheKey, formulas);
+        }
+
+        public async Task AddOrUpdateCachedNodeValuesAsync(int periodId, CompanyType companyType)
+        {
+            var nodeValues = await this.unitOfWork.CallProcedureAsync<NodeValue>(SqlStoreProcedures.SpGetNodeValuesToCache, new SpPeriodIdCompanyTypeInput { PeriodId = periodId, CompanyType = companyType });
+
+            var cacheKey = this.FormatItemKey(periodId);
+            this.cacheProvider.ClearCache(cacheKey);
+            this.cacheProvider.SetCache<IList<NodeValue>>(cacheKey, nodeValues);
+        }
+
+        public async Task AddOrUpdateCachedNodesAsync(int periodId, int? treeId)
+        {
+            var cacheKey = this.FormatNodeKey(periodId);
+            var cachedNodes = this.cacheProvider.GetFromCache<List<CachedNode>>(cacheKey);
+
+            if (cachedNodes == null || !CollectionHelpers.HasItems(cachedNodes))
+            {
+                treeId = null;
+            }
+
+            var nodes = await this.unitOfWork.CallProcedureAsync<CachedNode>(SqlStoreProcedures.SpGetNodesToCache, new SpPeriodIdTreeIdInput { PeriodId = periodId, TreeId = treeId.GetValueOrDefault() });
+
+            if (!treeId.HasValue)
+            {
+                this.cacheProvider.SetCache<IList<CachedNode>>(cacheKey, nodes);
+            }
+            else
+            {
+                cachedNodes.RemoveAll(w => w.RootId == treeId);
+                cachedNodes.AddRange(nodes);
+                this.cacheProvider.SetCache<List<CachedNode>>(cacheKey, cachedNodes);
+            }
+        }
+
+        public async Task AddOrUpdateCachedWorksheetAsync(int periodId, CompanyType companyType)
+        {
+            var report = await this.unitOfWork.CallProcedureAsync<BalanceReportBasic>(SqlStoreProcedures.SpGetWorksheetValuesToCache, new SpPeriodIdCompanyTypeInput { PeriodId = periodId, CompanyType = companyType });
+
+            if (companyType == CompanyType.Group)
+            {
+                foreach (var row in report)
+                {
+                    row.ConvertValues();
+                }
+            }
+
+            var cacheKey = this.FormatPeriodKey(periodId);
+            this.cacheProvider.ClearCache(cacheKey);
+            this.cacheProvider.SetCache<IList<BalanceReportBasic>>(cacheKey, report);
         }
     }
 }

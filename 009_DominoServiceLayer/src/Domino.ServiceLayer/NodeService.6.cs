@@ -6,6 +6,7 @@ using Domino.CommonResource.Constants;
 using Domino.CommonResource.Enums;
 using Domino.DataLayer;
 using Domino.DataLayer.Contracts;
+using Domino.DataLayer.Constants;
 using Domino.DataLayer.ProcedureInputs;
 using Domino.DataLayer.SqlUserDefinedDataTypes;
 using Domino.DomainClasses;
@@ -21,9 +22,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Threading.Tasks;
-using ResourceFile = Domino.CommonResource.LocalizedString.Utility.Formula;
-using ResourceVariables = Domino.CommonResource.LocalizedString.Utility.Variables;
-using CacheKeyConstants = Domino.CommonResource.Constants.CacheKeyConstants;
 using static Domino.Utility.Helper.FormulaExtractor;
 using Domino.CommonResource;
 
@@ -91,6 +89,27 @@ namespace Domino.ServiceLayer
         }
 
         /// <summary>
+        /// Calculate amount of an adjustment item by its auto item
+        /// </summary>
+        /// <param name="adjustmentItem">Adjustment item</param>
+        /// <param name="accountType">Type of account</param>
+        /// <param name="info">Information to calculate</param>
+        /// <returns>Calculated amount</returns>
+        private async Task<decimal> CalculateItemAmountAsync(AdjustmentItem adjustmentItem, AccountType accountType, InfoToCalculateModel info)
+        {
+            var autoItem = adjustmentItem.AdjustmentAutoItem;
+            decimal? amount;
+            if (!autoItem.IsConditional)
+                amount = await ComputeAccountBalanceAsync(autoItem.BaseFormula, accountType, info);
+            else if (autoItem.ConditionalOperator == ConditionalOperator.IsDebtor || autoItem.ConditionalOperator == ConditionalOperator.IsCreditor || autoItem.ConditionalOperator == ConditionalOperator.Code_3083)
+                amount = await CalculateAmountAsync(adjustmentItem, accountType, info);
+            else
+                amount = await CalculateBalanceAsync(adjustmentItem, accountType, info);
+
+            return amount.GetValueOrDefault();
+        }
+
+        /// <summary>
         /// Calculate formula by balances of the period
         /// </summary>
         /// <param name="formula">Formula</param>
@@ -130,6 +149,29 @@ namespace Domino.ServiceLayer
         }
 
         /// <summary>
+        /// Calculate formula by balances and ownerships
+        /// </summary>
+        /// <param name="info">Information to calculate</param>
+        /// <param name="formula">Formula</param>
+        /// <param name="accountType">Type of account</param>
+        /// <returns>Calculated amount</returns>
+        private async Task<decimal?> ComputeNullableBalanceAsync(InfoToCalculateModel info, string formula, AccountType accountType)
+        {
+            var values = new Dictionary<string, string>();
+            var codeDetails = FormulaExtractor.ExtractCodeDetails(formula);
+            var ownerships = FormulaExtractor.ExtractOwnerships(formula).Select(x => x.Value).ToList();
+            if (CollectionHelpers.HasItems(ownerships))
+            {
+                var ownerCodes = ownerships.Select(x => x.Item2).ToList();
+                values = info.Ownerships.Where(x => ownerCodes.Contains(x.Key)).ToDictionary(x => x.Key, x => x.Value);
+            }
+
+            var balances = await ResolveFormulaValuesAsync(info, codeDetails, accountType);
+            values = values.Concat(balances).ToDictionary(x => x.Key, x => x.Value);
+            return FormulaCalculator.Calculate(formula, values, true);
+        }
+
+        /// <summary>
         /// Calculate ancestors of nodes
         /// </summary>
         /// <param name="periodId">Id of period</param>
@@ -137,7 +179,7 @@ namespace Domino.ServiceLayer
         /// <param name="nodeIdList">Ids of nodes</param>
         private async Task CalculateNodesAncestorsAsync(int periodId, int treeId, List<int> nodeIdList)
         {
-            await unitOfWork.CallProcedureAsync("SpCalculateNodesAncestors", new SpCalculateNodesAncestorsInput
+            await unitOfWork.CallProcedureAsync(SqlStoreProcedures.SpCalculateNodesAncestors, new SpCalculateNodesAncestorsInput
             {
                 PeriodId = periodId,
                 TreeId = treeId,

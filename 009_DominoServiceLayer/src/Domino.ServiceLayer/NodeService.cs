@@ -163,19 +163,5 @@ namespace Domino.ServiceLayer
             nodeValue.SetValue(service.TreeType, service.AccountType, credit);
             unitOfWork.MarkAsChanged(nodeValue);
         }
-
-        private async Task<decimal?> CalculateAmountAsync(AdjustmentItem item, AccountType accountType, InfoToCalculateModel command)
-        {
-            if (item == null)
-            {
-                return null;
-            }
-
-            var debitorAmount = accountType != AccountType.OffBalanceSheet ? item.Creditor : item.Debtor;
-
-            var prevRemain = await CalculateAmountAsync(item.PreviousAdjustmentItem, accountType, command);
-
-            return command.BusinessMode != BusinessMode.Copy ? debitorAmount + prevRemain : item.PreviousAdjustmentItem == null && item.Adjustment.ParentId != null ? item.PreviousValue ?? 0 : prevRemain;
-        }
     }
 }

@@ -411,7 +411,7 @@ namespace Domino.ServiceLayer
 
         private Dictionary<string, List<string>> BuildCellDependencyMap(List<TableTemplateCellViewModel> cells)
         {
-            cells = cells.OrderBy(o => o.Row).ThenBy(o => o.Column).ToList();
+            cells = cells.OrderBy(o => o.Row).ThenBy(o => o.Col).ToList();
             string formula;
 
             var addresses = new Dictionary<string, List<string>>();

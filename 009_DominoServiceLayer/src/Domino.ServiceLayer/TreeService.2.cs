@@ -18,7 +18,7 @@ namespace Domino.ServiceLayer
     public partial class TreeService : ITreeService
     {
         #region Report
-        public async Task<ReturnModel<string>> ConsolidateNodesReport(int periodId, List<int> companyIdList, int filter)
+        public async Task<ReturnModel<string>> GetConsolidatedNodesUsageExcel(int periodId, List<int> companyIdList, int filter)
         {
             var result = new ReturnModel<string>();
             if (!CollectionHelpers.HasItems(companyIdList))
@@ -39,11 +39,11 @@ namespace Domino.ServiceLayer
                 });
                 return result;
             }
-            await GetLeafUsages(periodId, nodes);
+            await GetConsolidateNodesUsagePathAsync(nodes, periodId);
             var companiesNodesReport = BuildCompanyUsageReports(filter, nodes);
 
-            var title = TreeReportConstants.ConsolidateNodesReport.Span.SpacesToHyphen().AddDateTimeToFileName() +
-                TreeReportConstants.ConsolidateNodesReport;
+            var title = TreeReportConstants.ConsolidateNodesReport.SpacesToHyphen().AddDateTimeToFileName() +
+                TreeReportConstants.ExcelExtension;
             return excelWriter.ConsolidateNodesReport(nodes, companiesNodesReport, shareNodes, title);
 
         }

@@ -15,7 +15,7 @@ namespace Domino.ServiceLayer
         /// </summary>
         /// <param name="model"></param>
         /// <returns></returns>
-        public async Task<ErrorMessage> Reset(ConsolidationNodeResetModel model)
+        public async Task<ErrorMessage> ResetConsolidationBranchesToSetting(ConsolidationNodeResetModel model)
         {
             var treeSetting = await GetTreeSettingAsync(model.PeriodId, TreeSettingType.Normal);
 
@@ -36,7 +36,7 @@ namespace Domino.ServiceLayer
         /// </summary>
         /// <param name="model"></param>
         /// <returns></returns>
-        public async Task<List<ErrorMessage>> PutTreeSetting(TreeSettingPutModel model)
+        public async Task<List<ErrorMessage>> CheckTreeSettingPutAsync(TreeSettingPutModel model)
         {
             var result = new List<ErrorMessage>();
 
@@ -52,7 +52,7 @@ namespace Domino.ServiceLayer
                     }
                 }
 
-                result = await ValidateCompanyRemovalAsync(model.ConsolidationCompaniesToDelete, model.PeriodId, model.CompanyId, model.CompanyType);
+                result = await GetConsolidateNodesUsageAsErrorMessageAsync(model.PeriodId, model.CompanyId, model.CompanyType, model.ConsolidationCompaniesToDelete);
             }
 
             return result;
@@ -63,7 +63,7 @@ namespace Domino.ServiceLayer
         /// </summary>
         /// <param name="model"></param>
         /// <returns></returns>
-        public async Task<CommonResponse> PutTreeSettings(TreeSettingPutModel model)
+        public async Task<CommonResponse> ValidateTreeSettingsToEditAsync(TreeSettingPutModel model)
         {
             CommonResponse commonResponse = new CommonResponse();
 

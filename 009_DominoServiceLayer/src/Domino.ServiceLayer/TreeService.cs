@@ -186,7 +186,7 @@ namespace Domino.ServiceLayer
         private List<NodeErrorMessage> BuildCompanyNodeValues(List<NodeUpdateModel> nodes, int periodId)
         {
             var messages = new List<NodeErrorMessage>();
-            var codeChangedNodes = nodes.Where(n => n.Modifications.Contains(ModificationType.Code)).ToList();
+            var codeChangedNodes = nodes.Where(n => n.ModificationTypes.Contains(ModificationType.Code)).ToList();
 
             if (!codeChangedNodes.HasItems())
                 return messages;
@@ -209,7 +209,7 @@ namespace Domino.ServiceLayer
                 }
             }
 
-            var codeItems = nodes.Where(n => n.Modifications.Contains(ModificationType.Code) && !string.IsNullOrEmpty(n.Code))
+            var codeItems = nodes.Where(n => n.ModificationTypes.Contains(ModificationType.Code) && !string.IsNullOrEmpty(n.Code))
                 .Select(n => new SelectItem { Value = n.Id, Text = n.Code }).ToList();
             var repeatedCodes = BuildCompanyNodeValues(codeItems, periodId);
 
@@ -229,7 +229,7 @@ namespace Domino.ServiceLayer
         private List<NodeErrorMessage> CheckAccountTypeChangeErrors(List<NodeUpdateModel> nodes, int treeId, int periodId, CompanyType companyType)
         {
             var messages = new List<NodeErrorMessage>();
-            var accountTypeChangedNodes = nodes.Where(n => n.Modifications.Contains(ModificationType.AccountType)).ToList();
+            var accountTypeChangedNodes = nodes.Where(n => n.ModificationTypes.Contains(ModificationType.AccountType)).ToList();
 
             if (!accountTypeChangedNodes.HasItems())
                 return messages;
@@ -242,7 +242,7 @@ namespace Domino.ServiceLayer
         private List<NodeErrorMessage> CheckDeletedNodes(List<NodeUpdateModel> nodes, int periodId)
         {
             var messages = new List<NodeErrorMessage>();
-            var deletedNodes = nodes.Where(n => n.Modifications.Contains(ModificationType.Delete)).ToList();
+            var deletedNodes = nodes.Where(n => n.ModificationTypes.Contains(ModificationType.Delete)).ToList();
 
             if (!deletedNodes.HasItems())
                 return messages;
@@ -259,7 +259,7 @@ namespace Domino.ServiceLayer
             if (tree.AssignmentType != AssignmentType.Manual || tree.ValueType != Domino.CommonResource.Enums.ValueType.Numeric)
                 return messages;
 
-            var valueChangedNodes = nodes.Where(n => n.Modifications.Contains(ModificationType.Value)).ToList();
+            var valueChangedNodes = nodes.Where(n => n.ModificationTypes.Contains(ModificationType.Value)).ToList();
 
             if (!valueChangedNodes.HasItems())
                 return messages;
@@ -280,7 +280,7 @@ namespace Domino.ServiceLayer
         private List<NodeErrorMessage> CheckFormulas(List<NodeUpdateModel> nodes, NodeEditModel model)
         {
             var messages = new List<NodeErrorMessage>();
-            var formulaNodes = nodes.Where(n => n.Modifications.Contains(ModificationType.Formula) || n.Modifications.Contains(ModificationType.Delete)).ToList();
+            var formulaNodes = nodes.Where(n => n.ModificationTypes.Contains(ModificationType.Formula) || n.ModificationTypes.Contains(ModificationType.Delete)).ToList();
 
             if (!formulaNodes.HasItems())
                 return messages;
@@ -300,7 +300,7 @@ namespace Domino.ServiceLayer
 
             if (model.Root.TreeType == TreeType.Balance)
             {
-                var nodeIds = nodes.Where(n => !n.Modifications.Contains(ModificationType.Add)).Select(n => n.Id).ToList();
+                var nodeIds = nodes.Where(n => !n.ModificationTypes.Contains(ModificationType.Add)).Select(n => n.Id).ToList();
                 var periodErrors = CheckPeriodChangeErrors(nodeIds, model.PeriodId, ModificationType.Formula);
 
                 if (periodErrors.HasItems())

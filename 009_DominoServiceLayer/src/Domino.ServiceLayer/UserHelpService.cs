@@ -49,6 +49,45 @@ namespace Domino.ServiceLayer
                 : FilterTips(model, userTips);
         }
 
+        /// <summary>
+        /// Tips of the selected menu and tab whose title or description has the search key, each with its sub tips
+        /// </summary>
+        private List<HelpViewModel> SearchTips(HelpFilterModel model, List<UserTip> userTips)
+        {
+            var helps = _mapper.Map<List<HelpViewModel>>(GetPlaceTips(model, userTips));
+            var foundHelps = helps.Where(x => HasSearchKey(x, model.SimpleSearchKey)).ToList();
+            return BuildSubTrees(foundHelps, helps);
+        }
+
+        /// <summary>
+        /// Tip trees of the selected menu and tab (all of them without a selection); with a search key, the trees holding it
+        /// </summary>
+        private List<HelpViewModel> FilterTips(HelpFilterModel model, List<UserTip> userTips)
+        {
+            var helps = _mapper.Map<List<HelpViewModel>>(GetPlaceTips(model, userTips));
+            if (!string.IsNullOrEmpty(model.SimpleSearchKey))
+            {
+                var rootIds = helps.Where(x => HasSearchKey(x, model.SimpleSearchKey))
+                    .Select(x => string.IsNullOrEmpty(x.RootId) ? x.Id : x.RootId).Distinct().ToList();
+                helps = helps.Where(x => rootIds.Contains(string.IsNullOrEmpty(x.RootId) ? x.Id : x.RootId)).ToList();
+            }
+
+            return GetHelpTrees(helps);
+        }
+
+        private static List<UserTip> GetPlaceTips(HelpFilterModel model, List<UserTip> userTips)
+        {
+            return (userTips ?? new List<UserTip>())
+                .Where(x => (model.Menu == null || model.Menu == Menu.Home || x.Menu == model.Menu)
+                            && (model.Tab == null || model.Tab == ControllerName.Generic || x.Tab == model.Tab))
+                .ToList();
+        }
+
+        private static bool HasSearchKey(HelpViewModel help, string searchKey)
+        {
+            return (help.Title ?? string.Empty).Contains(searchKey) || (help.Description ?? string.Empty).Contains(searchKey);
+        }
+
         private List<HelpViewModel> GetHelpTrees(List<HelpViewModel> helps)
         {
             var authorities = new List<HelpViewModel>();

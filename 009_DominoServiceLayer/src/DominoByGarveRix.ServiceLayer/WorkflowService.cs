@@ -12,14 +12,11 @@ using Domino.Utility;
 using Domino.ViewModels;
 using MongoDB.Bson;
 using Domino.Cache;
-using Loader = Domino.ViewModels.Loader;
 using System.Collections.Generic;
 using SelectItem = Domino.ViewModels.SelectItem;
 using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using SalaryCalculator = Domino.ServiceLayer.Utility.NodeFormulaCalculationHelper.SalaryCalculator;
-using CommentHtmlTagHelper = Domino.ServiceLayer.Utility.CommentHtmlTagHelper;
 
 namespace Domino.ServiceLayer
 {
@@ -28,8 +25,8 @@ namespace Domino.ServiceLayer
         private async Task<List<int>> GetAffectedIdsAsync(RecalculationModel model)
         {
             var allAdjustmentItems = adjustmentItemService.GetAdjustmentsItems(model.AdjustmentIdList);
-            var adjustmentItemsWithFormula = allAdjustmentItems.Where(p => p.Formula != null).ToList();
-            var adjustmentItemIds = adjustmentItemsWithFormula.Select(q => q.AdjustmentItemId).ToList();
+            var adjustmentItemsWithFormula = allAdjustmentItems.Where(p => p.AdjustmentAutoItem != null).ToList();
+            var adjustmentItemIds = adjustmentItemsWithFormula.Select(q => q.Id).ToList();
 
             if (adjustmentItemsWithFormula.Any())
             {

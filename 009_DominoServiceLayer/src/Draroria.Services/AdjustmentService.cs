@@ -40,7 +40,7 @@ namespace Domino.ServiceLayer
 
             if (model.GroupProperty.ToLower() == "folder")
             {
-                var folderIds = folderAdjustments.Where(a => a.FolderId > 0).Select(a => a.FolderId).Distinct().ToList();
+                var folderIds = folderAdjustments.Where(a => a.FolderId > 0).Select(a => a.FolderId.Value).Distinct().ToList();
 
                 if (!folderIds.Any() || folderAdjustments.Any(a => a.FolderId == 0))
                 {
@@ -54,9 +54,9 @@ namespace Domino.ServiceLayer
                 {
                     list.Add(new Group<AdjustmentViewModel>
                     {
-                        GroupProperty = folder.Title,
-                        List = folder.Adjustments,
-                        Total = folder.Adjustments.Count
+                        Title = folder.Title,
+                        List = folderAdjustments.Where(a => (a.FolderId ?? 0) == (folder.Id ?? 0)).ToList(),
+                        Id = folder.Id
                     });
                 });
             }
@@ -163,7 +163,7 @@ namespace Domino.ServiceLayer
 
             foreach (var reportColumn in reportColumns)
             {
-                var profile = profiles.FirstOrDefault(p => p.Position == reportColumn.Position && p.Title.ToLower() == reportColumn.Title.ToLower());
+                var profile = profiles.FirstOrDefault(p => p.Order == reportColumn.Order && p.Name.ToLower() == reportColumn.Name.ToLower());
 
                 if (profile != null)
                 {
@@ -179,7 +179,7 @@ namespace Domino.ServiceLayer
 
             if (excludedRows != null && excludedRows.Any())
             {
-                adjustmentItemsResult = adjustmentItemsResult.Where(a => !excludedRows.Contains(a.ItemId)).ToList();
+                adjustmentItemsResult = adjustmentItemsResult.Where(a => !excludedRows.Contains(a.Id)).ToList();
             }
 
             return adjustmentItemsResult.CreateReportRows(columns);
@@ -261,7 +261,7 @@ namespace Domino.ServiceLayer
 
         private string CreatePdfFromPages(List<string> pagesPart, string fileName)
         {
-            fileName = fileName.CleanFileName();
+            fileName = FileUtility.CleanFileName(fileName);
             var style = @"<style type='text/css'>.page{width: 870px; align-items: center; direction: rtl;} .print-table{border-collapse: collapse;width: 100%;border: 0 solid black;} .print-table th{text-align: right !important; height: 0px !important; padding-bottom: 0px !important; border: 0 solid black;} .print-table td{vertical-align: middle; text-align: right !important; height: 0px !important; padding-bottom: 10px !important; padding: 10px !important; border: 0 solid black;} .table-title-row{background-color: #bfbfbf; height: 20px !important; padding-bottom: 20px !important; padding-left: 0px !important; font-weight: bold;} .table-header-row{background-color: #dde1eb; height: 20px !important; padding-bottom: 20px !important; font-weight: bold;} .print-table .col01{width: 56px; text-align: center !important;} .print-table .col01{width: 56px; text-align: center !important;} .print-table .col03{width: 116px; text-align: center !important;} .print-table .col04{width: 10px; text-align: center !important;} .print-table .col05{width: 10px; text-align: center !important;} .print-table .col06{width: 40px; text-align: center !important;} .print-table .col07{width: 40px; text-align: center !important;} .no-table{width: 36px; font-size: 12px; margin: 0px; text-align: center;} .desc-table{font-size: 12px; margin: 0px; width: 86px;} .desc-title-table{font-size: 12px; margin: 0px;} .print-table th.right, .print-table td.right{text-align: right !important;}</style>";
 
             style = HtmlParser.ReplaceAdjustmentStyleFile(style);
@@ -286,7 +286,7 @@ namespace Domino.ServiceLayer
 
             var chunkCounter = 1;
 
-            var voter = $@"{MapPath.TempFolder}\{new Random().Next(1000, 9999)}";
+            var voter = $@"{DownloadPaths.GeneralTempFilePath}\{new Random().Next(1000, 9999)}";
 
             Directory.CreateDirectory(HostingEnvironment.MapPath(voter));
 

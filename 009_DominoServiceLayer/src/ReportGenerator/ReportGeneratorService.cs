@@ -30,7 +30,7 @@ namespace Domino.ServiceLayer
             foreach (TableTemplateDataViewModel model in models)
             {
                 List<string> values =
-                    model.ReportRows.SelectMany(row => row.ToList())
+                    model.ReportRows.SelectMany(row => row.RowCells)
                         .ToList()
                         .Where(cell => cell.LinkType == LinkType.InternalLink)
                         .Select(cell => cell.Value).ToList();
@@ -77,7 +77,7 @@ namespace Domino.ServiceLayer
                 }
 
                 foreach (TableTemplateCellViewModel cellViewModel in model.ReportRows
-                    .SelectMany(row => row.ToList())
+                    .SelectMany(row => row.RowCells)
                     .ToList()
                     .Where(cell => cell.LinkType == LinkType.InternalLink).ToList())
                 {
@@ -95,10 +95,10 @@ namespace Domino.ServiceLayer
         )
         {
             CalculateCellValues(model, reportTemplate, currentPeriodId, currentCompanyId, currentCompanyType);
-            List<TableTemplateCellViewModel> cells = model.ReportRows.SelectMany(row => row.ToList()).ToList();
+            List<TableTemplateCellViewModel> cells = model.ReportRows.SelectMany(row => row.RowCells).ToList();
             List<TableTemplateCellViewModel> cellWhere =
                 cells.Where(cell => cell.LinkType == LinkType.FormulaExternalLink).ToList();
-            List<LinkSource> linkSources = GetInternalLinksPerPeriod(cellWhere, cells, currentPeriodId, model.Id);
+            List<LinkSource> linkSources = GetLinkSourceForTemplate(cellWhere, cells, currentPeriodId, model.Id);
             unitOfWork.AddThisRange(linkSources);
         }
 
@@ -108,7 +108,7 @@ namespace Domino.ServiceLayer
             foreach (TableTemplateData model in models)
             {
                 List<string> embeddedValues =
-                    model.ReportRows.SelectMany(row => row.Cells)
+                    model.ReportRows.SelectMany(row => row.RowCells)
                         .Where(cell => cell.LinkType == LinkType.InternalLink)
                         .Select(cell => cell.Value)
                         .ToList();
@@ -121,7 +121,7 @@ namespace Domino.ServiceLayer
         private bool ApplyTagValues(TableTemplateData model, List<string> oldNames, Dictionary<string, string> replaceValue)
         {
             List<TableTemplateCell> cells = model.ReportRows
-                .SelectMany(r => r.ToList())
+                .SelectMany(r => r.RowCells)
                 .ToList()
                 .Where(cell => cell.LinkType == LinkType.InternalLink)
                 .ToList();
@@ -176,7 +176,7 @@ namespace Domino.ServiceLayer
                });
             }
 
-            List<TableTemplateCellViewModel> rowsCells = previewReportModel.Model.ReportRows.SelectMany(tableRow => tableRow.ToList()).ToList();
+            List<TableTemplateCellViewModel> rowsCells = previewReportModel.Model.ReportRows.SelectMany(tableRow => tableRow.RowCells).ToList();
 
             List<TableTemplateCellViewModel> allCells = new List<TableTemplateCellViewModel>();
             allCells = rowsCells.Where(cell => cell.sType == SpreadSheetLineType.DynamicValue).ToList();
@@ -321,7 +321,7 @@ namespace Domino.ServiceLayer
                 ReportInterpretingOptions ops = BuildInterpretingOptions(model, reportTemplate, reportContent);
                 if (model.Data != null)
                 {
-                    ExtractDistinctNodeIds(reportContent.ReportRows.SelectMany(tableRow => tableRow.Cells).ToList(), model.UsedNodes);
+                    ExtractDistinctNodeIds(reportContent.ReportRows.SelectMany(tableRow => tableRow.RowCells).ToList(), model.UsedNodes);
                 }
 
                 viewModel = mapper.Map<TableTemplateDataViewModel>(reportContent);
@@ -400,7 +400,7 @@ namespace Domino.ServiceLayer
                     cellsRowInternalLinkType.Select(x => x.Tag)
                         .Distinct()
                         .ToList();
-            List<LinkSource> linkSources = GetInternalLinksPerPeriod(tagsDistinct, currentPeriodId);
+            List<LinkSource> linkSources = GetCachedSourcesBasedOnTags(tagsDistinct, currentPeriodId);
             foreach (TableTemplateCellViewModel cell in cellsRowInternalLinkType)
             {
                 string tagName = cell.Value.GetLinkTag();

@@ -28,8 +28,8 @@ namespace Domino.ServiceLayer
                 UserId = userId,
                 Folders = folders.Select(itm => new DbConnectionModel
                 {
-                    SourceId = itm.SourceId,
-                    DestinationId = itm.DestinationId
+                    OldRecordId = itm.OldRecordId,
+                    NewRecordId = itm.NewRecordId
                 }).ToList(),
                 ExcludedAdjustmentItems = excludedItems.Select(itm => new DbIdListModel { ItemId = itm }).ToList()
             });
@@ -79,8 +79,8 @@ namespace Domino.ServiceLayer
                     {
                         NodeId = itm.NodeId,
                         BalanceSheetId = itm.BalanceSheetId,
-                        SubsidiaryGroupId = itm.SubsidiaryGroupId,
-                        Value = itm.State
+                        SubsidiaryGroupId = itm.CompanyId,
+                        Value = itm.Debtor - itm.Creditor
                     }).ToList()
                 });
             }
@@ -96,11 +96,11 @@ namespace Domino.ServiceLayer
         {
             var treeIdsList = new List<int>();
             foreach (var companyId in companyIdList)
-                treeIdsList.AddRange((await treeService.GetCompanyTreeListAsync(companyId, periodId)).Select(itm => itm.Id));
+                treeIdsList.AddRange(treeService.GetMappingFiscalTrees(companyId, periodId).Select(itm => itm.Id));
 
             var adjustmentList = adjustmentSet.Where(itm =>
                 // ReSharper disable once ComplexConditionExpression
-                itm.PeriodId == periodId && companyIdList.Contains(itm.CompanyId) && treeIdsList.Contains(itm.TreeId) &&
+                itm.PeriodId == periodId && companyIdList.Contains(itm.CreatedByCategoryId) && treeIdsList.Contains(itm.TreeId) &&
                 // ReSharper disable once PossibleInvalidOperationException
                 // ReSharper disable once RedundantCast
                 ((int)itm.StateType != 0) && (int)itm.StateType != (!effectInterGroup ? 4 : 1) &&
@@ -143,7 +143,7 @@ namespace Domino.ServiceLayer
 
             var adjustmentItemList = adjustmentItemSet.Where(item =>
                 adjustmentIdList.Contains(item.AdjustmentId) &&
-                balanceSheets.Contains(item.BalanceSheetId) &&
+                item.BalanceSheetId.HasValue && balanceSheets.Contains(item.BalanceSheetId.Value) &&
                 // ReSharper disable once RedundantCast
                 // ReSharper disable once SimplifyConditionalTernaryExpression
                 (ineffectiveState ?? false ? true : (int)item.StateType != 0) && (int)item.StateType == 1 &&

@@ -62,7 +62,7 @@ namespace Domino.ServiceLayer
             where T : class
         {
             var validator = _validatorFactory.GetValidator(t.GetType());
-            return validator.Validate(t);
+            return validator.Validate(new ValidationContext<object>(t));
         }
         #endregion
     }

@@ -69,7 +69,7 @@ namespace Domino.ServiceLayer
         {
             var nodeMappings = GetNodeMappings(model.PeriodId, model.TreeId, null);
 
-            var sourceNodeIds = nodeMappings.SelectMany(param => param.NodeMappingSources).Select(param => param.NodeId).ToList();
+            var sourceNodeIds = nodeMappings.SelectMany(param => param.NodeMappingSources).Select(param => param.SourceNodeId).ToList();
 
             var sourceNodes = treeService.GetNodesByIdList(model.IdList, model.PeriodId, false, false);
 
@@ -88,7 +88,7 @@ namespace Domino.ServiceLayer
             if (destinationNode != null)
                 _uow.AddThisRange(sourceNodes.Select(param => new NodeMappingSource
                 {
-                    NodeId = param.Id,
+                    SourceNodeId = param.Id,
                     NodeMappingId = destinationNode.Id
                 }));
             else
@@ -97,7 +97,7 @@ namespace Domino.ServiceLayer
                 
                 destinationNode.NodeMappingSources = sourceNodes.Select(param => new NodeMappingSource
                 {
-                    NodeId = param.Id
+                    SourceNodeId = param.Id
                 }).ToList();
                 
                 nodeMappingSet.Add(destinationNode);
@@ -107,7 +107,7 @@ namespace Domino.ServiceLayer
         
         public List<int> GetSourceNodesToCancelMapping(MappingDataDeleteModel model)
         {
-            var resultIdList = FindNodeMapping(model.PeriodId, model.TreeId, model.NodeId).NodeMappingSources.Select(param => param.NodeId).ToList();
+            var resultIdList = FindNodeMapping(model.PeriodId, model.TreeId, model.NodeId).NodeMappingSources.Select(param => param.SourceNodeId).ToList();
 
             if (model.SourceNodeId == 0)
                 return resultIdList;
@@ -149,7 +149,7 @@ namespace Domino.ServiceLayer
         {
             var nodeMappings = GetNodeMappings(model.PeriodId, model.TreeId, (List<int>) null);
 
-            var destinationNodeIds = nodeMappings.SelectMany(param => param.NodeMappingSources).Select(param => param.NodeId).ToList();
+            var destinationNodeIds = nodeMappings.SelectMany(param => param.NodeMappingSources).Select(param => param.SourceNodeId).ToList();
 
             var result = treeService.GetNodesByIdList(model.IdList, model.PeriodId, false, false);
 
@@ -224,7 +224,7 @@ namespace Domino.ServiceLayer
                     {
                         newNodeMappingSources.AddRange(sourceNodeIds.Select(id => new NodeMappingSource
                         {
-                            NodeId = id,
+                            SourceNodeId = id,
                             NodeMappingId = nodeMapping.Id
                         }));
                     }
@@ -234,7 +234,7 @@ namespace Domino.ServiceLayer
                         nodeMapping.DestinationNodeId = leaveNode.Id;
                         nodeMapping.NodeMappingSources = sourceNodeIds.Select(id => new NodeMappingSource
                         {
-                            NodeId = id
+                            SourceNodeId = id
                         }).ToList();
                         newNodeMappings.Add(nodeMapping);
                     }

@@ -75,23 +75,23 @@ namespace Domino.ServiceLayer
             {
             var deletedIds = models.Where(t => !t.Exists).Select(t => t.Id).ToList();
             if (!deletedIds.Any()) return;
-            unitOfWork.DeleteThisRange(periods.Where(p => deletedIds.Contains(p.CompanyLegacyId)));
-            periods.RemoveAll(t => deletedIds.Any(q => t.CompanyLegacyId == q));
+            unitOfWork.DeleteThisRange(periods.Where(p => deletedIds.Contains(p.CompanyId)));
+            periods.RemoveAll(t => deletedIds.Any(q => t.CompanyId == q));
             }
 
         private async Task ProcessConsolidationAsync(ConsolidationProcessModel model)
             {
-            await DomainEventHandlers.Run(new Event { Name = DomainEventTypes.UpdateState, PayLoad = model });
+            await UpdateConsolidationInPeriodAsync(model);
             }
 
         private void UpdateConsolidationSteps(List<ConsolidatedPeriodModel> models, List<ConsolidatedPeriod> periods)
             {
-            var changedModels = models.Where(p => !p.Step.Equals(ConsolidationSteps.NotStartedYet)).ToList();
+            var changedModels = models.Where(p => !p.Step.Equals(ConsolidationStep.NotConsolidated)).ToList();
             if (!changedModels.Any()) return;
 
             foreach (var model in changedModels)
                 {
-                var ConsolidatedPeriod = periods.FirstOrDefault(p => p.CompanyLegacyId == model.Id);
+                var ConsolidatedPeriod = periods.FirstOrDefault(p => p.CompanyId == model.Id);
                 if (ConsolidatedPeriod == null) continue;
                 ConsolidatedPeriod.ConsolidationStep = model.Step;
                 unitOfWork.MarkAsChanged(ConsolidatedPeriod);
@@ -114,7 +114,7 @@ namespace Domino.ServiceLayer
         /// <inheritdoc />
         public int GetPeriodComparative(int periodId, int comparativeType)
             {
-            return GetPeriod(periodId).ComparativePeriods.FirstOrDefault(comparativePeriod => comparativePeriod.Type == comparativeType)?.Id ?? 0;
+            return GetPeriod(periodId).ComparativePeriods.FirstOrDefault(comparativePeriod => comparativePeriod.Order == comparativeType)?.Id ?? 0;
             }
 
         /// <summary>
@@ -161,7 +161,7 @@ namespace Domino.ServiceLayer
             {
             var period = periods.AsNoTracking().First(a => a.Id == currentPeriodId);
             var res = GetSelectList(companyId);
-            var current = res.FirstOrDefault(t => t.Id == currentPeriodId);
+            var current = res.FirstOrDefault(t => t.Value == currentPeriodId);
             res.Remove(current);
             var model = new MagazinePeriodsModel
                         {
@@ -171,7 +171,7 @@ namespace Domino.ServiceLayer
                         SelectivePeriods = res
                         };
             ApplyPeriodSubmit(model.ComparativePeriods);
-            model.ComparativePeriods = model.ComparativePeriods.OrderBy(p => p.Type).ToList();
+            model.ComparativePeriods = model.ComparativePeriods.OrderBy(p => p.Order).ToList();
             return model;
             }
 

@@ -73,7 +73,7 @@ namespace Domino.ServiceLayer
         {
             var adjustmentList = adjustmentSet.Where(
                     x => x.PeriodId == refreshModel.PeriodId && !x.Ineffective
-                         && x.StateType == (int)AdjustmentStateType.Estimate && x.TreeType == (int)TreeType.Balance)
+                         && x.StateType == StateType.Temporary && x.TreeType == TreeType.Balance)
                 .ToList();
 
             if (!CollectionHelpers.HasItems(adjustmentList))
@@ -82,13 +82,13 @@ namespace Domino.ServiceLayer
             var adjustmentIdList = adjustmentList.Select(x => x.Id).ToList();
             var adjustmentItemList = adjustmentItemSet.Include(x => x.AdjustmentAutoItem)
                     .Where(x => adjustmentIdList.Contains(x.AdjustmentId) && !x.Ineffective
-                                                                          && x.StateType == (int)AdjustmentItemStateType.Estimate)
+                                                                          && x.StateType == StateType.Temporary)
                 .ToList();
 
             var assetId = adjustmentList.Select(x => x.TreeId).Distinct().ToList();
             var treeList = treeService.GetTreesByIdList<TreeCurrencySelectItem>(assetId, refreshModel.PeriodId)  ;
 
-            var recalculteItemList = adjustmentItemList.Where(x => x.AdjustmentAutoItem.ForceRefresh).ToList();
+            var recalculteItemList = adjustmentItemList.Where(x => x.AdjustmentAutoItem != null).ToList();
             ProcessAdjustmentGroups(adjustmentList, recalculteItemList, refreshModel);
             ApplyAdjustmentStateChange(adjustmentList, adjustmentItemList, refreshModel, treeList);
         }
@@ -97,12 +97,12 @@ namespace Domino.ServiceLayer
             AdjustmentChangeStateTypeModel refreshModel)
         {
             var periodId = refreshModel.PeriodId;
-            var adjustmentsByCompany = adjustmentList.GroupBy(x => x.CompanyId).ToList();
+            var adjustmentsByCompany = adjustmentList.GroupBy(x => x.CreatedByCategoryId).ToList();
             var balanceChangeList = new List<BalanceReportChangeModel>();
 
             var nodeIdList = adjustmentsByCompany.Select(x => x.Key).Distinct().ToList();
             var currenctTypeList = treeService.GetNodesByIdList(nodeIdList, refreshModel.PeriodId, false, false)
-                .Select(x => new { x.Id, AccountCurrency = (CurrencyType)x.AccountCurrency }).ToList();
+                .Select(x => new { x.Id, AccountCurrency = x.CurrencyType }).ToList();
 
             var nodeIdItems = adjustmentItemList.Select(x => x.NodeId).Distinct().ToList();
             var nodeInfos = treeService.GetNodesByIdList(nodeIdItems, refreshModel.PeriodId, false, false);
@@ -111,7 +111,7 @@ namespace Domino.ServiceLayer
 
             foreach (var adjustment in adjustmentsByCompany)
             {
-                var adjustmentInCompanyList = adjustment.OrderBy(x => x.AssetManagerId).ToList();
+                var adjustmentInCompanyList = adjustment.OrderBy(x => x.Priority).ToList();
                 var assetCurrency = currenctTypeList.FirstOrDefault(x => x.Id == adjustment.Key)?.AccountCurrency ?? CurrencyType.USD;
                 foreach (var adjustmentItem in adjustmentInCompanyList)
                 {

@@ -22,28 +22,28 @@ namespace Domino.ServiceLayer
         {
 
 
-            var collection = GetCollection(accListId).AsQueryable();
+            var collection = getCollection(accListId).AsQueryable();
             var queryResult = collection.Where(row => row.PeriodId == periodid &&
                                                          ((int)row.DynamicDocumentType == (int)_DocumentTypeEnum.رسمی ||
                                                           (int)row.DynamicDocumentType ==
                                                           (int)_DocumentTypeEnum.یادداشت)).ToList();
             if(!queryResult.Any())
                 return null;
-            var list = queryResult.Select(x => BindApportionmentDocumentItem(x.DynamicDocumentJson)).ToList();
+            var list = queryResult.Select(x => BindApportionmentDocumentItem(x.DocumentProperties)).ToList();
                 var tableSchema = (TableAddModel)tableService.FindScheme(urlname, periodid, accListId);
 
 
-            if (tableSchema.TableRole == DynaimcTableEnums.DynamicTableRole.DeprecationTable && list.Any(x => x.WaitingList))
+            if (tableSchema.TableRole == DynaimcTableEnums.DynamicTableRole.DeprecationTable && list.Any(x => x.ExpenseCenterTableId == urlname))
             {
                 return queryResult.FirstOrDefault(x => {
-                    var deserializeObject = BindApportionmentDocumentItem(x.DynamicDocumentJson);
-                    return deserializeObject.WaitingList;
+                    var deserializeObject = BindApportionmentDocumentItem(x.DocumentProperties);
+                    return deserializeObject.ExpenseCenterTableId == urlname;
                 });
             }
             return queryResult.Select(x => new {
                 Document = x, Name =
-                urlname, json = BindApportionmentDocumentItem(x.DynamicDocumentJson)
-            }).Where(item=> item.Name == item.json.TableName).Select(x=>x.Document).FirstOrDefault();
+                urlname, json = BindApportionmentDocumentItem(x.DocumentProperties)
+            }).Where(item=> item.Name == item.json.SourceTableId).Select(x=>x.Document).FirstOrDefault();
         }
 
         /// <summary>
@@ -51,7 +51,7 @@ namespace Domino.ServiceLayer
         /// </summary>
         private DynamicDocument FindAggregationDocument(string urlname, int periodid, int accListId)
         {
-            var collection = GetCollection(accListId).AsQueryable();
+            var collection = getCollection(accListId).AsQueryable();
             var findResult = collection.Where(row => row.PeriodId == periodid &&
                                                      (int)row.DynamicDocumentType ==
                                                      (int)_DocumentTypeEnum.تعدیلی).ToList();
@@ -59,8 +59,8 @@ namespace Domino.ServiceLayer
             if (!findResult.Any())
                 return null;
 
-            return  findResult.Select(x => new { Document = x, Name = urlname, json = BindAggregationDocumentProperties(x.DynamicDocumentJson) })
-                                          .Where(x => x.Name == x.json.TableName).Select(x => x.Document).FirstOrDefault();
+            return  findResult.Select(x => new { Document = x, Name = urlname, json = BindAggregationDocumentProperties(x.DocumentProperties) })
+                                          .Where(x => x.Name == x.json.SourceTableId).Select(x => x.Document).FirstOrDefault();
 
         }
 
@@ -70,14 +70,14 @@ namespace Domino.ServiceLayer
         private string FindComputationalDocumentId(string urlname, int periodid, int accListId
                                                )
         {
-            var collection = GetCollection(accListId).AsQueryable();
+            var collection = getCollection(accListId).AsQueryable();
             var findResult = collection.Where(row => row.PeriodId == periodid &&
                                                      (int)row.DynamicDocumentType ==
                                                      (int)_DocumentTypeEnum.مبادی_دفتری).ToList();
             if (!findResult.Any())
                 return string.Empty;
-            return findResult.Select(x => new { Document = x, Name = urlname, json = BindComputationalDocumentProperties(x.DynamicDocumentJson) })
-                .Where(x => x.Name == x.json.TableName).Select(x => x.Document.Title).FirstOrDefault();
+            return findResult.Select(x => new { Document = x, Name = urlname, json = BindComputationalDocumentProperties(x.DocumentProperties) })
+                .Where(x => x.Name == x.json.SourceTableId).Select(x => x.Document.Title).FirstOrDefault();
 
         }
 
@@ -86,23 +86,23 @@ namespace Domino.ServiceLayer
         /// </summary>
         private string FindApportionmentDocumentId(string urlname, int periodid, int accListId)
         {
-            var collection = GetCollection(accListId).AsQueryable();
+            var collection = getCollection(accListId).AsQueryable();
             var queryResult = collection.Where(row => row.PeriodId == periodid &&
                                                          ((int)row.DynamicDocumentType == (int)_DocumentTypeEnum.رسمی ||
                                                           (int)row.DynamicDocumentType ==
                                                           (int)_DocumentTypeEnum.یادداشت)).ToList();
             if (!queryResult.Any())
                 return string.Empty;
-            var list = queryResult.Select(x => BindApportionmentDocumentItem(x.DynamicDocumentJson)).ToList();
+            var list = queryResult.Select(x => BindApportionmentDocumentItem(x.DocumentProperties)).ToList();
             var tableSchema = (TableAddModel)tableService.FindScheme(urlname, periodid, accListId);
 
-            if (tableSchema.TableRole == DynaimcTableEnums.DynamicTableRole.DeprecationTable && list.Any(x => x.WaitingList))
+            if (tableSchema.TableRole == DynaimcTableEnums.DynamicTableRole.DeprecationTable && list.Any(x => x.ExpenseCenterTableId == urlname))
             {
-                return queryResult.Select(x => new { Document = x, json = BindApportionmentDocumentItem(x.DynamicDocumentJson) })
-                    .Where(x => x.json.WaitingList).Select(x => x.Document.Title).FirstOrDefault();
+                return queryResult.Select(x => new { Document = x, json = BindApportionmentDocumentItem(x.DocumentProperties) })
+                    .Where(x => x.json.ExpenseCenterTableId == urlname).Select(x => x.Document.Title).FirstOrDefault();
             }
-            return queryResult.Select(x => new { Document = x, Name = urlname, json = BindApportionmentDocumentItem(x.DynamicDocumentJson) })
-                .Where(item => item.Name == item.json.TableName).Select(x => x.Document.Title).FirstOrDefault();
+            return queryResult.Select(x => new { Document = x, Name = urlname, json = BindApportionmentDocumentItem(x.DocumentProperties) })
+                .Where(item => item.Name == item.json.SourceTableId).Select(x => x.Document.Title).FirstOrDefault();
         }
 
         /// <summary>
@@ -110,7 +110,7 @@ namespace Domino.ServiceLayer
         /// </summary>
         private DynamicDocument FindFifthTypeDocument(string urlname, int periodid, int accListId)
         {
-            var collection = GetCollection(accListId).AsQueryable();
+            var collection = getCollection(accListId).AsQueryable();
             return collection.FirstOrDefault(row => row.PeriodId == periodid &&
                                                     (int)row.DynamicDocumentType ==
                                                     (int)_DocumentTypeEnum.یادداشت_تفسیری);

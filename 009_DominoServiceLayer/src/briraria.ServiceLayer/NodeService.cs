@@ -10,7 +10,7 @@ namespace Domino.ServiceLayer
 
     public partial class NodeService : INodeService
     {
-        async Task<decimal?> CalculateItemAmountAsync(AdjustmentItem item, AccountType accountType, InfoToCalculateModel info)
+        async Task<decimal?> CalculateAmountAsync(AdjustmentItem item, AccountType accountType, InfoToCalculateModel info)
         {
             var autoItem = item.AdjustmentAutoItem;
             var leftAccountType = autoItem.ConditionalOperator ==

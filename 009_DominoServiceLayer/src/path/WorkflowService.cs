@@ -32,7 +32,7 @@ namespace Domino.ServiceLayer
             var destinationPeriodId1 = copyInfo.DestinationPeriodId.Value;
             var consolidatedPeriods = await periodService.GetConsolidatedPeriodsAsync(destinationPeriodId1);
 
-            var groupConsolidatedPeriodIds = consolidatedPeriods.Select(t => t.PeriodId).ToList();
+            var groupConsolidatedPeriodIds = consolidatedPeriods.Select(t => t.CompanyId).ToList();
 
             groupConsolidatedPeriodIds.Add(copyInfo.CompanyId);
             var adjs =

@@ -4,5 +4,18 @@ namespace Domino.ViewModels
     {
         public int NodeId { get; set; }
         public int SheetId { get; set; }
+        public int CompanyId { get; set; }
+
+        // مبالغ پیشین و تازه گره (همان ستون های DbCompanyNodeUpdate)
+        public decimal OldAdjustedAmount { get; set; }
+        public decimal NewAdjustedAmount { get; set; }
+        public decimal OldCreditAmount { get; set; }
+        public decimal NewCreditAmount { get; set; }
+        public decimal OldDebitAmount { get; set; }
+        public decimal NewDebitAmount { get; set; }
+        public decimal OldObligationAmount { get; set; }
+        public decimal NewObligationAmount { get; set; }
+        public decimal OldAdjustedObligationItemsAmount { get; set; }
+        public decimal NewAdjustedObligationItemsAmount { get; set; }
     }
 }

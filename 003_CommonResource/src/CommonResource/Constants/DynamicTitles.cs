@@ -47,6 +47,8 @@ namespace Domino.CommonResource.Constants
 
         // a field of a row is stored under its order: {0} = order of the field
         public const string ColumnIndex = "{0}";
+        // the row itself in a $group stage ("$" + Document + ".{order}" = "$$ROOT.{order}")
+        public const string Document = "$ROOT";
         public const string ValueChar = "{0}";
         public const string Single = "${0}";
         public const string Firsts = "$_id.{0}";

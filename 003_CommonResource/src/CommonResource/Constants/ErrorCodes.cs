@@ -807,6 +807,8 @@ namespace Domino.CommonResource.Constants
         public const string TableCantBeDeletedDueToComputationalDocument = "TableCantBeDeletedDueToComputationalDocument";
         [Description("جدول به دلیل استفاده در روال حذف هزینه قابل حذف نیست")]
         public const string TableCantBeDeletedDueToDeleteCostDocument = "TableCantBeDeletedDueToDeleteCostDocument";
+        [Description("جدول در گزارش ${Title} استفاده شده است")]
+        public const string TableIsUsedInReport = "TableIsUsedInReport";
         [Description("تعداد سطرهای جدول بیش از حد مجاز است")]
         public const string TableHasMoreThanAcceptedRowsCount = "TableHasMoreThanAcceptedRowsCount";
         [Description("قالب قفل شده است")]

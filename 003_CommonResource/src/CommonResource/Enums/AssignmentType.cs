@@ -38,6 +38,8 @@ namespace Domino.CommonResource.Enums
         [ResourceEnumField(FaName = "جمع جزء")]
         Subtotal = 16,
         [ResourceEnumField(FaName = "ثبت شده")]
-        Written = 17
+        Written = 17,
+        [ResourceEnumField(FaName = "مقدار")]
+        Value = 18
     }
 }

@@ -4,7 +4,7 @@ namespace Domino.CommonResource.Enums
     {
         Up = 1,
         Down = 2,
-        Increase = 3,
+        Increase = Down,
         NoDirection = 4
     }
 }

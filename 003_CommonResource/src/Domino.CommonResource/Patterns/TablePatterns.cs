@@ -11,9 +11,10 @@ namespace Domino.CommonResource.Patterns
         public const string IsTableColumn = @"^" + TableColumnName + @"\[[^\[\]]+\]$";
         public const string AcceptableColumnName = @"^[A-Za-z\u0600-\u06FF_][A-Za-z0-9\u0600-\u06FF_ ]*$";
         public const string AcceptableColumnTypes = @"^(T|C|D|V|N|L|E)$";
-        public const string Variable = @"\[[^\[\]]+\]";
-        public const string TableColumnFunctionName = @"(sum|avg|max|min)";
-        public const string GeneralTableColumnFunctionName = @"(sum|avg|max|min|count|G?sum)";
+        // An operand of a node formula ([node:101]+[node:102]) once FormulaValidator has removed its brackets and symbols.
+        public const string Variable = @"\d+";
+        public const string TableColumnFunctionName = @"node:";
+        public const string GeneralTableColumnFunctionName = @"node:";
         public const string ExactCompareFunctionName = @"(Exact)";
         public const string VariantCompareFunctionName = @"(Variant)";
         public const string ConstantNameBeginning = @"\[node:";

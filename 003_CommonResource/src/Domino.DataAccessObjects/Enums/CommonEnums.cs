@@ -159,6 +159,9 @@ namespace Domino.CommonResource.Enums
 
     public enum RuleErrorType
     {
+        [Description("بدون خطا")]
+        NoError = 0,
+
         [Description("کد حساب در درختواره موجود نمی باشد")]
         NodeNotFound = 1,
 

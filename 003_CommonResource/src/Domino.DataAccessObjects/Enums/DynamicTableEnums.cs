@@ -27,6 +27,8 @@ namespace Domino.CommonResource.Enums.DynaimcTableEnums
         Max = 9,
         [ResourceEnumField(FaName = "میانگین")]
         Avg = Average,
+        [ResourceEnumField(FaName = "تعداد ردیف")]
+        Count = RowsCount,
         [ResourceEnumField(FaName = "فیلد جدول محاسبات")]
         CalculationTableField = 10,
         [ResourceEnumField(FaName = "ستون")]

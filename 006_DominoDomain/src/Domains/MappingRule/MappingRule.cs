@@ -7,7 +7,7 @@ using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Domino.DomainClasses
 {
-    public class MappingRule : CreateInfoBase, IIntegralIdHolder, IPriorityHolder
+    public class MappingRule : CreateInfoBase, IIntegralIdHolder, IPriorityHolder, ISqlEntity
     {
         #region public Props
 

@@ -8,7 +8,7 @@ using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Domino.DomainClasses
 {
-    public class ReportTemplate : CreateInfoBase,IIntegralIdHolder, ITitleHolder, ILockableEntity, ILockByUserInfo, IPriorityHolder
+    public class ReportTemplate : CreateInfoBase,IIntegralIdHolder, ITitleHolder, ILockableEntity, ILockByUserInfo, IPriorityHolder, ISqlEntity
     {
         #region public Props
 

@@ -83,7 +83,7 @@ namespace Domino.ServiceLayer
                 var conditionError = conditionTranslator.IsValidExpression(properties.SourceTableCondition, sourceTableScheme.Fields);
                 if (conditionError == null)
                 {
-                    conditionError = ValidateConsitionFormat(properties.SourceTableCondition);
+                    conditionError = IsConditionAggregtationValid(properties.SourceTableCondition);
                 }
                 if (conditionError != null)
                 {
@@ -93,13 +93,13 @@ namespace Domino.ServiceLayer
             }
 
             var error = new ErrorMessage();
-            foreach (var formula in properties.SourceFieldFormulas.Where(p => p.Mode == ComputeFormulaMode.Formula && p.Value.Any()))
+            foreach (var formula in properties.SourceFieldFormulas.Where(p => p.ComputeType == ComputeType.Formula && (p.Value as List<int>)?.Any() == true))
             {
-                var sourceTabelField = sourceTableScheme.Fields.FirstOrDefault(p => p.Id == formula.Key);
+                var sourceTabelField = sourceTableScheme.Fields.FirstOrDefault(p => p.Order == formula.FieldOrder);
                 if (sourceTabelField != null && sourceTabelField.DataType != DataType.String)
                 {
                     var assignedIds = (List<int>)formula.Value;
-                    var assignedFields = sourceTableScheme.Fields.Where(p => assignedIds.Contains(p.Id)).ToList();
+                    var assignedFields = sourceTableScheme.Fields.Where(p => assignedIds.Contains(p.Order)).ToList();
                     if (assignedFields.Any(p => p.DataType != sourceTabelField.DataType))
                     {
                         error.Code = ErrorCodes.AssignedColumnsToIncompatibleType;
@@ -175,7 +175,7 @@ namespace Domino.ServiceLayer
             if (properties.DestinationAccountCodes == null)
                 return null;
 
-            var codes = properties.DestinationAccountCodes.Where(p => p.AccountCodeSource == DestinationAccountCodeSource.ExpenseTable).Select(p => p.Code).ToList();
+            var codes = properties.DestinationAccountCodes.Where(p => !string.IsNullOrEmpty(p.AccountCode)).Select(p => p.AccountCode).ToList();
             if (CollectionHelpers.HasItems(codes))
             {
                 var cnadidateError = tableService.IsCodeExistedInRepository(codes, periodId, referencePeriodId);
@@ -183,17 +183,17 @@ namespace Domino.ServiceLayer
                     return cnadidateError;
             }
 
-            var referenceColumnCond = properties.DestinationAccountCodes.Where(p => p.AccountCodeSource == DestinationAccountCodeSource.Condition).Select(p => p.Code).ToList();
+            var referenceColumnCond = properties.DestinationAccountCodes.Where(p => !p.Default).Select(p => p.Value).ToList();
             if (expenseTable != null && properties.ReferenceColumn != 0 && CollectionHelpers.HasItems(referenceColumnCond))
             {
-                var rerefencedField = expenseTable.Fields.FirstOrDefault(p => p.Id == properties.ReferenceColumn);
+                var rerefencedField = expenseTable.Fields.FirstOrDefault(p => p.Order == properties.ReferenceColumn);
                 var checkIndex = 1;
 
                 foreach (var codeItem in referenceColumnCond)
                 {
                     checkIndex = checkIndex + 1;
                     var castError = codeItem.CatchConvertingError(
-                        rerefencedField.DataType, rerefencedField.DataFormat, rerefencedField.DataFormats.ToDictionary(p => p.Key, p => p.Value));
+                        rerefencedField.DataType, rerefencedField.DataFormat, rerefencedField.DataFormats.ToDictionary(p => p.Value, p => p.Value));
 
                     if (!string.IsNullOrEmpty(castError))
                     {
@@ -222,7 +222,7 @@ namespace Domino.ServiceLayer
         private ErrorMessage ValidateAutomatedColumns(ApportionmentDocumentProperties properties, int periodId, int referencePeriodId)
         {
             var fields = new List<int>() { 1, 2, 3, 4, 5, 7, 8, 9, 10, 11, 13, 14, 15, 16, 17, 18, 19, 20, 21 };
-            var inAppFields = properties.OtherFields.Where(p => fields.Contains(p.FieldNumber)).Select(p => p.FieldNumber).ToList();
+            var inAppFields = properties.OtherFields.Where(p => fields.Contains(p.DestinationField)).Select(p => p.DestinationField).ToList();
 
             return CollectionHelpers.HasItems(inAppFields)
                 ? new ErrorMessage()
@@ -230,7 +230,7 @@ namespace Domino.ServiceLayer
                     Code = ErrorCodes.AutomatedColumnCantBeInitialized,
                     KeyValues =
                         {
-                            new KeyValuePair(){Key = KeyValuesConstants.Field,Value = string.Join(QueryPart.SeperatorComma,tableService.FindScheme(properties.DestinationTableId, periodId, referencePeriodId).Fields.Where(p=> inAppFields.Contains(p.Id)).Select(p=> p.FieldName))}
+                            new KeyValuePair(){Key = KeyValuesConstants.Field,Value = string.Join(QueryPart.SeperatorComma,tableService.FindScheme(properties.DestinationTableId, periodId, referencePeriodId).Fields.Where(p=> inAppFields.Contains(p.Order)).Select(p=> p.FieldName))}
                         }
                 }
                 : null;
@@ -245,14 +245,14 @@ namespace Domino.ServiceLayer
         /// <returns></returns>
         private ErrorMessage ValidateColumnAssignment(ApportionmentDocumentProperties properties, int periodId, int referencePeriodId)
         {
-            var referencedTableScheme = tableService.FindScheme(properties.ReferenceTableId, periodId, referencePeriodId);
+            var referencedTableScheme = tableService.FindScheme(properties.ExpenseCenterTableId, periodId, referencePeriodId);
             var destinationScheme = tableService.FindScheme(properties.DestinationTableId, periodId, referencePeriodId);
-            foreach (var item in properties.DestinationFields)
+            foreach (var item in properties.OtherFields)
             {
-                foreach (var assignedId in (List<int>)item.Value)
+                foreach (var assignedId in new List<int> { item.SelectedField })
                 {
-                    var destianionField = destinationScheme.Fields.FirstOrDefault(p => p.Id == item.Key);
-                    var assignedField = referencedTableScheme.Fields.FirstOrDefault(p => p.Id == assignedId);
+                    var destianionField = destinationScheme.Fields.FirstOrDefault(p => p.Order == item.DestinationField);
+                    var assignedField = referencedTableScheme.Fields.FirstOrDefault(p => p.Order == assignedId);
                     if (destianionField != null && assignedField != null)
                     {
                         var error = ValidateFieldFormatCompatibility(destianionField, assignedField);
@@ -283,7 +283,7 @@ namespace Domino.ServiceLayer
             {
                 error = conditionTranslator.IsValidExpression(properties.SourceTableCondition, sourceTableScheme.Fields);
                 if (error == null)
-                    error = ValidateConsitionFormat(properties.SourceTableCondition);
+                    error = IsConditionAggregtationValid(properties.SourceTableCondition);
                 if (error != null)
                 {
                     error.KeyValues.Add(new KeyValuePair() { Key = KeyValuesConstants.QueryPart, Value = QueryPart.SourceTable });
@@ -296,7 +296,7 @@ namespace Domino.ServiceLayer
                 calculationTableScheme = tableService.FindScheme(properties.CalculationTableId, addingModel.PeriodId, addingModel.ReferencePeriodId);
                 if (!string.IsNullOrEmpty(properties.CalculationTableCondition))
                 {
-                    error = conditionTranslator.IsValidExpression(properties.CalculationTableCondition, calculationTableScheme.Fields, sourceTableScheme.Fields) ?? ValidateConsitionFormat(properties.CalculationTableCondition);
+                    error = conditionTranslator.IsValidExpression(properties.CalculationTableCondition, calculationTableScheme.Fields, sourceTableScheme.Fields) ?? IsConditionAggregtationValid(properties.CalculationTableCondition);
 
                     if (error != null)
                     {
@@ -311,7 +311,7 @@ namespace Domino.ServiceLayer
                 error = calculationTableScheme != null ? conditionTranslator.IsValidExpression(properties.DestinationTableCondition, destinationTableScheme.Fields, sourceTableScheme.Fields, calculationTableScheme.Fields) :
                     conditionTranslator.IsValidExpression(properties.DestinationTableCondition, destinationTableScheme.Fields, sourceTableScheme.Fields);
                 if (error == null)
-                    error = ValidateConsitionFormat(properties.DestinationTableCondition);
+                    error = IsConditionAggregtationValid(properties.DestinationTableCondition);
                 if (error != null)
                 {
                     error.KeyValues.Add(new KeyValuePair() { Key = KeyValuesConstants.QueryPart, Value = QueryPart.DestinationTable });
@@ -321,18 +321,18 @@ namespace Domino.ServiceLayer
 
             foreach (var item in properties.DestinationValues)
             {
-                var destianionField = destinationTableScheme.Fields.FirstOrDefault(p => p.Id == item.DestinationTableField);
+                var destianionField = destinationTableScheme.Fields.FirstOrDefault(p => p.Order == item.DestinationField);
                 switch (item.CalculationValueType)
                 {
                     case CalculationValueType.SourceTableField:
 
-                        var sourceField = sourceTableScheme.Fields.FirstOrDefault(p => p.Id == item.CalculationTableField);
+                        var sourceField = sourceTableScheme.Fields.FirstOrDefault(p => p.Order == item.CalculationTableField);
                         error = ValidateFieldFormatCompatibility(destianionField, sourceField);
                         break;
                     case CalculationValueType.CalculationTableField:
                         if (calculationTableScheme != null)
                         {
-                            var calculationField = calculationTableScheme.Fields.FirstOrDefault(p => p.Id == item.CalculationTableField);
+                            var calculationField = calculationTableScheme.Fields.FirstOrDefault(p => p.Order == item.CalculationTableField);
                             error = ValidateFieldFormatCompatibility(destianionField, calculationField);
                         }
                         break;
@@ -364,11 +364,11 @@ namespace Domino.ServiceLayer
             var error = new ErrorMessage();
             foreach (var key in properties.DestinationKeys)
             {
-                var destinationValue = properties.DestinationValues.FirstOrDefault(p => p.DestinationTableField == key);
+                var destinationValue = properties.DestinationValues.FirstOrDefault(p => p.DestinationField == key);
                 if (destinationValue != null && (destinationValue.ValueFrom > 0 || destinationValue.ValueTo > 0))
                 {
                     error.Code = ErrorCodes.SubstringOfDestinationKeyIsInvalid;
-                    error.KeyValues.Add(new KeyValuePair() { Key = KeyValuesConstants.QueryPart, Value = destinationTableScheme.Fields.FirstOrDefault(p => p.Id == key)?.FieldName });
+                    error.KeyValues.Add(new KeyValuePair() { Key = KeyValuesConstants.QueryPart, Value = destinationTableScheme.Fields.FirstOrDefault(p => p.Order == key)?.FieldName });
                     return error;
                 }
             }
@@ -411,8 +411,8 @@ namespace Domino.ServiceLayer
                         error.Code = ErrorCodes.AssignedFieldFormatMisMatch;
                     else
                     {
-                        var sourceKeys = source.DataFormats.Select(p => p.Key).ToList();
-                        var destinationKeys = destination.DataFormats.Select(p => p.Key).ToList();
+                        var sourceKeys = source.DataFormats.Select(p => p.Value).ToList();
+                        var destinationKeys = destination.DataFormats.Select(p => p.Value).ToList();
                         if (sourceKeys.Any(p => !destinationKeys.Contains(p)) || destinationKeys.Any(p => !sourceKeys.Contains(p)))
                             error.Code = ErrorCodes.AssignedFieldFormatMisMatch;
                     }

@@ -77,7 +77,7 @@ namespace Domino.ServiceLayer
             var nodeIds = mappingService.GetMappedNodesUnderDestinationNode(destinationPeriodId, destinationTreeId, sourceCompanyId, sourceNodeId, nodeDescendant);
 
             var mappedNodeViewModels = treeService.GetNodesByIdList
-                (nodeIds, destinationPeriodId, includeGroupNodes: false, includeRoot: true);
+                (nodeIds, destinationPeriodId, false, true);
 
             mappedNodeViewModels.RemoveAll(x => x.CompanyId == -1);
             return mappedNodeViewModels;
@@ -88,7 +88,7 @@ namespace Domino.ServiceLayer
         {
             var result = new List<TrialColumnDataModel>();
             var nodeIds = mappedNodeViewModels.Select(x => x.Id).ToList();
-            var balanceReportBase = companyType == CompanyType.GroupAffairs ? FindGroupBalanceReportsByNodes(periodId, treeId, nodeIds).Cast<BalanceReportBase>().ToList() : FindBalanceReportsByNodes(periodId, treeId, nodeIds).Cast<BalanceReportBase>().ToList();
+            var balanceReportBase = companyType == CompanyType.GroupAffairs ? FindBalanceReportsByNodes(periodId, treeId, nodeIds).Cast<BalanceReportBase>().ToList() : GetBalanceReportsByNodes(treeId, nodeIds, new List<int> { periodId }).Cast<BalanceReportBase>().ToList();
 
             foreach (var nodeViewModel in mappedNodeViewModels)
             {
@@ -141,7 +141,7 @@ namespace Domino.ServiceLayer
         {
             var nodeMappingCodes = mappings.Where(x => x.NodeId == node.Id).ToList()
                 .SelectMany(x => x.MappingCodes).ToList()
-                .Where(x => balanceDataCodes.Contains(x.Code)).ToList();
+                .Where(x => balanceDataCodes.Contains(x.BalanceDataCode)).ToList();
 
             if (!CollectionHelpers.HasItems(nodeMappingCodes))
             {
@@ -160,7 +160,7 @@ namespace Domino.ServiceLayer
             var referencePeriodTitle = GetCompanyName(filter.CompanyId, filter.ReferencePeriodId);
             var result = BuildTrialColumns(filter);
 
-            var trialColumnPage = PageTotalColumns(result, skip: 0, take: 0);
+            var trialColumnPage = PageTotalColumns(result, startIndex: 0, length: 0);
 
             result.ForEach(x => x.DecimalWithSeparator = true);
             trialColumnPage.DecimalWithSeparator = true;
@@ -188,7 +188,7 @@ namespace Domino.ServiceLayer
             {
                 result = SortTotalColumns(result, filter.SortProperty, filter.SortDirection);
             }
-            var trialColumnPage = PageTotalColumns(result, skip: 0, take: 0);
+            var trialColumnPage = PageTotalColumns(result, startIndex: 0, length: 0);
 
             result.ForEach(x => x.DecimalWithSeparator = true);
             trialColumnPage.DecimalWithSeparator = true;
@@ -219,7 +219,7 @@ namespace Domino.ServiceLayer
                 filter.CompanyType = CompanyType.GroupAffairs;
                 filter.BalanceSheetId = -1;
                 filter.NodeId = filter.MappedNodeId;
-                result = GetGroupTrialColumns(filter);
+                result = GetTrialColumnsByGroupReports(filter);
             }
             else
             {
@@ -235,7 +235,7 @@ namespace Domino.ServiceLayer
             List<TotalColumnDataModel> result = GetTotalColumns(filter);
             result = SortTotalColumns(result, filter.SortProperty, filter.SortDirection);
 
-            var worksheetPage = PageTotalColumns(result, skip: 0, take: 0);
+            var worksheetPage = PageTotalColumns(result, startIndex: 0, length: 0);
 
             worksheetPage.NodeName = filter.NodeName;
             WorksheetGroupTotalExcelProfile worksheetProfile = new WorksheetGroupTotalExcelProfile();
@@ -266,7 +266,7 @@ namespace Domino.ServiceLayer
             filter.NodeName = currentNode.Name;
             foreach (var child in children)
             {
-                var balanceReportChild = balanceReport.Where(x => x.CompanyId == child.Id).ToList();
+                var balanceReportChild = balanceReport.Where(x => x.CompanyId == child.Value).ToList();
 
                 if (CollectionHelpers.HasItems(balanceReportChild))
                 {

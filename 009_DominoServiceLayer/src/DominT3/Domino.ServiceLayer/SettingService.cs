@@ -181,7 +181,7 @@ namespace Domino.ServiceLayer
 
         public void DeleteUserSettings(string userId, List<string> keys)
         {
-            _simpleFileStorage.Delete(FileStorages.UserSettings,
+            _simpleFileStorage.Delete<UserSetting>(FileStorages.UserSettings,
                 x => x.UserId == userId && keys.Contains(x.Key));
         }
 
@@ -282,6 +282,48 @@ namespace Domino.ServiceLayer
                     periodSetting.Value = setting.Value;
                     _periodSettings.Add(periodSetting);
                 }
+            }
+
+            _unitOfWork.Commit();
+        }
+
+        public List<SettingKeyValue> LoadSettings(string userId, int companyId, int periodId)
+        {
+            var settings = GetUserSettingsForUser(userId)
+                .Select(setting => new SettingKeyValue { Key = setting.Key, Value = setting.Value }).ToList();
+            settings.AddRange(GetCompanySetting(companyId, null));
+            settings.AddRange(GetPeriodSetting(periodId, null));
+            return settings;
+        }
+
+        public List<SettingKeyValue> GetCompanySetting(int companyId, string key)
+        {
+            return GetUserSettingsForCompany(companyId)
+                .Where(setting => key == null || setting.Key == key)
+                .Select(setting => new SettingKeyValue { Key = setting.Key, Value = setting.Value }).ToList();
+        }
+
+        public List<SettingKeyValue> GetPeriodSetting(int periodId, string key)
+        {
+            var settingKey = key?.ParseEnum(default(PeriodSettingKey));
+            return GetPeriodSettings(periodId)
+                .Where(setting => settingKey == null || setting.Key == settingKey)
+                .Select(setting => new SettingKeyValue { Key = setting.Key.ToString(), Value = setting.Value }).ToList();
+        }
+
+        public void CopyPeriodSettings(int sourcePeriodId, int destinationPeriodId, string userId)
+        {
+            foreach (var setting in GetPeriodSettings(sourcePeriodId))
+            {
+                _periodSettings.Add(new PeriodSetting
+                {
+                    PeriodId = destinationPeriodId,
+                    Key = setting.Key,
+                    Value = setting.Value,
+                    CreatedByUserId = userId,
+                    CreatedByCategoryId = setting.CreatedByCategoryId,
+                    TimeCreated = DateTime.Now
+                });
             }
 
             _unitOfWork.Commit();

@@ -22,7 +22,7 @@ namespace Domino.ServiceLayer
 {
     public partial class WorkflowService : IWorkflowService
     {
-        public async Task<RecalculationResultModel> RecalculateAsync(RecalculationModel recalculationModel)
+        public async Task<RecalculationResultModel> CompletionAfterOperation(RecalculationModel recalculationModel)
         {
             RecalculationResultModel result = new RecalculationResultModel();
 
@@ -59,19 +59,19 @@ namespace Domino.ServiceLayer
                 if (recalculationModel.CompanyType == CompanyType.Parent)
                 {
                     List<ConsolidatedPeriod> consolidatedPeriods = await this.periodService.GetConsolidatedPeriodsAsync(recalculationModel.PeriodId);
-                    infoToCalculateModel.ConsolidatedPeriods = consolidatedPeriods.ToDictionary(x => x.CompanyType, y => y.Id);
+                    infoToCalculateModel.ConsolidatedPeriods = consolidatedPeriods.ToDictionary(x => x.CompanyId, y => y.CompanyPeriodId);
                     List<string> nodeCodes = recalculationModel.CalculationStepsAfter.Values.SelectMany(x => x)
-                        .Select(y => y.NodeCode).ToList();
-                    nodeCodes.AddRange(recalculationModel.CalculationStepsBefore.Values.SelectMany(x => x).Select(y => y.NodeCode));
+                        .Select(y => y.ItemId.ToString()).ToList();
+                    nodeCodes.AddRange(recalculationModel.CalculationStepsBefore.Values.SelectMany(x => x).Select(y => y.ItemId.ToString()));
                     infoToCalculateModel.Ownerships = this.ownershipService.GetPercentages(recalculationModel.CompanyId,  recalculationModel.PeriodId, consolidatedPeriods, nodeCodes, recalculationModel.ReferencePeriod);
                 }
                 await this.nodeService.ApplyRecalculationSteps(recalculationModel.CalculationStepsBefore, infoToCalculateModel);
                 await this.nodeService.ApplyRecalculationSteps(recalculationModel.CalculationStepsAfter, infoToCalculateModel);
 
-                result.UpdatedNodes.AddRange(recalculationModel.CalculationStepsBefore.SelectMany(x => x.Value).Where(y => y.IsFormula).Select(z => z.NodeId));
-                result.UpdatedNodes.AddRange(recalculationModel.CalculationStepsAfter.SelectMany(x => x.Value).Where(y => y.IsFormula).Select(z => z.NodeId));
-                result.UpdatedAdjustmentItems.AddRange(recalculationModel.CalculationStepsBefore.SelectMany(x => x.Value).Where(y => !y.IsFormula).Select(z => z.NodeId));
-                result.UpdatedAdjustmentItems.AddRange(recalculationModel.CalculationStepsAfter.SelectMany(x => x.Value).Where(y => !y.IsFormula).Select(z => z.NodeId));
+                result.UpdatedNodes.AddRange(recalculationModel.CalculationStepsBefore.SelectMany(x => x.Value).Where(y => y.FormulaType == FormulaType.NodeFormula).Select(z => z.TargetNode));
+                result.UpdatedNodes.AddRange(recalculationModel.CalculationStepsAfter.SelectMany(x => x.Value).Where(y => y.FormulaType == FormulaType.NodeFormula).Select(z => z.TargetNode));
+                result.UpdatedAdjustmentItems.AddRange(recalculationModel.CalculationStepsBefore.SelectMany(x => x.Value).Where(y => y.FormulaType != FormulaType.NodeFormula).Select(z => z.ItemId));
+                result.UpdatedAdjustmentItems.AddRange(recalculationModel.CalculationStepsAfter.SelectMany(x => x.Value).Where(y => y.FormulaType != FormulaType.NodeFormula).Select(z => z.ItemId));
             }
 
             return result;

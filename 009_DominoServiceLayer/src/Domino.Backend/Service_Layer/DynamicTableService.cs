@@ -17,7 +17,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Security.Claims;
-using static Domino.DomainClasses.Calculations.CalculationFormulaViewModel;
 using DynamicTableRole = Domino.CommonResource.Enums.DynaimcTableEnums.DynamicTableRole;
 
 namespace Domino.ServiceLayer
@@ -28,10 +27,10 @@ namespace Domino.ServiceLayer
             int tenantId, int referencePeriodId)
         {
             var primaryFieldIndexes =
-                patternTable.Fields.Where(x => x.Primary).Select(x => x.Index).ToList();
+                patternTable.Fields.Where(x => x.Primary).Select(x => x.Order).ToList();
             var referencePrimaryFields = GetExistingIndexFields(patternTable.Code, referencePeriodId, tenantId)
                 .Except(primaryFieldIndexes).ToList();
-            var patternPrimaryFields = referenceTable.Fields.Where(x => x.Primary).Select(x => x.Index).ToList();
+            var patternPrimaryFields = referenceTable.Fields.Where(x => x.Primary).Select(x => x.Order).ToList();
             var withoutDepertment = referencePrimaryFields.Except(patternPrimaryFields).ToList();
             var withDepertment = patternPrimaryFields.Except(referencePrimaryFields).ToList();
             var needIndexation = withoutDepertment.Any() || withDepertment.Any();
@@ -154,14 +153,14 @@ namespace Domino.ServiceLayer
             var periodId = storedData.PeriodId;
             var primaryIndexes = storedData.Fields
                 .Where(x => x.Primary)
-                .Select(x => x.Index)
+                .Select(x => x.Order)
                 .ToList();
             var existingIndexes = GetExistingIndexFields(storedData.Code, periodId, tenanatId)
                 .Except(primaryIndexes)
                 .ToList();
             var currentIndexes = storedData.Fields
                 .Where(x => x.Primary)
-                .Select(x => x.Index)
+                .Select(x => x.Order)
                 .ToList();
             var oldIndexes = existingIndexes.Except(currentIndexes).ToList();
             var newIndexes = currentIndexes.Except(existingIndexes).ToList();

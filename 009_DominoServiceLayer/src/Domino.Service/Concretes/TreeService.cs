@@ -14,7 +14,7 @@ namespace Domino.ServiceLayer
         {
             if (IsRootGroup)
             {
-                var companyIds = this.companyService.GetSelectList(false, referencePeriod).Select((Domino.ViewModels.SelectItem a) => a.Id).ToList<int>();
+                var companyIds = this.companyService.GetSelectList(false, referencePeriod).Select((Domino.ViewModels.SelectItem a) => a.Value).ToList<int>();
                 this.SaveConsolidationSetting(periodId, companyIds);
                 return;
             }
@@ -73,7 +73,7 @@ namespace Domino.ServiceLayer
             }
             else
             {
-                var setting = cxq(model.TreeId, model.PeriodId);
+                var setting = GetTree(model.TreeId, model.PeriodId);
                 if (setting.TreeType != TreeType.Root)
                     return new ErrorMessage
                     {
@@ -106,8 +106,8 @@ namespace Domino.ServiceLayer
                 ? companyService.GetGroupDescendants<ConsolidatedNodeSetting>(companyId, periodId)
                 : companyService.GetByIdList<ConsolidatedNodeSetting>(parentIds, periodId);
             List<int> selectedIds = treeSetting.ConsolidatedSetting;
-            nodes.ForEach(n => n.IsSelected = selectedIds.Contains(n.NodeId));
-            parentIds = nodes.Select(n => n.NodeId).ToList();
+            nodes.ForEach(n => n.Selected = selectedIds.Contains(n.Id));
+            parentIds = nodes.Select(n => n.Id).ToList();
             var rootNodes = nodes.Where(n => !parentIds.Any(id => id == n.ParentId)).ToList();
             var consolidationBranches = new List<ConsolidatedNodeSetting>();
             foreach (var rootNode in rootNodes)
@@ -120,7 +120,7 @@ namespace Domino.ServiceLayer
 
         private ConsolidatedNodeSetting BuildChildNodes(List<ConsolidatedNodeSetting> nodes, ConsolidatedNodeSetting parent)
         {
-            var children = nodes.Where(n => n.ParentId == parent.NodeId).ToList();
+            var children = nodes.Where(n => n.ParentId == parent.Id).ToList();
             if (!CollectionHelpers.HasItems(children))
             {
                 return parent;
@@ -159,15 +159,15 @@ namespace Domino.ServiceLayer
                 .ToList();
             if (CollectionHelpers.HasItems(treeSettings))
             {
-                var ids = periods.Select(p => p.CompanyId).ToList();
+                var ids = periods.Select(p => p.CreatedByCategoryId).ToList();
                 ids.AddRange(companyIds);
                 var companies = companyService.GetByIdList<SelectItem>(ids, referencePeriodId);
                 foreach (var treeSetting in treeSettings)
                 {
                     var period = periods.FirstOrDefault(p => p.Id == treeSetting.PeriodId);
-                    var company = companies.FirstOrDefault(c => c.Id == period.CompanyId);
+                    var company = companies.FirstOrDefault(c => c.Value == period.CreatedByCategoryId);
                     var consolidatedIds = treeSetting.ConsolidatedSetting.Intersect(companyIds).ToList();
-                    string companyNames = string.Join(StringLookup.a(-737412626), companies.Where(c => consolidatedIds.Contains(c.Id)).Select(c => c.Text));
+                    string companyNames = string.Join(StringLookup.a(-737412626), companies.Where(c => consolidatedIds.Contains(c.Value)).Select(c => c.Text));
                     var error = new ErrorMessage
                     {
                         Code = ErrorCodes.UnableToDeleteCompanyDueToDescendentPeriodUse
@@ -196,7 +196,7 @@ namespace Domino.ServiceLayer
         private void RemoveConsolidationNodes(TreeSettingPutModel model)
         {
             var deletedNodes = this.GetConsolidateCompanyNodes(model.PeriodId, model.ConsolidationCompaniesToDelete, null);
-            var nodeIds = deletedNodes.Select(n => n.NodeId).ToList();
+            var nodeIds = deletedNodes.Select(n => n.Id).ToList();
             RemoveGroupNodes(nodeIds, model.PeriodId);
             model.DeletedConsolidationNodes = deletedNodes;
         }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Domino.CommonResource;
+using Domino.CommonResource.Constants;
 using Domino.CommonResource.Enums;
 using Domino.DataLayer.Contracts;
 using Domino.ViewModels;
@@ -134,7 +135,7 @@ namespace Domino.ServiceLayer
 
         private List<ErrorMessage> ValidateDeletedNodes(TreeSyncModel model, List<TreeChangeLogViewModel> changeLogs)
         {
-            var deleteIds = changeLogs.Select(l => l.ChangedObjectId).ToList();
+            var deleteIds = changeLogs.Select(l => l.NodeId).ToList();
             var currentNodes = model.CurrentNodes.Where(n => !deleteIds.Contains(n.Id)).OrderBy(n => n.Id).ToList();
 
             var response = new List<ErrorMessage>();
@@ -149,7 +150,7 @@ namespace Domino.ServiceLayer
                     {
                         var node = currentNodes.FirstOrDefault(n => n.ParentId == null);
 
-                        var error = new ErrorMessage { Code = Constants.ErrorCodes.UnableToSyncDeleteDueToOrphanConsolidateNode };
+                        var error = new ErrorMessage { Code = ErrorCodes.UnableToSyncDeleteDueToOrphanConsolidateNode };
                         error.KeyValues.Add(new KeyValuePair { Key = "Node", Value = node.DisplayName + "(کد: " + node.DisplayCode + ")" });
                         response.Add(error);
                     }
@@ -158,7 +159,7 @@ namespace Domino.ServiceLayer
                         var orphanNode = currentNodes.Where(n => n.ParentId == null).ToList().FirstOrDefault(n => !currentNodes.Any(c => c.ParentId == n.Id));
                         if (orphanNode != null)
                         {
-                            var error = new ErrorMessage { Code = Constants.ErrorCodes.UnableToSyncDeleteDueToOrphanConsolidateNode };
+                            var error = new ErrorMessage { Code = ErrorCodes.UnableToSyncDeleteDueToOrphanConsolidateNode };
                             error.KeyValues.Add(new KeyValuePair { Key = "Node", Value = orphanNode.DisplayName + "(کد: " + orphanNode.DisplayCode + ")" });
                             response.Add(error);
                         }
@@ -174,7 +175,7 @@ namespace Domino.ServiceLayer
                 CompanyType = model.CompanyType,
                 PeriodId = model.PeriodId,
                 TreeId = model.Id,
-                IdList = changeLogs.Select(l => l.ChangedObjectId).Distinct().ToList(),
+                IdList = changeLogs.Select(l => l.NodeId).Distinct().ToList(),
             };
             response.AddRange(BuildDependencyErrors(deleteModel));
 
@@ -183,7 +184,7 @@ namespace Domino.ServiceLayer
 
         private List<ErrorMessage> CollectNodeRemovalErrors(TreeSyncModel model, List<TreeChangeLogViewModel> changeLogs)
         {
-            var ids = changeLogs.Select(l => l.ChangedObjectId).Distinct().ToList();
+            var ids = changeLogs.Select(l => l.NodeId).Distinct().ToList();
             var sourceTypes = model.ReferenceNodes.Where(n => ids.Contains(n.Id)).Select(n => new { n.Id, n.AccountType }).ToList();
             var destinationTypes = model.CurrentNodes.Where(n => ids.Contains(n.Id)).Select(n => new { n.Id, n.AccountType }).ToList();
             var otherIds = destinationTypes.Except(sourceTypes).Select(n => n.Id).ToList();
@@ -201,8 +202,8 @@ namespace Domino.ServiceLayer
 
             foreach (var log in changeLogs)
             {
-                var sourceNode = model.ReferenceNodes.FirstOrDefault(n => n.Id == log.ChangedObjectId);
-                var destinationNode = model.CurrentNodes.FirstOrDefault(n => n.Id == log.ChangedObjectId);
+                var sourceNode = model.ReferenceNodes.FirstOrDefault(n => n.Id == log.NodeId);
+                var destinationNode = model.CurrentNodes.FirstOrDefault(n => n.Id == log.NodeId);
 
                 if (sourceNode == null || destinationNode == null)
                     continue;
@@ -244,7 +245,7 @@ namespace Domino.ServiceLayer
 
         private List<ErrorMessage> ValidateAddedNodes(TreeSyncModel model, List<TreeChangeLogViewModel> changeLogs)
         {
-            var ids = changeLogs.Select(l => l.ChangedObjectId).ToList();
+            var ids = changeLogs.Select(l => l.NodeId).ToList();
             var sourceTypes = model.ReferenceNodes.Where(n => ids.Contains(n.Id)).OrderBy(n => n.Id).ToList();
             var response = new List<ErrorMessage>();
             var parentIds = sourceTypes.Select(n => n.ParentId.GetValueOrDefault()).Except(sourceTypes.Select(n => n.Id)).ToList();
@@ -259,7 +260,7 @@ namespace Domino.ServiceLayer
                     {
                         var node = sourceTypes.FirstOrDefault(n => n.ParentId == null);
 
-                        var error = new ErrorMessage { Code = Constants.ErrorCodes.UnableToSyncAddDueToOrphanConsolidateNode };
+                        var error = new ErrorMessage { Code = ErrorCodes.UnableToSyncAddDueToOrphanConsolidateNode };
                         error.KeyValues.Add(new KeyValuePair { Key = "Node", Value = node.DisplayName + "(کد: " + node.DisplayCode + ")" });
                         response.Add(error);
                     }
@@ -268,7 +269,7 @@ namespace Domino.ServiceLayer
                         var orphanNode = sourceTypes.Where(n => n.ParentId == null).ToList().FirstOrDefault(n => !sourceTypes.Any(c => c.ParentId == n.Id));
                         if (orphanNode != null)
                         {
-                            var error = new ErrorMessage { Code = Constants.ErrorCodes.UnableToSyncAddDueToOrphanConsolidateNode };
+                            var error = new ErrorMessage { Code = ErrorCodes.UnableToSyncAddDueToOrphanConsolidateNode };
                             error.KeyValues.Add(new KeyValuePair { Key = "Node", Value = orphanNode.DisplayName + "(کد: " + orphanNode.DisplayCode + ")" });
                             response.Add(error);
                         }
@@ -289,7 +290,7 @@ namespace Domino.ServiceLayer
                 var currentParent = currentParents.FirstOrDefault(c => c.Id == node.ParentId);
                 if (currentParent == null && !sourceTypes.Any(r => r.Id == node.ParentId))
                 {
-                    var error = new ErrorMessage { Code = Constants.ErrorCodes.UnableToSyncAddDueToMissedParent };
+                    var error = new ErrorMessage { Code = ErrorCodes.UnableToSyncAddDueToMissedParent };
                     error.KeyValues.Add(new KeyValuePair { Key = "Node", Value = node.DisplayName + "(کد: " + node.DisplayCode + ")" });
                     response.Add(error);
                 }
@@ -324,7 +325,7 @@ namespace Domino.ServiceLayer
                 {
                     var node = sourceTypes.FirstOrDefault(c => c.Id == conflict.Id);
 
-                    var error = new ErrorMessage { Code = Constants.ErrorCodes.UnableToSyncAddDueToRepeatedCode };
+                    var error = new ErrorMessage { Code = ErrorCodes.UnableToSyncAddDueToRepeatedCode };
                     error.KeyValues.Add(new KeyValuePair { Key = "Node", Value = node.DisplayName + "(کد: " + node.DisplayCode + ")" });
                     response.Add(error);
                 }

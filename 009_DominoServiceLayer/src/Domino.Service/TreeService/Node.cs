@@ -8,6 +8,7 @@ using Domino.CommonResource.Constants;
 using Domino.CommonResource.Enums;
 using Domino.DataLayer;
 using Domino.DataLayer.Contracts;
+using Domino.DataLayer.Constants;
 using Domino.DataLayer.ProcedureInputs;
 using Domino.DataLayer.SqlUserDefinedDataTypes;
 
@@ -340,7 +341,7 @@ namespace Domino.ServiceLayer
 
         private List<int> CheckDeletedNodes(List<ValueConnection> valueConnections, int periodId)
         {
-            var ids = unitOfWork.CallProcedure<int>("spNodeCrud", new SpNodeCrudInput
+            var ids = unitOfWork.CallProcedure<int>(SqlStoreProcedures.SpNodeCrud, new SpNodeCrudInput
             {
                 ActionType = NodeActionType.ChangeNodeType,
                 PeriodId = periodId,

@@ -26,7 +26,7 @@ namespace Domino.ServiceLayer
 
         private void InterpretCells(ReportInterpretingOptions reportInfo, List<TableTemplateRowViewModel> allCells, Dictionary<int, List<TableTemplateCellViewModel>> doneCells)
         {
-            var leafCells = allCells.SelectMany(x => x.RowCells).OrderBy(x => x.RowIndex).ThenBy(x => x.ColumnIndex).ToList();
+            var leafCells = allCells.SelectMany(x => x.RowCells).OrderBy(x => x.Row).ThenBy(x => x.ColumnIndex).ToList();
 
             #region cellsWithOutFormula
 
@@ -38,7 +38,7 @@ namespace Domino.ServiceLayer
 
             foreach (var item in allCells)
             {
-                item.RowCells = item.RowCells.OrderBy(x => x.ColumnIndex).ToList();
+                item.RowCells = item.RowCells.OrderBy(x => x.Col).ToList();
             }
 
             #endregion

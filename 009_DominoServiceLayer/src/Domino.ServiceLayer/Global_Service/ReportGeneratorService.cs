@@ -132,7 +132,7 @@ namespace Domino.ServiceLayer
             var data = mapper.Map<TableTemplateData>(sourceContent);
             data.Id = template.Id;
             ResetCellsForCopy(data);
-            AddLinkSources(data, template, template.PeriodId, template.CreatedByCategoryId, companyType);
+            AddLinkSources(mapper.Map<TableTemplateDataViewModel>(data), template, template.PeriodId, template.CreatedByCategoryId, companyType);
             AddLinkDestinationsForTemplate(data, template.PeriodId);
 
             var templateContent = BuildEmptyContent(template, copiedTemplate.CreatedByUserId, copiedTemplate.CreatedByCategoryId, false, false);
@@ -156,7 +156,7 @@ namespace Domino.ServiceLayer
 
         private void ResetCellsForCopy(TableTemplateData data)
         {
-            data.ReportRows.SelectMany(a => a.Row).ToList().ForEach(FixCellCoordinate);
+            data.ReportRows.SelectMany(a => a.RowCells).ToList().ForEach(FixCellCoordinate);
         }
 
         public void ResetLinkTagsAfterCopy(List<CopyRecordsConnection<string>> tagConnections, int periodId)
@@ -168,10 +168,10 @@ namespace Domino.ServiceLayer
 
                 var oldTags = tagConnectionList.Select(p => p.OldRecordId).ToList();
 
-                var linkSources = GetLinkSources(oldTags, periodId);
-                var linkDestinations = GetLinkDestinations(oldTags, 0, periodId);
-                var reportTemplateIds = linkSources.Select(a => a.TableTemplateId).ToList();
-                reportTemplateIds.AddRange(linkDestinations.Select(a => a.TableTemplateId));
+                var linkSources = GetCachedSourcesBasedOnTags(oldTags, periodId);
+                var linkDestinations = GetCachedDestinationBasedOnTags(oldTags, periodId, 0);
+                var reportTemplateIds = linkSources.Select(a => a.ReportTemplateId).ToList();
+                reportTemplateIds.AddRange(linkDestinations.Select(a => a.ReportTemplateId));
                 reportTemplateIds = reportTemplateIds.Distinct().ToList();
                 var templateList = GetReportTemplates(reportTemplateIds, periodId, true);
                 foreach (var template in templateList)
@@ -179,7 +179,7 @@ namespace Domino.ServiceLayer
                     try
                     {
                         var templateContent = template.ReportContent;
-                        var templateLinkSources = linkSources.Where(p => p.TableTemplateId == template.Id).ToList();
+                        var templateLinkSources = linkSources.Where(p => p.ReportTemplateId == template.Id).ToList();
                         foreach (var templateLinkSource in templateLinkSources)
                         {
                             var oldTag = tagConnectionList.FirstOrDefault(a => a.NewRecordId == templateLinkSource.Tag)?.OldRecordId;
@@ -188,7 +188,7 @@ namespace Domino.ServiceLayer
                             templateLinkSource.Content = templateLinkSource.Content.Replace($"\"linktag\":\"{oldTag}\"", $"\"linktag\":\"{templateLinkSource.Tag}\"");
                         }
 
-                        var templateLinkDestinations = linkDestinations.Where(p => p.TableTemplateId == template.Id).ToList();
+                        var templateLinkDestinations = linkDestinations.Where(p => p.ReportTemplateId == template.Id).ToList();
                         foreach (var templateLinkDestination in templateLinkDestinations)
                         {
                             var oldTag = tagConnectionList.FirstOrDefault(a => a.NewRecordId == templateLinkDestination.SourceTag)?.OldRecordId;
@@ -258,7 +258,7 @@ namespace Domino.ServiceLayer
 
         private void ApplyCompanyCellRules(TableTemplateData data)
         {
-            data.ReportRows.SelectMany(a => a.Row).ToList().Where(p => p.MarkerType == CellMarkerType.Export).ToList().ForEach(UpdateExportCell);
+            data.ReportRows.SelectMany(a => a.RowCells).ToList().Where(p => p.MarkerType == CellMarkerType.Export).ToList().ForEach(UpdateExportCell);
         }
     }
 }

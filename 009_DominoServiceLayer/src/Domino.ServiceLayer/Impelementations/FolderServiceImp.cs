@@ -7,6 +7,7 @@ using Domino.DomainClasses;
 using AutoMapper;
 using Domino.ViewModels;
 using Domino.Utility;
+using Domino.Utility.Extensions;
 using Domino.CommonResource.Constants;
 using Domino.CommonResource.Enums;
 using Domino.DomainClasses.DocumentBaseModels;
@@ -44,12 +45,12 @@ namespace Domino.ServiceLayer
 
         private MongoDB.Driver.IMongoCollection<Table> GetTableCollection(int periodId)
         {
-            return _noSqlContext.Set<Table>(CollectionNames.GetPeriodCollectionName(this.ToType()), periodId);
+            return _noSqlContext.Set<Table>("Table", periodId);
         }
 
         private MongoDB.Driver.IMongoCollection<DynamicDocument> GetDocumentCollection(int periodId)
         {
-            return _noSqlContext.Set<DynamicDocument>(CollectionNames.GetPeriodDocumentCollectionName(this.ToType()), periodId);
+            return _noSqlContext.Set<DynamicDocument>("Document", periodId);
         }
 
         #region Folder
@@ -346,6 +347,27 @@ namespace Domino.ServiceLayer
         }
 
         #region Tags
+
+        /// <summary>
+        /// Folders that hold entities (0: entities with no folder), ordered by priority and paged
+        /// </summary>
+        /// <returns>The page of folders and the count of all of them</returns>
+        public Tuple<List<FolderViewModel>, int> OrganizeFolders(List<Folder> folders, List<int> usedFolders, SortDirection sortDirection,
+            int pageNumber, int pageSize)
+        {
+            var result = (folders ?? new List<Folder>())
+                .Where(f => usedFolders.Contains(f.Id))
+                .Select(f => new FolderViewModel { Id = f.Id, Title = f.Title, Priority = f.Priority })
+                .OrderBy(nameof(FolderViewModel.Priority), (int)sortDirection)
+                .ToList();
+
+            if (usedFolders.Contains(0))
+            {
+                result.Add(new FolderViewModel { Id = 0, Title = Titles.UnCategorized, Priority = int.MaxValue });
+            }
+
+            return new Tuple<List<FolderViewModel>, int>(result.Paging(pageNumber, pageSize).ToList(), result.Count);
+        }
 
         /// <summary>
         /// Get tags

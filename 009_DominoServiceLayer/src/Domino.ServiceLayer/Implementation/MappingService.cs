@@ -36,7 +36,7 @@ namespace Domino.ServiceLayer
 			if (!CollectionHelpers.HasItems(mapping))
 				return result;
 
-			var mappedNodes = mapping.SelectMany(c => c.NodeMappingSources).Select(c => c.NodeId).Distinct().ToList();
+			var mappedNodes = mapping.SelectMany(c => c.NodeMappingSources).Select(c => c.SourceNodeId).Distinct().ToList();
 
 			result = mappingTreeModels.Select(c => c.Id).Intersect(mappedNodes).ToList();
 
@@ -242,7 +242,7 @@ namespace Domino.ServiceLayer
 				return;
 			}
 
-			_uow.DeleteThisRange(nodeMapping.NodeMappingSources.Where(c => nodesToHide.Any(d => d == c.NodeId)));
+			_uow.DeleteThisRange(nodeMapping.NodeMappingSources.Where(c => nodesToHide.Any(d => d == c.SourceNodeId)));
 		}
 
 		private List<int> AttachTreeNodes(List<NodeViewModel> nodeViewModels, int nodeId)
@@ -314,23 +314,24 @@ namespace Domino.ServiceLayer
 		/// تولید رکورد تاریخچه برای هر سطر
 		/// </summary>
 		/// <param name="nodeMappingHistory"></param>
-		/// <param name="errorType"></param>
+		/// <param name="destinationNodeId"></param>
 		/// <param name="nodes"></param>
 		/// <returns></returns>
 		private List<NodeMappingHistory> CreateHistoriesForNodes(NodeMappingHistory nodeMappingHistory
-		, int errorType, List<int> nodes)
+		, int destinationNodeId, List<int> nodes)
 		{
 			var nodeMappingHistories = new List<NodeMappingHistory>();
 
 			nodes.ForEach(n =>
 			{
 				var nodeMappingHistoryCopy = CreateMappingHistory(nodeMappingHistory.PeriodId, nodeMappingHistory.TreeId, nodeMappingHistory.MappingApproach);
+				nodeMappingHistoryCopy.DestinationNodeId = destinationNodeId;
 				nodeMappingHistoryCopy.NodeMappingHistoryDetails = new List<NodeMappingHistoryDetail>
 				{
 					new NodeMappingHistoryDetail
 				{
 					NodeId=n,
-					MappingErrorType = (NodeMappingErrorType)errorType
+					MappingErrorType = NodeMappingErrorType.None
 					}
 				};
 				nodeMappingHistories.Add(nodeMappingHistoryCopy);

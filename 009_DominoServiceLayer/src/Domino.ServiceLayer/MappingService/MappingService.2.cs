@@ -49,7 +49,7 @@ namespace Domino.ServiceLayer
 
                 if (!string.IsNullOrEmpty(regexPattern))
                 {
-                    result = result.Where(r => Functions.Like(r.Code, regexPattern));
+                    result = result.Where(r => DbFunctions.Like(r.Code, regexPattern));
                 }
 
                 if (CollectionHelpers.HasItems(model.ForbiddenMatches))

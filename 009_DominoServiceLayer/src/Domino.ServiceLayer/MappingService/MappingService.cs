@@ -40,7 +40,7 @@ namespace Domino.ServiceLayer
             foreach (var availableMapping in mappings)
             {
                 var selectedMappingCodes =
-                    availableMapping.MappingCodes.Where(mappingCode => mappingCode.Balance == model.Code)
+                    availableMapping.MappingCodes.Where(mappingCode => mappingCode.BalanceDataCode == model.Code)
                         .ToList();
                 if (selectedMappingCodes.Count == 0)
                     continue;
@@ -142,13 +142,13 @@ namespace Domino.ServiceLayer
 
         public async Task RemoveDuplicatedMappings(int treeId, int balanceSheetId, int periodId)
         {
-            var removableItems = (from duplicated in _context.Set<Mapping>().AsNoTracking().Where(model =>
+            var removableItems = (from duplicated in _uow.Set<Mapping>().AsNoTracking().Where(model =>
                         model.TreeId == treeId && model.PeriodId == periodId &&
                         model.BalanceSheetId == balanceSheetId)
                     .GroupBy(model => model.NodeId)
                     .Where(model => model.Count() > 1)
                     .ToList()
-                from mapping in _context.Set<Mapping>()
+                from mapping in _uow.Set<Mapping>()
                     .Where(mapping => mapping.TreeId == treeId && mapping.PeriodId == periodId &&
                                       mapping.BalanceSheetId == balanceSheetId &&
                                       mapping.NodeId == duplicated.Key
@@ -156,8 +156,8 @@ namespace Domino.ServiceLayer
                     .Take(duplicated.Count() - 1)
                 select mapping).ToList();
 
-            _context.Set<Mapping>().RemoveRange(removableItems);
-            await _context.SaveChangesAsync();
+            _uow.DeleteThisRange(removableItems);
+            await _uow.BulkCommitAsync();
         }
 
         public MappingResultMessage MappingResultValidate(SelectItem tree,SelectItem sheet, int periodId)
@@ -189,7 +189,7 @@ namespace Domino.ServiceLayer
 
         public MappingResultMessage SetMappingResult(MappingResultRequirements model)
         {
-            List<Mapping> mappingCustomTree = GetMappingsOfMappingRequest(model.Tree.Value, model.Sheet.Value, model.PeriodId);
+            List<Mapping> mappingCustomTree = GetMappings(model.Tree.Value, model.Sheet.Value, model.PeriodId);
             if (mappingCustomTree?.Count <= 0)
                 return null;
             var availableBalanceSheetCode = LoadBalanceDataBySheet(model.Sheet.Value);
@@ -201,7 +201,7 @@ namespace Domino.ServiceLayer
                     availableBalanceSheetCode, newTremplatesOfNewCreatedTree, model.PeriodId);
                 _uow.BulkCommit();
                 //Get Update Custom Tree
-                mappingCustomTree = GetMappingsOfMappingRequest(model.Tree.Value, model.Sheet.Value, model.PeriodId);
+                mappingCustomTree = GetMappings(model.Tree.Value, model.Sheet.Value, model.PeriodId);
             }
             SaveMappingResults(model, mappingCustomTree, availableBalanceSheetCode);
             CreateBalanceReports(model);

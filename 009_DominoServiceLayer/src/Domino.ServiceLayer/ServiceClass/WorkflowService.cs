@@ -76,10 +76,10 @@ namespace Domino.ServiceLayer
 
                 recalculationItem.CompanyNodeUpdates.AddRange(adjustmentItems.Select(c => new SpCompanyNodeUpdate()
                 {
-                    Value = c.Amount,
+                    NewAdjustedAmount = c.Debtor - c.Creditor,
                     NodeId = c.NodeId,
-                    ColumnNo = c.ColumnNumber,
-                    CompanyId = c.CompanyId
+                    SheetId = c.BalanceSheetId ?? 0,
+                    CompanyId = c.CompanyId ?? 0
                 }).ToList());
 
 
@@ -112,9 +112,9 @@ namespace Domino.ServiceLayer
             var relatedMappedFiles =
                 mappingService.GetMappedFilesInPeriod(autoBalanceSheetUpdateModel.PeriodId);
 
-            if (relatedMappedFiles.Any(x => x.CompanyId == autoBalanceSheetUpdateModel.CompanyId))
+            if (relatedMappedFiles.Any(x => x.SheetId == autoBalanceSheetUpdateModel.SheetId))
             {
-                var treeIds = relatedMappedFiles.Where(x => x.CompanyId != autoBalanceSheetUpdateModel.CompanyId)
+                var treeIds = relatedMappedFiles.Where(x => x.SheetId != autoBalanceSheetUpdateModel.SheetId)
                     .Select(x => x.TreeId)
                     .ToList();
 

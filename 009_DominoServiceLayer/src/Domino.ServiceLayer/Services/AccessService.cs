@@ -131,6 +131,18 @@ namespace Domino.ServiceLayer
             return rm;
         }
 
+        public PageModel<AccessViewModel> FilterBy(AccessFilterModel model)
+        {
+            var list = _mapper.Map<List<AccessViewModel>>(GetResult(_access.AsQueryable(), model).ToList());
+
+            return new PageModel<AccessViewModel>
+            {
+                Total = list.Count,
+                List = list.OrderBy(model.SortProperty, (int)model.SortDirection)
+                    .Paging(model.PageNumber, model.PageSize).ToList()
+            };
+        }
+
         public List<AccessItem> AccessSelectList()
         {
             var result =

@@ -39,6 +39,67 @@ namespace Domino.ServiceLayer
             _userService = userService;
         }
 
+        public PageModel<UserActivityViewModel> FilterBy(UserActionFilterModel model)
+        {
+            var logs = model.Recent ? GetActionLogs(model) : GetActionLogsWithTimeRange(model);
+            var list = AssignExtraProperty(_mapper.Map<List<UserActivityViewModel>>(logs), logs);
+            _userService.SetUserCompleteName(list.Cast<IUserNameInfo>().ToList());
+            list = list.OrderBy(model.SortProperty, (int)model.SortDirection).ToList();
+
+            return new PageModel<UserActivityViewModel>
+            {
+                Total = list.Count,
+                List = model.ForExcel ? list : list.Paging(model.PageNumber, model.PageSize).ToList()
+            };
+        }
+
+        public PageModel<AccountHistoryViewModel> AccountHistoryFilterBy(AccountHistoryFilterModel model)
+        {
+            var logs = model.UnknownUser ? GetActionLogs(model) : GetAccountHistoryLogs(model);
+            if (!string.IsNullOrEmpty(model.NetworkIp))
+            {
+                logs = logs.Where(x => x.NetworkIp != null && x.NetworkIp.Contains(model.NetworkIp)).ToList();
+            }
+
+            var list = _mapper.Map<List<AccountHistoryViewModel>>(logs);
+            foreach (var item in list)
+            {
+                item.UserName = model.Users?.FirstOrDefault(x => x.Value == item.UserId)?.Text ?? item.UserName;
+            }
+
+            list = list.OrderBy(model.SortProperty, (int)model.SortDirection).ToList();
+            return new PageModel<AccountHistoryViewModel>
+            {
+                Total = list.Count,
+                List = model.ForExcel ? list : list.Paging(model.PageNumber, model.PageSize).ToList()
+            };
+        }
+
+        public PageModel<OnlineUserViewModel> FilterByOnlineUsers(OnlineUserFilterModel model)
+        {
+            var activities = _actionLogHandler.GetRecentActivities(model.CompanyId).ToList();
+            var list = model.Users.GroupBy(x => x.Text).Select(user =>
+            {
+                var lastLogin = user.Max(x => x.Value);
+                var lastActivity = activities.Where(x => x.UserId == user.Key).OrderByDescending(x => x.Date).FirstOrDefault();
+                return new OnlineUserViewModel
+                {
+                    CreatedByUserId = user.Key,
+                    CreatedByCategoryId = model.CompanyId,
+                    LastLogin = lastLogin,
+                    LastAction = lastActivity?.Date ?? lastLogin,
+                    ActionName = lastActivity != null ? lastActivity.ActionName.GetResourceField()?.FaName : null
+                };
+            }).ToList();
+
+            list = list.OrderBy(model.SortProperty, (int)model.SortDirection).ToList();
+            return new PageModel<OnlineUserViewModel>
+            {
+                Total = list.Count,
+                List = list.Paging(model.PageNumber, model.PageSize).ToList()
+            };
+        }
+
         public LoginHistoryResponseModel GetLoginHistory(string userId)
         {
             var logList = new List<AccountHistory>();

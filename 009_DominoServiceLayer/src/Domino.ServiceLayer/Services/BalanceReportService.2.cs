@@ -32,8 +32,8 @@ namespace Domino.ServiceLayer
         }
         private TrialColumnDataModel BuildTrialColumnFromBase(NodeViewModel node, List<BalanceReportBase> balanceData)
         {
-            var sumCreditor = balanceData.Sum(a => a.TotalCreditor + a.CreditorFlow);
-            var sumDebtor = balanceData.Sum(a => a.TotalDebtor + a.DebtorFlow);
+            var sumCreditor = balanceData.Sum(a => a.Creditors());
+            var sumDebtor = balanceData.Sum(a => a.Debtors());
             var result = node.AccountType == AccountType.Passive ? sumCreditor - sumDebtor : sumDebtor - sumCreditor;
             var model = new TrialColumnDataModel
             {
@@ -60,8 +60,8 @@ namespace Domino.ServiceLayer
 
         private TrialColumnDataModel BuildTrialColumnFromBase(NodeViewModel node, List<BalanceData> balanceData)
         {
-            var sumCreditor = balanceData.Sum(a => a.TotalCreditor + a.CreditorFlow);
-            var sumDebtor = balanceData.Sum(a => a.TotalDebtor + a.DebtorFlow);
+            var sumCreditor = balanceData.Sum(a => a.Creditor);
+            var sumDebtor = balanceData.Sum(a => a.Debtor);
             var result = node.AccountType == AccountType.Passive ? sumCreditor - sumDebtor : sumDebtor - sumCreditor;
             var model = new TrialColumnDataModel
             {
@@ -160,7 +160,7 @@ namespace Domino.ServiceLayer
         private ReturnModel<string> SaveGeneratedFile(byte[] byteContent, string extension)
         {
             var result = new ReturnModel<string> { Model = string.Empty };
-            var path = FileUtility.GenerateFile(byteContent, FileLocation.Temp, extension).RemoveTilde();
+            var path = FileUtility.GenerateFile(byteContent, DownloadPaths.GeneralTempFilePath, extension).RemoveTilde();
             if (string.IsNullOrEmpty(path))
             {
                 result.Errors.Add(new ErrorMessage { Code = ErrorCodes.SaveFileError });
@@ -175,7 +175,7 @@ namespace Domino.ServiceLayer
             var result = new List<BalanceReportBase>();
             if (queryModel.CompanyType == CompanyType.Group)
             {
-                result = GetGroupMappingValues(queryModel.PeriodId, queryModel.TreeId, queryModel.NodeId).Cast<BalanceReportBase>().ToList();
+                result = FindBalanceReports(queryModel.PeriodId, queryModel.TreeId, queryModel.NodeId).Cast<BalanceReportBase>().ToList();
             }
             else
             {

@@ -254,8 +254,8 @@ namespace Domino.ServiceLayer
                     {
                         PeriodId = companyPeriod.CompanyPeriodId,
                         CompanyId = companyPeriod.CompanyId,
-                        CompanyName = companies.FirstOrDefault((cwt) => cwt.Id == companyPeriod.CompanyId)?.Text,
-                        CompanyType = companies.FirstOrDefault((cwt) => cwt.Id == companyPeriod.CompanyId).CompanyType
+                        CompanyName = companies.FirstOrDefault((cwt) => cwt.Value == companyPeriod.CompanyId)?.Text,
+                        CompanyType = companies.FirstOrDefault((cwt) => cwt.Value == companyPeriod.CompanyId).CompanyType
                     });
 
             }
@@ -295,13 +295,13 @@ namespace Domino.ServiceLayer
                     Id = nodeId,
                     Creditor = 0,
                     Debtor = 0,
-                    CreditorFlow = sectionValues.Sum(s => s.Creditor),
-                    DebtorFlow = sectionValues.Sum(s => s.Debtor)
+                    CreditorFlow = sectionValues.Sum(s => s.Creditors()),
+                    DebtorFlow = sectionValues.Sum(s => s.Debtors())
                 };
 
                 if (!considerSum)
                 {
-                    decimal balance = sectionValues.Sum(s => s.Creditor) - sectionValues.Sum(s => s.Debtor);
+                    decimal balance = sectionValues.Sum(s => s.Creditors()) - sectionValues.Sum(s => s.Debtors());
                     complexWorksheetItem.Creditor = balance > 0 ? balance : 0;
                     complexWorksheetItem.Debtor = balance < 0 ? Math.Abs(balance) : 0;
                 }
@@ -332,7 +332,7 @@ namespace Domino.ServiceLayer
                 if (mappings.Count <= 0)
                     return null;
 
-                mappingCode = mappings.SelectMany(m => m.MappingCodes).Select(mc => mc.Code).ToList();
+                mappingCode = mappings.SelectMany(m => m.MappingCodes).Select(mc => mc.BalanceDataId).ToList();
             }
             else
             {
@@ -345,8 +345,8 @@ namespace Domino.ServiceLayer
                                                                 nodeIdList);
 
                 mappingCode = mappings
-                    .Where(m => m.RelatedTo.HasValue && nodeIdList.Contains(m.RelatedTo.Value))
-                    .SelectMany(m => m.MappingCodes).Select(mc => mc.Code).ToList();
+                    .Where(m => nodeIdList.Contains(m.NodeId))
+                    .SelectMany(m => m.MappingCodes).Select(mc => mc.BalanceDataId).ToList();
             }
 
             // Get Values
@@ -435,7 +435,7 @@ namespace Domino.ServiceLayer
             // Get Data
 
             List<TrialColumnDataModel> dataList = (filter.CompanyType == CompanyType.Group) ?
-                GetTrialColumnExcel_Group(filter) :
+                GetTrialColumnsByGroupReports(filter) :
                 GetTrialColumnData(filter);
 
             // Sort

@@ -14,9 +14,6 @@ using Domino.FileStorage;
 using Domino.ViewModels;
 using MongoDB.Bson;
 using MongoDB.Driver;
-using AuthorizationPermission = Domino.DomainClasses.AuthorizationPermission;
-using ComputationalColumns = Domino.DomainClasses.ComputationalColumns;
-using File = Domino.DomainClasses.File;
 using System.Transactions;
 using Domino.CommonResource.Constants;
 using Domino.Utility;
@@ -39,7 +36,7 @@ namespace Domino.ServiceLayer
         public List<DynamicDocument> GetByIdList(List<string> idList, int periodId, int referencePeriodId)
         {
             var objectIdList = idList.Select(ObjectId.Parse).ToList();
-            return GetMongoViewPeriodCollection(referencePeriodId).AsQueryable().Where(x => objectIdList.Contains(x.Id) && x.PeriodId == periodId).ToList();
+            return getCollection(referencePeriodId).AsQueryable().Where(x => objectIdList.Contains(x.Id) && x.PeriodId == periodId).ToList();
         }
 
         #endregion
@@ -112,7 +109,7 @@ namespace Domino.ServiceLayer
                 case nameof(DynamicDocument.Title):
                     return IsPropertyValueUnique(periodId, referencePeriodId, model.GetStringId(), model.GetStringValue());
                 case nameof(DynamicDocument.Code):
-                    return IsPropertyValueUnique(periodId, referencePeriodId, model.GetStringId(), model.GetIntValue());
+                    return IsRepetitiveCode(periodId, referencePeriodId, model.GetStringId(), model.GetIntValue());
                 default:
                     return false;
             }
@@ -126,12 +123,12 @@ namespace Domino.ServiceLayer
             if (!string.IsNullOrEmpty(id) && id != "UNREADABLE_ID")
             {
                 var objectId = ObjectId.Parse(id);
-                return !GetMongoViewPeriodCollection(referencePeriodId).AsQueryable().Any(x => x.PeriodId == periodId &&
+                return !getCollection(referencePeriodId).AsQueryable().Any(x => x.PeriodId == periodId &&
                                                                                         x.Title == title &&
                                                                                         x.Id != objectId);
             }
 
-            return !GetMongoViewPeriodCollection(referencePeriodId).AsQueryable().Any(x => x.PeriodId == periodId &&
+            return !getCollection(referencePeriodId).AsQueryable().Any(x => x.PeriodId == periodId &&
                                                                                     x.Title == title);
         }
 
@@ -140,7 +137,7 @@ namespace Domino.ServiceLayer
         /// </summary>
         public List<string> FindFolders(int periodId, int referencePeriodId)
         {
-            return GetMongoViewPeriodCollection(referencePeriodId).AsQueryable().Where(x => x.PeriodId == periodId &&
+            return getCollection(referencePeriodId).AsQueryable().Where(x => x.PeriodId == periodId &&
                                                                                             !string.IsNullOrEmpty(x.Folder))
                     .Select(x => x.Folder).Distinct().ToList();
         }
@@ -153,7 +150,7 @@ namespace Domino.ServiceLayer
             var hasDocument = false;
             var errorMessage = new ErrorMessage();
 
-            var document = FindComputationalDocument(tableId, periodId, referencePeriodId);
+            var document = GetComputionalDocumentBySourceTableId(tableId, periodId, referencePeriodId);
 
             if (document != null)
             {
@@ -193,7 +190,7 @@ namespace Domino.ServiceLayer
 
             if (!hasDocument)
             {
-                document = FindDeleteCostDocument(tableId, periodId, referencePeriodId);
+                document = GetDeleteCostDocumentBySourceTableId(tableId, periodId, referencePeriodId);
                 if (document != null)
                 {
                     errorMessage.Code = ErrorCodes.TableCantBeDeletedDueToDeleteCostDocument;
@@ -206,12 +203,12 @@ namespace Domino.ServiceLayer
 
             errorMessage.KeyValues.Add(new KeyValuePair()
             {
-                Key = Resources.DocumentTitle,
+                Key = KeysTitle.DocumentTitle,
                 Value = document.Title
             });
             errorMessage.KeyValues.Add(new KeyValuePair()
             {
-                Key = Resources.PeriodTitle,
+                Key = KeysTitle.PeriodTitle,
                 Value = period
             });
             return errorMessage;
@@ -227,7 +224,7 @@ namespace Domino.ServiceLayer
         {
             var dynamicDocumentIdList = model.IdList.Select(ObjectId.Parse).ToList();
             var update = Builders<DynamicDocument>.Update.Set(x => x.StateType, model.StateType);
-            GetMongoViewPeriodCollection(referencePeriodId).UpdateMany(x => dynamicDocumentIdList.Contains(x.Id) &&
+            getCollection(referencePeriodId).UpdateMany(x => dynamicDocumentIdList.Contains(x.Id) &&
                                                                                         (int)x.StateType != (int)model.StateType &&
                                                                                        x.PeriodId == periodId, update);
         }

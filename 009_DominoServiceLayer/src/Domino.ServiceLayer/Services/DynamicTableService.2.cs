@@ -14,7 +14,6 @@ using System.Linq;
 using static Domino.CommonResource.Constants.CommonFormat;
 using static Domino.CommonResource.Constants.DynamicTitles;
 using static Domino.CommonResource.Constants.ErrorCodes;
-using static Domino.CommonResource.Enums.AccountingEnums;
 using Domino.CommonResource.Enums.DynaimcTableEnums;
 using StateType = Domino.CommonResource.Enums.StateType;
 
@@ -27,7 +26,7 @@ namespace Domino.ServiceLayer
             if (matchedPhrase.TryGetElement(9.ToString(), out BsonElement bsonElement))
             {
                 var number = bsonElement.Value.AsDecimal;
-                number = floor ? number.RoundFloor() : number.RoundCeiling();
+                number = floor ? NumberExtensions.RoundFloor(number) : NumberExtensions.RoundCeiling(number);
                 matchedPhrase.SetElement(new BsonElement(bsonElement.Name, new BsonDecimal128(number)));
             }
         }

@@ -122,12 +122,12 @@ namespace Domino.ServiceLayer
 
         #region TurnConditionPhraseToBsonFilters
 
-        bool IsFormulaValid(string condition, List<FieldViewModel> tableFields, List<FieldViewModel>[] secondaryTableFields)
+        bool IsFormulaValid(string condition, List<FieldViewModel> tableFields, params List<FieldViewModel>[] secondaryTableFields)
         {
             return conditionTranslator.IsValidExpression(condition, tableFields, secondaryTableFields) == null;
         }
 
-        FilterDefinition<BsonDocument> BuildConditionFilter(string phrase, int periodId, List<FieldViewModel> tableFields, BsonDocument[] secondaryTables)
+        FilterDefinition<BsonDocument> BuildConditionFilter(string phrase, int periodId, List<FieldViewModel> tableFields, params BsonDocument[] secondaryTables)
         {
             #region Replace formulas to values
 

@@ -36,7 +36,7 @@ namespace Domino.ServiceLayer
 
             processService.UpdateProcess(result);
 
-            var values = valueDic.Select(x => new SelectItem { Label = x.Value, Value = x.Key }).ToList();
+            var values = valueDic.Select(x => new SelectItem { Text = x.Value, Value = x.Key }).ToList();
 
             if (processService.GetProcessStatus(result.Id) != ProcessStatus.Processing)
                 return nodeIds;
@@ -82,7 +82,7 @@ namespace Domino.ServiceLayer
                 new BsonDocument { BuildPeriodIdElement(periodId) },
                 new BsonDocument (BuildStateTypeElement(StateType.Normal)),
                 new BsonDocument {
-                    { Constants.DynamicTitles.Temp, new BsonDocument { { MongoQueryManagement.Ne, false } } }
+                    { DynamicTitles.Temp, new BsonDocument { { MongoQueryManagement.Ne, false } } }
                 }
             };
 
@@ -110,12 +110,12 @@ namespace Domino.ServiceLayer
 
                     case ColumnFunction.Min:
                         {
-                            functionValue = new BsonDocument { { MongoQueryManagement.Sum, $"${Constants.DynamicTitles.Document}.{item.FieldOrder}" } };
+                            functionValue = new BsonDocument { { MongoQueryManagement.Sum, $"${DynamicTitles.Document}.{item.FieldOrder}" } };
                             break;
                         }
                     case ColumnFunction.Max:
                         {
-                            functionValue = new BsonDocument { { MongoQueryManagement.Max, $"${Constants.DynamicTitles.Document}.{item.FieldOrder}" } };
+                            functionValue = new BsonDocument { { MongoQueryManagement.Max, $"${DynamicTitles.Document}.{item.FieldOrder}" } };
                             break;
                         }
                 }
@@ -162,7 +162,7 @@ namespace Domino.ServiceLayer
 
             foreach (var source in properties.SourceFieldFormulas.Where(x => x.Value != null))
             {
-                var tableField = ((TableAddModel)table).Fields.FirstOrDefault(x => x.Id == source.FieldId);
+                var tableField = ((TableAddModel)table).Fields.FirstOrDefault(x => x.Order == source.FieldOrder);
                 if (tableField == null)
                     continue;
 
@@ -174,14 +174,14 @@ namespace Domino.ServiceLayer
                         {
                             if (tableFieldColumnValues.Count == 1)
                             {
-                                result.Add(new BsonElement($"{tableField.Order}", new BsonDocument { { MongoQueryManagement.Avg, new BsonArray { $"${Constants.DynamicTitles.Document}.{tableFieldColumnValues[0]}", 0, -1 } } }));
+                                result.Add(new BsonElement($"{tableField.Order}", new BsonDocument { { MongoQueryManagement.Avg, new BsonArray { $"${DynamicTitles.Document}.{tableFieldColumnValues[0]}", 0, -1 } } }));
                             }
                             else
                             {
                                 var bsonArray = new BsonArray();
                                 foreach (var fieldOrder in tableFieldColumnValues)
                                 {
-                                    BsonDocument bson = new BsonDocument { { MongoQueryManagement.Avg, new BsonArray { $"${Constants.DynamicTitles.Document}.{fieldOrder}", string.Empty } } };
+                                    BsonDocument bson = new BsonDocument { { MongoQueryManagement.Avg, new BsonArray { $"${DynamicTitles.Document}.{fieldOrder}", string.Empty } } };
                                     bsonArray.Add(new BsonDocument { { MongoQueryManagement.Avg, new BsonArray { bson, 0, -1 } } });
                                 }
                                 result.Add(new BsonElement($"{tableField.Order}", new BsonDocument { { MongoQueryManagement.Sum, bsonArray } }));
@@ -195,7 +195,7 @@ namespace Domino.ServiceLayer
                         {
                             if (tableFieldColumnValues.Count == 1)
                             {
-                                result.Add(new BsonElement($"{tableField.Order}", $"${Constants.DynamicTitles.Document}.{tableFieldColumnValues[0]}"));
+                                result.Add(new BsonElement($"{tableField.Order}", $"${DynamicTitles.Document}.{tableFieldColumnValues[0]}"));
                             }
                             else
                             {
@@ -207,7 +207,7 @@ namespace Domino.ServiceLayer
                                         {
                                             MongoQueryManagement.Concat,new BsonArray
                                             {
-                                                $"${Constants.DynamicTitles.Document}.{fieldOrder}",
+                                                $"${DynamicTitles.Document}.{fieldOrder}",
                                                 0
                                             }
                                         }

@@ -3,6 +3,7 @@ using Domino.CommonResource.Enums;
 using Domino.ViewModels;
 using System;
 using System.Data.Entity;
+using System.Linq;
 
 namespace Domino.ServiceLayer 
 {
@@ -25,6 +26,29 @@ namespace Domino.ServiceLayer
             var history = _mapper.Map<DomainClasses.OperationHistory>(model);
             history.TimeCreated = DateTime.Now;
             _histories.Add(history);
+        }
+
+        public PeriodHistoryListModel GetPeriodHistory(int periodId)
+        {
+            var histories = _histories.Where(h => h.TableName == TableName.Period && h.RecordId == periodId)
+                .OrderByDescending(h => h.TimeCreated).ToList();
+            var userIds = histories.Select(h => h.CreatedByUserId).Distinct().ToList();
+            var users = _users.Where(u => userIds.Contains(u.Id)).ToList();
+
+            var models = histories.Select(h =>
+            {
+                var model = _mapper.Map<PeriodHistoryModel>(h);
+                var user = users.FirstOrDefault(u => u.Id == h.CreatedByUserId);
+                model.UserName = user?.UserName;
+                model.UserFullName = user?.FullName;
+                return model;
+            }).ToList();
+
+            return new PeriodHistoryListModel
+            {
+                ClosingHistory = models.Where(m => m.Closed.HasValue).ToList(),
+                SubmitHistory = models.Where(m => m.SubmitState.HasValue).ToList()
+            };
         }
     }
 }

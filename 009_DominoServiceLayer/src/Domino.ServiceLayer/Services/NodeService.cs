@@ -187,64 +187,6 @@ namespace Domino.ServiceLayer
         }
 
         /// <summary>
-        ///     Gets the value of the node.
-        /// </summary>
-        /// <param name="calculationModel">The calculation model.</param>
-        /// <param name="key">The key.</param>
-        /// <param name="targetAccount">The target account type.</param>
-        /// <returns></returns>
-        private async Task<decimal?> ComputeNullableBalanceAsync(InfoToCalculateModel calculationModel, string key, AccountType targetAccount)
-        {
-            var nodeValue = await nodeDl.GetNodeValue(calculationModel.Period, calculationModel.CompanyType, key);
-            if (nodeValue == null)
-            {
-                return null;
-            }
-
-            switch (calculationModel.NodeModel.TreeType)
-            {
-                case TreeType.FlatAccrual:
-                    return nodeValue.Flat;
-
-                case TreeType.USDAccrual:
-                    decimal usd;
-                    if (decimal.TryParse(nodeValue.Value, out usd))
-                    {
-                        return usd * calculationModel.NodeModel.CurrencyAccrualRate;
-                    }
-                    break;
-
-                default:
-                    decimal response;
-                    if (!decimal.TryParse(nodeValue.Value, out response))
-                    {
-                        return null;
-                    }
-
-                    if (calculationModel.NodeModel.TreeType != TreeType.NetIncome
-                        && nodeValue.DebtorOrCreditor > 0)
-                    {
-                        response = (calculationModel.NodeModel.AccountType == AccountType.Debit)
-                            ? nodeValue.Debtor - nodeValue.Creditor
-                            : nodeValue.Creditor - nodeValue.Debtor;
-                    }
-                    if (targetAccount != AccountType.Both && calculationModel.NodeModel.AccountType != AccountType.Both)
-                    {
-                        if (targetAccount != calculationModel.NodeModel.AccountType)
-                        {
-                            response = decimal.MinusOne * response;
-                        }
-                    }
-                    else
-                    {
-                        response = Math.Abs(response);
-                    }
-                    return response;
-            }
-            return null;
-        }
-
-        /// <summary>
         ///     Gets the node return value.
         /// </summary>
         /// <param name="calculationModel">The calculation model.</param>

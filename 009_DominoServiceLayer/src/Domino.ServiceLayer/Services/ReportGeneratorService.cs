@@ -46,7 +46,7 @@ namespace Domino.ServiceLayer
                     if (reportContent != null && item.TemplateTableType != TemplateTableType.Management)
                     {
                         var summary = reportContent.ContentSummary ?? new ReportContentSummary();
-                        summary.LinkedTags = BuildNodeTooltips(reportContent.ReportRows.SelectMany(r => r.Cells).ToList());
+                        summary.LinkedTags = BuildNodeTooltips(reportContent.ReportRows.SelectMany(r => r.RowCells).ToList());
 
                         reportContent.UpdateSummary(summary);
 

@@ -133,6 +133,86 @@ namespace Domino.ServiceLayer
                 .ToList();
         }
 
+        public TableTemplatePageModel FilterBy(TableTemplateFilterModel model)
+        {
+            var query = GetAllTemplatesInPeriodQuery(model.PeriodId);
+            if (!string.IsNullOrEmpty(model.SimpleSearchKey))
+            {
+                query = query.Where(r => r.Title.Contains(model.SimpleSearchKey));
+            }
+
+            var list = _mapper.Map<List<TableTemplateViewModel>>(query.ToList());
+            FillTemplatesInfo(list, model.UserId);
+            return new TableTemplatePageModel
+            {
+                Total = list.Count,
+                List = list.OrderBy(model.SortProperty, (int)model.SortDirection).Paging(model.PageNumber, model.PageSize).ToList(),
+                LastPriority = GetLastPriority(model.PeriodId)
+            };
+        }
+
+        public List<ExportedReportTemplate> GetTemplatesToExport(List<int> idList)
+        {
+            var templates = _reportTemplatesDbSet.Include(r => r.ReportContent)
+                .Where(r => idList.Contains(r.Id))
+                .OrderBy(r => r.Priority)
+                .ToList();
+            return _mapper.Map<List<ExportedReportTemplate>>(templates);
+        }
+
+        public PageModel<ReportTemplateSelectItem> GetTableTemplatesForMagazine(TableTemplateFilterModel model)
+        {
+            var query = GetAllTemplatesInPeriodQuery(model.PeriodId);
+            query = model.MagazineType == MagazineType.TotalCost
+                ? query.Where(r => r.TemplateTableType == TemplateTableType.TotalCost)
+                : query.Where(r => r.TemplateTableType != TemplateTableType.TotalCost);
+            if (!string.IsNullOrEmpty(model.SimpleSearchKey))
+            {
+                query = query.Where(r => r.Title.Contains(model.SimpleSearchKey));
+            }
+
+            var list = query.OrderBy(r => r.Priority).ToList()
+                .Select(r => new ReportTemplateSelectItem
+                {
+                    Id = r.Id,
+                    Title = r.Title,
+                    TemplateTableType = r.TemplateTableType
+                }).ToList();
+            return new PageModel<ReportTemplateSelectItem>
+            {
+                Total = list.Count,
+                List = list.Paging(model.PageNumber, model.PageSize).ToList()
+            };
+        }
+
+        public PeriodSummaryModel FinancialTemplatesForPeriod(int periodId)
+        {
+            var period = _periodsDbSet.FirstOrDefault(p => p.Id == periodId);
+            if (period == null)
+            {
+                return null;
+            }
+
+            var templates = GetAllTemplatesInPeriodQuery(periodId)
+                .Where(r => r.TemplateTableType == TemplateTableType.FinanceStatement)
+                .OrderBy(r => r.Priority)
+                .ToList();
+            return new PeriodSummaryModel
+            {
+                Id = period.Id,
+                Title = period.Title,
+                SubmittedMagazine = period.SubmittedMagazine,
+                TableTemplates = _mapper.Map<List<TableTemplateInfoModel>>(templates)
+            };
+        }
+
+        public List<LockStateModel> GetLockedTableTemplates(int periodId, string userId)
+        {
+            var lockedTemplates = _mapper.Map<List<LockStateModel>>(GetAllTemplatesInPeriodQuery(periodId).Where(r => r.Locked).ToList());
+            _userService.FillUserLockBy(lockedTemplates);
+            return lockedTemplates;
+        }
+
         public TableTemplatePreviewOptions GetCompanyTableTemplateOptionsInGroup(int templateId, int periodId)
         {
             var period = _periodsDbSet.FirstOrDefault(p => p.Id == periodId);
@@ -457,14 +537,14 @@ namespace Domino.ServiceLayer
             try
             {
                
-                result = _uow.CallProcedure<CopyRecordsConnection<int>, CopyRecordsConnection<string>>("sp_CopyTemplates",
+                result = _uow.CallProcedure<CopyRecordsConnection<int>, CopyRecordsConnection<string>>(Domino.DataLayer.Constants.SqlStoreProcedures.SpCopyPeriodReportTemplates,
                             new SpPeriodCopyUserIdFoldersInput
                             {
                                 SourcePeriodId = sourcePeriodId,
                                 DestinationPeriodId = destinationPeriodId,
                                 UserId = userId,
                                 Folders = folders.Select(x=> new DbConnectionModel { OldRecordId = x.OldRecordId, NewRecordId= x.NewRecordId}).ToList()
-                            },useTransaction:false);
+                            },false);
             }
             catch (Exception ex)
             {

@@ -37,8 +37,8 @@ namespace Domino.ServiceLayer
                 }
             }
 
-            var selectItemList = items.Select(x => new SelectItem(x.Code, x.Id)).ToList();
-            selectItemList.AddRange(items.Where(x => x.AliasCode != null).Select(x => new SelectItem(x.AliasCode, x.Id)));
+            var selectItemList = items.Select(x => new SelectItem { Text = x.Code, Value = x.Id }).ToList();
+            selectItemList.AddRange(items.Where(x => x.AliasCode != null).Select(x => new SelectItem { Text = x.AliasCode, Value = x.Id }));
 
             var duplicateCodes = BuildCompanyNodeValues(selectItemList, companyId);
             if (CollectionHelpers.HasItems(duplicateCodes))
@@ -186,7 +186,7 @@ namespace Domino.ServiceLayer
         {
             var node = GetNode(model.NodeId, model.PeriodId);
 
-            var treeNodes = base.GetConsolidateBranch<NodeViewModel>(model.NodeId, model.PeriodId, false, true, false);
+            var treeNodes = GetConsolidateBranch<NodeViewModel>(model.NodeId, model.PeriodId, false, true, false);
             var treeCompanyIds = treeNodes.Where(n => n.ConsolidateCompany != null).Select(n => n.ConsolidateCompany.Value).ToList();
             
             var missingCompanyIds = setting.ConsolidatedSetting.Except(treeCompanyIds).ToList();
@@ -211,7 +211,7 @@ namespace Domino.ServiceLayer
             else
             {
                 var groupPeriod = periodSet.FirstOrDefault(i => i.Id == model.PeriodId).GroupPeriod.Value;
-                var subTree = base.GetConsolidateBranch<NodeViewModel>(model.NodeId, groupPeriod, false, true, false).Where(m => m.ConsolidateCompany != null && missingCompanyIds.Contains(m.ConsolidateCompany.Value)).ToList();
+                var subTree = GetConsolidateBranch<NodeViewModel>(model.NodeId, groupPeriod, false, true, false).Where(m => m.ConsolidateCompany != null && missingCompanyIds.Contains(m.ConsolidateCompany.Value)).ToList();
                 
                 var missingSubItems = BuildNodeCopies(model.PeriodId, model.TreeId, subTree, fullNodes);
                 if (missingSubItems.Item1 != null) return missingSubItems.Item1;

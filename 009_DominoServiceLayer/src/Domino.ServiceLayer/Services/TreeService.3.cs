@@ -14,7 +14,7 @@ namespace Domino.ServiceLayer
 {
     public partial class TreeService : ITreeService
     {
-        public async Task<TreeSettingModel> GetTreeSettings(int periodId, int companyId, bool isReferencePeriod, int referencePeriodId)
+        public async Task<TreeSettingModel> GetTreeSettingsAsync(int periodId, int companyId, bool isReferencePeriod, int referencePeriodId)
         {
             var result = new TreeSettingModel();
             var groupPeriod = 0;
@@ -33,15 +33,15 @@ namespace Domino.ServiceLayer
             var selectedPeriodTreeSetting = treeSettings.Where(x => x.PeriodId == periodId).ToList();
             var periodTreeSetting = treeSettings.Where(x => x.PeriodId == groupPeriod).ToList();
 
-            var dbSelectedPeriodTreeSetting = selectedPeriodTreeSetting.FirstOrDefault(x => x.IsDefaultTree);
+            var dbSelectedPeriodTreeSetting = selectedPeriodTreeSetting.FirstOrDefault(x => x.TreeSettingType == TreeSettingType.Actual);
 
-            var dbPeriodTreeSetting = periodTreeSetting.FirstOrDefault(x => x.IsDefaultTree);
+            var dbPeriodTreeSetting = periodTreeSetting.FirstOrDefault(x => x.TreeSettingType == TreeSettingType.Actual);
 
             result.ConsolidatedNodes = BuildConsolidatedNodes(dbSelectedPeriodTreeSetting, dbPeriodTreeSetting, referenceCompanyId, referencePeriodId);
             return result;
         }
 
-        public async Task ValidateTreeSettingPut(TreeSettingPutModel model)
+        public async Task PrepareTreeSettingsToEditAsync(TreeSettingPutModel model)
         {
             var treeSettings = await GetTreeSettingsByPeriodAsync(model.PeriodId);
 
@@ -59,7 +59,7 @@ namespace Domino.ServiceLayer
         }
 
         /* Put item validation */
-        public async Task<List<ErrorMessage>> ValidateTreeSettingListPut(TreeSettingPutModel model)
+        public async Task<List<ErrorMessage>> PutTreeSettingAsync(TreeSettingPutModel model)
         {
             var errors = new List<ErrorMessage>();
             var treeSettings = await GetTreeSettingsByPeriodAsync(model.PeriodId);

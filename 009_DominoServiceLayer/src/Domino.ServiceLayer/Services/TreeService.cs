@@ -5,11 +5,13 @@ using System.Linq;
 using AutoMapper;
 using Domino.CommonResource.Constants;
 using Domino.CommonResource.Enums;
+using Domino.DataLayer.Constants;
 using Domino.DataLayer.Contracts;
 using Domino.DataLayer.ProcedureInputs;
 using Domino.DataLayer.SqlUserDefinedDataTypes;
 using Domino.DomainClasses;
 using Domino.ViewModels;
+using Domino.Utility.Extensions;
 using static Domino.Utility.Extensions.GenericExtensions;
 
 namespace Domino.ServiceLayer
@@ -22,10 +24,8 @@ namespace Domino.ServiceLayer
 
             var result2 = trees.GroupBy(t => t.TreeType).ToList()
                 .Paging(model.PageNumber, model.PageSize)
-                .Select(tg => new Group<TreeViewModel>(tg)).ToList()
-                .OrderBy("Items.FirstOrDefault().Code", (int)model.GroupDirection).ToList();
-
-            result2.ForEach(tg => tg.Items.ForEach(t => t.TreeName = EnumManager<TreeType>.GetName(tg.Key).Replace("Tree", "")));
+                .Select(tg => new Group<TreeViewModel> { Id = (int)tg.Key, Title = tg.Key.GetResourceField()?.FaName ?? tg.Key.ToString(), List = tg.ToList() }).ToList()
+                .OrderBy("List.FirstOrDefault().Code", (int)model.GroupDirection).ToList();
 
             return new PageModel<TreeViewModel> { Total = result1, GroupList = result2 };
         }
@@ -35,17 +35,15 @@ namespace Domino.ServiceLayer
 
             var result2 = trees.GroupBy(t => t.AssignmentType).ToList()
                 .Paging(model.PageNumber, model.PageSize)
-                .Select(tg => new Group<TreeViewModel>(tg)).ToList()
-                .OrderBy("Items.FirstOrDefault().Code", (int)model.GroupDirection).ToList();
-
-            result2.ForEach(tg => tg.Items.ForEach(t => t.TreeName = EnumManager<AssignmentType>.GetName(tg.Key)));
+                .Select(tg => new Group<TreeViewModel> { Id = (int)tg.Key, Title = tg.Key.GetResourceField()?.FaName ?? tg.Key.ToString(), List = tg.ToList() }).ToList()
+                .OrderBy("List.FirstOrDefault().Code", (int)model.GroupDirection).ToList();
 
             return new PageModel<TreeViewModel> { Total = result1, GroupList = result2 };
         }
         private List<SelectItem> BuildCompanyNodeValues(List<int> parentIdsList, int patternId)
         {
             var inputValue = new SpChecksOnTreeInput { CheckType = TreeCheckType.RandomCodeGeneratorForTree, PeriodId = patternId, NodeIdList = parentIdsList.Select(id => new DbIdListModel { Id = id }).ToList() };
-            var result = unitOfWork.CallProcedure<SelectItem>("SpChecksOnTree", inputValue, false).ToList();
+            var result = unitOfWork.CallProcedure<SelectItem>(SqlStoreProcedures.SpChecksOnTree, inputValue, false).ToList();
 
             return result;
         }
@@ -85,12 +83,12 @@ namespace Domino.ServiceLayer
 
             var parentIdsList = rcTrees.Select(t => t.Id).ToList();
             var changes = GetTreeChangeCounts(parentIdsList, periodId, companyId, userId);
-            rcTrees.ForEach(t => t.Change = changes.SingleOrDefault(c => c.TreeId == t.Id).Value);
+            rcTrees.ForEach(t => t.ChangeCount = changes.SingleOrDefault(c => c.FirstItem == t.Id)?.SecondItem ?? 0);
         }
         private List<ValueConnection> GetTreeChangeCounts(List<int> parentIdsList, int periodId, int companyId, string userId)
         {
             var inputValue = new SpGetTreeChangeCountInput { PeriodId = periodId, CompanyId = companyId, UserId = userId, Trees = parentIdsList.Select(id => new DbIdListModel { Id = id }).ToList() };
-            var outputValues = unitOfWork.CallProcedure<ValueConnection>("SpGetTreeChangeCount", inputValue, false).ToList();
+            var outputValues = unitOfWork.CallProcedure<ValueConnection>(SqlStoreProcedures.SpGetTreeChangeCount, inputValue, false).ToList();
 
             return outputValues;
         }

@@ -43,7 +43,8 @@ namespace Domino.ServiceLayer
             {
                 List<ValueConnection> connections = leafParents.Select(_ => new ValueConnection
                 {
-                    Value = _
+                    FirstItem = _,
+                    SecondItem = (int)NodeType.Branch
                 }).ToList();
                 CheckDeletedNodes(connections, syncModel.PeriodId);
                 changeLog.TreeLogType = TreeLogType.DisconnectValues;

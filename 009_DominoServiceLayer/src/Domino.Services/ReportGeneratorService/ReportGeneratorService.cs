@@ -21,10 +21,10 @@ namespace Domino.ServiceLayer
     {
         private ErrorMessage CheckLinkedCellsForLooping(TableTemplateData reportTemplate, int nodePeriodId)
         {
-            var reportRows = reportTemplate.ReportRows.SelectMany(r => r.TableTemplateCells).ToList();
+            var reportRows = reportTemplate.ReportRows.SelectMany(r => r.RowCells).ToList();
             var linkedCells = reportRows.Where(r => !string.IsNullOrWhiteSpace(r.Tag)).ToList();
             var mappedReportRows = mapper.Map<TableTemplateDataViewModel>(reportTemplate).ReportRows
-                .SelectMany(r => r.ReportCells).ToList();
+                .SelectMany(r => r.RowCells).ToList();
             var graph = new Domino.ViewModels.Graph<ReportTemplateLinkModel>();
             foreach (var item in linkedCells)
             {
@@ -93,7 +93,7 @@ namespace Domino.ServiceLayer
             {
                 return null;
             }
-            var reportRows = reportTemplate.ReportRows.SelectMany(r => r.TableTemplateCells).ToList();
+            var reportRows = reportTemplate.ReportRows.SelectMany(r => r.RowCells).ToList();
             var sortRegions = reportTemplate.FinancialProperties.SortColumn.Regions.OrderBy(r => r.Start).ToList();
             for (var rg = 0; rg < sortRegions.Count; rg++)
             {
@@ -104,7 +104,7 @@ namespace Domino.ServiceLayer
                         new KeyValuePair { Key = Constants.TableRegion, Value = region.RegionDisplayName });
                 }
                 var rowCount = region.RowsInRegion * reportTemplate.Cols;
-                var regionCells = reportRows.Count(r => r.RowNumber >= region.Start && r.RowNumber <= region.End);
+                var regionCells = reportRows.Count(r => r.Row >= region.Start && r.Row <= region.End);
                 if (regionCells < rowCount)
                 {
                     if (region.End <= reportTemplate.Rows)
@@ -172,7 +172,7 @@ namespace Domino.ServiceLayer
             reportTemplate.CellBinds.RemoveAll(r => r == null);
             var linkedCellAddresses = reportTemplate.CellBinds.Select(r => r.StartCellAddress)
                 .Union(reportTemplate.CellBinds.Select(r => r.EndCellAddress)).ToList();
-            var textualCells = reportTemplate.ReportRows.SelectMany(r => r.TableTemplateCells)
+            var textualCells = reportTemplate.ReportRows.SelectMany(r => r.RowCells)
                 .Where(r => r.ValueType == ValueTypes.Text && linkedCellAddresses.Contains(r.Address)).Select(r => r.Address).ToList();
             if (!textualCells.Any())
             {
@@ -189,7 +189,7 @@ namespace Domino.ServiceLayer
             List<ComparativePeriod> comparativePeriods)
         {
             List<ErrorMessage> errors = new List<ErrorMessage>();
-            var reportCells = reportTemplate.ReportRows.SelectMany(r => r.TableTemplateCells)
+            var reportCells = reportTemplate.ReportRows.SelectMany(r => r.RowCells)
                 .Where(r => !string.IsNullOrWhiteSpace(r.Tag) && r.ValueType == ValueTypes.Text).ToList();
             if (!reportCells.Any())
             {
@@ -262,7 +262,7 @@ namespace Domino.ServiceLayer
                 }
             }
             var notTreeHasMapping = nodeParameters.FirstOrDefault(r => r.TreeType == TreeType.NotTreeHasMapping);
-            var mappedCells = reportTemplate.ReportRows.SelectMany(r => r.TableTemplateCells).ToList().Where(r => !string.IsNullOrWhiteSpace(r.Tag)).Where(r => r.Tag.Contains(Constants.Nodes)).FirstOrDefault(r => r.Tag.Contains(notTreeHasMapping.Name));
+            var mappedCells = reportTemplate.ReportRows.SelectMany(r => r.RowCells).ToList().Where(r => !string.IsNullOrWhiteSpace(r.Tag)).Where(r => r.Tag.Contains(Constants.Nodes)).FirstOrDefault(r => r.Tag.Contains(notTreeHasMapping.Name));
             return new ErrorMessage
             {
                 Code = ErrorCodes.NodesInReportContentMustBeMappingNodes,
@@ -286,7 +286,7 @@ namespace Domino.ServiceLayer
 
             var tree = nodeParameters.FirstOrDefault(r => r.TreeId == trees.First());
             var treeChild = nodeParameters.FirstOrDefault(r => r.TreeId != trees.First());
-            var cells = reportTemplate.ReportRows.SelectMany(r => r.TableTemplateCells).ToList();
+            var cells = reportTemplate.ReportRows.SelectMany(r => r.RowCells).ToList();
             var mappedCells = cells.Where(r => !string.IsNullOrWhiteSpace(r.Tag)).Where(r => r.Tag.Contains(Constants.Nodes)).ToList();
             if (!mappedCells.Any())
             {

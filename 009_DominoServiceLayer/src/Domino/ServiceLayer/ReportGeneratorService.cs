@@ -26,7 +26,7 @@ namespace Domino.ServiceLayer
                     .Where(row => row.RowNumber >= region.Start && row.RowNumber <= region.End)
                     .ToList();
 
-                projectRows.ForEach(row => row.RowNumberBeforeSort = row.RowNumber);
+                projectRows.ForEach(row => row.RowBeforeSort = row.RowNumber);
 
                 var regionCells = projectRows
                         .SelectMany(row => row.RowCells)
@@ -78,7 +78,7 @@ namespace Domino.ServiceLayer
                 {
                     var originalRow = x.First;
                     var rowNumber = region.Start + index;
-                    var row = projectRows.FirstOrDefault(r => r.RowNumberBeforeSort == originalRow);
+                    var row = projectRows.FirstOrDefault(r => r.RowBeforeSort == originalRow);
                     row.RowNumber = rowNumber;
                     index++;
 

@@ -7,6 +7,7 @@ using Domino.DataLayer.ProcedureInputs.CommonInputs;
 using Domino.DataLayer.SqlUserDefinedDataTypes;
 using Domino.DomainClasses;
 using Domino.Utility;
+using Domino.Utility.Helper;
 using Domino.ViewModels;
 using Domino.ViewModels.Utility;
 using System;
@@ -100,7 +101,7 @@ namespace Domino.ServiceLayer
                         { AffiliateId = c.Value, AffiliateName = c.Text }).ToList()
             };
 
-            if (model.Companies.SafeAny())
+            if (model.Companies.HasItems())
             {
                 SetExistOwnershipValue(model.Companies, groupPeriodId, ownerId);
             }
@@ -112,7 +113,7 @@ namespace Domino.ServiceLayer
         {
             var ownershipList = GetOwnershipFromPeriodId(model.GroupPeriodId);
 
-            if (!ownershipList.SafeAny())
+            if (!ownershipList.HasItems())
             {
                 SetOwnershipFromModel(model);
             }
@@ -192,6 +193,16 @@ namespace Domino.ServiceLayer
 
         public Dictionary<string, string> GetPercentages(int groupId, int periodId, List<KeyValuePair<string, Tuple<int, string, int>>> ownershipCodes, int referencePeriod)
         {
+            return GetPercentages(groupId, periodId, ownershipCodes, referencePeriod, null);
+        }
+
+        public Dictionary<string, string> GetPercentages(int groupId, int periodId, List<ConsolidatedPeriod> consolidatedPeriods, List<string> ownershipCodes, int referencePeriod)
+        {
+            return GetPercentages(groupId, periodId, ownershipCodes.SelectMany(code => code.ExtractOwnerships()).ToList(), referencePeriod, consolidatedPeriods);
+        }
+
+        private Dictionary<string, string> GetPercentages(int groupId, int periodId, List<KeyValuePair<string, Tuple<int, string, int>>> ownershipCodes, int referencePeriod, List<ConsolidatedPeriod> consolidatedPeriods)
+        {
             var groupPeriodId = _companyService.GetGroupChildren<CompanyViewModel>(groupId, referencePeriod)
                 .FirstOrDefault(q => q.MainCompany)?.Id;
 
@@ -221,7 +232,7 @@ namespace Domino.ServiceLayer
                 }
                 else if (owner == groupPeriodId)
                 {
-                    var groupOwnership = _consolidatedPeriodSet.Where(q => q.GroupPeriodId == periodId).Select(q => q.CompanyId).ToList();
+                    var groupOwnership = (consolidatedPeriods ?? _consolidatedPeriodSet.Where(q => q.GroupPeriodId == periodId).ToList()).Select(q => q.CompanyId).ToList();
 
                     if (affiliate == groupPeriodId)
                     {
@@ -312,13 +323,38 @@ namespace Domino.ServiceLayer
             return new KeyValuePair<string, string>(key, value);
         }
 
+        public void CopyOwnerships(int sourcePeriodId, int destinationPeriodId, string userId, List<int> groupChildren)
+        {
+            var ownerships = _ownershipSet.AsNoTracking()
+                .Where(q => q.GroupPeriodId == sourcePeriodId && groupChildren.Contains(q.OwnerId) && groupChildren.Contains(q.AffiliateId))
+                .ToList();
+
+            foreach (var ownership in ownerships)
+            {
+                _ownershipSet.Add(new Ownership
+                {
+                    GroupPeriodId = destinationPeriodId,
+                    OwnerId = ownership.OwnerId,
+                    AffiliateId = ownership.AffiliateId,
+                    StateType = ownership.StateType,
+                    DirectOwnership = ownership.DirectOwnership,
+                    IndirectOwnership = ownership.IndirectOwnership,
+                    CreatedByUserId = userId,
+                    CreatedByCategoryId = ownership.CreatedByCategoryId,
+                    TimeCreated = DateTime.Now
+                });
+            }
+
+            _UoW.Commit();
+        }
+
         public void UpdateIndirectOwnerships(int groupPeriodId, int groupId, string userId)
         {
             var ownerships = _ownershipSet.Where(q => q.GroupPeriodId == groupPeriodId).ToList();
 
             var validOwnerDirects = ownerships.Where(a => a.StateType != StateType.Disabled).ToList().Where(a => Math.Abs(a.DirectOwnership) > 0).ToList();
 
-            if (!validOwnerDirects.SafeAny())
+            if (!validOwnerDirects.HasItems())
                 return;
 
             var newIndirectOwnerships = GetIndirectOwnerships(groupPeriodId, validOwnerDirects);
@@ -347,7 +383,7 @@ namespace Domino.ServiceLayer
                 }
             }
 
-            if (result.SafeAny())
+            if (result.HasItems())
             {
                 result.SetCreatedDate();
                 _UoW.AddThisRange(result);
@@ -554,7 +590,7 @@ namespace Domino.ServiceLayer
         {
             var periodOwnerships = GetOwnershipFromPeriodId(groupPeriodId);
 
-            if (!periodOwnerships.SafeAny())
+            if (!periodOwnerships.HasItems())
             {
                 foreach (var ownership in ownershipList)
                 {
@@ -720,7 +756,7 @@ namespace Domino.ServiceLayer
             decimal returnValue = default(decimal);
             var relatedOwnerships = ownerships.Where(o => o.OwnerId == ownerId && o.AffiliateId != affiliateId).ToList();
 
-            if (!relatedOwnerships.SafeAny())
+            if (!relatedOwnerships.HasItems())
                 return 0m;
 
             usedData.Add(ownerId);
@@ -755,7 +791,7 @@ namespace Domino.ServiceLayer
 
             var ownerCompanies = ownerships.Where(q => q.OwnerId == companyId).ToList();
 
-            if (!ownerCompanies.SafeAny())
+            if (!ownerCompanies.HasItems())
             {
                 returnList.Add(0);
                 return returnList;

@@ -13,7 +13,6 @@ namespace Domino.ServiceLayer
     using System.Linq.Expressions;
 
     using TableEnums = Domino.CommonResource.Enums.TableEnums;
-    using ServiceResources = Domino.CommonResource.MessageResources.ServicesResources;
     using Domino.Cache;
     using MongoDB.Bson;
     using System.Web;
@@ -174,7 +173,7 @@ namespace Domino.ServiceLayer
             {
                 var masterNodeIds = nodeCell.Tertiary.GetNodesIdList();
 
-                var nodeBinds = consUnitDescThese.Where(x => masterNodeIds.Contains(x.NodeId)).ToList();
+                var nodeBinds = consUnitDescThese.Where(x => masterNodeIds.Contains(x.MasterNodeId)).ToList();
 
                 foreach (var dataRow in dataRows.Where(x => x.Col == nodeCell.Secondary && rowNumbers.Contains(x.Row)).ToList())
                 {
@@ -186,7 +185,7 @@ namespace Domino.ServiceLayer
                     }
                     else
                     {
-                        var companyBinds = nodeBinds.Where(x => x.CompanyId == companyId).ToList();
+                        var companyBinds = nodeBinds.Where(x => x.ConsolidateCompany == companyId).ToList();
 
                         if (companyBinds.Count == 0)
                         {
@@ -201,7 +200,7 @@ namespace Domino.ServiceLayer
                                 var tempStr = string.Format(CultureInfoConstant.NodeConsIdFormat, respesIdInItem);
 
                                 var respsCon = companyBinds
-                                    .Where(x => x.NodeId == respesIdInItem)
+                                    .Where(x => x.MasterNodeId == respesIdInItem)
                                     .Select(x => x.CompanyName).ToList();
 
                                 var replaceVal = string.Join(CultureInfoConstant.LinkConsList, respsCon);

@@ -22,7 +22,7 @@ namespace Domino.ServiceLayer
         public List<OwnershipViewModel> GetUpdatedConsolidations(int groupPeriodId, int referencePeriod,int groupId, List<ValueConnection> updatedCompanies, List<int> ownersMustBe = null)
         {
             var result = new List<OwnershipViewModel>();
-            var updatedCompaniesIds = updatedCompanies.Select(x => x.Id).ToList();
+            var updatedCompaniesIds = updatedCompanies.Select(x => x.FirstItem).ToList();
             if (ownersMustBe != null) updatedCompaniesIds.AddRange(ownersMustBe);
             updatedCompaniesIds = updatedCompaniesIds.Distinct().ToList();
             var affiliates = companyService.GetGroupChildren<CompanyViewModel>(groupId, referencePeriod);
@@ -91,7 +91,7 @@ namespace Domino.ServiceLayer
             var consolidatedPeriods = this.consolidatedPeriods.AsNoTracking().Where(x => x.GroupPeriodId == groupPeriodId).ToList();
             foreach (var affiliate in affiliates)
             {
-                var periods = currentPeriods.Where(x => x.OwnerId == affiliate.Id).ToList();
+                var periods = currentPeriods.Where(x => x.CreatedByCategoryId == affiliate.Id).ToList();
                 if (periods.Any())
                 {
                     var companySelectivePeriods = new CompanySelectivePeriods
@@ -125,14 +125,14 @@ namespace Domino.ServiceLayer
         {
             if (!string.IsNullOrEmpty(model.SimpleSearchKey))
             {
-                affiliates = affiliates.Where(x => x.Name.Contains(model.SimpleSearchKey) || x.EconomicCode.Contains(model.SimpleSearchKey)).ToList();
+                affiliates = affiliates.Where(x => x.Name.Contains(model.SimpleSearchKey) || x.NationalIdentity.Contains(model.SimpleSearchKey)).ToList();
                 var affiliateIds = affiliates.Select(x => x.Id).ToList();
-                periods = periods.Where(x => affiliateIds.Contains(x.OwnerId)).ToList();
+                periods = periods.Where(x => affiliateIds.Contains(x.CreatedByCategoryId)).ToList();
             }
 
             if (model.CompanyId.HasValue)
             {
-                periods = periods.Where(x => x.OwnerId == model.CompanyId.Value).ToList();
+                periods = periods.Where(x => x.CreatedByCategoryId == model.CompanyId.Value).ToList();
             }
             return periods;
         }
@@ -147,7 +147,7 @@ namespace Domino.ServiceLayer
             var result = new List<OwnershipViewModel>();
             foreach (var period in periods)
             {
-                var company = affiliates.FirstOrDefault(x => x.Id == period.OwnerId);
+                var company = affiliates.FirstOrDefault(x => x.Id == period.CreatedByCategoryId);
                 result.Add(new OwnershipViewModel
                 {
                     Id = period.Id,

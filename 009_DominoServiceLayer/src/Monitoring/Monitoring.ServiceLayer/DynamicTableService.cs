@@ -54,7 +54,7 @@ namespace Domino.ServiceLayer
 
             var idNameDictionary = new Dictionary<int, string>();
             foreach (var destinationValue in specifierColumns.DestinationValues)
-                idNameDictionary.Add(destinationValue.NodeId, destinationValue.Name);
+                idNameDictionary.Add(destinationValue.NodeId, null); // the value the document gave the node is cleared
             var destinationValues = idNameDictionary.Select(idName => new SelectItem
             { Value = idName.Key, Text = idName.Value }).ToList();
 

@@ -65,12 +65,12 @@ namespace Domino.ServiceLayer
             if (companyType == CompanyType.Creditor)
             {
                 companyIdList = adjustments.Where(i => i.DefaultCompanyId != null).Select(i => (int)i.DefaultCompanyId).Distinct().ToList();
-                companyList = companyService.GetByIdList<SelectItem>(companyIdList, currentCompanyId).ToDictionary(i => i.Id, i => i.Text);
+                companyList = companyService.GetByIdList<SelectItem>(companyIdList, currentCompanyId).ToDictionary(i => i.Value, i => i.Text);
             }
             else
             {
                 balanceSheetIdList = adjustments.Where(i => i.BalanceSheetId != null).Select(i => (int)i.BalanceSheetId).ToList();
-                balanceSheetList = balanceSheets.Where(i => balanceSheetIdList.Contains(i.Id)).ToDictionary(i => i.Id, i => i.Title);
+                balanceSheetList = balanceSheets.Where(i => balanceSheetIdList.Contains(i.Id)).ToDictionary(i => i.Id, i => i.Name);
             }
 
             foreach (var adjustmentViewModel in adjustments)
@@ -82,7 +82,7 @@ namespace Domino.ServiceLayer
 
                 //tree
                 adjustmentViewModel.FolderName = folders.FirstOrDefault(i => i.Id == adjustmentViewModel.TreeId)?.Title;
-                adjustmentViewModel.TreeName = treeNameSelectItemList.FirstOrDefault(i => i.Id == adjustmentViewModel.TreeId)?.Text;
+                adjustmentViewModel.TreeName = treeNameSelectItemList.FirstOrDefault(i => i.Value == adjustmentViewModel.TreeId)?.Text;
 
                 // name 
                 adjustmentViewModel.CreateByUser = $"{createUser?.FirstName} {createUser?.LastName}";
@@ -143,7 +143,7 @@ namespace Domino.ServiceLayer
                 ForbiddenCodes = filterInput.ForbiddenCodes.Select(i => new DbIdListModel() { Id = i }).ToList(),
                 TagIdList = filterInput.TagIdList.Select(i => new DbIdListModel() { Id = i }).ToList()
             };
-            return _uow.CallProcedure<AdjustmentViewModel>(ViewModels.Utility.SpName.SpAdjustmentsFiltering, inputs, false).ToList();
+            return _uow.CallProcedure<AdjustmentViewModel>(Domino.DataLayer.Constants.SqlStoreProcedures.SpAdjustmentsFiltering, inputs, false).ToList();
         }
         #endregion
 

@@ -155,7 +155,7 @@ namespace Domino.ServiceLayer
 
             var templateData= mapper.Map<TableTemplateData>(reportContent);
 
-            if (templateData.ReportRows == null || !templateData.ReportRows.Any() || templateData.ReportRows.Any(a => a.Cells == null))
+            if (templateData.ReportRows == null || !templateData.ReportRows.Any() || templateData.ReportRows.Any(a => a.RowCells == null))
                 templateData.InitializeRows(accountType.GetValueOrDefault(), null);
 
             templateData.FixOldData(accountType.GetValueOrDefault(),companyType);
@@ -179,7 +179,7 @@ namespace Domino.ServiceLayer
             foreach (var itemGroup in nodeCellsGroup)
             {
                 var financialPeriod = itemGroup.Key;
-                var tempNodesCode = itemGroup.SelectMany(a => GetNodesIdList(a.Value)).Distinct().ToList();
+                var tempNodesCode = itemGroup.SelectMany(a => a.Value.GetNodesIdList()).Distinct().ToList();
                 
                 var intendedPeriodId = ResolveComparativePeriodId(tablePeriodId, financialPeriod, comparativePeriods);
 
@@ -273,7 +273,7 @@ namespace Domino.ServiceLayer
             if (periodId == 0)
                 return links;
 
-            var sources = GetLinkSourcesByTags(existingNodes, periodId);
+            var sources = GetCachedSourcesBasedOnTags(existingNodes, periodId);
 
             var missingTags = existingNodes.Except(sources.Select(a => a.Tag)).ToList();
 
@@ -285,7 +285,7 @@ namespace Domino.ServiceLayer
 
         private List<LinkDestination> GetAllLinksDestination(int periodId,int tableId, List<ReportLink> links)
         {
-            var destinations = GetLinkDestinations(tableId, periodId);
+            var destinations = GetCachedDestinationBasedOnPeriod(periodId, tableId);
 
             var result = links.Select(a => destinations.FirstOrDefault(b => b.ShortLink == a.Code))
                 .Where(a => a != null).ToList();
@@ -296,7 +296,7 @@ namespace Domino.ServiceLayer
         private List<ReportLink> ConvertNodeToLink(TableTemplateData templateData, List<ReportLink> existingLinks)
         {
 
-            var cells = templateData.ReportRows.SelectMany(a => a.Cells).Where(a => a.Type == ParameterType.ShortLink)
+            var cells = templateData.ReportRows.SelectMany(a => a.RowCells).Where(a => a.Type == ParameterType.ShortLink)
                 .ToList();
 
             var existingLinksCode = existingLinks.Select(a => a.Code).ToList();
@@ -311,7 +311,7 @@ namespace Domino.ServiceLayer
 
         private void ClearUnlinkedCells(TableTemplateData templateData, List<string> existingLinks)
         {
-            var cells = templateData.ReportRows.SelectMany(a => a.Cells)
+            var cells = templateData.ReportRows.SelectMany(a => a.RowCells)
                 .Where(a => a.Type == ParameterType.ShortLink && existingLinks.Contains(a.Value)).ToList();
       
             foreach (var cell in cells)
@@ -410,14 +410,14 @@ namespace Domino.ServiceLayer
                 nodesIDs = result.Select(a => a.Id).ToList();          
                 idList = idList.Except( nodesIDs).ToList();
 
-                if (!period.ComparativePeriods.Any() || websiteController >= period.ComparativePeriods.Max(a=>a.Priority))
+                if (!period.ComparativePeriods.Any() || websiteController >= period.ComparativePeriods.Max(a=>a.Order))
                 {
                     periodId = 0;
                 }
                 else
                 {
 
-                    periodId = period.ComparativePeriods.FirstOrDefault(a=>a.Priority == websiteController +1)?.Id ?? 0;
+                    periodId = period.ComparativePeriods.FirstOrDefault(a=>a.Order == websiteController +1)?.Id ?? 0;
 
                     websiteController++;
 
@@ -430,7 +430,7 @@ namespace Domino.ServiceLayer
 
         private void ApplyFormulaOperators(string expression, List<NodeInCell> nodes)
         {
-            var operators = FindMatches(expression, RegexPatterns.OperatorPattern);
+            var operators = expression.FindMatches(RegexPatterns.OperatorPattern);
 
             for (var i = 0; i < nodes.Count-1; i++)
             {

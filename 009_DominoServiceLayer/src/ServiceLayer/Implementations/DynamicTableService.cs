@@ -26,7 +26,7 @@ namespace Domino.ServiceLayer
 
             var filter = new BsonDocument();
 
-            foreach (var condition in conditionSets.Where(cs => cs.IsDynamic))
+            foreach (var condition in conditionSets.Where(cs => cs.RightSidePhraseType == Domino.CommonResource.Enums.DynaimcTableEnums.DocumentConditionalPhraseType.SourceTable))
             {
                 if (!filter.Any(el =>
                         el.Value.ToString() == $"${condition.LeftSidePhrase}"))
@@ -64,7 +64,7 @@ namespace Domino.ServiceLayer
             CalculateAggregationModel document, ProcessingUpdateModel processing,
             List<BsonDocument> sourceRecords, List<BsonDocument> destinationRecords)
         {
-            var destinationFieldIds = document.Document.AggregationProperties().DestinationValues.Select(dv=>dv.DestinationFieldId).ToList();
+            var destinationFieldIds = document.Document.AggregationProperties().DestinationValues.Select(dv=>dv.DestinationField).ToList();
 
             var interval = (processing.Share - 2) / 2;
             interval = (interval == 0) ? 1 : interval;
@@ -367,12 +367,12 @@ namespace Domino.ServiceLayer
 
                     Task.WaitAll(tasks.ToArray());
 
-                    ChildCallTask.UpdateLastDocumentChanges(document, result, CallType.ComputationalCalculation,
+                    UpdateLastDocumentChanges(document, result, CallType.ComputationalCalculation,
                         document.PeriodId, referencePeriodId);
 
                 }, () =>
                 {
-                    result.Errors = null;
+                    result.Output.Errors = null;
                 });
 
             }
@@ -449,10 +449,10 @@ namespace Domino.ServiceLayer
             }
 
             ExecuteHandler.TryExecute(
-                () => { Collection.UpdateMany(filter, update); },
+                () => { GetDynamicCollection(destinationTable.Code, document.PeriodId, destinationTable.ReferencePeriodId).UpdateMany(filter, update); },
                 () =>
                 {
-                    ChildCallTask.UpdateLastDocumentChanges(document, process, CallType.ComputationalCalculation,
+                    UpdateLastDocumentChanges(document, process, CallType.ComputationalCalculation,
                         document.PeriodId, document.PeriodId);
                 });
 
@@ -466,7 +466,7 @@ namespace Domino.ServiceLayer
             var property = document.ComputationalProperties();
 
             var updatedFields =
-                JsonConvert.SerializeObject(property.SourceFieldFormulas.Select(f => f.LeftSideFieldId).ToList());
+                JsonConvert.SerializeObject(property.SourceFieldFormulas.Select(f => f.FieldOrder).ToList());
 
             var update = new BsonDocument
             {
@@ -477,7 +477,7 @@ namespace Domino.ServiceLayer
             foreach (var fieldFormula in property.SourceFieldFormulas)
             {
                 var destinationField =
-                    destinationTable.Fields.FirstOrDefault(f => f.FieldId == fieldFormula.LeftSideFieldId);
+                    destinationTable.Fields.FirstOrDefault(f => f.Order == fieldFormula.FieldOrder);
 
                 if (destinationField != null)
                 {
@@ -568,7 +568,7 @@ namespace Domino.ServiceLayer
                 var colIdMapper = FormulaExtractor.ExtractTableColumns((dynamicField.Value?.ToString()) ?? dynamicField.Formula)
                     .ToDictionary(entry => entry.Key, entry => entry.Value);
 
-                var field = sourceTable.Fields.FirstOrDefault(f => f.FieldId == dynamicField.LeftSideFieldId);
+                var field = sourceTable.Fields.FirstOrDefault(f => f.Order == dynamicField.FieldOrder);
 
                 elements.Add(BuildFormulaElement((dynamicField.Value?.ToString()) ?? dynamicField.Formula, field, colIdMapper));
             }

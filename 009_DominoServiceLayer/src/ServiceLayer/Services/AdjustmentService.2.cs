@@ -76,18 +76,18 @@ namespace Domino.ServiceLayer
 
             list.ForEach(item =>
             {
-                item.TreeNodePath = result.ContainsKey((int)item.NodeId) ?
-                    result[(int)item.NodeId] :
-                     new string[4];
+                item.Path = result.Any(r => r.Id == (int)item.NodeId) ?
+                    result.First(r => r.Id == (int)item.NodeId).Path :
+                     string.Empty;
             });
         }
         
         private decimal CalculateAmountDifference(List<AdjustmentItem> allItems)
         {
-            allItems = allItems.Where(x => x.Amount.GetValueOrDefault() >= 0).ToList();
+            allItems = allItems.Where(x => (x.Debtor - x.Creditor) >= 0).ToList();
 
-            decimal positive = allItems.Where(a => a.Amount.GetValueOrDefault() >= 0).Sum(a => a.Amount.GetValueOrDefault());
-            decimal negative = allItems.Where(a => a.Amount.GetValueOrDefault() < 0).Sum(a => a.Amount.GetValueOrDefault());
+            decimal positive = allItems.Where(a => (a.Debtor - a.Creditor) >= 0).Sum(a => (a.Debtor - a.Creditor));
+            decimal negative = allItems.Where(a => (a.Debtor - a.Creditor) < 0).Sum(a => (a.Debtor - a.Creditor));
             return positive - negative;
         }
 
@@ -108,7 +108,7 @@ namespace Domino.ServiceLayer
                 {
                     a.Title,
                     a.PeriodId,
-                    IdCount = a.Tags.Split(Constants.ArrayDelimiter).Select(item => item.ToType<int>()).Count(id => id == tagId)
+                    IdCount = a.Tags.Split(Constants.ArrayDelimiter).Select(item => int.Parse(item)).Count(id => id == tagId)
                 })
                 .Where(a => a.IdCount > 0)
                 .ToList();
@@ -198,7 +198,7 @@ namespace Domino.ServiceLayer
         }
 
         private List<AdjustmentItem> GetItemsOfPeriodByType(int periodId)
-      => adjustmentItemSet.Where(p => p.PeriodId == periodId && p.AdjustmentItemType == AdjustmentType.DtToDtRemindedChanged).ToList();
+      => adjustmentItemSet.Where(p => p.PeriodId == periodId && p.AdjustmentItemType == AdjustmentItemType.Balance).ToList();
 
         private int GenerateUniqueCode(int PeriodId)
         {

@@ -251,7 +251,7 @@ namespace Domino.ServiceLayer
         public List<AdjustmentViewModel> RearrangePrioritiesBeforeUpdate(int periodId, int oldPriority, int newPriority)
         {
             var queryableOfEntities = adjustmentSet.Where(x => x.PeriodId == periodId);
-            return ChangePriority<Adjustment, AdjustmentViewModel>(queryableOfEntities, oldPriority, newPriority, 23).ToList();
+            return _mapper.Map<List<AdjustmentViewModel>>(ChangePriority(queryableOfEntities, oldPriority, newPriority).Take(23).ToList());
         }
         public bool IsLowerPriorityExist(int periodId, int targetPriority)
         {
@@ -261,7 +261,7 @@ namespace Domino.ServiceLayer
         public async Task<List<AdjustmentViewModel>> RearrangePrioritiesAfterDeleteAsync(int periodId, int targetPriority)
         {
             var queryableOfEntities = GetPeriodAdjustmentsQuery(periodId);
-            var listOfModels = await RearrangePrioritiesAfterDelete<Adjustment, AdjustmentViewModel>(queryableOfEntities, targetPriority);
+            var listOfModels = await IncreasePriorityAfterDeleteAsync<Adjustment, AdjustmentViewModel>(queryableOfEntities, targetPriority);
 
             return listOfModels.Select(x => _mapper.Map<AdjustmentViewModel>(x)).ToList();
         }

@@ -200,8 +200,8 @@ namespace Domino.ServiceLayer
                                                   item,
                                                   default(AccountType),
                                                   item.ReferencePeriod);
-            var condition = leftSide.ToString()
-                                    .IsConditionTrue(rightSide.ToString(),
+            var condition = FormulaCalculator.IsConditionTrue(leftSide.ToString(),
+                                    rightSide.ToString(),
                                                      item.ConditionalOperator
                                                          .GetResourceField()
                                                          .Name);
@@ -462,7 +462,7 @@ namespace Domino.ServiceLayer
                 treeSettingSet.Remove(setting);
             }
 
-            var sourceSetting = GetTreeSettingsByPeriod(sourcePeriodId).FirstOrDefault(s => s.TreeType == TreeType.Acceptance);
+            var sourceSetting = GetTreeSettingsByPeriod(sourcePeriodId).FirstOrDefault(s => s.TreeSettingType == TreeSettingType.Actual);
             SaveConsolidationSetting(periodId, sourceSetting.ConsolidatedSetting);
         }
 

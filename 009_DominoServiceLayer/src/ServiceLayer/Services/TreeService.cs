@@ -4,6 +4,7 @@ namespace Domino.ServiceLayer
     using System.Linq;
 
     using AutoMapper;
+    using Domino.DataLayer.Constants;
     using Domino.DataLayer.Contracts;
     using Domino.DataLayer.ProcedureInputs;
     using Domino.DataLayer.SqlUserDefinedDataTypes;
@@ -45,7 +46,7 @@ namespace Domino.ServiceLayer
             List<int> updateNodePriorityResult = this.UpdatePriorityConnections(priorityUpdateNodes, model.PeriodId);
             response.AddRange(updateNodePriorityResult);
 
-            List<string> errorCodes = errors.Where(a => a.NodeId != null).Select(a => a.Code).Distinct().ToList();
+            List<string> errorCodes = errors.Where(a => a.NodeId != null).SelectMany(a => a.Errors).Select(e => e.Code).Distinct().ToList();
             List<NodeUpdateModel> nodesToUpdate = priorityUpdateNodes.Where(a =>
                 errorCodes.All(b => b != ErrorCodes.OneNodeCannotHaveTwoParent))
                 .ToList();
@@ -98,7 +99,7 @@ namespace Domino.ServiceLayer
                 return response;
             }
 
-            List<string> errorCodes = errors.Where(a => a.NodeId != null).Select(a => a.Code).ToList();
+            List<string> errorCodes = errors.Where(a => a.NodeId != null).SelectMany(a => a.Errors).Select(e => e.Code).ToList();
             List<NodeUpdateModel> nodesToUpdateValue = nodes.Where(a => errorCodes.All(b => b != ErrorCodes.OneNodeCannotHaveTwoParent)).ToList();
             if (!CollectionHelpers.HasItems(nodesToUpdateValue))
             {
@@ -139,7 +140,7 @@ namespace Domino.ServiceLayer
                 return response;
             }
 
-            List<string> errorCodes = errors.Where(a => a.NodeId != null).Select(a => a.Code).Distinct().ToList();
+            List<string> errorCodes = errors.Where(a => a.NodeId != null).SelectMany(a => a.Errors).Select(e => e.Code).Distinct().ToList();
             List<NodeUpdateModel> nodesToUpdateFormula = nodes.Where(a => errorCodes.All(b =>
                 b != ErrorCodes.OneNodeCannotHaveTwoParent &&
                 b != ErrorCodes.InvalidFormulaIntersection)).ToList();
@@ -215,7 +216,7 @@ namespace Domino.ServiceLayer
                 dbNodes.Add(dbNodeToAdd);
             }
 
-            response = this.unitOfWork.CallProcedure<int>("Account.SpNodeCrud", new SpNodeCrudInput { ActionType = NodeActionType.Save, Nodes = dbNodes, PeriodId = periodId }).ToList();
+            response = this.unitOfWork.CallProcedure<int>(SqlStoreProcedures.SpNodeCrud, new SpNodeCrudInput { ActionType = NodeActionType.Save, Nodes = dbNodes, PeriodId = periodId }).ToList();
 
             return response;
         }
@@ -272,7 +273,7 @@ namespace Domino.ServiceLayer
         /// </returns>
         private List<int> BuildCompanyNodeValues(List<ValueConnection> convertedList, int periodId)
         {
-            return this.unitOfWork.CallProcedure<int>("Account.SpNodeCrud", new SpNodeCrudInput { ActionType = NodeActionType.AccountTypeUpdate, NodeSpecialInfo = convertedList.Select(a => new DbValueConnection { FirstItem = a.FirstItem, SecondItem = a.SecondItem }).ToList(), PeriodId = periodId }).ToList();
+            return this.unitOfWork.CallProcedure<int>(SqlStoreProcedures.SpNodeCrud, new SpNodeCrudInput { ActionType = NodeActionType.AccountTypeUpdate, NodeSpecialInfo = convertedList.Select(a => new DbValueConnection { FirstItem = a.FirstItem, SecondItem = a.SecondItem }).ToList(), PeriodId = periodId }).ToList();
         }
 
         /// <summary>
@@ -292,7 +293,7 @@ namespace Domino.ServiceLayer
         /// </returns>
         private List<int> SaveNodeCommonInfo(List<SelectItem> nodeList, int periodId, bool isMasterCategory)
         {
-            return this.unitOfWork.CallProcedure<int>("Account.SpNodeCrud", new SpNodeCrudInput { ActionType = isMasterCategory ? NodeActionType.ValueUpdate : NodeActionType.ValueUpdateWithForeign, NodeCommonInfo = nodeList.Select(a => new DbSelectItem { Text = a.Text, Value = a.Value }).ToList(), PeriodId = periodId }).ToList();
+            return this.unitOfWork.CallProcedure<int>(SqlStoreProcedures.SpNodeCrud, new SpNodeCrudInput { ActionType = isMasterCategory ? NodeActionType.ValueUpdate : NodeActionType.ValueUpdateWithForeign, NodeCommonInfo = nodeList.Select(a => new DbSelectItem { Text = a.Text, Value = a.Value }).ToList(), PeriodId = periodId }).ToList();
         }
 
         /// <summary>
@@ -386,7 +387,7 @@ namespace Domino.ServiceLayer
                 nodePriorityConnection.Add(conn);
             }
 
-            response = this.unitOfWork.CallProcedure<int>("Account.SpNodeCrud", new SpNodeCrudInput { ActionType = NodeActionType.PriorityUpdate, NodeSpecialInfo = nodePriorityConnection, PeriodId = periodId }).ToList();
+            response = this.unitOfWork.CallProcedure<int>(SqlStoreProcedures.SpNodeCrud, new SpNodeCrudInput { ActionType = NodeActionType.PriorityUpdate, NodeSpecialInfo = nodePriorityConnection, PeriodId = periodId }).ToList();
 
             return response;
         }
@@ -412,7 +413,7 @@ namespace Domino.ServiceLayer
                 return response;
             }
 
-            response = this.unitOfWork.CallProcedure<int>("Account.SpNodeCrud", new SpNodeCrudInput { ActionType = NodeActionType.FlowTypeUpdate, PeriodId = periodId, NodeSpecialInfo = validItems.Select(a => new DbValueConnection { FirstItem = a.Id, SecondItem = (int) a.FlowType.GetValueOrDefault() }).ToList() }).ToList();
+            response = this.unitOfWork.CallProcedure<int>(SqlStoreProcedures.SpNodeCrud, new SpNodeCrudInput { ActionType = NodeActionType.FlowTypeUpdate, PeriodId = periodId, NodeSpecialInfo = validItems.Select(a => new DbValueConnection { FirstItem = a.Id, SecondItem = (int) a.FlowType.GetValueOrDefault() }).ToList() }).ToList();
 
             return response;
         }

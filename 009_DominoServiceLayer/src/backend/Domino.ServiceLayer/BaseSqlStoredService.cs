@@ -84,6 +84,30 @@ namespace Domino.ServiceLayer
             return _mapper.Map<List<TN>>(changedRecords);
         }
 
+        protected virtual IEnumerable<TN> ChangePriority<T, TN>(IQueryable<T> collection, int oldPriority, int newPriority, int? recordsToReturn = null) where T : class, IPriorityHolder, ISqlEntity where TN : class, new()
+        {
+            var changedRecords = ChangePriority(collection, oldPriority, newPriority).ToList();
+            changedRecords.ForEach(record => _uow.MarkAsChanged(record));
+            _uow.Commit();
+
+            if (recordsToReturn != null)
+                changedRecords = changedRecords.Take(recordsToReturn.Value).ToList();
+
+            return _mapper.Map<List<TN>>(changedRecords);
+        }
+
+        protected virtual IEnumerable<TN> IncreasePriorityAfterDelete<T, TN>(IQueryable<T> collection, int targetPriority, int? recordsToReturn = null) where T : class, IPriorityHolder, ISqlEntity where TN : class, new()
+        {
+            var changedRecords = IncreasePriorityAfterDelete(collection, targetPriority).ToList();
+            changedRecords.ForEach(record => _uow.MarkAsChanged(record));
+            _uow.Commit();
+
+            if (recordsToReturn != null)
+                changedRecords = changedRecords.Take(recordsToReturn.Value).ToList();
+
+            return _mapper.Map<List<TN>>(changedRecords);
+        }
+
         protected virtual async Task<IEnumerable<TN>> DecreasePriorityIfFoundRepetitivePriorityAsync<T, TN>(IQueryable<T> collection, int targetPriority, int? recordsToReturn = null) where T : class, IPriorityHolder, ISqlEntity where TN : class, new()
         {
             var lastPriority = await collection.GetLastPriorityAsync();

@@ -72,7 +72,7 @@ namespace Domino.ServiceLayer
                 return null;
             }
 
-            return new ErrorMessage { Code = Constants.ErrorCodes.DocumentConditionAggregationNotCorrect };
+            return new ErrorMessage { Code = ErrorCodes.DocumentConditionAggregationNotCorrect };
         }
         private ErrorMessage IsValid(ApportionmentDocumentProperties model, int categoryId, int periodId)
         {
@@ -112,7 +112,7 @@ namespace Domino.ServiceLayer
             folders = folders ?? this.folderService.GetSectionFolders(ControllerName.DynamicDocumentSection, periodType, 0);
 
             viewModels.ForEach(item =>
-                 item.FolderPath = folders.FirstOrDefault(f => f.Id == item.FolderId)?.Path ?? "-");
+                 item.FolderName = folders.FirstOrDefault(f => f.Id == item.FolderId)?.Title ?? "-");
 
 
             foreach (var item in Enum.GetValues(typeof(Enums.DynaimcTableEnums.DynamicDocumentType)))
@@ -193,7 +193,7 @@ namespace Domino.ServiceLayer
             {
                 var computationalDocumentPropertiesViewModel = _mapper.Map<ComputationalDocumentPropertiesViewModel>(item.ComputationalProperties());
                 computationalDocumentPropertiesViewModel.SourceTableConditionAggregation = string.IsNullOrEmpty(computationalDocumentPropertiesViewModel.SourceTableCondition) ? string.Empty : conditionTranslator.GetAggregationPhrase(computationalDocumentPropertiesViewModel.SourceTableCondition);
-                foreach (var field in computationalDocumentPropertiesViewModel.SourceFieldFormulas.Where(x => x.IsNumeric))
+                foreach (var field in computationalDocumentPropertiesViewModel.SourceFieldFormulas.Where(x => x.ComputeType == Enums.DynaimcTableEnums.ComputeType.Formula))
                 {
                     field.Value = field.Formula;
                 }
@@ -235,7 +235,7 @@ namespace Domino.ServiceLayer
                         }
                     }
                 }
-                apportionmentDocumentPropertiesViewModel.Nodes = nodes.Where(x => apportionmentDocumentPropertiesViewModel.NodeIds.Contains(x.Value)).ToList();
+                apportionmentDocumentPropertiesViewModel.Nodes = nodes.Where(x => apportionmentDocumentPropertiesViewModel.NodeIdList.Contains(x.Value)).ToList();
                 apportionmentDocumentPropertiesViewModel.SourceTableConditionAggregation = string.IsNullOrEmpty(apportionmentDocumentPropertiesViewModel.SourceTableCondition) ? string.Empty : conditionTranslator.GetAggregationPhrase(apportionmentDocumentPropertiesViewModel.SourceTableCondition);
                 apportionmentDocumentPropertiesViewModel.ExpenseTableConditionAggregation = string.IsNullOrEmpty(apportionmentDocumentPropertiesViewModel.ExpenseCenterTableCondition) ? string.Empty : conditionTranslator.GetAggregationPhrase(apportionmentDocumentPropertiesViewModel.ExpenseCenterTableCondition);
                 item.DocumentProperties = apportionmentDocumentPropertiesViewModel;
@@ -257,11 +257,11 @@ namespace Domino.ServiceLayer
 
         private DynamicDocument GetDeleteCostDocumentBySourceTableId(string sourceTableId, int periodId, int periodType)
         {
-            return GetCollection(periodType).AsQueryable().Where(x => x.DynamicDocumentType == Enums.DynaimcTableEnums.DynamicDocumentType.DeleteCost && x.PeriodId == periodId).ToList().FirstOrDefault(x => x.DeleteCostProperties()?.SourceTableId == sourceTableId);
+            return getCollection(periodType).AsQueryable().Where(x => x.DynamicDocumentType == Enums.DynaimcTableEnums.DynamicDocumentType.DeleteCost && x.PeriodId == periodId).ToList().FirstOrDefault(x => (x.DocumentProperties as DeleteCostDocumentProperties)?.SourceTableId == sourceTableId);
         }
         private DynamicDocument GetComputionalDocumentBySourceTableId(string sourceTableId, int periodId, int periodType)
         {
-            return GetCollection(periodType).AsQueryable().Where(x => x.DynamicDocumentType == Enums.DynaimcTableEnums.DynamicDocumentType.Computational && x.PeriodId == periodId).ToList().FirstOrDefault(x => x.ComputationalProperties()?.SourceTableId == sourceTableId);
+            return getCollection(periodType).AsQueryable().Where(x => x.DynamicDocumentType == Enums.DynaimcTableEnums.DynamicDocumentType.Computational && x.PeriodId == periodId).ToList().FirstOrDefault(x => (x.DocumentProperties as ComputationalDocumentProperties)?.SourceTableId == sourceTableId);
         }
     }
 }

@@ -18,7 +18,7 @@ namespace Domino.ServiceLayer
     {
         #region Recalculation
 
-        private async Task<List<ErrorMessage>> PreparationBeforeOperation(RecalculationModel model)
+        public async Task<List<ErrorMessage>> PreparationBeforeOperation(RecalculationModel model)
         {
             var errors = new List<ErrorMessage>();
 
@@ -55,7 +55,7 @@ namespace Domino.ServiceLayer
             Tuple<List<int>, List<SelectItem>> exclusions = treeService.GetCopyExclusions(model.BasePeriodId, model.DestinationPeriodId.GetValueOrDefault());
             model.ExcludedTrees = exclusions.Item1;
             model.ExcludedNodes = exclusions.Item2;
-            model.ExcludedNodeIdList = exclusions.Item2.Select(x => x.Text.ToInt()).ToList();
+            model.ExcludedNodeIdList = exclusions.Item2.Select(x => int.Parse(x.Text)).ToList();
             model.RecalculationModel.PeriodId = model.DestinationPeriodId.GetValueOrDefault();
             model.RecalculationModel.CompanyId = model.CompanyId;
             model.RecalculationModel.CompanyType = model.CompanyType;
@@ -72,25 +72,25 @@ namespace Domino.ServiceLayer
                 if (isCopyConsolidationAdjustments)
                 {
                     model.ExcludedAdjustmentItems.AddRange(adjustmentService.FindExcludedBalanceAdjustmentItems(model.DestinationPeriodId.GetValueOrDefault(), model.CompanyType, formulas));
-                    formulas.RemoveAll(x => x.KeyValues.ToInt() < (int)TargetCounter.CalculationTarget);
+                    formulas.RemoveAll(x => x.ItemId < (int)TargetCounter.CalculationTarget);
                 }
                 var result = treeService.GetFormulasWithExcludedNodes(formulas, exclusions.Item2, model.CompanyType);
                 if (result.Item1.Any())
                 {
                     model.ExcludedAdjustmentItems.AddRange(result.Item1);
-                    formulas.RemoveAll(x => result.Item1.Select(f => f.ToString()).Contains(x.KeyValues));
+                    formulas.RemoveAll(x => result.Item1.Select(f => f.ToString()).Contains(x.ItemId.ToString()));
                 }
                 if (result.Item2.Any())
                 {
                     model.ExcludedNodeFormulas.AddRange(result.Item2);
                     foreach (var item in result.Item2)
-                        formulas.RemoveAll(x => x.KeyValues == item.Value.ToString());
+                        formulas.RemoveAll(x => x.ItemId.ToString() == item.Value.ToString());
                 }
 
                 if(shouldDeleteDestinationPeriodCalculationResults && model.PeriodCopyType==PeriodCopyType.Override)
                 {
                     List<NodeFormulaModel> destinationPeriodFormulas = await nodeService.GetActiveFormulasOfPeriodAsync(model.DestinationPeriodId.GetValueOrDefault());
-                    List<NodeFormulaModel> destinationPeriodCalculationTargets = destinationPeriodFormulas.Where(x => x.KeyValues.ToInt() >= (int)TargetCounter.CalculationTarget).ToList();
+                    List<NodeFormulaModel> destinationPeriodCalculationTargets = destinationPeriodFormulas.Where(x => x.ItemId >= (int)TargetCounter.CalculationTarget).ToList();
                     model.RecalculationModel.FormulasToDelete.AddRange(destinationPeriodCalculationTargets);
                 }
             }
@@ -118,13 +118,13 @@ namespace Domino.ServiceLayer
                             };
 
                             model.ExcludedNodeFormulas.Add(node);
-                            formulas.RemoveAll(x => x.KeyValues == node.Value.ToString());
+                            formulas.RemoveAll(x => x.ItemId.ToString() == node.Value.ToString());
                         }
                         else
                         {
                             var item = int.Parse(keyValue.Value);
                             model.ExcludedAdjustmentItems.Add(item);
-                            formulas.RemoveAll(x => x.KeyValues == item.ToString());
+                            formulas.RemoveAll(x => x.ItemId.ToString() == item.ToString());
                         }
                     }
                 }
@@ -175,13 +175,13 @@ namespace Domino.ServiceLayer
                 UserId = model.CreatedByUserId
             };
 
-            var keyValues = calculationStepsBefore.Values.SelectMany(item => item).ToList().Select(item => item.KeyValues).ToList();
+            var keyValues = calculationStepsBefore.Values.SelectMany(item => item).ToList().Select(item => item.ItemId.ToString()).ToList();
             var consolidatedPeriods = await periodService.GetConsolidatedPeriodsAsync(model.GroupPeriodId);
             /* Check process status again when getting results from database */
             if (processService.GetProcessStatus(processingUpdateModel.Id) != runningStatus)
                 return;
             infoToCalculateModel.ConsolidatedPeriods =
-                consolidatedPeriods.ToDictionary(x => x.PeriodId, x => x.ConnectedPeriodId);
+                consolidatedPeriods.ToDictionary(x => x.CompanyId, x => x.CompanyPeriodId);
             infoToCalculateModel.Ownerships = ownershipService.GetPercentages(model.CreatedByCategoryId, model.GroupPeriodId, consolidatedPeriods, keyValues, model.ReferencePeriodId);
             /* Check process status again when getting results  */
             if (processService.GetProcessStatus(processingUpdateModel.Id) != runningStatus)

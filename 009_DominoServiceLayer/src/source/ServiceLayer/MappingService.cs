@@ -144,7 +144,7 @@ namespace Domino.ServiceLayer
                 {
                     var failiarNodes = nodes.Where(lnm => failiarSourceNodeIds.Contains(lnm.ParentId.Value)).ToList();
 
-                    ultimateSourceNodeIds.AddRange(failiarNodes.Select(lnm => lnm.NodeId));
+                    ultimateSourceNodeIds.AddRange(failiarNodes.Select(lnm => lnm.Id));
 
                     failiarSourceNodeIds.Clear();
                     failiarSourceNodeIds = failiarNodes.Where(lnm => lnm.IsNonLeaf() == true).Select(lnm => lnm.NodeId).ToList();

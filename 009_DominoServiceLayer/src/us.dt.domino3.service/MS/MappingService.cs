@@ -289,7 +289,7 @@ namespace Domino.ServiceLayer
                 return false;
 
             //Codes which are already mapped and mapped codes shouldn't mapped again.
-            var mapping = GetMapping(model.TreeId, model.BalanceSheetId, model.PeriodId, null);
+            var mapping = GetMappings(model.TreeId, model.BalanceSheetId, model.PeriodId, null);
             var mappedCodes = mapping.SelectMany(i => i.MappingCodes).Select(i => i.BalanceDataId).ToList();
             var uniquBalanceDataIds = finalBalanceData.Select(i => i.Id).Except(mappedCodes).ToList();
             if (!uniquBalanceDataIds.Any())

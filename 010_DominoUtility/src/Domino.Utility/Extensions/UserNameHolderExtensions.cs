@@ -13,5 +13,21 @@ namespace Domino.Utility.Extensions
         {
             return userName.ToLower() == "CfgUsrAd".ToLower();
         }
+
+        /// <summary>
+        /// نام کاربری مدیر سیستم
+        /// </summary>
+        public static string GetSystemAdminUsername()
+        {
+            return "CfgUsrAd";
+        }
+
+        /// <summary>
+        /// نام کاربری کاربر سامانه ورود یکپارچه (SSO) که گذرواژه آن منقضی نمی شود
+        /// </summary>
+        public static string GetSSOUsername()
+        {
+            return "CfgUsrSSO";
+        }
     }
 }

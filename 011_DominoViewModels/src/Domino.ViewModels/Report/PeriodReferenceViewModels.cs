@@ -153,6 +153,12 @@ namespace Domino.ViewModels
         public int Id { get; set; }
         public ConsolidationStep Step { get; set; }
         public ConsolidationStep InitialStep { get; set; }
+        public int CompanyId { get; set; }
+        public int PeriodId { get; set; }
+        public string CompanyName { get; set; }
+        public string CompanyEnName { get; set; }
+        public bool Exists { get; set; }
+        public List<int> CompanyData { get; set; }
     }
     public class ConsolidationProcessModel : ICreatedByInfo
     {

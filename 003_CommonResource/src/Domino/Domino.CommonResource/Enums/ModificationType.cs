@@ -33,6 +33,7 @@ namespace Domino.CommonResource.Enums
         UpdateName = 29,
         UpdateType = 30,
         UpdateValues = 31,
-        ValueChanged = 32
+        ValueChanged = 32,
+        Value = 33
     }
 }

@@ -36,6 +36,7 @@ namespace Domino.CommonResource.Enums
         ReferenceNote = 31,
         ReferenceNoteFormula = 32,
         ReferenceTable = 33,
-        Standard = 34
+        Standard = 34,
+        Value = 35
     }
 }

@@ -155,8 +155,8 @@ namespace Domino.ServiceLayer
                     var filter = Builders<BsonDocument>.Filter.Empty;
                     var updateDoc = Builders<BsonDocument>.Update.Unset(DynamicTitles.DocumentId);
                     updateDoc = copyTable.TableRole == DynamicTableRole.Public
-                        ? updateDoc.Unset($"{Metadata.DynamicColumns.Description}.{12}")
-                        : updateDoc.Unset($"{Metadata.DynamicColumns.Description}.{22}");
+                        ? updateDoc.Unset($"{12}")
+                        : updateDoc.Unset($"{22}");
                     this.GetDynamicCollection(copyTable.Code, workingPeriodId, referencePeriodId).UpdateMany(filter, updateDoc);
                 }
 

@@ -26,7 +26,7 @@ namespace Domino.ServiceLayer
             {
                 return null;
             }
-            var searchingFilter = GetCollection(source.Code, periodId, referencePeriodId).Find(new BsonDocument(new BsonElement(DynamicTitles.RowId, ObjectId.Parse(searchId)))).FirstOrDefault();
+            var searchingFilter = GetDynamicCollection(source.Code, periodId, referencePeriodId).Find(new BsonDocument(new BsonElement(DynamicTitles.RowId, ObjectId.Parse(searchId)))).FirstOrDefault();
             var bsonFilter = BuildPeriodIdFilter(periodId) & BuildRoleFilter(main.TableRole);
             if (!string.IsNullOrEmpty(condition) && conditionTranslator.IsValidExpression(condition, main.Fields, source.Fields) == null)
             {
@@ -153,9 +153,9 @@ namespace Domino.ServiceLayer
             var sort = BuildSortDefinition(filter.SortProperty, filter.SortDirection);
 
             var returnedRecordNumber = CalculateSkipCount(filter.PageNumber, filter.PageSize);
-            var totalCount = GetCollection(scheme.Code, filter.PeriodId, filter.ReferencePeriodId).CountDocuments(finalFilter);
+            var totalCount = GetDynamicCollection(scheme.Code, filter.PeriodId, filter.ReferencePeriodId).CountDocuments(finalFilter);
 
-            var data = GetCollection(scheme.Code, filter.PeriodId, filter.ReferencePeriodId).Aggregate(new AggregateOptions()
+            var data = GetDynamicCollection(scheme.Code, filter.PeriodId, filter.ReferencePeriodId).Aggregate(new AggregateOptions()
             {
                 AllowDiskUse = true
             }).Match(finalFilter).Sort(sort).Skip(returnedRecordNumber).Limit(filter.PageSize).ToList();
@@ -183,9 +183,9 @@ namespace Domino.ServiceLayer
             var sort = BuildSortDefinition(filter.SortProperty, filter.SortDirection);
 
             var returnedRecordNumber = CalculateSkipCount(filter.PageNumber, filter.PageSize);
-            var totalCount = GetCollection(scheme.Code, periodId, referencePeriodId).CountDocuments(finalFilter);
+            var totalCount = GetDynamicCollection(scheme.Code, periodId, referencePeriodId).CountDocuments(finalFilter);
 
-            var data = GetCollection(scheme.Code, periodId, referencePeriodId).Aggregate(new AggregateOptions()
+            var data = GetDynamicCollection(scheme.Code, periodId, referencePeriodId).Aggregate(new AggregateOptions()
             {
                 AllowDiskUse = true
             }).Match(finalFilter).Sort(sort).Skip(returnedRecordNumber).Limit(filter.PageSize).ToList();
@@ -262,7 +262,7 @@ namespace Domino.ServiceLayer
         {
             var scheme = FindScheme(tableId, periodId, referencePeriodId);
             var filter = Builders<BsonDocument>.Filter.Eq(DynamicTitles.PeriodId.ToLower(), periodId);
-            GetCollection(scheme.Code, periodId, referencePeriodId).DeleteMany(filter);
+            GetDynamicCollection(scheme.Code, periodId, referencePeriodId).DeleteMany(filter);
             return new CommonResponse();
         }
 
@@ -287,14 +287,14 @@ namespace Domino.ServiceLayer
             catch (Exception)
             {
                 response.Errors.Add(new ErrorMessage() { Code = ErrorCodes.FileReadingHasProblem });
-                GetCollection(scheme.Code, model.PeriodId, model.ReferencePeriodId).DeleteMany(removeFilter);
+                GetDynamicCollection(scheme.Code, model.PeriodId, model.ReferencePeriodId).DeleteMany(removeFilter);
                 return response;
             }
 
             if (!string.IsNullOrEmpty(error?.Code))
             {
                 response.Errors.Add(error);
-                GetCollection(scheme.Code, model.PeriodId, model.ReferencePeriodId).DeleteMany(removeFilter);
+                GetDynamicCollection(scheme.Code, model.PeriodId, model.ReferencePeriodId).DeleteMany(removeFilter);
             }
             else
             {
@@ -304,14 +304,14 @@ namespace Domino.ServiceLayer
                     if (error != null)
                     {
                         response.Errors.Add(error);
-                        GetCollection(scheme.Code, model.PeriodId, model.ReferencePeriodId).DeleteMany(removeFilter);
+                        GetDynamicCollection(scheme.Code, model.PeriodId, model.ReferencePeriodId).DeleteMany(removeFilter);
                         return response;
                     }
                 }
 
                 var updateFilter = Builders<BsonDocument>.Update.Unset(DynamicTitles.Temp);
                 // remove temporary data field
-                GetCollection(scheme.Code, model.PeriodId, model.ReferencePeriodId).UpdateMany(removeFilter, updateFilter, null);
+                GetDynamicCollection(scheme.Code, model.PeriodId, model.ReferencePeriodId).UpdateMany(removeFilter, updateFilter, null);
             }
             return response;
         }
@@ -413,7 +413,7 @@ namespace Domino.ServiceLayer
                                 {
                                     // verify whether the data can be converted to specified type 
                                     var tempValue = excelReader[field.Order - 1];
-                                    var errorCellMessage = tempValue.CatchConvertingError(field.DataType, field.DataFormat, field.DataFormats?.ToDictionary(x => x.Value, y => y.Name));
+                                    var errorCellMessage = tempValue.CatchConvertingError(field.DataType, field.DataFormat, field.DataFormats?.ToDictionary(x => x.Value, y => y.Text));
 
                                     if (!string.IsNullOrEmpty(errorCellMessage))
                                     {
@@ -425,7 +425,7 @@ namespace Domino.ServiceLayer
                                     else
                                     {
                                         // after passing validation, convert
-                                        documentValues.Add(new BsonElement(string.Format(DynamicTitles.ColumnIndex, field.Order), tempValue.ConvertToBsonValue(field.DataType, field.DataFormat, field.DataFormats?.ToDictionary(x => x.Name, y => y.Value))));
+                                        documentValues.Add(new BsonElement(string.Format(DynamicTitles.ColumnIndex, field.Order), tempValue.ConvertToBsonValue(field.DataType, field.DataFormat, field.DataFormats?.ToDictionary(x => x.Text, y => y.Value))));
                                     }
                                 }
                             }
@@ -449,7 +449,7 @@ namespace Domino.ServiceLayer
 
                 if (CollectionHelpers.HasItems(rowsToBeInserted))
                 {
-                    GetCollection(scheme.Code, periodId, scheme.ReferencePeriodId).InsertMany(rowsToBeInserted);
+                    GetDynamicCollection(scheme.Code, periodId, scheme.ReferencePeriodId).InsertMany(rowsToBeInserted);
                 }
             }
             return error;

@@ -48,7 +48,7 @@ namespace Domino.ServiceLayer
 							TreeId = adjustment.TreeId,
 							NodeId = x.NodeId,
 							PeriodId = adjustment.PeriodId,
-							Amount = x.SumDebtorRial - x.SumCreditorRial,
+							Amount = x.Debtor - x.Creditor,
 							CompanyId = changeStateTypeModel.CompanyId,
 						};
 
@@ -76,7 +76,7 @@ namespace Domino.ServiceLayer
 
 			foreach (var adjustment in adjustments)
 			{
-				var tree = trees.FirstOrDefault(x => x.NodeId == adjustment.TreeId);
+				var tree = trees.FirstOrDefault(x => x.Value == adjustment.TreeId);
 				var items = itemIds.Where(x => x.AdjustmentId == adjustment.Id).ToList();
 
 				if (!items.Any())
@@ -91,8 +91,8 @@ namespace Domino.ServiceLayer
 					continue;
 				}
 
-				var debtorSum = items.Sum(x => x.SumDebtorRial);
-				var creditorSum = items.Sum(x => x.SumCreditorRial);
+				var debtorSum = items.Sum(x => x.Debtor);
+				var creditorSum = items.Sum(x => x.Creditor);
 				if (debtorSum - creditorSum == 0)
 				{
 					result.Successful.Add(adjustment.Id);
@@ -152,7 +152,7 @@ namespace Domino.ServiceLayer
 
 			var adjustmentList = adjustments.Select(x => x.Id).ToList();
 			var itemList = QueryItemsByPeriod(periodId, adjustmentList)
-				.Where(i => (int) i.StateType == (int) AdjustmentItemStateType.Confirmed && !i.Ineffective).ToList();
+				.Where(i => (int) i.StateType == (int) StateType.Active && !i.Ineffective).ToList();
 
 			foreach (var adjustment in adjustments)
 			{
@@ -162,8 +162,8 @@ namespace Domino.ServiceLayer
 					continue;
 				}
 
-				var debtorSum = items.Sum(x => x.SumDebtorRial);
-				var creditorSum = items.Sum(x => x.SumCreditorRial);
+				var debtorSum = items.Sum(x => x.Debtor);
+				var creditorSum = items.Sum(x => x.Creditor);
 				if (debtorSum - creditorSum != 0)
 				{
 					result.Add(adjustment.Code > 0
@@ -178,7 +178,7 @@ namespace Domino.ServiceLayer
 		private List<Adjustment> GetUnconfirmedAdjustments(int periodId)
 		{
 			var adjustments = GetPeriodAdjustmentsQuery(periodId).Where(x =>
-					(int) x.StateType == (int) AdjustmentStateType.Confirmed && !x.Ineffective &&
+					(int) x.StateType == (int) StateType.Active && !x.Ineffective &&
 					x.ConfirmationState != ConfirmationState.Confirmed)
 				.ToList();
 
@@ -189,7 +189,7 @@ namespace Domino.ServiceLayer
 
 			var treeIds = adjustments.Select(x => x.TreeId).Distinct().ToList();
 			var treeList = treeService.GetTreesByIdList<TreeCurrencySelectItem>(treeIds, periodId);
-			var trees = treeList.Where(x => x.CurrencyType == CurrencyType.CostPriceRial).Select(x => x.NodeId).ToList();
+			var trees = treeList.Where(x => x.CurrencyType == CurrencyType.CostPriceRial).Select(x => x.Value).ToList();
 
 			return adjustments.Where(x => trees.Contains(x.TreeId)).ToList();
 		}
@@ -217,14 +217,14 @@ namespace Domino.ServiceLayer
 				if (CollectionHelpers.HasItems(model.NodeIdList))
 				{
 					var items = treeService.GetConsolidateNodesDescendnets(model.NodeIdList, model.PeriodId, model.ConsolidationCompany.Value);
-					model.NodeIdList = items.Select(x => x.NodeId).ToList();
+					model.NodeIdList = items.Select(x => x.Id).ToList();
 				}
 			}
 
 			if (CollectionHelpers.HasItems(model.Tags))
 			{
 				var tags = folderService.GetTags(model.Tags, ControllerName.Adjustment, model.CurrentCompanyId, model.CompanyType);
-				model.TagIdList = tags.Select(x => x.TagId).ToList();
+				model.TagIdList = tags.Select(x => x.Id).ToList();
 			}
 		}
 	}

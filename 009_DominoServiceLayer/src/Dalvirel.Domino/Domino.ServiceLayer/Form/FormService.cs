@@ -19,6 +19,7 @@ using Domino.ViewModels;
 using Domino.ViewModels.Utility;
 using Domino.Utility.Extensions;
 using Domino.Utility.Helper;
+using Constants = Domino.CommonResource.Constants;
 
 namespace Domino.ServiceLayer
 {
@@ -47,6 +48,11 @@ namespace Domino.ServiceLayer
 
         private List<CustomForm> GetFormsRepository()
             => _simpleFileStorage.FindAll<CustomForm>(FileNames.FormEntities, FileNames.Forms).ToList();
+
+        public List<FormViewModel> GetList(int companyId)
+        {
+            return _mapper.Map<List<FormViewModel>>(GetFormsRepository().OrderBy(p => p.Priority).ToList());
+        }
 
         public CustomForm FindForm(int id)
         {
@@ -228,6 +234,23 @@ namespace Domino.ServiceLayer
             return base.GetLastPriority(GetFormsRepository().AsQueryable());
         }
 
+        public List<FormViewModel> RearrangePrioritiesBeforeCreate(int priority)
+        {
+            var forms = GetFormsFromPriority(priority);
+            ChangePriority(forms, priority + 1);
+            return _mapper.Map<List<FormViewModel>>(forms);
+        }
+
+        public List<FormViewModel> RearrangePrioritiesBeforeUpdate(int oldPriority, int newPriority)
+        {
+            return _mapper.Map<List<FormViewModel>>(GetList(oldPriority, newPriority));
+        }
+
+        public List<FormViewModel> RearrangePrioritiesAfterDelete(int targetPriority)
+        {
+            return _mapper.Map<List<FormViewModel>>(GetList(targetPriority, GetLastPriority() + 1));
+        }
+
         public bool IsLowerPriorityExist(int targetPriority)
         {
             return GetFormsRepository().IsLowerPriorityExist(targetPriority);
@@ -380,7 +403,7 @@ namespace Domino.ServiceLayer
             Save(formValue, model.FormId);
 
             var directoryPath = PathHelpers.ComposeFormValueFilePath(model.CompanyId, model.FieldOrder, formValue.Id);
-            var tempDirectory = model.FileBytes.GenerateFile(PathHelpers.TemporaryFiles, fileName);
+            var tempDirectory = FileUtility.GenerateFile(model.FileBytes, PathHelpers.TemporaryFiles, fileName);
             var mappedPath = HostingEnvironment.MapPath(tempDirectory ?? string.Empty);
             _binaryFileStorage.StoreFile(FileNames.FormEntities, directoryPath, fileName, mappedPath, $"{model.FormId}");
             FileUtility.Delete(tempDirectory);

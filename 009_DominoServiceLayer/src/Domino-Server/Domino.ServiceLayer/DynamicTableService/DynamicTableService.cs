@@ -68,7 +68,8 @@ namespace Domino.ServiceLayer
 
                     lock (locker)
                     {
-                        this.CompleteUniqueRows(document, sourceTable, deleteCostDocuments, skip);
+                        if (deleteCostDocuments.Any())
+                            GetDynamicCollection(sourceTable.Code, modelCalculate.PeriodId, modelCalculate.ReferencePeriodId).BulkWrite(deleteCostDocuments);
                         _taskModel.TryUpdate(state, state, 0);
                         processService.UpdateProcess(model);
                     }
@@ -83,22 +84,22 @@ namespace Domino.ServiceLayer
         private BsonDocument BuildFieldMappingDocument(DynamicDocumentViewModel document, TableViewModel sourceTable)
         {
             var deleteCostProperties = document.DeleteCostProperties();
-            var elements = new BsonDocument() { { dataDocument, 0 } };
+            var elements = new BsonDocument() { { DynamicTitles.Data, 0 } };
             foreach (var destinationValue in deleteCostProperties.DestinationValues)
             {
                 var dataDocumentElement = default(BsonElement);
-                if (elements.TryGetElement($"{dataDocument}.{destinationValue.DestinationFieldOrder}", out dataDocumentElement)) continue;
+                if (elements.TryGetElement($"{DynamicTitles.Data}.{destinationValue.DestinationFieldOrder}", out dataDocumentElement)) continue;
 
                 var destinationField = sourceTable.Fields.FirstOrDefault(x => x.Order == destinationValue.DestinationFieldOrder);
                 if (destinationField == null) continue;
 
                 if (destinationField.DataType == DataType.Currency)
                 {
-                    string sourceFieldValue = $"${dataDocument}.{destinationValue.SourceFieldOrder}";
-                    elements.Add(new BsonElement($"{dataDocument}.{destinationValue.DestinationFieldOrder}", new BsonDocument { { calculate, new BsonArray() { sourceFieldValue, -1 } } }));
+                    string sourceFieldValue = $"${DynamicTitles.Data}.{destinationValue.SourceFieldOrder}";
+                    elements.Add(new BsonElement($"{DynamicTitles.Data}.{destinationValue.DestinationFieldOrder}", new BsonDocument { { MongoQueryManagement.Multiply, new BsonArray() { sourceFieldValue, -1 } } }));
                 }
                 else
-                    elements.Add(new BsonElement($"{dataDocument}.{destinationValue.DestinationFieldOrder}", $"${dataDocument}.{destinationValue.SourceFieldOrder}"));
+                    elements.Add(new BsonElement($"{DynamicTitles.Data}.{destinationValue.DestinationFieldOrder}", $"${DynamicTitles.Data}.{destinationValue.SourceFieldOrder}"));
             }
 
             return new BsonDocument { { "$project", elements } };
@@ -111,13 +112,13 @@ namespace Domino.ServiceLayer
                 temporaryDocument.Add(BuildStateTypeElement(StateType.Definite));
                 temporaryDocument.Add(BuildPeriodIdElement(document.PeriodId));
                 temporaryDocument.SetElement(new BsonElement(isFromDeleteCost, true));
-                temporaryDocument.SetElement(new BsonElement(serverCreationDate, Code));
+                temporaryDocument.SetElement(new BsonElement(serverCreationDate, DynamicTitles.Code));
                 temporaryDocument.SetElement(new BsonElement(tempExpireTime, tempExpireTimeValue));
                 temporaryDocument.SetElement(new BsonElement("T", new BsonDouble(-1)));
 
                 var elementOfId = default(BsonElement);
-                if (!temporaryDocument.TryGetElement(Code, out elementOfId))
-                    temporaryDocument.SetElement(new BsonElement(Code, document.Code.ToString()));
+                if (!temporaryDocument.TryGetElement(DynamicTitles.Code, out elementOfId))
+                    temporaryDocument.SetElement(new BsonElement(DynamicTitles.Code, document.Code.ToString()));
             }
         }
         private ErrorMessage ValidateAggregationTables(DynamicDocumentViewModel document, int periodId, int referencePeriodId)
@@ -219,11 +220,11 @@ namespace Domino.ServiceLayer
             var calculationConditions = conditionTranslator.GetConditionPresentationForm(aggregationProperties.CalculationTableCondition);
             var destinationConditions = conditionTranslator.GetConditionPresentationForm(aggregationProperties.DestinationTableCondition);
 
-            if (!(calculationConditions.ConditionSets.Count >= destinationConditions.ConditionSets.Count && calculationConditions.ConditionSets.Any(x => x.Conditions.Count == 1) && destinationConditions.ConditionSets.All(x => x.Conditions.Count == 1))) return false;
+            if (!(calculationConditions.ConditionSets.Count >= destinationConditions.ConditionSets.Count && calculationConditions.ConditionSets.Any(x => !string.IsNullOrEmpty(x.RightSidePhrase)) && destinationConditions.ConditionSets.All(x => !string.IsNullOrEmpty(x.RightSidePhrase)))) return false;
 
             foreach (var destinationConditionSet in destinationConditions.ConditionSets)
             {
-                if (!calculationConditions.ConditionSets.Any(calculateConditionSet => calculateConditionSet.Conditions.Single().OrganizationalFieldValueId == destinationConditionSet.Conditions.Single().OrganizationalFieldValueId))
+                if (!calculationConditions.ConditionSets.Any(calculateConditionSet => calculateConditionSet.RightSidePhrase == destinationConditionSet.RightSidePhrase))
                     return false;
             }
 
@@ -295,10 +296,10 @@ namespace Domino.ServiceLayer
             List<BsonDocument> filter = new List<BsonDocument>() { new BsonDocument(BuildPeriodIdElement(periodId)), new BsonDocument(BuildStateTypeElement(StateType.Definite)), new BsonDocument { { DynamicTitles.Temp, new BsonDocument { { BasicFields.IsDeletedFlag, false } } } } };
 
             if (string.IsNullOrEmpty(aggregationProperties.SourceTableCondition) || !IsFormulaValid(aggregationProperties.SourceTableCondition, sourceTable.Fields))
-                return new BsonDocument { { dataDocument, AllExpression(filter) } };
+                return new BsonDocument { { MongoQueryManagement.Match, AllExpression(filter) } };
 
             filter.Add(conditionTranslator.TurnConditionPhraseToMatchPhrase(aggregationProperties.SourceTableCondition, sourceTable.Fields));
-            return new BsonDocument { { dataDocument, AllExpression(filter) } };
+            return new BsonDocument { { MongoQueryManagement.Match, AllExpression(filter) } };
         }
 
         public BsonDocument GetAggregationSourceFilter(DynamicDocumentViewModel document, TableViewModel sourceTable, int sourcePeriodId)
@@ -307,10 +308,10 @@ namespace Domino.ServiceLayer
             List<BsonDocument> filter = new List<BsonDocument>() { new BsonDocument(BuildPeriodIdElement(sourcePeriodId)), new BsonDocument(BuildStateTypeElement(StateType.Definite)), new BsonDocument { { DynamicTitles.Temp, new BsonDocument { { BasicFields.IsDeletedFlag, false } } } } };
 
             if (string.IsNullOrEmpty(aggregationProperties.SourceTableCondition) || !IsFormulaValid(aggregationProperties.SourceTableCondition, sourceTable.Fields))
-                return new BsonDocument { { dataDocument, AllExpression(filter) } };
+                return new BsonDocument { { MongoQueryManagement.Match, AllExpression(filter) } };
 
             filter.Add(conditionTranslator.TurnConditionPhraseToMatchPhrase(aggregationProperties.SourceTableCondition, sourceTable.Fields));
-            return new BsonDocument { { dataDocument, AllExpression(filter) } };
+            return new BsonDocument { { MongoQueryManagement.Match, AllExpression(filter) } };
         }
 
         private void DispatchAggregation(CalculateAggregationModel model, ProcessingUpdateModel cachedModel)

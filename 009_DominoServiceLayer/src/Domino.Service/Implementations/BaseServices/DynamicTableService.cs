@@ -86,7 +86,7 @@ namespace Domino.ServiceLayer
             }
 
             bool isAddColumnToRepository =
-                model.Fields.Any(f => !oldTable.Fields.Select(old => old.Code).Contains(f.FieldId));
+                model.Fields.Any(f => !oldTable.Fields.Select(old => old.Order).Contains(f.Order));
             if (oldTable.TableRole == DynamicTableRole.RepositoryPos && isAddColumnToRepository )
             {
                 errorCode.Code = ErrorCodes.AddColumnToAccountRepositoryNotPossible;
@@ -144,7 +144,7 @@ namespace Domino.ServiceLayer
 
                 foreach (var field in targetFields)
                 {
-                    childTableFields.AddRange(oldTable.Fields.Where(f=> f.Code == field.Code).ToList());
+                    childTableFields.AddRange(oldTable.Fields.Where(f=> f.Order == field.Order).ToList());
                 }
 
                 if (CollectionHelpers.HasItems(childTableFields))
@@ -186,13 +186,13 @@ namespace Domino.ServiceLayer
                 return null;
             }
 
-            var neededPrimaries = oldTable.Fields.Where(f => f.IsPrimary).ToList();
+            var neededPrimaries = oldTable.Fields.Where(f => f.Primary).ToList();
 
 
             foreach (var requiredField in neededPrimaries)
             {
                 var similarFiledInNew =
-                    ((TableAddModel)model).Fields.FirstOrDefault(f => f.FieldId == requiredField.Code);
+                    ((TableAddModel)model).Fields.FirstOrDefault(f => f.Order == requiredField.Order);
 
                 if (similarFiledInNew == null)
                 {
@@ -210,14 +210,14 @@ namespace Domino.ServiceLayer
                 return null;
             }
 
-            var primaryFields = oldTable.Fields.Where(f => f.IsPrimary).ToList();
+            var primaryFields = oldTable.Fields.Where(f => f.Primary).ToList();
 
 
             foreach (var field in primaryFields)
             {
 
 
-                var similarFiledInNew = ((TableAddModel)model).Fields.FirstOrDefault(f => f.FieldId == field.Code);
+                var similarFiledInNew = ((TableAddModel)model).Fields.FirstOrDefault(f => f.Order == field.Order);
 
                 if (similarFiledInNew != null)
                 {
@@ -240,8 +240,8 @@ namespace Domino.ServiceLayer
 
                     if (similarFiledInNew.DataType == DataType.Boolean)
                     {
-                        var fieldFormats = field.DataFormats.Select(f => f.Title).ToList();
-                        var similarFiledInNewFormats = similarFiledInNew.DataFormats.Select(f => f.Title).ToList();
+                        var fieldFormats = field.DataFormats.Select(f => f.Text).ToList();
+                        var similarFiledInNewFormats = similarFiledInNew.DataFormats.Select(f => f.Text).ToList();
 
                         if (similarFiledInNewFormats.Except(fieldFormats).Any() ||
                             fieldFormats.Except(similarFiledInNewFormats).Any())
@@ -277,7 +277,7 @@ namespace Domino.ServiceLayer
 
             foreach (var field in oldFields)
             {
-                var similarFiledInNew = ((TableAddModel)model).Fields.FirstOrDefault(f => f.FieldId == field.Code);
+                var similarFiledInNew = ((TableAddModel)model).Fields.FirstOrDefault(f => f.Order == field.Order);
 
                 if (similarFiledInNew != null)
                 {
@@ -300,8 +300,8 @@ namespace Domino.ServiceLayer
 
                     if (similarFiledInNew.DataType == DataType.Boolean)
                     {
-                        var fieldFormats = field.DataFormats.Select(f => f.Title).ToList();
-                        var similarFiledInNewFormats = similarFiledInNew.DataFormats.Select(f => f.Title).ToList();
+                        var fieldFormats = field.DataFormats.Select(f => f.Text).ToList();
+                        var similarFiledInNewFormats = similarFiledInNew.DataFormats.Select(f => f.Text).ToList();
 
                         if (similarFiledInNewFormats.Except(fieldFormats).Any() ||
                             fieldFormats.Except(similarFiledInNewFormats).Any())
@@ -335,9 +335,9 @@ namespace Domino.ServiceLayer
         {
             var fields = new List<Field>();
 
-            foreach (var field in oldTable.Fields.Where(f=>!f.IsPrimary))
+            foreach (var field in oldTable.Fields.Where(f=>!f.Primary))
             {
-                var similarFiledInNew = ((TableAddModel)model).Fields.FirstOrDefault(f => f.FieldId == field.Code);
+                var similarFiledInNew = ((TableAddModel)model).Fields.FirstOrDefault(f => f.Order == field.Order);
 
                 if (similarFiledInNew != null)
                 {
@@ -361,8 +361,8 @@ namespace Domino.ServiceLayer
 
                 if (similarFiledInNew.DataType == DataType.Boolean)
                 {
-                    var fieldFormats = field.DataFormats.Select(f => f.Title).ToList();
-                    var similarFiledInNewFormats = similarFiledInNew.DataFormats.Select(f => f.Title).ToList();
+                    var fieldFormats = field.DataFormats.Select(f => f.Text).ToList();
+                    var similarFiledInNewFormats = similarFiledInNew.DataFormats.Select(f => f.Text).ToList();
 
                     if (similarFiledInNewFormats.Except(fieldFormats).Any() ||
                         fieldFormats.Except(similarFiledInNewFormats).Any()
@@ -408,7 +408,7 @@ namespace Domino.ServiceLayer
                     errorCode.Code = ErrorCodes.EditTypeOrFormatAndDeleteFieldNotPossible;
 
                     errorCode.KeyValues.Add(new KeyValuePair() { Key = MessageParams.RecordTitle, Value = optionRecord.Title });
-                    errorCode.KeyValues.Add(new KeyValuePair() { Key = MessageParams.FieldName, Value = editedFields.FirstOrDefault(f => f.Code == fieldCode)?.Name });
+                    errorCode.KeyValues.Add(new KeyValuePair() { Key = MessageParams.FieldName, Value = editedFields.FirstOrDefault(f => f.Order == fieldCode)?.Name });
                     return errorCode;
                 }
             }
@@ -436,7 +436,7 @@ namespace Domino.ServiceLayer
                     errorCode.Code = ErrorCodes.DeleteFieldNotPossibleDueToInvalidConditions;
 
                     errorCode.KeyValues.Add(new KeyValuePair() { Key = MessageParams.RecordTitle, Value = optionRecord.Title });
-                    errorCode.KeyValues.Add(new KeyValuePair() { Key = MessageParams.FieldName, Value = fields.FirstOrDefault(f => f.Code == fieldCode)?.Name });
+                    errorCode.KeyValues.Add(new KeyValuePair() { Key = MessageParams.FieldName, Value = fields.FirstOrDefault(f => f.Order == fieldCode)?.Name });
                     return errorCode;
                 }
             }

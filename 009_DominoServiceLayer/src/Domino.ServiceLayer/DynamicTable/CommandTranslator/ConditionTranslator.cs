@@ -1232,11 +1232,11 @@ namespace Domino.ServiceLayer
             switch (condition.ConditionalOperator)
             {
                 case DynamicConditionalOperator.IsNull:
-                    return filters.Exists(condition.LeftSidePhrase, value: false)
+                    return filters.Exists(condition.LeftSidePhrase, exists: false)
                          | filters.Eq(condition.LeftSidePhrase, new BsonString(string.Empty)) |
                          filters.Eq(condition.LeftSidePhrase, BsonNull.Value);
                 case DynamicConditionalOperator.IsNotNull:
-                    return filters.Exists(condition.LeftSidePhrase, value: true)
+                    return filters.Exists(condition.LeftSidePhrase, exists: true)
                            & filters.Ne(condition.LeftSidePhrase, new BsonString(string.Empty))
                            & filters.Ne(condition.LeftSidePhrase, BsonNull.Value);
                 case DynamicConditionalOperator.IsTrue:

@@ -57,7 +57,7 @@ namespace Domino.ServiceLayer
                     newTable.TimeCreated = DateTime.Now;
                     newTable.FolderId = folders.FirstOrDefault(t => t.OldRecordId == table.FolderId)?.NewRecordId ?? 0;
                     newTable.Code = sourceTablesWhoseNamesNeedChange.Contains(table.Code) ? GenerateUniqueTableCode(destinationReferencePeriodId, destinationPeriodId) : table.Code;
-                    newTable.Name = sourceTableNames.Contains(table.Name) ? table.Name + Constants.Titles.CopyPostfix : table.Name;
+                    newTable.Name = sourceTableNames.Contains(table.Name) ? table.Name + Titles.CopyPostfix : table.Name;
 
                     GetTableCollection(destinationReferencePeriodId).InsertOne(newTable);
 
@@ -143,11 +143,11 @@ namespace Domino.ServiceLayer
                 if (sourceTable.TableRole == DynaimcTableEnums.DynamicTableRole.Calculation)
                     validFields = dynamicSourceTable
                         .SelectMany(t => t.Cells.Where(c => c.Order == 11))
-                        .Select(c => c.DisplayValue).ToList();
+                        .Select(c => c.ValueToDisplay).ToList();
                 else if (sourceTable.TableRole == DynaimcTableEnums.DynamicTableRole.Accounting)
                     validFields = dynamicSourceTable
                         .SelectMany(t => t.Cells.Where(c => c.Order == 10))
-                        .Select(c => c.DisplayValue).ToList();
+                        .Select(c => c.ValueToDisplay).ToList();
             }
 
             var filter2 = BuildPeriodIdFilter(periodId) &

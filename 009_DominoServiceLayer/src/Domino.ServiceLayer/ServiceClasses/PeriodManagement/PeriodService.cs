@@ -59,7 +59,7 @@ namespace Domino.ServiceLayer
         {
             var errors = new List<ErrorMessage>();
             errors = validationService.Validate(model);
-            if (errors.AnyItem())
+            if (errors.HasItems())
                 return errors;
 
             var periodUniquenessCheckModel = mapper.Map<PeriodUniquenessCheckModel>(model);
@@ -171,7 +171,7 @@ namespace Domino.ServiceLayer
 
         public List<ComparativePeriod> GetFirstAndSecondComparatives(int periodId)
         {
-            return GetPeriod(periodId).ComparativePeriods.Where(c => c.OrderNumber < 3).ToList();
+            return GetPeriod(periodId).ComparativePeriods.Where(c => c.Order < 3).ToList();
         }
 
         public List<ComparativePeriodSelectItem> GetComparativesSelectList(int periodId, bool addCurrent = false)
@@ -185,10 +185,10 @@ namespace Domino.ServiceLayer
                     IsCurrent = true
                 });
             var period = GetPeriod(periodId);
-            if (period.ComparativePeriods.AnyItem())
-                period.ComparativePeriods.OrderBy(c => c.OrderNumber)
+            if (period.ComparativePeriods.HasItems())
+                period.ComparativePeriods.OrderBy(c => c.Order)
                     .ToList()
-                    .ForEach(item => list.Add(item));
+                    .ForEach(item => list.Add(new ComparativePeriodSelectItem { Value = item.Id, Text = GetPeriod(item.Id)?.Title }));
             return list;
         }
 

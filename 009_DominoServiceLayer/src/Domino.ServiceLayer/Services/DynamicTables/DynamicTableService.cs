@@ -41,7 +41,7 @@ namespace Domino.ServiceLayer
             var destinationDocument = new BsonDocument();
             for (int i = 2; i <= 21; i++)
             {
-                if (row.DestinationTable.Fields.FirstOrDefault(r => r.InternalType == i) == null)
+                if (row.DestinationTable.Fields.FirstOrDefault(r => r.Order == i) == null)
                     continue;
 
                 var isFieldIsAllowed = false;
@@ -219,7 +219,7 @@ namespace Domino.ServiceLayer
 
             foreach (var item in destinationFields)
             {
-                if (sourceTable.Fields.FirstOrDefault(r => r.InternalType == item.SourceField) == null)
+                if (sourceTable.Fields.FirstOrDefault(r => r.Order == item.SelectedField) == null)
                     continue;
 
                 if (item.SelectedTable == configurationTable)
@@ -244,25 +244,25 @@ namespace Domino.ServiceLayer
                 return null;
 
             if (destinationDocument == null && CollectionHelpers.HasItems(destinationTableAccountCodes))
-                return destinationTableAccountCodes.FirstOrDefault(r => r.IsDefault)?.AccountCode;
+                return destinationTableAccountCodes.FirstOrDefault(r => r.Default)?.AccountCode;
 
             if (destinationDocument != null && destinationTableAccountCodes.Count == 1)
-                if (destinationTableAccountCodes.FirstOrDefault(r => !r.IsValueBased) != null)
-                    return destinationTableAccountCodes.FirstOrDefault(r => !r.IsDefault)?.AccountCode;
+                if (destinationTableAccountCodes.FirstOrDefault(r => r.Default) != null)
+                    return destinationTableAccountCodes.FirstOrDefault(r => !r.Default)?.AccountCode;
 
             if (destinationTableAccountField != 0)
             {
-                var field = destinationTable.Fields.FirstOrDefault(r => r.FieldId == destinationTableAccountField);
+                var field = destinationTable.Fields.FirstOrDefault(r => r.Order == destinationTableAccountField);
 
                 if (destinationDocument.TryGetValue($"{destinationTableAccountField}", out var value) && value != BsonNull.Value)
                 {
-                    var destinationFieldValue = value.BsonToDisplayingString(field.DataType, field.DataFormat, field.DataFormats?.ToDictionary(x => x.Key, y => y.Value));
+                    var destinationFieldValue = value.BsonToDisplayingString(field.DataType, field.DataFormat, field.DataFormats?.ToDictionary(x => x.Value, y => y.Value));
 
                     var filter = destinationTableAccountCodes.FirstOrDefault(r => r.Value == destinationFieldValue)?.AccountCode;
 
                     if (filter == null)
                     {
-                        var defaultAccount = destinationTableAccountCodes.FirstOrDefault(r => !r.IsValueBased);
+                        var defaultAccount = destinationTableAccountCodes.FirstOrDefault(r => r.Default);
 
                         if (defaultAccount == null)
                             return null;
@@ -273,10 +273,10 @@ namespace Domino.ServiceLayer
                     return filter;
                 }
                 else
-                    return destinationTableAccountCodes.FirstOrDefault(r => r.IsDefault)?.AccountCode;
+                    return destinationTableAccountCodes.FirstOrDefault(r => r.Default)?.AccountCode;
             }
 
-            return destinationTableAccountCodes.FirstOrDefault(r => !r.IsValueBased)?.AccountCode;
+            return destinationTableAccountCodes.FirstOrDefault(r => r.Default)?.AccountCode;
         }
 
         private BsonDocument BuildApportionDocumentWithBalance(CalculateApportionModel row, BsonDocument sourceDocument, BsonDocument rootDocument,
@@ -294,7 +294,7 @@ namespace Domino.ServiceLayer
             var destinationDocument = new BsonDocument();
             for (int i = 2; i <= 21; i++)
             {
-                if (row.DestinationTable.Fields.FirstOrDefault(r => r.InternalType == i) == null)
+                if (row.DestinationTable.Fields.FirstOrDefault(r => r.Order == i) == null)
                     continue;
 
                 var isFieldIsAllowed = false;

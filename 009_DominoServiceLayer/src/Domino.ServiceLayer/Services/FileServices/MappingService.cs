@@ -18,7 +18,7 @@ namespace Domino.ServiceLayer
     {
         public void FillMappedFilesForTrees(int periodId, List<TreeWithDependentsSelectItem> trees)
         {
-            var treeIds = trees.Select(x => x.Id).ToList();
+            var treeIds = trees.Select(x => x.Value).ToList();
             var mappedFileDataList = mappingResults
                 .Where(x => x.PeriodId == periodId
                 && treeIds.Contains(x.TreeId))
@@ -30,7 +30,7 @@ namespace Domino.ServiceLayer
 
             foreach (var treeMappedFileData in mappedFileDataList)
             {
-                var tree = trees.FirstOrDefault(x => x.Id == treeMappedFileData.Key);
+                var tree = trees.FirstOrDefault(x => x.Value == treeMappedFileData.Key);
                 if (tree != null)
                 {
                     tree.Files = treeMappedFileData.Select(x => x.BalancSheetId).ToList();
@@ -42,7 +42,7 @@ namespace Domino.ServiceLayer
             , int sheetId)
         {
             var mappedTrees = GetMappedFilesInPeriod(periodId)
-                .Where(x => x.BalanceSheetId == sheetId).ToList();
+                .Where(x => x.SheetId == sheetId).ToList();
             if (!CollectionHelpers.HasItems(mappedTrees))
             {
                 return null;

@@ -175,6 +175,47 @@ namespace Domino.ServiceLayer
             }
         }
 
+        public PageModel<MagazineViewModel> FilterBy(MagazineFilterModel model)
+        {
+            var query = _financialStatements.Where(m => m.PeriodId == model.PeriodId);
+            if (!string.IsNullOrEmpty(model.SimpleSearchKey))
+            {
+                query = query.Where(m => m.Title.Contains(model.SimpleSearchKey));
+            }
+
+            var list = _mapper.Map<List<MagazineViewModel>>(query.ToList());
+            AssignFolderName(list);
+            return new PageModel<MagazineViewModel>
+            {
+                Total = list.Count,
+                List = list.OrderBy(model.SortProperty, (int)model.SortDirection).Paging(model.PageNumber, model.PageSize).ToList()
+            };
+        }
+
+        public void CopyPeriodStatements(int sourcePeriodId, int desytinationPeriodId, string userId,
+            List<CopyRecordsConnection<int>> templateConnection, List<CopyRecordsConnection<int>> folders, bool checkForTitle = false)
+        {
+            var templates = (templateConnection ?? new List<CopyRecordsConnection<int>>())
+                .GroupBy(t => t.OldRecordId).ToDictionary(t => t.Key, t => t.First().NewRecordId);
+            var statements = _financialStatements.AsNoTracking().Where(m => m.PeriodId == sourcePeriodId).ToList();
+            foreach (var statement in statements)
+            {
+                if (checkForTitle && !IsFinancialStatementTitleUnique(desytinationPeriodId, 0, statement.Title))
+                    continue;
+
+                statement.PeriodId = desytinationPeriodId;
+                statement.FolderId = folders?.FirstOrDefault(f => f.OldRecordId == statement.FolderId)?.NewRecordId ?? statement.FolderId;
+                statement.Pages = string.IsNullOrEmpty(statement.Pages) ? statement.Pages : statement.Pages.ReplaceTableTemplateIdWithEqualId(templates);
+                statement.UpdateReportTemplates(statement.UsedReportTemplates.Select(t => templates.ContainsKey(t) ? templates[t] : t).ToList());
+                statement.SavedVersions = null;
+                statement.CreatedByUserId = userId;
+                statement.TimeCreated = DateTime.Now;
+                _financialStatements.Add(statement);
+            }
+
+            _uow.Commit();
+        }
+
         public bool IsFinancialStatementTitleUnique(int periodId, int id, string value)
         {
             if (id > 0)
@@ -1021,7 +1062,7 @@ namespace Domino.ServiceLayer
 
             var localStatement = new FinancialStatement { Id = statement.Id, SavedVersions = statement.SavedVersions};
             localStatement.RemoveSavedVersion(fileId);
-            _uow.UpdateSingleProperty(localStatement, f => f.SavedVersions);
+            _uow.UpdateSingleProperty(localStatement, nameof(localStatement.SavedVersions));
             _uow.Commit();
             return new Tuple<bool, int>(true, localStatement.Id);
         }
@@ -1039,6 +1080,34 @@ namespace Domino.ServiceLayer
                         .Paging(model.PageNumber, model.PageSize)
                         .ToList()
             };
+        }
+
+        public List<MagazineFileViewModel> GetStatementSavedVersions(int periodId, string searchKey)
+        {
+            var statements = _financialStatements.Where(m => m.PeriodId == periodId && !string.IsNullOrEmpty(m.SavedVersions))
+                    .Select(m => new { m.Id, m.Title, m.SavedVersions })
+                    .ToList();
+
+            var result = statements.SelectMany(statement => statement.SavedVersions.ListFromJson<SavedStatement>()
+                .Select(version => new MagazineFileViewModel
+                {
+                    Id = version.Id,
+                    FileName = version.FileName,
+                    MagazineId = statement.Id,
+                    MagazineTitle = statement.Title,
+                    TimeCreated = version.TimeCreated,
+                    Description = version.Description,
+                    Pages = version.Pages,
+                    FileCode = version.Code
+                })).ToList();
+
+            if (!string.IsNullOrEmpty(searchKey))
+            {
+                result = result.Where(m => new[] { m.FileName, m.MagazineTitle, m.Description }
+                    .Any(v => !string.IsNullOrEmpty(v) && v.IndexOf(searchKey, StringComparison.OrdinalIgnoreCase) >= 0)).ToList();
+            }
+
+            return result;
         }
 
         public List<TimedSelectItem<string>> GetStatementSavedVersionSelectList(int periodId)

@@ -59,7 +59,7 @@ namespace Domino.ServiceLayer
 
         private ErrorMessage CheckDuplicateCellAddresses(TableTemplateData viewModel)
         {
-            var cellAddresses = viewModel.ReportRows.SelectMany(p => p.Cells).Select(c => c.Address).ToList();
+            var cellAddresses = viewModel.ReportRows.SelectMany(p => p.RowCells).Select(c => c.Address).ToList();
             var duplicateCellAddress = cellAddresses.GroupBy(p => p).Where(g => g.Count() > 1).ToList();
             if (duplicateCellAddress.Any())
             {
@@ -113,7 +113,7 @@ namespace Domino.ServiceLayer
             ErrorMessage errorMessage5 = CheckTotalCostSumCell(viewModel);
             if (errorMessage5 != null) return errorMessage5;
 
-            TableTemplateCell invalidConsolidatedCell = viewModel.ReportRows.SelectMany(p => p.Cells).Where(c => c.Type == CellInfoType.ConsolidatedGroup).ToList().FirstOrDefault(p => p.Row > 1);
+            TableTemplateCell invalidConsolidatedCell = viewModel.ReportRows.SelectMany(p => p.RowCells).Where(c => c.Type == CellInfoType.ConsolidatedGroup).ToList().FirstOrDefault(p => p.Row > 1);
             if (invalidConsolidatedCell != null)
                 return new ErrorMessage { Code = ErrorCodes.InvalidConsolidatedCell, KeyValues = { new KeyValuePair { Key = ErrorMessageKeys.CellAddress, Value = invalidConsolidatedCell.Address } } };
 
@@ -140,7 +140,7 @@ namespace Domino.ServiceLayer
             ErrorMessage errorMessage5 = CheckTotalCostSumCell(viewModel);
             if (errorMessage5 != null) return errorMessage5;
 
-            var consolidatedCells = viewModel.ReportRows.SelectMany(p => p.Cells).Where(c => c.Type == CellInfoType.ConsolidatedGroup).ToList();
+            var consolidatedCells = viewModel.ReportRows.SelectMany(p => p.RowCells).Where(c => c.Type == CellInfoType.ConsolidatedGroup).ToList();
             TableTemplateCell invalidConsolidatedCell = consolidatedCells.FirstOrDefault(p => p.Row > 1);
             if (invalidConsolidatedCell != null)
                 return new ErrorMessage { Code = ErrorCodes.InvalidConsolidatedCell, KeyValues = { new KeyValuePair { Key = ErrorMessageKeys.CellAddress, Value = invalidConsolidatedCell.Address } } };
@@ -154,23 +154,23 @@ namespace Domino.ServiceLayer
 
         private ErrorMessage CheckTotalCostSum(TableTemplateData viewModel, int contractDuration, int definedUnitsCount)
         {
-            var sumCells = viewModel.ReportRows.SelectMany(r => r.Cells).Where(c => c.Type == CellInfoType.ColumnFunction || c.Type == CellInfoType.SumFunction ||
+            var sumCells = viewModel.ReportRows.SelectMany(r => r.RowCells).Where(c => c.Type == CellInfoType.ColumnFunction || c.Type == CellInfoType.SumFunction ||
                  c.Type == CellInfoType.CustomSumFunction1 || c.Type == CellInfoType.CustomSumFunction2 || c.Type == CellInfoType.CustomSumFunction3).ToList();
 
             if (!sumCells.Any()) return null;
 
-            ErrorMessage errorMessage = CheckTotalCostSumCellTypes(viewModel.TableId, contractDuration, definedUnitsCount, viewModel.ReportRows.SelectMany(r => r.Cells).ToList(), sumCells);
+            ErrorMessage errorMessage = CheckTotalCostSumCellTypes(viewModel.TableId, contractDuration, definedUnitsCount, viewModel.ReportRows.SelectMany(r => r.RowCells).ToList(), sumCells);
             if (errorMessage != null) return errorMessage;
 
             if (viewModel.TotalCostProperties != null)
             {
                 var groupColumn = viewModel.TotalCostProperties.GroupColumn;
-                ErrorMessage errorMessage2 = ValidateGroupSumColumn(groupColumn, viewModel.ReportRows.SelectMany(r => r.Cells).ToList());
+                ErrorMessage errorMessage2 = ValidateGroupSumColumn(groupColumn, viewModel.ReportRows.SelectMany(r => r.RowCells).ToList());
                 if (errorMessage2 != null)
                     return errorMessage2;
             }
 
-            ErrorMessage errorMessage3 = CheckTotalCostSumPositions(viewModel.ReportRows.SelectMany(r => r.Cells).ToList());
+            ErrorMessage errorMessage3 = CheckTotalCostSumPositions(viewModel.ReportRows.SelectMany(r => r.RowCells).ToList());
             if (errorMessage3 != null)
                 return errorMessage3;
 
@@ -179,7 +179,7 @@ namespace Domino.ServiceLayer
 
         private ErrorMessage CheckNodesInCellTextuality(TableTemplateData viewModel, Dictionary<int, List<NodeViewModel>> financialNodes)
         {
-            var financialCells = viewModel.ReportRows.SelectMany(c => c.Cells).Where(c => c.Type == CellInfoType.MonthlyFinancial).ToList();
+            var financialCells = viewModel.ReportRows.SelectMany(c => c.RowCells).Where(c => c.Type == CellInfoType.MonthlyFinancial).ToList();
             if (!financialCells.Any()) return null;
 
             foreach (var financialCell in financialCells)
@@ -268,7 +268,7 @@ namespace Domino.ServiceLayer
 
         private ErrorMessage CheckLoopInCellValues(TableTemplateData viewModel)
         {
-            var outputCells = viewModel.ReportRows.SelectMany(r => r.Cells).ToList();
+            var outputCells = viewModel.ReportRows.SelectMany(r => r.RowCells).ToList();
             foreach (var outputCell in outputCells.Where(c => c.Value.HasReferenceCode()).ToList())
             {
                 var outputAddress = ResolveCellReference(outputCells, outputCell, outputCell.Address, outputCell.Address);

@@ -52,7 +52,7 @@ namespace Domino.ServiceLayer
 
             if (CollectionHelpers.HasItems(options.ComparativePeriods))
             {
-                result.AddRange(options.ComparativePeriods.Select(x => x.PeriodId));
+                result.AddRange(options.ComparativePeriods.Select(x => x.Id));
             }
 
 
@@ -315,7 +315,7 @@ namespace Domino.ServiceLayer
                 foreach (var row in result.ReportRows)
                 {
                     //Removed hidden columns from report table
-                    row.RowCells.RemoveAll(x => x.ColumnNumber == columnId);
+                    row.RowCells.RemoveAll(x => x.Col == columnId);
                 }
 
                 //Removed hidden columns from column template     
@@ -357,7 +357,7 @@ namespace Domino.ServiceLayer
 
             foreach (var row in result.ReportRows)
             {
-                row.RowCells = row.RowCells.Where(x => !hiddenColumns.Contains(x.ColumnNumber)).ToList();
+                row.RowCells = row.RowCells.Where(x => !hiddenColumns.Contains(x.Col)).ToList();
             }
         }
 
@@ -372,7 +372,7 @@ namespace Domino.ServiceLayer
 
             foreach (var hiddenRowId in hiddenRows)
             {
-                var row = result.ReportRows.FirstOrDefault(x => x.RowNumberBeforeSort == hiddenRowId);
+                var row = result.ReportRows.FirstOrDefault(x => x.RowBeforeSort == hiddenRowId);
                 currentHiddenRows.Add(row?.RowNumber ?? hiddenRowId);
             }
 

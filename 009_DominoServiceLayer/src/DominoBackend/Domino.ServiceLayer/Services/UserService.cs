@@ -922,10 +922,80 @@ namespace Domino.ServiceLayer
         /// <returns>
         /// List of users
         /// </returns>
-        public List<User> GetAuthorizedUsersList(int companyId)
+        public List<T> GetAuthorizedUsersList<T>(int companyId) where T : class
         {
             List<string> userIds = GetAuthorizedUsersIdList(companyId);
-            return dboUser.Where(x => userIds.Contains(x.Id)).ToList();
+            return mapper.Map<List<T>>(dboUser.Where(x => userIds.Contains(x.Id)).ToList());
+        }
+
+        /// <summary>
+        /// Gets the users of a company (all users when no company is given).
+        /// </summary>
+        public List<T> GetUsers<T>(int? companyId = null)
+        {
+            return mapper.Map<List<T>>(GetAllUsersOfCompany(companyId));
+        }
+
+        /// <summary>
+        /// Get a User list by model.
+        /// </summary>
+        public PageModel<UserViewModel> FilterBy(UserFilterModel model)
+        {
+            IEnumerable<User> users = GetAllUsersOfCompany(model.ActiveCompanyId);
+
+            if (model.StateType.HasValue)
+                users = users.Where(x => x.StateType == model.StateType.Value);
+
+            if (!string.IsNullOrEmpty(model.SimpleSearchKey))
+                users = users.Where(x => new[] { x.UserName, x.FirstName, x.LastName, x.Email }
+                    .Any(value => !string.IsNullOrEmpty(value) && value.IndexOf(model.SimpleSearchKey, StringComparison.OrdinalIgnoreCase) >= 0));
+
+            List<UserViewModel> list = mapper.Map<List<UserViewModel>>(users.ToList());
+            return new PageModel<UserViewModel>
+            {
+                Total = list.Count,
+                List = list.OrderBy(model.SortProperty, (int)model.SortDirection).Paging(model.PageNumber, model.PageSize).ToList()
+            };
+        }
+
+        /// <summary>
+        /// Get the user information with valid access for the company and its descendants
+        /// </summary>
+        public UserAccessUpdateModel GetUserWithAccess(string id, int referencePeriod, int companyId)
+        {
+            var companies = new List<CompanyViewModel> { companyService.Get(companyId, referencePeriod) };
+            companies.AddRange(companyService.GetGroupDescendants<CompanyViewModel>(companyId, referencePeriod));
+
+            List<UserAccess> userAccesses = dboUserAccess.AsNoTracking().Where(x => x.UserId == id).ToList();
+            List<Access> accesses = dboAccess.AsNoTracking().ToList();
+
+            var models = companies.Where(x => x != null).Select(company => new UserAccessInCompanyModel
+            {
+                Id = company.Id,
+                ParentId = company.ParentId,
+                Name = company.Name,
+                CompanyType = company.CompanyType,
+                Depth = company.Depth,
+                UserAccesses = accesses
+                    .Where(access => company.CompanyType == Enums.CompanyType.External
+                        ? access.AccessType != Enums.AccessType.Web
+                        : access.AccessType != Enums.AccessType.Mobile)
+                    .Select(access => new SelectiveSelectItem
+                    {
+                        Text = access.Name,
+                        Value = access.Id,
+                        Selected = userAccesses.Any(x => x.CompanyId == company.Id && x.AccessId == access.Id)
+                    }).ToList()
+            }).ToList();
+
+            foreach (UserAccessInCompanyModel model in models)
+                model.Children = models.Where(x => x.ParentId == model.Id).ToList();
+
+            return new UserAccessUpdateModel
+            {
+                UserId = id,
+                AccessList = models.Where(x => x.Id == companyId).ToList()
+            };
         }
 
         /// <summary>

@@ -155,7 +155,7 @@ namespace Domino.ServiceLayer
             var computationalProperites = document.ComputationalProperties();
             var table = FindScheme(computationalProperites.SourceTableId, periodId, referencePeriodId);
             ClearUpdatedFields(table.Code, document.Id, document.PeriodId, referencePeriodId,
-                computationalProperites.SourceFieldFormulas.Select(x => x.FieldId).ToList());
+                computationalProperites.SourceFieldFormulas.Select(x => x.FieldOrder).ToList());
         }
 
         private void ClearUpdatedFields(int tableCode, string updatedDocumentId,int periodId,int referencePeriodId, List<int> updatedFieldIds)

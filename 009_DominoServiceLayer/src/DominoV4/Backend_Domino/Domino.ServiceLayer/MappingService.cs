@@ -27,7 +27,7 @@ namespace Domino.ServiceLayer
 
             var nodeIds = list.Select(a => a.Id).ToList();
             var sourceDocumentIds = nodeMappings.SelectMany(m => m.NodeMappingSources)
-                .Where(n => nodeIds.Contains(n.NodeId)).Select(a => a.NodeId).ToList();
+                .Where(n => nodeIds.Contains(n.SourceNodeId)).Select(a => a.SourceNodeId).ToList();
 
             if (!CollectionHelpers.HasItems(sourceDocumentIds))
                 return;

@@ -14,6 +14,7 @@ using Domino.Utility.Extensions;
 using Domino.Utility.Helper;
 using Domino.CommonResource;
 using Domino.CommonResource.Enums;
+using Domino.CommonResource.Constants;
 using Domino.CommonResource.Patterns;
 
 namespace Domino.ServiceLayer
@@ -105,7 +106,7 @@ namespace Domino.ServiceLayer
         {
             var trialColumnPageModel = new Vm.TrialColumnPageModel();
 
-            var trialColumnList = model.CompanyType == CompanyType.DifferentComp ? GetListForGroup(model) : GetTrialColumnData(model);
+            var trialColumnList = model.CompanyType == CompanyType.DifferentComp ? GetTrialColumnsByGroupReports(model) : GetTrialColumnData(model);
 
             if (trialColumnList == null || !trialColumnList.Any())
                 return trialColumnPageModel;
@@ -155,8 +156,8 @@ namespace Domino.ServiceLayer
 
             if (balanceReportList.Any())
                 balance = node.AccountType == AccountType.Debtor
-                    ? (balanceReportList.Sum(b => b.Debtor) - balanceReportList.Sum(b => b.Creditor))
-                    : (balanceReportList.Sum(b => b.Creditor) - balanceReportList.Sum(b => b.Debtor));
+                    ? (balanceReportList.Sum(b => b.Debtors()) - balanceReportList.Sum(b => b.Creditors()))
+                    : (balanceReportList.Sum(b => b.Creditors()) - balanceReportList.Sum(b => b.Debtors()));
 
             nodeModel.Balance = balance.DecimalToShowFormat().ToString();
             return nodeModel;
@@ -243,18 +244,18 @@ namespace Domino.ServiceLayer
             // get parent nodes
             var parentNodeIdList = worksheetList.Select(p => p.Id).ToList();
 
-            var nodeAccounts = worksheetList.Where(n => !parentNodeIdList.Contains(n.MasterNodeId)).ToList();
+            var nodeAccounts = worksheetList.Where(n => !parentNodeIdList.Contains(n.ParentId ?? 0)).ToList();
 
 
             var nodeIds = nodeAccounts.Select(m => m.Id).ToList();
-            var treeStructureInfo = treeService.GetPathOfNodes(nodeIds, noPathNeeded: false, relatedSyntheticNodeId: periodId);
+            var treeStructureInfo = treeService.GetPathOfNodes(nodeIds, false, periodId);
 
 
             nodeAccounts.ForEach(account =>
             {
-                account.DetailedAccss = treeStructureInfo.Where(tm => tm.MasterNodeId == account.Id)
-                                         .Select(ma => ma.DetailedAccs ?? ma.Name)
-                                         .ToList();
+                account.Path = treeStructureInfo.Where(tm => tm.Id == account.Id)
+                                         .Select(ma => ma.Path ?? ma.Name)
+                                         .FirstOrDefault();
             });
 
             var minLevel = worksheetList.Min(l => l.Level);
@@ -266,7 +267,7 @@ namespace Domino.ServiceLayer
                 //Loop for nodes in every level
                 foreach (var node in worksheetList.Where(m => m.Level == level).ToList())
                 {
-                    var parentNode = worksheetList.FirstOrDefault(p => p.Id == node.MasterNodeId);
+                    var parentNode = worksheetList.FirstOrDefault(p => p.Id == node.ParentId);
                     node.Path = parentNode?.Path + Constants.PathSplitter + node.Name;
                     node.PathParent = parentNode?.Path ?? string.Empty;
                 }
@@ -312,12 +313,12 @@ namespace Domino.ServiceLayer
 
         private void SetGroupBalanceTotals(Vm.WorksheetNodeModel parent, List<Dm.GroupBalanceReport> balanceReportList, bool justConfirmed)
         {
-            var listOfChildren = balanceReportList.Where(n => n.MasterNodeId == parent.Id).ToList();
-            parent.TotalCreditor = listOfChildren.Sum(c => c.Creditor);
-            parent.TotalDebtor = listOfChildren.Sum(d => d.Debtor);
-            parent.CreditorFlow = justConfirmed ? listOfChildren.Sum(c => c.CreditorConfirmed) : listOfChildren.Sum(c => c.CreditorDraft);
-            parent.DebtorFlow = justConfirmed ? listOfChildren.Sum(c => c.DebtorConfirmed) : listOfChildren.Sum(c => c.DebtorDraft);
-            decimal balance = justConfirmed ? (listOfChildren.Sum(c => c.CreditorConfirmed) - listOfChildren.Sum(c => c.DebtorConfirmed)) : (listOfChildren.Sum(c => c.CreditorDraft) - listOfChildren.Sum(c => c.DebtorDraft));
+            var listOfChildren = balanceReportList.Where(n => n.NodeId == parent.Id).ToList();
+            parent.TotalCreditor = listOfChildren.Sum(c => c.TotalCreditor);
+            parent.TotalDebtor = listOfChildren.Sum(d => d.TotalDebtor);
+            parent.CreditorFlow = justConfirmed ? listOfChildren.Sum(c => c.ConfirmedCreditorFlow) : listOfChildren.Sum(c => c.CreditorFlow);
+            parent.DebtorFlow = justConfirmed ? listOfChildren.Sum(c => c.ConfirmedDebtorFlow) : listOfChildren.Sum(c => c.DebtorFlow);
+            decimal balance = justConfirmed ? (listOfChildren.Sum(c => c.ConfirmedCreditorFlow) - listOfChildren.Sum(c => c.ConfirmedDebtorFlow)) : (listOfChildren.Sum(c => c.CreditorFlow) - listOfChildren.Sum(c => c.DebtorFlow));
 
             parent.CreditorBalance = balance > 0 ? balance : 0;
             parent.DebtorBalance = balance < 0 ? Math.Abs(balance) : 0;
@@ -364,11 +365,11 @@ namespace Domino.ServiceLayer
         private void SetBalanceTotals(Vm.WorksheetNodeModel parent, List<Dm.BalanceReport> trialBalanceGroup)
         {
             var listOfChildren = trialBalanceGroup.Where(n => n.NodeId == parent.Id).ToList();
-            parent.TotalCreditor = listOfChildren.Sum(c => c.Creditor);
-            parent.TotalDebtor = listOfChildren.Sum(d => d.Debtor);
+            parent.TotalCreditor = listOfChildren.Sum(c => c.TotalCreditor);
+            parent.TotalDebtor = listOfChildren.Sum(d => d.TotalDebtor);
             parent.CreditorFlow = listOfChildren.Sum(c => c.CreditorFlow);
             parent.DebtorFlow = listOfChildren.Sum(d => d.DebtorFlow);
-            var balance = listOfChildren.Sum(c => c.Creditor) - listOfChildren.Sum(d => d.Debtor);
+            var balance = listOfChildren.Sum(c => c.Creditors()) - listOfChildren.Sum(d => d.Debtors());
 
             parent.CreditorBalance = balance > 0 ? balance : 0;
             parent.DebtorBalance = balance < 0 ? Math.Abs(balance) : 0;

@@ -30,7 +30,7 @@ namespace Domino.ServiceLayer
                 }
 
                 var destinationSummary = destinationPeriod.PeriodCopySummary;
-                var copiedReportTemplateIds = copiedReportTemplates.Select(x => x.ReportTemplateIds).ToList();
+                var copiedReportTemplateIds = copiedReportTemplates.Select(x => new[] { x.OldRecordId, x.NewRecordId }).ToList();
                 var reportTemplateIdsToRemove = destinationSummary.ReportTemplates.Select(x => x[0])
                     .Intersect(copiedReportTemplateIds.Select(x => x[1])).ToList();
                 destinationSummary.ReportTemplates.RemoveAll(x => reportTemplateIdsToRemove.Contains(x[0]));
@@ -62,7 +62,7 @@ namespace Domino.ServiceLayer
 
         private List<Period> ApplyPeriodSubmit(List<ConsolidatedPeriod> consolidatedPeriodList)
         {
-            var idList = consolidatedPeriodList.Select(a => a.PeriodId).ToList();
+            var idList = consolidatedPeriodList.Select(a => a.CompanyPeriodId).ToList();
             return periods.AsNoTracking().Where(a => idList.Contains(a.Id)).ToList();
         }
 
@@ -109,7 +109,7 @@ namespace Domino.ServiceLayer
                 return response;
             }
 
-            var periods = this.periods.AsNoTracking().Where(a => consolidatedPeriods.Select(x => x.PeriodId).Contains(a.Id)).ToList();
+            var periods = this.periods.AsNoTracking().Where(a => consolidatedPeriods.Select(x => x.CompanyPeriodId).Contains(a.Id)).ToList();
 
             var referenceYearPeriodId = this.periods.FirstOrDefault(a => a.Id == groupPeriodId).ReferencePeriod;
 

@@ -22,6 +22,7 @@ using System.Linq.Expressions;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 using System.Data;
+using System.Data.Entity.SqlServer;
 
 namespace Domino.ServiceLayer
 {
@@ -59,7 +60,7 @@ namespace Domino.ServiceLayer
 
         public void CopyPeriodBalanceSheets(int sourcePeriodId, int destinationPeriodId, string userId)
         {
-            unitOfWork.CallProcedure(Constant.SpPeriodCopyByUserId, new SpPeriodCopyUserIdInput
+            unitOfWork.CallProcedure(Domino.DataLayer.Constants.SqlStoreProcedures.SpCopyPeriodBalanceSheets, new SpPeriodCopyUserIdInput
             {
                 SourcePeriodId = sourcePeriodId,
                 DestinationPeriodId = destinationPeriodId,
@@ -100,21 +101,66 @@ namespace Domino.ServiceLayer
             return result;
         }
 
+        public PageModel<BalanceSheetViewModel> FilterBy(BalanceSheetFilterModel model)
+        {
+            var query = balanceSheets.Where(i => i.PeriodId == model.PeriodId);
+            if (model.BalancesheetType != 0)
+            {
+                query = query.Where(i => i.BalancesheetType == model.BalancesheetType);
+            }
+            if (model.CurrencyType.HasValue)
+            {
+                query = query.Where(i => i.CurrencyType == model.CurrencyType.Value);
+            }
+            if (!string.IsNullOrEmpty(model.SimpleSearchKey))
+            {
+                query = query.Where(i => i.Name.Contains(model.SimpleSearchKey) || i.Description.Contains(model.SimpleSearchKey));
+            }
+
+            var list = mMapper.Map<List<BalanceSheetViewModel>>(query.ToList());
+            return new PageModel<BalanceSheetViewModel>
+            {
+                Total = list.Count,
+                List = list.OrderBy(model.SortProperty, (int)model.SortDirection).Paging(model.PageNumber, model.PageSize).ToList()
+            };
+        }
+
+        public BalanceDataPageModel DataFilterBy(BalanceDataFilterModel model)
+        {
+            var balanceSheet = balanceSheets.FirstOrDefault(i => i.Id == model.SheetId);
+            var query = ApplyFilter(balanceDatas.Where(b => b.BalanceSheetId == model.SheetId), model.SearchKey, model.BalanceDataFilterType);
+
+            IEnumerable<BalanceDataMappingModel> list = mMapper.Map<List<BalanceDataMappingModel>>(query.ToList());
+            if (!model.SortingWithDelay)
+            {
+                list = list.OrderBy(model.SortProperty, (int)model.SortDirection);
+            }
+
+            var result = new BalanceDataPageModel
+            {
+                Total = list.Count(),
+                List = (model.ReturnAll ? list : list.Paging(model.PageNumber, model.PageSize)).ToList(),
+                TotalCreditor = balanceSheet?.TotalCreditor.ToString(ApplicationData.AmountFormat),
+                TotalDebtor = balanceSheet?.TotalDebtor.ToString(ApplicationData.AmountFormat)
+            };
+            return result;
+        }
+
         private IQueryable<BalanceData> ApplyFilter(IQueryable<BalanceData> query, string value, BalanceDataFilterType type)
         {
             if (string.IsNullOrEmpty(value))
             {
                 return query;
             }
-            if (value.IsPatternSearching() && value.GetPatternSearchKey().IsLikePattern())
+            if (SearchHelper.IsPatternSearching(value) && SearchHelper.IsLikePattern(SearchHelper.GetPatternSearchKey(value)))
             {
-                var likeParts = value.GetPatternSearchKey().GetLikeSearchParts();
+                var likeParts = SearchHelper.GetLikeSearchParts(SearchHelper.GetPatternSearchKey(value));
                 var firstSearchKey = likeParts.Item1;
                 var firstSearchList = likeParts.Item2;
 
                 if (!string.IsNullOrEmpty(firstSearchKey))
                 {
-                    query = query.Where(balanceData => balanceData.Code.Like(firstSearchKey));
+                    query = query.Where(balanceData => SqlFunctions.PatIndex(firstSearchKey, balanceData.Code) > 0);
                 }
                 if (ListHelper.IsNotNullOrEmpty(firstSearchList))
                 {
@@ -123,7 +169,7 @@ namespace Domino.ServiceLayer
                 return query;
             }
 
-            var formattedString = value.GetSimpleSearchKey();
+            var formattedString = SearchHelper.GetSimpleSearchKey(value);
             switch (type)
             {
                 case BalanceDataFilterType.CreditRemain:

@@ -123,7 +123,7 @@ namespace Domino.ServiceLayer
             if (string.IsNullOrEmpty(properties.CalculationTableId))
                 return new List<int>();
             var fieldIdsFromProperties = properties.DestinationValues.Where(x => x.CalculationValueType == CalculationValueType.FromCalculationTable).Select(x => (int)x.Value).ToList();
-            var fieldIdsFromFilter = conditionTranslator.GetConditionPresentationForm(properties.DestinationTableCondition).ConditionSets.Where(x => x.ConditionSetType == ConditionSetType.Calc).Select(x => (int)x.CalcField).ToList();
+            var fieldIdsFromFilter = conditionTranslator.GetConditionPresentationForm(properties.DestinationTableCondition).ConditionSets.Where(x => x.RightSidePhraseType == Domino.CommonResource.Enums.DynaimcTableEnums.DocumentConditionalPhraseType.CalculationTable).Select(x => int.Parse(x.RightSidePhrase)).ToList();
             var neededFields = new List<int>();
             neededFields.AddRange(fieldIdsFromProperties);
             neededFields.AddRange(fieldIdsFromFilter);
@@ -392,7 +392,7 @@ namespace Domino.ServiceLayer
 
             foreach (var destinationValue in properties.DestinationValues)
             {
-                var desField = desTable.Fields.FirstOrDefault(x => x.Id == destinationValue.DestinationField);
+                var desField = desTable.Fields.FirstOrDefault(x => x.Order == destinationValue.DestinationField);
                 if (desField != null)
                 {
                     bool existElement = false;

@@ -181,7 +181,7 @@ namespace Domino.ServiceLayer
                 row.Add(BuildPeriodIdElement(document.PeriodId));
                 foreach (var filedValues in destinationValueFields)
                 {
-                    var destinationField = destinationTable.Fields.FirstOrDefault(x => x.Entity.Code == filedValues.DestinationField);
+                    var destinationField = destinationTable.Fields.FirstOrDefault(x => x.Order == filedValues.DestinationField);
                     if (destinationField != null)
                     {
                         bool setField = false;
@@ -213,14 +213,14 @@ namespace Domino.ServiceLayer
 
                 SaveRows(destRows, destinationTable);
 
-                return new ErrorMessage { HasError = false, ErrorNumber = 0 };
+                return (ErrorMessage)null;
             }, () =>
             {
                 var userInfo = this.CurrentUserInfo();
                 _activityLogService.SendActivityLogAsync(new ActivityLog
                 {
                     CreationDate = DateTime.Now,
-                    Detail = $"خطا در زمان استخراج داده های فعالیت {documentTitle} اسناد {destinationTable.Title} از سند {((TableViewModel)destinationTable.SourceTable).Title}",
+                    Detail = $"خطا در زمان استخراج داده های فعالیت {documentTitle} اسناد {destinationTable.Name} از سند {((TableViewModel)destinationTable.SourceTable).Title}",
                     EntityId = destinationTable.Id,
                     EntityTypeId = 3,
                     ActivityTypeId = (short)ActivityType.ExtractDocumentData,
@@ -236,7 +236,7 @@ namespace Domino.ServiceLayer
                     FailureDetail = "(ServiceLayer => BaseMongoStoredService => SaveAggregationRows [Code = 2 error];)"
                 });
 
-                return new ErrorMessage { HasError = true, ErrorNumber = 2 };
+                return new ErrorMessage { Code = Domino.CommonResource.Constants.ErrorCodes.CancelCalculationDueToUpdateError, KeyValues = { new KeyValuePair { Key = KeysTitle.DocumentTitle, Value = documentTitle } } };
             });
         }
 
@@ -309,7 +309,7 @@ namespace Domino.ServiceLayer
 
                     var partOfData = destinationRows.Skip(fromIndex).Take(saveSegmentSize).ToList();
 
-                    SaveAggregationRows(partOfData, model.DestinationTable, model.DestinationPeriodId.GetValueOrDefault(), model.Document.Title);
+                    SaveAggregationRows(partOfData, model.DestinationTable, model.Document.PeriodId, model.Document.Title);
 
                     lock (lockObject)
                     {
@@ -429,7 +429,7 @@ namespace Domino.ServiceLayer
                     token.ThrowIfCancellationRequested();
 
                     CompleteUniqueRows(model.Document, model.DestinationTable, rows);
-                    SaveAggregationRows(rows, model.DestinationTable, model.DestinationPeriodId.GetValueOrDefault(), model.Document.Title);
+                    SaveAggregationRows(rows, model.DestinationTable, model.Document.PeriodId, model.Document.Title);
                 }, i, token);
                 dataSegments.Add(segment);
             }

@@ -230,12 +230,37 @@ namespace Domino.ServiceLayer
             return result;
         }
 
+        public void FillResponseModel(AdjustmentItemResponseModel model, List<int> updatedItems, int adjustmentId, CompanyType companyType, int periodId, AmountType amountType, int referencePeriod)
+        {
+            var pageModel = GetAdjustmentItems(new AdjustmentItemFilterModel
+            {
+                AdjustmentId = adjustmentId,
+                PeriodId = periodId,
+                CompanyType = companyType,
+                AmountType = amountType,
+                ShowAll = true
+            });
+
+            var items = pageModel.List.Where(x => updatedItems.Contains(x.Id)).ToList();
+            if (items.HasItems())
+            {
+                FillDescription(items, adjustmentId);
+                FillCompanyName(items, referencePeriod);
+            }
+
+            model.Models.AddRange(items);
+            model.LastPriority = GetLastPriority(periodId, adjustmentId);
+            model.ItemsCount = pageModel.ItemsCount;
+            model.BaseTotalDebtor = pageModel.BaseTotalDebtor;
+            model.BaseTotalCreditor = pageModel.BaseTotalCreditor;
+        }
+
         private AdjustmentItemPageModel GetAdjustmentItems(AdjustmentItemFilterModel model)
         {
             PrepareFilterModel(model);
 
             var result = GetFilteredAdjustmentItems(model);
-            if (result.List.HasAnyItem())
+            if (result.List.HasItems())
             {
                 FillPrefix(result.List, model.PeriodId);
                 result.List.ApplyAmountType(model.AmountType ?? AmountType.Rial);
@@ -255,7 +280,7 @@ namespace Domino.ServiceLayer
 
             #region ConsolidateCompany
 
-            if (model.ConsolidationCompany != null && model.ConsolidationCompany != 0 && model.NodeIdList.HasAnyItem())
+            if (model.ConsolidationCompany != null && model.ConsolidationCompany != 0 && model.NodeIdList.HasItems())
             {
                 var resultNodes = _treeService.GetConsolidateNodesDescendnets(model.NodeIdList,
                     model.PeriodId, model.ConsolidationCompany.Value);
@@ -266,7 +291,7 @@ namespace Domino.ServiceLayer
 
             #region Tag
 
-            if (model.Tags.HasAnyItem())
+            if (model.Tags.HasItems())
             {
                 var tagList = _folderService.GetTags(model.Tags, ControllerName.AdjustmentItemController,
                     model.CurrentCompanyId, model.CompanyType);
@@ -323,7 +348,7 @@ namespace Domino.ServiceLayer
 
         private void FillPrefix(List<AdjustmentItemShowModel> balanceItems, int reportVersion)
         {
-            if (!balanceItems.HasAnyItem())
+            if (!balanceItems.HasItems())
                 return;
 
             var nodeIds = balanceItems.Select(x => x.NodeId).ToList();
@@ -486,7 +511,7 @@ namespace Domino.ServiceLayer
         {
             var nodes = _treeService.GetNodesByCodeList(model.ExtractFormulaCodes(model.CompanyType), model.PeriodId);
             model = model.PrepareNodeFormulaToSave(nodes, model.CompanyType);
-            if (!model.InvalidCodes.HasAnyItem())
+            if (!model.InvalidCodes.HasItems())
                 return null;
 
             string invalidCode = model.InvalidCodes.FirstOrDefault();
@@ -827,7 +852,7 @@ namespace Domino.ServiceLayer
                     KeyValues = new List<KeyValuePair>() { new KeyValuePair { Key = Fields.TitlesFieldName, Value = adjustments.FirstOrDefault(a => a.ConfirmationState == ConfirmationState.Open)?.Title } }
                 };
             }
-            if (!adjustmentItems.HasAnyItem())
+            if (!adjustmentItems.HasItems())
                 return null;
             if (adjustmentItems.Any(x => x.Ineffective))
             {
@@ -901,7 +926,7 @@ namespace Domino.ServiceLayer
 
         public List<int> ChangeAdjustmentItemsStateType(List<AdjustmentItem> adjustmentItems, StateType newState)
         {
-            if (!adjustmentItems.HasAnyItem())
+            if (!adjustmentItems.HasItems())
                 return new List<int>();
 
             List<int> changedItemsId = adjustmentItems.Select(x => x.Id).ToList();

@@ -44,7 +44,7 @@ namespace Domino.ServiceLayer
             };
             foreach (var node in nodeList)
             {
-                var oldNodeMapping = oldMappingNodeSourceList.FirstOrDefault(nms => nms.AccountNodeId == node.Id)?.NodeMappingId;
+                var oldNodeMapping = oldMappingNodeSourceList.FirstOrDefault(nms => nms.SourceNodeId == node.Id)?.NodeMappingId;
                 var nodeIdListToBeDeleted = new List<int>() { node.Id };
                 if (node.NodeType == NodeType.Category)
                 {
@@ -64,7 +64,7 @@ namespace Domino.ServiceLayer
                     {
                         var newMapping = new NodeMappingSource()
                         {
-                            AccountNodeId = nId,
+                            SourceNodeId = nId,
                             NodeMappingId = oldMapping.Id
                         };
                         _uow.Add(newMapping);
@@ -85,7 +85,7 @@ namespace Domino.ServiceLayer
                 TreeId = treeId,
                 PeriodId = periodId
             };
-            var sourceIdList = nodeMappingList.SelectMany(nm => nm.NodeMappingSources).Where(nms => allNodeIdList.Contains(nms.AccountNodeId)).Select(nms => nms.NodeMappingId).ToList();
+            var sourceIdList = nodeMappingList.SelectMany(nm => nm.NodeMappingSources).Where(nms => allNodeIdList.Contains(nms.SourceNodeId)).Select(nms => nms.NodeMappingId).ToList();
 
             if (!CollectionHelpers.HasItems(sourceIdList))
             {
@@ -98,7 +98,7 @@ namespace Domino.ServiceLayer
 
             foreach (var nodeMapping in nodeMappingListBySource)
             {
-                var intersect = nodeMapping.NodeMappingSources.Select(nm => nm.AccountNodeId).Intersect(allNodeIdList).ToList();
+                var intersect = nodeMapping.NodeMappingSources.Select(nm => nm.SourceNodeId).Intersect(allNodeIdList).ToList();
 
                 if (intersect.Count == nodeMapping.NodeMappingSources.Count)
                 {
@@ -107,7 +107,7 @@ namespace Domino.ServiceLayer
                 else
                 {
                     nodeMappingSourceToBeRemoved.AddRange(
-                        nodeMapping.NodeMappingSources.Where(nms => allNodeIdList.Contains(nms.AccountNodeId)));
+                        nodeMapping.NodeMappingSources.Where(nms => allNodeIdList.Contains(nms.SourceNodeId)));
                 }
 
                 mappingDataDeleteModel.IdList.AddRange(intersect);
@@ -135,7 +135,7 @@ namespace Domino.ServiceLayer
                 return null;
             }
 
-            var treeIdList = statementTrees.Select(t => t.TreeId).ToList();
+            var treeIdList = statementTrees.Select(t => t.Id).ToList();
             var mappingResultList = mappingResults.Where(mr => mr.PeriodId == periodId && treeIdList.Contains(mr.TreeId))
                 .Select(mr => new SelectItem()
                 {
@@ -145,7 +145,7 @@ namespace Domino.ServiceLayer
 
             return statementTrees.Select(t => new MappingResultEffectModel()
             {
-                TreeId = t.TreeId,
+                TreeId = t.Id,
                 TreeTitle = t.Name,
                 BalancSheetIdWithMapping = mappingResultList
             }).ToList();
@@ -156,12 +156,12 @@ namespace Domino.ServiceLayer
             List<Mapping> mappingList = new List<Mapping>();
             if (balanceSheetId != -1)
             {
-                mappingList.Add(GetMappingOnNode(treeId, periodId, nodeId, balanceSheetId));
+                mappingList.Add(GetMapping(treeId, periodId, nodeId, balanceSheetId));
             }
             else
             {
                 var effectedFileList = GetEffectedFilesForTree(treeId, periodId);
-                mappingList.AddRange(GetMappingsOnNodeForWholeTree(treeId, periodId, nodeId, effectedFileList));
+                mappingList.AddRange(GetAllMappings(treeId, periodId, nodeId, effectedFileList));
             }
 
             return mappingList;
@@ -172,12 +172,12 @@ namespace Domino.ServiceLayer
             List<Mapping> mappingList = new List<Mapping>();
             if (balanceSheetId != -1)
             {
-                mappingList.AddRange(GetNodeListMappingResultForBalanceSheet(treeId, balanceSheetId, periodId, nodeIdList));
+                mappingList.AddRange(GetMappings(treeId, balanceSheetId, periodId, nodeIdList));
             }
             else
             {
                 var effectedFileList = GetEffectedFilesForTree(treeId, periodId);
-                mappingList.AddRange(GetNodeListMappinResultForWholeTree(treeId, periodId, effectedFileList, nodeIdList));
+                mappingList.AddRange(GetAllMappings(treeId, periodId, effectedFileList, nodeIdList));
             }
 
             return mappingList;
@@ -187,7 +187,7 @@ namespace Domino.ServiceLayer
         {
             var statementTrees = treeService.GetMappingFiscalTrees(companyId, periodId);
             var treeIdList = mappingResults.Where(mr => mr.PeriodId == periodId).Select(mr => mr.TreeId).Distinct().ToList();
-            var treeNameList = statementTrees.Where(t => !treeIdList.Contains(t.TreeId)).Select(t => t.Name).ToList();
+            var treeNameList = statementTrees.Where(t => !treeIdList.Contains(t.Id)).Select(t => t.Name).ToList();
             if (!CollectionHelpers.HasItems(treeNameList))
             {
                 return null;

@@ -102,18 +102,18 @@ namespace Domino.ServiceLayer
 
         private List<LinkSource> FindLinkSources(List<int> reportTemplateIds, int currentCompanyPeriodId)
         {
-            List<LinkDestination> linkDestinations = GetLinkDestinations(reportTemplateIds, currentCompanyPeriodId);
+            List<LinkDestination> linkDestinations = GetCachedDestinationBasedOnTemplateIds(reportTemplateIds, currentCompanyPeriodId);
 
             if (!linkDestinations.HasItems())
             {
                 return new List<LinkSource>();
             }
-            List<string> tags = linkDestinations.Select(l => l.Tag).Distinct().ToList();
-            List<LinkSource> linkSources = GetLinkSourcesFromTags(tags, currentCompanyPeriodId);
+            List<string> tags = linkDestinations.Select(l => l.SourceTag).Distinct().ToList();
+            List<LinkSource> linkSources = GetCachedSourcesBasedOnTags(tags, currentCompanyPeriodId);
             List<string> subTags = BuildNodeTooltips(linkSources).Except(tags).ToList();
             while (subTags.HasItems())
             {
-                List<LinkSource> subLinkSources = GetLinkSourcesFromTags(subTags, currentCompanyPeriodId);
+                List<LinkSource> subLinkSources = GetCachedSourcesBasedOnTags(subTags, currentCompanyPeriodId);
                 linkSources.AddRange(subLinkSources);
                 tags.AddRange(subTags);
                 subTags.Clear();

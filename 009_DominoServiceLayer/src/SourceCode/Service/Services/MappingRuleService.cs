@@ -2,6 +2,7 @@ using AutoMapper;
 using Domino.CommonResource.Constants;
 using Domino.DataLayer.Contracts;
 using Domino.DomainClasses;
+using Domino.CommonResource.Enums;
 using Domino.ViewModels;
 using Domino.Utility.Extensions;
 using System.Collections.Generic;
@@ -39,6 +40,23 @@ namespace Domino.ServiceLayer
         public MappingRule GetMappingRule(int id)
         {
             return _mappingRuleRepository.Find(id);
+        }
+
+        public PageWithPriorityModel<RuleViewModel> FilterBy(RuleFilterModel model)
+        {
+            var query = GetMappingRuleIQueryable(model.PeriodId, model.TreeId);
+            if (!string.IsNullOrEmpty(model.SimpleSearchKey))
+            {
+                query = query.Where(m => m.Rule.Contains(model.SimpleSearchKey));
+            }
+
+            var list = _mapper.Map<List<RuleViewModel>>(query.ToList());
+            return new PageWithPriorityModel<RuleViewModel>
+            {
+                Total = list.Count,
+                List = list.OrderBy(model.SortProperty, (int)model.SortDirection).Paging(model.PageNumber, model.PageSize).ToList(),
+                LastPriority = GetLastPriority(GetMappingRuleIQueryable(model.PeriodId, model.TreeId))
+            };
         }
 
         public List<ErrorMessage> ValidateBeforeCreate(RuleAddModel model)
@@ -121,7 +139,7 @@ namespace Domino.ServiceLayer
 
         private MappingHistory GetMappingHistory(int periodId, int treeId, int mappingRuleId)
         {
-            return _mappingHistoryRepository.FirstOrDefault(m => m.PeriodId == periodId && m.TreeId == treeId && m.ErrorType == (int)MappingError.NoError && m.MappingRuleId == mappingRuleId);
+            return _mappingHistoryRepository.FirstOrDefault(m => m.PeriodId == periodId && m.TreeId == treeId && m.ErrorType == RuleErrorType.NoError && m.MappingRuleId == mappingRuleId);
         }
 
         public RuleViewModel Update(RuleViewModel model)
@@ -163,7 +181,7 @@ namespace Domino.ServiceLayer
 
         private MappingHistory GetMappingHistory(int periodId, int treeId, List<int> mappingRuleIdList)
         {
-            return _mappingHistoryRepository.FirstOrDefault(m => m.PeriodId == periodId && m.TreeId == treeId && m.ErrorType == (int)MappingError.NoError && mappingRuleIdList.Contains(m.MappingRuleId));
+            return _mappingHistoryRepository.FirstOrDefault(m => m.PeriodId == periodId && m.TreeId == treeId && m.ErrorType == RuleErrorType.NoError && mappingRuleIdList.Contains(m.MappingRuleId));
         }
 
         public int GetMinPriority(int periodId, int treeId, List<int> mappingRuleIdList)

@@ -40,7 +40,7 @@ namespace Domino.ServiceLayer
               return list;
 
           var adjIds = ids.Item1.Select(m => m.Id).ToList();
-          var adjItemIds = ids.Item2.Select(m => m.AdjustmentItemId).ToList();
+          var adjItemIds = ids.Item2.Select(m => m.Id).ToList();
 
           #region ei dorosti
 
@@ -85,7 +85,7 @@ namespace Domino.ServiceLayer
               return list;
 
           var adjIds = ids.Item1.Select(m => m.Id).ToList();
-          var adjItemIds = ids.Item2.Select(m => m.AdjustmentItemId).ToList();
+          var adjItemIds = ids.Item2.Select(m => m.Id).ToList();
 
           await adjustmentService.SetIneffectiveStateAsync(ids.Item1, ids.Item2, true);
 
@@ -119,7 +119,7 @@ namespace Domino.ServiceLayer
         #region dorosti
         await adjustmentService.SetIneffectiveStateAsync(ids.Item1, ids.Item2, false);
         var adjIds = ids.Item1.Select(m => m.Id).ToList();
-        var adjItemIds = ids.Item2.Select(m => m.AdjustmentItemId).ToList();
+        var adjItemIds = ids.Item2.Select(m => m.Id).ToList();
 
         var adjsOut = adjustmentService.GetAdjustments(adjIds);
         var adjItemsOut = adjustmentItemService.GetAdjustmentItems(adjItemIds, false);

@@ -131,9 +131,9 @@ namespace Domino.ServiceLayer
 
             model.Code = GenerateUniqueTableCode(model.ReferencePeriodId, model.PeriodId);
             model.Priority = model.Priority == 0 ? GetLastPriority(model.PeriodId, model.ReferencePeriodId) + 1 : model.Priority;
-            model.TableRole = BuildConditionalAccountCodes(model.Fields, model.PeriodId, model.ReferencePeriodId);
+            model.TableRole = FindMatchingTable(model.Fields, model.PeriodId, model.ReferencePeriodId);
 
-            foreach (var fieldModel in model.Fields.Where(c => c.IsFixed))
+            foreach (var fieldModel in model.Fields.Where(c => c.Primary))
             {
                 fieldModel.DataFormats.ForEach(c => c.Value = c.Value.Convert2PersianNumber());
             }
@@ -174,7 +174,7 @@ namespace Domino.ServiceLayer
                     break;
             }
 
-            var indexedFieldsCount = model.Fields.Count(f => f.IsIndex);
+            var indexedFieldsCount = model.Fields.Count(f => f.Index);
 
             var repeatedCodeError = ValidateIndexLimit(model.Code, model.PeriodId, model.ReferencePeriodId, indexedFieldsCount);
 
@@ -192,7 +192,7 @@ namespace Domino.ServiceLayer
             table.TimeCreated = DateTime.Now;
             GetTableCollection(model.ReferencePeriodId).InsertOne(table);
 
-            var fieldsThatHaveIndex = table.Fields.Where(x => x.IsIndex).Select(f => f.Order).ToList();
+            var fieldsThatHaveIndex = table.Fields.Where(x => x.Index).Select(f => f.Order).ToList();
             if (fieldsThatHaveIndex.Any())
             {
                 CreateMissingIndexes(table.Code, model.PeriodId, model.ReferencePeriodId, fieldsThatHaveIndex);

@@ -19,6 +19,7 @@ namespace Domino.ViewModels
 
         public int? RootId { get; set; }
         public bool IsRoot { get; set; }
+        public string EnName { get; set; }
         public List<CompanyViewModel> Children { get; set; }
         public DateTime TimeCreated { get; set; }
         public bool Added { get; set; }

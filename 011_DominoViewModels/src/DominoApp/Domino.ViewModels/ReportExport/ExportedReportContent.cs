@@ -4,6 +4,7 @@ namespace Domino.ViewModels
 {
     public class ExportedReportContent
     {
+        public int ReportTemplateId { get; set; }
         public int Rows { get; set; }
         public int Cols { get; set; }
         public string ColumnsWidth { get; set; }

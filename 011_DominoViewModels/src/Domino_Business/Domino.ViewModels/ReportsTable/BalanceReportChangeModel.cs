@@ -23,6 +23,19 @@ namespace Domino.ViewModels
         public int? CompanyId { get; set; }
 
         public string NodeCode { get; set; }
+        public decimal Amount { get; set; }
+
+        // مبالغ پیش و پس از تغییر (برای بازخوانی جریان کاربرگ ها)
+        public decimal OldDebit { get; set; }
+        public decimal NewDebit { get; set; }
+        public decimal OldCredit { get; set; }
+        public decimal NewCredit { get; set; }
+        public decimal OldObligation { get; set; }
+        public decimal NewObligation { get; set; }
+        public decimal OldAdjustments { get; set; }
+        public decimal NewAdjustments { get; set; }
+        public decimal OldAdjustmentObligationItems { get; set; }
+        public decimal NewAdjustmentObligationItems { get; set; }
         #endregion
     }
 }

@@ -32,7 +32,7 @@ namespace Domino.ServiceLayer
 
                 if (!string.IsNullOrEmpty(firstPart))
                 {
-                    query = query.Where(q => Functions.Like(q.Code, firstPart));
+                    query = query.Where(q => DbFunctions.Like(q.Code, firstPart));
                 }
                 if (CollectionHelpers.HasItems(otherParts))
                 {
@@ -146,7 +146,7 @@ namespace Domino.ServiceLayer
 
         private List<MappingTreeViewModel> AttachTreeNodes(List<MappingTreeViewModel> mappings, int parentId)
         {
-            var subMappings = mappings.Where(q => q.ParentId == parentId)?.OrderBy(q => q.Order).ToList();
+            var subMappings = mappings.Where(q => q.ParentId == parentId)?.OrderBy(q => q.Priority).ToList();
             foreach (var subMapping in subMappings)
             {
                 NestChildren(subMapping, mappings);
@@ -155,7 +155,7 @@ namespace Domino.ServiceLayer
         }
         private void NestChildren(MappingTreeViewModel mapping, List<MappingTreeViewModel> mappings)
         {
-            var subMappings = mappings.Where(q => q.ParentId == mapping.Id)?.OrderBy(q => q.Order).ToList();
+            var subMappings = mappings.Where(q => q.ParentId == mapping.Id)?.OrderBy(q => q.Priority).ToList();
             if (CollectionHelpers.HasItems(subMappings))
             {
                 foreach (var subMapping in subMappings)

@@ -21,7 +21,7 @@ namespace Domino.ServiceLayer
         /// <summary>
         /// Method to Create Period (DeepCopy) 
         /// </summary>
-        public virtual async Task<ResponseModel<PeriodViewModel>> CreatePeriod(PeriodCopyModel periodCopyModel)
+        public virtual async Task<ResponseModel<PeriodViewModel>> CopyPeriodAsync(PeriodCopyModel periodCopyModel)
         {
             var response = new ResponseModel<PeriodViewModel>();
 
@@ -219,7 +219,7 @@ namespace Domino.ServiceLayer
         {
             if (processService.GetProcessStatus(processingUpdateModel.Id) != processStatus) return null;
 
-            var keyValuePairs = await nodeService.GetUsedValuesInFormulasAsync(consolidationProcessModel.GroupPeriodId);
+            var keyValuePairs = await nodeService.GetUsedValuesInFormulasAsync(consolidationProcessModel.GroupPeriodId, CompanyType.Company);
 
             SetConsolidationPointStatus(processingUpdateModel, ConsolidationPoint.InputDataCheck, false);
             if (processService.GetProcessStatus(processingUpdateModel.Id) != processStatus) return null;
@@ -274,10 +274,10 @@ namespace Domino.ServiceLayer
 
         private async Task<Dictionary<int, List<NodeFormulaModel>>> BuildNodeFormulasAsync(MappingResultProcessModel mappingResultProcessModel, List<KeyValuePair> currentKeyValuePairs, List<SpCompanyNodeUpdate> companyNodeUpdates)
         {
-            var keyValuePairs = await nodeService.GetUsedValuesInFormulasAsync(mappingResultProcessModel.GroupPeriodId);
+            var keyValuePairs = await nodeService.GetUsedValuesInFormulasAsync(mappingResultProcessModel.PeriodId, CompanyType.Company);
 
-            var calculationGraph = await nodeService.GetCalculationGraph(mappingResultProcessModel.GroupPeriodId,
-                mappingResultProcessModel.CreatedByCategoryId, CompanyType.Company, recalculation: true);
+            var calculationGraph = await nodeService.GetCalculationGraph(mappingResultProcessModel.PeriodId,
+                mappingResultProcessModel.CompanyId, CompanyType.Company, fresh: true);
 
             if (calculationGraph == null || !calculationGraph.GraphNodes.Any()) return null;
 
@@ -285,7 +285,7 @@ namespace Domino.ServiceLayer
 
             if (companyNodeUpdates != null && companyNodeUpdates.Any())
             {
-                var nodes = await nodeService.GetAllNodesOfPeriodAsync(mappingResultProcessModel.GroupPeriodId);
+                var nodes = await nodeService.GetAllNodesOfPeriodAsync(mappingResultProcessModel.PeriodId);
                 foreach (var companyNodeUpdate in companyNodeUpdates)
                 {
                     var node = nodes.FirstOrDefault(f => f.Id == companyNodeUpdate.NodeId);
@@ -299,7 +299,7 @@ namespace Domino.ServiceLayer
                 modifiedList = modifiedList.Distinct().ToList();
             }
 
-            var recalculationStepsDictionary = nodeService.FindFormulasRecalculationSteps(calculationGraph, modifiedList);
+            var recalculationStepsDictionary = nodeService.FindFormulasRecalculationSteps(calculationGraph, modifiedList, CompanyType.Company, mappingResultProcessModel.CompanyId);
 
             return recalculationStepsDictionary;
         }

@@ -112,13 +112,13 @@ namespace Domino.ServiceLayer
                 q.TreeSettingType == TreeSettingType.ConsolidatedChanged).ToList();
             if (!CollectionHelpers.HasItems(treeSettingList))
                 return allUsages;
-            var companyIds = periods.Select(p => p.CompanyId).ToList();
+            var companyIds = periods.Select(p => p.CreatedByCategoryId).ToList();
             companyIds.AddRange(consolidateCompanies);
             var companies = companyService.GetByIdList<SelectItem>(companyIds, referencePeriod);
             foreach (var treeSetting in treeSettingList)
             {
                 var period = periods.FirstOrDefault(p => p.Id == treeSetting.PeriodId);
-                var company = companies.FirstOrDefault(c => c.Value == period?.CompanyId);
+                var company = companies.FirstOrDefault(c => c.Value == period?.CreatedByCategoryId);
 
                 foreach (var consolidatedIndex in treeSetting.ConsolidatedSetting.Intersect(consolidateCompanies))
                 {

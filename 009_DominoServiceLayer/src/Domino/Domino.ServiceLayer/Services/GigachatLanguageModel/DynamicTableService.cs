@@ -34,11 +34,11 @@ namespace Domino.ServiceLayer
             FilterDefinition<BsonDocument> filter, List<int> columns, int periodId, int referencePeriodId)
         {
             var columnList = expenseCenterTableScheme.Fields
-                .OrderBy(q => q.Ordinal)
-                .Where(q => columns == null || columns.Contains(q.ColumnId))
+                .OrderBy(q => q.Order)
+                .Where(q => columns == null || columns.Contains(q.Order))
                 .ToList();
 
-            var columnTitlesList = columnList.ToDictionary(q => q.ColumnId, w => w.Title);
+            var columnTitlesList = columnList.ToDictionary(q => q.Order, w => w.FieldName);
 
             var returnModel = new ReturnModel<string>();
 
@@ -382,8 +382,8 @@ namespace Domino.ServiceLayer
             return GetTablesForPeriod(periodId, referencePeriodId)
                 .Select(p => new SelectItem
                 {
-                    Id = p.Id.ToString(),
-                    Code = p.Name
+                    Value = p.Code,
+                    Text = p.Name
                 }).ToList();
         }
 
@@ -392,8 +392,8 @@ namespace Domino.ServiceLayer
             return GetTablesForPeriod(periodId, referencePeriodId)
                 .Select(p => new CommonSelectItem<string>
                 {
-                    Id = p.Id.ToString(),
-                    Label = p.Name
+                    Value = p.Id.ToString(),
+                    Text = p.Name
                 }).ToList();
         }
 

@@ -90,7 +90,7 @@ namespace Domino.ServiceLayer
                 return errorModel;
             }
 
-            var allMappings = GetAllBalanceSheetMapping(treeId, sheetId, periodId, null);
+            var allMappings = GetMappings(treeId, sheetId, periodId, null);
             var balanceData = balanceDataSet.Where(x => x.BalanceSheetId == sheetId).ToList();
             var mappingResult = GetMappingResults(treeId, periodId, sheetId);
             var mappingTemplates = GetMappingTemplates2(periodId, treeId);
@@ -98,7 +98,7 @@ namespace Domino.ServiceLayer
             {
                 SyncMappingNodes(allMappings, balanceData, mappingTemplates, periodId);
                 _uow.BulkCommit();
-                allMappings = GetAllBalanceSheetMapping(treeId, sheetId, periodId, null);
+                allMappings = GetMappings(treeId, sheetId, periodId, null);
             }
             UpsertMappingResults(allMappings, balanceData, mappingResult);
             _uow.BulkCommit();
@@ -176,7 +176,7 @@ namespace Domino.ServiceLayer
 
             foreach (var node in nodes)
             {
-                var calced = CalculateBalanceReports(node, mappingResult, balanceReports);
+                var calced = GetParentNodesMappingResult(node, mappingResult, balanceReports);
                 calcedBalanceReports.AddRange(calced);
             }
 

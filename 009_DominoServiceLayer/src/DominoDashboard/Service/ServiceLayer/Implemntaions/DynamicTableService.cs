@@ -17,8 +17,6 @@ using System.Threading.Tasks;
 using System.Web.Hosting;
 using Domino.CommonResource.Enums.DynaimcTableEnums;
 using Domino.CommonResource.Enums.TableEnums;
-using static Domino.ServiceLayer.Constants.Constants;
-using static Domino.ServiceLayer.ErrorHandling.ErrorDescriber;
 
 namespace Domino.ServiceLayer
 {
@@ -133,7 +131,7 @@ namespace Domino.ServiceLayer
 
                 try
                 {
-                    var task = Task.Run(() => ValidateAndInsertRows(dynamicTableModuleOutput.FieldValues, dynamicTableModuleOutput.Rows, scheme, model.PeriodId));
+                    var task = Task.Run(() => ValidateAndInsertRows(dynamicTableModuleOutput.Cols, dynamicTableModuleOutput.Records, scheme, model.PeriodId));
                     task.Wait();
                     errorMessage = task.Result;
                 }
@@ -210,7 +208,7 @@ namespace Domino.ServiceLayer
                         var value = secondSegment[rowIndex][fieldCount];
                         if (!value.IsBsonNull())
                         {
-                            var convertError = value.CatchConvertingError(field.DataType, field.DataFormat, field.DataFormats?.ToDictionary(f => f.Id, f => f.Name));
+                            var convertError = value.CatchConvertingError(field.DataType, field.DataFormat, field.DataFormats?.ToDictionary(f => f.Value, f => f.Text));
                             if (!string.IsNullOrEmpty(convertError))
                             {
                                 errorMessage.Code = convertError;
@@ -221,7 +219,7 @@ namespace Domino.ServiceLayer
 
                             bsDoc.Add(new BsonElement(
                                 string.Format(DynamicTitles.ValueChar, field.Order),
-                                value.ConvertToBsonValue(field.DataType, field.DataFormat, field.DataFormats?.ToDictionary(f => f.Id, f => f.Name))));
+                                value.ConvertToBsonValue(field.DataType, field.DataFormat, field.DataFormats?.ToDictionary(f => f.Value, f => f.Text))));
                         }
 
                     }
@@ -304,7 +302,7 @@ namespace Domino.ServiceLayer
                         var value = lineData[field.Order - 1];
                         if (!value.IsBsonNull())
                         {
-                            var convertError = value.CatchConvertingError(field.DataType, field.DataFormat, field.DataFormats?.ToDictionary(f => f.Id, f => f.Name));
+                            var convertError = value.CatchConvertingError(field.DataType, field.DataFormat, field.DataFormats?.ToDictionary(f => f.Value, f => f.Text));
                             if (!string.IsNullOrEmpty(convertError))
                             {
                                 return new Tuple<int?, string>(803, string.Format("{0} ردیف {1} ستون {2}", convertError, rowIndex + 1, field.Order));
@@ -312,7 +310,7 @@ namespace Domino.ServiceLayer
 
                             bsDoc.Add(new BsonElement(
                                 string.Format(DynamicTitles.ValueChar, field.Order),
-                                value.ConvertToBsonValue(field.DataType, field.DataFormat, field.DataFormats?.ToDictionary(f => f.Id, f => f.Name))));
+                                value.ConvertToBsonValue(field.DataType, field.DataFormat, field.DataFormats?.ToDictionary(f => f.Value, f => f.Text))));
                         }
 
                     }

@@ -177,6 +177,48 @@ namespace Domino.ServiceLayer
             response.LastPriority = GetLastPriority(companyId, controllerName);
         }
 
+        public ConnectionPageModel FilterBy(ConnectionFilterModel model)
+        {
+            var connections = GetAllConnection(model.CompanyId, model.ControllerName).ToList();
+            if (connections.Any(c => c.Priority == 0))
+            {
+                UpdateAllPriorities(connections);
+            }
+
+            var result = new ConnectionPageModel
+            {
+                List = _mapper.Map<List<ConnectionViewModel>>(connections.OrderBy(c => c.Priority).ToList()),
+                Total = connections.Count,
+                LastPriority = GetLastPriority(model.CompanyId, model.ControllerName),
+                Permissions = FindPermissions(model.PermissionTypes ?? new List<PermissionType>(), model.ControllerName)
+            };
+            result.List.ForEach(
+                m =>
+                {
+                    m.PeriodId = model.PeriodId;
+                    m.ReadFromValueCollection();
+                });
+            return result;
+        }
+
+        public List<ConnectionApiModel> GetConnectionsByName(string name)
+        {
+            var connections = _connections.Where(c => c.Name == name && c.ControllerName == ControllerName.ApiConnection).ToList();
+            return connections.Select(c => new ConnectionApiModel
+            {
+                Id = c.Id,
+                Name = c.Name,
+                CompanyId = c.CreatedByCategoryId,
+                CompanyName = _companyService.Get(c.CreatedByCategoryId, null)?.Name,
+                Parameters = (c.ConnectionProperties?.Parameters ?? new List<ModuleConnectionParameter>()).Select(p => new ConnectionParameterApiModel
+                {
+                    Key = p.Key,
+                    DefaultValue = p.DefaultValue,
+                    DefaultValueCollection = p.DefaultValueCollection
+                }).ToList()
+            }).ToList();
+        }
+
         public ControllerName GetConnectionController(int id)
         {
             return GetConnection(id).ControllerName;

@@ -90,5 +90,55 @@ namespace Domino.ServiceLayer
             return _mapper.Map<List<TN>>(changedRecords);
         }
 
+        protected virtual IEnumerable<TN> ChangePriority<T, TN>(IMongoCollection<T> collection,
+         FilterDefinition<T> filterDefinition,
+         int oldPriority,
+         int newPriority,
+         int? recordsToReturn = null)
+            where T : class, IPriorityHolder, IMongoModel
+            where TN : class, new()
+        {
+            var records = collection.Find(filterDefinition).ToList().AsQueryable();
+            var changedRecords = ChangePriority(records, oldPriority, newPriority).ToList();
+
+            return SaveChangedPriorities<T, TN>(collection, filterDefinition, changedRecords, recordsToReturn);
+        }
+
+        protected virtual IEnumerable<TN> IncreasePriorityAfterDelete<T, TN>(IMongoCollection<T> collection,
+         FilterDefinition<T> filterDefinition,
+         int targetPriority,
+         int? recordsToReturn = null)
+            where T : class, IPriorityHolder, IMongoModel
+            where TN : class, new()
+        {
+            var records = collection.Find(filterDefinition).ToList().AsQueryable();
+            var changedRecords = IncreasePriorityAfterDelete(records, targetPriority).ToList();
+
+            return SaveChangedPriorities<T, TN>(collection, filterDefinition, changedRecords, recordsToReturn);
+        }
+
+        private IEnumerable<TN> SaveChangedPriorities<T, TN>(IMongoCollection<T> collection,
+         FilterDefinition<T> filterDefinition,
+         List<T> changedRecords,
+         int? recordsToReturn)
+            where T : class, IPriorityHolder, IMongoModel
+            where TN : class, new()
+        {
+            var filterBuilder = Builders<T>.Filter;
+
+            foreach (var item in changedRecords)
+            {
+                var update = Builders<T>.Update
+                    .Set(x => x.Priority, item.Priority);
+
+                collection.UpdateOne(filterDefinition & filterBuilder.Eq(x => x.Id, item.Id), update);
+            }
+
+            if (recordsToReturn != null)
+                changedRecords = changedRecords.Take(recordsToReturn.Value).ToList();
+
+            return _mapper.Map<List<TN>>(changedRecords);
+        }
+
     }
 }

@@ -13,7 +13,6 @@ namespace Domino.ServiceLayer
     using System.Data.Entity;
     using Domino.CommonResource.Enums;
     using MongoDB.Bson.IO;
-    using WritingContext = Domino.DomainClasses.WritingContext;
     using System.Web;
     using System.Web.Hosting;
     using System.IO;
@@ -100,7 +99,7 @@ namespace Domino.ServiceLayer
         private void UpdateRowFinancialPeriods(ReportContent reportContent)
         {
             var rows = reportContent.ReportRows;
-            var cells = rows.Where(r => r.Cells != null).SelectMany(r => r.Cells).ToList();
+            var cells = rows.Where(r => r.RowCells != null).SelectMany(r => r.RowCells).ToList();
             foreach (var cell in cells)
             {
                 if (cell.ExtraParams != null)
@@ -154,7 +153,7 @@ namespace Domino.ServiceLayer
                 return false;
             }
 
-            var hyperLinkedCells = reportContent.ReportRows.SelectMany(p => p.Cells).Where(c => c.NodeIds != null).ToList();
+            var hyperLinkedCells = reportContent.ReportRows.SelectMany(p => p.RowCells).Where(c => c.NodeIds != null).ToList();
 
             if (!hyperLinkedCells.Any())
             {

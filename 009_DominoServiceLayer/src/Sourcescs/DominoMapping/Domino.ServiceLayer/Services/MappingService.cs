@@ -245,7 +245,7 @@ namespace Domino.ServiceLayer
 
         private bool SaveMappings(List<RuleMatchGroup> ruleMatchGroups, RuleApplyModel ruleApplyModel)
         {
-            List<Mapping> oldSavedMappings = GetSavedMappingsForDestinationPlacement(ruleApplyModel.TreeId, ruleApplyModel.BalanceSheetId, ruleApplyModel.PeriodId, null);
+            List<Mapping> oldSavedMappings = GetMappings(ruleApplyModel.TreeId, ruleApplyModel.BalanceSheetId, ruleApplyModel.PeriodId, null);
             bool hasSomethingChanged = false;
             List<Mapping> newMappings = new List<Mapping>();
             List<MappingCode> newMappingCodes = new List<MappingCode>();

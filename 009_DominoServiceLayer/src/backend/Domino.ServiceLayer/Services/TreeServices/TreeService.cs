@@ -2,6 +2,7 @@ using AutoMapper;
 using Domino.CommonResource.Constants;
 using Domino.CommonResource.Enums;
 using Domino.DataLayer;
+using Domino.DataLayer.Constants;
 using Domino.DataLayer.Contracts;
 using Domino.DataLayer.ProcedureInputs;
 using Domino.DataLayer.SqlUserDefinedDataTypes;
@@ -151,7 +152,7 @@ namespace Domino.ServiceLayer
 
         private List<SelectItem> BuildCompanyNodeValues(List<SelectItem> selectItems, int periodId)
         {
-            return unitOfWork.CallProcedure<SelectItem>(nameof(SpChecksOnTree), new SpChecksOnTreeInput
+            return unitOfWork.CallProcedure<SelectItem>(SqlStoreProcedures.SpChecksOnTree, new SpChecksOnTreeInput
             {
                 CheckType = TreeCheckType.UniqueNodeCodes,
                 PeriodId = periodId,
@@ -163,7 +164,7 @@ namespace Domino.ServiceLayer
         {
             var result = new List<SelectItem>();
 
-            var minIdResult = unitOfWork.CallProcedure<SelectItem>(nameof(SpGenerateNewIdCode), new SpGenerateNewIdCodeInput
+            var minIdResult = unitOfWork.CallProcedure<SelectItem>(SqlStoreProcedures.SpGenerateNewIdCode, new SpGenerateNewIdCodeInput
             {
                 RequestCount = selectItemsCount,
                 CodePattern = codePattern
@@ -200,7 +201,7 @@ namespace Domino.ServiceLayer
 
             var temp = new List<TreeViewModel>();
             var newWorkRootFoldersOwnershipBasedOnAccountType = new List<TreeViewModel>();
-            var newWorkFoldersOwnershipBasedOnAccountType = BuildTreeTypeGroupPage(model, validNetWorkFolders);
+            var newWorkFoldersOwnershipBasedOnAccountType = GetFolderTrees(model, validNetWorkFolders);
 
             if (!model.IsRootCompany)
             {
@@ -214,9 +215,9 @@ namespace Domino.ServiceLayer
             if (string.IsNullOrEmpty(model.GroupProperty))
             {
                 newWorkRootFoldersOwnershipBasedOnAccountType = newWorkRootFoldersOwnershipBasedOnAccountType
-                    .OrderBy(model.SortProperty, (int)model.SortDirection).ToList();
+                    .OrderBy<TreeViewModel>(model.SortProperty, (int)model.SortDirection).ToList();
                 newWorkFoldersOwnershipBasedOnAccountType =
-                    newWorkFoldersOwnershipBasedOnAccountType.OrderBy(model.SortProperty, (int)model.SortDirection)
+                    newWorkFoldersOwnershipBasedOnAccountType.OrderBy<TreeViewModel>(model.SortProperty, (int)model.SortDirection)
                         .ToList();
 
                 temp.AddRange(newWorkRootFoldersOwnershipBasedOnAccountType);
@@ -341,11 +342,11 @@ namespace Domino.ServiceLayer
                 };
             }
 
-            var foldersWithNoChilds = newWorkFoldersOwnershipBasedOnAccountType.Where(i => i.Folder != 0)
-                .Select(i => i.Folder).Distinct().ToList();
+            var foldersWithNoChilds = newWorkFoldersOwnershipBasedOnAccountType.Where(i => i.FolderId.GetValueOrDefault() != 0)
+                .Select(i => i.FolderId.GetValueOrDefault()).Distinct().ToList();
 
             if (!foldersWithNoChilds.HasItems() ||
-                newWorkFoldersOwnershipBasedOnAccountType.Any(i => i.Folder == 0))
+                newWorkFoldersOwnershipBasedOnAccountType.Any(i => i.FolderId.GetValueOrDefault() == 0))
             {
                 foldersWithNoChilds.Add(0);
             }
@@ -358,7 +359,7 @@ namespace Domino.ServiceLayer
 
             folders.Item1.ForEach(fo =>
             {
-                var treeList = GetTreeViewModelItems($"{fo.FolderPath}/{fo.Name}");
+                var treeList = GetTreeViewModelItems(model.PeriodId, fo.Id.GetValueOrDefault());
                 var entities = ConcatFilterdTrees(treeList,
                     newWorkFoldersOwnershipBasedOnAccountType);
 
@@ -367,7 +368,6 @@ namespace Domino.ServiceLayer
                     groupResult.Add(new Group<TreeViewModel>
                     {
                         Title = fo.Title,
-                        Tooltip = $"{fo.Title} ({fo.Code})",
                         List = entities
                     });
                 }

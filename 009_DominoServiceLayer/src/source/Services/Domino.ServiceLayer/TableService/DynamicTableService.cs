@@ -56,22 +56,16 @@ namespace Domino.ServiceLayer
         {
             return ExecuteHandler.TryExecute(() =>
             {
-                var sourceCollection = GetMongoDatabase().GetCollection<BsonDocument>($"Document_{tableCode}_{periodId}_{referencePeriodId}");
+                var sourceCollection = GetDynamicCollection(tableCode, periodId, referencePeriodId);
                 var result = sourceCollection.BulkWrite(updates);
-                ArLogger.Log($"Updated {result.ModifiedCount} Rows on Document_{tableCode}_{periodId}_{referencePeriodId}", categories: "HANGFIRE");
+                WriteSimpleLogs(LogCategory.SqlPerformance, $"Updated {result.ModifiedCount} Rows on Document_{tableCode}_{periodId}_{referencePeriodId}");
 
-                return new ErrorMessage
-                {
-                    HasError = false,
-                    ResultObject = result.ModifiedCount,
-                    ErrorList = null
-                };
+                return (ErrorMessage)null;
             },
             () => new ErrorMessage
             {
-                HasError = true,
-                Message = $"Updating destination fields for document {documentTitle} failed",
-                Title = "Exception"
+                Code = ErrorCodes.CancelCalculationDueToUpdateError,
+                KeyValues = { new KeyValuePair { Key = KeysTitle.DocumentTitle, Value = documentTitle } }
             });
         }
 
@@ -127,8 +121,8 @@ namespace Domino.ServiceLayer
                     var indexOfCurrentTask = (int)indexOfTask;
                     var writeModels = updates.Skip(startPosition).Take(bulkUpdateCount).ToList();
                     var count =
-                        ExecuteHandler.TryExecute(() => ProcessDirectBulkUpdate(writeModels, model.DestinationTable.Code, model.DestinationPeriod,
-                            model.DestinationReferencePeriodId, indexOfCurrentTask, threadCount));
+                        ExecuteHandler.TryExecute(() => ProcessDirectBulkUpdate(writeModels, model.DestinationTable.Code, model.Document.PeriodId,
+                            model.ReferencePeriodId, indexOfCurrentTask, threadCount));
                 }, indexOfCurrentSegment, token);
                 tasks.Add(task);
             }
@@ -208,7 +202,7 @@ namespace Domino.ServiceLayer
         private BsonDocument BuildSourceMatchListForGroupBy(List<ConditionSet> conditionSets)
         {
             BsonDocument matchFilterItems = new BsonDocument();
-            foreach (var conditionSet in conditionSets.Where(cs => cs.Condition == ConditionType.Equal))
+            foreach (var conditionSet in conditionSets.Where(cs => cs.ConditionalOperator == Domino.CommonResource.Enums.DynamicConditionalOperator.Equal))
             {
                 if (!matchFilterItems.Any(item => item.Name == conditionSet.RightSidePhrase))
                     matchFilterItems.Add(new BsonElement(conditionSet.RightSidePhrase, $"${conditionSet.RightSidePhrase}"));
@@ -236,7 +230,7 @@ namespace Domino.ServiceLayer
         private BsonDocument BuildSourceParameterList(List<ConditionSet> conditionSets)
         {
             BsonDocument projectFilterItems = new BsonDocument { { DynamicTitles.Id, 1 }, { DynamicTitles.Data, 1 } };
-            foreach (var conditionSet in conditionSets.Where(cs => cs.Condition == ConditionType.Equal))
+            foreach (var conditionSet in conditionSets.Where(cs => cs.ConditionalOperator == Domino.CommonResource.Enums.DynamicConditionalOperator.Equal))
             {
                 if (!projectFilterItems.Any(item => item.Name == conditionSet.RightSidePhrase))
                     projectFilterItems.Add(new BsonElement(conditionSet.RightSidePhrase, $"$_id.{conditionSet.RightSidePhrase}"));
@@ -278,9 +272,9 @@ namespace Domino.ServiceLayer
                     }
                 }
             };
-            if (conditionSets.Any(conditionSet => conditionSet.Condition == ConditionType.Equal))
+            if (conditionSets.Any(conditionSet => conditionSet.ConditionalOperator == Domino.CommonResource.Enums.DynamicConditionalOperator.Equal))
             {
-                conditionTranslator.TurnConditionSetsToMatchPhrases(conditionSets.Where(conditionSet => conditionSet.Condition == ConditionType.Equal).ToList(), table.Fields).ForEach((v =>
+                conditionTranslator.TurnConditionSetsToMatchPhrases(conditionSets.Where(conditionSet => conditionSet.ConditionalOperator == Domino.CommonResource.Enums.DynamicConditionalOperator.Equal).ToList(), table.Fields).ForEach((v =>
                 {
                     defaultConditionList.Add(v);
                 }));
@@ -310,9 +304,9 @@ namespace Domino.ServiceLayer
                     }
                 }
             };
-            if (conditionSets.Any(conditionSet => conditionSet.Condition == ConditionType.Equal))
+            if (conditionSets.Any(conditionSet => conditionSet.ConditionalOperator == Domino.CommonResource.Enums.DynamicConditionalOperator.Equal))
             {
-                conditionTranslator.TurnConditionSetsToMatchPhrases(conditionSets.Where(conditionSet => conditionSet.Condition == ConditionType.Equal).ToList(), calculationTable.Fields).ForEach((v =>
+                conditionTranslator.TurnConditionSetsToMatchPhrases(conditionSets.Where(conditionSet => conditionSet.ConditionalOperator == Domino.CommonResource.Enums.DynamicConditionalOperator.Equal).ToList(), calculationTable.Fields).ForEach((v =>
                 {
                     defaultConditionList.Add(v);
                 }));
@@ -330,7 +324,7 @@ namespace Domino.ServiceLayer
         private BsonDocument BuildConditionDocument(List<ConditionSet> conditionSets, List<int> referenceFields)
         {
             BsonDocument data = new BsonDocument();
-            foreach (var conditionSet in conditionSets.Where(cs => cs.Condition == ConditionType.Equal))
+            foreach (var conditionSet in conditionSets.Where(cs => cs.ConditionalOperator == Domino.CommonResource.Enums.DynamicConditionalOperator.Equal))
             {
                 if (!data.Any(item => item.Name == conditionSet.RightSidePhrase))
                     data.Add(new BsonElement(conditionSet.RightSidePhrase, $"${conditionSet.LeftSidePhrase}"));

@@ -48,6 +48,18 @@ namespace Domino.ViewModels
 
         public List<NodeViewModel> Children { get; set; }
 
+        /// <summary>
+        /// گره پایانی (برگ) است
+        /// </summary>
+        [JsonIgnore]
+        public bool IsLeaf => NodeType == NodeType.Leaf;
+
+        /// <summary>
+        /// گره تلفیقی (گره یک شرکت تلفیق شونده) است
+        /// </summary>
+        [JsonIgnore]
+        public bool IsConsolidation => ConsolidateCompany.HasValue;
+
         #endregion
 
         #region  Root = Tree

@@ -33,7 +33,6 @@ namespace Domino.ServiceLayer
     using Utility;
     using Utility.Extensions;
 
-    using AttachmentData = FileIO.ViewModels.AttachmentData;
     using ViewModels;
     using ViewModels.ViewModels.BalanceReport;
     using Utility.Helper;

@@ -22,7 +22,7 @@ namespace Domino.ServiceLayer
 
             foreach (var mappedFileId in model.MappedFiles)
             {
-                value.Sheet = templates.First(x => x.Id == mappedFileId);
+                value.Sheet = templates.First(x => x.Value == mappedFileId);
 
                 await mappingService.RemoveDuplicatedMappings(value.Tree.Value, value.Sheet.Value, value.PeriodId);
 

@@ -8,7 +8,6 @@ using Domino.ViewModels;
 using Domino.Utility.Extensions;
 using MongoDB.Driver;
 using System.Text.RegularExpressions;
-using EntityType = Domino.CommonResource.Enums.EntityEnums.EntityType;
 using Domino.DomainClasses.BaseModels;
 using Domino.CommonResource.Enums.DynaimcTableEnums;
 
@@ -25,8 +24,8 @@ namespace Domino.ServiceLayer
                 total = list.GroupBy(q => q.DynamicDocumentType).Count();
                 var p = list.GroupBy(q => q.DynamicDocumentType).ToList().Paging(filter.PageNumber, filter.PageSize).Select(f => new Group<DynamicDocumentViewModel>()
                 {
-                    Title = f.Key.GetEnumShowName(),
-                    List = f.Select(r => new DynamicDocumentViewModel().FillClass(r)).ToList()
+                    Title = f.Key.GetResourceField()?.FaName,
+                    List = f.Select(r => _mapper.Map<DynamicDocumentViewModel>(r)).ToList()
                 });
                 groupList = p.OrderBy(DynamicDocumentProperties.DynamicDocumentType, (int)filter.GroupDirection).ToList(); 
                 groupList.ForEach(q => q.ChangeGroup());
@@ -39,8 +38,8 @@ namespace Domino.ServiceLayer
                 total = organizedFolders.Item2;
                 organizedFolders.Item1.ForEach(q =>
                 {
-                    list.ForEach(l => { l.Folder = new FolderViewModel(q); });
-                    var items = list.Where(g => g.FolderId == q.Id).Select(g => new DynamicDocumentViewModel().FillClass(g)).ToList();
+                    list.ForEach(l => { l.Folder = q.Title; });
+                    var items = list.Where(g => g.FolderId == q.Id).Select(g => _mapper.Map<DynamicDocumentViewModel>(g)).ToList();
                     groupList.Add(new Group<DynamicDocumentViewModel>() { Title = q.Title, List = items });
                 });
             }
@@ -78,7 +77,7 @@ namespace Domino.ServiceLayer
             }
 
             var allRands = dynamicDocumentTypeAndRandom.SelectMany(q => q.IdList).ToList();
-            var dynamicDocs = GetMongoCollection(projectId).AsQueryable().Where(q =>
+            var dynamicDocs = getCollection(projectId).AsQueryable().Where(q =>
                 q.PeriodId == periodId && allRands.Contains(q.Code)).Select(q => new
                 {
                     q.DynamicDocumentType,
@@ -103,7 +102,7 @@ namespace Domino.ServiceLayer
                 }
 
                 allRands = dynamicDocumentTypeAndRandom.SelectMany(q => q.IdList).ToList();
-                dynamicDocs = GetMongoCollection(projectId).AsQueryable().Where(q =>
+                dynamicDocs = getCollection(projectId).AsQueryable().Where(q =>
                     q.PeriodId == periodId && allRands.Contains(q.Code)).Select(q => new
                     {
                         q.DynamicDocumentType,

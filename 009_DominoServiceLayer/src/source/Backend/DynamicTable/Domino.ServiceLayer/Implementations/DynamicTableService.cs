@@ -61,7 +61,7 @@ namespace Domino.ServiceLayer
                 {
                     groupList.Add(new Group<TableViewModel>
                     {
-                        Title = fvm.Name,
+                        Title = fvm.Title,
                         List = _mapper.Map<List<TableViewModel>>(schemes.Where(s => s.FolderId == fvm.Id).ToList())
                     });
                 });
@@ -92,7 +92,7 @@ namespace Domino.ServiceLayer
                 {
                     foreach (var item in g.List)
                     {
-                        var scheme = schemes.FirstOrDefault(m => m.Id == item.Id);
+                        var scheme = schemes.FirstOrDefault(m => m.Id.ToString() == item.Id);
                         item.Archived = scheme.ArchivedPeriods?.Contains(filters.PeriodId) ?? scheme.Archived;
                     }
                 }
@@ -114,7 +114,7 @@ namespace Domino.ServiceLayer
 
             tableDTOs.ForEach(t =>
             {
-                t.FolderName = folders.FirstOrDefault(f => f.Id == t.FolderId)?.Name;
+                t.FolderName = folders.FirstOrDefault(f => f.Id == t.FolderId)?.Title;
             });
         }
 
@@ -134,7 +134,7 @@ namespace Domino.ServiceLayer
             var dCollection = GetTableCollection(model.ReferencePeriodId);
             dCollection.InsertOne(dbScheme);
 
-            var indexedFields = dbScheme.Fields.Where(f => f.IsIndexed).Select(f => f.Order).ToList();
+            var indexedFields = dbScheme.Fields.Where(f => f.Index).Select(f => f.Order).ToList();
             if (CollectionHelpers.HasItems(indexedFields))
                 CreateMissingIndexes(dbScheme.Code, model.PeriodId, model.ReferencePeriodId, indexedFields);
 
@@ -157,7 +157,7 @@ namespace Domino.ServiceLayer
 
             dbScheme.Fields.Where(f => f.DataType == DataType.String).ToList().ForEach(f =>
             {
-                f.DataFormats.ForEach(d => d.Id = null);
+                f.DataFormats.ForEach(d => d.Value = null);
             });
 
             return dbScheme;
@@ -200,7 +200,7 @@ namespace Domino.ServiceLayer
                     break;
             }
 
-            var indexedCount = model.Fields.Count(f => f.IsIndexed);
+            var indexedCount = model.Fields.Count(f => f.Index);
             return ValidateIndexLimit(model.Code, periodId, referencePeriodId, indexedCount);
         }
 
@@ -285,12 +285,12 @@ namespace Domino.ServiceLayer
                 }
                 foreach (var order in fieldOrders)
                 {
-                    sourceFieldFormula = document.SourceFieldFormulas.FirstOrDefault(c => c.FirstOperand.Constant == false && c.FirstOperand.Value == order.ToString());
+                    sourceFieldFormula = document.SourceFieldFormulas.FirstOrDefault(c => Domino.Utility.Helper.FormulaExtractor.ExtractTableColumns((c.Value?.ToString()) ?? c.Formula ?? string.Empty).Any(column => column.Value == order));
                     if (sourceFieldFormula != null)
                     {
                         return order;
                     }
-                    sourceFieldFormula = document.SourceFieldFormulas.FirstOrDefault(c => c.SecondOperand.Constant == false && c.SecondOperand.Value == order.ToString());
+                    sourceFieldFormula = document.SourceFieldFormulas.FirstOrDefault(c => c.ComputeType == ComputeType.Column && Convert.ToString(c.Value) == order.ToString());
                     if (sourceFieldFormula != null)
                     {
                         return order;

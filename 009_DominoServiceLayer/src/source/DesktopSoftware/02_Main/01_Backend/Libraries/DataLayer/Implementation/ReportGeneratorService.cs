@@ -120,7 +120,7 @@ namespace Domino.ServiceLayer
 				var custom = px.ListFromJson<CustomReportInfoModel>();
 				foreach (var item in result)
 				{
-					var checkItem = custom.FirstOrDefault(u => u.CellInfoType == item.InfoType && u.Value == item.Value);
+					var checkItem = custom.FirstOrDefault(u => u.CellInfoType == item.CellInfoType && u.Value == item.Value);
 					if (checkItem != null)
 					{
 						item.FillDataToEdit(checkItem);
@@ -208,7 +208,7 @@ namespace Domino.ServiceLayer
 				var custom = px.ListFromJson<CustomReportInfoModel>();
 				foreach (var item in result)
 				{
-					var checkItem = custom.FirstOrDefault(u => u.CellInfoType == item.InfoType && u.Value == item.Value);
+					var checkItem = custom.FirstOrDefault(u => u.CellInfoType == item.CellInfoType && u.Value == item.Value);
 					if (checkItem != null)
 					{
 						item.FillDataToDisplay(checkItem, type);
@@ -228,7 +228,7 @@ namespace Domino.ServiceLayer
         private PeriodsCollection BuildPeriodsCollection(int periodId)
         {
             var currentPeriod = periodService.GetPeriod(periodId);
-            var comparativeIds = currentPeriod.ComparativePeriods.Select(c => c.PeriodId).ToList();
+            var comparativeIds = currentPeriod.ComparativePeriods.Select(c => c.Id).ToList();
             var comparativeDomains = periodService.GetPeriodList(comparativeIds);
             var data = new PeriodsCollection
             {
@@ -236,7 +236,7 @@ namespace Domino.ServiceLayer
             };
             foreach (var comparative in currentPeriod.ComparativePeriods)
             {
-                var period = comparativeDomains.FirstOrDefault(u => u.Id == comparative.PeriodId);
+                var period = comparativeDomains.FirstOrDefault(u => u.Id == comparative.Id);
                 if (period != null)
                 {
                     var viewModel = mapper.Map<TemplatePeriodModel>(period);
@@ -262,11 +262,11 @@ namespace Domino.ServiceLayer
 				viewModel.FillWithComparativePeriods(comparativePeriods);
 			}
 
-			if (viewModel.ComparativePeriods.Any(c => c.PeriodId == 0))
+			if (viewModel.ComparativePeriods.Any(c => c.Id == 0))
 			{
 				viewModel.ComparativePeriods.ForEach(c =>
 				{
-					if (c.PeriodId == 0)
+					if (c.Id == 0)
 					{
 						c.CompanyId = companyId;
 					}
@@ -297,7 +297,7 @@ namespace Domino.ServiceLayer
 
 			foreach (var template in templates)
 			{
-				if (template.ReportRows.SelectMany(c => c.TableTemplateCells).Any(c => c.HasLink))
+				if (template.ReportRows.SelectMany(c => c.RowCells).Any(c => c.HasLink))
 					templateIds.Add(template.ReportTemplateId);
 			}
 
