@@ -90,6 +90,24 @@ namespace Domino.ServiceLayer
             return result;
         }
 
+        /// <summary>
+        /// محتوای منبع لینک: خود سلول و همه سلول هایی که مقدار آن به آنها وابسته است
+        /// </summary>
+        private List<TableTemplateLinkSourceCell> ApplyFiscalValues(TableTemplateCellViewModel templateCell, List<TableTemplateCellViewModel> completeCells)
+        {
+            var addresses = GetCompleteCellAddresses(completeCells, templateCell);
+            var cells = new List<TableTemplateCellViewModel> { templateCell };
+            cells.AddRange(completeCells.Where(c => c.Address != templateCell.Address && addresses.Contains(c.Address)));
+
+            var result = Newtonsoft.Json.JsonConvert.DeserializeObject<List<TableTemplateLinkSourceCell>>(Newtonsoft.Json.JsonConvert.SerializeObject(cells));
+            for (int i = 0; i < cells.Count; i++)
+            {
+                result[i].Consolidated = cells[i].Consolidated;
+                result[i].ColumnId = cells[i].ColumnId;
+            }
+            return result;
+        }
+
         private List<string> GetCompleteCellAddresses(List<TableTemplateCellViewModel> templateCells, TableTemplateCellViewModel templateCell)
         {
             var additionalAddresses = new List<string>();
@@ -144,7 +162,7 @@ namespace Domino.ServiceLayer
         {
             return templateDataRows.SelectMany(p => p.RowCells)
                 .ToList()
-                .Any(p => p.IsLinker == true);
+                .Any(p => p.IsLinker());
         }
 
         private List<LinkDestination> GetLinkDestinationForTemplate(List<TableTemplateCell> cells, int tagIndicatorId, int templateId)
@@ -176,7 +194,7 @@ namespace Domino.ServiceLayer
         private List<ReportLink> GetSourcesFromLinkerTable(List<TableTemplateCell> templateDataCells)
         {
             var links = new List<ReportLink>();
-            var linkerCells = templateDataCells.Where(p => p.IsLinker == true).ToList();
+            var linkerCells = templateDataCells.Where(p => p.IsLinker()).ToList();
 
             if (!linkerCells.Any())
                 return links;

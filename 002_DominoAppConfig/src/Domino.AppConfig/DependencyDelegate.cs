@@ -56,7 +56,7 @@ namespace Domino.AppConfig
             container.Register(typeof(ISSOService), typeof(SSOService), Lifestyle.Scoped);
 
             var services = typeof(IUserService).Assembly
-                                               .GetExportedTypes().Where(type => type.Namespace == Constants.Titles.ServicesPath)
+                                               .GetExportedTypes().Where(type => type.Namespace == CommonResource.Constants.Titles.ServicesPath)
                                                .Where(type => type.GetInterfaces().Any())
                                                .Select(type => new { Service = type.GetInterfaces().Single(), Implementation = type });
 

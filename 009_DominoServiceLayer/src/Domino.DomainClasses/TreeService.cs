@@ -59,7 +59,7 @@ namespace Domino.ServiceLayer
                     string codeCode = code.Value;
                     NodeViewModel node = nodes.FirstOrDefault(f => f.Code == codeCode);
 
-                    List<BalanceReport> reports = balanceReports.Where(w => w.AgencyNodeId == node.Id).ToList();
+                    List<BalanceReport> reports = balanceReports.Where(w => w.NodeId == node.Id).ToList();
 
                     if (!CollectionHelpers.HasItems(reports))
                     {
@@ -69,7 +69,7 @@ namespace Domino.ServiceLayer
 
                     if (destAccountType != AccountType.None)
                     {
-                        var value = (node.AccountType == AccountType.Credit ? reports.Sum(s => s.Credit) - reports.Sum(s => s.Debit) : reports.Sum(s => s.Debit) - reports.Sum(s => s.Credit));
+                        var value = (node.AccountType == AccountType.Credit ? reports.Sum(s => s.Creditors()) - reports.Sum(s => s.Debtors()) : reports.Sum(s => s.Debtors()) - reports.Sum(s => s.Creditors()));
 
                         string valueStr;
 
@@ -85,7 +85,7 @@ namespace Domino.ServiceLayer
                     }
                     else
                     {
-                        var resultAbs = Math.Abs(reports.Sum(s => s.Balance));
+                        var resultAbs = Math.Abs(reports.Sum(s => s.Balance()));
                         var valueStr = resultAbs.ToString();
                         result.Add(code.Key, valueStr);
                     }
@@ -116,7 +116,7 @@ namespace Domino.ServiceLayer
                         continue;
                     }
 
-                    NodeValue report = balanceReports.FirstOrDefault(f => f.AgencyNodeId == node.Id);
+                    NodeValue report = balanceReports.FirstOrDefault(f => f.NodeId == node.Id);
                     if (string.IsNullOrEmpty(report?.Value))
                     {
                         result.Add(code.Key, Messages.Node_CodeNotExist);
@@ -172,7 +172,7 @@ namespace Domino.ServiceLayer
                         continue;
                     }
 
-                    NodeValue nodeValue = userDefinedNodeValues.FirstOrDefault(f => f.AgencyNodeId == node.Id);
+                    NodeValue nodeValue = userDefinedNodeValues.FirstOrDefault(f => f.NodeId == node.Id);
 
                     result.Add(code.Key, string.IsNullOrEmpty(nodeValue?.Value) ? Messages.Node_CodeNotExist : nodeValue.Value);
                 }
@@ -290,17 +290,17 @@ namespace Domino.ServiceLayer
 
                     switch (percessageShare)
                     {
-                        case OwnershipType.Direct:
-                            percessage = Resource.Resources.Direct;
+                        case "DirectOwnerShip":
+                            percessage = "مستقیم";
                             break;
-                        case OwnershipType.Indirect:
-                            percessage = Resource.Resources.Indirect;
+                        case "IndirectOwnerShip":
+                            percessage = "غیرمستقیم";
                             break;
-                        case OwnershipType.Percentage:
-                            percessage = Resource.Resources.Percentage;
+                        case "MinorityOwnerShip":
+                            percessage = "اقلیت";
                             break;
-                        case OwnershipType.Total:
-                            percessage = Resource.Resources.Total;
+                        case "TotalOwnerShip":
+                            percessage = "کل";
                             break;
                     }
 

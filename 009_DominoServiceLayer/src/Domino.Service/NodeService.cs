@@ -64,7 +64,7 @@ namespace Domino.ServiceLayer
 
             tree.ModifiedNodes.Add(item.NodeId);
 
-            var formulaData = await GetNodeFormulaModelsAsync(calculationModel);
+            var formulaData = BuildNodeFormulaModels(calculationModel);
 
             result.FormulasToDelete = formulaData;
 

@@ -90,7 +90,7 @@ namespace Domino.ServiceLayer
             var allReportRows = reportRows.SelectMany(p => p.RowCells).ToList();
 
             FillNodeLists(reportContentSummary, links);
-            var linkedTags = GetReportLinks(allReportRows);
+            var linkedTags = GetSourcesFromLinkerTable(allReportRows);
             reportContentSummary.LinkedTags = linkedTags;
             return reportContentSummary;
         }
@@ -102,7 +102,7 @@ namespace Domino.ServiceLayer
             foreach (var item in links)
             {
                 var key = item.Key;
-                var usedRelatedTags = item.Value.Where(r => r.IsSigned).Select(r => r.TagId).Distinct().ToList();
+                var usedRelatedTags = item.Value.Where(r => r.RootId.HasValue).Select(r => r.RootId.Value).Distinct().ToList();
                 var usedRelatedNodes = item.Value.Select(r => r.Id).Distinct().ToList();
                 sourceAndUsedTags.Add(new NodesInCellModel() { SourcePeriod = key, Nodes = usedRelatedTags });
                 sourceAndUsedNodes.Add(new NodesInCellModel() { SourcePeriod = key, Nodes = usedRelatedNodes });

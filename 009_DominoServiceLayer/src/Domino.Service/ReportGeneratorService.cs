@@ -88,7 +88,7 @@ namespace Domino.ServiceLayer
 
                 var columnId = columnCell.Value.GetColumnId();
 
-                var column = table.Fields.FirstOrDefault(col => col.Id == columnId);
+                var column = table.Fields.FirstOrDefault(col => col.Order == columnId);
 
                 if (column == null) continue;
 
@@ -176,7 +176,7 @@ namespace Domino.ServiceLayer
                 var finPeriod = cellGroup.Key;
 
                 var allValues = cellGroup
-                    .SelectMany(c => c.GetNodesCodeList()).Distinct().ToList();
+                    .SelectMany(c => c.Value.GetNodesCodeList()).Distinct().ToList();
 
                 var tempPeriodId = ResolveComparativePeriodId(periodId, finPeriod, comparativePeriods);
 
@@ -283,6 +283,36 @@ namespace Domino.ServiceLayer
         /// In such a way that: /someFormula#/Group.CustomField - > @SomeNodeId#/Group.CustomField , with available nodes
         /// or:   /Group.CustomField - > @SomeNodeId#/Group.CustomField , with unavailable nodes (when nodes where deleted between report edits)
         /// </summary>
+        /// <summary>
+        /// منابع لینک سلول های برچسب دار گزارش را ثبت می کند: در قالب تازه برچسب و منبع تازه می سازد،
+        /// وگرنه منابع سلول هایی که دیگر برچسب ندارند را با مقصدهایشان حذف و بقیه را به روز می کند
+        /// </summary>
+        private void ManageFinancialReportCells(TableTemplateData reportTable, ReportTemplate oldTemplate, int periodId, int companyId, CompanyType companyType)
+        {
+            var model = mapper.Map<TableTemplateDataViewModel>(reportTable);
+            var taggedCells = model.ReportRows.SelectMany(r => r.RowCells).Where(c => !string.IsNullOrWhiteSpace(c.Tag)).ToList();
+
+            if (oldTemplate == null)
+            {
+                SaveCellLinks(taggedCells, periodId, model);
+            }
+            else
+            {
+                var sources = GetCachedSources(periodId, reportTable.Id);
+                var removedTags = sources.Select(s => s.Tag).Except(taggedCells.Select(c => c.Tag)).ToList();
+                DeleteLinks(sources, removedTags, periodId);
+                UpdateLinkSources(taggedCells, sources, model, periodId);
+            }
+
+            var tableCells = reportTable.ReportRows.SelectMany(r => r.RowCells).ToList();
+            foreach (var taggedCell in taggedCells)
+            {
+                var tableCell = tableCells.FirstOrDefault(c => c.Address == taggedCell.Address);
+                if (tableCell != null)
+                    tableCell.Tag = taggedCell.Tag;
+            }
+        }
+
         private void ManageNodesCells(List<TableTemplateCell> allCells, Dictionary<int, List<NodeViewModel>> usedNodes)
         {
             var nodeCells = allCells.Where(c => c.IsNodeParsableCell()).ToList();
@@ -360,7 +390,7 @@ namespace Domino.ServiceLayer
             var filteredSources = sources
                 .Where(s => addresses.Contains(s.Tag)).ToList();
 
-            var destinations = GetLinkToDestinations(addresses, 0, templateId);
+            var destinations = GetCachedDestinationBasedOnTags(addresses, templateId, 0);
 
             unitOfWork.DeleteThisRange(destinations);
 

@@ -22,7 +22,7 @@ namespace Domino.ServiceLayer
                 if (!dataMappings.All(d => d.NodeId != noCodeNodeId))
                 {
                     var mappingToEdit = dataMappings.FirstOrDefault(m => m.NodeId == noCodeNodeId);
-                    var balanceRows = dataBalanceData.Where(b => b.NodeId == noCodeNodeId).ToList();
+                    var balanceRows = dataBalanceData.Where(b => mappingToEdit.MappingCodes.Any(c => c.BalanceDataId == b.Id)).ToList();
                     if (balanceRows.HasItems())
                     {
                         var mapping = BuildMapping(ctx, mappingToEdit, noCodeNodeId, ctx.NodeId,
@@ -99,36 +99,36 @@ namespace Domino.ServiceLayer
 
         private void CopyMappingToNode(List<BalanceData> dataBalanceData, Mapping mapping, NodeViewModel node, int targetNodeId)
         {
-            var balanceRows = dataBalanceData.Where(b => b.NodeId == mapping.NodeId).ToList();
+            var balanceRows = dataBalanceData.Where(b => mapping.MappingCodes.Any(c => c.BalanceDataId == b.Id)).ToList();
             var isDebt = node.AccountType == AccountType.Debt
-                ? balanceRows.Sum(b => b.TotalDebit) >
-                  balanceRows.Sum(b => b.TotalCredit)
-                : balanceRows.Sum(b => b.TotalCredit) >
-                  balanceRows.Sum(b => b.TotalDebit);
+                ? balanceRows.Sum(b => b.Debtor) >
+                  balanceRows.Sum(b => b.Creditor)
+                : balanceRows.Sum(b => b.Creditor) >
+                  balanceRows.Sum(b => b.Debtor);
 
             if (isDebt)
             {
                 var mappingToAdd = _mapper.Map<Mapping>(mapping);
                 mappingToAdd.NodeId = targetNodeId;
-                mappingToAdd.MappingCodes = mapping.MappingCodes.Select(m => m.Clone()).ToList();
+                mappingToAdd.MappingCodes = mapping.MappingCodes.Select(m => new MappingCode { BalanceDataId = m.BalanceDataId, BalanceDataCode = m.BalanceDataCode }).ToList();
                 mappings.Add(mappingToAdd);
                 _uow.DeleteRange(mapping.MappingCodes);
             }
         }
         private void MergeMappingPair(List<BalanceData> dataBalanceData, Mapping mapping, Mapping substituteMapping, NodeViewModel substituteNode, NodeViewModel treeNode)
         {
-            var balanceRowsSubstitute = dataBalanceData.Where(b => b.NodeId == substituteMapping.NodeId).ToList();
-            var balanceRowsMapping = dataBalanceData.Where(b => b.NodeId == mapping.NodeId).ToList();
+            var balanceRowsSubstitute = dataBalanceData.Where(b => substituteMapping.MappingCodes.Any(c => c.BalanceDataId == b.Id)).ToList();
+            var balanceRowsMapping = dataBalanceData.Where(b => mapping.MappingCodes.Any(c => c.BalanceDataId == b.Id)).ToList();
             var sourceIsDebt = treeNode.AccountType == AccountType.Debt
-                ? balanceRowsMapping.Sum(b => b.TotalDebit) >
-                  balanceRowsMapping.Sum(b => b.TotalCredit)
-                : balanceRowsMapping.Sum(b => b.TotalCredit) >
-                  balanceRowsMapping.Sum(b => b.TotalDebit);
+                ? balanceRowsMapping.Sum(b => b.Debtor) >
+                  balanceRowsMapping.Sum(b => b.Creditor)
+                : balanceRowsMapping.Sum(b => b.Creditor) >
+                  balanceRowsMapping.Sum(b => b.Debtor);
             var destinationIsDebt = substituteNode.AccountType == AccountType.Debt
-                ? balanceRowsSubstitute.Sum(b => b.TotalDebit) >
-                  balanceRowsSubstitute.Sum(b => b.TotalCredit)
-                : balanceRowsSubstitute.Sum(b => b.TotalCredit) >
-                  balanceRowsSubstitute.Sum(b => b.TotalDebit);
+                ? balanceRowsSubstitute.Sum(b => b.Debtor) >
+                  balanceRowsSubstitute.Sum(b => b.Creditor)
+                : balanceRowsSubstitute.Sum(b => b.Creditor) >
+                  balanceRowsSubstitute.Sum(b => b.Debtor);
 
             if (sourceIsDebt && !destinationIsDebt)
             {

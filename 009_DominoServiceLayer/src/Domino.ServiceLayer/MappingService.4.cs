@@ -145,12 +145,12 @@ namespace Domino.ServiceLayer
 		}
 		private void MapTemplatePairs(List<MappingTemplateModel> listOrigenal, List<MappingTemplateModel> listMasterCode, int companyId, int serviceCategoryId, int treeId)
 		{
-			var orginalAndMastercodeMapping = GetNodeMappings(serviceCategoryId, treeId, companyId, null);
+			var orginalAndMastercodeMapping = GetMappings(serviceCategoryId, treeId, companyId);
 			foreach (var origenalItem in listOrigenal)
 			{
-				var orginalCurret = orginalAndMastercodeMapping.FirstOrDefault(m => m.DestinationNodeId == origenalItem.NodeId);
-				var masterCurret = orginalAndMastercodeMapping.FirstOrDefault(m => m.DestinationNodeId == origenalItem.MasterCode);
-				var masterCurretModel = listMasterCode.FirstOrDefault(m => m.NodeId == origenalItem.MasterCode);
+				var orginalCurret = orginalAndMastercodeMapping.FirstOrDefault(m => m.NodeId == origenalItem.NodeId);
+				var masterCurret = orginalAndMastercodeMapping.FirstOrDefault(m => m.NodeId == origenalItem.SubstituteNodeId);
+				var masterCurretModel = listMasterCode.FirstOrDefault(m => m.NodeId == origenalItem.SubstituteNodeId);
 				var origenalCurretModel = listMasterCode.FirstOrDefault(m => m.NodeId == origenalItem.NodeId);
 
 				if (masterCurretModel != null && orginalCurret != null)
@@ -218,6 +218,11 @@ namespace Domino.ServiceLayer
 		private void FillRuleNamesFor(List<RuleViewModel> models, int categoryId)
 		{
 			models.ForEach(m => UpdatePartName(m, categoryId));
+		}
+
+		private void UpdatePartName(RuleViewModel model, int balanceSheetId)
+		{
+			model.ApplyState = model.GetLastApplyState(balanceSheetId);
 		}
 	}
 }

@@ -19,10 +19,10 @@ namespace Domino.ServiceLayer
         {
             return (from map in GUIds
                     join his in mappingHistories
-                    on map equals his.GUId
+                    on map equals his.BalanceDataId
                     where his.PeriodId == periodId &&
-                            his.SnapshotId == snapshotId &&
-                            his.MasterMappingId == masterMappingId
+                            his.BalanceSheetId == snapshotId &&
+                            his.TreeId == masterMappingId
                     select new { grid = map, his }).Select(s => s.his).ToList();
         }
 
@@ -31,11 +31,11 @@ namespace Domino.ServiceLayer
         /// </summary>
         private void AssignNodeIds(List<BalanceDataMappingModel> _balanceDataMappingModels, int masterMappingId, int periodId, int snapshotId)
         {
-            var mappings = GetMappings(periodId, snapshotId, masterMappingId, null).Select(s => new { s.GUIds, s.NodeId }).ToList();
+            var mappings = GetMappings(masterMappingId, snapshotId, periodId, null).Select(s => new { GUIds = s.MappingCodes.Select(c => c.BalanceDataId).ToList(), s.NodeId }).ToList();
 
             foreach (var item in _balanceDataMappingModels)
             {
-                item.NodeId = mappings.FirstOrDefault(f => f.GUIds.Contains(item.guid))?.NodeId ?? 0;
+                item.NodeId = mappings.FirstOrDefault(f => f.GUIds.Contains(item.Id))?.NodeId ?? 0;
             }
         }
 
@@ -46,7 +46,7 @@ namespace Domino.ServiceLayer
         {
             List<int> nodeIds = _balanceDataMappingModels.Where(w => w.NodeId != 0).Select(s => s.NodeId).Distinct().ToList();
             var nodes = treeService.GetNodesByIdList(nodeIds, playComponentId, false, true);
-            _balanceDataMappingModels.Where(w => w.NodeId != 0).ToList().ForEach(s => s.BalanceNode = nodes.FirstOrDefault(f => f.Id == s.NodeId));
+            _balanceDataMappingModels.Where(w => w.NodeId != 0).ToList().ForEach(s => { var node = nodes.FirstOrDefault(f => f.Id == s.NodeId); s.NodeCode = node?.Code; s.NodeName = node?.Name; });
         }
 
         /// <summary>
@@ -54,23 +54,25 @@ namespace Domino.ServiceLayer
         /// </summary>
         private void ApplyMappingHistory(List<BalanceDataMappingModel> _balanceDataMappingModels, int treeId, int periodId, int snapshotId)
         {
-            List<int> GUIDs = _balanceDataMappingModels.Where(w => w.NodeId == 0).Select(s => s.guid).ToList();
+            List<int> GUIDs = _balanceDataMappingModels.Where(w => w.NodeId == 0).Select(s => s.Id).ToList();
 
             var mappingHistories = GetMappingHistories(treeId, periodId, snapshotId, GUIDs);
 
             if (mappingHistories.HasItems())
             {
-                List<int> nodeIds = mappingHistories.Select(s => s.TreeNodeId).Distinct().ToList();
+                List<int> ruleIds = mappingHistories.Select(s => s.MappingRuleId).Distinct().ToList();
 
-                var mappingRules = CheckAccountTypeMismatch(periodId, treeId, nodeIds);
+                var mappingRules = CheckAccountTypeMismatch(treeId, periodId, ruleIds);
 
-                var query = mappingRules.Select(s => new { s.TreeNodeId, s.GUId, s.MasterRuleTypeId }).ToList();
+                var query = mappingHistories.Join(mappingRules, h => h.MappingRuleId, r => r.Id, (h, r) => new { TreeNodeId = h.NodeId, GUId = h.BalanceDataId, MasterRuleTypeId = (int)(h.BuiltNode ? MappingRuleTypeEnum.RangeofNewDesc : MappingRuleTypeEnum.ActualDesc), r.Code, r.Rule }).ToList();
 
                 _balanceDataMappingModels.Where(w => w.NodeId == 0).ToList().ForEach(item =>
                 {
-                    var rule = query.FirstOrDefault(s => s.GUId == item.guid && (MappingRuleTypeEnum)s.MasterRuleTypeId != MappingRuleTypeEnum.RangeofNewDesc);
+                    var rule = query.FirstOrDefault(s => s.GUId == item.Id && (MappingRuleTypeEnum)s.MasterRuleTypeId != MappingRuleTypeEnum.RangeofNewDesc);
 
-                    item.mappingRuleType = rule != null ? (MappingRuleTypeEnum)rule.MasterRuleTypeId : MappingRuleTypeEnum.ActualDesc;
+                    item.MappingApproach = rule != null ? MappingApproach.Automatic : (MappingApproach?)null;
+                    item.MappingRuleCode = rule?.Code;
+                    item.Rule = rule?.Rule;
                     item.NodeId = rule != null ? rule.TreeNodeId : 0;
                 }
                 );
@@ -78,7 +80,7 @@ namespace Domino.ServiceLayer
             else
             {
                 _balanceDataMappingModels.ForEach(target =>
-                    target.mappingRuleType = MappingRuleTypeEnum.ActualDesc
+                    target.MappingApproach = null
                 );
             }
         }
@@ -154,14 +156,14 @@ namespace Domino.ServiceLayer
                 return filteredTreeModel;
             }
 
-            List<MappingTreeViewModel> updatedOrRefreshedTrees = GetUpdatedDataOrRefreshedTreeNodes(mappingTreeFilterModel);
+            List<MappingTreeViewModel> updatedOrRefreshedTrees = GetTreeMappingInitialData(mappingTreeFilterModel).Where(w => w.IsMapped).ToList();
 
             if (!updatedOrRefreshedTrees.HasItems())
             {
                 return filteredTreeModel;
             }
 
-            var nodeIds = mappingTreeView.Where(w => w.TreeData.LastDataRefreshOn != null).Select(s => s.Id).ToList();
+            var nodeIds = mappingTreeView.Where(w => w.IsMapped).Select(s => s.Id).ToList();
 
             var mappingForCurrentTreeAndPeriod = nodeMappings.Where(w => nodeIds.Contains(w.DestinationNodeId)).ToList();
 

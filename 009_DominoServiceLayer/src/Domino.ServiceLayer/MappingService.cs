@@ -122,7 +122,7 @@ namespace Domino.ServiceLayer
             else
                 _uow.MarkAsChanged(currentMapping);
 
-            mappedAvailable = mappedAvailable.Where(m => m.Id != currentMapping.BalanceDataId).ToList();
+            mappedAvailable = mappedAvailable.Where(m => !currentMapping.MappingCodes.Any(c => c.BalanceDataId == m.Id)).ToList();
             response.Model = AttachTreeNodes(mappedAvailable, model.NodeId);
             return response;
         }

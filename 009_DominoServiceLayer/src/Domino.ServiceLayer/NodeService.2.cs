@@ -18,6 +18,7 @@ using MongoDB.Driver.Core.Operations;
 using Utility = Domino.Utility.Utility;
 using Newtonsoft.Json;
 using Domino.DataLayer.ProcedureInputs;
+using Domino.DataLayer.Constants;
 
 namespace Domino.ServiceLayer
 {
@@ -56,7 +57,7 @@ namespace Domino.ServiceLayer
 
             if (node.TreeType == TreeType.Balance)
             {
-                var nodeValues = GetReportResult(adjustmentItem.PeriodId, companyType, new List<int>() {node.Id});
+                var nodeValues = GetBalanceReportBasicByFilterBy(adjustmentItem.PeriodId, companyType, new List<int>() {node.Id});
 
                 var nodeValuesResult = companyType != CompanyType.Cumulative ?
                     adjustmentItem.CompanyId == userCompanyId ?
@@ -74,8 +75,8 @@ namespace Domino.ServiceLayer
                     variance = 0;
                 else
                 {
-                    var value = nodeValuesResult.Sum(p => p.Creditor) - adjustmentItem.Creditor;
-                    var value2 = nodeValuesResult.Sum(p => p.Debtor) - adjustmentItem.Debtor;
+                    var value = nodeValuesResult.Sum(p => p.TotalCreditor) - adjustmentItem.Creditor;
+                    var value2 = nodeValuesResult.Sum(p => p.TotalDebtor) - adjustmentItem.Debtor;
                     variance = node.AccountType == AccountType.Creditor ? value - value2 : value2 - value;
                 }
             }
@@ -101,135 +102,52 @@ namespace Domino.ServiceLayer
 
         private async Task SaveWorksheetAsync(WorksheetUpdateModel model)
         {
-            var maxParentOrder = _variableManagementRepository.MaxOrderOfParent(model.NodeId, model.ParentId);
-            var topOrder = (maxParentOrder ?? 0) + 1;
-
-            var dataAnnotatedSheetOrder = new DataAnnotatedSheetOrder()
+            await unitOfWork.CallProcedureAsync(SqlStoreProcedures.SpRefreshCompanyWorksheetFlow, new SpRefreshCompanyWorksheetFlowInput
             {
-                ParentId = model.ParentId,
-                NodeId = model.NodeId,
-                Order = topOrder
-            };
-
-            dataAnnotatedSheetOrder = await InsertSheetOrder(dataAnnotatedSheetOrder);
-
-            var nodeSaveModel = new NodeFormulaModel();
-            Domino.Utility.Utility.CopyByPropertyName(dataAnnotatedSheetOrder, nodeSaveModel);
-            nodeSaveModel.FormulaOrder = topOrder;
-            var naviNode = _variableManagementRepository.InsertNodeFormula(nodeSaveModel);
-
-            var dataAnnotatedSheetNaviNode = new DataAnnotatedSheetNaviNode
-            {
-                NodeId = naviNode.TargetNode,
-                OriginalNodeId = naviNode.OriginalNodeId,
-                SheetName = naviNode.TargetSheet,
-                SheetNodeId = dataAnnotatedSheetOrder.Id,
-                NaviNodeId = naviNode.Id
-            };
-
-            await InsertOrUpdateDataAnnotatedSheetNaviNode(dataAnnotatedSheetNaviNode);
-
-            if (naviNode.FormulaType == (int)FormulaType.Journal)
-                naviNode.TargetNode = model.NodeId;
-
-            if (naviNode.TargetCompany != (int)CompanyType.Cumulative && naviNode.FormulaType != (int)FormulaType.Unknown && naviNode.FormulaType != (int)FormulaType.Journal)
-            {
-                var node = GetNodeById(naviNode.TargetNode);
-                var nodeFormula = _variableManagementRepository.GetById(model.ParentId);
-                var queryModel = new FormulaInputVisitorModel()
+                PeriodId = model.PeriodId,
+                CompanyId = model.CreatedByCategoryId,
+                UserId = model.CreatedByUserId,
+                TreeId = model.TreeId,
+                NodeUpdates = model.CompanyNodeUpdates.Distinct().Select(g => new DbCompanyNodeUpdate
                 {
-                    CompanyId = nodeFormula.CompanyId,
-                    ParentNodeId = nodeFormula.NodeId
-                };
-                var formulaDescription = _formulaBuilderService
-                    .GetFormulaDisplayName(naviNode.Formula, (FormulaType)naviNode.FormulaType, queryModel);
-
-                model.TargetTitle = node.Title;
-                model.FormulaDescription = formulaDescription;
-
-                await _fileOfNodeRepository.CreateFileForNode(model);
-            }
+                    NodeId = g.NodeId,
+                    OldAdjustedAmount = g.OldAdjustedAmount,
+                    NewAdjustedAmount = g.NewAdjustedAmount,
+                    OldCreditAmount = g.OldCreditAmount,
+                    NewCreditAmount = g.NewCreditAmount,
+                    OldDebitAmount = g.OldDebitAmount,
+                    NewDebitAmount = g.NewDebitAmount,
+                    OldObligationAmount = g.OldObligationAmount,
+                    NewObligationAmount = g.NewObligationAmount,
+                    OldAdjustedObligationItemsAmount = g.OldAdjustedObligationItemsAmount,
+                    NewAdjustedObligationItemsAmount = g.NewAdjustedObligationItemsAmount
+                }).ToList()
+            });
         }
 
         private async Task UpdateWorksheetAsync(WorksheetUpdateModel model)
         {
-            var nodeFormula = _variableManagementRepository.FinById(model.Id);
-
-            var dataAnnotatedSheetNaviNode = new DataAnnotatedSheetNaviNode
+            await unitOfWork.CallProcedureAsync(SqlStoreProcedures.SpRefreshGroupWorksheetFlow, new SpRefreshGroupWorksheetFlowInput
             {
-                NodeId = nodeFormula.TargetNode,
-                OriginalNodeId = nodeFormula.OriginalNodeId,
-                SheetName = nodeFormula.TargetSheet
-            };
-
-            if (nodeFormula.TargetNode != model.NodeId ||
-                (nodeFormula.FormulaType == (int)FormulaType.Journal &&
-                 (model.FormulaType != (int)FormulaType.Journal || model.TargetTab != nodeFormula.TargetTab)))
-            {
-                if (nodeFormula.TargetCompany != (int)CompanyType.Cumulative &&
-                    nodeFormula.FormulaType != (int)FormulaType.Unknown)
-                    _fileOfNodeRepository.RemoveOldFiles(nodeFormula.TargetNode, nodeFormula.ItemId,
-                        nodeFormula.FormulaOrder ?? 0);
-
-                dataAnnotatedSheetNaviNode.IsDeleted = true;
-                await SaveWorksheetAsync(model);
-            }
-            else
-            {
-                if (model.IsDelTargetTab)
+                PeriodId = model.PeriodId,
+                CompanyId = model.CreatedByCategoryId,
+                UserId = model.CreatedByUserId,
+                TreeId = model.TreeId,
+                NodeUpdates = model.GroupNodeUpdates.Distinct().Select(g => new DbGroupNodeUpdate
                 {
-                    nodeFormula.Formula = model.Formula;
-                    nodeFormula.TargetTab = TargetTab.Last;
-                }
-                else
-                {
-                    var onlyTargetTabEveryThingIsEquals = model.Formula == nodeFormula.Formula &&
-                                                          nodeFormula.BaseTemplateId == model.BaseTemplateId &&
-                                                          nodeFormula.OriginalNodeId == model.OriginalNodeId &&
-                                                          nodeFormula.Divisor == model.Divisor &&
-                                                          nodeFormula.IsSubtract == model.IsSubtract &&
-                                                          nodeFormula.SelfCompanyId == model.SelfCompanyId &&
-                                                          nodeFormula.TargetCompany == model.TargetCompany &&
-                                                          nodeFormula.TargetSheet == model.TargetSheet &&
-                                                          nodeFormula.TemplateCompany == model.TemplateCompany &&
-                                                          nodeFormula.FormulaType == model.FormulaType &&
-                                                          nodeFormula.Coefficient == model.Coefficient &&
-                                                          nodeFormula.Index == model.Index;
-
-                    var targetTab = nodeFormula.TargetTab;
-
-                    Domino.Utility.Utility.CopyByPropertyName(model, nodeFormula);
-
-                    nodeFormula.FormulaOrder = model.Order;
-
-                    if (onlyTargetTabEveryThingIsEquals &&
-                        nodeFormula.FormulaType != (int)FormulaType.Journal &&
-                        model.TargetTab != TargetTab.None &&
-                        nodeFormula.TargetTab != model.TargetTab)
-                    {
-                        _fileOfNodeRepository.RemoveOldFiles(nodeFormula.TargetNode, nodeFormula.ItemId,
-                            nodeFormula.FormulaOrder ?? 0);
-                        nodeFormula.TargetTab = model.TargetTab;
-                    }
-
-                    if (nodeFormula.FormulaType == (int)FormulaType.Journal && (targetTab != model.TargetTab))
-                    {
-                        var node = GetNodeById(nodeFormula.TargetNode);
-
-                        model.TargetTitle = node.Title;
-
-                        await _fileOfNodeRepository.CreateFileForNode(model);
-                    }
-                }
-
-                nodeFormula.TargetSheet = model.TargetSheet;
-
-                var naviNode = await _variableManagementRepository.UpsertAsync(nodeFormula);
-
-                dataAnnotatedSheetNaviNode.NaviNodeId = naviNode.Id;
-            }
-
-            await InsertOrUpdateDataAnnotatedSheetNaviNode(dataAnnotatedSheetNaviNode);
+                    NodeId = g.NodeId,
+                    OldAdjustedAmount = g.OldAdjustedAmount,
+                    NewAdjustedAmount = g.NewAdjustedAmount,
+                    OldCreditAmount = g.OldCreditAmount,
+                    NewCreditAmount = g.NewCreditAmount,
+                    OldDebitAmount = g.OldDebitAmount,
+                    NewDebitAmount = g.NewDebitAmount,
+                    OldObligationAmount = g.OldObligationAmount,
+                    NewObligationAmount = g.NewObligationAmount,
+                    OldAdjustedObligationItemsAmount = g.OldAdjustedObligationItemsAmount,
+                    NewAdjustedObligationItemsAmount = g.NewAdjustedObligationItemsAmount
+                }).ToList()
+            });
         }
 
         private Dictionary<string, string> BuildBalanceValues(List<KeyValuePair<string, string>> keyValueList,
@@ -237,7 +155,7 @@ namespace Domino.ServiceLayer
         {
             var result = new Dictionary<string, string>();
             var nodeIds = nodes.Select(x => x.Id).ToList();
-            var nodeValues = GetReportResult(periodId, CompanyType.Cumulative, nodeIds);
+            var nodeValues = GetBalanceReportBasicByFilterBy(periodId, CompanyType.Cumulative, nodeIds);
 
             foreach (var item in keyValueList)
             {
@@ -247,17 +165,17 @@ namespace Domino.ServiceLayer
                     var nodevalue = nodeValues.Where(p => p.NodeId == node?.Id).ToList();
                     if (!nodevalue.Any())
                     {
-                        result.Add(item.Key, Text.NoData);
+                        result.Add(item.Key, "NO_VALUE");
                         continue;
                     }
 
                     var fixedValue = node.AccountType == AccountType.Creditor
-                        ? nodevalue.Sum(x => x.Creditor) - nodevalue.Sum(x => x.Debtor)
-                        : nodevalue.Sum(x => x.Debtor) - nodevalue.Sum(x => x.Creditor);
+                        ? nodevalue.Sum(x => x.TotalCreditor) - nodevalue.Sum(x => x.TotalDebtor)
+                        : nodevalue.Sum(x => x.TotalDebtor) - nodevalue.Sum(x => x.TotalCreditor);
 
 
                     var res = reportVarianceAccountType == AccountType.None
-                        ? Math.Abs(nodevalue.Sum(x => x.Value))
+                        ? Math.Abs(nodevalue.Sum(x => x.FinalBalance))
                         : reportVarianceAccountType == node.AccountType
                             ? fixedValue
                             : -1 * fixedValue;
@@ -282,14 +200,14 @@ namespace Domino.ServiceLayer
                     var node = nodes.FirstOrDefault(p => p.Code == item.Value);
                     if (node == null)
                     {
-                        result.Add(item.Key, Text.NoData);
+                        result.Add(item.Key, "NO_VALUE");
                         continue;
                     }
 
                     var nodevalue = nodeValues.FirstOrDefault(p => p.NodeId == node.Id);
                     if (string.IsNullOrEmpty(nodevalue?.Value))
                     {
-                        result.Add(item.Key, Text.NoData);
+                        result.Add(item.Key, "NO_VALUE");
                         continue;
                     }
 
@@ -325,13 +243,13 @@ namespace Domino.ServiceLayer
                     var node = nodes.FirstOrDefault(p => p.Code == item.Value);
                     if (node == null)
                     {
-                        result.Add(item.Key, Text.NoData);
+                        result.Add(item.Key, "NO_VALUE");
                         continue;
                     }
 
                     var nodevalue = nodeValues.FirstOrDefault(p => p.NodeId == node?.Id);
 
-                    var value = string.IsNullOrEmpty(nodevalue?.Value) ? Text.NoData : nodevalue.Value;
+                    var value = string.IsNullOrEmpty(nodevalue?.Value) ? "NO_VALUE" : nodevalue.Value;
 
                     result.Add(item.Key, value);
                 }
@@ -366,7 +284,7 @@ namespace Domino.ServiceLayer
         private List<T> CallNodeValuesProcedure<T>(int periodId, CompanyType companyType, bool isMapping,
             List<int> nodeIdList, List<int> periodIdList)
         {
-            return unitOfWork.CallProcedure<T>(Get_Node_Values,
+            return unitOfWork.CallProcedure<T>(SqlStoreProcedures.SpGetNodeValues,
                 new SpGetNodeValuesInput
                 {
                     IsMapping = isMapping,
@@ -392,7 +310,13 @@ namespace Domino.ServiceLayer
 
         public async Task<List<NodePathViewModel>> GetPathOfNodesAsync(List<int> nodeIdList, bool withRoot, int periodId)
         {
-            return null;
+            return (await unitOfWork.CallProcedureAsync<NodePathViewModel>(SqlStoreProcedures.SpGetNodePath,
+                new SpGetPathNodesInput
+                {
+                    PeriodId = periodId,
+                    WithRoot = withRoot,
+                    NodeIdList = nodeIdList.Select(n => new DbIdListModel { Id = n }).ToList()
+                })).ToList();
         }
     }
 }

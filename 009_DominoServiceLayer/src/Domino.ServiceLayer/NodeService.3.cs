@@ -59,9 +59,9 @@ namespace Domino.ServiceLayer
 
                 var dataList = new List<NodeFormulaModel>();
                 dataList.AddRange(targetNode.GetDataList());
-                if (dataList.Any(x => x.Id == item1.Id))
+                if (dataList.Any(x => x.ItemId == item1.ItemId))
                 {
-                    dataList.RemoveAll(x => x.Id == item1.Id);
+                    dataList.RemoveAll(x => x.ItemId == item1.ItemId);
                     targetNode.UpdateData(dataList);
                 }
 

@@ -80,8 +80,8 @@ namespace Domino.ServiceLayer
         private decimal GetAdjustmentBalance(int nodeId, int treeId, int periodId, AccountType accountType)
         {
             var adjustments = this.adjustments.Join(adjustmentItems, a => a.Id, b => b.AdjustmentId, (adjustment, item) => new { adjustment, item })
-                .Where(e => e.adjustment.PeriodId == periodId && e.adjustment.TreeId == treeId && e.adjustment.StateType == (int)AdjustmentState.Active && e.adjustment.Ineffective == false
-                            && e.item.NodeId == nodeId && e.item.StateType == (int)AdjustmentState.Active && e.item.Ineffective == false).Select(e => new { e.item.Creditor, e.item.Debtor })
+                .Where(e => e.adjustment.PeriodId == periodId && e.adjustment.TreeId == treeId && e.adjustment.StateType == StateType.Active && e.adjustment.Ineffective == false
+                            && e.item.NodeId == nodeId && e.item.StateType == StateType.Active && e.item.Ineffective == false).Select(e => new { e.item.Creditor, e.item.Debtor })
                 .ToList();
 
             return accountType == AccountType.OffBalanceSheet

@@ -30,7 +30,7 @@ namespace Domino.ServiceLayer
 
                 if (NodeValues.ContainsKey(financialPeriod))
                 {
-                    var query = NodeValues[financialPeriod].Where(o => nodeIds.Contains(o.Id)).GroupBy(o => o.TreeId).ToDictionary(o => o.Key, o => o.Select(a => a.Id).ToList());
+                    var query = NodeValues[financialPeriod].Where(o => nodeIds.Contains(o.Id)).GroupBy(o => o.RootId.GetValueOrDefault(o.Id)).ToDictionary(o => o.Key, o => o.Select(a => a.Id).ToList());
                     int periodId = item.ExtraParams != null ? ResolveComparativePeriodId(item.ExtraParams.FinancialPeriod, periods.CurrentPeriod.Id, interpretingOptions.Periods.ComparativePeriods) : periods.CurrentPeriod.Id;
 
                     if (periodId != -1)
@@ -125,12 +125,9 @@ namespace Domino.ServiceLayer
         {
             cell.Text = CalcResultList.Any() ? TableTemplateCalculator.CalculateMappingFiscalValues(cell.Value, CalcResultList.Select(o => new ReportTreeNode
             {
-                NodeId = o.Id,
-                NodeValue = o.Value,
-                NodeAccountType = o.AccountType,
-                PeriodType = o.PeriodType,
-                NodeReaminValue = o.ReaminValue,
-                NodeReminCompanyPec = o.ReminCompanyPec,
+                Id = o.Id,
+                Value = o.Value,
+                AccountType = o.AccountType,
             }).ToList(), cell.ExtraParams.AccountType) : "";
 
             cell.SetOriginalValue();
@@ -242,7 +239,7 @@ namespace Domino.ServiceLayer
             }
 
             bool hasSumOfMultiTypeTrees = searchResult.Select(o => o.TreeId).Distinct().Count() == 1;
-            bool hasAllFiscalValues = searchResult.All(o => o.AllCellsHasString) || searchResult.All(o => o.AllCellsNotHasString);
+            bool hasAllFiscalValues = searchResult.All(o => o.NodesWithValue.All(n => n.ValueType == Domino.CommonResource.Enums.ValueType.NonNumeral)) || searchResult.All(o => o.NodesWithValue.All(n => n.ValueType != Domino.CommonResource.Enums.ValueType.NonNumeral));
 
             var nodeIds = conflictedCell.Value.GetNodesIdList();
 

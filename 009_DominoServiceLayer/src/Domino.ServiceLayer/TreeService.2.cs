@@ -78,6 +78,18 @@ namespace Domino.ServiceLayer
             return paths;
         }
 
+        /// <summary>
+        /// مسیر گره از رویه از گره به سوی ریشه می آید؛ ترتیب عنوان ها از ریشه به گره می شود
+        /// </summary>
+        private void NormalizePathCopy(NodePathViewModel nodePath)
+        {
+            if (string.IsNullOrEmpty(nodePath?.Path))
+                return;
+
+            var titles = nodePath.Path.Split(new[] { Domino.CommonResource.Constants.Constants.PathSplitter }, System.StringSplitOptions.RemoveEmptyEntries);
+            nodePath.Path = string.Join(Domino.CommonResource.Constants.Constants.PathSplitter, titles.Reverse());
+        }
+
         #region TreeSettings
         private async Task<List<TreeSetting>> GetTreeSettings(int periodId)
         {

@@ -52,8 +52,8 @@ namespace Domino.ServiceLayer
                 if (CollectionHelpers.HasItems(approvedPeriodIds))
                 {
                     var consolidatedPeriodIdList = (await periodService.GetConsolidatedPeriodsAsync(model.GroupPeriodId))
-                        .Where(p => p.CoaOwnedBy == CoaOwnedBy.PreviousPeriod)
-                        .Select(p => p.ConsolidationPeriodValueId)
+                        .Where(p => approvedPeriodIds.Contains(p.CompanyId))
+                        .Select(p => p.CompanyId)
                         .ToList();
                     if (processService.GetProcessStatus(processInfo.Id) != status) return;
                     await ownershipService.EnableOwnershipAsync(model.GroupPeriodId, consolidatedPeriodIdList);

@@ -206,7 +206,7 @@ namespace Domino.ServiceLayer
 
             var reportModel = new AdjustmentOutputModel
             {
-                Columns = reportPreview.Columns.Where(cc => !cc.CssClass.Equals(nameof(CssClass.Col03))).OrderBy(r => r.Position).ToList(),
+                Columns = reportPreview.Columns.Where(cc => !cc.Excluded).OrderBy(r => r.Order).ToList(),
                 PeriodTitle = periodName,
                 CompanyTitle = companyName,
                 PrintDate = DateTime.Now.Date,
@@ -219,12 +219,12 @@ namespace Domino.ServiceLayer
 
             var rowCount = reportPreview.Rows.Count;
 
-            if (reportPreview.Columns.Any(r => r.Type == ColumnType.Group))
+            if (reportPreview.Columns.Any(r => !r.Excluded && r.IsHorizontal))
             {
                 rowCount *= 2;
             }
 
-            var takeCount = reportPreview.Columns.Any(r => r.Type == ColumnType.Subject) ? rowCountInPage / 2 : rowCountInPage;
+            var takeCount = reportPreview.Columns.Any(r => !r.Excluded && r.AddComment) ? rowCountInPage / 2 : rowCountInPage;
 
             var pageCount = rowCount / rowCountInPage;
 
@@ -315,7 +315,7 @@ namespace Domino.ServiceLayer
         {
             #region Variables
             
-            var balanceSheetNodeFormulaModels = formulaModels.Where(fm => fm.ItemType == BudgetItemType.BalanceSheetItem).ToList();
+            var balanceSheetNodeFormulaModels = formulaModels.Where(fm => fm.FormulaType == FormulaType.BalanceAdjustmentItem).ToList();
             
             #endregion
 
@@ -325,26 +325,11 @@ namespace Domino.ServiceLayer
 
             foreach (var bsNodeFormulaModel in balanceSheetNodeFormulaModels)
             {
-                switch (companyType)
+                // a balance adjustment item of the destination period already stands on the formula's target node and company
+                if (adjustmentItems.Any(a => a.NodeId == bsNodeFormulaModel.TargetNode
+                                             && (a.CompanyId ?? 0) == bsNodeFormulaModel.TargetCompany))
                 {
-                    case CompanyType.Bank:
-                        if (adjustmentItems.Any(a =>
-                            a.BalanceSheet.SubjectType == BalanceSheetSubjectType.Bs1
-                            && a.BalanceSheet.BalanceSheetNumber == bsNodeFormulaModel.ItemNo))
-                        {
-                            result.Add(bsNodeFormulaModel.ItemId);
-                        }
-
-                        break;
-                    case CompanyType.Insurance:
-                        if (adjustmentItems.Any(a =>
-                            a.BalanceSheet.SubjectType == BalanceSheetSubjectType.Bs2
-                            && a.BalanceSheet.BalanceSheetNumber == bsNodeFormulaModel.ItemNo))
-                        {
-                            result.Add(bsNodeFormulaModel.ItemId);
-                        }
-
-                        break;
+                    result.Add(bsNodeFormulaModel.ItemId);
                 }
             }
 

@@ -32,7 +32,7 @@ namespace Domino.ServiceLayer
                 List<string> values =
                     model.ReportRows.SelectMany(row => row.RowCells)
                         .ToList()
-                        .Where(cell => cell.LinkType == LinkType.InternalLink)
+                        .Where(cell => cell.IsLinker())
                         .Select(cell => cell.Value).ToList();
                 dictionary.Add(model.Id, values);
             }
@@ -42,7 +42,7 @@ namespace Domino.ServiceLayer
         private Dictionary<string, string> CreateTagMap(List<string> oldValues, int generatedNumber)
         {
             Dictionary<string, string> replaceValues = new Dictionary<string, string>();
-            List<string> assignValues = BuildNodePaths(oldValues, generatedNumber);
+            List<string> assignValues = FindUsedTags(oldValues, generatedNumber);
             if (!CollectionHelpers.HasItems(assignValues))
             {
                 return replaceValues;
@@ -79,7 +79,7 @@ namespace Domino.ServiceLayer
                 foreach (TableTemplateCellViewModel cellViewModel in model.ReportRows
                     .SelectMany(row => row.RowCells)
                     .ToList()
-                    .Where(cell => cell.LinkType == LinkType.InternalLink).ToList())
+                    .Where(cell => cell.IsLinker()).ToList())
                 {
                     if (oldValueList.Contains(cellViewModel.Tag))
                     {
@@ -97,7 +97,7 @@ namespace Domino.ServiceLayer
             CalculateCellValues(model, reportTemplate, currentPeriodId, currentCompanyId, currentCompanyType);
             List<TableTemplateCellViewModel> cells = model.ReportRows.SelectMany(row => row.RowCells).ToList();
             List<TableTemplateCellViewModel> cellWhere =
-                cells.Where(cell => cell.LinkType == LinkType.FormulaExternalLink).ToList();
+                cells.Where(cell => !string.IsNullOrWhiteSpace(cell.Tag)).ToList();
             List<LinkSource> linkSources = GetLinkSourceForTemplate(cellWhere, cells, currentPeriodId, model.Id);
             unitOfWork.AddThisRange(linkSources);
         }
@@ -109,7 +109,7 @@ namespace Domino.ServiceLayer
             {
                 List<string> embeddedValues =
                     model.ReportRows.SelectMany(row => row.RowCells)
-                        .Where(cell => cell.LinkType == LinkType.InternalLink)
+                        .Where(cell => cell.IsLinker())
                         .Select(cell => cell.Value)
                         .ToList();
                 values.AddRange(embeddedValues);
@@ -123,7 +123,7 @@ namespace Domino.ServiceLayer
             List<TableTemplateCell> cells = model.ReportRows
                 .SelectMany(r => r.RowCells)
                 .ToList()
-                .Where(cell => cell.LinkType == LinkType.InternalLink)
+                .Where(cell => cell.IsLinker())
                 .ToList();
 
             if (!CollectionHelpers.HasItems(cells))
@@ -139,7 +139,7 @@ namespace Domino.ServiceLayer
                     cell.Value = String.Empty;
                     if (CollectionHelpers.HasItems(cell.CellInfos))
                     {
-                        cell.CellInfos.RemoveAll(x => x.Mode == CalculateMode.PeriodMasterTable);
+                        cell.CellInfos.RemoveAll(x => x.Type == CellInfoType.LinkedCell);
                     }
                 }
                 else if (replaceValue.ContainsKey(tagName))
@@ -171,7 +171,7 @@ namespace Domino.ServiceLayer
                 string errorKeyValues = CollectionHelpers.GetFirstItem(previewReportModel.Warnings.ExtractValuesOfErrorKey(ErrorCodes.NotEqualCellValue, "RowIds"));
                 errorKeyValues?.Split(',').ToList().ForEach(rowId =>
                {
-                   var result = new DynamicReportCell(rowId);
+                   var result = new DynamicReportCell { Value = rowId, RedText = true };
                    operationResult.Models.Add(result);
                });
             }
@@ -179,15 +179,15 @@ namespace Domino.ServiceLayer
             List<TableTemplateCellViewModel> rowsCells = previewReportModel.Model.ReportRows.SelectMany(tableRow => tableRow.RowCells).ToList();
 
             List<TableTemplateCellViewModel> allCells = new List<TableTemplateCellViewModel>();
-            allCells = rowsCells.Where(cell => cell.sType == SpreadSheetLineType.DynamicValue).ToList();
-            allCells.AddRange(rowsCells.Where(c => c.Function != null && c.Function.Count > 0));
+            allCells = rowsCells.Where(cell => cell.Value.IsTableColumn()).ToList();
+            allCells.AddRange(rowsCells.Where(c => c.GetValueType() == CellValueType.Function));
             allCells.AddRange(rowsCells.Where(c => c.CellInfos != null && c.CellInfos.Count > 0));
-            allCells.AddRange(previewReportModel.Model.ReportRows.Where(r => r.ContainsLink > 0)
-                                                        .SelectMany(r => r.ToList()).Except(allCells));
-            allCells.AddRange(rowsCells.Where(c => c.ContainsLink == LinkType.InternalLink));
-            allCells.AddRange(rowsCells.Where(c => c.ContainsLink == LinkType.ExternalLink));
+            allCells.AddRange(previewReportModel.Model.ReportRows.Where(r => r.RowCells.Any(c => c.IsLinker()))
+                                                        .SelectMany(r => r.RowCells).Except(allCells));
+            allCells.AddRange(rowsCells.Where(c => c.IsLinker()));
+            allCells.AddRange(rowsCells.Where(c => !string.IsNullOrWhiteSpace(c.Tag)));
 
-            operationResult.Models = allCells.Distinct().Select(c => new DynamicReportCell(c)).ToList();
+            operationResult.Models = allCells.Distinct().Select(c => new DynamicReportCell { Value = c.Address, Text = c.Text }).ToList();
 
             operationResult.HiddenRows = previewReportModel.Model.HiddenRows;
             operationResult.HiddenCols = previewReportModel.Model.HiddenCols;
@@ -321,7 +321,7 @@ namespace Domino.ServiceLayer
                 ReportInterpretingOptions ops = BuildInterpretingOptions(model, reportTemplate, reportContent);
                 if (model.Data != null)
                 {
-                    ExtractDistinctNodeIds(reportContent.ReportRows.SelectMany(tableRow => tableRow.RowCells).ToList(), model.UsedNodes);
+                    ManageNodesCells(reportContent.ReportRows.SelectMany(tableRow => tableRow.RowCells).ToList(), model.UsedNodes);
                 }
 
                 viewModel = mapper.Map<TableTemplateDataViewModel>(reportContent);
@@ -395,9 +395,9 @@ namespace Domino.ServiceLayer
         private void AddExcelLinks(TableTemplateDataViewModel viewModel, int currentPeriodId)
         {
             List<TableTemplateCellViewModel> cellsRowInternalLinkType =
-                    viewModel.Cells.Where(x => x.LinkType == LinkType.InternalLink).ToList();
+                    viewModel.Cells.Where(x => x.IsLinker()).ToList();
             List<string> tagsDistinct =
-                    cellsRowInternalLinkType.Select(x => x.Tag)
+                    cellsRowInternalLinkType.Select(x => x.Value.GetLinkTag())
                         .Distinct()
                         .ToList();
             List<LinkSource> linkSources = GetCachedSourcesBasedOnTags(tagsDistinct, currentPeriodId);
@@ -413,6 +413,79 @@ namespace Domino.ServiceLayer
                     });
                 }
             }
+        }
+
+        /// <summary>
+        /// مقدار سلول های قالب: اول سلول های گره (از مقدار گره ها در دوره سلول)، سپس سلول های فرمول و تابع به ترتیب وابستگی
+        /// </summary>
+        private void CalculateCellValues(TableTemplateDataViewModel model, ReportTemplate reportTemplate, int periodId, int companyId, CompanyType companyType)
+        {
+            var previewOptions = new TableTemplatePreviewOptions
+            {
+                TableTemplateId = reportTemplate.Id,
+                CurrentCompanyPeriodId = periodId,
+                ReferencePeriod = periodService.GetPeriod(periodId)?.ReferencePeriod ?? periodId,
+                CurrentCompanyId = companyId,
+                CurrentCompanyType = companyType
+            };
+            previewOptions.SetDefaults(GetDefaultTemplatePreviewOptions(periodId, companyId));
+
+            var options = BuildInterpretingOptions(previewOptions);
+            ApplyTemplate(options, reportTemplate);
+
+            var cells = model.ReportRows.SelectMany(r => r.RowCells).ToList();
+            var nodeValues = PrepareNodeLists(cells, periodId, previewOptions.ComparativePeriods.ToComparativePeriod());
+            foreach (var cell in cells.Where(c => c.IsNodeParsableCell()).ToList())
+            {
+                CalculateCellValue(cell, options, cells, nodeValues, null);
+            }
+
+            var formulaCells = cells.Where(c => c.IsAddressParsableCell()).ToList();
+            foreach (var address in OrderDependencyKeys(BuildCellDependencyMap(formulaCells)))
+            {
+                var cell = formulaCells.FirstOrDefault(c => c.Address == address);
+                if (cell == null) continue;
+
+                if (cell.GetValueType() == CellValueType.Formula)
+                    CalculateFormulaCell(cell, cells, options, null);
+                else
+                    CalculateFunctionCell(cell, cells, options, null);
+            }
+        }
+
+        /// <summary>
+        /// سطرهای قالب جدول اصلی: سطری که ستون های جدول پویا دارد سرستون می شود و سطرهای داده جدول پس از آن می آیند؛ سطرهای بعدی پایین تر می روند
+        /// </summary>
+        private List<TableTemplateRowViewModel> GetExpandedReportRows(ReportInterpretingOptions opt, List<TableTemplateRow> reportRows, TotalCostProperties totalCostProperties)
+        {
+            var rows = mapper.Map<List<TableTemplateRowViewModel>>(reportRows);
+            var allCells = rows.SelectMany(r => r.RowCells).ToList();
+            var result = new List<TableTemplateRowViewModel>();
+            var offset = 0;
+
+            foreach (var row in rows.OrderBy(r => r.RowNumber))
+            {
+                if (offset != 0)
+                {
+                    row.RowNumber += offset;
+                    row.RowCells.ForEach(c =>
+                    {
+                        c.Row += offset;
+                        c.Address = c.BuildCellAddress();
+                    });
+                }
+                result.Add(row);
+
+                var columnCells = row.RowCells.Where(c => c.Value.IsTableColumn()).ToList();
+                if (!columnCells.Any()) continue;
+
+                columnCells.ForEach(c => c.ColumnId = c.Value.GetColumnId());
+                var dataRows = BuildTotalCostRows(allCells, columnCells, totalCostProperties, opt.Periods.CurrentPeriod.Id, row.RowNumber, opt.TableId, opt.ReferencePeriod);
+                result.AddRange(dataRows);
+                offset += dataRows.Count;
+            }
+
+            return result;
         }
 
         private ReportInterpretingOptions BuildInterpretingOptions(TableTemplatePreviewOptions model, ReportTemplate reportTemplate, TableTemplateData reportContent)

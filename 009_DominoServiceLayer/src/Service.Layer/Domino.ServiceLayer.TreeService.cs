@@ -29,8 +29,8 @@ namespace Domino.ServiceLayer
             if (activeNodeModel.Root.TreeType == TreeType.Template)
             {
                 var comparatives = periodService.GetFirstAndSecondComparatives(activeNodeModel.PeriodId);
-                activeNodeModel.FirstPeriodId = comparatives.FirstOrDefault(c => c.IsFirst == true)?.Id ?? 0;
-                activeNodeModel.SecondPeriodId = comparatives.FirstOrDefault(c => c.IsFirst == false)?.Id ?? 0;
+                activeNodeModel.FirstPeriodId = comparatives.FirstOrDefault(c => c.Order == 1)?.Id ?? 0;
+                activeNodeModel.SecondPeriodId = comparatives.FirstOrDefault(c => c.Order == 2)?.Id ?? 0;
             }
             #endregion
 
@@ -181,6 +181,30 @@ namespace Domino.ServiceLayer
         /// <summary>
         /// این متد برای محاسبه مقدار فرمول در مکان هایی که گزارش محض دارند استفاده می شود
         /// </summary>
+        /// <summary>
+        /// درصدهای مالکیت دوره مرجع برای کدهای مالکیت فرمول گره ها، به کلید شرکت مالک
+        /// </summary>
+        private Dictionary<string, string> SetReferencePeriodData(List<NodeUpdateModel> nodes, int periodId, int companyId, int referencePeriod)
+        {
+            var ownershipCodes = nodes.Where(n => !string.IsNullOrEmpty(n.Formula))
+                .SelectMany(n => FormulaExtractor.ExtractOwnerships(n.Formula))
+                .GroupBy(o => o.Key).Select(g => g.First()).ToList();
+
+            var result = new Dictionary<string, string>();
+            if (!CollectionHelpers.HasItems(ownershipCodes))
+                return result;
+
+            var percentages = ownershipService.GetPercentages(companyId, periodId, ownershipCodes, referencePeriod) ?? new Dictionary<string, string>();
+            foreach (var ownershipCode in ownershipCodes)
+            {
+                var ownerKey = ownershipCode.Value.Item1.ToString();
+                if (!result.ContainsKey(ownerKey) && percentages.TryGetValue(ownershipCode.Key, out var percentage))
+                    result.Add(ownerKey, percentage);
+            }
+
+            return result;
+        }
+
         private decimal EvaluateFormula(string formula, List<NodeViewModel> nodes, int currentCompanyId, int periodId, List<NodeValueForFormulaModel> nodeValues, Dictionary<string, string> referencePeriodData, AccountType accountType)
         {
             var formulaValues = new Dictionary<string, string>();
@@ -240,9 +264,9 @@ namespace Domino.ServiceLayer
             var firstPeriodValue = "0";
 
             var companyId = extractCode[1] == string.Format(StringLookup.a(-737411326), currentCompanyId) ? 0 : int.Parse(extractCode[1]);
-            var flatPeriodNodeValues = nodeValues.Where(c => c.TreeId == node.ReferenceTreeId).ToList();
+            var flatPeriodNodeValues = nodeValues.Where(c => c.NodeId == node.Id).ToList();
 
-            var periodNodeValue = companyId == 0 ? flatPeriodNodeValues.Where(c => c.NodeId == node.ReferenceNodeId).ToList() : flatPeriodNodeValues.Where(c => c.NodeId == node.ReferenceNodeId && c.CompanyId == companyId).ToList();
+            var periodNodeValue = companyId == 0 ? flatPeriodNodeValues.Where(c => c.NodeId == node.Id).ToList() : flatPeriodNodeValues.Where(c => c.NodeId == node.Id && c.CompanyId == companyId).ToList();
             if (!CollectionHelpers.HasItems(periodNodeValue))
                 return firstPeriodValue;
 
@@ -255,7 +279,7 @@ namespace Domino.ServiceLayer
                 return firstPeriodValue;
             }
 
-            var remainedValue = extractCode[2] == FormulaValueSource.BaseValue ? periodNodeValue.Sum(c => c.Creditor) - periodNodeValue.Sum(c => c.Debtor) : periodNodeValue.Sum(c => c.RemainedValue);
+            var remainedValue = extractCode[2] == FormulaValueSource.BaseValue ? periodNodeValue.Sum(c => c.Creditor) - periodNodeValue.Sum(c => c.Debtor) : periodNodeValue.Sum(c => c.Balance);
 
             firstPeriodValue = Math.Abs(remainedValue).ToString();
 
@@ -266,7 +290,7 @@ namespace Domino.ServiceLayer
         {
             var firstPeriodValue = "0";
 
-            var flatPeriodNodeValues = nodeValues.Where(c => c.TreeId == node.ReferenceTreeId && c.NodeId == node.ReferenceNodeId).ToList();
+            var flatPeriodNodeValues = nodeValues.Where(c => c.NodeId == node.Id).ToList();
             if (!CollectionHelpers.HasItems(flatPeriodNodeValues))
                 return firstPeriodValue;
 
@@ -286,7 +310,7 @@ namespace Domino.ServiceLayer
         {
             var firstPeriodValue = "0";
 
-            var nodeValue = nodeValues.FirstOrDefault(c => c.PeriodId == periodId && c.Id == node.Id);
+            var nodeValue = nodeValues.FirstOrDefault(c => c.PeriodId == periodId && c.NodeId == node.Id);
 
             if (string.IsNullOrEmpty(nodeValue?.Value))
                 return firstPeriodValue;

@@ -21,11 +21,11 @@ namespace Domino.ServiceLayer
             // check if filter contain period, tree, sheet Ids
             if (IsRequiredPropertySelected(model.PeriodId, model.TreeId.Value, model.SheetId))
             {
-                AssignNodeIds(balanceDataList, model.PeriodId, model.TreeId.Value, model.SheetId);
+                AssignNodeIds(balanceDataList, model.TreeId.Value, model.PeriodId, model.SheetId);
                 AttachTreeNodes(balanceDataList, model.PeriodId);
 
                 if (model.ForExcel)
-                    ApplyMappingHistory(balanceDataList, model.PeriodId, model.TreeId.Value, model.SheetId);
+                    ApplyMappingHistory(balanceDataList, model.TreeId.Value, model.PeriodId, model.SheetId);
             }
 
             // search in mapped
@@ -34,8 +34,8 @@ namespace Domino.ServiceLayer
             var result = new BalanceDataPageModel
             {
                 Total = balanceDataList.Count,
-                TotalCreditor = balanceDataList.Sum(p => p.Creditor).DecimalToShowFormat(2, true),
-                TotalDebtor = balanceDataList.Sum(p => p.Debtor).DecimalToShowFormat(2, true),
+                TotalCreditor = balanceDataList.Sum(p => p.BaseCreditor).DecimalToShowFormat(2, true),
+                TotalDebtor = balanceDataList.Sum(p => p.BaseDebtor).DecimalToShowFormat(2, true),
             };
 
             if (model.SortingWithDelay)
@@ -57,9 +57,9 @@ namespace Domino.ServiceLayer
             switch (filterType)
             {
                 case BalanceDataFilterType.SourceNodeMappedBalanceData:
-                    return balanceDataList.Where(param => param.SourceNodeDto != null && param.SourceNodeDto.Name.Contains(searchKey)).ToList();
+                    return balanceDataList.Where(param => param.NodeName != null && param.NodeName.Contains(searchKey)).ToList();
                 case BalanceDataFilterType.DestinationNodeMappedBalanceData:
-                    return balanceDataList.Where(param => param.DestinationNodeDto != null && param.DestinationNodeDto.Name.Contains(searchKey)).ToList();
+                    return balanceDataList.Where(param => param.NodeName != null && param.NodeName.Contains(searchKey)).ToList();
                 default:
                     return balanceDataList;
             }

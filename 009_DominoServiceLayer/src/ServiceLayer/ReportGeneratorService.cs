@@ -1,3 +1,4 @@
+using Domino.CommonResource.Enums;
 using Domino.DataLayer.Contracts;
 using Domino.DomainClasses;
 using Domino.Utility.Helper;
@@ -29,7 +30,7 @@ namespace Domino.ServiceLayer
                 }
             }
 
-            var ls = periodService.GetPeriodList().OrderByDescending(a => a.IdPeriod).Select(e => e.IdPeriod).ToList();
+            var ls = periodService.GetPeriodList().OrderByDescending(a => a.Id).Select(e => e.Id).ToList();
             foreach (var periodId in ls)
             {
                 if (latestPeriodBackup == 0 || latestPeriodBackup >= periodId)
@@ -88,6 +89,12 @@ namespace Domino.ServiceLayer
             }
         }
 
+        private void WriteBackupDetail(int periodId, int reportTemplateId)
+        {
+            var filePath = HostingEnvironment.MapPath("~/App_Data/backup.txt");
+            File.AppendAllLines(filePath, new[] { "latestPeriod:" + periodId + "-latestTableId:" + reportTemplateId + "-entityType:0" });
+        }
+
         private bool IsMissingEntry(int periodId, int reportTemplateId)
         {
             var fileLines = File.ReadAllLines(HostingEnvironment.MapPath("~/App_Data/backup.txt")).ToList();
@@ -110,7 +117,7 @@ namespace Domino.ServiceLayer
         private void ProcessReportContent(ReportContent rc, int periodId)
         {
             var reportRows = rc.ReportRows;
-            var trs = reportRows.Where(a => a.trType == "body").SelectMany(c => c.tds).ToList();
+            var trs = reportRows.SelectMany(c => c.RowCells).ToList();
             if (!trs.Any())
             {
                 Logger.WriteEntry($"ReportGeneratorService-ReformatValuesOfReportCell", $"ZalveDexPlus - ReportTeamplateId:{periodId}, Generation Error:There is no tr in reportcell. ReportTemplateId: {rc.ReportTemplateId}", null);
@@ -132,7 +139,7 @@ namespace Domino.ServiceLayer
             rc.UpdateSummary(contentSummary);
             rc.UpdateRows(reportRows);
 
-            unitOfWork.UpdateFromQuery(a => a.ReportTemplateId == rc.ReportTemplateId, x => new ReportContent
+            unitOfWork.UpdateFromQuery<ReportContent>(a => a.ReportTemplateId == rc.ReportTemplateId, x => new ReportContent
             {
                 CellsContent = rc.CellsContent,
                 Summary =rc.Summary
@@ -195,7 +202,7 @@ namespace Domino.ServiceLayer
         private void WrapCellValuesInTags(List<TableTemplateCell> trs)
         {
             const string subStr = "1502";
-            var tds1502 = trs.Where(a => a.Value.Contains("1502") && (a.coltype=="Factor" || a.coltype == "factor")).ToList();
+            var tds1502 = trs.Where(a => a.Value.Contains("1502") && a.ExtraParams != null && a.ExtraParams.DataType == CellDataTypes.Numeric).ToList();
             if (!tds1502.Any()) { return; }
             foreach (var td in tds1502)
             {                

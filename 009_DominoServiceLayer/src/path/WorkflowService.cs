@@ -71,12 +71,8 @@ namespace Domino.ServiceLayer
                     }
                     treeRcModel.GroupNodeUpdates.AddRange(item.Select(t => new SpGroupNodeUpdate
                     {
-                        GroupNodeId = t.GroupNodeId,
-                        TreeId = t.TreeId,
-                        FromValue = t.CurrentValue,
-                        ToValue = t.ModifiedValue,
-                        FormulaFieldId = t.FormulaFieldId,
-                        FormulaProcessCode = t.FormulaProcessCode
+                        NodeId = t.NodeId,
+                        CompanyId = t.CompanyId ?? 0
                     }));
 
                     foreach (var adjItem in item)
@@ -135,9 +131,9 @@ namespace Domino.ServiceLayer
                 var periodIds = ProcessModel.PeriodList.Select(t => t.PeriodId).ToList();
                 var periods = await Service.periodService.GetPeriodListAsync(periodIds);
 
-                await Service.CreateGroupNodeUpdatesAsync(ProcessModel, periods, ProgressModel, ProcessStatus.Processing);
-                await Service.CreateRollbackNodeUpdatesAsync(ProcessModel, periods, ProgressModel, ProcessStatus.Processing);
-                var groupNodeUpdates = await Service.BuildGroupNodeUpdatesAsync(ProcessModel, periods, ProgressModel, ProcessStatus.Processing);
+                await Service.CreateSubTrees(ProgressModel, ProcessStatus.Processing, ProcessModel, periods);
+                await Service.RollingBackMappingTree(ProgressModel, ProcessStatus.Processing, ProcessModel, periods);
+                var groupNodeUpdates = await Service.RecalculateGroupAsync(ProgressModel, ProcessStatus.Processing, ProcessModel, periods);
 
                 var nodeFormulas = await Service.BuildNodeFormulasAsync(ProcessModel, ProgressModel, usedValues, groupNodeUpdates, ProcessStatus.Processing);
                 if (nodeFormulas == null)

@@ -29,7 +29,6 @@ namespace Domino.Web
     using System.Collections.Generic;
     using Z.EntityFramework.Extensions;
     using System.Data.Entity;
-    using Domino.DataLayer.Models.CompanyCurrentModels;
 
     public class MvcApplication : HttpApplication
     {

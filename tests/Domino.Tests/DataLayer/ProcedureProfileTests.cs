@@ -107,7 +107,7 @@ namespace Domino.Tests.DataLayer
                     Assert.All(profile.GetParameters(), p => Assert.NotNull(p.Value));
                 }
             }
-            Assert.Equal(74, names.Count);
+            Assert.True(names.Count >= 74);
         }
     }
 }

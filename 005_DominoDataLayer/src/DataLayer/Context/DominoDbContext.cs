@@ -469,6 +469,10 @@ namespace Domino.DataLayer.Context
             {
                 case "[dbo].[Sp_GetNodes]":
                     return new SpGetNodesProfile();
+                case "[dbo].[SP_RemoveNodeFromTreeChangeLogState]":
+                    return new SpRemoveNodeFromTreeChangeLogStateProfile();
+                case "[dbo].[SP_GetPeriodNodeCodes]":
+                    return new SpGetPeriodNodeCodesProfile();
                 case "[dbo].[SP_CreateTreeTable]":
                     return new SpCreateTreeTableProfile();
                 case "[dbo].[SP_GenerateNewIdCode]":

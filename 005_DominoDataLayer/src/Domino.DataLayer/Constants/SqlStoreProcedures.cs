@@ -16,6 +16,8 @@ namespace Domino.DataLayer.Constants
         public const string SpGetTreeList = "[dbo].[SP_FilterTreeRoots]";
         public const string SpGetTreeDifferences = "[dbo].[SP_GetTreeDifferences]";
         public const string SpGetTreeChangeCount = "[dbo].[SP_GetTreeChangeCount]";
+        public const string SpRemoveNodeFromTreeChangeLogState = "[dbo].[SP_RemoveNodeFromTreeChangeLogState]";
+        public const string SpGetPeriodNodeCodes = "[dbo].[SP_GetPeriodNodeCodes]";
 
         #endregion
 

@@ -79,7 +79,7 @@ namespace Domino.ServiceLayer
             var mappedNodeViewModels = treeService.GetNodesByIdList
                 (nodeIds, destinationPeriodId, false, true);
 
-            mappedNodeViewModels.RemoveAll(x => x.CompanyId == -1);
+            mappedNodeViewModels.RemoveAll(x => x.CreatedByCategoryId == -1);
             return mappedNodeViewModels;
         }
 

@@ -88,7 +88,7 @@ namespace Domino.ServiceLayer
 
             var operationRequired = new
             {
-                Up = FilterMappingResultMessages(consolidationModel.PeriodList),
+                Up = GetEquityPeriodIds(consolidationModel.PeriodList),
                 Down = GetArchivedPeriodIds(consolidationModel.PeriodList)
             };
 

@@ -115,7 +115,7 @@ namespace Domino.ServiceLayer
             RunTreeProcedure(model.Id, model.PeriodId, model.CompanyId);
             InsertChangeLogStates(model, model.Logs);
             if (model.CompanyType == CompanyType.Company)
-                FilterImportRows(model.Logs, model.PeriodId, model.CompanyId, model.UserId);
+                GetTreeChangeCounts(model.Logs, model.PeriodId, model.Id, model.UserId);
         }
 
         private TreeSyncResponse SyncTreeChanges(TreeSyncModel model)
@@ -128,7 +128,7 @@ namespace Domino.ServiceLayer
 
             InsertChangeLogStates(model, model.Logs);
             if (model.CompanyType == CompanyType.Company)
-                FilterImportRows(model.Logs, model.PeriodId, model.CompanyId, model.UserId);
+                GetTreeChangeCounts(model.Logs, model.PeriodId, model.Id, model.UserId);
 
             return response;
         }
@@ -315,7 +315,7 @@ namespace Domino.ServiceLayer
                 }
             }
 
-            var sourceSelects = sourceTypes.Select(n => n.Convert()).ToList();
+            var sourceSelects = sourceTypes.Select(n => new SelectItem { Text = n.Code, Value = n.Id }).ToList();
 
             var conflicts = BuildCompanyNodeValues(sourceSelects, model.PeriodId);
 
@@ -323,7 +323,7 @@ namespace Domino.ServiceLayer
             {
                 foreach (var conflict in conflicts)
                 {
-                    var node = sourceTypes.FirstOrDefault(c => c.Id == conflict.Id);
+                    var node = sourceTypes.FirstOrDefault(c => c.Id == conflict.Value);
 
                     var error = new ErrorMessage { Code = ErrorCodes.UnableToSyncAddDueToRepeatedCode };
                     error.KeyValues.Add(new KeyValuePair { Key = "Node", Value = node.DisplayName + "(کد: " + node.DisplayCode + ")" });

@@ -133,6 +133,9 @@ namespace Domino.ServiceLayer
             return !trees.Any(p => p.Id == treeId && p.PeriodId == periodId);
         }
 
+// Out of the build: written against node synchronization groups (NodeViewModel.SynchronizationGroupId), which no
+// part's model holds, and nothing calls this overload.
+#if NODE_SYNCHRONIZATION_GROUPS
         private List<int> ExecuteNodeCrud(List<int> nodeIds, int sourcePeriodId, int destinationPeriodId)
         {
             var invalidNodes = new List<int>();
@@ -156,6 +159,7 @@ namespace Domino.ServiceLayer
                 invalidNodes.AddRange(GetNodesDescendentIdList(notExistedNodesInSource, destinationPeriodId));
             return invalidNodes;
         }
+#endif
 
         public ErrorMessage HandleNewTree(TreeSyncModel model)
         {

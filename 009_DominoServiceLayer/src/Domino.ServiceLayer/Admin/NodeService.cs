@@ -28,7 +28,7 @@ namespace Domino.ServiceLayer
 
             var adjustmentItems = await this.adjustmentItems.Include(x => x.AdjustmentAutoItem)
                 .Join(adjustments, adjustmentItem => adjustmentItem.AdjustmentId, adjustment => adjustment.Id, (adjustmentItem, adjustment) => new { adjustmentItem, adjustment })
-                .Where(x => x.adjustment.PeriodId == requestModel.PeriodId && x.adjustment.StateType == 1 && !x.adjustment.Ineffective && x.adjustmentItem.StateType == 1 &&
+                .Where(x => x.adjustment.PeriodId == requestModel.PeriodId && x.adjustment.StateType == StateType.Active && !x.adjustment.Ineffective && x.adjustmentItem.StateType == StateType.Active &&
                 !x.adjustmentItem.Ineffective).Select(y => y.adjustmentItem).ToListAsync();
 
             var treeTypes = GetTreeTypes(adjustmentItems.Select(x => x.TreeId).Distinct().ToList(), requestModel.PeriodId);
@@ -103,7 +103,7 @@ namespace Domino.ServiceLayer
 
                     foreach (var groupNodeByParentId in groupingNode)
                     {
-                        var nodeIds = groupNodeByParentId.Select(x => x.TreeId).ToList();
+                        var nodeIds = groupNodeByParentId.Select(x => x.Id).ToList();
                         await CalculateGroupNodeAncestorsAsync(nodeIds, groupNodeByParentId.Key.Value, requestModel.PeriodId);
                     }
                 }
@@ -118,7 +118,7 @@ namespace Domino.ServiceLayer
                     {
                         if (treeTypes.FirstOrDefault(x => x.Key == grouping.Key).Value == TreeType.Hierarchy)
                         {
-                            var nodeIds = grouping.Select(x => x.TargetTreeId).ToList();
+                            var nodeIds = grouping.Select(x => x.NodeId).ToList();
                             await CalculateGroupNodeAncestorsAsync(nodeIds, grouping.Key, requestModel.PeriodId);
                         }
                         else
@@ -136,22 +136,19 @@ namespace Domino.ServiceLayer
                             {
                                 model.GroupNodeUpdates = grouping.Select(x => new SpGroupNodeUpdate
                                 {
-                                    NodeId = x.TargetTreeId,
-                                    Value = x.Value,
-                                    TaxValue = x.TaxValue,
-                                    OwnershipType = x.NodeOwnershipTypeId,
-                                    IsActual = x.IsActual
+                                    NodeId = x.NodeId,
+                                    CompanyId = x.CompanyId.GetValueOrDefault(),
+                                    BalanceSheetId = x.BalanceSheetId,
+                                    Value = x.Creditor - x.Debtor
                                 }).ToList();
                             }
                             else
                             {
                                 model.CompanyNodeUpdates = grouping.Select(x => new SpCompanyNodeUpdate
                                 {
-                                    CompanyId = x.TargetCompanyId,
-                                    NodeId = x.TargetTreeId,
-                                    Value = x.Value,
-                                    TaxValue = x.TaxValue,
-                                    IsActual = x.IsActual
+                                    CompanyId = x.CompanyId.GetValueOrDefault(),
+                                    NodeId = x.NodeId,
+                                    SheetId = x.BalanceSheetId.GetValueOrDefault()
                                 }).ToList();
                             }
                             await RefreshMappingNodeFlowsAsync(model);

@@ -26,7 +26,7 @@ namespace Domino.ServiceLayer
 
         private void InterpretCells(ReportInterpretingOptions reportInfo, List<TableTemplateRowViewModel> allCells, Dictionary<int, List<TableTemplateCellViewModel>> doneCells)
         {
-            var leafCells = allCells.SelectMany(x => x.RowCells).OrderBy(x => x.Row).ThenBy(x => x.ColumnIndex).ToList();
+            var leafCells = allCells.SelectMany(x => x.RowCells).OrderBy(x => x.Row).ThenBy(x => x.Col).ToList();
 
             #region cellsWithOutFormula
 
@@ -66,11 +66,9 @@ namespace Domino.ServiceLayer
             percentOrMultiplyAndTahsilDarsadCells = percentOrMultiplyAndTahsilDarsadCells ?? leafCells;
 
             //Calc PeriodEquivalent
-            var parentGeneratedNodesFromPreviousPeriod = AppendRowIndexCells(percentOrMultiplyAndTahsilDarsadCells, reportInfo.Periods.CurrentPeriod.Id, reportInfo.Periods.ComparativePeriods.ToComparativePeriod());
+            var parentGeneratedNodesFromPreviousPeriod = PrepareNodeLists(percentOrMultiplyAndTahsilDarsadCells, reportInfo.Periods.CurrentPeriod.Id, reportInfo.Periods.ComparativePeriods.ToComparativePeriod());
 
-            var leafCellsWithSimpleNode = percentOrMultiplyAndTahsilDarsadCells.Where(a => a.Value.Contains(GeneralConstants.SignAccountNode)
-            || a.Value.Contains(GeneralConstants.SignFinalAccountNode)
-            || a.Value.Contains(GeneralConstants.SignExplanatoryNode)).ToList();
+            var leafCellsWithSimpleNode = percentOrMultiplyAndTahsilDarsadCells.Where(a => a.IsNodeParsableCell()).ToList();
             ApplyPreCalculatedValues(leafCellsWithSimpleNode, reportInfo, doneCells);
 
             var percentCells = percentOrMultiplyAndTahsilDarsadCells.Where(a => a.CellValueType == CellValueType.Percent).ToList();
@@ -80,7 +78,7 @@ namespace Domino.ServiceLayer
             ApplyConsolidatedText(generalSumCells, reportInfo);
 
             var maximumCells = percentOrMultiplyAndTahsilDarsadCells.Where(a => a.CellValueType == CellValueType.Maximum).ToList();
-            InterpretMaximumCells(maximumCells, reportInfo, doneCells);
+            InterpretMaximumCells(maximumCells, leafCells, reportInfo, doneCells);
 
             var minimumCells = percentOrMultiplyAndTahsilDarsadCells.Where(a => a.CellValueType == CellValueType.Minimum).ToList();
             ApplyNodeNameText(minimumCells, parentGeneratedNodesFromPreviousPeriod);
@@ -114,9 +112,20 @@ namespace Domino.ServiceLayer
 
         }
 
+        /// <summary>
+        /// سلول های تابع بیشینه: مانند سلول های تابع دیگر از روی سلول هایی که به آنها ارجاع می دهند محاسبه می شوند
+        /// </summary>
+        private void InterpretMaximumCells(List<TableTemplateCellViewModel> maximumCells, List<TableTemplateCellViewModel> leafCells, ReportInterpretingOptions reportInfo, Dictionary<int, List<TableTemplateCellViewModel>> doneCells)
+        {
+            foreach (var cell in maximumCells)
+            {
+                CalculateFunctionCell(cell, leafCells, reportInfo, doneCells);
+            }
+        }
+
         private void InterpretLinkedCells(ReportInterpretingOptions reportInfo, List<TableTemplateCellViewModel> leafCells)
         {
-            var postponedCells = leafCells.Where(a => a.IsPostponed).ToList();
+            var postponedCells = leafCells.Where(a => a.Postpone).ToList();
             if (CollectionHelpers.HasItems(postponedCells))
             {
                 var linkedCells = leafCells.Where(a => postponedCells.Any(p => p.Address == a.Address)).ToList();
@@ -137,7 +146,7 @@ namespace Domino.ServiceLayer
         {
             foreach (var cell in leafCells)
             {
-                cell.Text = cell.Value.GetConsolidatedText(reportInfo.GroupChildren.ToDictionary(a => a.CompanyId, b => b.Text), reportInfo.CurrentCompanyId);
+                cell.Text = cell.Value.GetConsolidatedText(reportInfo.GroupChildren.ToDictionary(a => a.Value, b => b.Text), reportInfo.CurrentCompanyId);
                 cell.SetExcelValue();
             }
         }
@@ -253,7 +262,7 @@ namespace Domino.ServiceLayer
 
         private Tuple<List<TableTemplateCellViewModel>, List<TableTemplateCellViewModel>> PartitionCells(List<TableTemplateCellViewModel> summerizeCells)
         {
-            var summerizeSplites = summerizeCells.Where(x => x.Value.Contains(GeneralConstants.SignSummerizer)).ToList();
+            var summerizeSplites = summerizeCells.Where(x => x.IsNodeParsableCell()).ToList();
             var datas = summerizeSplites.Select(x => x.Address).ToList();
             var summerisedDatas = summerizeCells.Where(x => !datas.Contains(x.Address)).ToList();
             return Tuple.Create(summerizeSplites, summerisedDatas);
@@ -296,11 +305,11 @@ namespace Domino.ServiceLayer
                                         .SetDefaultAccountType(reportInfo.TemplateAccountType ?? 0);
                 }
 
-                var allowedCalculationOption = generateNodes.Where(a => a.TreeType == cell.ExtraParams.TreeType)
+                var allowedCalculationOption = generateNodes.Where(a => a.ValueAccountType == cell.ExtraParams.AccountType)
                                                               .ToList();
                 if (!CollectionHelpers.HasItems(allowedCalculationOption))
                 {
-                    cell.Text = CellTextConstant.NoData;
+                    cell.Text = string.Empty;
                     cell.SetOriginalValue();
                     cell.SetExcelValue();
                     continue;
@@ -308,10 +317,10 @@ namespace Domino.ServiceLayer
 
                 var sameTreeSelected = allowedCalculationOption.Select(a => a.TreeId).Distinct().Count() == 1;
 
-                var onlyMultiDimention = allowedCalculationOption.All(b => b.NodeSourceType == NodeSourceType.MultiScaleNode) ||
-                    allowedCalculationOption.All(b => b.NodeSourceType == NodeSourceType.MultiScaleFinalNode);
+                var onlyMultiDimention = allowedCalculationOption.All(b => b.NodesWithValue.All(n => n.ValueType == Domino.CommonResource.Enums.ValueType.NonNumeral)) ||
+                    allowedCalculationOption.All(b => b.NodesWithValue.All(n => n.ValueType != Domino.CommonResource.Enums.ValueType.NonNumeral));
                 var linkNodeIds = cell.Value.GetNodesIdList();
-                var linkNodes = allowedCalculationOption.SelectMany(a => a.CalculationOption).Where(a => linkNodeIds.Contains(a.Id)).ToList();
+                var linkNodes = allowedCalculationOption.SelectMany(a => a.NodesWithValue).Where(a => linkNodeIds.Contains(a.Id)).ToList();
                 if (sameTreeSelected || onlyMultiDimention)
                 {
                     switch (allowedCalculationOption.Select(a => a.TreeType).FirstOrDefault())

@@ -12,6 +12,7 @@ using Domino.Utility;
 using Domino.Utility.Extensions;
 using Domino.Utility.Helper;
 using Domino.ViewModels;
+using Domino.ViewModels.Utility;
 using Newtonsoft.Json;
 
 namespace Domino.ServiceLayer
@@ -159,6 +160,14 @@ namespace Domino.ServiceLayer
             data.ReportRows.SelectMany(a => a.RowCells).ToList().ForEach(FixCellCoordinate);
         }
 
+        /// <summary>
+        /// آدرس سلول کپی شده از روی سطر و ستون آن ساخته می شود
+        /// </summary>
+        private void FixCellCoordinate(TableTemplateCell cell)
+        {
+            cell.Address = cell.BuildCellAddress();
+        }
+
         public void ResetLinkTagsAfterCopy(List<CopyRecordsConnection<string>> tagConnections, int periodId)
         {
             try
@@ -258,7 +267,7 @@ namespace Domino.ServiceLayer
 
         private void ApplyCompanyCellRules(TableTemplateData data)
         {
-            data.ReportRows.SelectMany(a => a.RowCells).ToList().Where(p => p.MarkerType == CellMarkerType.Export).ToList().ForEach(UpdateExportCell);
+            data.ReportRows.SelectMany(a => a.RowCells).ToList().ForEach(p => p.CleanUnrelatedValue(CompanyType.Parent));
         }
     }
 }

@@ -158,7 +158,7 @@ namespace Domino.ServiceLayer
 
 			//get left nodes
 			var leftUnMappedNodes = mappingTreeModels
-				.Where(c => c.IsExpanded == true && c.IsMapped == false).Select(c => c.Id).Distinct().ToList();
+				.Where(c => c.NodeType != NodeType.Leaf && c.IsMapped == false).Select(c => c.Id).Distinct().ToList();
 
 			//result list parent nodes in mapping data
 			var remainingParent = mappedNodes.Except(leftUnMappedNodes).Except(removablecollection).Except(anyMappedChilds).ToList();
@@ -176,14 +176,14 @@ namespace Domino.ServiceLayer
 				mappingTreeModels.RemoveAll(c => remainingParent.Any(r => r == c.ParentId));
 
 				leftUnMappedNodes = mappingTreeModels
-							.Where(c => c.IsExpanded == true && c.IsMapped == false).Select(c => c.Id).Distinct().ToList();
+							.Where(c => c.NodeType != NodeType.Leaf && c.IsMapped == false).Select(c => c.Id).Distinct().ToList();
 
 				remainingParent = mappedNodes.Except(leftUnMappedNodes).Except(anyMappedChilds).ToList();
 			}
 
 			//remove always mapped parents from treeviewmodels
 			if (hideAlreadyMappedNode)
-				mappingTreeModels.Where(c => c.IsExpanded == true && c.Id != fiscalPeriodId).ToList().ForEach(c => c.IsDeleted = true);
+				mappingTreeModels.Where(c => c.NodeType != NodeType.Leaf && c.Id != fiscalPeriodId).ToList().ForEach(c => c.Deleted = true);
 		}
 
 		//FindUnmappedBranchIds
@@ -207,7 +207,7 @@ namespace Domino.ServiceLayer
 			{
 				if (mappingTreeModels.Any(c => c.Id == parent.Id))
 				{
-					var mappedChilds = treeService.GetConsolidateBranch<MappingTreeViewModel>(parent.Id, treeId, false, true, false).Where(c => c.IsLastNode)
+					var mappedChilds = treeService.GetConsolidateBranch<MappingTreeViewModel>(parent.Id, treeId, false, true, false).Where(c => c.NodeType == NodeType.Leaf)
 									.Select(c => c.Id).ToList();
 
 					var haventMappedChilds = mappingTreeModels.Where(c => c.ParentId == parent.Id)
@@ -409,15 +409,25 @@ namespace Domino.ServiceLayer
 
 				nodeMappingHistoryModels.Add(new NodeMappingHistoryModel
 				{
-					NodeFullCode = c.FullCode,
-					NodeName = c.Name,
-					NodeSequence = c.Sequence,
-					MappingStatus = MappingStatus(c, model)
+					SourceNodeId = c.Id,
+					SourceCode = c.Code,
+					SourceName = c.Name,
+					DestinationNodeId = model?.DestinationNodeId ?? 0,
+					MappingApproach = model?.MappingApproach,
+					ErrorType = MappingStatus(c, model)
 				});
 
 			});
 
 			return nodeMappingHistoryModels;
+		}
+
+		/// <summary>
+		/// وضعیت نگاشت گره در تاریخچه نگاشت
+		/// </summary>
+		private NodeMappingErrorType? MappingStatus(NodeViewModel node, NodeMappingHistory history)
+		{
+			return history?.NodeMappingHistoryDetails?.FirstOrDefault(d => d.NodeId == node.Id)?.MappingErrorType;
 		}
 
 		//ExportHistoryToExcel

@@ -94,8 +94,8 @@ namespace Domino.ServiceLayer
             //IF ALL RECORD WS REMOVED
             if (!CollectionHelpers.HasItems(templateCodes))
             {
-                _uow.DeleteThisRange(templates.Any(template => template.IsFirst == false)
-                    ? templates.Where(template => template.IsFirst == false)
+                _uow.DeleteThisRange(templates.Any(template => template.SubstituteNodeId == 0)
+                    ? templates.Where(template => template.SubstituteNodeId == 0)
                     : templates);
                 return;
             }
@@ -103,7 +103,7 @@ namespace Domino.ServiceLayer
 
             if (templates.Count <= 1) return;
 
-            var mainTemaplteForArivingCodes = templates.FirstOrDefault(template => template.IsFirst) ??
+            var mainTemaplteForArivingCodes = templates.FirstOrDefault(template => template.SubstituteNodeId != 0) ??
                                               CollectionHelpers.GetFirstItem(templates);
 
             templateCodes.ForEach(mappingTemplateCode =>
@@ -116,21 +116,21 @@ namespace Domino.ServiceLayer
 
         public MappingResultItems GetMappingResultItems(List<MappingResultEffectModel> model, int periodId)
         {
-            var treesCount = model.SelectMany(effect => effect.TreeIds).Count();
-            var sheetsCount = model.SelectMany(effect => effect.SheetIds).Count();
+            var treesCount = model.Select(effect => effect.TreeId).Count();
+            var sheetsCount = model.SelectMany(effect => effect.NonMappedFiles).Count();
             if (treesCount == 0 && sheetsCount == 0)
                 return null;
            
-            var treeIds = model.Select(effect => effect.NewTreeId).ToList();
-            var sheetIds = model.SelectMany(effect => effect.MainSheetIds).ToList();
-            sheetIds.AddRange(model.SelectMany(effect => effect.SheetIds));
+            var treeIds = model.Select(effect => effect.TreeId).ToList();
+            var sheetIds = model.SelectMany(effect => effect.MappedFiles).ToList();
+            sheetIds.AddRange(model.SelectMany(effect => effect.NonMappedFiles));
 
             var trees = treeService.GetTreesByIdList<SelectItem>(treeIds, periodId);
 
             var distinctSheetIds = sheetIds.Distinct().ToList();
             var sheets = balanceSheets.AsNoTracking()
                 .Where(sheet => distinctSheetIds.Contains(sheet.Id)).ToList()
-                .Select(sheet => new SelectItem(sheet)).ToList();
+                .Select(sheet => new SelectItem { Value = sheet.Id, Text = sheet.Name }).ToList();
 
             var incrementValue = 100 / (treesCount + sheetsCount); 
 
@@ -240,7 +240,7 @@ namespace Domino.ServiceLayer
                 var allmappingTemplates = GetMappingTemplates(
                     model.Tree.Value, model.PeriodId);
 
-                var firstMappingTemplates = allmappingTemplates.Where(template => template.IsFirst)
+                var firstMappingTemplates = allmappingTemplates.Where(template => template.SubstituteNodeId != 0)
                     .ToList();
 
                 MapTemplatePairs(firstMappingTemplates, allmappingTemplates,
@@ -255,6 +255,14 @@ namespace Domino.ServiceLayer
                 BalanceSheetName = model.Sheet.Text
             };
             return message;
+        }
+
+        /// <summary>
+        /// آیا برای این درخت و دوره الگوی نگاشت (جایگزینی گره) ثبت شده است
+        /// </summary>
+        private bool CheckSelectedMappingRuleForMappingTemplate(int treeId, int periodId)
+        {
+            return mappingTemplates.Any(template => template.TreeId == treeId && template.PeriodId == periodId);
         }
 
 

@@ -51,7 +51,7 @@ namespace Domino.ServiceLayer
         private List<CellTooltipModel> BuildFieldTooltips(List<TableTemplateCellViewModel> tableTemplateMapList, string callerIpAddress, int referencePeriodId, int companyId)
         {
             List<CellTooltipModel> availablePeriodTooltip = new List<CellTooltipModel>();
-            var allIdentifierCells = tableTemplateMapList.Where(x => x.CellType == DynamicTableCelltype.Identifier).ToList();
+            var allIdentifierCells = tableTemplateMapList.Where(x => x.Value.IsTableColumn()).ToList();
             if (!allIdentifierCells.Any())
             {
                 return availablePeriodTooltip;
@@ -66,7 +66,7 @@ namespace Domino.ServiceLayer
             foreach (var item in addressTableColumnsSchemaId)
             {
                 var currentCell = allIdentifierCells.FirstOrDefault(x => x.Address == item.Key);
-                var currentCellTitle = cellTitles.FirstOrDefault(x => x.Value == item.Value);
+                var currentCellTitle = cellTitles.FirstOrDefault(x => x.Id == item.Value);
                 availablePeriodTooltip.Add(new CellTooltipModel
                 {
                     Address = currentCell.Address,
@@ -80,7 +80,7 @@ namespace Domino.ServiceLayer
         private List<CellTooltipModel> BuildPeriodTooltips(List<TableTemplateCellViewModel> tableTemplateMapList, int referencePeriodId, List<ComparativePeriod> comparativePeriods)
         {
             List<CellTooltipModel> availablePeriodTooltip = new List<CellTooltipModel>();
-            var allFormulaCells = tableTemplateMapList.Where(x => x.CellType == DynamicTableCelltype.Formula).ToList();
+            var allFormulaCells = tableTemplateMapList.Where(x => x.IsNodeParsableCell()).ToList();
             if (!allFormulaCells.Any())
             {
                 return availablePeriodTooltip;
@@ -120,7 +120,7 @@ namespace Domino.ServiceLayer
                 counter++;
             }
             //Fill remaining by []
-            availablePeriodTooltip.ForEach(x => x.Title = tooltipRemainingText);
+            availablePeriodTooltip.ForEach(x => x.Title = string.Concat(x.NodesInReportCell.OrderBy(n => n.Order).Select(n => $"[{n.Path}]")));
 
             return availablePeriodTooltip;
         }
@@ -219,7 +219,7 @@ namespace Domino.ServiceLayer
         private List<CellTooltipModel> GetDynamicSheetCellTooltips(List<TableTemplateCellViewModel> tableTemplateMapList, int companyId)
         {
             List<CellTooltipModel> availablePeriodTooltip = new List<CellTooltipModel>();
-            var dynamicSheetCells = tableTemplateMapList.Where(x => x.CellType == DynamicTableCelltype.Select).ToList();
+            var dynamicSheetCells = tableTemplateMapList.Where(x => x.GetValueType() == CellValueType.Consolidated).ToList();
             if (!dynamicSheetCells.Any())
             {
                 return availablePeriodTooltip;
@@ -248,13 +248,13 @@ namespace Domino.ServiceLayer
         private List<CellTooltipModel> GetChartImageTooltips(int referencePeriodId, int periodId, List<TableTemplateCellViewModel> tableTemplateMapList)
         {
             List<CellTooltipModel> availablePeriodTooltip = new List<CellTooltipModel>();
-            var linkDestinations = this.GetChartImageLinkDestinations(periodId, referencePeriodId);
+            var linkDestinations = this.GetCachedDestinationBasedOnPeriod(referencePeriodId, periodId);
             if (!linkDestinations.Any())
             {
                 return availablePeriodTooltip;
             }
 
-            var groupByLinkDestinationsByTemplateId = linkDestinations.GroupBy(x => x.DestinationId).ToList();
+            var groupByLinkDestinationsByTemplateId = linkDestinations.GroupBy(x => x.SourcePeriodType).ToList();
             var referencePeriod = periodService.GetPeriod(referencePeriodId);
 
             foreach (var tmplt in groupByLinkDestinationsByTemplateId)
@@ -267,7 +267,7 @@ namespace Domino.ServiceLayer
         private List<CellTooltipModel> GetConstantValueTooltips(List<TableTemplateCellViewModel> tableTemplateMapList)
         {
             List<CellTooltipModel> availablePeriodTooltip = new List<CellTooltipModel>();
-            var constantTableCells = tableTemplateMapList.Where(x => x.CellType == DynamicTableCelltype.ConstantTable).ToList();
+            var constantTableCells = tableTemplateMapList.Where(x => x.GetValueType() == CellValueType.Constant).ToList();
             if (!constantTableCells.Any())
             {
                 return availablePeriodTooltip;
@@ -289,20 +289,20 @@ namespace Domino.ServiceLayer
         private List<CellTooltipModel> BuildLinkedTemplateTooltips(int comparativePeriodId, List<LinkDestination> linkDestinations, List<TableTemplateCellViewModel> chartImageCells)
         {
             List<CellTooltipModel> availablePeriodTooltips = new List<CellTooltipModel>();
-            var linksDestinationIds = linkDestinations.Select(x => x.LinkKey).ToList();
+            var linksDestinationIds = linkDestinations.Select(x => x.SourceTag).ToList();
 
-            var linkSources = GetLinkSourcesId(linksDestinationIds, comparativePeriodId);
-            var linkedTemplateIds = linkSources.Select(x => x.DataId).Distinct().ToList();
+            var linkSources = GetCachedSourcesBasedOnTags(linksDestinationIds, comparativePeriodId);
+            var linkedTemplateIds = linkSources.Select(x => x.ReportTemplateId).Distinct().ToList();
 
             var linkedReportTemplates = GetReportTemplates(linkedTemplateIds, comparativePeriodId, false);
             foreach (var linkDestination in linkDestinations)
             {
-                var linkSource = linkSources.FirstOrDefault(x => x.LinkKey == linkDestination.LinkKey);
+                var linkSource = linkSources.FirstOrDefault(x => x.Tag == linkDestination.SourceTag);
                 if (linkSource == null)
                 {
                     continue;
                 }
-                var linkedReportTemplate = linkedReportTemplates.FirstOrDefault(x => x.Id == linkSource.DataId);
+                var linkedReportTemplate = linkedReportTemplates.FirstOrDefault(x => x.Id == linkSource.ReportTemplateId);
                 if (linkedReportTemplate == null)
                 {
                     continue;

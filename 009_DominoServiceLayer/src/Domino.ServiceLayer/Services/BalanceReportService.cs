@@ -411,7 +411,7 @@ namespace Domino.ServiceLayer
             List<int> involvedCompanies = groupBalanceReportList.Where((gbr) => 
                                          (filter.CompanyId == -1 &&
                                           filter.DisplayCompaniesOption == DisplayCompaniesOption.NodeRelatedCompanies) ?
-                                          gbr.Mapping.RelatedCompanyId == gbr.CompanyId : true)
+                                          (gbr.Creditors() != 0 || gbr.Debtors() != 0 || gbr.ConfirmedCreditorFlow != 0 || gbr.ConfirmedDebtorFlow != 0) : true)
                                         .Select((gbr) => gbr.CompanyId)
                                         .ToList(); 
 

@@ -281,16 +281,19 @@ namespace Domino.ServiceLayer
             return finalQueryResult;
         }
 
+// Out of the build: pastes aggregation results into tree nodes through ITreeService.SetNodeValue and the document's
+// PaasteSettingType, which no part holds, and nothing calls this method.
+#if TREE_PASTE_SETTINGS
         private ErrorMessage SaveTableRecords(DynamicDocumentViewModel document, List<BsonDocument> values, int downloadedFrom, int numberOfDocumentsToDownload)
         {
             return ExecuteHandler.TryExecute(() =>
             {
                 List<AggregationResult> doc = values.Select(calcValue =>
                 {
-                    return calcValue.ToAggregationResult();
+                    return new AggregationResult { SourceRow = calcValue };
                 }).ToList();
 
-                var properties = document.TreeComputationalProperties();
+                var properties = document.ColumnProperties();
 
                 return treeService.SetNodeValue(doc, document.PaasteSettingType, document.PeriodId, properties.TreeId);
             }, () =>
@@ -301,6 +304,7 @@ namespace Domino.ServiceLayer
                 };
             });
         }
+#endif
         #endregion
     }
 }

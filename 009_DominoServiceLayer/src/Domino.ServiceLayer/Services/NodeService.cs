@@ -4,6 +4,8 @@ using Domino.ChartHandler;
 using Domino.CommonResource.Constants;
 using Domino.CommonResource.Enums;
 using Domino.DataLayer;
+using Domino.DataLayer.Constants;
+using Domino.DataLayer.ProcedureInputs.CommonInputs;
 using Domino.DomainClasses;
 using Domino.ViewModels;
 using Domino.ViewModels.ViewModels.BalanceReport;
@@ -82,9 +84,9 @@ namespace Domino.ServiceLayer
                         }
                         var temp = node.GetDataList();
                         formulaModels.AddRange(temp.Where(x => x.Formula != FormulaValueSource.Profit));
-                        formulaModels.AddRange(temp.Where(x => x.Formula == FormulaValueSource.Profit && parentKeyLists.Contains(x.ParentKey)));
-                        formulaModels.AddRange(temp.Where(x => parentKeyLists.Contains(x.ParentKey)));
-                        formulaModels.AddRange(temp.Where(x => parentKeyList.Contains(x.ParentKey)));
+                        formulaModels.AddRange(temp.Where(x => x.Formula == FormulaValueSource.Profit && x.NodesInFormula(companyType).Any(parentKeyLists.Contains)));
+                        formulaModels.AddRange(temp.Where(x => x.NodesInFormula(companyType).Any(parentKeyLists.Contains)));
+                        formulaModels.AddRange(temp.Where(x => x.NodesInFormula(companyType).Any(parentKeyList.Contains)));
                         if (companyType == CompanyType.Normal && node.Key.Contains(string.Format("{0}_", period)))
                         {
                             var anyChild = parentKeyLists.Where(x => x.StartsWith("TreeNote_")).Any(x => node.Key.StartsWith(x));
@@ -127,12 +129,12 @@ namespace Domino.ServiceLayer
 
         private Tuple<List<NodeFormulaModel>, List<NodeFormulaModel>> PartitionFormulas(List<NodeFormulaModel> formulaModels)
         {
-            var valueNodeCollection = formulaModels.Where(x => x.OpType == OperationType.Value).ToList();
-            var nonValueNodeCollection = formulaModels.Where(x => x.OpType != OperationType.Value).ToList();
+            var valueNodeCollection = formulaModels.Where(x => x.FormulaType == FormulaType.ValueFormula).ToList();
+            var nonValueNodeCollection = formulaModels.Where(x => x.FormulaType != FormulaType.ValueFormula).ToList();
             var cyclicNode = new List<NodeFormulaModel>();
             foreach (var node in valueNodeCollection)
             {
-                if (nonValueNodeCollection.Any(x => x.ParentKey == node.ParentKey))
+                if (nonValueNodeCollection.Any(x => x.TargetNode == node.TargetNode && x.TargetCompany == node.TargetCompany))
                 {
                     cyclicNode.Add(node);
                 }
@@ -146,44 +148,9 @@ namespace Domino.ServiceLayer
 
         private async Task CalculateNodeAsync(NodeViewModel node, InfoToCalculateModel calculationModel)
         {
-            var nodeValue = new NodeValue
-            {
-                AccountType = node.AccountType,
-                AllowAction = node.AllowAction,
-                Ancestor = node.Ancestor,
-                AncestorDisplayName = node.AncestorDisplayName,
-                CompanyType = node.CompanyType,
-                DisplayName = node.DisplayDetails.DisplayName,
-                LayerNo = node.LayerNo,
-                TreeId = node.TreeId,
-                TreeType = node.TreeType,
-                NodeId = calculationModel.Key,
-                Period = calculationModel.Period,
-                LastUpdated = DateTimeOffset.Now,
-                Visiblity = node.Visiblity,
-                NodeType = node.NodeType,
-                PersonId = calculationModel.PersonId
-            };
-            switch (node.TreeType)
-            {
-                case TreeType.FlatAccrual:
-                    nodeValue.Value = node.Flat.ToString();
-                    break;
-
-                case TreeType.USDAccrual:
-                    nodeValue.CurrencyAccrualRate = node.CurrencyAccrualRate;
-                    nodeValue.Value = node.USD.ToString();
-                    break;
-
-                default:
-                    nodeValue.Creditor = calculationModel.Creditor;
-                    nodeValue.Debtor = calculationModel.Debtor;
-                    nodeValue.Value = calculationModel.Amount.ToString();
-                    break;
-            }
-            await nodeDl.SetNodeValue(nodeValue);
-            var logValue = new NodeCalculateLog(nodeValue.CompanyType, nodeValue.Period, logParams.PersonId, nodeValue);
-            await logBatchHandler.InsertAsync(logValue);
+            var amount = await ComputeAccountBalanceAsync(node.Formula, node.AccountType, calculationModel);
+            var previousValue = nodeValues.FirstOrDefault(n => n.NodeId == node.Id && n.PeriodId == calculationModel.PeriodId);
+            SaveNodeValue(node, calculationModel.PeriodId, node.Formula, amount, ValueState.Calculated, previousValue);
         }
 
         /// <summary>
@@ -196,8 +163,9 @@ namespace Domino.ServiceLayer
         private async Task<Dictionary<string, string>> ResolveFormulaValuesAsync(InfoToCalculateModel calculationModel, List<KeyValuePair<string, string[]>> nodeFormulaAllowNull, AccountType targetAccount)
         {
             var finalResult = new Dictionary<string, string>();
-            var nodeIdList = calculationModel.NodeRange.Select(x => x.NodeId).ToList();
-            var balanceReportList = GetBalanceReportBasicByFilterBy(calculationModel.Period, CompanyType.Normal, nodeIdList);
+            var nodeRange = await GetNodesAsync(nodeFormulaAllowNull.Select(x => x.Value[0]).Distinct().ToList(), calculationModel.PeriodId);
+            var nodeIdList = nodeRange.Select(x => x.Id).ToList();
+            var balanceReportList = GetBalanceReportBasicByFilterBy(calculationModel.PeriodId, calculationModel.CompanyType, nodeIdList);
             foreach (var node in nodeFormulaAllowNull)
             {
                 var splitFormula = node.Value;
@@ -205,15 +173,15 @@ namespace Domino.ServiceLayer
                 {
                     continue;
                 }
-                var nodeMatch = calculationModel.NodeRange.FirstOrDefault(x => x.NodeId.ToString() == node.Key);
+                var nodeMatch = nodeRange.FirstOrDefault(x => x.Code == splitFormula[0]);
                 if (nodeMatch == null)
                 {
                     continue;
                 }
-                var nodeNotePeriod = splitFormula[1] == string.Format("TreeNote_{0}_", calculationModel.Period) ? 0 : int.Parse(splitFormula[1]);
+                var nodeNotePeriod = splitFormula[1] == string.Format("TreeNote_{0}_", calculationModel.PeriodId) ? 0 : int.Parse(splitFormula[1]);
                 var groupedBalanceReportList = nodeNotePeriod == 0
-                    ? balanceReportList.Where(x => x.NodeId == nodeMatch.DisplayDetails.DisplayName).ToList()
-                    : balanceReportList.Where(x => x.DisplayName == nodeMatch.DisplayDetails.DisplayName).ToList();
+                    ? balanceReportList.Where(x => x.NodeId == nodeMatch.Id).ToList()
+                    : balanceReportList.Where(x => x.NodeId == nodeMatch.Id && x.CompanyId == nodeNotePeriod).ToList();
 
                 if (!groupedBalanceReportList.Any())
                 {
@@ -223,8 +191,8 @@ namespace Domino.ServiceLayer
                 if (targetAccount == AccountType.Both)
                 {
                     var amount = splitFormula[2] == FormulaValueSource.BaseValue
-                        ? groupedBalanceReportList.Sum(x => x.Debit) - groupedBalanceReportList.Sum(x => x.Credit)
-                        : groupedBalanceReportList.Sum(x => x.CreditedDebitedBalance);
+                        ? groupedBalanceReportList.Sum(x => x.TotalDebtor) - groupedBalanceReportList.Sum(x => x.TotalCreditor)
+                        : groupedBalanceReportList.Sum(x => x.FinalBalance);
                     var absAmount = Math.Abs(amount);
                     var resultSet = absAmount.ToString();
                     finalResult.Add(node.Key, resultSet);
@@ -233,11 +201,11 @@ namespace Domino.ServiceLayer
                 {
                     var amount = splitFormula[2] == FormulaValueSource.BaseValue
                         ? ((nodeMatch as NodeAddModel).AccountType == AccountType.Debit)
-                        ? groupedBalanceReportList.Sum(x => x.Debit) - groupedBalanceReportList.Sum(x => x.Credit)
-                        : groupedBalanceReportList.Sum(x => x.Credit) - groupedBalanceReportList.Sum(x => x.Debit)
+                        ? groupedBalanceReportList.Sum(x => x.TotalDebtor) - groupedBalanceReportList.Sum(x => x.TotalCreditor)
+                        : groupedBalanceReportList.Sum(x => x.TotalCreditor) - groupedBalanceReportList.Sum(x => x.TotalDebtor)
                         : (nodeMatch as NodeAddModel).AccountType == AccountType.Debit
-                        ? groupedBalanceReportList.Sum(x => x.CreditedDebitedBalanceDebit) - groupedBalanceReportList.Sum(x => x.CreditedDebitedBalanceCredit)
-                        : groupedBalanceReportList.Sum(x => x.CreditedDebitedBalanceCredit) - groupedBalanceReportList.Sum(x => x.CreditedDebitedBalanceDebit);
+                        ? groupedBalanceReportList.Sum(x => x.DebtorBalance) - groupedBalanceReportList.Sum(x => x.CreditorBalance)
+                        : groupedBalanceReportList.Sum(x => x.CreditorBalance) - groupedBalanceReportList.Sum(x => x.DebtorBalance);
                     string resultSet;
                     if (targetAccount == (nodeMatch as NodeAddModel).AccountType)
                     {
@@ -255,6 +223,17 @@ namespace Domino.ServiceLayer
         }
 
         /// <summary>
+        ///     Gets the worksheet rows of the given nodes in a period, from cache or from db.
+        /// </summary>
+        private List<BalanceReportBasic> GetBalanceReportBasicByFilterBy(int periodId, CompanyType companyType, List<int> nodeIdList)
+        {
+            var report = cacheProvider.GetFromCache<List<BalanceReportBasic>>(FormatPeriodKey(periodId))
+                ?? unitOfWork.CallProcedure<BalanceReportBasic>(SqlStoreProcedures.SpGetWorksheetValuesToCache,
+                    new SpPeriodIdCompanyTypeInput { PeriodId = periodId, CompanyType = companyType }).ToList();
+            return report.Where(x => nodeIdList.Contains(x.NodeId)).ToList();
+        }
+
+        /// <summary>
         ///     Gets the balance report values of the formula nodes.
         /// </summary>
         /// <param name="nodeFormulaAllowNull">The node formulas.</param>
@@ -266,7 +245,7 @@ namespace Domino.ServiceLayer
         private Dictionary<string, string> FormatBalanceValues(List<KeyValuePair<string, string[]>> nodeFormulaAllowNull, int period, int notePeriod, List<NodeViewModel> nodes, AccountType targetAccount)
         {
             var finalResult = new Dictionary<string, string>();
-            var nodeIdList = nodes.Select(x => x.NodeId).ToList();
+            var nodeIdList = nodes.Select(x => x.Id).ToList();
             var balanceReportList = GetBalanceReportBasicByFilterBy(period, CompanyType.Normal, nodeIdList);
             foreach (var node in nodeFormulaAllowNull)
             {
@@ -275,15 +254,15 @@ namespace Domino.ServiceLayer
                     continue;
                 }
                 var splitFormula = node.Value;
-                var nodeMatch = nodes.FirstOrDefault(x => x.NodeId.ToString() == splitFormula[0]);
+                var nodeMatch = nodes.FirstOrDefault(x => x.Code == splitFormula[0]);
                 if (nodeMatch == null)
                 {
                     continue;
                 }
                 var companyId = splitFormula[1] == string.Format("TreeNote_{0}_", notePeriod) ? 0 : int.Parse(splitFormula[1]);
                 var groupedBalanceReportList = companyId == 0
-                    ? balanceReportList.Where(x => x.NodeId == nodeMatch.DisplayDetails.DisplayName).ToList()
-                    : balanceReportList.Where(x => x.DisplayName == nodeMatch.DisplayDetails.DisplayName && x.CompanyId == companyId).ToList();
+                    ? balanceReportList.Where(x => x.NodeId == nodeMatch.Id).ToList()
+                    : balanceReportList.Where(x => x.NodeId == nodeMatch.Id && x.CompanyId == companyId).ToList();
 
                 if (!groupedBalanceReportList.Any())
                 {
@@ -295,11 +274,11 @@ namespace Domino.ServiceLayer
                     var nodeAccountType = (nodeMatch as NodeAddModel).AccountType;
                     var amount = splitFormula[2] == FormulaValueSource.BaseValue
                         ? nodeAccountType == AccountType.Debit
-                        ? groupedBalanceReportList.Sum(x => x.Debit) - groupedBalanceReportList.Sum(x => x.Credit)
-                        : groupedBalanceReportList.Sum(x => x.Credit) - groupedBalanceReportList.Sum(x => x.Debit)
+                        ? groupedBalanceReportList.Sum(x => x.TotalDebtor) - groupedBalanceReportList.Sum(x => x.TotalCreditor)
+                        : groupedBalanceReportList.Sum(x => x.TotalCreditor) - groupedBalanceReportList.Sum(x => x.TotalDebtor)
                         : nodeAccountType == AccountType.Debit
-                        ? groupedBalanceReportList.Sum(x => x.CreditedDebitedBalanceDebit) - groupedBalanceReportList.Sum(x => x.CreditedDebitedBalanceCredit)
-                        : groupedBalanceReportList.Sum(x => x.CreditedDebitedBalanceCredit) - groupedBalanceReportList.Sum(x => x.CreditedDebitedBalanceDebit);
+                        ? groupedBalanceReportList.Sum(x => x.DebtorBalance) - groupedBalanceReportList.Sum(x => x.CreditorBalance)
+                        : groupedBalanceReportList.Sum(x => x.CreditorBalance) - groupedBalanceReportList.Sum(x => x.DebtorBalance);
                     var resultSet = targetAccount == nodeAccountType
                         ? amount.ToString()
                         : (decimal.MinusOne * amount).ToString();
@@ -308,8 +287,8 @@ namespace Domino.ServiceLayer
                 else
                 {
                     var amount = splitFormula[2] == FormulaValueSource.BaseValue
-                        ? groupedBalanceReportList.Sum(x => x.Debit) - groupedBalanceReportList.Sum(x => x.Credit)
-                        : groupedBalanceReportList.Sum(x => x.CreditedDebitedBalance);
+                        ? groupedBalanceReportList.Sum(x => x.TotalDebtor) - groupedBalanceReportList.Sum(x => x.TotalCreditor)
+                        : groupedBalanceReportList.Sum(x => x.FinalBalance);
                     finalResult.Add(node.Key, Math.Abs(amount).ToString());
                 }
             }
@@ -327,7 +306,7 @@ namespace Domino.ServiceLayer
         private Dictionary<string, string> BuildBalanceValues(List<KeyValuePair<string, string[]>> nodeFormulaAllowNull, int period, List<NodeViewModel> nodes, AccountType targetAccount)
         {
             var finalResult = new Dictionary<string, string>();
-            var nodeIdList = nodes.Select(x => x.NodeId).ToList();
+            var nodeIdList = nodes.Select(x => x.Id).ToList();
             var nodeValue = GetNodeValues(period, CompanyType.Normal, nodeIdList, null);
             foreach (var node in nodeFormulaAllowNull)
             {
@@ -335,13 +314,13 @@ namespace Domino.ServiceLayer
                 {
                     continue;
                 }
-                var nodeMatch = nodes.FirstOrDefault(x => x.NodeId.ToString() == node.Key);
+                var nodeMatch = nodes.FirstOrDefault(x => x.Code == node.Value[0]);
                 if (nodeMatch == null)
                 {
                     finalResult.Add(node.Key, "NO_VALUE");
                     continue;
                 }
-                var matchNodeValue = nodeValue.FirstOrDefault(x => x.NodeId == nodeMatch.NodeId);
+                var matchNodeValue = nodeValue.FirstOrDefault(x => x.NodeId == nodeMatch.Id);
                 if (string.IsNullOrEmpty(matchNodeValue?.Value))
                 {
                     finalResult.Add(node.Key, "NO_VALUE");

@@ -46,7 +46,7 @@ namespace Domino.ServiceLayer
                     if (reportContent != null && item.TemplateTableType != TemplateTableType.Management)
                     {
                         var summary = reportContent.ContentSummary ?? new ReportContentSummary();
-                        summary.LinkedTags = BuildNodeTooltips(reportContent.ReportRows.SelectMany(r => r.RowCells).ToList());
+                        summary.LinkedTags = GetSourcesFromLinkerTable(reportContent.ReportRows.SelectMany(r => r.RowCells).ToList());
 
                         reportContent.UpdateSummary(summary);
 
@@ -64,11 +64,52 @@ namespace Domino.ServiceLayer
                     ParameterName = "@tableVariable",
                     SqlDbType = SqlDbType.Structured,
                     TypeName = "[dbo].[ReportTemplateRowSummary]",
-                    Value = templateSummaries.ToDataTable()
+                    Value = ToDataTable(templateSummaries)
                 };
 
                 unitOfWork.CallVoidProcedure("UpdateReportContentSummary", parameter);
             }
+        }
+
+        /// <summary>
+        /// جدول پارامتر جدولی ReportTemplateRowSummary: خلاصه (Text) و شناسه قالب (Value)
+        /// </summary>
+        private static DataTable ToDataTable(List<SelectItem> items)
+        {
+            var table = new DataTable(nameof(SelectItem));
+            table.Columns.Add(nameof(SelectItem.Text), typeof(string));
+            table.Columns.Add(nameof(SelectItem.Value), typeof(int));
+            foreach (var item in items)
+                table.Rows.Add((object)item.Text ?? DBNull.Value, item.Value);
+            return table;
+        }
+
+        /// <summary>
+        /// محتوای json قالب های گزارش دوره را دوباره (در قالب فعلی) ذخیره می کند؛ در دوره ای که از میانه آن ادامه داده می شود از قالب reportTemplateId آغاز می کند
+        /// </summary>
+        /// <returns>false اگر دوره محتوایی برای پردازش نداشته باشد</returns>
+        private bool ProcessPeriodOfReportTemplates(Period period, int periodId, int reportTemplateId, int cellId)
+        {
+            var startTemplateId = period.Id == periodId ? reportTemplateId : 0;
+            var contents = reportTemplates.Include(r => r.ReportContent)
+                .Where(r => r.PeriodId == period.Id && r.ReportContent != null && r.Id >= startTemplateId)
+                .OrderBy(r => r.Id)
+                .Select(r => r.ReportContent)
+                .ToList();
+            if (!contents.Any())
+                return false;
+
+            Logger.WriteEntry("ReformatJsonLog", $"Period:{period.Id}-Starting for Period");
+            foreach (var content in contents)
+            {
+                var rows = content.ReportRows;
+                content.UpdateRows(rows);
+                unitOfWork.MarkAsChanged(content);
+                unitOfWork.Commit();
+                Logger.WriteEntry("ReformatJsonLog", $"Period:{period.Id}-ReportTemplate:{content.ReportTemplateId}-Cell:{rows.Sum(r => r.RowCells.Count)}");
+            }
+
+            return true;
         }
 
         /// <summary>

@@ -43,7 +43,7 @@ namespace Domino.ServiceLayer
             var duplicateCodes = BuildCompanyNodeValues(selectItemList, companyId);
             if (CollectionHelpers.HasItems(duplicateCodes))
             {
-                var name = GetConsolidatedCompanyInfo(periodId, companyId).Name;
+                var name = companyService.Get(companyId, periodId).Name;
 
                 return new Tuple<ErrorMessage, List<DbNode>>(
                         new ErrorMessage
@@ -65,10 +65,10 @@ namespace Domino.ServiceLayer
             List<int> adjustmentIds,
             List<NodeViewModel> includedNodes)
         {
-            var copyingNodes = consolidatedCompanies.Where(info => info.CategoryId == categoryId)
+            var copyingNodes = consolidatedCompanies.Where(info => info.ParentId == categoryId)
                 .Select(info => info.Id).ToList();
 
-            var missingNodes = consolidatedCompanies.Where(info => info.CategoryId != categoryId)
+            var missingNodes = consolidatedCompanies.Where(info => info.ParentId != categoryId)
                 .Select(info => info.Id).Intersect(consolidatedCompanies.Select(info => info.Id))
                 .Except(adjustmentIds).ToList();
 
@@ -128,10 +128,10 @@ namespace Domino.ServiceLayer
                             .OrderBy(d => d.Id).ThenBy(d => d.CompanyType)
                             .ToList();
 
-                    var categoriesIds = companies.Where(d => d.CategoryId == treeId).Select(d => d.Id).ToList();
+                    var categoriesIds = companies.Where(d => d.ParentId == treeId).Select(d => d.Id).ToList();
 
                     var safeNodes = new List<NodeViewModel>(includedNodes
-                        .Where(d => d.CategoryId == treeId));
+                        .Where(d => d.CreatedByCategoryId == treeId));
                     safeNodes.Add(rootGroup);
 
                     itemCount += CountCopiedNodes(periodId, treeId, 1, companies, categoriesIds, safeNodes);
@@ -159,6 +159,109 @@ namespace Domino.ServiceLayer
 
             return item;
         }
+
+        #region Consolidation nodes
+
+        /// <summary>
+        /// گره تلفیقی شرکت هایی که هنوز زیر گره والد تلفیق گره ندارند ساخته می شود (با کد تازه از الگوی درخت)
+        /// </summary>
+        private Tuple<ErrorMessage, List<DbNode>> BuildMissingConsolidationNodes(int periodId, int companyId,
+            List<NodeViewModel> parents, List<ConsolidatedCompanyInfo> companies, List<NodeViewModel> treeNodes,
+            List<NodeViewModel> createdNodes)
+        {
+            foreach (var parent in parents)
+            {
+                var existingCompanies = treeNodes
+                    .Where(n => n.ParentId == parent.Id && n.ConsolidateCompany.HasValue)
+                    .Select(n => n.ConsolidateCompany.Value).ToList();
+                var missingCompanies = companies.Where(c => !existingCompanies.Contains(c.Id)).ToList();
+                if (!CollectionHelpers.HasItems(missingCompanies)) continue;
+
+                var codes = GenerateNodeCodes(missingCompanies.Count, parent.Pattern);
+                for (var i = 0; i < missingCompanies.Count && i < codes.Count; i++)
+                {
+                    createdNodes.Add(CreateNodeFromSelection(codes[i], missingCompanies[i], parent));
+                }
+            }
+
+            return BuildNodeCopies(companyId, periodId, createdNodes, parents);
+        }
+
+        private Tuple<ErrorMessage, List<DbNode>> ResetConsolidateByPlan(ConsolidationNodeResetModel model,
+            List<NodeViewModel> nodes, List<NodeViewModel> selectedNodes, List<int> consolidatedSettingIds,
+            List<ConsolidatedCompanyInfo> consolidateCompanies)
+        {
+            var parents = nodes.Where(n => n.NodeType == NodeType.ConsolidateParentNode).ToList();
+            var treeNodes = nodes.Concat(selectedNodes).ToList();
+            var companies = consolidateCompanies.Where(c => consolidatedSettingIds.Contains(c.Id)).ToList();
+
+            return BuildMissingConsolidationNodes(model.PeriodId, model.CompanyId, parents, companies, treeNodes, new List<NodeViewModel>());
+        }
+
+        private Tuple<ErrorMessage, List<DbNode>> CopyDbNodes(int periodId, int companyId, int treeId, int rootGroup,
+            List<NodeViewModel> parents, List<ConsolidatedCompanyInfo> companies, List<int> categoryCompanyIds,
+            List<NodeViewModel> treeNodes)
+        {
+            // شرکت های دسته ای که زیرمجموعه همین درخت هستند پیش از شرکت های دیگر می آیند
+            var orderedCompanies = companies.OrderByDescending(c => categoryCompanyIds.Contains(c.Id)).ToList();
+
+            return BuildMissingConsolidationNodes(periodId, companyId, parents, orderedCompanies, treeNodes, new List<NodeViewModel>());
+        }
+
+        /// <summary>
+        /// افزودن گره های تلفیقی شرکت ها زیر گره های والد تلفیق و ذخیره آن ها
+        /// </summary>
+        private Tuple<List<ErrorMessage>, List<NodeViewModel>> AddConsolidationNodesUnder(int periodId, int companyId,
+            List<NodeViewModel> parents, List<int> companyIds, int? referencePeriod)
+        {
+            var errors = new List<ErrorMessage>();
+            var addedNodes = new List<NodeViewModel>();
+            var companies = companyService.GetByIdList<ConsolidatedCompanyInfo>(companyIds, referencePeriod)
+                .OrderBy(i => i.Id).ThenBy(i => i.CompanyType).ToList();
+
+            foreach (var treeParents in parents.GroupBy(p => p.RootId ?? p.Id))
+            {
+                var treeNodes = GetNodesDescendents(treeParents.Select(p => p.Id).ToList(), periodId, false, false);
+                var createdNodes = new List<NodeViewModel>();
+                var result = BuildMissingConsolidationNodes(periodId, companyId, treeParents.ToList(), companies, treeNodes, createdNodes);
+                if (result.Item1 != null)
+                {
+                    errors.Add(result.Item1);
+                    continue;
+                }
+
+                ExecuteNodeCrud(result.Item2, treeParents.Key, periodId);
+                addedNodes.AddRange(createdNodes);
+            }
+
+            return new Tuple<List<ErrorMessage>, List<NodeViewModel>>(errors, addedNodes);
+        }
+
+        /// <summary>
+        /// گره های تلفیقی شرکت ها زیر گره گروه ریشه
+        /// </summary>
+        private Tuple<List<ErrorMessage>, List<NodeViewModel>> a(int periodId, int companyId, int rootGroup, List<int> companyIds, int? referencePeriod)
+        {
+            var rootGroupNode = GetNode(rootGroup, periodId);
+            return AddConsolidationNodesUnder(periodId, companyId, new List<NodeViewModel> { rootGroupNode }, companyIds, referencePeriod);
+        }
+
+        /// <summary>
+        /// گره های تلفیقی شرکت ها زیر همه گره های والد تلفیق دوره
+        /// </summary>
+        private Tuple<List<ErrorMessage>, List<NodeViewModel>> cyw(int periodId, List<int> companyIds)
+        {
+            var parents = unitOfWork.CallProcedure<NodeViewModel>(Domino.DataLayer.Constants.SqlStoreProcedures.SpGetNodes, new Domino.DataLayer.ProcedureInputs.SpGetNodesInput
+            {
+                QueryType = QueryType.SelectConsolidationBranches,
+                PeriodId = periodId
+            }).Where(n => n.NodeType == NodeType.ConsolidateParentNode).ToList();
+            var period = periodSet.FirstOrDefault(p => p.Id == periodId);
+
+            return AddConsolidationNodesUnder(periodId, period?.CreatedByCategoryId ?? 0, parents, companyIds, periodId);
+        }
+
+        #endregion
 
         private List<TreeSetting> GetTreeSettingsByPeriod(int periodId)
         {
@@ -195,10 +298,10 @@ namespace Domino.ServiceLayer
             var companies = companyService.GetByIdList<ConsolidatedCompanyInfo>(missingCompanyIds, model.ReferencePeriod)
                 .OrderBy(i => i.Id).ThenBy(i => i.CompanyType).ToList();
             
-            var missingCompanyCategories = companies.Where(i => i.CategoryId == model.TreeId)
+            var missingCompanyCategories = companies.Where(i => i.ParentId == model.TreeId)
                 .Select(i => i.Id).ToList();
             
-            var fullNodes = new List<NodeViewModel>(treeNodes.Where(i => i.CategoryId == model.TreeId));
+            var fullNodes = new List<NodeViewModel>(treeNodes.Where(i => i.CreatedByCategoryId == model.TreeId));
             fullNodes.Add(node);
 
             if (Equals(model.CompanyType, CompanyType.Category) && node.CreatedByCategoryId == model.CompanyId)

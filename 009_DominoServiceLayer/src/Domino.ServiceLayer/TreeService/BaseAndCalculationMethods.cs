@@ -24,7 +24,7 @@ namespace Domino.ServiceLayer
 
             var nodeDetails = FormulaExtractor.ExtractCodeDetails(formula);
 
-            var allPeriodIds = periodService.GetConsolidatedPeriods(periodId).ToDictionary(x => x.ConsolidatedPeriodId, x => x.ConsolidatedParentPeriodId);
+            var allPeriodIds = periodService.GetConsolidatedPeriods(periodId).ToDictionary(x => x.CompanyPeriodId, x => x.GroupPeriodId);
             var ownershipDetails = FormulaExtractor.ExtractOwnerships(formula);
             var ownershipPercentagebyCode = ownershipService.GetPercentages(groupId, periodId, ownershipDetails , referencePeriod);
             if (ownershipPercentagebyCode != null)
@@ -101,7 +101,7 @@ namespace Domino.ServiceLayer
                     var nodeModel = iranFsNodeList.FirstOrDefault(x => x.Code == formulaCodes[0]);
                     var visibleAlgorithm = formulaCodes[1] == string.Format("~{0}", groupId) ? 0 : int.Parse(formulaCodes[1]);
 
-                    var companyRecords = visibleAlgorithm == 0 ? records.Where(x => x.NodeId == nodeModel.Id).ToList() : records.Where(x => x.VisibleAlgorithm == visibleAlgorithm).ToList();
+                    var companyRecords = visibleAlgorithm == 0 ? records.Where(x => x.NodeId == nodeModel.Id).ToList() : records.Where(x => x.NodeId == nodeModel.Id && x.CompanyId == visibleAlgorithm).ToList();
                     if (!companyRecords.Any())
                     {
                         nodesValueList.Add(code.Key, "0");
@@ -109,14 +109,14 @@ namespace Domino.ServiceLayer
                     }
                     else if (destAccountType != AccountType.None)
                     {
-                        var nodeValue = formulaCodes[2] == FormulaValueSource.BaseValue ? (nodeModel.AccountType == AccountType.Debtor ? companyRecords.Sum(x => x.BedCasedebtorCol) - companyRecords.Sum(x => x.BedCasecreaterCol) : companyRecords.Sum(x => x.BedCasecreaterCol) - companyRecords.Sum(x => x.BedCasedebtorCol)) : (nodeModel.AccountType == AccountType.Debtor ? companyRecords.Sum(x => x.SecondCasedebtorCol) - companyRecords.Sum(x => x.SecondCasecreaterCol) : companyRecords.Sum(x => x.SecondCasecreaterCol) - companyRecords.Sum(x => x.SecondCasedebtorCol));
+                        var nodeValue = formulaCodes[2] == FormulaValueSource.BaseValue ? (nodeModel.AccountType == AccountType.Debtor ? companyRecords.Sum(x => x.TotalDebtor) - companyRecords.Sum(x => x.TotalCreditor) : companyRecords.Sum(x => x.TotalCreditor) - companyRecords.Sum(x => x.TotalDebtor)) : (nodeModel.AccountType == AccountType.Debtor ? companyRecords.Sum(x => (x.TotalDebtor + x.ConfirmedDebtorFlow)) - companyRecords.Sum(x => (x.TotalCreditor + x.ConfirmedCreditorFlow)) : companyRecords.Sum(x => (x.TotalCreditor + x.ConfirmedCreditorFlow)) - companyRecords.Sum(x => (x.TotalDebtor + x.ConfirmedDebtorFlow)));
                         var nodeValueStr = destAccountType == nodeModel.AccountType ? nodeValue.ToString() : (-1 * nodeValue).ToString();
                         nodesValueList.Add(code.Key, nodeValueStr);
                         continue;
                     }
                     else
                     {
-                        var nodeValue = Math.Abs(formulaCodes[2] == FormulaValueSource.BaseValue ? companyRecords.Sum(x => x.BedCasedebtorCol) - companyRecords.Sum(x => x.BedCasecreaterCol) : companyRecords.Sum(x => x.SecondCasedebtorCol - x.SecondCasecreaterCol));
+                        var nodeValue = Math.Abs(formulaCodes[2] == FormulaValueSource.BaseValue ? companyRecords.Sum(x => x.TotalDebtor) - companyRecords.Sum(x => x.TotalCreditor) : companyRecords.Sum(x => (x.TotalDebtor + x.ConfirmedDebtorFlow) - (x.TotalCreditor + x.ConfirmedCreditorFlow)));
                         nodesValueList.Add(code.Key, nodeValue.ToString());
                         continue;
                     }
@@ -200,7 +200,7 @@ namespace Domino.ServiceLayer
 
         public List<T> GetNodeValueRecords<T>(int periodId, CompanyType companyType, bool isMapping, List<int> nodeIdList, List<int> periodIdList = null)
         {
-            return unitOfWork.CallProcedure<T>(Constants.SpGetNodeValues, new SpGetNodeValuesInput()
+            return unitOfWork.CallProcedure<T>(Domino.DataLayer.Constants.SqlStoreProcedures.SpGetNodeValues, new SpGetNodeValuesInput()
             {
                 IsMapping = isMapping,
                 PeriodId = periodId,

@@ -186,11 +186,28 @@ namespace Domino.ServiceLayer
         {
             var selectItems = nodes.Where(w => w.Value != null).Select(s => new SelectItem
             {
-                Value = s.RecordId,
-                Text = s.DropDownValue ?? s.Value
+                Value = s.Id,
+                Text = s.Value
             }).ToList();
 
             RefreshNodeValues(selectItems, model.PeriodId, model.CompanyId, model.CompanyType, model.TreeId);
+        }
+
+        private List<NodeExcelRow> GetTableExportRowsData(TreeExcelInfo model, int treeId, int branchId)
+        {
+            var nodes = GetNodesDescendents(new List<int> { branchId == 0 ? treeId : branchId }, model.PeriodId, true, true);
+            if (!model.GetAll)
+                nodes = nodes.Where(n => n.IsLeaf).ToList();
+
+            return nodes.Select(n => new NodeExcelRow
+            {
+                Id = n.Id,
+                ValueType = n.ValueType,
+                Code = string.IsNullOrEmpty(n.DisplayCode) ? n.Code : n.DisplayCode,
+                Name = string.IsNullOrEmpty(n.DisplayName) ? n.Name : n.DisplayName,
+                Path = n.Path,
+                Value = n.Value
+            }).ToList();
         }
 
         private ErrorMessage ValidateTreeExportable(TreeViewModel tree)
@@ -213,12 +230,12 @@ namespace Domino.ServiceLayer
 
         private List<NodeExcelRow> FilterImportRows(List<NodeExcelRow> rows, int periodId, int treeId, int branchId)
         {
-            var codes = rows.Select(s => s.NodeCode).ToList();
+            var codes = rows.Select(s => s.Code).ToList();
 
             if (branchId != 0)
             {
-                var branch = GetNodesDescendents(new List<int> { branchId }, periodId);
-                var minDepth = branch.Where(w => w.Count.HasValue).Min(m => m.Depth);
+                var branch = GetNodesDescendents(new List<int> { branchId }, periodId, false, false);
+                var minDepth = branch.Where(w => w.IsLeaf).Min(m => m.Depth);
                 var branchCodes = branch.Where(w => w.Depth == minDepth).Select(s => s.Code).ToList();
                 codes = codes.Intersect(branchCodes).ToList();
             }
@@ -228,7 +245,7 @@ namespace Domino.ServiceLayer
             if (!nodes.Any())
                 return null;
 
-            rows.ForEach(f => f.RecordId = nodes.First(ff => ff.Code == f.NodeCode).Id);
+            rows.ForEach(f => f.Id = nodes.First(ff => ff.Code == f.Code).Id);
             return rows;
         }
 
@@ -260,7 +277,7 @@ namespace Domino.ServiceLayer
                 PeriodId = periodId,
                 NodeCodes = currentNodes.Distinct().Select(s => new DbSelectItem
                 {
-                    Value = s
+                    Text = s
                 }).ToList()
             }).ToList();
         }

@@ -36,8 +36,8 @@ namespace Domino.ServiceLayer
                     if (relatedCells.Any())
                     {
                         var linkedTags = relatedCells.Select(r => r.Tag).ToList();
-                        var linksInfo = GetLinkDetails(linkedTags, nodePeriodId);
-                        node = graph.GraphNodes.FirstOrDefault(r => r.Tag == item.Tag);
+                        var linksInfo = GetCachedSourcesBasedOnTags(linkedTags, nodePeriodId);
+                        node = graph.GraphNodes.FirstOrDefault(r => r.Key == item.Tag);
                         if (node == null)
                         {
                             var tableTemplateCellViewModel = mappedReportRows.FirstOrDefault(r => r.Address == item.Address);
@@ -76,7 +76,7 @@ namespace Domino.ServiceLayer
             var linkedTags = childNode.GetData().GetInnerLinks();
             if (linkedTags.Any())
             {
-                foreach (var childSource in GetLinkDetails(linkedTags, nodePeriodId))
+                foreach (var childSource in GetCachedSourcesBasedOnTags(linkedTags, nodePeriodId))
                 {
                     if (CheckRedundantTable(childSource, graph, childNode, nodePeriodId))
                     {
@@ -137,7 +137,7 @@ namespace Domino.ServiceLayer
         private GraphNode<ReportTemplateLinkModel> VerifyNode(LinkSource source,
             Domino.ViewModels.Graph<ReportTemplateLinkModel> graph, GraphNode<ReportTemplateLinkModel> node)
         {
-            var childNode = graph.GraphNodes.FirstOrDefault(r => r.Tag == source.Tag);
+            var childNode = graph.GraphNodes.FirstOrDefault(r => r.Key == source.Tag);
             var data = new ReportTemplateLinkModel
             {
                 TableTemplateId = source.ReportTemplateId,
@@ -170,10 +170,10 @@ namespace Domino.ServiceLayer
                 return null;
             }
             reportTemplate.CellBinds.RemoveAll(r => r == null);
-            var linkedCellAddresses = reportTemplate.CellBinds.Select(r => r.StartCellAddress)
-                .Union(reportTemplate.CellBinds.Select(r => r.EndCellAddress)).ToList();
+            var linkedCellAddresses = reportTemplate.CellBinds.Select(r => r.FirstCell)
+                .Union(reportTemplate.CellBinds.Select(r => r.SecondCell)).ToList();
             var textualCells = reportTemplate.ReportRows.SelectMany(r => r.RowCells)
-                .Where(r => r.ValueType == ValueTypes.Text && linkedCellAddresses.Contains(r.Address)).Select(r => r.Address).ToList();
+                .Where(r => r.GetValueType() == CellValueType.Text && linkedCellAddresses.Contains(r.Address)).Select(r => r.Address).ToList();
             if (!textualCells.Any())
             {
                 return null;
@@ -190,7 +190,7 @@ namespace Domino.ServiceLayer
         {
             List<ErrorMessage> errors = new List<ErrorMessage>();
             var reportCells = reportTemplate.ReportRows.SelectMany(r => r.RowCells)
-                .Where(r => !string.IsNullOrWhiteSpace(r.Tag) && r.ValueType == ValueTypes.Text).ToList();
+                .Where(r => !string.IsNullOrWhiteSpace(r.Tag) && r.GetValueType() == CellValueType.Text).ToList();
             if (!reportCells.Any())
             {
                 return errors;
@@ -228,7 +228,7 @@ namespace Domino.ServiceLayer
             var nodesNames = new List<string>();
             tableTemplateCells.ForEach(r =>
             {
-                var linkedTags = TableTemplateExtractorExtensions.TableTemplateExtractor.GetLinkMetadatas(r.Tag);
+                var linkedTags = GetLinkMetadatas(r.Tag);
                 nodesNames.AddRange(linkedTags);
             });
             var nodes = treeService.GetNotExistedNodesInPeriod(periodId, nodePeriodId, nodesNames);
@@ -247,6 +247,24 @@ namespace Domino.ServiceLayer
             }
             return errors;
         }
+        /// <summary>
+        /// نام گره هایی که در برچسب سلول آمده اند ([node:'name'])
+        /// </summary>
+        private static List<string> GetLinkMetadatas(string tag)
+        {
+            var names = new List<string>();
+            var start = tag.IndexOf(Constants.ReportKeys.TreeNodePrefix, StringComparison.Ordinal);
+            while (start >= 0)
+            {
+                start += Constants.ReportKeys.TreeNodePrefix.Length;
+                var end = tag.IndexOf(Constants.ReportKeys.CloseSignedTag, start, StringComparison.Ordinal);
+                if (end < 0) break;
+                names.Add(tag.Substring(start, end - start));
+                start = tag.IndexOf(Constants.ReportKeys.TreeNodePrefix, end, StringComparison.Ordinal);
+            }
+            return names;
+        }
+
         private ErrorMessage ClearUnlinkedCells(TableTemplateData reportTemplate, List<NodeViewModel> nodeParameters)
         {
             if (!nodeParameters.Any())
@@ -278,14 +296,14 @@ namespace Domino.ServiceLayer
             {
                 return null;
             }
-            var trees = nodeParameters.Select(r => r.TreeId).Distinct().ToList();
+            var trees = nodeParameters.Select(r => r.RootId.GetValueOrDefault(r.Id)).Distinct().ToList();
             if (trees.Count == 1)
             {
                 return null;
             }
 
-            var tree = nodeParameters.FirstOrDefault(r => r.TreeId == trees.First());
-            var treeChild = nodeParameters.FirstOrDefault(r => r.TreeId != trees.First());
+            var tree = nodeParameters.FirstOrDefault(r => r.RootId.GetValueOrDefault(r.Id) == trees.First());
+            var treeChild = nodeParameters.FirstOrDefault(r => r.RootId.GetValueOrDefault(r.Id) != trees.First());
             var cells = reportTemplate.ReportRows.SelectMany(r => r.RowCells).ToList();
             var mappedCells = cells.Where(r => !string.IsNullOrWhiteSpace(r.Tag)).Where(r => r.Tag.Contains(Constants.Nodes)).ToList();
             if (!mappedCells.Any())

@@ -180,10 +180,10 @@ namespace Domino.ServiceLayer
 
             currentCells.ForEach(cell =>
             {
-                var field = data.Fields.FirstOrDefault(f => f.ColumnId == cell.ColumnId);
+                var field = data.Fields.FirstOrDefault(f => f.Order == cell.ColumnId);
                 if (field != null)
                 {
-                    cell.Text = field.Name;
+                    cell.Text = field.FieldName;
                 }
             });
 
@@ -216,7 +216,7 @@ namespace Domino.ServiceLayer
                 GroupColumn = totalCostProperties?.GroupColumn ?? new GroupColumn()
             };
 
-            allCells.Where(cell => Extensions.IsCostCell(cell.BuildCellAddress())).ToList().ForEach(cell =>
+            allCells.Where(cell => cell.Value.IsTotalSumFunction()).ToList().ForEach(cell =>
             {
                 var currentCell = currentCells.FirstOrDefault(c => c.Col == cell.Col);
                 if (currentCell != null)
@@ -227,7 +227,7 @@ namespace Domino.ServiceLayer
                 }
             });
 
-            allCells.Where(cell => Extensions.IsNumericSubGroupCell(cell.BuildCellAddress())).ToList().ForEach(cell =>
+            allCells.Where(cell => cell.Value.IsGroupSumFunction()).ToList().ForEach(cell =>
             {
                 var currentCell = currentCells.FirstOrDefault(c => c.Col == cell.Col);
                 if (currentCell != null)
@@ -273,7 +273,7 @@ namespace Domino.ServiceLayer
 
             foreach (var document in reportData.Records)
             {
-                foreach (var subdocument in document.GetValue(SystemConst.C_SUBRECORDS).AsBsonArray)
+                foreach (var subdocument in document.GetValue(AggregateOperators.Group).AsBsonArray)
                 {
                     var subdoc = subdocument.AsBsonDocument;
                     var row = BuildDataRow(currentCells, currentRowNumber, subdoc, reportData.Fields);
@@ -289,11 +289,11 @@ namespace Domino.ServiceLayer
                     {
                         var currentCell = currentCells.FirstOrDefault(cell => cell.ColumnId == item);
 
-                        var identifier = string.Format(SystemConst.C_GSUM_FORMAT, item);
+                        var identifier = string.Format(FormatConstants.FieldId, item);
 
                         if (document.TryGetValue(identifier, out var cellValue))
                         {
-                            var currentField = reportData.Fields.FirstOrDefault(f => f.ColumnId == item);
+                            var currentField = reportData.Fields.FirstOrDefault(f => f.Order == item);
                             var cell = new TableTemplateCellViewModel()
                             {
                                 Row = currentRowNumber,
@@ -306,7 +306,7 @@ namespace Domino.ServiceLayer
                             cell.Text = cellValue.BsonToDisplayingString(
                             currentField.DataType,
                             currentField.DataFormat,
-                            currentField.DataFormats?.ToDictionary(format => format.Value, format => format.DisplayText));
+                            currentField.DataFormats?.ToDictionary(format => format.Value, format => format.Text));
 
                             remainingCells.Add(cell);
                         }
@@ -332,7 +332,7 @@ namespace Domino.ServiceLayer
             var cells = new List<TableTemplateCellViewModel>();
             foreach (var cell in TableTemplateCells)
             {
-                FieldViewModel field = fields.FirstOrDefault(f => f.ColumnId == cell.ColumnId);
+                FieldViewModel field = fields.FirstOrDefault(f => f.Order == cell.ColumnId);
                 var cellViewModel = new TableTemplateCellViewModel()
                 {
                     Row = rowNumber,
@@ -342,9 +342,9 @@ namespace Domino.ServiceLayer
 
                 cellViewModel.Address = cellViewModel.BuildCellAddress();
 
-                if (document.TryGetValue(string.Format(SystemConst.C_DATA_FIELD_FORMAT, cell.ColumnId.Value), out var value))
+                if (document.TryGetValue(string.Format(FormatConstants.FieldId, cell.ColumnId.Value), out var value))
                 {
-                    cellViewModel.Text = value.BsonToDisplayingString(field.DataType, field.DataFormat, field.DataFormats?.ToDictionary(item => item.Value, item => item.DisplayText));
+                    cellViewModel.Text = value.BsonToDisplayingString(field.DataType, field.DataFormat, field.DataFormats?.ToDictionary(item => item.Value, item => item.Text));
                 }
 
                 cells.Add(cellViewModel);

@@ -13,7 +13,7 @@ namespace Domino.ServiceLayer
 		{
 			List<ErrorMessage> list = new List<ErrorMessage>();
 			List<NodeViewModel> nodeAddModels = (from x in syncModel.ReferenceNodes
-			where x.BranchId.HasValue && branchIds.Contains(x.BranchId.Value)
+			where branchIds.Contains(x.Id)
 			orderby x.Depth
 			select x).ToList<NodeViewModel>();
 			
@@ -23,7 +23,7 @@ namespace Domino.ServiceLayer
 				bool flag = nodeAddModels.Any((NodeViewModel s) => s.NodeType == NodeType.ConsolidateParentNode);
 				if (flag)
 				{
-					if (!nodeAddModels.Where((NodeViewModel x) => x.AccountCode == "0").ToList<NodeViewModel>().Any<NodeViewModel>())
+					if (!nodeAddModels.Where((NodeViewModel x) => x.Code == "0").ToList<NodeViewModel>().Any<NodeViewModel>())
 					{
 						NodeViewModel nodeViewModel = nodeAddModels.FirstOrDefault((NodeViewModel s) => s.NodeType == NodeType.ConsolidateParentNode);
 						
@@ -152,7 +152,7 @@ namespace Domino.ServiceLayer
 		{
 			List<ErrorMessage> list = new List<ErrorMessage>();
 			List<NodeViewModel> nodeAddModels = (from x in syncModel.ReferenceNodes
-			where x.BranchId.HasValue && movedIds.Contains(x.BranchId.Value)
+			where movedIds.Contains(x.Id)
 			select x).ToList<NodeViewModel>();
 			List<int> source = nodeAddModels.Select((NodeViewModel x) => x.ParentId.HasValue ? x.ParentId.Value : 0).Except(nodeAddModels.Select((NodeViewModel x) => x.Id)).ToList<int>();
 			List<NodeViewModel> existingAccounts = GetNodesByIdList(source, syncModel.PeriodId, false, false);
@@ -255,7 +255,7 @@ namespace Domino.ServiceLayer
 		private Tuple<List<int>, TreeChangeLogModel> PrepareTreeChange(TreeSyncModel syncModel, List<int> branchIds)
 		{
 			List<NodeViewModel> list = (from s in syncModel.ReferenceNodes
-			where s.BranchId.HasValue && branchIds.Contains(s.BranchId.Value)
+			where branchIds.Contains(s.Id)
 			orderby s.Depth
 			select s).ToList<NodeViewModel>();
 			TreeChangeLogModel treeChangeLogModel = this.mapper.Map<TreeChangeLogModel>(syncModel);
@@ -266,7 +266,7 @@ namespace Domino.ServiceLayer
 				{
 					TreeSetting treeSetting = this.GetTreeSetting(syncModel.PeriodId, TreeSettingType.Consolidated);
 					var excludedCompanies = treeSetting.ConsolidatedSetting;
-					list.RemoveAll((NodeViewModel s) => excludedCompanies.Any(c => c.CompanyId == s.CompanyId));
+					list.RemoveAll((NodeViewModel s) => excludedCompanies.Any(c => c == s.ConsolidateCompany));
 				}
 			}
 			List<int> existingAccountIdsForGetIndex = (from n in list.Select((NodeViewModel x) => x.ParentId.HasValue ? x.ParentId.Value : 0).Except(list.Select((NodeViewModel x) => x.Id))

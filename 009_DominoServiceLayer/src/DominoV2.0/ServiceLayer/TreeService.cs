@@ -66,7 +66,7 @@ namespace Domino.ServiceLayer
 
             if(forbiddenMatches.HasItems())
                 model = model
-                    .Where(n => !forbiddenMatches.Contains(n.ParentMasterCode)).ToList();
+                    .Where(n => !forbiddenMatches.Contains(model.FirstOrDefault(p => p.Id == n.ParentId)?.Code)).ToList();
 
             return model;
         }
@@ -197,7 +197,7 @@ namespace Domino.ServiceLayer
                     NodeIdList = nodeIdList.Select(n => new DbIdListModel(n)).ToList()
                 }).ToList();
 
-            result.ForEach(n => n.TitleList.Reverse());
+            result.ForEach(NormalizePathCopy);
 
             return result;
         }
@@ -219,7 +219,7 @@ namespace Domino.ServiceLayer
                     NodeIdList = nodeIdList.Select(n => new DbIdListModel(n)).ToList()
                 }).ConfigureAwait(false)).ToList();
 
-            result.ForEach(n => n.TitleList.Reverse());
+            result.ForEach(NormalizePathCopy);
 
             return result;
         }
@@ -241,22 +241,22 @@ namespace Domino.ServiceLayer
             var masterBranches = nodes.FindMasterBranches();
             if (masterBranches.Count == 1)
             {
-                if (masterBranches.Any(m => m.ParentMasterNodeId == 0))
+                if (masterBranches.Any(m => !m.ParentId.HasValue))
                 {
                     //master node
                     masterBranches.ForEach(p => masterPathofNodes.Add(p.Id,
-                        string.IsNullOrEmpty(p.ParentMasterCode) ? p.LocalValue : p.ParentMasterCode));
+                        string.IsNullOrEmpty(p.DisplayName) ? p.Name : p.DisplayName));
 
                     return masterPathofNodes;
                 }
             }
 
             var result =
-                GetPathOfNodes(masterBranches.Select(n => n.MasterBranchId).ToList(), withRoot, periodId);
+                GetPathOfNodes(masterBranches.Select(n => n.ParentId ?? 0).ToList(), withRoot, periodId);
 
             masterBranches.ForEach(n =>
                 masterPathofNodes.Add(n.Id,
-                    result.FirstOrDefault(p => p.NodeId == n.MasterBranchId)?.Title + @" > " + n.LocalValue)); //add master path to results
+                    result.FirstOrDefault(p => p.Id == n.ParentId)?.Path + @" > " + (string.IsNullOrEmpty(n.DisplayName) ? n.Name : n.DisplayName))); //add master path to results
 
             return masterPathofNodes;
         }
@@ -272,7 +272,7 @@ namespace Domino.ServiceLayer
         public void RefreshNodeValues(List<SelectItem> valueUpdates, int periodId, int companyId,
             CompanyType companyType, int treeId)
         {
-            var nodeIdList = valueUpdates.Select(v => v.MasterId).ToList();
+            var nodeIdList = valueUpdates.Select(v => v.Value).ToList();
 
             ExecuteNodeCrud(valueUpdates, treeId, periodId);
 
@@ -357,6 +357,14 @@ namespace Domino.ServiceLayer
         }
 
         /// <summary>
+        /// مقدار عددی گره (مقدار خالی یا غیر عددی صفر است)
+        /// </summary>
+        private static decimal RefinedValue(NodeViewModel node)
+        {
+            return decimal.TryParse(node.Value, out var value) ? value : decimal.Zero;
+        }
+
+        /// <summary>
         /// Gets the refreshed tree value.
         /// </summary>
         /// <param name="treeId">The tree identifier.</param>
@@ -364,7 +372,7 @@ namespace Domino.ServiceLayer
         /// <returns></returns>
         public string GetRefreshedTreeValue(int treeId, int periodId)
         {
-            var tree = GetSingleTree(treeId, periodId);
+            var tree = GetTree<TreeViewModel>(treeId, periodId);
 
             if (tree.TreeType == TreeType.DropDown || tree.TreeType == TreeType.DropDownMulti)
                 return string.Empty;
@@ -375,14 +383,14 @@ namespace Domino.ServiceLayer
             {
                 case TreeType.Money:
                 case TreeType.Exchange:
-                    return (nodes.Where(n => n.VisibleAndPositive).Sum(n => n.RefinedValue) - nodes
-                                .Where(n => n.VisibleAndNegative).Sum(n => Math.Abs(n.RefinedValue))).DecimalToString();
+                    return (nodes.Where(n => !n.Forbidden && RefinedValue(n) >= 0).Sum(n => RefinedValue(n)) - nodes
+                                .Where(n => !n.Forbidden && RefinedValue(n) < 0).Sum(n => Math.Abs(RefinedValue(n)))).DecimalToString();
                 case TreeType.Digit:
                 case TreeType.Percentage:
                 case TreeType.Phone:
                 case TreeType.Mail:
                 case TreeType.String:
-                    return nodes.Sum(n => n.RefinedValue).DecimalToShowFormat(2, true);
+                    return nodes.Sum(n => RefinedValue(n)).DecimalToShowFormat(2, true);
                 default:
                     return string.Empty;
             }

@@ -28,9 +28,9 @@ namespace Domino.ServiceLayer
             {
                 var relatedCell = rept.FirstOrDefault(x => x.ColumnId == id);
 
-                if (calculatedValues.TotalSums.TryGetValue($"B_Id_{id}", out BsonValue sumVal))
+                if (calculatedValues.TotalSums.TryGetValue(id.ToString(), out BsonValue sumVal))
                 {
-                    var cellFieldDetail = calculatedValues.Fields.FirstOrDefault(x => x.ColumnId == id);
+                    var cellFieldDetail = calculatedValues.Fields.FirstOrDefault(x => x.Order == id);
 
                     TableTemplateCellViewModel cell = new TableTemplateCellViewModel()
                     {

@@ -16,7 +16,6 @@ using System.Data.Entity;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Web.ModelBinding;
-using static Domino.ServiceLayer.Utility.ExcelExtensions;
 using static Domino.ViewModels.Utility.TableTemplateDetectorExtensions;
 using static Domino.ViewModels.Utility.TableTemplateExtractorExtensions;
 using static Domino.Utility.Helper.RegexHandler;
@@ -168,7 +167,7 @@ namespace Domino.ServiceLayer
         private Dictionary<int, List<NodeViewModel>> PrepareNodeLists(List<TableTemplateCellViewModel> cells, int tablePeriodId, List<ComparativePeriod> comparativePeriods)
         {
             var result = new Dictionary<int, List<NodeViewModel>>();
-            var nodeCells = cells.Where(a => a.Type == ParameterType.Node).ToList();
+            var nodeCells = cells.Where(a => a.IsNodeParsableCell()).ToList();
             if (!nodeCells.Any()) return result;
 
             var nodeCellsGroup = nodeCells
@@ -192,7 +191,7 @@ namespace Domino.ServiceLayer
 
         private void SetNodesTitleFromCode(List<TableTemplateCellViewModel> cells, Dictionary<int, List<NodeViewModel>> nodeLists)
         {
-            var nodeCells = cells.Where(a => a.Type == ParameterType.Node).ToList();
+            var nodeCells = cells.Where(a => a.IsNodeParsableCell()).ToList();
 
             foreach (var nodeCell in nodeCells)
             {
@@ -242,7 +241,7 @@ namespace Domino.ServiceLayer
             //Delete all exists link destinations
             unitOfWork.DeleteThisRange(existingDestinations);
 
-            var distinctLinks = newLinks.Select(a => a.NodeId).Distinct().ToList();
+            var distinctLinks = newLinks.Select(a => a.SourceTag).Distinct().ToList();
             
             ClearUnlinkedCells(templateData, distinctLinks);
 
@@ -254,7 +253,7 @@ namespace Domino.ServiceLayer
 
         private List<ReportLink> CreateNewLink(List<ReportLink> links, int periodId)
         {
-            var tempLinks = links.GroupBy(a => a.CompanyId).ToList();
+            var tempLinks = links.GroupBy(a => a.SourcePeriod).ToList();
             var newLinksList = new List<ReportLink>();
 
             foreach (var itemGroup in tempLinks)
@@ -268,7 +267,7 @@ namespace Domino.ServiceLayer
         private List<ReportLink> AssignIdToExistingLink(List<ReportLink> links, int periodId)
         {
 
-            var existingNodes = links.Select(a => a.NodeId).ToList();
+            var existingNodes = links.Select(a => a.SourceTag).ToList();
 
             if (periodId == 0)
                 return links;
@@ -277,7 +276,7 @@ namespace Domino.ServiceLayer
 
             var missingTags = existingNodes.Except(sources.Select(a => a.Tag)).ToList();
 
-            var result= links.Where(a => missingTags.Contains(a.NodeId)).ToList();
+            var result= links.Where(a => missingTags.Contains(a.SourceTag)).ToList();
 
             return result;
 
@@ -287,7 +286,7 @@ namespace Domino.ServiceLayer
         {
             var destinations = GetCachedDestinationBasedOnPeriod(periodId, tableId);
 
-            var result = links.Select(a => destinations.FirstOrDefault(b => b.ShortLink == a.Code))
+            var result = links.Select(a => destinations.FirstOrDefault(b => b.SourceTag == a.SourceTag))
                 .Where(a => a != null).ToList();
 
             return result;
@@ -296,28 +295,28 @@ namespace Domino.ServiceLayer
         private List<ReportLink> ConvertNodeToLink(TableTemplateData templateData, List<ReportLink> existingLinks)
         {
 
-            var cells = templateData.ReportRows.SelectMany(a => a.RowCells).Where(a => a.Type == ParameterType.ShortLink)
+            var cells = templateData.ReportRows.SelectMany(a => a.RowCells).Where(a => a.IsLinker())
                 .ToList();
 
-            var existingLinksCode = existingLinks.Select(a => a.Code).ToList();
+            var existingLinksCode = existingLinks.Select(a => a.SourceTag).ToList();
 
             var convertedLinks = cells.Select(a => a.Value).Except(existingLinksCode).ToList();
             if (!convertedLinks.Any())
                 return new List<ReportLink>();
 
-            return convertedLinks.Select(a => new ReportLink() { Code = a }).ToList();
+            return convertedLinks.Select(a => new ReportLink() { SourceTag = a }).ToList();
 
         }
 
         private void ClearUnlinkedCells(TableTemplateData templateData, List<string> existingLinks)
         {
             var cells = templateData.ReportRows.SelectMany(a => a.RowCells)
-                .Where(a => a.Type == ParameterType.ShortLink && existingLinks.Contains(a.Value)).ToList();
+                .Where(a => a.IsLinker() && existingLinks.Contains(a.Value)).ToList();
       
             foreach (var cell in cells)
             {
                  cell.Value=string.Empty;
-                 cell.CellInfos.RemoveAll(a => a.Type != ReportConstants.TableTemplateCellInfoDisplayFormat);
+                 cell.CellInfos.RemoveAll(a => a.Type != CellInfoType.None);
 
             }
 
@@ -327,9 +326,9 @@ namespace Domino.ServiceLayer
         {
 
     
-            var existingLinks = links.Select(x => x.Code).ToList();
+            var existingLinks = links.Select(x => x.SourceTag).ToList();
             var contentSummary = reportContent.ContentSummary;
-            contentSummary.LinkedTags.RemoveAll(x => existingLinks.Contains(x.Code));
+            contentSummary.LinkedTags.RemoveAll(x => existingLinks.Contains(x.SourceTag));
 
             reportContent.UpdateRows(templateData.ReportRows);
             reportContent.Linked = contentSummary.LinkedTags.Any();

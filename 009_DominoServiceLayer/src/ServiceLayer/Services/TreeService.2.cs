@@ -60,12 +60,12 @@ namespace Domino.ServiceLayer
 
                     var totalDebit = balanceReportsOfNode.Sum(b =>
                             companyValueSource == ValueSource.OriginalValue
-                                ? b.CompanyOriginalDebit ?? 0
-                                : b.AdjustedCompanyDebit);
+                                ? b.TotalDebtor
+                                : b.TotalDebtor + b.ConfirmedDebtorFlow);
                     var totalCredit = balanceReportsOfNode.Sum(b =>
                         companyValueSource == ValueSource.OriginalValue
-                            ? b.CompanyOriginalCredit ?? 0
-                            : b.AdjustedCompanyCredit);
+                            ? b.TotalCreditor
+                            : b.TotalCreditor + b.ConfirmedCreditorFlow);
 
                     var remaining = nodeViewModel.AccountType == AccountType.Debit
                         ? totalDebit - totalCredit
@@ -76,7 +76,7 @@ namespace Domino.ServiceLayer
                     continue;
                 }
 
-                var value = balanceReports.Where(b => b.NodeId == nodeViewModel.Id).Sum(b => b.AdjustedCompanyRemaining);
+                var value = balanceReports.Where(b => b.NodeId == nodeViewModel.Id).Sum(b => b.ConfirmedFinalBalance);
 
                 var stringValue = isIncome ? value.ToString() : Math.Abs(value).ToString();
 

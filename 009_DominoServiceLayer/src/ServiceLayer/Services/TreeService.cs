@@ -407,13 +407,13 @@ namespace Domino.ServiceLayer
         private List<int> UpdateTreeNodeLinks(List<NodeUpdateModel> updateModel, int periodId)
         {
             List<int> response = new List<int>();
-            List<NodeUpdateModel> validItems = updateModel.Where(a => a.FlowType != null).ToList();
+            List<NodeUpdateModel> validItems = updateModel.Where(a => a.ModificationTypes.Contains(ModificationType.CashFlowCalculation)).ToList();
             if (!CollectionHelpers.HasItems(validItems))
             {
                 return response;
             }
 
-            response = this.unitOfWork.CallProcedure<int>(SqlStoreProcedures.SpNodeCrud, new SpNodeCrudInput { ActionType = NodeActionType.FlowTypeUpdate, PeriodId = periodId, NodeSpecialInfo = validItems.Select(a => new DbValueConnection { FirstItem = a.Id, SecondItem = (int) a.FlowType.GetValueOrDefault() }).ToList() }).ToList();
+            response = this.unitOfWork.CallProcedure<int>(SqlStoreProcedures.SpNodeCrud, new SpNodeCrudInput { ActionType = NodeActionType.FlowTypeUpdate, PeriodId = periodId, NodeSpecialInfo = validItems.Select(a => new DbValueConnection { FirstItem = a.Id, SecondItem = (int) a.CashFlowCalculation }).ToList() }).ToList();
 
             return response;
         }
@@ -496,20 +496,20 @@ namespace Domino.ServiceLayer
                     }
                 }
             }
-            else if (createModelInput.Id > 0 && createModelList.NodesToCopy.Any(a => a.MasterKey == createModelInput.MasterKey))
+            else if (createModelInput.Id > 0 && createModelList.NodesToCopy.Any(a => a.ClientId == createModelInput.ClientId))
             {
                 NodeViewModel directParent = createModelList.ParentsOfNewNodesList.FirstOrDefault(a => a.Id == createModelInput.ParentId);
 
-                NodeViewModel copiedNode = createModelList.NodesToCopy.FirstOrDefault(a => a.MasterKey == createModelInput.MasterKey);
+                NodeViewModel copiedNode = createModelList.NodesToCopy.FirstOrDefault(a => a.ClientId == createModelInput.ClientId);
                 response.AddRange(this.CopyChildNodes(createModelList, createModelInput, copiedNode, companyCode, directParent.Id, directParent.Depth));
             }
             else if (createModelInput.Id == 0)
             {
-                parentToAssign = createModelList.ParentsOfNewNodesList.FirstOrDefault(a => a.MasterKey == createModelInput.MasterKey);
+                parentToAssign = createModelList.ParentsOfNewNodesList.FirstOrDefault(a => a.ClientId == createModelInput.ClientId);
                 if (parentToAssign == null)
                 {
                     parentToAssign =
-                        this.mapper.Map<NodeViewModel>(response.FirstOrDefault(a => a.Key == createModelInput.ParentId));
+                        this.mapper.Map<NodeViewModel>(response.FirstOrDefault(a => a.Id == createModelInput.ParentId));
                 }
 
                 createModelInput.ValueType = createModelList.Root.ValueType;

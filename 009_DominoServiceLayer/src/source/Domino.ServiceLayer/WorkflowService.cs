@@ -10,7 +10,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Transactions;
-using static Domino.CommonResource.Enums.KeyValues;
 
 namespace Domino.ServiceLayer
 {
@@ -72,7 +71,7 @@ namespace Domino.ServiceLayer
                 if (isCopyConsolidationAdjustments)
                 {
                     model.ExcludedAdjustmentItems.AddRange(adjustmentService.FindExcludedBalanceAdjustmentItems(model.DestinationPeriodId.GetValueOrDefault(), model.CompanyType, formulas));
-                    formulas.RemoveAll(x => x.ItemId < (int)TargetCounter.CalculationTarget);
+                    formulas.RemoveAll(x => x.FormulaType != FormulaType.NodeFormula);
                 }
                 var result = treeService.GetFormulasWithExcludedNodes(formulas, exclusions.Item2, model.CompanyType);
                 if (result.Item1.Any())
@@ -90,7 +89,7 @@ namespace Domino.ServiceLayer
                 if(shouldDeleteDestinationPeriodCalculationResults && model.PeriodCopyType==PeriodCopyType.Override)
                 {
                     List<NodeFormulaModel> destinationPeriodFormulas = await nodeService.GetActiveFormulasOfPeriodAsync(model.DestinationPeriodId.GetValueOrDefault());
-                    List<NodeFormulaModel> destinationPeriodCalculationTargets = destinationPeriodFormulas.Where(x => x.ItemId >= (int)TargetCounter.CalculationTarget).ToList();
+                    List<NodeFormulaModel> destinationPeriodCalculationTargets = destinationPeriodFormulas.Where(x => x.FormulaType == FormulaType.NodeFormula).ToList();
                     model.RecalculationModel.FormulasToDelete.AddRange(destinationPeriodCalculationTargets);
                 }
             }

@@ -70,16 +70,16 @@ namespace Domino.ServiceLayer
             {
                 case MappingSide.Destination:
                     {
-                        var existedNodes = nodes.Where(lnm => lnm.IsReadOnly == false).Select(lnm => lnm.NodeId).ToList();
-                        var nodeMappings = GetNodeMappingList(rootId, model.SheetId, model.PeriodId, existedNodes);
+                        var existedNodes = nodes.Where(lnm => lnm.Disabled == false).Select(lnm => lnm.Id).ToList();
+                        var nodeMappings = GetMappings(rootId, model.SheetId, model.PeriodId, existedNodes);
                         FindUnmappedBranchIds(nodes, nodeMappings, model.SheetId);
                     }
                     break;
                 case MappingSide.Source:
                     {
-                        var existedNodes = nodes.Where(lnm => lnm.IsReadOnly == false).Select(lnm => lnm.NodeId).ToList();
+                        var existedNodes = nodes.Where(lnm => lnm.Disabled == false).Select(lnm => lnm.Id).ToList();
                         var nodeMappings = GetNodeMappings(model.PeriodId, rootId, existedNodes);
-                        FindUnmappedBranchIds(nodes, nodeMappings, model.PeriodId);
+                        FindUnmappedBranchIds(nodes, nodeMappings.SelectMany(lnm => lnm.NodeMappingSources).Select(lnm => lnm.SourceNodeId).ToList(), model.PeriodId);
 
                     }
                     break;
@@ -147,7 +147,7 @@ namespace Domino.ServiceLayer
                     ultimateSourceNodeIds.AddRange(failiarNodes.Select(lnm => lnm.Id));
 
                     failiarSourceNodeIds.Clear();
-                    failiarSourceNodeIds = failiarNodes.Where(lnm => lnm.IsNonLeaf() == true).Select(lnm => lnm.NodeId).ToList();
+                    failiarSourceNodeIds = failiarNodes.Where(lnm => lnm.IsLeaf == false).Select(lnm => lnm.Id).ToList();
                 }
 
                 ultimateSourceNodeIds.ForEach(lnm => NodeMappingAdd(mapping, lnm));
@@ -158,6 +158,11 @@ namespace Domino.ServiceLayer
             _uow.BulkCommit();
 
             return model;
+        }
+
+        private void NodeMappingAdd(NodeMapping mapping, int sourceNodeId)
+        {
+            mapping.NodeMappingSources.Add(new NodeMappingSource { NodeMappingId = mapping.Id, SourceNodeId = sourceNodeId });
         }
     }
 }

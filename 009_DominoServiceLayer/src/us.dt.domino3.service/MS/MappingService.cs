@@ -171,26 +171,26 @@ namespace Domino.ServiceLayer
             searchViewModel.FillChildren = true;
             var treeNodes = treeService.GeTFlatTreeNodes(searchViewModel);
             var nodesInMapping = mappings.SelectMany(i => i.NodeMappingSources)
-                .Select(i => i.NodeTreeId).ToList();
-            var nodesInTree = treeNodes.Where(i => i.NodeTreeTypeType == NodeTreeType.None)
-                .Select(i => i.NodeTreeId).ToList();
+                .Select(i => i.SourceNodeId).ToList();
+            var nodesInTree = treeNodes.Where(i => i.IsLeaf == false)
+                .Select(i => i.Id).ToList();
             var intersetList = nodesInMapping.Intersect(nodesInTree).ToList();
             if (!intersetList.Any())
                 return;
             var deleteList = new List<int>();
             foreach (var am in intersetList)
             {
-                if (treeNodes.FirstOrDefault(i => i.NodeTreeId == am)
-                        .Children.Select(i => i.NodeTreeId).ToList()
+                if (treeNodes.FirstOrDefault(i => i.Id == am)
+                        .Children.Select(i => i.Id).ToList()
                         .Except(nodesInMapping).ToList().Any())
                 {
                     deleteList.Add(am);
-                    var parentId = treeNodes.FirstOrDefault(i => i.NodeTreeId == am)
+                    var parentId = treeNodes.FirstOrDefault(i => i.Id == am)
                         .ParentId;
                     while (parentId != null && parentId != treeId)
                     {
                         deleteList.Add(parentId.Value);
-                        parentId = treeNodes.FirstOrDefault(i => i.NodeTreeId == parentId).ParentId;
+                        parentId = treeNodes.FirstOrDefault(i => i.Id == parentId).ParentId;
                     }
                 }
             }
@@ -277,7 +277,7 @@ namespace Domino.ServiceLayer
             if (!mappingTemplates.Any())
                 return false;
 
-            var ruleRules = mappingTemplates.SelectMany(x => x.RuleRules).ToList();
+            var ruleRules = mappingTemplates.SelectMany(x => x.Codes).ToList();
 
             if (!ruleRules.Any())
                 return false;

@@ -48,5 +48,11 @@ namespace Domino.ViewModels
         public bool IsCSum { get; set; }
         [JsonIgnore]
         public bool IsRepeated { get; set; }
+        [JsonIgnore]
+        public bool IsGProject { get; set; }
+        [JsonIgnore]
+        public bool IsGInfoBox { get; set; }
+        [JsonIgnore]
+        public bool IsGCalculate { get; set; }
     }
 }

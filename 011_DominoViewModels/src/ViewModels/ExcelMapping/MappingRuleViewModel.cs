@@ -7,5 +7,8 @@ namespace Domino.ViewModels
         public string SubstituteName { get; set; }
         public string SubstituteCode { get; set; }
         public bool Added { get; set; }
+        public int Level { get; set; }
+        public int Order { get; set; }
+        public string Path { get; set; }
     }
 }

@@ -18,7 +18,7 @@ namespace Domino.Web.Filters
 
         public CheckConsolidationProcessAttribute() { }
 
-        public CheckConsolidationProcessAttribute(ControllerName[] controllersToCheck) { _controllersToCheck = controllersToCheck; }
+        public CheckConsolidationProcessAttribute(params ControllerName[] controllersToCheck) { _controllersToCheck = controllersToCheck; }
 
         /// <inheritdoc />
         public override void OnActionExecuting(HttpActionContext actionContext)

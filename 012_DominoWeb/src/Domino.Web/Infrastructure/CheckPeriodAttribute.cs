@@ -22,7 +22,7 @@ namespace Domino.Web.Filters
             _checkForAll = true;
         }
         
-        public CheckPeriodAttribute(ControllerName[] controllersToCheck)
+        public CheckPeriodAttribute(params ControllerName[] controllersToCheck)
         {
             _controllersToCheck = controllersToCheck;
             _checkForAll = controllersToCheck.Length == 0;

@@ -133,12 +133,12 @@ namespace Domino.ServiceLayer
             {
                 case CashFlowCalculation.PasivMincus:
                 case CashFlowCalculation.PasivDoWn:
-                    comparativePeriodId = comparativePeriods.FirstOrDefault(x => x.Type == ComparativeType.FirstComparative)?.Id ?? 0;
+                    comparativePeriodId = comparativePeriods.FirstOrDefault(x => x.Order == 1)?.Id ?? 0;
                     break;
 
                 case CashFlowCalculation.ActivMincus:
                 case CashFlowCalculation.ActivDown:
-                    comparativePeriodId = comparativePeriods.FirstOrDefault(x => x.Type == ComparativeType.PreState)?.Id ?? 0;
+                    comparativePeriodId = comparativePeriods.FirstOrDefault(x => x.Order == 2)?.Id ?? 0;
                     break;
 
                 default:
@@ -159,8 +159,8 @@ namespace Domino.ServiceLayer
         {
             var valueList = (from adjustment in adjustments
                             join items in adjustmentItems on adjustment.Id equals items.AdjustmentId
-                            where adjustment.PeriodId == periodId && adjustment.TreeId == treeId && adjustment.StateType == AdjustmentStateType.Step1Completed &&
-                            !adjustment.Ineffective && items.NodeId == nodeId && items.StateType == ItemStateType.Step1Completed && !items.Ineffective
+                            where adjustment.PeriodId == periodId && adjustment.TreeId == treeId && adjustment.StateType == StateType.Active &&
+                            !adjustment.Ineffective && items.NodeId == nodeId && items.StateType == StateType.Active && !items.Ineffective
                             select new
                             {
                                 items.Creditor,
@@ -245,10 +245,10 @@ namespace Domino.ServiceLayer
                 return nodesInOtherPeriods;
             }
 
-            foreach (var groupByPeriodId in connectedPeriods.GroupBy(p => p.PeriodId).ToList())
+            foreach (var groupByPeriodId in connectedPeriods.GroupBy(p => p.FirstItem).ToList())
             {
                 var connectPeriodId = groupByPeriodId.Key;
-                var connectedNodeIdList = groupByPeriodId.Select(n => n.NodeId).ToList();
+                var connectedNodeIdList = groupByPeriodId.Select(n => n.SecondItem).ToList();
 
                 RefreshCashFlowNodeValue(connectPeriodId, treeId, connectedNodeIdList);
                 nodesInOtherPeriods.Add(connectPeriodId, connectedNodeIdList);

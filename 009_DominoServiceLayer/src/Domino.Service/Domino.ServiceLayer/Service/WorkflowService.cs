@@ -75,41 +75,14 @@ namespace Domino.ServiceLayer
         /// <returns></returns>
         public async Task<List<ErrorMessage>> UpdateBalanceCodesWorkflow(AutoBalanceSheetUpdateModel model)
         {
-            var messages = new List<ErrorMessage> { ValidateBalanceSheetUpdate(model) };
-
-            if (messages.All(p => p == null))
-            {
-                messages.Add(await adjustmentService.CheckAdjustmentChanges(model.PeriodId));
-            }
-
+            var messages = new List<ErrorMessage> { await adjustmentService.CheckAdjustmentChanges(model.PeriodId) };
             if (messages.Any(p => p != null))
             {
                 return messages;
             }
 
-            var result = await adjustmentItemService.GetList(new AdjustmentItemGetListRequirements() { SheetId = model.SheetId, IncludeSystemReports = true });
-            await financialStatementService.CheckTableValues(result, model.PeriodId);
-            await tableTemplateService.SetSavedTableDataType(model.PeriodId);
-
-            messages.Add(await mappingService.UpdateBalanceSheetCodesAndRecalculate(model));
-
-            if (messages.Any(p => p != null))
-            {
-                return messages;
-            }
-
-            var isEffected = mappingService.CheckIfMappingResultIsEffective(model.PeriodId, model.SheetId);
-            if (isEffected)
-            {
-                messages.Add(await mappingService.MappingResultChange(new MappingResultProcessModel
-                {
-                    PeriodId = model.PeriodId,
-                    SheetIds = new int[] { model.SheetId },
-                    SelectMode = false,
-                    EffectChange = true
-                }));
-            }
-            unitOfWork.SaveChanges();
+            messages = await Mapping(model) ?? new List<ErrorMessage>();
+            await unitOfWork.CommitAsync();
             return messages;
         }
 
@@ -172,9 +145,9 @@ namespace Domino.ServiceLayer
                         var chartHtmlModels = HtmlParser.GetChartList(processInput.Pages);
                         var calculationResult = reportGeneratorService.CalculateLinkSourcesProcess(usedReportTemplates, processInput.Options, processUpdateModel);
                         tableTemplateDataReturnModels = reportGeneratorService.GetReportTemplateContentsProcess(usedReportTemplates, processInput.Options, processUpdateModel, calculationResult);
-                        var cellBindDescriptions = tableTemplateDataReturnModels.SelectMany(_ => _.CellDescriptions).ToList();
+                        var cellBindDescriptions = tableTemplateDataReturnModels.SelectMany(_ => _.CellBindDescriptions).ToList();
                         reportGeneratorService.GenerateCellBindExcelReport(cellBindDescriptions, processUpdateModel);
-                        if (cellBindDescriptions.Any(_ => _.HasError))
+                        if (cellBindDescriptions.Any(_ => _.Deterrent))
                         {
                             processUpdateModel.Percent = 100;
                             processUpdateModel.Output.Errors.Add(new ErrorMessage { Code = ErrorCodes.PdfGenerationCanceledDueToCellBindError });
@@ -183,24 +156,7 @@ namespace Domino.ServiceLayer
                         else
                         {
                             var tableTemplateHtmlModels = reportGeneratorService.GetReportTemplateContentsHtml(tableTemplateDataReturnModels);
-                            var tableTemplateDataViewModels = tableTemplateDataReturnModels.Select(_ => new TableTemplateDataViewModel
-                            {
-                                TableContent = _.TableContent,
-                                ReportTemplateCode = _.ReportTemplateCode,
-                                ReportTemplateTitle = _.ReportTemplateTitle,
-                                TableCode = _.TableCode,
-                                TableTitle = _.TableTitle,
-                                ReportTemplateRow = _.ReportTemplateRow,
-                                ReportTemplateColumn = _.ReportTemplateColumn,
-                                TableStartRow = _.TableStartRow,
-                                TableStartColumn = _.TableStartColumn,
-                                TableEndRow = _.TableEndRow,
-                                TableEndColumn = _.TableEndColumn,
-                                ShowTitle = _.ShowTitle,
-                                Type = _.Type,
-                                CellDescriptions = _.CellDescriptions,
-                                TableTemplateCells = _.TableTemplateCells
-                            }).ToList();
+                            var tableTemplateDataViewModels = tableTemplateDataReturnModels.Select(_ => _.Model).ToList();
                             reportGeneratorService.GetReportTemplateChartsHtml(tableTemplateDataViewModels, chartHtmlModels, processInput.SiteName, processInput.RequestScheme);
                             if (processService.GetProcessStatus(processUpdateModel.Id) != ProcessStatus.Cancelled)
                             {
@@ -244,27 +200,9 @@ namespace Domino.ServiceLayer
         /// <returns></returns>
         public async Task ConsolidationProcessAsync(ConsolidationProcessModel processInput, ProcessingUpdateModel processUpdateModel)
         {
-            LogActivityHelper.LogActivityForProcess(processInput.ProcessActionName, processUpdateModel.Id, processInput.PeriodId, processInput.SheetId, null, ActionLoggerConstants.TreeActionName);
-            var period = treeService.GetNode(processInput.PeriodId);
-            await mappingService.DeactivateMappingResult(new MappingResultProcessModel
-            {
-                PeriodId = processInput.PeriodId,
-                SheetIds = new[] { processInput.SheetId },
-            });
-            var descendantPeriods = treeService.GetBaseTreeDescendants(processInput.PeriodId, true);
-            if (ContinueProcessing(processUpdateModel)) await ExecuteConsolidationAsync(processInput, processUpdateModel, ProcessStatus.Done);
-            if (ContinueProcessing(processUpdateModel))
-            {
-                var levelOnePeriods = GetLevelOneNodeIds(period.Children);
-                await ConsolidationCalculateProcessAsync(processInput, descendantPeriods, processUpdateModel, ProcessStatus.Done);
-                await CreateGroupNodeUpdatesAsync(processInput, levelOnePeriods, processUpdateModel, ProcessStatus.Done);
-                var levelOnePeriodDescendants = treeService.GetBaseTreeDescendants(levelOnePeriods);
-                var spGroupNodeUpdates = await CreateGroupNodeUpdatesAsync(processInput, levelOnePeriodDescendants, processUpdateModel, ProcessStatus.Done);
-                var formulas = await BuildNodeFormulasAsync(processInput, processUpdateModel, new List<KeyValuePair>(), spGroupNodeUpdates, ProcessStatus.Done);
-                await SaveNodeFormulasAsync(processInput, processUpdateModel, formulas, ProcessStatus.Done);
-            }
-            var spCompanyNodeUpdates = await GetSpCompanyProcessAsync(processInput, processUpdateModel);
-            await CompanyConsolidationProcessAsync(processInput, descendantPeriods, processUpdateModel, ProcessStatus.Done, spCompanyNodeUpdates);
+            var consolidationFlow = new ConsolidationFlow(this, processInput, processUpdateModel);
+            await consolidationFlow.ApplyConsolidationAsync();
+            if (ContinueProcessing(processUpdateModel)) await consolidationFlow.ApplyConsolidationKepliatAsync();
             ContinueProcessing(processUpdateModel);
         }
 
@@ -296,40 +234,7 @@ namespace Domino.ServiceLayer
         /// <returns></returns>
         public async Task RollbackConsolidationProcessAsync(ConsolidationProcessModel processInput, ProcessingUpdateModel processUpdateModel, ConsolidationPoint lastPoint)
         {
-            LogActivityHelper.LogActivityForProcess(processInput.ProcessActionName, processUpdateModel.Id, processInput.PeriodId, processInput.SheetId, null, ActionLoggerConstants.TreeActionName);
-            var period = treeService.GetNode(processInput.PeriodId);
-            var descendantPeriods = treeService.GetBaseTreeDescendants(processInput.PeriodId, true);
-            var levelOnePeriods = GetLevelOneNodeIds(period.Children);
-            var levelOnePeriodDescendants = treeService.GetBaseTreeDescendants(levelOnePeriods);
-
-            switch (lastPoint)
-            {
-                case ConsolidationPoint.Ownership:
-                    DeleteOwnershipConsolidationUpdates(processInput, descendantPeriods, processUpdateModel);
-                    break;
-
-                case ConsolidationPoint.Mapping:
-                    DeleteMappingResults(processInput, descendantPeriods, processUpdateModel);
-                    break;
-
-                case ConsolidationPoint.ConsolidationCalculate:
-                    DeleteConsolidationCalculate(processInput, descendantPeriods, processUpdateModel);
-                    DeleteMappingResults(processInput, descendantPeriods, processUpdateModel);
-                    break;
-
-                case ConsolidationPoint.GroupConsolidation:
-                    DeleteGroupConsolidation(processInput, levelOnePeriods, processUpdateModel);
-                    DeleteConsolidationCalculate(processInput, descendantPeriods, processUpdateModel);
-                    DeleteMappingResults(processInput, descendantPeriods, processUpdateModel);
-                    break;
-
-                default:
-                    DeleteBspAdjustments(processInput.SheetId);
-                    DeleteGroupConsolidation(processInput, levelOnePeriodDescendants, processUpdateModel);
-                    DeleteConsolidationCalculate(processInput, descendantPeriods, processUpdateModel);
-                    DeleteMappingResults(processInput, descendantPeriods, processUpdateModel);
-                    break;
-            }
+            await RollbackConsolidationAsync(lastPoint, processUpdateModel, processInput);
         }
 
         /// <summary>
@@ -383,7 +288,7 @@ namespace Domino.ServiceLayer
         /// <returns></returns>
         private List<int> GetEquityPeriodIds(List<ConsolidatedPeriodModel> nodes)
         {
-            return nodes.Where(_ => _.NodeType == NodeType.Period).Select(_ => _.Id).ToList();
+            return nodes.Where(_ => _.InitialStep < ConsolidationStep.Consolidate && _.Step >= ConsolidationStep.Consolidate).Select(_ => _.Id).ToList();
         }
 
         /// <summary>
@@ -393,7 +298,7 @@ namespace Domino.ServiceLayer
         /// <returns></returns>
         private List<int> GetLockedPeriodIds(List<ConsolidatedPeriodModel> nodes)
         {
-            return nodes.Where(_ => _.NodeType == NodeType.BaseCurrencyPeriod).Select(_ => _.Id).ToList();
+            return nodes.Where(_ => _.InitialStep >= ConsolidationStep.CalculateOwnerships && _.Step < ConsolidationStep.CalculateOwnerships).Select(_ => _.Id).ToList();
         }
 
         /// <summary>
@@ -403,7 +308,7 @@ namespace Domino.ServiceLayer
         /// <returns></returns>
         private List<int> GetOpenPeriodIds(List<ConsolidatedPeriodModel> nodes)
         {
-            return nodes.Where(_ => _.NodeType == NodeType.GroupPeriod).Select(_ => _.Id).ToList();
+            return nodes.Where(_ => _.InitialStep != ConsolidationStep.NotConsolidated && _.Step == ConsolidationStep.NotConsolidated).Select(_ => _.Id).ToList();
         }
 
         /// <summary>
@@ -413,7 +318,7 @@ namespace Domino.ServiceLayer
         /// <returns></returns>
         private List<int> GetDraftPeriodIds(List<ConsolidatedPeriodModel> nodes)
         {
-            return nodes.Where(_ => _.NodeType == NodeType.Node).Select(_ => _.Id).ToList();
+            return nodes.Where(_ => _.InitialStep == ConsolidationStep.NotConsolidated && _.Step != ConsolidationStep.NotConsolidated).Select(_ => _.Id).ToList();
         }
 
         /// <summary>
@@ -423,7 +328,7 @@ namespace Domino.ServiceLayer
         /// <returns></returns>
         private List<int> GetApprovedPeriodIds(List<ConsolidatedPeriodModel> nodes)
         {
-            return nodes.Where(_ => _.NodeType == NodeType.TaxPeriod).Select(_ => _.Id).ToList();
+            return nodes.Where(_ => _.InitialStep < ConsolidationStep.CalculateOwnerships && _.Step >= ConsolidationStep.CalculateOwnerships).Select(_ => _.Id).ToList();
         }
 
         /// <summary>
@@ -433,7 +338,7 @@ namespace Domino.ServiceLayer
         /// <returns></returns>
         private List<int> GetArchivedPeriodIds(List<ConsolidatedPeriodModel> nodes)
         {
-            return nodes.Where(_ => _.NodeType == NodeType.TaxGroupNode).Select(_ => _.Id).ToList();
+            return nodes.Where(_ => _.InitialStep >= ConsolidationStep.Consolidate && _.Step < ConsolidationStep.Consolidate).Select(_ => _.Id).ToList();
         }
 
         /// <summary>
@@ -445,64 +350,8 @@ namespace Domino.ServiceLayer
         /// <returns></returns>
         private async Task ExecuteConsolidationAsync(ConsolidationProcessModel processInput, ProcessingUpdateModel processUpdateModel, ProcessStatus processStatus)
         {
-            if (processInput.CheckForConsolidation)
-            {
-                bool check1, check2;
-                List<Task<bool>> syncAsyncTasks = new List<Task<bool>>()
-                {
-                    Task.Run(()=>CheckFinancialStatementValues(processInput.SheetId)),
-                    periodService.CheckStructureNameForPeriod(processInput.PeriodId,processInput.CompanyId)
-                };
-                await Task.WhenAll(syncAsyncTasks);
-                (check1, check2) = (syncAsyncTasks[0].Result, syncAsyncTasks[1].Result);
-                if (!check1)
-                {
-                    processUpdateModel.Output.Errors.Add(new ErrorMessage
-                    {
-                        Code = ErrorCodes.TheFinancialStatementValuesAreNotSet
-                    });
-                    return;
-                }
-                if (!check2)
-                {
-                    processUpdateModel.Output.Errors.Add(new ErrorMessage
-                    {
-                        Code = ErrorCodes.NotAllPeriodNodesHaveStructureName
-                    });
-                    return;
-                }
-            }
-
-            await dynamicDocumentService.ConsolidationPrepareProcess(processInput.SheetId);
+            await periodService.UpdateConsolidationInPeriodAsync(processInput);
             SetConsolidationPointStatus(processUpdateModel, ConsolidationPoint.Prepare, true);
-        }
-
-        /// <summary>
-        /// ConsolidationCalculateProcessAsync
-        /// </summary>
-        /// <param name="processInput"></param>
-        /// <param name="processUpdateModel"></param>
-        /// <param name="periods"></param>
-        /// <param name="processStatus"></param>
-        /// <returns></returns>
-        private async Task ConsolidationCalculateProcessAsync(ConsolidationProcessModel processInput, List<Period> periods, ProcessingUpdateModel processUpdateModel, ProcessStatus processStatus)
-        {
-            var dynamicProcessModel = new ConsolidationUpdateModel
-            {
-                PeriodId = processInput.PeriodId,
-                SheetId = processInput.SheetId,
-                NotesValuesLatest = GetNotesValueLatestList(processInput.SheetId),
-                PeriodIds = periods.Select(_ => _.Id).ToList(),
-                SelectMode = false,
-                EffectChange = false,
-                MappingResultEffects = new MappingResultEffectModel
-                {
-                    ChangedCodes = new List<string>(),
-                }
-            };
-            await mappingService.EffectMappingResult(dynamicProcessModel);
-            SetConsolidationPointStatus(processUpdateModel, ConsolidationPoint.ConsolidationCalculate, true);
-            await dynamicDocumentService.ConsolidationCalculateProcess(processInput.PeriodId, processInput.SheetId);
         }
 
         /// <summary>
@@ -515,7 +364,7 @@ namespace Domino.ServiceLayer
         /// <returns></returns>
         private async Task SaveNodeFormulasAsync(ConsolidationProcessModel processInput, ProcessingUpdateModel processUpdateModel, Dictionary<int, List<NodeFormulaModel>> formulas, ProcessStatus processStatus)
         {
-            await financialStatementService.SaveFormula(formulas);
+            await ApplyConsolidationCalculationSteps(formulas, processUpdateModel, processStatus, processInput);
             SetConsolidationPointStatus(processUpdateModel, ConsolidationPoint.SaveFormula, true);
         }
 
@@ -529,18 +378,7 @@ namespace Domino.ServiceLayer
         /// <returns></returns>
         public async Task<List<MappingResultMessage>> MappingResultChangeAsync(MappingResultProcessModel model)
         {
-            var result = new List<MappingResultMessage>();
-            var spCompanyNodeUpdates = new List<SpCompanyNodeUpdate>();
-            var companies = model.CompanyId == null ? companyService.Search(null, 1, 10000, false, model.PeriodId).GridViewModels.Select(_ => _.Id).ToList() : new List<int> { model.CompanyId.GetValueOrDefault() };
-            foreach (var company in companies)
-            {
-                (List<MappingResultMessage> messages, List<SpCompanyNodeUpdate> spCompanyUpdates) = await ProcessMappingResultAsync(company, model, null);
-                result.AddRange(messages);
-                spCompanyNodeUpdates.AddRange(spCompanyUpdates);
-                if (model.CompanyId == null) await companyService.GetNormalizedCompanyFormula(company, model.PeriodId, model.SheetIds?.FirstOrDefault() ?? 0, spCompanyUpdates);
-            }
-            if (model.CompanyId != null) await companyService.GetNormalizedCompanyFormula(model.CompanyId.GetValueOrDefault(), model.PeriodId, model.SheetIds?.FirstOrDefault() ?? 0, spCompanyNodeUpdates);
-            return FilterMappingResultMessages(result);
+            return await StoreMappingChangesAsync(model);
         }
 
         /// <summary>
@@ -553,117 +391,34 @@ namespace Domino.ServiceLayer
             return messages.All(_ => _ == null) ? new List<MappingResultMessage>() : messages;
         }
 
-        private async Task<Tuple<List<MappingResultMessage>, List<SpCompanyNodeUpdate>>> ProcessMappingResultAsync(int companyId, MappingResultProcessModel model, MappingResultItems items)
+        private async Task<Tuple<List<MappingResultMessage>, List<SpCompanyNodeUpdate>>> ProcessMappingResultAsync(int treeId, MappingResultProcessModel model, MappingResultItems items)
         {
             var messages = new List<MappingResultMessage>();
-            var period = treeService.Get((int)TreeType.Consolidation, companyId);
-            var sheets = balanceSheetService.GetAll();
-            var removedIds = new List<int>();
-
-            messages.Add(settingService.GetSettingInProcess(model.ProcessUpdateModel, companyId));
-            if (messages.All(_ => _ == null))
+            var effectModel = model.List.First(_ => _.TreeId == treeId);
+            var requirements = new MappingResultRequirements
             {
-                var childrenIds = period.NodeType == NodeType.GrandPeriod || period.NodeType == NodeType.Company ? treeService.GetTreeAncestors(period.Id) : treeService.GetTreeDescendants(period.Id);
-                foreach (int sheetId in model.SheetIds ?? sheets.Select(_ => _.Id).ToArray())
-                {
-                    var balanceSheet = mapper.Map<BalanceSheet, SelectItem>(sheets.First(node => node.Id == sheetId));
-                    var notesValuesLatest = dynamicTableService.GetDynamicTableUsedCodes(adjustmentItemService.GetAll(sheetId));
-                    var notNormalChildNodeIds = await periodService.GetNotNormalizedChildNodeIds(sheetId, period.Id);
-                    var childrenIdsToCalculate = financialStatementService.GetNotNormalizedChildNodeBranchIds(childrenIds, notNormalChildNodeIds);
-                    var normalizedChildrenNodeIds = childrenIds.Except(notNormalChildNodeIds).ToList();
-                    var effects = await mappingService.GetNotNormalizedNodeEffects(
-                        new MappingResultEffectRequirements
-                        {
-                            SheetId = sheetId,
-                            PeriodId = period.Id,
-                            Title = balanceSheet.Title,
-                            SelectMode = model.SomeMapping,
-                            NotesValuesLatest = notesValuesLatest,
-                            EffectChange = model.EffectChange,
-                            NodeIds = childrenIdsToCalculate
-                        }
-                        , model.ProcessUpdateModel);
-                    model.SheetId = sheetId;
-                    if (model.AccessTokenLog.IsNullOrEmpty() && model.ActionLog?.ProcessId == 0)
-                    {
-                        LogActivityHelper.LogActivityForProcess(ActionLoggerConstants.MappingResultItemManual, model.ProcessUpdateModel.Id, period.Id, sheetId, null, ActionLoggerConstants.GeneralMappingResultChangeName);
-                    }
-                    messages.Add(await mappingService.CheckEffectProcess(effects, model, effects.NonMappedFiles));
-                    (List<MappingResultMessage> fileMessages, List<int> idsToRemove) = CheckMappingEffects(effects, model, sheets.Select(_ => mapper.Map<BalanceSheet, SelectItem>(_)).ToList());
-                    messages.AddRange(fileMessages);
-                    removedIds.AddRange(idsToRemove);
-                    effects.NonMappedFiles = effects.NonMappedFiles.Except(removedIds).ToList();
+                Tree = items.Trees.FirstOrDefault(_ => _.Value == treeId) ?? new SelectItem { Value = treeId, Text = effectModel.Name },
+                PeriodId = model.PeriodId,
+                CompanyType = model.CompanyType,
+                CreatedByUserId = model.UserId,
+                CreatedByCategoryId = model.CompanyId,
+                EffectedSheetsBefore = mappingService.CountEffectedFilesForTree(treeId, model.PeriodId)
+            };
 
-                    var processResult = new ConsolidationProcessModel
-                    {
-                        NodeIds = childrenIds.ToArray(),
-                        CompanyId = companyId,
-                        PeriodId = period.Id,
-                        ProcessActionName = ActionLoggerConstants.MappingResultGeneralConsolidationName,
-                        SheetId = sheetId,
-                    };
-
-                    LogActivityHelper.LogActivityForProcess(processResult.ProcessActionName, model.ProcessUpdateModel.Id, period.Id, sheetId, null, ActionLoggerConstants.TreeActionName);
-                    await mappingService.DeactivateMappingResult(new MappingResultProcessModel
-                    {
-                        CompanyId = companyId,
-                        SheetIds = new[] { sheetId },
-                        PeriodId = period.Id
-                    });
-                    UpdateProgress(model.ProcessUpdateModel, 60);
-
-                    await financialStatementService.RecalculationTableTemplateCell(period.Id, sheetId, normalizedChildrenNodeIds);
-                    UpdateProgress(model.ProcessUpdateModel, 60);
-
-                    await dynamicDocumentService.ConsolidationCalculateProcess(period, processResult.SheetId, effects, normalizedChildrenNodeIds);
-                    UpdateProgress(model.ProcessUpdateModel, 60);
-
-                    var descendantPeriods = await periodService.GetBaseTreeDescendants(period.Id, true, sheetId, normalizedChildrenNodeIds);
-                    var levelOnePeriods = GetLevelOneNodeIds(period.Children);
-                    await ExecuteConsolidationAsync(processResult, model.ProcessUpdateModel, ProcessStatus.Done);
-                    await Task.WhenAll(new[]
-                    {
-                        CreateGroupNodeUpdatesAsync(processResult, levelOnePeriods, model.ProcessUpdateModel, ProcessStatus.Done),
-                        ConsolidationCalculateProcessAsync(processResult, descendantPeriods, model.ProcessUpdateModel, ProcessStatus.Done),
-                    }).ConfigureAwait(false);
-                    var levelOnePeriodDescendants = await periodService.GetBaseTreeDescendants(levelOnePeriods, sheetId, normalizedChildrenNodeIds);
-                    var spGroupNodeUpdates = await CreateGroupNodeUpdatesAsync(processResult, levelOnePeriodDescendants, model.ProcessUpdateModel, ProcessStatus.Done);
-                    var parentDescendantPeriodIds = GetParentDescendantPeriodIds(levelOnePeriodDescendants, model.ProcessUpdateModel, ProcessStatus.Done);
-                    var parentPeriods = await mappingService.GetNotNormalizedNodeEffects(
-                        new MappingResultEffectRequirements
-                        {
-                            SheetId = sheetId,
-                            PeriodId = period.Id,
-                            Title = balanceSheet.Title,
-                            SelectMode = model.SomeMapping,
-                            NotesValuesLatest = notesValuesLatest,
-                            EffectChange = model.EffectChange,
-                            NodeIds = parentDescendantPeriodIds.Where(_ => !childrenIds.Contains(_)).ToList()
-                        },
-                        model.ProcessUpdateModel
-                    );
-                    foreach (var change in spGroupNodeUpdates)
-                    {
-                        var regenerateFormulas = financialStatementService.RegenerateFormulaOnChange(change, childrenIds, period.Id);
-                        await financialStatementService.SaveRegeneratedFormula(sheetId, regenerateFormulas, process: model.ProcessUpdateModel);
-                    }
-
-                    var formulas = await BuildNodeFormulasAsync(processResult, model.ProcessUpdateModel, new List<KeyValuePair>(), spGroupNodeUpdates, ProcessStatus.Done);
-                    var formulasParent = await financialStatementService.GetFormulaForParents(sheetId: sheetId, period.Id, parentPeriods, normalizedChildrenNodeIds);
-                    await SaveNodeFormulasAsync(processResult, model.ProcessUpdateModel, formulas, ProcessStatus.Done);
-                    foreach (var parentFormula in formulasParent)
-                    {
-                        await financialStatementService.SaveParentFormula(sheetId, parentFormula.Value, process: model.ProcessUpdateModel);
-                    }
-
-                    var periodDatas = periodService.GetPeriodBySheetIdAndConsolidationPeriodId(sheetId, childrenIds, normalizedChildrenNodeIds).ToList();
-                    dynamicDocumentService.GenerateBalanceAndProfitLossNodesColumn(periodDatas, sheetId, process: model.ProcessUpdateModel);
-                    dynamicDocumentService.GenerateSystemReportForNotes(periodDatas, sheetId, process: model.ProcessUpdateModel);
-                    dynamicDocumentService.GenerateSystemReportForNotesAfterGrouping(sheetId, process: model.ProcessUpdateModel);
-                }
+            (List<MappingResultMessage> appliedMessages, List<int> addedSheets) = await ApplyMappingResultsAsync(effectModel, requirements, items.Sheets);
+            messages.AddRange(appliedMessages);
+            requirements.AddedSheets.AddRange(addedSheets);
+            if (CollectionHelpers.HasItems(effectModel.NonMappedFiles))
+            {
+                (List<MappingResultMessage> fileMessages, List<int> removedSheets) = CheckMappingEffects(effectModel, requirements, items.Sheets);
+                messages.AddRange(fileMessages);
+                requirements.RemovedSheets.AddRange(removedSheets);
             }
 
-            return Tuple.Create(messages, new List<SpCompanyNodeUpdate>());
+            await unitOfWork.BulkCommitAsync();
+            requirements.EffectedSheetsAfter = mappingService.CountEffectedFilesForTree(treeId, model.PeriodId);
+            var spCompanyNodeUpdates = await BuildCompanyNodeUpdatesAsync(requirements);
+            return Tuple.Create(messages, spCompanyNodeUpdates);
         }
 
         /// <summary>
@@ -679,7 +434,7 @@ namespace Domino.ServiceLayer
             var removedList = new List<int> { };
             foreach (var item in effectModel.NonMappedFiles)
             {
-                requirements.Sheet = sheets.First(_ => _.Id == item);
+                requirements.Sheet = sheets.First(_ => _.Value == item);
                 var message = mappingService.CheckMappingResult(requirements);
                 if (message != null)
                 {

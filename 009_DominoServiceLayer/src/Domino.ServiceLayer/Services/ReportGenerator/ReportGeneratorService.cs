@@ -42,11 +42,11 @@ namespace Domino.ServiceLayer
                     if (warningMessages != null && warningMessages.Any()) response.Warnings.AddRange(warningMessages);
                     break;
                 case TemplateTableType.AssetMovementSchedule:
-                    ErrorMessage errorMessage1 = ValidateConsolidatedTemplate(viewModel, nodes, contractDuration);
+                    ErrorMessage errorMessage1 = ValidateConsolidatedTemplate(viewModel, financialNodes, contractDuration);
                     if (errorMessage1 != null) response.Errors.Add(errorMessage1);
                     break;
                 case TemplateTableType.Lease:
-                    ErrorMessage errorMessage2 = ValidateFirstRowConsolidation(viewModel, reportPackageDuration, nodes, contractDuration);
+                    ErrorMessage errorMessage2 = ValidateFirstRowConsolidation(viewModel, reportPackageDuration, financialNodes, contractDuration);
                     if (errorMessage2 != null) response.Errors.Add(errorMessage2);
                     break;
                 case TemplateTableType.CustomSumColumn:
@@ -93,12 +93,12 @@ namespace Domino.ServiceLayer
             return null;
         }
 
-        private ErrorMessage ValidateConsolidatedTemplate(TableTemplateData viewModel, List<NodeViewModel> financialNodes, int contractDuration)
+        private ErrorMessage ValidateConsolidatedTemplate(TableTemplateData viewModel, Dictionary<int, List<NodeViewModel>> financialNodes, int contractDuration)
         {
             ErrorMessage errorMessage0 = CheckNodesInCellTextuality(viewModel, financialNodes);
             if (errorMessage0 != null) return errorMessage0;
 
-            ErrorMessage errorMessage1 = ValidateCellNodes(viewModel, financialNodes);
+            ErrorMessage errorMessage1 = ValidateCellNodes(viewModel, financialNodes.SelectMany(c => c.Value).ToList());
             if (errorMessage1 != null) return errorMessage1;
 
             ErrorMessage errorMessage2 = ValidateCellsContainOnlyNodes(viewModel);
@@ -113,19 +113,19 @@ namespace Domino.ServiceLayer
             ErrorMessage errorMessage5 = CheckTotalCostSumCell(viewModel);
             if (errorMessage5 != null) return errorMessage5;
 
-            TableTemplateCell invalidConsolidatedCell = viewModel.ReportRows.SelectMany(p => p.RowCells).Where(c => c.Type == CellInfoType.ConsolidatedGroup).ToList().FirstOrDefault(p => p.Row > 1);
+            TableTemplateCell invalidConsolidatedCell = viewModel.ReportRows.SelectMany(p => p.RowCells).Where(c => c.GetCellInfoType() == CellInfoType.ConsolidatedGroup).ToList().FirstOrDefault(p => p.Row > 1);
             if (invalidConsolidatedCell != null)
                 return new ErrorMessage { Code = ErrorCodes.InvalidConsolidatedCell, KeyValues = { new KeyValuePair { Key = ErrorMessageKeys.CellAddress, Value = invalidConsolidatedCell.Address } } };
 
             return null;
         }
 
-        private ErrorMessage ValidateFirstRowConsolidation(TableTemplateData viewModel, int reportPackageDuration, List<NodeViewModel> financialNodes, int contractDuration)
+        private ErrorMessage ValidateFirstRowConsolidation(TableTemplateData viewModel, int reportPackageDuration, Dictionary<int, List<NodeViewModel>> financialNodes, int contractDuration)
         {
             ErrorMessage errorMessage0 = CheckNodesInCellTextuality(viewModel, financialNodes);
             if (errorMessage0 != null) return errorMessage0;
 
-            ErrorMessage errorMessage1 = ValidateCellNodes(viewModel, financialNodes);
+            ErrorMessage errorMessage1 = ValidateCellNodes(viewModel, financialNodes.SelectMany(c => c.Value).ToList());
             if (errorMessage1 != null) return errorMessage1;
 
             ErrorMessage errorMessage2 = ValidateCellsContainOnlyNodes(viewModel);
@@ -140,7 +140,7 @@ namespace Domino.ServiceLayer
             ErrorMessage errorMessage5 = CheckTotalCostSumCell(viewModel);
             if (errorMessage5 != null) return errorMessage5;
 
-            var consolidatedCells = viewModel.ReportRows.SelectMany(p => p.RowCells).Where(c => c.Type == CellInfoType.ConsolidatedGroup).ToList();
+            var consolidatedCells = viewModel.ReportRows.SelectMany(p => p.RowCells).Where(c => c.GetCellInfoType() == CellInfoType.ConsolidatedGroup).ToList();
             TableTemplateCell invalidConsolidatedCell = consolidatedCells.FirstOrDefault(p => p.Row > 1);
             if (invalidConsolidatedCell != null)
                 return new ErrorMessage { Code = ErrorCodes.InvalidConsolidatedCell, KeyValues = { new KeyValuePair { Key = ErrorMessageKeys.CellAddress, Value = invalidConsolidatedCell.Address } } };
@@ -152,10 +152,92 @@ namespace Domino.ServiceLayer
             return null;
         }
 
+        /// <summary>
+        /// سلول هایی که به دوره مقایسه ای تعریف نشده (ترتیب دوره مالی سلول) اشاره می کنند: هشدار
+        /// </summary>
+        private List<ErrorMessage> ValidateComparePeriod(TableTemplateData viewModel, int periodId, List<ComparativePeriod> comparativePeriods)
+        {
+            return viewModel.ReportRows.SelectMany(r => r.RowCells)
+                .Where(c => c.ExtraParams != null && c.ExtraParams.FinancialPeriod != 0 && comparativePeriods.All(p => p.Order != c.ExtraParams.FinancialPeriod))
+                .Select(c => new ErrorMessage
+                {
+                    Code = ErrorCodes.IncompatibleComparativeCount,
+                    KeyValues = { new KeyValuePair { Key = ErrorMessageKeys.CellAddress, Value = c.Address } }
+                })
+                .ToList();
+        }
+
+        /// <summary>
+        /// قالب دوره بسته یا بایگانی شده تغییر نمی کند
+        /// </summary>
+        private ErrorMessage CheckPeriod(TableTemplateData viewModel, int periodId)
+        {
+            var period = periodService.GetPeriod(periodId);
+            if (period == null || (!period.Closed && !period.Archived)) return null;
+
+            return new ErrorMessage { Code = ErrorCodes.ClosedPeriodUpdateFailed };
+        }
+
+        /// <summary>
+        /// تابع های جمع ستون جدول پویا (جمع کل و جمع گروه) فقط در قالب جمع ستون سفارشی معنا دارند
+        /// </summary>
+        private ErrorMessage CheckTotalCostSumCell(TableTemplateData viewModel)
+        {
+            var sumCell = viewModel.ReportRows.SelectMany(r => r.RowCells)
+                .FirstOrDefault(c => !string.IsNullOrEmpty(c.Value) && (c.Value.IsTotalSumFunction() || c.Value.IsGroupSumFunction()));
+            if (sumCell == null) return null;
+
+            return new ErrorMessage
+            {
+                Code = ErrorCodes.InvalidCellValue,
+                KeyValues = { new KeyValuePair { Key = ErrorMessageKeys.CellAddress, Value = sumCell.Address } }
+            };
+        }
+
+        /// <summary>
+        /// عدد دستی اعشاری در سلولی که اعشار ندارد پذیرفته نیست
+        /// </summary>
+        private ErrorMessage CheckManualDecimalNumberFormat(TableTemplateData viewModel)
+        {
+            var decimalCell = viewModel.ReportRows.SelectMany(r => r.RowCells)
+                .FirstOrDefault(c => c.GetValueType() == CellValueType.Constant && c.Value.Contains(".") && (c.ExtraParams?.Decimals ?? 0) == 0);
+            if (decimalCell == null) return null;
+
+            return new ErrorMessage
+            {
+                Code = ErrorCodes.DecimalNotAllowed,
+                KeyValues = { new KeyValuePair { Key = ErrorMessageKeys.CellAddress, Value = decimalCell.Address } }
+            };
+        }
+
+        /// <summary>
+        /// گره های سلول ها باید در دوره باشند
+        /// </summary>
+        private ErrorMessage ValidateCellNodes(TableTemplateData viewModel, List<NodeViewModel> nodes)
+        {
+            foreach (var cell in viewModel.ReportRows.SelectMany(r => r.RowCells).Where(c => c.IsNodeParsableCell()))
+            {
+                var missingCode = cell.Value.GetNodesCodeList().FirstOrDefault(code => nodes.All(n => n.Code != code));
+                if (missingCode == null) continue;
+
+                return new ErrorMessage
+                {
+                    Code = ErrorCodes.NodeNotFoundInPeriod,
+                    KeyValues =
+                    {
+                        new KeyValuePair { Key = ErrorMessageKeys.CellAddress, Value = cell.Address },
+                        new KeyValuePair { Key = Constants.Node, Value = missingCode }
+                    }
+                };
+            }
+
+            return null;
+        }
+
         private ErrorMessage CheckTotalCostSum(TableTemplateData viewModel, int contractDuration, int definedUnitsCount)
         {
-            var sumCells = viewModel.ReportRows.SelectMany(r => r.RowCells).Where(c => c.Type == CellInfoType.ColumnFunction || c.Type == CellInfoType.SumFunction ||
-                 c.Type == CellInfoType.CustomSumFunction1 || c.Type == CellInfoType.CustomSumFunction2 || c.Type == CellInfoType.CustomSumFunction3).ToList();
+            var sumCells = viewModel.ReportRows.SelectMany(r => r.RowCells).Where(c => c.GetCellInfoType() == CellInfoType.ColumnFunction || c.GetCellInfoType() == CellInfoType.SumFunction ||
+                 c.GetCellInfoType() == CellInfoType.CustomSumFunction1 || c.GetCellInfoType() == CellInfoType.CustomSumFunction2 || c.GetCellInfoType() == CellInfoType.CustomSumFunction3).ToList();
 
             if (!sumCells.Any()) return null;
 
@@ -179,7 +261,7 @@ namespace Domino.ServiceLayer
 
         private ErrorMessage CheckNodesInCellTextuality(TableTemplateData viewModel, Dictionary<int, List<NodeViewModel>> financialNodes)
         {
-            var financialCells = viewModel.ReportRows.SelectMany(c => c.RowCells).Where(c => c.Type == CellInfoType.MonthlyFinancial).ToList();
+            var financialCells = viewModel.ReportRows.SelectMany(c => c.RowCells).Where(c => c.GetCellInfoType() == CellInfoType.MonthlyFinancial).ToList();
             if (!financialCells.Any()) return null;
 
             foreach (var financialCell in financialCells)
@@ -189,7 +271,7 @@ namespace Domino.ServiceLayer
 
                 var nodesCode = financialCell.Value.GetNodesCodeList();
                 var nodes = financialNodes[financialPeriod].Where(f => nodesCode.Contains(f.Code)).ToList();
-                if (nodes.Any(n => n.ValueType == FinancialValueTypes.Textual) && nodes.Any(n => n.ValueType == FinancialValueTypes.Nontextual))
+                if (nodes.Any(n => n.ValueType == Domino.CommonResource.Enums.ValueType.NonNumeral) && nodes.Any(n => n.ValueType != Domino.CommonResource.Enums.ValueType.NonNumeral))
                 {
                     return new ErrorMessage
                     {
@@ -269,7 +351,7 @@ namespace Domino.ServiceLayer
         private ErrorMessage CheckLoopInCellValues(TableTemplateData viewModel)
         {
             var outputCells = viewModel.ReportRows.SelectMany(r => r.RowCells).ToList();
-            foreach (var outputCell in outputCells.Where(c => c.Value.HasReferenceCode()).ToList())
+            foreach (var outputCell in outputCells.Where(c => c.IsAddressParsableCell()).ToList())
             {
                 var outputAddress = ResolveCellReference(outputCells, outputCell, outputCell.Address, outputCell.Address);
                 if (!string.IsNullOrEmpty(outputAddress))

@@ -59,6 +59,32 @@ namespace Domino.ServiceLayer
             return result.Distinct().ToList();
         }
 
+        /// <summary>
+        /// دوره جاری و دوره های مقایسه ای (به ترتیب) گزارش
+        /// </summary>
+        private PeriodsCollection BindingPeriods(TableTemplatePreviewOptions options, List<int> targetPeriods)
+        {
+            var periods = periodService.GetPeriodList(targetPeriods);
+            var result = new PeriodsCollection
+            {
+                CurrentPeriod = mapper.Map<TemplatePeriodModel>(periods.FirstOrDefault(p => p.Id == options.CurrentCompanyPeriodId))
+            };
+
+            if (CollectionHelpers.HasItems(options.ComparativePeriods))
+            {
+                foreach (var comparative in options.ComparativePeriods)
+                {
+                    var period = periods.FirstOrDefault(p => p.Id == comparative.Id);
+                    if (period == null) continue;
+                    var viewModel = mapper.Map<TemplatePeriodModel>(period);
+                    viewModel.Order = comparative.Order;
+                    result.ComparativePeriods.Add(viewModel);
+                }
+            }
+
+            return result;
+        }
+
         private void InterpretLinkedCells(ReportInterpretingOptions result, List<int> targetPeriods)
         {
             //Find child companies
@@ -115,9 +141,9 @@ namespace Domino.ServiceLayer
                 return null;
             }
 
-            cellBinds.RemoveAll(x => string.IsNullOrWhiteSpace(x.Amount1) || string.IsNullOrWhiteSpace(x.Amount2));
+            cellBinds.RemoveAll(x => string.IsNullOrWhiteSpace(x.FirstCell) || string.IsNullOrWhiteSpace(x.SecondCell));
 
-            var bindsToBalance = cellBinds.Where(x => x.DontCheckErrors == false).ToList();
+            var bindsToBalance = cellBinds.Where(x => x.Deterrent).ToList();
 
             if (!bindsToBalance.Any())
             {
@@ -128,15 +154,15 @@ namespace Domino.ServiceLayer
 
             List<CelLBindDescription> cellsBindDescription = new List<CelLBindDescription>();
 
-            List<string> cellsOrder = bindsToBalance.Select(x => x.Amount1).Union(bindsToBalance.Select(x => x.Amount2)).ToList();
+            List<string> cellsOrder = bindsToBalance.Select(x => x.FirstCell).Union(bindsToBalance.Select(x => x.SecondCell)).ToList();
 
-            var allCells = tableTemplateRowViewModel.SelectMany(i => i.RowCells).Where(x => cellsOrder.Contains(x.CellId)).ToList();
+            var allCells = tableTemplateRowViewModel.SelectMany(i => i.RowCells).Where(x => cellsOrder.Contains(x.Address)).ToList();
 
             foreach (var cellBind in cellBinds)
             {
-                var cell = allCells.FirstOrDefault(x => x.CellId == cellBind.Amount1);
+                var cell = allCells.FirstOrDefault(x => x.Address == cellBind.FirstCell);
 
-                var beCalculatedCell = allCells.FirstOrDefault(x => x.CellId == cellBind.Amount2);
+                var beCalculatedCell = allCells.FirstOrDefault(x => x.Address == cellBind.SecondCell);
 
                 if (cell != null && beCalculatedCell != null && cell.ExtraParams != null && beCalculatedCell.ExtraParams != null && cell.ExtraParams.DataType != CellDataTypes.Text && beCalculatedCell.ExtraParams.DataType != CellDataTypes.Text)
                 {

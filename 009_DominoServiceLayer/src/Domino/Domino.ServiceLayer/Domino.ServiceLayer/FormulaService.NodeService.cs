@@ -42,11 +42,11 @@ namespace Domino.ServiceLayer
 
             var node = await GetNodeAsync(item.NodeId, item.PeriodId);
             var changedKey = item.CompanyType != CompanyType.Group ?
-                node.Code ?? string.Empty : string.Format(FormulaKeys.NodeKeyPatternWithCompany, node.Code, item.CompanyId.Value, FormulaValueSource.FinalValue);
+                node.Code ?? string.Empty : string.Format(FormulaValueSource.NodeIdCompanyFormat, node.Code, item.CompanyId.Value, FormulaValueSource.FinalValue);
             recalculationModel.FinalModifiedKeys.Add(changedKey);
             treeRecalculation.ModifiedNodes.Add(item.NodeId);
 
-            recalculationModel.FormulasToAdd = await GetNodeFormulaModelsAsync(item);
+            recalculationModel.FormulasToAdd = BuildNodeFormulaModels(item);
 
             if (adjustment.TreeType == TreeType.OperatingExpenses)
             {
@@ -106,7 +106,7 @@ namespace Domino.ServiceLayer
             {
                 var node = await GetNodeAsync(itemEntity.NodeId, newItem.PeriodId);
                 var changedKey = newItem.CompanyType != CompanyType.Group ?
-                    node.Code ?? string.Empty : string.Format(FormulaKeys.NodeKeyPatternWithCompany, node.Code, itemEntity.CompanyId.Value, FormulaValueSource.FinalValue);
+                    node.Code ?? string.Empty : string.Format(FormulaValueSource.NodeIdCompanyFormat, node.Code, itemEntity.CompanyId.Value, FormulaValueSource.FinalValue);
                 recalculationModel.InitialModifiedKeys.Add(changedKey);
                 treeRecalculation.ModifiedNodes.Add(itemEntity.NodeId);
 
@@ -137,12 +137,12 @@ namespace Domino.ServiceLayer
 
             var newNode = await GetNodeAsync(newItem.NodeId, newItem.PeriodId);
             var newChangedKey = newItem.CompanyType != CompanyType.Group ?
-                newNode.Code ?? string.Empty : string.Format(FormulaKeys.NodeKeyPatternWithCompany, newNode.Code, newItem.CompanyId.Value, FormulaValueSource.FinalValue);
+                newNode.Code ?? string.Empty : string.Format(FormulaValueSource.NodeIdCompanyFormat, newNode.Code, newItem.CompanyId.Value, FormulaValueSource.FinalValue);
             recalculationModel.FinalModifiedKeys.Add(newChangedKey);
             treeRecalculation.ModifiedNodes.Add(newItem.NodeId);
 
-            recalculationModel.FormulasToDelete = await GetNodeFormulaModelsAsync(newViewModel);
-            recalculationModel.FormulasToAdd = await GetNodeFormulaModelsAsync(newItem);
+            recalculationModel.FormulasToDelete = BuildNodeFormulaModels(newViewModel);
+            recalculationModel.FormulasToAdd = BuildNodeFormulaModels(newItem);
 
             if (adjustment.TreeType == TreeType.OperatingExpenses)
             {
@@ -191,7 +191,7 @@ namespace Domino.ServiceLayer
 
             var node = await GetNodeAsync(item.NodeId, referencePeriodId);
             var changedKey = companyType != CompanyType.Group ?
-                node.Code ?? string.Empty : string.Format(FormulaKeys.NodeKeyPatternWithCompany, node.Code, item.CompanyId.Value, FormulaValueSource.FinalValue);
+                node.Code ?? string.Empty : string.Format(FormulaValueSource.NodeIdCompanyFormat, node.Code, item.CompanyId.Value, FormulaValueSource.FinalValue);
             recalculationModel.FinalModifiedKeys.Add(changedKey);
             treeRecalculation.ModifiedNodes.Add(item.NodeId);
 
@@ -228,11 +228,10 @@ namespace Domino.ServiceLayer
 
             var allParentNodePaths = nodeList.Select(n => new NodePathViewModel()
             {
-                ParentNodePath = n.ParentPath,
-                PeriodId = n.PeriodId,
-                SourceNodeId = n.Id,
-                SourceCode = n.Code
-            }).OrderBy(n => n.ParentNodePath).ToList();
+                Path = n.Path,
+                Id = n.Id,
+                Code = n.Code
+            }).OrderBy(n => n.Path).ToList();
 
             var excludedParents = new HashSet<NodePathViewModel>();
 
@@ -240,9 +239,9 @@ namespace Domino.ServiceLayer
             {
                 for (int j = 0; j < allParentNodePaths.Count; j++)
                 {
-                    if (i != j && MongoDocumentHelper.AIsChildOfB_(allParentNodePaths[i].ParentNodePath, allParentNodePaths[j].ParentNodePath))
+                    if (i != j && allParentNodePaths[i].Path.StartsWith(allParentNodePaths[j].Path))
                     {
-                        allParentNodePaths[i].IdSourcingList.Add(allParentNodePaths[j].SourceNodeId);
+                        allParentNodePaths[i].IdSourcingList.Add(allParentNodePaths[j].Id);
                         allParentNodePaths[i].IdSourcingList.AddRange(allParentNodePaths[j].IdSourcingList);
                         excludedParents.Add(allParentNodePaths[j]);
                     }

@@ -5,6 +5,7 @@ using Domino.CommonResource.Enums;
 using Domino.DomainClasses;
 using Domino.FileStorage;
 using Domino.Utility;
+using Domino.Utility.Extensions;
 using Domino.ViewModels;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
@@ -29,53 +30,27 @@ namespace Domino.ServiceLayer
         public async Task<RecalculationModel> GetRecalculationModelAsync(List<KeyValuePair<int, int>> nodesAndParents,
             int periodId, int referencePeriodId, int companyId, CompanyType companyType, int treeId)
         {
-            var model = new RecalculationModel();
-
-            model.FinalTree = await WorkContext.CacheManager.Adjustment.GetFinalTreeAsync(periodId, companyType, companyId);
-
-            var payload = await WorkContext.MongoStore.GetPayloadDocumentByTreeIdAsync(treeId, periodId, companyType,
-                new List<string>() { "_id", "TargetCompanyId" });
-            var parentsFormulaKeys = await GetFormulaKeysAsync(payload.TargetCompany, nodesAndParents.Select(c => c.Value).ToList());
-            var graph = BuildGraph(model.FinalTree.ToList(), nodesAndParents, companyType);
-            model.AllFormulaKeys = graph.GetNodeKeys();
-            if (!payload.CompanyReferenceDataCollected)
+            var model = new RecalculationModel
             {
-                return model;
-            }
-            var periodFormulaKeys = await WorkContext.CacheManager.Adjustment.FinalKeyDictionaryAsync(periodId, companyType, companyId);
-            var referenceFormulaKeys = await WorkContext.CacheManager.Adjustment.FinalKeyDictionaryAsync(referencePeriodId, companyType, companyId);
-            foreach (var key in parentsFormulaKeys)
+                PeriodId = periodId,
+                ReferencePeriod = referencePeriodId,
+                CompanyId = companyId,
+                CompanyType = companyType,
+                ShouldCheckForLoop = true,
+                ShouldUpdateGraph = true,
+                ShouldGetCalculationStepBefore = true
+            };
+
+            var treeRecalculation = new TreeRecalculationModel
             {
-                periodFormulaKeys[key] = null;
-                referenceFormulaKeys[key] = null;
-            }
+                TreeId = treeId,
+                TreeType = treeSet.Where(t => t.Id == treeId && t.PeriodId == periodId).Select(t => t.TreeType).FirstOrDefault()
+            };
+            treeRecalculation.ModifiedNodes.AddRange(nodesAndParents.Select(c => c.Key).Distinct());
+            model.TreeRecalculationModels.Add(treeRecalculation);
 
-            var excludingKeys = new HashSet<string>();
-            var forcedExcludingKeys = new HashSet<string>();
-            foreach (var model1 in model.FinalTree)
-            {
-                var childNumberKey = companyType != CompanyType.Country ? model1.Node.Code + "-N" :
-                    $"{model1.Node.Code}-{model1.Node.TargetCompany}-{FormulaValueSource.FinalValue}";
-
-                if (!referenceFormulaKeys.ContainsKey(childNumberKey))
-                {
-                    excludingKeys.Add(childNumberKey);
-                    continue;
-                }
-                if ((referenceFormulaKeys[childNumberKey] == null || referenceFormulaKeys[childNumberKey].Contains("?")
-                    || (companyType == CompanyType.Country && FormulaHelper.ReferencesOutsideCompany(model1.Node.TargetCompany, referenceFormulaKeys[childNumberKey])))
-                    &&
-                   (periodFormulaKeys[childNumberKey] == null || periodFormulaKeys[childNumberKey].Contains("?")
-                    || (companyType == CompanyType.Country && FormulaHelper.ReferencesOutsideCompany(model1.Node.TargetCompany, periodFormulaKeys[childNumberKey]))))
-                {
-                    forcedExcludingKeys.Add(childNumberKey);
-                }
-            }
-
-            model.ExcludingFormulaKeys = excludingKeys;
-            model.ForceExcludingFormulaKeys = forcedExcludingKeys;
-            var rootNode = graph.GetNode(CompanyResourceParser.ReplaceNode(companyType == CompanyType.Country ? AppSettings.Instance.CountryRoot : AppSettings.Instance.CompanyRoot));
-            model.TopologicalSort(rootNode);
+            var parentsFormulaKeys = await GetFormulaKeysAsync(companyId, companyType, nodesAndParents.Select(c => c.Value).Distinct().ToList());
+            model.FinalModifiedKeys.AddRange(parentsFormulaKeys);
 
             return model;
         }
@@ -85,35 +60,32 @@ namespace Domino.ServiceLayer
             var formulaKeys = new List<string>();
             if (companyType != CompanyType.Country)
             {
-                var nodes = (await WorkContext.CacheManager.Node.FetchAllNodesAsync(nodeId: 0, periodId: periodId, treeId: treeId, companyId: companyId, payloadFieldNames: new List<string> { "Id" })).DistinctBy(t => t.Id).ToList();
+                var nodes = (await GetAllNodesOfPeriodAsync(periodId)).Where(t => t.RootId.ToString() == treeId).DistinctBy(t => t.Id).ToList();
                 formulaKeys.AddRange(nodes.Select(t => t.Id + "-N"));
                 formulaKeys.AddRange(nodes.Select(t => t.Id + "-N" + "-P"));
             }
             else
             {
-                var nodes = (await WorkContext.CacheManager.Node.FetchAllNodesAsync(nodeId: 0, periodId: periodId, treeId: treeId, companyId: companyId, payloadFieldNames: new List<string> { "Id" })).DistinctBy(t => t.Id).ToList();
-                var countryCompany = await WorkContext.CacheManager.Company.GetCountryCompanyPayloadAsync(treeId: treeId, periodId: periodId, payloadFieldNames: new List<string> { "Id" });
-                formulaKeys.AddRange(nodes.Select(t => t.Id + "-N" + "-" + countryCompany.Id + "-" + FormulaValueSource.FinalValue));
-                formulaKeys.AddRange(nodes.Select(t => t.Id + "-N" + "-P" + "-" + countryCompany.Id + "-" + FormulaValueSource.FinalValue));
+                var nodes = (await GetAllNodesOfPeriodAsync(periodId)).Where(t => t.RootId.ToString() == treeId).DistinctBy(t => t.Id).ToList();
+                formulaKeys.AddRange(nodes.Select(t => t.Id + "-N" + "-" + companyId + "-" + FormulaValueSource.FinalValue));
+                formulaKeys.AddRange(nodes.Select(t => t.Id + "-N" + "-P" + "-" + companyId + "-" + FormulaValueSource.FinalValue));
             }
             return formulaKeys.ToList();
         }
-        private async Task<List<string>> GetFormulaKeysAsync(Company targetCompany, List<int> targetNodes)
+        private async Task<List<string>> GetFormulaKeysAsync(int targetCompanyId, CompanyType companyType, List<int> targetNodes)
         {
             var formulaKeys = new List<string>();
 
             var nodes = targetNodes;
-            if (targetCompany.CompanyType != "Country")
+            if (companyType != CompanyType.Country)
             {
                 formulaKeys.AddRange(nodes.Select(t => t + "-N"));
                 formulaKeys.AddRange(nodes.Select(t => t + "-N" + "-P"));
             }
             else
             {
-                await WorkContext.CacheManager.Company.GetCountryCompanyPayloadAsync(treeId: targetCompany.TreeId,
-                   periodId: targetCompany.PeriodId, payloadFieldNames: new List<string> { "Id" });
-                formulaKeys.AddRange(nodes.Select(t => t + "-N" + "-" + targetCompany.Id + "-" + FormulaValueSource.FinalValue));
-                formulaKeys.AddRange(nodes.Select(t => t + "-N" + "-P" + "-" + targetCompany.Id + "-" + FormulaValueSource.FinalValue));
+                formulaKeys.AddRange(nodes.Select(t => t + "-N" + "-" + targetCompanyId + "-" + FormulaValueSource.FinalValue));
+                formulaKeys.AddRange(nodes.Select(t => t + "-N" + "-P" + "-" + targetCompanyId + "-" + FormulaValueSource.FinalValue));
             }
             return formulaKeys.ToList();
         }
@@ -145,62 +117,23 @@ namespace Domino.ServiceLayer
                 return;
             }
 
-            var virtualNodeId = WorkContext.AppSettings.VirtualNodeId;
-            var node = await WorkContext.CacheManager.Node.GetNodeAsync(nodeId: varianceItem.NodeId, periodId: varianceItem.PeriodId, treeId: varianceItem.TreeId, companyId: varianceItem.CompanyId);
-            var tempVarianceItem = new AdjustmentItemAddModel(varianceItem);
+            var tempVarianceItem = mapper.Map<AdjustmentItemViewModel>(varianceItem);
+            var effectiveSiblings = mapper.Map<List<AdjustmentItemViewModel>>(siblings);
+            effectiveSiblings.RemoveAll(c => updatedSiblings.Any(u => u.Id != 0 && u.Id == c.Id));
+            effectiveSiblings.AddRange(updatedSiblings);
 
-            foreach (var item in siblings.Where(c => c.Id == 0)) //if item's id is 0 it's just added item
+            model.FormulasToDelete.AddRange(BuildNodeFormulaModels(tempVarianceItem));
+
+            bool reCalculate = !toDeleteFormula.HasValue || toDeleteFormula == false; //In case toDeleteFormula is unspecified or set to false we'll recalculate the formulas
+            if (reCalculate && effectiveSiblings.Any())
             {
-                tempVarianceItem.Id = item.Id;
-                tempVarianceItem.ClientId = item.ClientId;
-                model.FormulasToAdd.Add(await BuildNodeFormulaModelFromVarianceAdjustmentItem(tempVarianceItem, siblings.Except(new List<AdjustmentItem>() { item }).Select(c => new AdjustmentItemViewModel(c)).ToList())); //finally we add origianl sibling with new target company to variance item (in this case),
-                model.NewlyAddedAdjustmentIdList.Add(item.ClientId);
-            }
-
-            string refDataNodeIdLowerCase = virtualNodeId.ToLower();
-
-            foreach (var item in updatedSiblings)
-            {
-                var originalNodeFormulaModel = model.FormulasToAdd.FirstOrDefault(c => c.TargetNode.ToString().ToLower() == refDataNodeIdLowerCase
-                    && c.TargetCompany == tempVarianceItem.CompanyId && c.ItemId == item.Id);
-
-                if (originalNodeFormulaModel != null)
+                var varianceFormula = await BuildNodeFormulaModelFromVarianceAdjustmentItem(tempVarianceItem, effectiveSiblings);
+                if (varianceFormula != null)
                 {
-                    model.FormulasToDelete.Add(new NodeFormulaModel()
-                    {
-                        TargetNode = model.NodeIdDictionary[refDataNodeIdLowerCase].Id,
-                        TargetCompany = node.TargetCompanyId,
-                        FormulaType = originalNodeFormulaModel.FormulaType,
-                        ItemId = item.Id
-                    });
+                    model.FormulasToAdd.Add(varianceFormula);
                 }
             }
-
-            foreach (var item in updatedSiblings)
-            {
-                string siblingAttribute = item.BaseFormula + item.LeftSidePhrase + item.RightSidePhrase + item.IfTrueFormula + item.IfFalseFormula;
-                bool reCalculate = !toDeleteFormula.HasValue || toDeleteFormula == false; //In case toDeleteFormula is unspecified or set to false we'll recalculate the formulas
-                //In case in updatedSilings which are equal to item collection we have an item with blank formulas we send ToDeleteFormula=true in our request;
-                if (model.ConditionalVarianceItemIds.Contains(item.Id) || model.NonConditionalVarianceItemIds.Contains(item.Id) || !reCalculate)
-                {
-                    model.DeletedVarianceItemIds.Add(item.Id);
-                }
-                else if (reCalculate && string.IsNullOrWhiteSpace(siblingAttribute)
-                    && (!string.IsNullOrWhiteSpace(varianceItem.BaseFormula) ||
-                    !string.IsNullOrWhiteSpace(varianceItem.LeftSidePhrase) ||
-                    !string.IsNullOrWhiteSpace(varianceItem.RightSidePhrase) ||
-                    !string.IsNullOrWhiteSpace(varianceItem.IfTrueFormula) ||
-                    !string.IsNullOrWhiteSpace(varianceItem.IfFalseFormula)))//Here we don't deleted child item but variance item has formula
-                {
-                    model.DeletedVarianceItemIds.Add(item.Id);
-
-                    Adjustment adjustment = await WorkContext.CacheManager.Adjustment.FindAsync(varianceItem.AdjustmentId);
-                    if (adjustment != null)
-                    {
-                        model.DeleteFormulaCandidateAdjustments.Add(adjustment);
-                    }
-                }
-            }
+            model.ShouldCheckForLoop = model.ShouldUpdateGraph = true;
         }
 
         public async Task CompleteRecalculationModelByVarianceItem(RecalculationModel model, List<Adjustment> adjustments,
@@ -208,63 +141,14 @@ namespace Domino.ServiceLayer
         {
             if (siblings != null && siblings.Count > 0)
             {
-                var virtualNodeId = WorkContext.AppSettings.VirtualNodeId;
-
-                var varianceItem = adjustments.First().Items.First();
-
-                var node = await WorkContext.CacheManager.Node.GetNodeAsync(nodeId: varianceItem.NodeId, periodId: varianceItem.PeriodId, treeId: varianceItem.TreeId, companyId: varianceItem.CompanyId);
-                var tempVarianceItem = new AdjustmentItemAddModel(varianceItem);
-
-                varianceItem.BaseFormula = varianceItem.RightSidePhrase = varianceItem.BaseFormula = varianceItem.LeftSidePhrase =
-                 varianceItem.IfTrueFormula = varianceItem.IfFalseFormula = "";
-
-                foreach (var item in siblings.Where(c => c.Id == 0))
+                var varianceItem = siblings.FirstOrDefault(c => c.AdjustmentItemType == AdjustmentItemType.VarianceItem);
+                if (varianceItem == null)
                 {
-                    tempVarianceItem.Id = item.Id;
-                    tempVarianceItem.ClientId = item.ClientId;
-                    model.FormulasToAdd.Add(await BuildNodeFormulaModelFromVarianceAdjustmentItem(tempVarianceItem, siblings.Except(new List<AdjustmentItem>() { item }).Select(c => new AdjustmentItemViewModel(c)).ToList())); //finally we add origianl sibling with new target company to variance item (in this case),
-                    model.NewlyAddedAdjustmentIdList.Add(item.ClientId);
+                    return;
                 }
 
-                string refDataNodeIdLowerCase = virtualNodeId.ToLower();
-
-                foreach (var item in updatedItems)
-                {
-                    var originalNodeFormulaModel = model.FormulasToAdd.FirstOrDefault(c => c.TargetNode.ToString().ToLower() == refDataNodeIdLowerCase
-                    && c.TargetCompany == tempVarianceItem.CompanyId && c.ItemId == item.Id);
-
-                    if (originalNodeFormulaModel != null)
-                    {
-                        model.FormulasToDelete.Add(new NodeFormulaModel()
-                        {
-                            TargetNode = model.NodeIdDictionary[refDataNodeIdLowerCase].Id,
-                            TargetCompany = node.TargetCompanyId,
-                            FormulaType = originalNodeFormulaModel.FormulaType,
-                            ItemId = item.Id
-                        });
-                    }
-                }
-
-                bool reCalculateFormulas = !toDeleteFormula; //In case toDeleteFormula is set to false we'll recalculate the formulas
-                foreach (var item in updatedItems)
-                {
-                    string siblingAttribute = item.BaseFormula + item.LeftSidePhrase + item.RightSidePhrase + item.IfTrueFormula + item.IfFalseFormula;
-                    if (model.ConditionalVarianceItemIds.Contains(item.Id) || model.NonConditionalVarianceItemIds.Contains(item.Id) || !reCalculateFormulas)
-                    {
-                        model.DeletedVarianceItemIds.Add(item.Id);
-                    }
-                    else if (reCalculateFormulas && string.IsNullOrWhiteSpace(siblingAttribute) && (
-                     !string.IsNullOrWhiteSpace(varianceItem.BaseFormula) ||
-                      !string.IsNullOrWhiteSpace(varianceItem.LeftSidePhrase) ||
-                       !string.IsNullOrWhiteSpace(varianceItem.RightSidePhrase) ||
-                        !string.IsNullOrWhiteSpace(varianceItem.IfTrueFormula) ||
-                         !string.IsNullOrWhiteSpace(varianceItem.IfFalseFormula)
-                         ))
-                    {
-                        model.DeletedVarianceItemIds.Add(item.Id);
-                        model.DeleteFormulaCandidateAdjustments.AddRange(adjustments);
-                    }
-                }
+                await CompleteRecalculationModelByVarianceItem(model, varianceItem, siblings.Where(c => c.Id != varianceItem.Id).ToList(),
+                    mapper.Map<List<AdjustmentItemViewModel>>(updatedItems), toDeleteFormula);
             }
         }
 
@@ -278,7 +162,7 @@ namespace Domino.ServiceLayer
                 requestModel.ModificationTypes.Contains(ModificationType.Moved) || requestModel.ModificationTypes.Contains(ModificationType.AddedDeleted))
             {
                 model.FinalModifiedKeys.Add(formulaKey);
-                var treeRecalculationModel = model.TreeRecalculationModels.FirstOrDefault(c => c.PayloadId == payload);
+                var treeRecalculationModel = model.TreeRecalculationModels.FirstOrDefault(c => c.TreeId == payload);
                 if (treeRecalculationModel != null)
                 {
                     treeRecalculationModel.ModifiedNodes.Add(requestModel.Id);
@@ -321,11 +205,11 @@ namespace Domino.ServiceLayer
             }
 
             var formulaReferenceKeys = new List<String>();
-            formulaReferenceKeys.AddRange((await BuildNodeFormulaModelsFromItem(adjustmentItem.BaseFormula)).Select(c => c.TargetNode.ToString() + "-" + c.TargetCompany.ToString()));
-            formulaReferenceKeys.AddRange((await BuildNodeFormulaModelsFromItem(adjustmentItem.LeftSidePhrase)).Select(c => c.TargetNode.ToString() + "-" + c.TargetCompany.ToString()));
-            formulaReferenceKeys.AddRange((await BuildNodeFormulaModelsFromItem(adjustmentItem.RightSidePhrase)).Select(c => c.TargetNode.ToString() + "-" + c.TargetCompany.ToString()));
-            formulaReferenceKeys.AddRange((await BuildNodeFormulaModelsFromItem(adjustmentItem.IfTrueFormula)).Select(c => c.TargetNode.ToString() + "-" + c.TargetCompany.ToString()));
-            formulaReferenceKeys.AddRange((await BuildNodeFormulaModelsFromItem(adjustmentItem.IfFalseFormula)).Select(c => c.TargetNode.ToString() + "-" + c.TargetCompany.ToString()));
+            formulaReferenceKeys.AddRange((await BuildNodeFormulaModelsFromItem(adjustmentItem.BaseFormula, adjustmentItem.PeriodId)).Select(c => c.TargetNode.ToString() + "-" + c.TargetCompany.ToString()));
+            formulaReferenceKeys.AddRange((await BuildNodeFormulaModelsFromItem(adjustmentItem.LeftSidePhrase, adjustmentItem.PeriodId)).Select(c => c.TargetNode.ToString() + "-" + c.TargetCompany.ToString()));
+            formulaReferenceKeys.AddRange((await BuildNodeFormulaModelsFromItem(adjustmentItem.RightSidePhrase, adjustmentItem.PeriodId)).Select(c => c.TargetNode.ToString() + "-" + c.TargetCompany.ToString()));
+            formulaReferenceKeys.AddRange((await BuildNodeFormulaModelsFromItem(adjustmentItem.IfTrueFormula, adjustmentItem.PeriodId)).Select(c => c.TargetNode.ToString() + "-" + c.TargetCompany.ToString()));
+            formulaReferenceKeys.AddRange((await BuildNodeFormulaModelsFromItem(adjustmentItem.IfFalseFormula, adjustmentItem.PeriodId)).Select(c => c.TargetNode.ToString() + "-" + c.TargetCompany.ToString()));
 
             formulaReferenceKeys = formulaReferenceKeys.Distinct().ToList();
 
@@ -356,6 +240,34 @@ namespace Domino.ServiceLayer
             {
                 return null;
             }
+        }
+
+        private async Task<List<NodeFormulaModel>> BuildNodeFormulaModelsFromItem(string phrase, int periodId)
+        {
+            var nodeFormulaModelList = new List<NodeFormulaModel>();
+            if (string.IsNullOrWhiteSpace(phrase))
+            {
+                return nodeFormulaModelList;
+            }
+
+            var codeDetails = Domino.Utility.Helper.FormulaExtractor.ExtractCodeDetails(phrase);
+            var nodes = await GetNodesAsync(codeDetails.Select(c => c.Value[0]).Distinct().ToList(), periodId);
+            foreach (var codeDetail in codeDetails)
+            {
+                var node = nodes.FirstOrDefault(n => n.Code == codeDetail.Value[0]);
+                if (node == null)
+                {
+                    continue;
+                }
+                nodeFormulaModelList.Add(new NodeFormulaModel()
+                {
+                    FormulaType = FormulaType.AdjustmentItemFormula,
+                    Formula = phrase,
+                    TargetNode = node.Id,
+                    TargetCompany = codeDetail.Value.Length > 1 && int.TryParse(codeDetail.Value[1], out var companyId) ? companyId : 0
+                });
+            }
+            return nodeFormulaModelList;
         }
 
         private string FormatNodeKey(int id)

@@ -63,7 +63,7 @@ namespace Domino.ServiceLayer
                     var periodList = await Owner.periodService.GetPeriodListAsync(periodIds);
                     Owner.SetConsolidationPointStatus(ProcessingUpdate, ConsolidationPoint.ConsolidationAP, true);
 
-                    await Owner.CreateGroupNodeUpdatesAsync(Model, periodList, ProcessingUpdate, ProcessStatus.INPROGRESS);
+                    await Owner.CreateSubTrees(ProcessingUpdate, ProcessStatus.INPROGRESS, Model, periodList);
                     HasData = Owner.ContinueProcessing(ProcessingUpdate);
                     if (!HasData)
                     {
@@ -71,7 +71,7 @@ namespace Domino.ServiceLayer
                         return;
                     }
 
-                    await Owner.CreateRollbackNodeUpdatesAsync(Model, periodList, ProcessingUpdate, ProcessStatus.INPROGRESS);
+                    await Owner.RollingBackMappingTree(ProcessingUpdate, ProcessStatus.INPROGRESS, Model, periodList);
                     HasData = Owner.ContinueProcessing(ProcessingUpdate);
                     if (!HasData)
                     {
@@ -79,7 +79,7 @@ namespace Domino.ServiceLayer
                         return;
                     }
 
-                    var groupNodeUpdateOperations = await Owner.BuildGroupNodeUpdatesAsync(Model, periodList, ProcessingUpdate, ProcessStatus.INPROGRESS);
+                    var groupNodeUpdateOperations = await Owner.RecalculateGroupAsync(ProcessingUpdate, ProcessStatus.INPROGRESS, Model, periodList);
                     HasData = Owner.ContinueProcessing(ProcessingUpdate);
                     if (!HasData)
                     {

@@ -74,7 +74,7 @@ namespace Domino.ServiceLayer
             var nodeList = treeService.GetNodesByIdList(finalNodeIdList.Distinct().ToList(), model.PeriodId);
             if (!string.IsNullOrEmpty(model.SimpleSearchKey))
             {
-                var searchResult = nodeList.Where(model.Search).ToList();
+                var searchResult = nodeList.Where(a => a.Name.Contains(model.SimpleSearchKey) || a.Code.Contains(model.SimpleSearchKey)).ToList();
                 var searchedIdList = searchResult.Select(a => a.Id).ToList();
                 substituteRuleList = substituteRuleList.Where(c => searchedIdList.Contains(c.NodeId)).ToList();
             }
@@ -219,8 +219,8 @@ namespace Domino.ServiceLayer
                 var nodeViewModel = nodeList.FirstOrDefault(a => a.Id == viewModel.NodeId);
                 viewModel.NodeName = nodeViewModel.DisplayName;
                 viewModel.NodeCode = nodeViewModel.DisplayCode;
-                viewModel.Level = nodeViewModel.Level;
-                viewModel.Order = nodeViewModel.Order;
+                viewModel.Level = nodeViewModel.Depth;
+                viewModel.Order = nodeViewModel.Priority;
                 viewModel.Path = nodeViewModel.Path;
 
                 var nodeSubstituteViewModel = nodeList.FirstOrDefault(a => a.Id == viewModel.SubstituteId);

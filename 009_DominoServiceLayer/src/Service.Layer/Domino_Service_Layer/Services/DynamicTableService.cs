@@ -216,25 +216,11 @@ namespace Domino.ServiceLayer
                 return (ErrorMessage)null;
             }, () =>
             {
-                var userInfo = this.CurrentUserInfo();
-                _activityLogService.SendActivityLogAsync(new ActivityLog
-                {
-                    CreationDate = DateTime.Now,
-                    Detail = $"خطا در زمان استخراج داده های فعالیت {documentTitle} اسناد {destinationTable.Name} از سند {((TableViewModel)destinationTable.SourceTable).Title}",
-                    EntityId = destinationTable.Id,
-                    EntityTypeId = 3,
-                    ActivityTypeId = (short)ActivityType.ExtractDocumentData,
-                    PeymanRequestStatusId = 1,
-                    ModuleId = (byte)ActivityLoggingModuleEnum.DMS,
-                    PeriodId = periodId,
-                    UserId = this.CurrentUserId(),
-                    UserName = userInfo.FullName(),
-                    IPAddress = CurrenntUserIpAddress(),
-                    OrganId = (byte)(userInfo.PersonRoleOrganId ? OrganEnum.Province : OrganEnum.Country),
-                    OwnerOrganId = 1,
-                    ActionResult = false,
-                    FailureDetail = "(ServiceLayer => BaseMongoStoredService => SaveAggregationRows [Code = 2 error];)"
-                });
+                // ثبت خطا در گزارش رویدادهای برنامه
+                Domino.Utility.Helper.Logger.WriteEntry(nameof(SaveAggregationRows),
+                    $"خطا در زمان استخراج داده های فعالیت {documentTitle} اسناد {destinationTable.Name}",
+                    $"TableId: {destinationTable.Id}, PeriodId: {periodId}",
+                    "(ServiceLayer => BaseMongoStoredService => SaveAggregationRows [Code = 2 error];)");
 
                 return new ErrorMessage { Code = Domino.CommonResource.Constants.ErrorCodes.CancelCalculationDueToUpdateError, KeyValues = { new KeyValuePair { Key = KeysTitle.DocumentTitle, Value = documentTitle } } };
             });

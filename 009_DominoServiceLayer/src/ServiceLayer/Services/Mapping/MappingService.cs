@@ -67,7 +67,7 @@ namespace Domino.ServiceLayer
                             SourceNodeId = nId,
                             NodeMappingId = oldMapping.Id
                         };
-                        _uow.Add(newMapping);
+                        _uow.Set<NodeMappingSource>().Add(newMapping);
                     });
                     mappingDataAddModel.SuccessfulMappedNodeList.Add(oldMapping.DestinationNodeId, nodeIdListToBeDeleted);
                   _uow.BulkCommit();
@@ -146,8 +146,8 @@ namespace Domino.ServiceLayer
             return statementTrees.Select(t => new MappingResultEffectModel()
             {
                 TreeId = t.Id,
-                TreeTitle = t.Name,
-                BalancSheetIdWithMapping = mappingResultList
+                Name = t.Name,
+                MappedFiles = mappingResultList.Where(mr => mr.Text == t.Id.ToString()).Select(mr => mr.Value).ToList()
             }).ToList();
         }
 

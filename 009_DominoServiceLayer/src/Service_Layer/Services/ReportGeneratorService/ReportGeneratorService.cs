@@ -127,7 +127,7 @@ namespace Domino.ServiceLayer
             List<string> allTags = new List<string>();
             foreach (var linkSource in linkSources)
             {
-                List<string> tags = linkSource.Cells.Where(x => x.CellValueType == CellValueType.PlainText).Select(l => l.AliasInnerLinkTitle).ToList();
+                List<string> tags = linkSource.Cells.Where(x => !string.IsNullOrWhiteSpace(x.Value) && x.Value.IsLinked()).Select(l => l.Value.GetLinkTag()).ToList();
                 allTags.AddRange(tags);
             }
             return allTags;
@@ -140,7 +140,7 @@ namespace Domino.ServiceLayer
             Graph<ReportTemplateLinkModel> linkGraph = new Graph<ReportTemplateLinkModel>();
             foreach (var linkSource in linkSources)
             {
-                GraphNode<ReportTemplateLinkModel> newNode = linkGraph.GraphNodes.FirstOrDefault(l => l.Tag == linkSource.Tag);
+                GraphNode<ReportTemplateLinkModel> newNode = linkGraph.GraphNodes.FirstOrDefault(l => l.Key == linkSource.Tag);
                 var linkValue = new ReportTemplateLinkModel()
                 {
                     TableTemplateId = linkSource.ReportTemplateId,
@@ -186,6 +186,31 @@ namespace Domino.ServiceLayer
 
         #region create links level methods
 
+        /// <summary>
+        /// سلول های منابع لینک را سطح به سطح (اول منابعی که به منبع دیگری وابسته نیستند) تفسیر می کند
+        /// </summary>
+        private Dictionary<int, List<TableTemplateCellViewModel>> InterpretReportTemplateCells(Dictionary<int, List<ReportTemplateLinkModel>> linkLevels,
+            ReportInterpretingOptions options, List<ReportTemplate> reportTemplates)
+        {
+            var doneCells = new Dictionary<int, List<TableTemplateCellViewModel>>();
+            foreach (var level in linkLevels.OrderBy(l => l.Key))
+            {
+                foreach (var link in level.Value)
+                {
+                    var cells = Newtonsoft.Json.JsonConvert.DeserializeObject<List<TableTemplateCellViewModel>>(Newtonsoft.Json.JsonConvert.SerializeObject(link.Cells));
+                    options.ReportTemplateId = link.TableTemplateId;
+                    options.Title = reportTemplates.FirstOrDefault(t => t.Id == link.TableTemplateId)?.Title ?? options.Title;
+                    InterpretCells(options, cells, doneCells);
+                    if (!doneCells.ContainsKey(link.TableTemplateId))
+                    {
+                        doneCells.Add(link.TableTemplateId, new List<TableTemplateCellViewModel>());
+                    }
+                    doneCells[link.TableTemplateId].AddRange(cells);
+                }
+            }
+            return doneCells;
+        }
+
         private Dictionary<int, List<ReportTemplateLinkModel>> GroupPathsByLevel(Graph<ReportTemplateLinkModel> linkGraph)
         {
             int level = 1;
@@ -204,7 +229,7 @@ namespace Domino.ServiceLayer
                     .SelectMany(d => d.Skip(level))
                     .ToList();
                 nodeNames = nodeNames.Except(tagNames).ToList();
-                currentGraphNodes = linkGraph.GraphNodes.Where(l => nodeNames.Contains(l.Tag)).ToList();
+                currentGraphNodes = linkGraph.GraphNodes.Where(l => nodeNames.Contains(l.Key)).ToList();
                 linkDictionary.Add(level, currentGraphNodes.Select(l => l.GetData()).ToList());
                 level++;
             } while (currentGraphNodes.HasItems());

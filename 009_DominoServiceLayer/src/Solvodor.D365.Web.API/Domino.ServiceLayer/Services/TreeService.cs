@@ -52,13 +52,13 @@ namespace Domino.ServiceLayer
                 {
                     Company = company,
                     ValueType = nodeValuesOnThatPeriodAndAccLeaves.FirstOrDefault().ValueType,
-                    DecimalValue = nodeValuesOnThatPeriodAndAccLeaves.Where(q => !q.Value.IsNull() && q.ValueState == ValueState.Normal).Sum(s => Convert.ToDecimal(s.Value))
+                    DecimalValue = nodeValuesOnThatPeriodAndAccLeaves.Where(q => !string.IsNullOrEmpty(q.Value) && q.ValueState == ValueState.Normal).Sum(s => Convert.ToDecimal(s.Value))
                 };
                 nodeValueParts.Add(nodeValuePart);
             }
 
             if (!string.IsNullOrEmpty(filterModel.SimpleSearchKey))
-                nodeValueParts = nodeValueParts.Where(w => w.Search(filterModel.SimpleSearchKey, filterModel.SearchCaseSensitive)).ToList();
+                nodeValueParts = nodeValueParts.Where(w => (w.Company ?? string.Empty).Contains(filterModel.SimpleSearchKey) || (w.Value ?? string.Empty).Contains(filterModel.SimpleSearchKey)).ToList();
 
             result.Total = nodeValueParts.Count;
             result.List = nodeValueParts
@@ -163,14 +163,14 @@ namespace Domino.ServiceLayer
                 {
                     var balanceReportsOnNode = balanceReportsWithNodesOnThatPeriod.Where(w => w.NodeId == node.Id).ToList();
                     var balance = node.AccountType == AccountType.Assets ?
-                            Convert.ToDecimal(balanceReportsOnNode.Sum(s => s.Debit) - balanceReportsOnNode.Sum(s => s.Credit)) :
-                            Convert.ToDecimal(balanceReportsOnNode.Sum(s => s.Credit) - balanceReportsOnNode.Sum(s => s.Debit));
+                            Convert.ToDecimal(balanceReportsOnNode.Sum(s => s.Debtors()) - balanceReportsOnNode.Sum(s => s.Creditors())) :
+                            Convert.ToDecimal(balanceReportsOnNode.Sum(s => s.Creditors()) - balanceReportsOnNode.Sum(s => s.Debtors()));
 
                     keyValue.Add(node, balance.ToString());
                 }
                 else
                 {
-                    var balance = balanceReportsWithNodesOnThatPeriod.Where(w => w.NodeId == node.Id).Sum(s => s.Balance);
+                    var balance = balanceReportsWithNodesOnThatPeriod.Where(w => w.NodeId == node.Id).Sum(s => s.Balance());
                     var balanceStr = signed ? balance.ToString() : Math.Abs(balance).ToString();
 
                     keyValue.Add(node, balanceStr);

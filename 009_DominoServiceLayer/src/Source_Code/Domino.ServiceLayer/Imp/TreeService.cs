@@ -118,9 +118,9 @@ namespace Domino.ServiceLayer
                 foreach (var child in node.Children)
                 {
                     child.ValueType = n.ValueType;
-                    if (vm.NodesToCopy != null && vm.NodesToCopy.Any(a => a.Nodes.Any(b => b.TemplateId == child.Id)))
+                    if (vm.NodesToCopy != null && vm.NodesToCopy.Any(a => a.ClientId == child.ClientId))
                     {
-                        var copyNode = vm.NodesToCopy.FirstOrDefault(a => a.Nodes.Any(b => b.TemplateId == child.Id));
+                        var copyNode = vm.NodesToCopy.FirstOrDefault(a => a.ClientId == child.ClientId);
                         nodesToSave.AddRange(CopyChildNodes(vm, child, copyNode, codes, n.Id, n.Depth));
                     }
                     else if (child.NodeTemplate == NodeTemplate.Mapping)
@@ -171,7 +171,7 @@ namespace Domino.ServiceLayer
 
             foreach (var cc in vm.ConsolidatedCompanies)
             {
-                var parentNode = nodesToSave.FirstOrDefault(a => a.FinalAccount == cc.ThyTypeId);
+                var parentNode = nodesToSave.FirstOrDefault(a => a.ConsolidateCompany == cc.ParentId);
                 var c = mapper.Map<NodeUpdateModel>(node);
 
                 parentNode = parentNode ?? n;
@@ -225,7 +225,7 @@ namespace Domino.ServiceLayer
                 foreach (var child in node.Children)
                 {
                     child.ValueType = n.ValueType;
-                    if (vm.NodesToCopy != null && vm.NodesToCopy.Any(a => a.Nodes.Any(b => b.TemplateId == child.Id)))
+                    if (vm.NodesToCopy != null && vm.NodesToCopy.Any(a => a.ClientId == child.ClientId))
                     {
                         nodesToSave.AddRange(CopyChildNodes(vm, child, copyNode, codes, n.Id, n.Depth));
                     }
@@ -293,7 +293,7 @@ namespace Domino.ServiceLayer
         {
             var response = new List<NodeErrorMessage>();
             nodes = nodes.PrepareNodeFormulasToSave(oldViewModels, compType);
-            foreach (var node in nodes.Where(a => a.FormulaItems != null).ToList())
+            foreach (var node in nodes.Where(a => !string.IsNullOrEmpty(a.Formula)).ToList())
             {
                 foreach (var invalidCode in node.InvalidCodes)
                 {
@@ -314,7 +314,7 @@ namespace Domino.ServiceLayer
             nodeValuesForFormula.CompanyType = editModel.CompanyType;
             nodeValuesForFormula.IsCashFlowTree = editModel.Root.TreeType == TreeType.CashFlowTree;
             nodeValuesForFormula.CashFlowTreeId = editModel.Root.TreeType == TreeType.CashFlowTree ? editModel.Root.Id : 0;
-            nodeValuesForFormula.DestinationNodes = nodes.Where(a => a.FormulaItems != null).Select(a => a.ClientId).ToList();
+            nodeValuesForFormula.DestinationNodes = nodes.Where(a => !string.IsNullOrEmpty(a.Formula)).Select(a => a.Id).ToList();
             return CallNodeValuesProcedure(nodeValuesForFormula);
         }
 

@@ -15,7 +15,7 @@ namespace Domino.ServiceLayer
       {
           var list = new List<SpGroupNodeUpdate>();
 
-          var involveSub = consolidation.PeriodCountBefore == 0 || consolidation.PeriodsStepBefore.All(m => m.GroupConsolidationPeriodId == null);
+          var involveSub = consolidation.PeriodCountBefore == 0 || consolidation.PeriodsStepBefore.All(m => m.Step == ConsolidationStep.NotConsolidated);
           if (involveSub)
               categoryIds.Add(consolidation.CreatedByCategoryId);
 
@@ -67,7 +67,7 @@ namespace Domino.ServiceLayer
       {
           var list = new List<SpGroupNodeUpdate>();
 
-          var involveSub = consolidation.PeriodCountAfter == 0 || consolidation.PeriodsStepAfter.All(m => m.GroupConsolidationPeriodId == null);
+          var involveSub = consolidation.PeriodCountAfter == 0 || consolidation.PeriodsStepAfter.All(m => m.Step == ConsolidationStep.NotConsolidated);
           if (involveSub)
               categoryIds.Add(consolidation.CreatedByCategoryId);
 
@@ -129,6 +129,24 @@ namespace Domino.ServiceLayer
 
         
         #endregion dorosti
+
+        return list;
+    }
+
+    private async Task<List<SpCompanyNodeUpdate>> BuildTreeNodeUpdatesAsync(MappingResultRequirements requirements)
+    {
+        var list = new List<SpCompanyNodeUpdate>();
+
+        var ids = await adjustmentService.GetInvolvedAdjustmentsInConsolidationAsync(requirements.PeriodId,
+                        requirements.Tree.Value, requirements.AddedSheets, false);
+        if (ids == null)
+           return list;
+        await adjustmentService.SetIneffectiveStateAsync(ids.Item1, ids.Item2, true);
+        var adjsOut = adjustmentService.GetAdjustments(ids.Item1.Select(m => m.Id).ToList());
+        var adjItemsOut = adjustmentItemService.GetAdjustmentItems(ids.Item2.Select(m => m.Id).ToList(), false);
+
+        list = await adjustmentService.RecalculateAdjustmentsInCompanyAsync(requirements.PeriodId, requirements.Tree.Value,
+            requirements.CreatedByCategoryId, requirements.CreatedByUserId, adjsOut, adjItemsOut, false);
 
         return list;
     }

@@ -15,7 +15,6 @@ using System.Collections.Generic;
 using System.Data.Entity;
 using System.Dynamic;
 using System.Linq;
-using static Domino.DataLayer.Factory.Utility;
 
 namespace Domino.ServiceLayer
 {
@@ -26,7 +25,7 @@ namespace Domino.ServiceLayer
             var changeLogModel = mapper.Map<TreeChangeLogModel>(syncModel);
             var pasteModel = mapper.Map<NodePasteModel>(syncModel);
             var movedNodeIds = new List<int>();
-            var nodeIds = changeLogs.Select(p => p.NodeId).ToList();
+            var nodeIds = changeLogs.Select(p => p.Id).ToList();
             var referenceNodes = syncModel.ReferenceNodes.Where(p => nodeIds.Contains(p.Id)).ToList();
             var parentIds = referenceNodes.Select(p => p.ParentId.Value).Except(referenceNodes.Select(p => p.Id)).ToList();
             parentIds.AddRange(syncModel.CurrentNodes.Where(p => nodeIds.Contains(p.Id)).Select(p => p.ParentId.Value));
@@ -45,7 +44,7 @@ namespace Domino.ServiceLayer
             }
             if (operatorIds.Any())
             {
-                var connections = operatorIds.Select(p => new ValueConnection { Target = p }).ToList();
+                var connections = operatorIds.Select(p => new ValueConnection { FirstItem = p }).ToList();
                 CheckDeletedNodes(connections, syncModel.PeriodId);
                 changeLogModel.TreeLogType = TreeLogType.AssignOperator;
                 changeLogModel.ChangedObjects.Add(operatorIds);
@@ -103,7 +102,7 @@ namespace Domino.ServiceLayer
 
         private void InsertChangeLogStates(TreeSyncModel syncModel, List<TreeChangeLogViewModel> changeLogs)
         {
-            var nodeIds = changeLogs.Select(p => p.NodeId).ToList();
+            var nodeIds = changeLogs.Select(p => p.Id).ToList();
             var states = CreateChangeLogStates(syncModel, nodeIds, TreeChangeAcceptance.NotAnswered);
             unitOfWork.InsertRange(states);
         }
@@ -118,7 +117,7 @@ namespace Domino.ServiceLayer
         private List<TreeChangeLogState> CreateChangeLogStates(TreeSyncModel syncModel, List<int> nodeIds, TreeChangeAcceptance acceptance)
         {
             var states = new List<TreeChangeLogState>();
-            nodeIds.ForEach(p => states.Add(new TreeChangeLogState { NodeId = p, TreeId = syncModel.Id, CompanyId = syncModel.CompanyId, State = acceptance, PeriodId = syncModel.PeriodId }));
+            nodeIds.ForEach(p => states.Add(new TreeChangeLogState { LogId = p, TreeId = syncModel.Id, CreatedByCategoryId = syncModel.CompanyId, TreeChangeAcceptance = acceptance, PeriodId = syncModel.PeriodId }));
             states.SetCreatedDate();
             return states;
         }
@@ -143,7 +142,7 @@ namespace Domino.ServiceLayer
         private void GetTreeChangeCounts(List<TreeChangeLogViewModel> changeLogs, int periodId, int treeId, string companyId)
         {
             var entries = new List<TreeChangeLog>();
-            changeLogs.ForEach(p => entries.Add(new TreeChangeLog { CompanyId = companyId, NodeId = p.NodeId, PeriodId = periodId, TreeId = treeId, ChangeLogDesc = p.ChangeLogDesc, TreeChangeLogType = p.TreeChangeLogType }));
+            changeLogs.ForEach(p => entries.Add(new TreeChangeLog { CreatedByUserId = companyId, NodeId = p.NodeId, PeriodId = periodId, TreeId = treeId, TreeLogType = p.TreeLogType }));
             entries.SetCreatedDate();
             unitOfWork.InsertRange(entries);
         }

@@ -102,6 +102,21 @@ namespace Domino.ViewModels {
             }
         }
 
+        /// <summary>
+        /// نام نمایشی گره تازه ای که نام مستعار ندارد همان نام گره است
+        /// </summary>
+        public void SetValueDisplayNameIfNecessary () {
+            if (string.IsNullOrEmpty (AliasName))
+                AliasName = Name;
+
+            if (!Children.Any ())
+                return;
+
+            foreach (var node in Children) {
+                node.SetValueDisplayNameIfNecessary ();
+            }
+        }
+
         public List<int> DescendantsIdList () {
             if (!Children.Any ())
                 return new List<int> ();

@@ -31,6 +31,7 @@ namespace Domino.ViewModels
         public string UserName { get; set; }
         public string UserAccount { get; set; }
         public DateTime Date { get; set; }
+        public string ControllerName { get; set; }
         public string ActionName { get; set; }
         public ActionResultState ResultState { get; set; }
         public string NetworkIp { get; set; }

@@ -8,6 +8,10 @@ public class NodePathViewModel
     public string Name { get; set; }
     public string Code { get; set; }
     public string Path { get; set; }
+    /// <summary>
+    /// Ids of the nodes whose paths this path covers
+    /// </summary>
+    public System.Collections.Generic.List<int> IdSourcingList { get; set; } = new System.Collections.Generic.List<int>();
 
     #endregion
 }

@@ -13,6 +13,11 @@ namespace Domino.ViewModels
         public string NodeCode { get; set; }
 
         public WorksheetTrialInfoType InfoType { get; set; }
+
+        /// <summary>
+        /// شرکت های نمایش داده شده در ستون تراز گروه (همه شرکت ها، یا فقط شرکت های مرتبط با گره)
+        /// </summary>
+        public DisplayCompaniesOption DisplayCompaniesOption { get; set; }
         #endregion
     }
 }

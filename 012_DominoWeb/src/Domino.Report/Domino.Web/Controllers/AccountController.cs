@@ -134,7 +134,7 @@ namespace Domino.Web.Controllers
             data.LastSuccessfulLogin = DateTime.Now;
 
             var jsonSerializerSettings = new JsonSerializerSettings { ContractResolver = new CamelCasePropertyNamesContractResolver() };
-            HttpContext.Current.Session["UserId"] = tokenData.User.UserName;
+            System.Web.HttpContext.Current.Session["UserId"] = tokenData.User.UserName;
             Session["ShowCaptcha"] = false;
             RemoveCaptchaCookie();
             return new JsonNetResult(data, jsonSerializerSettings);
@@ -233,7 +233,7 @@ namespace Domino.Web.Controllers
             data.Settings = _settingService.Value.LoadSettings(tokenData.User.UserId, tokenData.Company?.Id ?? 0, tokenData.Period?.Id ?? 0);
             data.LastSuccessfulLogin = DateTime.Now;
 
-            HttpContext.Current.Session["UserId"] = tokenData.User.UserName;
+            System.Web.HttpContext.Current.Session["UserId"] = tokenData.User.UserName;
             Session["ShowCaptcha"] = false;
 
             resModel.Status = SSOLoginStatus.Ok;
@@ -301,7 +301,7 @@ namespace Domino.Web.Controllers
 
             data.Settings = _settingService.Value.LoadSettings(data.UserData.User.UserId, data.UserData.Company?.Id ?? 0, data.UserData.Period?.Id ?? 0);
 
-            HttpContext.Current.Session["UserId"] = tokenData.User.UserName;
+            System.Web.HttpContext.Current.Session["UserId"] = tokenData.User.UserName;
             Session["ShowCaptcha"] = false;
             RemoveCaptchaCookie();
             var jsonSerializerSettings = new JsonSerializerSettings { ContractResolver = new CamelCasePropertyNamesContractResolver() };

@@ -7,11 +7,8 @@ using Domino.Utility;
 using Domino.Utility.Extensions;
 using Domino.Utility.Helper;
 using Domino.ViewModels;
-using Domino.Web.App_Start;
-using Domino.Web.ChartExtensions;
 using Domino.Web.Controllers.ControllersBase;
 using Domino.Web.Filters;
-using Domino.Web.Security;
 using Elmah.Contrib.WebApi;
 using Newtonsoft.Json;
 using System;
@@ -23,7 +20,6 @@ using System.Security.Principal;
 using System.Web;
 using System.Web.Http;
 using Domino.Security.Handler;
-using Domino.Security.Models;
 using Domino.Security.Utility;
 
 namespace Domino.Web.Controllers.Api

@@ -21,7 +21,7 @@ namespace Domino.Web.Controllers.Api
         public IHttpActionResult FilterBy([FromUri] FilterModel model)
         {
             int id=1;
-            string strLogFilePath = string.Format("{0}{1}", "~/Files/ChangeLog/",Constants.Titles.ChangeLogFileName);
+            string strLogFilePath = string.Format("{0}{1}", "~/Files/ChangeLog/",CommonResource.Constants.Titles.ChangeLogFileName);
             var exist=FileUtility.CheckFile(strLogFilePath);
             var isupdatefile = false;
 

@@ -18,6 +18,7 @@ using Domino.Web.Filters;
 
 namespace Domino.Web.Controllers.Api
 {
+    using Helper = Domino.Utility.Helper;
     /// <inheritdoc />
     /// <summary>
     /// CRUD for Consolidate(Consolidation)

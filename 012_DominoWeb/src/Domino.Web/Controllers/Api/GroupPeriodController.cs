@@ -16,6 +16,7 @@ using Domino.Web.Filters;
 
 namespace Domino.Web.Controllers.Api
 {
+    using Helper = Domino.Utility.Helper;
     /// <inheritdoc />
     /// <summary>
     /// CRUD for Submitted Periods

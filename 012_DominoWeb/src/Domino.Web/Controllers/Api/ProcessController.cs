@@ -1,6 +1,5 @@
 using Domino.ServiceLayer;
 using Domino.ViewModels;
-using Domino.ViewModels.Batch;
 using Domino.ViewModels.ViewModels;
 using System;
 using System.Collections.Generic;

@@ -21,6 +21,7 @@ using Domino.ServiceLayer.Process;
 
 namespace Domino.Web.Controllers.Api
 {
+    using Helper = Domino.Utility.Helper;
     [CheckSession]
     [ApiValidateAntiForgeryToken]
     public class TableTemplateController : ApiControllerBase

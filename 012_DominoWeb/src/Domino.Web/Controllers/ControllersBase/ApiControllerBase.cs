@@ -7,7 +7,6 @@ using System.Web.Http;
 using Domino.Utility.Extensions;
 using Domino.ServiceLayer;
 using Domino.Web.Filters;
-using Domino.Utility.Logger;
 using Domino.ViewModels;
 using AutoMapper;
 using Domino.Security.Handler;

@@ -1,6 +1,5 @@
 using Domino.CommonResource.Contracts;
 using Domino.CommonResource.Enums;
-using Domino.ServiceLayer.ServiceContracts;
 using Domino.Utility.Extensions;
 using System;
 using System.Net;

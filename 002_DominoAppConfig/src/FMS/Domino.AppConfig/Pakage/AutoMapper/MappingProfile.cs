@@ -3,6 +3,7 @@ using Domino.DomainClasses;
 using Domino.ViewModels;
 using Domino.Utility.Extensions;
 using Domino.CommonResource.Attributes;
+using Domino.CommonResource.Enums;
 
 namespace Domino.AppConfig.Pakage.AutoMapper
 {
@@ -10,7 +11,7 @@ namespace Domino.AppConfig.Pakage.AutoMapper
     /// <summary>
     /// Creates the corresponding maps between two possibly unrelated objects by coventions defined þy the developer
     /// </summary>
-    public class MappingProfile : Profile
+    public partial class MappingProfile : Profile
     {
         public MappingProfile()
         {
@@ -28,18 +29,18 @@ namespace Domino.AppConfig.Pakage.AutoMapper
 
             CreateMap<UserActivity, UserActivityViewModel>()
                 .ForMember(x => x.ControllerName,
-                    opt => opt.MapFrom(src => ((ControllerNames)(src.ControllerName)).GetResourceField().FaName
+                    opt => opt.MapFrom(src => ((ControllerName)(src.ControllerName)).GetResourceField().FaName
                             ))
                 .ForMember(x => x.ActionName,
-                    opt => opt.MapFrom(src => ((ActionNames)(src.ActionName)).GetResourceField().FaName))
+                    opt => opt.MapFrom(src => ((ActionName)(src.ActionName)).GetResourceField().FaName))
                 ;
 
             CreateMap<AccountHistory, AccountHistoryViewModel>()
              .ForMember(x => x.ControllerName,
-                 opt => opt.MapFrom(src => ((ControllerNames)(src.ControllerName)).GetResourceField().FaName
+                 opt => opt.MapFrom(src => ((ControllerName)(src.ControllerName)).GetResourceField().FaName
                          ))
              .ForMember(x => x.ActionName,
-                 opt => opt.MapFrom(src => ((ActionNames)(src.ActionName)).GetResourceField().FaName))
+                 opt => opt.MapFrom(src => ((ActionName)(src.ActionName)).GetResourceField().FaName))
              ;
 
         }

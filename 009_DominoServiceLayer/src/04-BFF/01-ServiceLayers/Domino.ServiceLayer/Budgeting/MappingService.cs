@@ -57,7 +57,7 @@ namespace Domino.ServiceLayer
         {
             List<int> parentIds = parentMappings
                                              .Where(q => q.ParentId == null)
-                                             .Select(q => (int)q.TreeId)
+                                             .Select(q => q.Id)
                                              .ToList();
             var mappings = GetMappings(model.TreeId, model.SheetId, model.PeriodId, parentIds);
             if (!CollectionHelpers.HasItems(mappings)) return parentMappings;
@@ -83,12 +83,9 @@ namespace Domino.ServiceLayer
                     viewModels.AddRange(filteredBalanceDatasOfCurrentMapping.Select(q => new MappingTreeViewModel
                     {
                         Id = q.Id,
-                        Title = q.Title,
+                        Name = q.Title,
                         Code = q.Code,
-                        Description = q.Description,
-                        State = q.State,
-                        RelatedMappings = new List<MappingCode>(),
-                        BalancesBeforeMapping = q.Balances.ToList()
+                        IsData = true
                     }).ToList());
                 }
             }
@@ -99,12 +96,9 @@ namespace Domino.ServiceLayer
             return mappings.Select(q => new MappingTreeViewModel
             {
                 Id = q.Id,
-                Title = q.Title,
+                Name = q.Title,
                 Code = q.Code,
-                Description = q.Description,
-                State = q.State,
-                RelatedMappings = new List<MappingCode>(),
-                BalancesBeforeMapping = q.Balances == null ? new List<Balance>() : q.Balances.ToList()
+                IsData = true
             }).ToList();
         }
         private void ApplyMatchGroupsToNodes(List<MappingTreeViewModel> parentMappings, List<MappingTreeViewModel> mappings)

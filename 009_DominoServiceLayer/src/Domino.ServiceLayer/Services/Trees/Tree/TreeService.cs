@@ -27,7 +27,7 @@ namespace Domino.ServiceLayer
                 return null;
             var selectedNodes = GetSingleNodeParents(resetModelComes.PeriodId, resetModelComes.TreeId);
             var consolidatedSettingIds = treeSetting.ConsolidatedSetting;
-            var consolidateCompanies = companyService.GetByIdList<ConsolidatedCompanyInfo>(consolidatedSettingIds, resetModelComes.ReferencePeriod).OrderBy(c => c.ParentId).ThenBy(c => c.Type).ToList();
+            var consolidateCompanies = companyService.GetByIdList<ConsolidatedCompanyInfo>(consolidatedSettingIds, resetModelComes.ReferencePeriod).OrderBy(c => c.ParentId).ThenBy(c => c.CompanyType).ToList();
             var groupPeriod = periodSet.FirstOrDefault(q => q.Id == resetModelComes.PeriodId)?.GroupPeriod;
             if (groupPeriod == null)
             {

@@ -33,13 +33,13 @@ namespace Domino.ServiceLayer
             ZeroMappingResults(periodId, sheetId, treeId);
             ZeroBalanceReports(periodId, sheetId, treeId);
 
-            if (!HasDetailLevelNodes(treeId, periodId))
+            if (!CheckSelectedMappingRuleForMappingTemplate(treeId, periodId))
             {
                 return;
             }
 
             var flatMappingTemplates = GetMappingTemplates(treeId, periodId);
-            var mappingTemplates = flatMappingTemplates.Where(c => !c.IsBaseMappingTemplate).ToList();
+            var mappingTemplates = flatMappingTemplates.Where(c => c.SubstituteNodeId != 0).ToList();
 
             MapTemplatePairs(mappingTemplates, flatMappingTemplates, periodId, treeId, sheetId);
         }
@@ -122,7 +122,7 @@ namespace Domino.ServiceLayer
             var calculatedMappingResult = new List<MappingResult>();
             foreach (var mapping in allMappings)
             {
-                var validDatas = balanceData.Where(x => x.Code.StartsWith(mapping.NodeNumber.ToString())).ToList();
+                var validDatas = balanceData.Where(x => mapping.MappingCodes.Any(c => c.BalanceDataId == x.Id)).ToList();
                 var mappingMappingResult = allMappingResult.FirstOrDefault(x => x.BalancSheetId == mapping.BalanceSheetId && x.PeriodId == mapping.PeriodId && x.TreeId == mapping.TreeId && x.NodeId == mapping.NodeId);
                 if (mappingMappingResult == null)
                 {
@@ -134,14 +134,14 @@ namespace Domino.ServiceLayer
                         NodeId = mapping.NodeId,
                         CreatedByCategoryId = mapping.CreatedByCategoryId,
                         CreatedByUserId = mapping.CreatedByUserId,
-                        TotalCreditor = validDatas.Sum(x => x.CreditorTransfer),
-                        TotalDebtor = validDatas.Sum(x => x.DebtorTransfer),
+                        TotalCreditor = validDatas.Sum(x => x.Creditor),
+                        TotalDebtor = validDatas.Sum(x => x.Debtor),
                     };
                     calculatedMappingResult.Add(_mapper.Map<MappingResult>(mappingResultAddModel));
                     continue;
                 }
-                mappingMappingResult.TotalCreditor = validDatas.Sum(x => x.CreditorTransfer);
-                mappingMappingResult.TotalDebtor = validDatas.Sum(x => x.DebtorTransfer);
+                mappingMappingResult.TotalCreditor = validDatas.Sum(x => x.Creditor);
+                mappingMappingResult.TotalDebtor = validDatas.Sum(x => x.Debtor);
                 _uow.MarkAsChanged(mappingMappingResult);
             }
             calculatedMappingResult.SetCreatedDate();

@@ -7,6 +7,7 @@ namespace Domino.ServiceLayer
     using System;
     using AutoMapper;
     using Domino.ViewModels;
+    using Domino.ViewModels.Utility;
     using System.Collections.Generic;
     using System.Linq.Expressions;
     using System.Linq;
@@ -153,7 +154,7 @@ namespace Domino.ServiceLayer
                 return false;
             }
 
-            var hyperLinkedCells = reportContent.ReportRows.SelectMany(p => p.RowCells).Where(c => c.NodeIds != null).ToList();
+            var hyperLinkedCells = reportContent.ReportRows.SelectMany(p => p.RowCells).Where(c => c.IsNodeParsableCell()).ToList();
 
             if (!hyperLinkedCells.Any())
             {
@@ -167,7 +168,7 @@ namespace Domino.ServiceLayer
             foreach (var group in hyperLinkedCells.Where(c => c.ExtraParams != null).GroupBy(c => c.ExtraParams.FinancialPeriod).ToDictionary(entry => entry.Key, entry => entry.ToList()))
             {
                 var financialPeriod = group.Key;
-                var nodes = group.Value.SelectMany(u => u.NodeIds).Distinct().ToList();
+                var nodes = group.Value.SelectMany(u => u.Value.GetNodesIdList()).Distinct().ToList();
                 nodesList.Add(new NodesInCellModel
                 {
                     SourcePeriod = financialPeriod,
@@ -178,7 +179,7 @@ namespace Domino.ServiceLayer
             var remainingCells = hyperLinkedCells.Where(c => c.ExtraParams == null).ToList();
             if (remainingCells.Any())
             {
-                var nodes = remainingCells.SelectMany(n => n.NodeIds).Distinct().ToList();
+                var nodes = remainingCells.SelectMany(n => n.Value.GetNodesIdList()).Distinct().ToList();
                 var summaryCell = nodesList.FirstOrDefault(c => c.SourcePeriod == (int)FinancialPeriods.Actual);
                 if (summaryCell != null)
                 {

@@ -15,7 +15,7 @@ namespace Domino.ServiceLayer
         private List<ErrorMessage> ValidateMovedNodes(TreeSyncModel model, List<TreeChangeLogViewModel> changeLogs, List<int> nodeToRemove)
         {
             var errors = new List<ErrorMessage>();
-            var movedNodeIdsInCommon = changeLogs.Select(psm => psm.ObjectForNodeId()).ToList();
+            var movedNodeIdsInCommon = changeLogs.Select(psm => psm.NodeId).ToList();
             var list = model.ReferenceNodes.Where(nvm => movedNodeIdsInCommon.Any(ri => ri == nvm.Id)).ToList();
             var parentIds = list.Select(psm => psm.ParentId.GetValueOrDefault()).Except(list.Select(psm => psm.Id)).ToList();
 
@@ -25,9 +25,9 @@ namespace Domino.ServiceLayer
             foreach (TreeChangeLogViewModel log in changeLogs)
             {
                 NodeViewModel referenceNode =
-                    model.ReferenceNodes.FirstOrDefault(crvm => crvm.Id == log.ObjectForNodeId());
+                    model.ReferenceNodes.FirstOrDefault(crvm => crvm.Id == log.NodeId);
 
-                NodeViewModel currentNode = model.CurrentNodes.FirstOrDefault(tolm => tolm.Id == log.ForNodeId());
+                NodeViewModel currentNode = model.CurrentNodes.FirstOrDefault(tolm => tolm.Id == log.NodeId);
 
                 if (referenceNode == null || currentNode == null)
                     continue;
@@ -73,13 +73,13 @@ namespace Domino.ServiceLayer
         private List<ErrorMessage> ValidateRepeatedCodes(TreeSyncModel model, List<TreeChangeLogViewModel> changeLogs)
         {
             var res = new List<ErrorMessage>();
-            var changedNodeIds = changeLogs.Select(psm => psm.ObjectForNodeId()).ToList();
+            var changedNodeIds = changeLogs.Select(psm => psm.NodeId).ToList();
             var refNodes = model.ReferenceNodes.Where(nvm => changedNodeIds.Any(ri => ri == nvm.Id)).ToList();
             var currNodeIds = refNodes.Select(crvm => crvm.Id).Intersect(model.CurrentNodes.Select(tolm => tolm.Id)).ToList();
 
             var list = refNodes
                 .Where(tolm => currNodeIds.Any(one => one == tolm.Id))
-                .Select(x => new SelectItem(x.Id, x.DisplayCode))
+                .Select(x => new SelectItem { Value = x.Id, Text = x.DisplayCode })
                 .ToList();
             var repeatedItems = BuildCompanyNodeValues(list, model.PeriodId);
 
@@ -87,7 +87,7 @@ namespace Domino.ServiceLayer
             {
                 foreach (SelectItem sele in repeatedItems)
                 {
-                    var node = refNodes.FirstOrDefault(tvm => tvm.Id == sele.Id);
+                    var node = refNodes.FirstOrDefault(tvm => tvm.Id == sele.Value);
                     var error = new ErrorMessage { Code = ErrorCodes.UnableToSyncCodeDueToRepeatedCode };
                     error.KeyValues.Add(new KeyValuePair()
                     {
@@ -181,7 +181,7 @@ namespace Domino.ServiceLayer
 
         private List<int> BuildCompanyNodeValues(List<TreeChangeLogViewModel> changeLogs, int periodId)
         {
-            var nodeIds = changeLogs.Select(x => x.ObjectForNodeId()).ToList();
+            var nodeIds = changeLogs.Select(x => x.NodeId).ToList();
             RemoveGroupNodes(nodeIds, periodId);
             return nodeIds;
         }
@@ -191,7 +191,7 @@ namespace Domino.ServiceLayer
             var valueArray = new List<ValueConnection>();
             foreach (TreeChangeLogViewModel model in changeLogs)
             {
-                NodeViewModel node = referenceNodes.FirstOrDefault(crvm => crvm.Id == model.ObjectForNodeId());
+                NodeViewModel node = referenceNodes.FirstOrDefault(crvm => crvm.Id == model.NodeId);
                 var obj = new ValueConnection()
                 {
                     FirstItem = node.Id,
@@ -208,8 +208,8 @@ namespace Domino.ServiceLayer
             var nodeWhichShouldBeRemoved = new List<int>();
             foreach (TreeChangeLogViewModel model in changeLogs)
             {
-                NodeViewModel refNode = referenceNodes.FirstOrDefault(crvm => crvm.Id == model.ObjectForNodeId());
-                NodeViewModel currNode = currentNodes.FirstOrDefault(tolm => tolm.Id == model.ForNodeId());
+                NodeViewModel refNode = referenceNodes.FirstOrDefault(crvm => crvm.Id == model.NodeId);
+                NodeViewModel currNode = currentNodes.FirstOrDefault(tolm => tolm.Id == model.NodeId);
 
                 if (refNode is null || currNode is null || refNode.NodeType == currNode.NodeType)
                     continue;
@@ -234,14 +234,14 @@ namespace Domino.ServiceLayer
         private Tuple<List<int>, TreeChangeLogModel> ProcessMoveLogs(TreeSyncModel model, List<TreeChangeLogViewModel> logsModels)
         {
             TreeChangeLogModel changeLogModel = mapper.Map<TreeChangeLogModel>(model);
-            var movedNodeIds = logsModels.Select(psm => psm.ObjectForNodeId()).ToList();
+            var movedNodeIds = logsModels.Select(psm => psm.NodeId).ToList();
             var referenceNodes = model.ReferenceNodes.Where(nvm => movedNodeIds.Any(one => one == nvm.Id)).OrderBy(nvm => nvm.Depth).ToList();
             if (model.Tree.TreeType == TreeType.Standard)
             {
                 if (referenceNodes.Any(crvm => !crvm.DisplayCode.IsNullOrEmpty()))
                 {
                     TreeSetting setting = GetTreeSetting(model.PeriodId, TreeSettingType.AutoMultipleMove);
-                    if (setting.ConsolidatedSetting)
+                    if (bool.TryParse(setting?.Setting, out var autoMultipleMove) && autoMultipleMove)
                     {
                         referenceNodes.RemoveAll(crvm => !crvm.DisplayCode.IsNullOrEmpty());
                     }

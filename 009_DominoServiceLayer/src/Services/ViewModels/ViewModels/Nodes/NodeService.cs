@@ -7,6 +7,10 @@ using AutoMapper;
 using AutoMapper.QueryableExtensions;
 using Domino.CommonResource.Enums;
 using Domino.DataLayer.Contracts;
+using Domino.DataLayer.Constants;
+using Domino.DataLayer.ProcedureInputs;
+using Domino.DataLayer.ProcedureInputs.CommonInputs;
+using Domino.DataLayer.SqlUserDefinedDataTypes;
 using Domino.Cache;
 using Domino.CommonResource;
 using Domino.DomainClasses;
@@ -57,12 +61,8 @@ namespace Domino.ServiceLayer
             }
             if (nodes == null || nodes.Count == 0)
             {
-                nodes = await nodeValues
-                    .AsNoTracking()
-                    .Where(n => n.PeriodId == periodId)
-                    .OrderBy(n => n.Node.SortOrder)
-                    .ProjectTo<NodeViewModel>(mapper.ConfigurationProvider)
-                    .ToListAsync();
+                nodes = (await unitOfWork.CallProcedureAsync<NodeViewModel>(SqlStoreProcedures.SpGetNodesToCache,
+                    new SpPeriodIdTreeIdInput { PeriodId = periodId })).ToList();
 
                 await cacheProvider.AddOrUpdateCacheAsync(NodesOfPeriodKey(periodId), nodes);
             }
@@ -83,12 +83,8 @@ namespace Domino.ServiceLayer
             }
             if (nodes == null || nodes.Count == 0)
             {
-                nodes = await nodeValues
-                    .AsNoTracking()
-                    .Where(n => n.PeriodId == periodId && !string.IsNullOrEmpty(n.Node.Formula) && n.Node.Node_Node1.Any(n1n => !n1n.Node.IsDeleted && !n1n.Node1.IsDeleted))
-                    .OrderBy(n => n.Node.SortOrder)
-                    .ProjectTo<NodeFormulaModel>(mapper.ConfigurationProvider)
-                    .ToListAsync();
+                nodes = (await unitOfWork.CallProcedureAsync<NodeFormulaModel>(SqlStoreProcedures.SpGetFormulasToCache,
+                    new SpPeriodIdInput { PeriodId = periodId })).ToList();
 
                 await cacheProvider.AddOrUpdateCacheAsync(ActiveNodeFormulasOfPeriodKey(periodId), nodes);
             }
@@ -103,11 +99,9 @@ namespace Domino.ServiceLayer
         /// <returns>Node Model</returns>
         public async Task<NodeViewModel> GetNodeAsync(int id, int periodId)
         {
-            return await nodeValues
-                .AsNoTracking()
-                .Where(n => n.PeriodId == periodId && n.NodeId == id)
-                .ProjectTo<NodeViewModel>(mapper.ConfigurationProvider)
-                .FirstOrDefaultAsync();
+            return (await unitOfWork.CallProcedureAsync<NodeViewModel>(SqlStoreProcedures.SpGetNodes,
+                new SpGetNodesInput { PeriodId = periodId, QueryType = QueryType.SingleNode, SingleNode = id }))
+                .FirstOrDefault();
         }
         /// <summary>
         /// Get node by Code
@@ -117,11 +111,9 @@ namespace Domino.ServiceLayer
         /// <returns>Node Model</returns>
         public async Task<NodeViewModel> GetNodeAsync(string code, int periodId)
         {
-            return await nodeValues
-                .AsNoTracking()
-                .Where(n => n.PeriodId == periodId && n.Node.Code == code)
-                .ProjectTo<NodeViewModel>(mapper.ConfigurationProvider)
-                .FirstOrDefaultAsync();
+            return (await unitOfWork.CallProcedureAsync<NodeViewModel>(SqlStoreProcedures.SpGetNodes,
+                new SpGetNodesInput { PeriodId = periodId, QueryType = QueryType.NodesByCodeList, NodeCodeList = new List<DbTextListModel> { new DbTextListModel { Text = code } } }))
+                .FirstOrDefault();
         }
 
         /// <summary>
@@ -132,12 +124,9 @@ namespace Domino.ServiceLayer
         /// <returns>List of node</returns>
         public async Task<List<NodeViewModel>> GetNodesAsync(List<int> idList, int periodId, bool toDisplay = false)
         {
-            return await nodeValues
-                .AsNoTracking()
-                .Where(n => idList.Contains(n.NodeId) && n.PeriodId == periodId)
-                .OrderBy(n => n.Node.SortOrder)
-                .ProjectTo<NodeViewModel>(mapper.ConfigurationProvider)
-                .ToListAsync();
+            return (await unitOfWork.CallProcedureAsync<NodeViewModel>(SqlStoreProcedures.SpGetNodes,
+                new SpGetNodesInput { PeriodId = periodId, QueryType = QueryType.NodesByIdList, ToDisplay = toDisplay, NodeIdList = idList.Select(id => new DbIdListModel { Id = id }).ToList() }))
+                .ToList();
         }
         /// <summary>
         /// Get list of nodes based on a list of codes
@@ -147,12 +136,9 @@ namespace Domino.ServiceLayer
         /// <returns>List of node</returns>
         public async Task<List<NodeViewModel>> GetNodesAsync(List<string> codeList, int periodId, bool toDisplay = false)
         {
-            return await nodeValues
-                .AsNoTracking()
-                .Where(n => codeList.Contains(n.Node.Code) && n.PeriodId == periodId)
-                .OrderBy(n => n.Node.SortOrder)
-                .ProjectTo<NodeViewModel>(mapper.ConfigurationProvider)
-                .ToListAsync();
+            return (await unitOfWork.CallProcedureAsync<NodeViewModel>(SqlStoreProcedures.SpGetNodes,
+                new SpGetNodesInput { PeriodId = periodId, QueryType = QueryType.NodesByCodeList, ToDisplay = toDisplay, NodeCodeList = codeList.Select(code => new DbTextListModel { Text = code }).ToList() }))
+                .ToList();
         }
         #endregion
 
@@ -175,8 +161,7 @@ namespace Domino.ServiceLayer
 
             var nodes = await GetActiveFormulasOfPeriodAsync(periodId, fresh);
 
-            graph = new Graph<NodeFormulaModel>();
-            await NodesHelper.AddNodesToGraphAsync(nodes, graph, companyId, companyType);
+            graph = BuildFormulaGraph(await GetAllNodesOfPeriodAsync(periodId, fresh), nodes, companyType, companyId);
             await cacheProvider.AddOrUpdateCacheAsync(CalculationGraphKey(periodId), graph);
             return graph;
         }
@@ -188,8 +173,8 @@ namespace Domino.ServiceLayer
         {
             if (recalculationModel.ShouldCheckForLoop)
             {
-                var loopMessage = graph.GetLoopMessage(recalculationModel.CompanyType);
-                if (loopMessage != null)
+                var loopMessage = await CheckLoopInGraphAsync(recalculationModel, graph);
+                if (loopMessage.Count > 0)
                     return loopMessage;
             }
             if (recalculationModel.ShouldUpdateGraph)
@@ -212,11 +197,12 @@ namespace Domino.ServiceLayer
         /// </summary>
         public async Task<List<KeyValuePair>> GetUsedValuesInFormulasAsync(int periodId, CompanyType companyType)
         {
-            var usedValues = await unitOfWork.NodeValueRepository.UsedValuesInFormulaAsync(periodId, companyType);
+            var usedValues = await unitOfWork.CallProcedureAsync<KeyValuePair>(SqlStoreProcedures.SpGetNodeValuesForFormula,
+                new SpGetNodeValuesForFormulaInput { PeriodId = periodId, CompanyType = companyType });
 
             return usedValues
-                .GroupBy(uv => new { uv.Key, uv.Value }, uv => uv.NodeId)
-                .Select(g => new KeyValuePair { Key = g.Key.Key, Value = g.Key.Value, NodeIds = g.ToList() })
+                .GroupBy(uv => new { uv.Key, uv.Value })
+                .Select(g => new KeyValuePair { Key = g.Key.Key, Value = g.Key.Value })
                 .ToList();
         }
         /// <summary>
@@ -260,116 +246,33 @@ namespace Domino.ServiceLayer
             if (steps.Keys.Count == 0)
                 return;
 
-            var nodesToUpdate = new Dictionary<int, double>();
-            var treeNodesToUpdate = new Dictionary<int, double>();
-            foreach (var step in steps.Keys)
-            {
-                foreach (var f in steps[step])
-                {
-                    var result = NCalcToExcelFormula.Evaluate(f.Formula, f.ExcelFormulaReferences, model);
-                    if (f.Type == FormulaType.NodeValue)
-                        nodesToUpdate.Add(f.Id, result);
-                    else if (f.Type == FormulaType.TreeNodeValue)
-                    {
-                        treeNodesToUpdate.Add(f.Id, result);
-                    }
-                    else
-                        treeNodesToUpdate.Add(f.Id, result);
-                }
-            }
-            var nodeValueUpdate = await nodeValues.Where(nv => nodesToUpdate.Keys.Contains(nv.NodeId) && nv.PeriodId == model.PeriodId).ToListAsync();
-            foreach (var nvu in nodeValueUpdate)
-            {
-                nvu.Value = nodesToUpdate[nvu.NodeId];
-            }
-            if (treeNodesToUpdate.Count > 0)
-            {
-                var trees = await unitOfWork.TreeRepository.GetTreesByPeriodIdAsync(model.PeriodId);
-                await UpdateWorkingsNodeEntity(trees, treeNodesToUpdate, model.PeriodId);
-            }
-            await unitOfWork.SaveChangesAsync();
-
-            var nodes = await UpdateCachedNodesValues(model.PeriodId, model.CompanyType);
-            var trialBalanceNodes = nodes.Where(n => n.MappingId == CategoryIds.TrialBalance).ToList();
-            await cacheProvider.AddOrUpdateCacheAsync(TrialBalanceWorksheetOfPeriodKey(model.PeriodId), trialBalanceNodes);
-            if (model.CompanyType == CompanyType.Main)
-                return;
-
-            var cor = await NodesReplacementHelper.SpecialCorrectionForAdditionalSubsidiaryNodesAsync(model.PeriodId, model.ReferencePeriod, model.MainCompanyId, cacheProvider, unitOfWork);
-            if (cor.Count > 0)
-            {
-                var treeNodeCorrectionIds = cor.Select(n => n.Id).ToList();
-                await unitOfWork.NodeValueRepository.SpecialCorrections(model.PeriodId, model.MainCompanyId, treeNodeCorrectionIds);
-            }
-            await OperationsOnNodesHelper.UpdateSubsidiaryCachedNodeValuesAsync(model.PeriodId, model.MainCompanyId, cacheProvider);
-            var adjustmentWorkingSheetNodes = nodes.Where(n => n.MappingId == CategoryIds.Adjustments).ToList();
-            await cacheProvider.AddOrUpdateCacheAsync(AdjustmentsWorksheetOfPeriodKey(model.PeriodId), adjustmentWorkingSheetNodes);
+            await CalculateMappingNodesAsync(model, steps);
         }
         /// <summary>
         /// Refresh value node flows from processing
         /// </summary>
         public async Task RefreshMappingNodeFlowsAsync(WorksheetUpdateModel model)
         {
-            if (!model.RefreshCalculation)
-                return;
-            var processingNodeFlows = await unitOfWork.NodeValueRepository.WorksheetTransformingNodesHavingFlowsAsync(
-                model.PeriodId,
-                model.NodeWorksheetProcessingId,
-                model.CompanyType);
-            await ApplyProcessingNodeFlowsToMappingNodesAsync(processingNodeFlows, model);
+            await RefreshGroupOrCompanyWorksheetFlows(model);
         }
         /// <summary>
         /// Calculate group nodes which have the given nodes as ancestors
         /// </summary>
         public async Task CalculateGroupNodeAncestorsAsync(List<int> nodeIdList, int treeId, int periodId)
         {
-            await unitOfWork.NodeValueRepository.AncestorGroupNodesAsync(nodeIdList, treeId, periodId);
+            await CalculateNodesAncestorsAsync(periodId, treeId, nodeIdList);
         }
         /// <summary>
         /// Recalculate cash flow node values, based on formulas coded in Python
         /// </summary>
         public async Task RefreshCashFlowNodeValueAsync(int periodId, int treeId, List<int> nodeIdList)
         {
-            var cachedNodes = await cacheProvider.GetFromCacheAsync<List<NodeViewModel>>(NodesOfPeriodKey(periodId));
-
-            var pythonCode = await unitOfWork.NodeRepository.GetPythonCodeAsync(treeId);
-            if (string.IsNullOrEmpty(pythonCode))
-                return;
-
-            var h = new PythonFormulaHandler(pythonCode, cachedNodes);
-            var cashdFlowResult = h.GetCashFlowResult();
-
-            if (cashdFlowResult == null)
-                return;
-
             if (nodeIdList == null)
-                nodeIdList = cachedNodes.Where(n => n.TreeId == treeId).Select(n => n.Id).ToList();
+                nodeIdList = (await GetAllNodesOfPeriodAsync(periodId)).Where(n => n.RootId == treeId).Select(n => n.Id).ToList();
 
-            foreach (var nodeId in nodeIdList)
-            {
-                var node = cashdFlowResult.FirstOrDefault(n => n.ItemId == nodeId);
+            await RefreshCashFlowNodeValues(periodId, treeId, nodeIdList);
 
-                if (node != null)
-                {
-                    var nodeValues = await unitOfWork.GetAll<NodeValue>().Where(n => n.PeriodId == periodId && n.NodeId == nodeId).ToListAsync();
-
-                    if (nodeValues != null && nodeValues.Count > 0)
-                        nodeValues[0].Value = node.Value;
-                    else
-                        this.nodeValues.Add(new NodeValue { NodeId = nodeId, PeriodId = periodId, Value = node.Value });
-
-                    if (node.Value == 0)
-                    {
-                        var childNodeValues = await unitOfWork.GetAll<NodeValue>().Where(n => n.PeriodId == periodId && n.Node.Node1.Any(nn => nn.Node1.Id == nodeId && nn.NodeId != nodeId)).ToListAsync();
-                        childNodeValues.ForEach(cn => { if (cn.Value!= 0.0 && cn.Node.Formula?.IndexOf(NCalcToExcelFormula.FUNC_PREVIOUS) < 0 && cn.Node.Formula?.IndexOf(NCalcToExcelFormula.FUNC_BEGINNING) < 0) {  cn.Value = 0.0; } });
-                    }
-
-                }
-            }
-
-            await unitOfWork.SaveChangesAsync();
-
-            await UpdateCachedNodesValues(periodId);
+            cacheProvider.ClearCache(FormatItemKey(periodId));
         }
 
         /// <summary>
@@ -390,37 +293,7 @@ namespace Domino.ServiceLayer
         /// </summary>
         public async Task<RecalculationModel> GetRecalculationModelAsync(AdjustmentItemAddModel adjustmentItem, Adjustment adjustment)
         {
-            var treeType = await treeSet.Where(n => n.Id == adjustments.Find(adjustmentItem.AdjustmentId).TreeId && n.PeriodId == adjustment.PeriodId)
-                .Select(n => n.TreeType).FirstOrDefaultAsync();
-            var recalculationModel = new RecalculationModel
-            {
-                PeriodId = adjustment.PeriodId,
-                ReferencePeriod = adjustment.ReferencePeriod,
-                CompanyId = adjustment.CompanyId,
-                CompanyType = adjustment.CompanyType
-            };
-            var treeRecalculationModel = new TreeRecalculationModel
-            {
-                TreeType = treeType,
-                TreeId = adjustment.TreeId
-            };
-            recalculationModel.TreeRecalculationModels.Add(treeRecalculationModel);
-            var affectedNodes = await unitOfWork.NodeRepository.GetAffectedNodesForRecalculationAsync(mapper.Map<List<NodeConstraintModel>>(new List<AdjustmentItemAddModel> { adjustmentItem }));
-
-            switch (treeType)
-            {
-                case TreeType.TrialBalance:
-                    var openingNodes = await SyncOpeningEntitiesHelper.GetOpeningNodeConstraintModelAsync(
-                        unitOfWork, cacheProvider, fileStorage, new List<AdjustmentItemAddModel> { adjustmentItem }, affectedNodes);
-                    treeRecalculationModel.NodesToRefresh = openingNodes;
-                    break;
-                case TreeType.Adjustment:
-                    treeRecalculationModel.NodesToRefresh = affectedNodes;
-                    break;
-                default:
-                    break;
-            }
-            return recalculationModel;
+            return await AddAdjustmentCalculationModel(adjustmentItem, adjustment);
         }
 
         /// <summary>
@@ -429,36 +302,7 @@ namespace Domino.ServiceLayer
         public async Task<RecalculationModel> GetRecalculationModelAsync(
             AdjustmentItemViewModel updatedIem, AdjustmentItem originalItem, Adjustment adjustment)
         {
-            var treeType = await treeSet.Where(n => n.Id == adjustments.Find(updatedIem.AdjustmentId).TreeId && n.PeriodId == adjustment.PeriodId).Select(n => n.TreeType).FirstOrDefaultAsync();
-            var recalculationModel = new RecalculationModel
-            {
-                PeriodId = adjustment.PeriodId,
-                ReferencePeriod = adjustment.ReferencePeriod,
-                CompanyId = adjustment.CompanyId,
-                CompanyType = adjustment.CompanyType
-            };
-            var treeRecalculationModel = new TreeRecalculationModel
-            {
-                TreeType = treeType,
-                TreeId = adjustment.TreeId
-            };
-            recalculationModel.TreeRecalculationModels.Add(treeRecalculationModel);
-
-
-            var affectedNodes = await unitOfWork.NodeRepository.GetAffectedNodesForRecalculationAsync(mapper.Map<List<NodeConstraintModel>>(new List<AdjustmentItemViewModel> { updatedIem, mapper.Map<AdjustmentItemViewModel>(originalItem) }));
-            switch (treeType)
-            {
-                case TreeType.TrialBalance:
-                    var openingNodes = await SyncOpeningEntitiesHelper.GetOpeningNodeConstraintModelAsync(unitOfWork, cacheProvider, fileStorage, new List<AdjustmentItemViewModel> { updatedIem }, affectedNodes);
-                    treeRecalculationModel.NodesToRefresh = openingNodes;
-                    break;
-                case TreeType.Adjustment:
-                    treeRecalculationModel.NodesToRefresh = affectedNodes;
-                    break;
-                default:
-                    break;
-            }
-            return recalculationModel;
+            return await UpdateAdjustmentCalculationModel(updatedIem, originalItem, adjustment);
         }
 
         /// <summary>
@@ -466,38 +310,7 @@ namespace Domino.ServiceLayer
         /// </summary>
         public async Task<RecalculationModel> GetRecalculationModelAsync(AdjustmentItem originalItem, Adjustment adjustment, int referencePeriodId, CompanyType companyType, string userId)
         {
-            var treeType = await treeSet.Where(n => n.Id == adjustments.Find(adjustment.Id).TreeId && n.PeriodId == adjustment.PeriodId).Select(n => n.TreeType).FirstOrDefaultAsync();
-            var recalculationModel = new RecalculationModel
-            {
-                PeriodId = adjustment.PeriodId,
-                ReferencePeriod = referencePeriodId,
-                CompanyId = await unitOfWork.MainCompanyId(),
-                CompanyType = companyType,
-                UserId = userId
-            };
-            var treeRecalculationModel = new TreeRecalculationModel
-            {
-                TreeType = treeType,
-                TreeId = adjustment.TreeId
-            };
-            recalculationModel.TreeRecalculationModels.Add(treeRecalculationModel);
-            var affectedNodes = await unitOfWork.NodeRepository.GetAffectedNodesForRecalculationAsync(
-                mapper.Map<List<NodeConstraintModel>>(new List<AdjustmentItemViewModel> { mapper.Map<AdjustmentItemViewModel>(originalItem) }));
-
-            switch (treeType)
-            {
-                case TreeType.TrialBalance:
-                    var openingNodes = await SyncOpeningEntitiesHelper.GetOpeningNodeConstraintModelAsync(unitOfWork, cacheProvider, fileStorage,
-                        new List<AdjustmentItemViewModel> { mapper.Map<AdjustmentItemViewModel>(originalItem) }, affectedNodes);
-                    treeRecalculationModel.NodesToRefresh = openingNodes;
-                    break;
-                case TreeType.Adjustment:
-                    treeRecalculationModel.NodesToRefresh = affectedNodes;
-                    break;
-                default:
-                    break;
-            }
-            return recalculationModel;
+            return await CreateDeleteAdjustmentCalculationModelAsync(originalItem, referencePeriodId, companyType, userId, adjustment);
         }
         /// <summary>
         /// Create a Recalculation model when an Adjustment is deleted 
@@ -512,18 +325,20 @@ namespace Domino.ServiceLayer
             {
                 PeriodId = periodId,
                 ReferencePeriod = referencePeriodId,
-                CompanyId = await unitOfWork.MainCompanyId(),
+                CompanyId = adjustments.First().CreatedByCategoryId,
                 CompanyType = companyType,
                 UserId = userId
             };
 
             var treeIds = adjustments.Select(a => a.TreeId).Distinct().ToList();
             var treeList = await treeSet.Where(n => treeIds.Contains(n.Id) && n.PeriodId == periodId).Select(n => n.TreeType).ToListAsync();
-            var affectedNodes = await unitOfWork.NodeRepository.GetAffectedNodesForRecalculationAsync(mapper.Map<List<NodeConstraintModel>>(adjustmentItems), checkToDeleteFormulas);
+            var affectedNodes = adjustmentItems.Select(i => i.NodeId).Distinct().ToList();
+            if (checkToDeleteFormulas)
+                recalculationModel.FormulasToDelete.AddRange(adjustmentItems.SelectMany(i => BuildNodeFormulaModels(mapper.Map<AdjustmentItemViewModel>(i))));
 
             foreach (var adjustment in adjustments)
             {
-                var type = treeList.FirstOrDefault(t => t == adjustment.Tree.TreeType);
+                var type = treeList.FirstOrDefault(t => t == adjustment.TreeType);
                 switch (type)
                 {
                     case TreeType.TrialBalance:
@@ -532,9 +347,7 @@ namespace Domino.ServiceLayer
                             TreeType = TreeType.TrialBalance,
                             TreeId = adjustment.TreeId
                         };
-                        var openingNodes = await SyncOpeningEntitiesHelper.GetOpeningNodeConstraintModelAsync(unitOfWork, cacheProvider, fileStorage,
-                            mapper.Map<List<AdjustmentItemViewModel>>(adjustmentItems), affectedNodes);
-                        trialBalanceTreeRecalculation.NodesToRefresh = openingNodes;
+                        trialBalanceTreeRecalculation.ModifiedNodes = affectedNodes;
                         recalculationModel.TreeRecalculationModels.Add(trialBalanceTreeRecalculation);
                         break;
                     case TreeType.Adjustment:
@@ -542,7 +355,7 @@ namespace Domino.ServiceLayer
                         {
                             TreeType = TreeType.Adjustment,
                             TreeId = adjustment.TreeId,
-                            NodesToRefresh = affectedNodes
+                            ModifiedNodes = affectedNodes
                         };
                         recalculationModel.TreeRecalculationModels.Add(adjustmentTreeRecalculation);
                         break;
@@ -558,7 +371,7 @@ namespace Domino.ServiceLayer
         /// </summary>
         public RecalculationModel GetRecalculationModelAsync(List<NodeUpdateModel> updatedNodes, NodeEditModel updateModel)
         {
-            var isFormula = updatedNodes.Any(n => n.IsFormula);
+            var isFormula = updatedNodes.Any(n => !string.IsNullOrEmpty(n.Formula));
             var treeType = treeSet.Where(n => n.Id == updateModel.TreeId && n.PeriodId == updateModel.PeriodId).Select(n => n.TreeType).FirstOrDefault();
             var createdByCategoryId = updatedNodes.FirstOrDefault().CreatedByCategoryId;
             var recalculationModel = new RecalculationModel
@@ -595,11 +408,11 @@ namespace Domino.ServiceLayer
         /// </summary>
         public async Task<RecalculationModel> GetRecalculationModelAsync(int childNodeId, int newParentId, int periodId, int referencePeriodId, int companyId, CompanyType companyType)
         {
-            var nodeValue = await nodeValues.Where(n => n.PeriodId == periodId && n.NodeId == newParentId).FirstOrDefaultAsync();
-            var treeType = await treeSet.Where(n => n.Id == nodeValue.Node.TreeId && n.PeriodId == periodId).Select(n => n.TreeType).FirstOrDefaultAsync();
+            var parentNode = await GetNodeAsync(newParentId, periodId);
+            var treeType = await treeSet.Where(n => n.Id == parentNode.RootId && n.PeriodId == periodId).Select(n => n.TreeType).FirstOrDefaultAsync();
             var recalculationModel = new RecalculationModel
             {
-                PeriodId = nodeValue.PeriodId,
+                PeriodId = periodId,
                 ReferencePeriod = referencePeriodId,
                 CompanyId = companyId,
                 CompanyType = companyType,
@@ -610,29 +423,17 @@ namespace Domino.ServiceLayer
             var treeRecalculation = new TreeRecalculationModel
             {
                 TreeType = treeType,
-                TreeId = nodeValue.Node.TreeId
+                TreeId = parentNode.RootId.GetValueOrDefault()
             };
             recalculationModel.TreeRecalculationModels.Add(treeRecalculation);
-            var parentNode = mapper.Map<NodeViewModel>(nodeValue.Node);
-            parentNode.PeriodId = periodId;
-
-            var affectedNodes = await unitOfWork.NodeRepository.GetAffectedNodesForRecalculationAsync(
-                    mapper.Map<List<NodeConstraintModel>>(new List<NodeViewModel> { parentNode }));
-
-            var nodes = new List<NodeCorrectionModel>()
-            {
-                new NodeCorrectionModel{ Id = childNodeId, Value = await unitOfWork.NodeValueRepository.GetNodeValueAsync(periodId, childNodeId), CategoryId = nodeValue.Node.CreatedByCategoryId }
-            };
 
             switch (treeType)
             {
                 case TreeType.TrialBalance:
-                    var openingNodes = await SyncOpeningEntitiesHelper.GetOpeningNodeConstraintModelAsync(unitOfWork, cacheProvider, fileStorage, nodes,
-                        mapper.Map<List<NodeConstraintModel>>(new List<NodeViewModel> { parentNode }));
-                    treeRecalculation.NodesToRefresh = openingNodes;
+                    treeRecalculation.ModifiedNodes = new List<int> { childNodeId, newParentId };
                     break;
                 case TreeType.Adjustment:
-                    treeRecalculation.NodesToRefresh = affectedNodes;
+                    treeRecalculation.ModifiedNodes = new List<int> { newParentId };
                     break;
                 default:
                     break;

@@ -84,6 +84,10 @@ namespace Domino.ViewModels
         /// Determine node can be used with formulas or not
         /// </summary>
         public bool Mappable { get; set; }
+        /// <summary>
+        /// Node's checkbox is disabled in mapping check lists
+        /// </summary>
+        public bool CheckListIsDisabled { get; set; }
 
         #endregion
 
@@ -121,6 +125,17 @@ namespace Domino.ViewModels
             return descendentCodes;
         }
 
+
+        public decimal? DecimalValue { get; set; }
+
+        /// <summary>
+        /// The node's value in the report's amount type (rials or millions), rounded to the report's decimals.
+        /// </summary>
+        public decimal? GetDecimalValue(AmountType amountType, int decimalCount)
+        {
+            if (string.IsNullOrEmpty(Value) || !decimal.TryParse(Value, out var value)) return null;
+            return System.Math.Round(amountType == AmountType.Million ? value / 1000000 : value, decimalCount);
+        }
 
         private string MakeDisplayValue()
         {

@@ -5,5 +5,6 @@ namespace Domino.ViewModels
         public int MasterNodeId { get; set; }
         public int Id { get; set; }
         public int? ConsolidateCompany { get; set; }
+        public string CompanyName { get; set; }
     }
 }

@@ -23,5 +23,7 @@ namespace Domino.ViewModels
         public int? ConsolidatedCompany { get; set; }
         public int? ConsolidatedCompanyPeriod { get; set; }
         public CompanyType ConsolidatedCompanyType { get; set; }
+        public AmountType DisplayCaseType { get; set; }
+        public int DecimalCount { get; set; }
     }
 }

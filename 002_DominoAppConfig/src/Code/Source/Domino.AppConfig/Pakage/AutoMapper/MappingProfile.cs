@@ -5,9 +5,6 @@ namespace Domino.AppConfig.Pakage.AutoMapper
     using Domino.DomainClasses;
     using Domino.ViewModels;
     using System;
-    using Domino.DomainClasses.Storage;
-    using Domino.ViewModels.Storage;
-    using Domino.DomainClasses.Security;
 
     public partial class MappingProfile : Profile
     {

@@ -8,7 +8,6 @@ using Domino.CommonResource.Enums;
 using Domino.CommonResource.Utility;
 using Domino.ServiceLayer;
 using Domino.ViewModels;
-using Domino.Utility.Service;
 using Domino.Security.Filters;
 using Domino.Utility.Helper;
 using Domino.Web.Controllers.ControllersBase;
@@ -18,6 +17,7 @@ using Domino.Security.Handler;
 
 namespace Domino.Web.Controllers.Api
 {
+    using Helper = Domino.Utility.Helper;
     [CheckSession]
     [ApiValidateAntiForgeryToken]
     public class BalanceSheetController : ApiControllerBase

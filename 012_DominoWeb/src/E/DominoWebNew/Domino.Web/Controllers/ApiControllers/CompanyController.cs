@@ -1,9 +1,7 @@
 using System.Linq;
 using System.Web.Http;
-using Domino.AppConfig.AppSetting;
 using Domino.ServiceLayer;
 using Domino.ViewModels;
-using Domino.Utility.Service;
 using Domino.Security.Filters;
 using Domino.Web.Controllers.ControllersBase;
 using Domino.Web.Filters;
@@ -20,6 +18,7 @@ using Domino.Cache;
 
 namespace Domino.Web.Controllers.Api
 {
+    using Helper = Domino.Utility.Helper;
     [CheckSession]
     [ApiValidateAntiForgeryToken]
     public class CompanyController : ApiControllerBase

@@ -128,7 +128,7 @@ namespace Domino.ServiceLayer
 				}
 			}
 
-			result.ForEach(c => c.TrimText());
+			result.ForEach(TrimText);
 
 			return result;
 		}
@@ -175,6 +175,50 @@ namespace Domino.ServiceLayer
 			settingService.SetPeriodSettingValue(setting);
 		}
 
+		/// <summary>
+		/// متن اطلاعات گزارش بدون فاصله های آغاز و پایان
+		/// </summary>
+		private void TrimText(CustomReportInfoViewModel info)
+		{
+			info.Text = info.Text?.Trim();
+			info.Prefix = info.Prefix?.Trim();
+			info.PostFix = info.PostFix?.Trim();
+		}
+
+		/// <summary>
+		/// اطلاعات گزارشی که به یک دوره مقایسه ای (سال های پیشین) وابسته است
+		/// </summary>
+		private static bool IsComparativePeriodInfo(CellInfoType cellInfoType)
+		{
+			switch (cellInfoType)
+			{
+				case CellInfoType.FirstComparativePeriod:
+				case CellInfoType.SecondComparativePeriod:
+				case CellInfoType.ThirdComparativePeriod:
+				case CellInfoType.ComparativePeriod:
+				case CellInfoType.ComparativeDate:
+				case CellInfoType.ComparativeYear:
+				case CellInfoType.PeriodDateFCP:
+				case CellInfoType.PeriodDateSCP:
+				case CellInfoType.PeriodDateTCP:
+				case CellInfoType.YearFCP:
+				case CellInfoType.YearSCP:
+				case CellInfoType.YearTCP:
+				case CellInfoType.ComparativePeriodOne:
+				case CellInfoType.ComparativePeriodOneDate:
+				case CellInfoType.ComparativePeriodOneYear:
+				case CellInfoType.ComparativePeriodTwo:
+				case CellInfoType.ComparativePeriodTwoDate:
+				case CellInfoType.ComparativePeriodTwoYear:
+				case CellInfoType.ComparativePeriodThree:
+				case CellInfoType.ComparativePeriodThreeDate:
+				case CellInfoType.ComparativePeriodThreeYear:
+					return true;
+				default:
+					return false;
+			}
+		}
+
 		public void DeleteCustomReportInfoForPeriods(int periodId, List<int> comparatives)
 		{
 		    var px = settingService.GetPeriodSettingValue(periodId, PeriodSettingKey.CustomReportInfo);
@@ -182,7 +226,7 @@ namespace Domino.ServiceLayer
 				return;
 
             var customInfoList = px.ListFromJson<CustomReportInfoModel>();
-			foreach (var info in customInfoList.Where(u => u.CellInfoType.GetGroup() == PeriodEndType.PreviousYear).ToList())
+			foreach (var info in customInfoList.Where(u => IsComparativePeriodInfo(u.CellInfoType)).ToList())
 			{
 				if (!comparatives.Contains(info.Value))
 					continue;
@@ -268,7 +312,7 @@ namespace Domino.ServiceLayer
 				{
 					if (c.Id == 0)
 					{
-						c.CompanyId = companyId;
+						c.AutoSet = true;
 					}
 				});
 			}
@@ -297,7 +341,7 @@ namespace Domino.ServiceLayer
 
 			foreach (var template in templates)
 			{
-				if (template.ReportRows.SelectMany(c => c.RowCells).Any(c => c.HasLink))
+				if (template.ReportRows.SelectMany(c => c.RowCells).Any(c => c.IsLinker()))
 					templateIds.Add(template.ReportTemplateId);
 			}
 

@@ -1,0 +1,1 @@
+<%@ Application Inherits="Domino.Web.MvcApplication" Language="C#" %>
