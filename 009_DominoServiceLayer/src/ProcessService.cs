@@ -482,7 +482,7 @@ namespace Domino.ServiceLayer
             return result;
         }
         
-        public void InitializeProcess(string id, int incrementValue, long remainingSeconds)
+        public void InitializeProcess(string id, int incrementValue, long remainingSeconds = 0)
         {
             var filter = Builders<ProcessingItem>.Filter.Eq(x => x.Id, ObjectId.Parse(id));
 

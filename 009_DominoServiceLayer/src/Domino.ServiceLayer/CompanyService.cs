@@ -140,7 +140,7 @@ namespace Domino.ServiceLayer
 
     #region [ - Get - ]
 
-    public T GetCompanyInfo<T>(int id, int? periodId) where T : new()
+    public T GetCompanyInfo<T>(int id, int? periodId = null) where T : new()
     {
       CompanyViewModel model = Get(id, periodId);
       try
@@ -473,7 +473,7 @@ namespace Domino.ServiceLayer
       return uow.CallProcedure<CompanyViewModel>(SqlStoreProcedures.SpGetListOfEntities, parameter).ToList();
     }
 
-    public List<T> GetByIdList<T>(List<int> idList, int? periodId)
+    public List<T> GetByIdList<T>(List<int> idList, int? periodId = null)
     {
       return mapper.Map<List<T>>(GetByIdList(idList, periodId));
     }
@@ -856,7 +856,7 @@ namespace Domino.ServiceLayer
 
     #region [ ChangeStateType ]
 
-    public bool IsCompanyActive(int companyId, int periodId, int? referencePeriod)
+    public bool IsCompanyActive(int companyId, int periodId, int? referencePeriod = null)
     {
       referencePeriod = referencePeriod ??
         (periodId > 0 ? db_Period.AsQueryable().FirstOrDefault(item => item.Id == periodId)?.ReferencePeriod : null);

@@ -22,7 +22,8 @@ namespace Domino.CommonResource.Constants
 
         private static bool GetIsDevelopmentState()
         {
-            return HostingEnvironment.IsDevelopmentEnvironment;
+            // Mono's System.Web lacks HostingEnvironment.IsDevelopmentEnvironment: read it where the framework has it.
+            return typeof(HostingEnvironment).GetProperty("IsDevelopmentEnvironment")?.GetValue(null) as bool? ?? false;
         }
 
     }

@@ -174,7 +174,7 @@ namespace Domino.ServiceLayer
 
         List<MappingTreeViewModel> GetNodeMappingsToDisplay(int periodId, int treeId, int nodeId);
 
-        List<MappingTreeViewModel> GetRemainedSourceNodesToDisplay(int periodId, int treeId, List<int> mappedNodes, bool showMapped, bool keepMasters);
+        List<MappingTreeViewModel> GetRemainedSourceNodesToDisplay(int periodId, int treeId, List<int> mappedNodes, bool showMapped, bool keepMasters = false);
 
         ErrorMessage CheckToPostTreeMapping(MappingDataAddModel model);
 

@@ -194,7 +194,7 @@ namespace Domino.ServiceLayer
         /// <param name="checkToDeleteFormulas"></param>
         /// <returns></returns>
         Task<RecalculationModel> GetRecalculationModelAsync(List<Adjustment> adjustments,
-            List<AdjustmentItem> adjustmentItems, CompanyType companyType, string userId, int referencePeriodId, bool checkToDeleteFormulas);
+            List<AdjustmentItem> adjustmentItems, CompanyType companyType, string userId, int referencePeriodId, bool checkToDeleteFormulas = false);
 
         /// <summary>
         /// GetRecalculationModelAsync

@@ -303,7 +303,7 @@ namespace Domino.ServiceLayer
         /// گره های مبدا تغییر یافته با وضعیت نگاشت؛ گره های نگاشت شده تنها در صورت نمایش نگاشت شده ها
         /// (یا نگه داشتن گره های شاخه) برگردانده می شوند
         /// </summary>
-        public List<MappingTreeViewModel> GetRemainedSourceNodesToDisplay(int periodId, int treeId, List<int> mappedNodes, bool showMapped, bool keepMasters)
+        public List<MappingTreeViewModel> GetRemainedSourceNodesToDisplay(int periodId, int treeId, List<int> mappedNodes, bool showMapped, bool keepMasters = false)
         {
             if (!CollectionHelpers.HasItems(mappedNodes))
                 return new List<MappingTreeViewModel>();

@@ -746,7 +746,7 @@ namespace Domino.ServiceLayer
         }
         #region Lock unlock Operation
 
-        public ReturnModel<LockStateModel> ChangeTableTemplateLock(LockCheckModel<int> model, bool isAdmin)
+        public ReturnModel<LockStateModel> ChangeTableTemplateLock(LockCheckModel<int> model, bool isAdmin = false)
         {
             var reportTemplate = GetReportTemplate(model.Id);
             var response = model.Lock ? LockModel(reportTemplate, model.UserId) : UnlockModel(reportTemplate, model.UserId, isAdmin);

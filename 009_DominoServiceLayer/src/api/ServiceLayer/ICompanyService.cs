@@ -12,7 +12,7 @@ namespace Domino.ServiceLayer
         #endregion
 
         #region Get Requests
-        T GetCompanyInfo<T>(int id, int? periodId) where T : new();
+        T GetCompanyInfo<T>(int id, int? periodId = null) where T : new();
         PageModel<CompanyShowModel> FilterBy(CompanyFilterModel model);
         #endregion
 
@@ -38,7 +38,7 @@ namespace Domino.ServiceLayer
         int GetRootId();
         T Get<T>(int id, int? periodId) where T : class;
         CompanyViewModel Get(int id, int? referencePeriodId);
-        List<T> GetByIdList<T>(List<int> idList, int? periodId);
+        List<T> GetByIdList<T>(List<int> idList, int? periodId = null);
         List<T> GetGroupDescendants<T>(int groupId, int? referencePeriodId) ;
         List<SelectItem> GetSelectList(bool onlyGroup, int? periodId, int activeCompanyId = 0);
         List<CompanyWithIsRootSelectItem> GetGroupAndChildren(int groupId, bool justConsolidateds, int periodId, int referencePeriodId);        
@@ -48,7 +48,7 @@ namespace Domino.ServiceLayer
         List<int> GetPeriodsHavingCompany(int companyId);
         Dictionary<int, int> GetParentsInPeriods(int companyId, List<int> referencePeriods);
         ErrorMessage CanCompanyBeDeleted(int id, int currentCompanyId, int referencePeriod);
-        bool IsCompanyActive(int companyId, int periodId, int? referencePeriod);
+        bool IsCompanyActive(int companyId, int periodId, int? referencePeriod = null);
         ErrorMessage ValidateBeforeUpdateStateType(ChangeStateTypeInPeriodModel<int> model, int activeCompanyId);
         void UpdateStateType(ChangeStateTypeInPeriodModel<int> model, int activeCompanyId);
         List<int> EnableCompanyByIdList(List<int> idList);

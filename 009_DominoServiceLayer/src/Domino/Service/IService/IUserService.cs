@@ -75,7 +75,7 @@ namespace Domino.ServiceLayer
         /// <param name="userName">User name.</param>
         /// <param name="password">Password.</param>
         /// <returns>A user</returns>
-        Tuple<User, CustomHttpStatusCodes?> AuthenticateUser(string userName, string password, bool otp, bool newToken);
+        Tuple<User, CustomHttpStatusCodes?> AuthenticateUser(string userName, string password, bool otp = false, bool newToken = false);
         Tuple<User, CustomHttpStatusCodes?> AuthenticateSSOUser(User user);
 
         /// <summary>

@@ -364,7 +364,7 @@ namespace Domino.ServiceLayer
         /// <returns>
         /// User model to authenticate against
         /// </returns>
-        public Tuple<User, Enums.CustomHttpStatusCodes?> AuthenticateUser(string userName, string password, bool otp, bool newToken)
+        public Tuple<User, Enums.CustomHttpStatusCodes?> AuthenticateUser(string userName, string password, bool otp = false, bool newToken = false)
         {
             if (string.IsNullOrEmpty(userName))
             {

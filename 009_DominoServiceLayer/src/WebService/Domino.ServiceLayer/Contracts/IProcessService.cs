@@ -36,7 +36,7 @@ namespace Domino.ServiceLayer
 
         string RegisterProcess(ProcessType processType, object inputData, string userId, int companyId, int periodId);
 
-        void InitializeProcess(string id, int incrementValue, long remainingSeconds);
+        void InitializeProcess(string id, int incrementValue, long remainingSeconds = 0);
 
         void SetIncrementValue(string id, int incrementValue);
 

@@ -32,7 +32,7 @@ namespace Domino.ServiceLayer
         ChartRenderViewModel GetChartInfo(int reportTemplateId, string chartId, bool withTitle = true);
 
         ReportContent CreateEmptyContent(int rows, int cols, string userId, int companyId, AccountType? accountType,
-            bool minusRedText, bool minusParenthese);
+            bool minusRedText = false, bool minusParenthese = false);
 
         void ResetLinkTagsAfterCopy(List<CopyRecordsConnection<string>> tagConnections, int periodId);
         void DeleteReportContent(int reportTemplateId);

@@ -61,7 +61,7 @@ namespace Domino.ServiceLayer
 
         TableTemplatePreviewOptions GetCompanyTableTemplateOptionsInGroup(int templateId, int periodId);
 
-        ReturnModel<LockStateModel> ChangeTableTemplateLock(LockCheckModel<int> model, bool isAdmin);
+        ReturnModel<LockStateModel> ChangeTableTemplateLock(LockCheckModel<int> model, bool isAdmin = false);
 
         List<LockStateModel> GetLockedTableTemplates(int periodId, string userId);
         ErrorMessage IsTableTemplateOpenToSave(int id, string userId);

@@ -297,13 +297,13 @@ namespace Domino.Web.Controllers.Api
                             var reportTemplates = _reportGeneratorService.Value.GetReportTemplateContentsHtml(requirements.UsedReportTemplates,
                                 requirements.Options);
 
-                            result = _financialStatementService.Value.GetStatementHtml(requirements, reportTemplates, ref name);
+                            result = _financialStatementService.Value.GetStatementHtml(requirements, reportTemplates, out name);
                             break;
                         case MagazineType.TotalCostReport:
                             var reports = _reportGeneratorService.Value.GetTotalCostReportTemplateContents(requirements.UsedReportTemplates,
                                 requirements.Options);
 
-                            result = _financialStatementService.Value.GetTotalCostStatementHtml(requirements, reports, ref name);
+                            result = _financialStatementService.Value.GetTotalCostStatementHtml(requirements, reports, out name);
                             break;
                     }
                     break;

@@ -317,7 +317,7 @@ namespace Domino.ServiceLayer
         /// </summary>
         public async Task<RecalculationModel> GetRecalculationModelAsync(
             List<Adjustment> adjustments, List<AdjustmentItem> adjustmentItems,
-            CompanyType companyType, string userId, int referencePeriodId, bool checkToDeleteFormulas)
+            CompanyType companyType, string userId, int referencePeriodId, bool checkToDeleteFormulas = false)
         {
             var periodId = adjustments.First().PeriodId;
 

@@ -260,7 +260,7 @@ namespace Domino.Web.Controllers.Api
                     var ruleFinalTuple = _mappingService.Value.FindMappedCodesByRule(model);
                     if (ruleFinalTuple.Item1.Any())
                     {
-                        _mappingService.Value.DeleteApplyMappingRulesHistory(model, ruleFinalTuple.Item1, ref isServerNodeDeleted);
+                        _mappingService.Value.DeleteApplyMappingRulesHistory(model, ruleFinalTuple.Item1, out isServerNodeDeleted);
                     }
 
                     model.Codes = model.Codes.Except(ruleFinalTuple.Item2).ToList();
