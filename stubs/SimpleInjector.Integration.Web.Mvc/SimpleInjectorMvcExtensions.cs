@@ -1,5 +1,5 @@
 // Stand-in for SimpleInjector.SimpleInjectorMvcExtensions (SimpleInjector.Integration.Web.Mvc 3.x, not served by
-// NuGet here): RegisterMvcControllers registers every concrete controller of the given assemblies (transient);
+// NuGet here): RegisterMvcControllers registers every concrete controller of the given assemblies (transient; MVC disposes them);
 // RegisterMvcIntegratedFilterProvider swaps MVC's attribute filter provider for one that lets the container
 // initialize each filter attribute (property injection, initializers).
 using System;
@@ -16,7 +16,10 @@ namespace SimpleInjector
         {
             foreach (var controllerType in GetControllerTypesToRegister(assemblies))
             {
-                container.Register(controllerType, controllerType, Lifestyle.Transient);
+                var registration = Lifestyle.Transient.CreateRegistration(controllerType, container);
+                if (typeof(IDisposable).IsAssignableFrom(controllerType))
+                    registration.SuppressDiagnosticWarning(SimpleInjector.Diagnostics.DiagnosticType.DisposableTransientComponent, "MVC disposes the controller when the request ends.");
+                container.AddRegistration(controllerType, registration);
             }
         }
 

@@ -3,7 +3,7 @@ namespace Domino.ServiceLayer
     /// <summary>
     /// نوع قانون اصلی نگاشت یک سطر تراز
     /// </summary>
-    public enum MappingRuleTypeEnum
+    internal enum MappingRuleTypeEnum
     {
         /// <summary>
         /// شرح واقعی سطر (بدون قانون بازه)

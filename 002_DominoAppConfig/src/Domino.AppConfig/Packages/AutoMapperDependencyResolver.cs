@@ -12,6 +12,8 @@ namespace Domino
             var config = new MapperConfiguration(c =>
             {
                 c.AddProfile(new MappingProfile());
+                // AutoMapper 8 checks the maps it makes on the fly; the profile's maps (of which only a few stand) map by convention unchecked
+                c.ValidateInlineMaps = false;
             });
 
             container.RegisterSingleton(config);

@@ -118,7 +118,7 @@ namespace Domino.ServiceLayer
     /// <summary>
     /// دسته فرمول در شرط ها و فرمول ها ([دسته]{...})؛ فرمول گره های درخت حساب ها دسته 2 است
     /// </summary>
-    public enum FormulaCategories
+    internal enum FormulaCategories
     {
         Account = 2
     }
@@ -126,7 +126,7 @@ namespace Domino.ServiceLayer
     /// <summary>
     /// جدول فرمول در [دسته]{...}: جدول مبدا یا درخت حساب های شرکت
     /// </summary>
-    public enum TableType
+    internal enum TableType
     {
         Source = 1,
         Company = FormulaCategories.Account

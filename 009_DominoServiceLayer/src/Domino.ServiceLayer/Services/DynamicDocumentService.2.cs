@@ -370,7 +370,7 @@ namespace Domino.ServiceLayer
     /// <summary>
     /// گونه های سند در جست و جوی اسنادی که جدول را به کار برده اند
     /// </summary>
-    public enum _DocumentTypeEnum
+    internal enum _DocumentTypeEnum
     {
         مبادی_دفتری = (int)DynaimcTableEnums.DynamicDocumentType.Computational,
         رسمی = (int)DynaimcTableEnums.DynamicDocumentType.Apportionment,

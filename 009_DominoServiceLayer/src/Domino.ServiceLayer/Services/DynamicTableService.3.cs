@@ -601,12 +601,12 @@ namespace Domino.ServiceLayer
         #endregion
     }
 
-    public enum CallType
+    internal enum CallType
     {
         ComputationalCalculation
     }
 
-    public enum LogCategory
+    internal enum LogCategory
     {
         SqlPerformance
     }

@@ -1,0 +1,88 @@
+using System;
+using System.Configuration;
+using System.IO;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Web;
+using System.Web.Configuration;
+using System.Web.Hosting;
+using Domino.AppConfig;
+using Domino.DataLayer.Contracts;
+using Domino.Tests.Doubles;
+using Domino.Utility.Helper;
+using SimpleInjector;
+using SimpleInjector.Extensions.ExecutionContextScoping;
+
+namespace Domino.Tests.ServiceLayer.Services
+{
+    /// <summary>
+    /// A fresh container of ObjectFactory's registrations and the packages InitApp adds, with SQL Server replaced
+    /// by an InMemoryUnitOfWork; services resolve inside a Web API request scope (HttpContext is null here).
+    /// The security settings (SystemConfigs) come from the site's own SecurityConfig.json, read once through
+    /// HostingEnvironment.MapPath as under the web host: classes using this join the "TestSite" collection, as the
+    /// site path is process-wide while it is set.
+    /// </summary>
+    internal sealed class AppServices : IDisposable
+    {
+        private readonly Container container;
+        private readonly Scope scope;
+
+        public InMemoryUnitOfWork Db { get; } = new InMemoryUnitOfWork();
+
+        static AppServices()
+        {
+            var root = AppDomain.CurrentDomain.BaseDirectory;
+            while (!Directory.Exists(Path.Combine(root, "012_DominoWeb"))) root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
+            root = Path.Combine(root, "012_DominoWeb", "src", "Domino.Web");
+            AppDomain.CurrentDomain.SetData(".appPath", root + Path.DirectorySeparatorChar);
+            AppDomain.CurrentDomain.SetData(".appVPath", "/");
+            HttpContext.Current = new HttpContext(new SiteRequest(root));
+            try
+            {
+                RuntimeHelpers.RunClassConstructor(typeof(SystemConfigs).TypeHandle);
+            }
+            finally
+            {
+                HttpContext.Current = null;
+                AppDomain.CurrentDomain.SetData(".appPath", null);
+                AppDomain.CurrentDomain.SetData(".appVPath", null);
+            }
+        }
+
+        public AppServices()
+        {
+            UseTheTestsConfiguration();
+            container = (Container)typeof(ObjectFactory).GetMethod("ConfigSimpleInjector", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+            container.Options.AllowOverridingRegistrations = true;
+            container.RegisterSingleton<IUnitOfWork>(Db);
+            container.Options.AllowOverridingRegistrations = false;
+            container.RegisterPackages();
+            scope = container.BeginExecutionContextScope();
+        }
+
+        /// <summary>
+        /// Once a site path has been set (here or by other tests), Mono's System.Web has put its HttpConfigurationSystem
+        /// in place of the client one, and the tests' App.config settings (the databases at 127.0.0.1) read empty.
+        /// </summary>
+        internal static void UseTheTestsConfiguration()
+        {
+            var configSystem = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static);
+            var client = typeof(ConfigurationManager).Assembly.GetType("System.Configuration.ClientConfigurationSystem");
+            if (configSystem != null && client != null && !client.IsInstanceOfType(configSystem.GetValue(null)))
+                configSystem.SetValue(null, Activator.CreateInstance(client, true));
+        }
+
+        public T Get<T>() where T : class => container.GetInstance<T>();
+
+        public void Dispose() => scope.Dispose();
+
+        private sealed class SiteRequest : SimpleWorkerRequest
+        {
+            private readonly string root;
+
+            public SiteRequest(string root) : base("/", root, "default.aspx", "", new StringWriter()) => this.root = root;
+
+            public override string MapPath(string path) => Path.Combine(root, path.TrimStart('/'));
+        }
+    }
+}
