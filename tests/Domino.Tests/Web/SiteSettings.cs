@@ -1,7 +1,5 @@
 using System;
-using System.Configuration;
 using System.IO;
-using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Web;
 using System.Web.Hosting;
@@ -31,11 +29,7 @@ namespace Domino.Tests.Web
                 HttpContext.Current = null;
                 AppDomain.CurrentDomain.SetData(".appPath", null);
                 AppDomain.CurrentDomain.SetData(".appVPath", null);
-                // A web context makes Mono route ConfigurationManager through the (now siteless) web configuration,
-                // which reads machine.config only: give the tests' own settings (App.config) back.
-                const BindingFlags hidden = BindingFlags.Static | BindingFlags.NonPublic;
-                var testSettings = Activator.CreateInstance(typeof(ConfigurationManager).Assembly.GetType("System.Configuration.ClientConfigurationSystem"), true);
-                typeof(ConfigurationManager).GetMethod("ChangeConfigurationSystem", hidden).Invoke(null, new[] { testSettings });
+                Domino.Tests.ServiceLayer.Services.AppServices.UseTheTestsConfiguration();
             }
             return true;
         });

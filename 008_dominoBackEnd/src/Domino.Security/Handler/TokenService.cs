@@ -9,7 +9,6 @@ using Domino.CommonResource.Enums;
 using Domino.Utility;
 using Domino.Utility.Helper;
 using Domino.Cache;
-using Domino.CommonResource.Extensions;
 using Domino.Security.Utility;
 using Domino.DataLayer.Contracts;
 using Domino.DomainClasses;

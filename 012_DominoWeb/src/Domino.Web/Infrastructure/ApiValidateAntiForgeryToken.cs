@@ -5,7 +5,6 @@ using System.Web;
 using System.Web.Http;
 using System.Web.Http.Controllers;
 using System.Web.Http.Dependencies;
-using Domino.CommonResource.Bases;
 using Domino.CommonResource.Enums;
 using Domino.Security.Handler;
 using Domino.Security.Utility;

@@ -5,6 +5,7 @@ using Domino.CommonResource.Enums.DynaimcTableEnums;
 using Domino.ServiceLayer;
 using Domino.ViewModels;
 using MongoDB.Bson;
+using Domino.Tests.ServiceLayer.Services;
 using Xunit;
 
 namespace Domino.Tests.ServiceLayer.DynamicTables
@@ -13,7 +14,7 @@ namespace Domino.Tests.ServiceLayer.DynamicTables
     [Collection("TestSite")]
     public class AggregationPipelineTests
     {
-        private static DynamicTableService Service() => (DynamicTableService)new ComposedServices().Get<IDynamicTableService>();
+        private static DynamicTableService Service() => (DynamicTableService)new AppServices().Get<IDynamicTableService>();
 
         private static DynamicDocumentViewModel Document(AggregationDocumentProprties properties) =>
             new DynamicDocumentViewModel { PeriodId = 7, _DocumentProperties = properties };

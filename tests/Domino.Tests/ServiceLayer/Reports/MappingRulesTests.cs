@@ -4,6 +4,7 @@ using Domino.CommonResource.Enums;
 using Domino.DomainClasses;
 using Domino.ServiceLayer;
 using Domino.ViewModels;
+using Domino.Tests.ServiceLayer.Services;
 using Xunit;
 
 namespace Domino.Tests.ServiceLayer.Reports
@@ -18,7 +19,7 @@ namespace Domino.Tests.ServiceLayer.Reports
         [Fact]
         public void RuleWithAnErroredRowHasErrorOthersSucceed()
         {
-            var service = new ComposedServices().Get<IMappingService>();
+            var service = new AppServices().Get<IMappingService>();
 
             var states = service.GetLastApplyStateOfMappingRules(new List<MappingHistory>
             {
@@ -33,8 +34,8 @@ namespace Domino.Tests.ServiceLayer.Reports
         [Fact]
         public void RollbackRemovesOnlyTheCodesTheRuleMapped()
         {
-            var composed = new ComposedServices();
-            var uow = composed.Uow;
+            var composed = new AppServices();
+            var uow = composed.Db;
             MappingCode Code(int id, int balanceDataId) => new MappingCode { Id = id, BalanceDataId = balanceDataId, BalanceDataCode = "c" + balanceDataId };
             Mapping MappingOf(int id, params MappingCode[] codes) =>
                 new Mapping { Id = id, PeriodId = 1, TreeId = 2, BalanceSheetId = 3, MappingCodes = codes.ToList() };

@@ -3,6 +3,7 @@ using System.Linq;
 using Domino.CommonResource.Constants;
 using Domino.ServiceLayer;
 using Domino.ViewModels;
+using Domino.Tests.ServiceLayer.Services;
 using Xunit;
 
 namespace Domino.Tests.ServiceLayer.Reports
@@ -14,7 +15,7 @@ namespace Domino.Tests.ServiceLayer.Reports
         [Fact]
         public void TwoCellsAtOneAddressAreRefused()
         {
-            var service = new ComposedServices().Get<IReportGeneratorService>();
+            var service = new AppServices().Get<IReportGeneratorService>();
             var model = new TableTemplateDataViewModel
             {
                 Id = 1,

@@ -1,15 +1,9 @@
 using System;
 using System.Configuration;
-using System.IO;
 using System.Reflection;
-using System.Runtime.CompilerServices;
-using System.Web;
-using System.Web.Configuration;
-using System.Web.Hosting;
 using Domino.AppConfig;
 using Domino.DataLayer.Contracts;
 using Domino.Tests.Doubles;
-using Domino.Utility.Helper;
 using SimpleInjector;
 using SimpleInjector.Extensions.ExecutionContextScoping;
 
@@ -18,9 +12,8 @@ namespace Domino.Tests.ServiceLayer.Services
     /// <summary>
     /// A fresh container of ObjectFactory's registrations and the packages InitApp adds, with SQL Server replaced
     /// by an InMemoryUnitOfWork; services resolve inside a Web API request scope (HttpContext is null here).
-    /// The security settings (SystemConfigs) come from the site's own SecurityConfig.json, read once through
-    /// HostingEnvironment.MapPath as under the web host: classes using this join the "TestSite" collection, as the
-    /// site path is process-wide while it is set.
+    /// The security settings (SystemConfigs) come from the site's own SecurityConfig.json (SiteSettings): classes
+    /// using this join the "TestSite" collection, as the site path is process-wide while it is set.
     /// </summary>
     internal sealed class AppServices : IDisposable
     {
@@ -29,25 +22,7 @@ namespace Domino.Tests.ServiceLayer.Services
 
         public InMemoryUnitOfWork Db { get; } = new InMemoryUnitOfWork();
 
-        static AppServices()
-        {
-            var root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(root, "012_DominoWeb"))) root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
-            root = Path.Combine(root, "012_DominoWeb", "src", "Domino.Web");
-            AppDomain.CurrentDomain.SetData(".appPath", root + Path.DirectorySeparatorChar);
-            AppDomain.CurrentDomain.SetData(".appVPath", "/");
-            HttpContext.Current = new HttpContext(new SiteRequest(root));
-            try
-            {
-                RuntimeHelpers.RunClassConstructor(typeof(SystemConfigs).TypeHandle);
-            }
-            finally
-            {
-                HttpContext.Current = null;
-                AppDomain.CurrentDomain.SetData(".appPath", null);
-                AppDomain.CurrentDomain.SetData(".appVPath", null);
-            }
-        }
+        static AppServices() => Domino.Tests.Web.SiteSettings.Load();
 
         public AppServices()
         {
@@ -75,14 +50,5 @@ namespace Domino.Tests.ServiceLayer.Services
         public T Get<T>() where T : class => container.GetInstance<T>();
 
         public void Dispose() => scope.Dispose();
-
-        private sealed class SiteRequest : SimpleWorkerRequest
-        {
-            private readonly string root;
-
-            public SiteRequest(string root) : base("/", root, "default.aspx", "", new StringWriter()) => this.root = root;
-
-            public override string MapPath(string path) => Path.Combine(root, path.TrimStart('/'));
-        }
     }
 }

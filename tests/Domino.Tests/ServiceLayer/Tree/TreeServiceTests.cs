@@ -4,6 +4,7 @@ using Domino.CommonResource.Enums;
 using Domino.DataLayer.Constants;
 using Domino.ServiceLayer;
 using Domino.ViewModels;
+using Domino.Tests.ServiceLayer.Services;
 using Xunit;
 using TreeEntity = Domino.DomainClasses.Tree;
 
@@ -21,7 +22,7 @@ namespace Domino.Tests.ServiceLayer.Tree
         [InlineData(true, ConditionalOperator.NotEqual, "0", "10")]               // sign operator: non-negative left side -> IfTrue
         public void AutoAdjustmentItemValueFollowsItsCondition(bool conditional, ConditionalOperator op, string left, string expected)
         {
-            using (var services = new ProgramServices())
+            using (var services = new AppServices())
             {
                 var item = new AutoItemValueRequirement
                 {
@@ -35,7 +36,7 @@ namespace Domino.Tests.ServiceLayer.Tree
         [Fact]
         public void TreeCreateFailsWhenNoCodeIsGenerated()
         {
-            using (var services = new ProgramServices())
+            using (var services = new AppServices())
             {
                 var response = services.Get<ITreeService>().TreeCreate(new TreeAddModel { Name = "Assets", Pattern = 8 }, 1);
                 Assert.Equal(ErrorCodes.ProblemInGeneratingCode, Assert.Single(response.Errors).Code);
@@ -48,7 +49,7 @@ namespace Domino.Tests.ServiceLayer.Tree
         [InlineData(false, null)]
         public void TreeInUseIsNotDeleted(bool used, string expected)
         {
-            using (var services = new ProgramServices())
+            using (var services = new AppServices())
             {
                 services.Db.Seed(new TreeEntity { Id = 4, PeriodId = 1 });
                 services.Db.OnProcedure(SqlStoreProcedures.SpCheckTreeBeforeDelete,
@@ -63,7 +64,7 @@ namespace Domino.Tests.ServiceLayer.Tree
         [InlineData(false, null)]
         public void PatternOfTreeWithChildrenIsNotChanged(bool hasChildren, string expected)
         {
-            using (var services = new ProgramServices())
+            using (var services = new AppServices())
             {
                 services.Db.Seed(new TreeEntity { Id = 4, PeriodId = 1, Pattern = 8 });
                 services.Db.OnProcedure(SqlStoreProcedures.SpGetHierarchy,

@@ -3,6 +3,7 @@ using System.Linq;
 using Domino.CommonResource.Enums;
 using Domino.DomainClasses;
 using Domino.ServiceLayer;
+using Domino.Tests.ServiceLayer.Services;
 using Xunit;
 
 namespace Domino.Tests.ServiceLayer.Workflow
@@ -13,7 +14,7 @@ namespace Domino.Tests.ServiceLayer.Workflow
         [Fact]
         public void CopiedAdjustmentsGetNewCodesNextPrioritiesAndAreUnconfirmed()
         {
-            using (var services = new ProgramServices())
+            using (var services = new AppServices())
             {
                 services.Db.Seed(new Adjustment { Id = 50, PeriodId = 2, Code = 100001, Priority = 4 });
                 var source = new Adjustment { Id = 7, PeriodId = 1, Code = 100001, Priority = 1, Title = "A", ConfirmationState = ConfirmationState.Confirmed };

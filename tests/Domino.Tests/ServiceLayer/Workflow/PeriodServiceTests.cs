@@ -6,6 +6,7 @@ using Domino.DomainClasses;
 using Domino.ServiceLayer;
 using Domino.Utility.Extensions;
 using Domino.ViewModels;
+using Domino.Tests.ServiceLayer.Services;
 using Xunit;
 
 namespace Domino.Tests.ServiceLayer.Workflow
@@ -19,7 +20,7 @@ namespace Domino.Tests.ServiceLayer.Workflow
         [InlineData(false, SubmitState.Confirmed, ErrorCodes.ConfirmedPeriodDeleteFailed)]
         public void ClosedOrSubmittedPeriodIsNotDeleted(bool closed, SubmitState submitState, string expected)
         {
-            using (var services = new ProgramServices())
+            using (var services = new AppServices())
             {
                 services.Db.Seed(new Period { Id = 3, Closed = closed, SubmitState = submitState });
                 var error = services.Get<IPeriodService>().CheckPeriodToDelete(new PeriodDeleteModel { Id = 3, Items = new List<int> { 1 } });
@@ -30,7 +31,7 @@ namespace Domino.Tests.ServiceLayer.Workflow
         [Fact]
         public void FilterHidesArchivedPeriods()
         {
-            using (var services = new ProgramServices())
+            using (var services = new AppServices())
             {
                 services.Db.Seed(new Period { Id = 1, CreatedByCategoryId = 9, Title = "1402", TimeEnd = new System.DateTime(2024, 3, 19) },
                                  new Period { Id = 2, CreatedByCategoryId = 9, Title = "1401", Archived = true, TimeEnd = new System.DateTime(2023, 3, 20) },
@@ -43,7 +44,7 @@ namespace Domino.Tests.ServiceLayer.Workflow
         [Fact]
         public void DeletedPeriodLeavesOtherPeriodsComparatives()
         {
-            using (var services = new ProgramServices())
+            using (var services = new AppServices())
             {
                 var other = new Period { Id = 2, CreatedByCategoryId = 9 };
                 other.UpdateComparatives(new List<ComparativePeriod> { new ComparativePeriod { Id = 1, Order = 1 }, new ComparativePeriod { Id = 5, Order = 2 } });

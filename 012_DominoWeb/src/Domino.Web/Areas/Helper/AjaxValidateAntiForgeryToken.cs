@@ -1,7 +1,6 @@
 using System.Linq;
 using System.Web;
 using System.Web.Mvc;
-using Domino.CommonResource.Bases;
 using Domino.CommonResource.Enums;
 using Domino.Utility.Extensions;
 

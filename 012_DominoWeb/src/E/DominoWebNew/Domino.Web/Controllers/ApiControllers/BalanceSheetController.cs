@@ -5,7 +5,6 @@ using System.Web.Http;
 using Domino.CommonResource;
 using Domino.CommonResource.Constants;
 using Domino.CommonResource.Enums;
-using Domino.CommonResource.Utility;
 using Domino.ServiceLayer;
 using Domino.ViewModels;
 using Domino.Security.Filters;

@@ -6,7 +6,6 @@ using Domino.Security.Filters;
 using Domino.Web.Controllers.ControllersBase;
 using Domino.Web.Filters;
 using Domino.CommonResource.Enums;
-using Domino.CommonResource.Utility;
 using AutoMapper;
 using Domino.Security.Handler;
 using Domino.FileIO.Utility;
