@@ -325,6 +325,7 @@ namespace Domino.ServiceLayer
                 }
 
                 viewModel = mapper.Map<TableTemplateDataViewModel>(reportContent);
+                viewModel.Id = reportTemplate.Id;
                 viewModel.Name = reportTemplate.Title;
 
                 if (reportTemplate.TemplateTableType == TemplateTableType.MasterTable)

@@ -28,7 +28,7 @@ namespace Domino.Tests.FileIO
             // While a site is set, Mono's WebConfigurationManager reads the site's web.config instead of the tests' settings.
             AppDomain.CurrentDomain.SetData(".appPath", null);
             AppDomain.CurrentDomain.SetData(".appVPath", null);
-            Domino.Tests.ServiceLayer.Services.AppServices.UseTheTestsConfiguration();
+            Domino.Tests.Web.SiteSettings.UseTheTestsConfiguration();
             Directory.Delete(Root, true);
         }
 

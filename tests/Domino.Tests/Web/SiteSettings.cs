@@ -1,5 +1,7 @@
 using System;
+using System.Configuration;
 using System.IO;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Web;
 using System.Web.Hosting;
@@ -29,12 +31,24 @@ namespace Domino.Tests.Web
                 HttpContext.Current = null;
                 AppDomain.CurrentDomain.SetData(".appPath", null);
                 AppDomain.CurrentDomain.SetData(".appVPath", null);
-                Domino.Tests.ServiceLayer.Services.AppServices.UseTheTestsConfiguration();
+                UseTheTestsConfiguration();
             }
             return true;
         });
 
         public static void Load() => _ = Loaded.Value;
+
+        /// <summary>
+        /// Once a site path has been set (here or by other tests), Mono's System.Web has put its HttpConfigurationSystem
+        /// in place of the client one, and the tests' App.config settings (the databases at 127.0.0.1) read empty.
+        /// </summary>
+        internal static void UseTheTestsConfiguration()
+        {
+            var configSystem = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static);
+            var client = typeof(ConfigurationManager).Assembly.GetType("System.Configuration.ClientConfigurationSystem");
+            if (configSystem != null && client != null && !client.IsInstanceOfType(configSystem.GetValue(null)))
+                configSystem.SetValue(null, Activator.CreateInstance(client, true));
+        }
 
         private sealed class SiteRequest : SimpleWorkerRequest
         {

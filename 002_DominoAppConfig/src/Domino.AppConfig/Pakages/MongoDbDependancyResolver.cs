@@ -2,6 +2,7 @@ using Domino.AppConfig.Pakage;
 using Domino.DataLayer.Context;
 using Domino.DataLayer.Contracts;
 using MongoDB.Bson.Serialization;
+using MongoDB.Bson.Serialization.Serializers;
 using SimpleInjector;
 using SimpleInjector.Packaging;
 
@@ -11,6 +12,9 @@ namespace Domino.AppConfig.Pakage
     {
         public static void Config()
         {
+            // MongoDB.Driver 2.19+ serializes an object-typed value (IDocumentProperties) only when its type is allowed: allow the project's own types
+            BsonSerializer.TryRegisterSerializer(new ObjectSerializer(type => ObjectSerializer.DefaultAllowedTypes(type) || type.FullName.StartsWith("Domino.")));
+
             if (!BsonClassMap.IsClassMapRegistered(typeof(ViewModels.ComputationalDocumentProperties)))
             {
                 BsonClassMap.RegisterClassMap<ViewModels.ComputationalDocumentProperties>();

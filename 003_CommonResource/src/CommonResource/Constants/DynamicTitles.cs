@@ -5,8 +5,9 @@ namespace Domino.CommonResource.Constants
         public static string DocumentId
             = "Transaction.DocumentId".ToLower();
         
+        // a row's id is the id MongoDB gives the row document (_id): no writer of rows sets a field of another name
         public static string RowId
-            = "DyanmicRowId".ToLower();
+            = "_id";
         
         public static string StateType
             = "DynamicState".ToLower();

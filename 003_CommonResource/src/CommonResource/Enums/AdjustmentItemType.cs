@@ -18,11 +18,11 @@ namespace Domino.CommonResource.Enums
         [ResourceEnumField(FaName = "مطلق")]
         Absolute = 6,
         [ResourceEnumField(FaName = "اتوماتیک")]
-        Auto = 7,
+        Auto = Automatic,
         [ResourceEnumField(FaName = "بند اتوماتیک")]
-        AutoItem = 8,
+        AutoItem = Automatic,
         [ResourceEnumField(FaName = "تعدیل مانده")]
-        BalanceAdjustment = 9,
+        BalanceAdjustment = Balance,
         [ResourceEnumField(FaName = "قلم ترازنامه")]
         BalanceSheetItem = 10,
         [ResourceEnumField(FaName = "شاخص پایه")]
@@ -32,7 +32,7 @@ namespace Domino.CommonResource.Enums
         [ResourceEnumField(FaName = "فرمول")]
         Formula = 13,
         [ResourceEnumField(FaName = "بند دستی")]
-        ManualItem = 14,
+        ManualItem = Manual,
         [ResourceEnumField(FaName = "اصلاحی")]
         Modification = 15,
         [ResourceEnumField(FaName = "سایر اقلام ترازنامه")]
@@ -48,7 +48,7 @@ namespace Domino.CommonResource.Enums
         [ResourceEnumField(FaName = "اعتبارسنجی")]
         Validation = 21,
         [ResourceEnumField(FaName = "بند بالانس")]
-        VarianceItem = 22,
+        VarianceItem = Variance,
         [ResourceEnumField(FaName = "متغیر")]
         Varied = 23,
         [ResourceEnumField(FaName = "دارای عبارت")]

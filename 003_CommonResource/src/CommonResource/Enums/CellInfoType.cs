@@ -51,6 +51,7 @@ namespace Domino.CommonResource.Enums
         ComparativeYear = 35,
         NodeNameInCell = 36,
         Amount = 37,
+        [ResourceEnumField(FaName = "واحد مبلغ")]
         AmountName = 38,
         ColumnFunction = 39,
         ColumnSummationVertical = 40,
@@ -63,6 +64,7 @@ namespace Domino.CommonResource.Enums
         ComparativePeriodTwo = 47,
         ComparativePeriodTwoDate = 48,
         ComparativePeriodTwoYear = 49,
+        [ResourceEnumField(FaName = "عنوان مقایسه")]
         ComparisonTitle = 50,
         ConceptResult = 51,
         ConsolidatedData = 52,
@@ -75,12 +77,15 @@ namespace Domino.CommonResource.Enums
         CustomSumFunction1 = 59,
         CustomSumFunction2 = 60,
         CustomSumFunction3 = 61,
+        [ResourceEnumField(FaName = "دومینو")]
         Domino = 62,
         EndOfPeriodCommentaryClassDescription = 63,
         EndOfPeriodCommentaryCompoundingParameter = 64,
         EndOfPeriodCommentaryType = 65,
         EndOfPeriodCommentaryYear = 66,
+        [ResourceEnumField(FaName = "از تاریخ")]
         FromDate = 67,
+        [ResourceEnumField(FaName = "عنوان از تاریخ")]
         FromDateTitle = 68,
         LinkedData = 69,
         MonthlyFinancial = 70,
@@ -95,6 +100,7 @@ namespace Domino.CommonResource.Enums
         StatementClassDescription = 79,
         StatementDate = 80,
         StatementType = 81,
+        [ResourceEnumField(FaName = "متن ثابت")]
         StaticText = 82,
         Sum = 83,
         SumFunction = 84,
@@ -114,7 +120,9 @@ namespace Domino.CommonResource.Enums
         ThroughCompoundingParameter = 98,
         ThroughDescription = 99,
         ThroughYear = 100,
+        [ResourceEnumField(FaName = "تا تاریخ")]
         ToDate = 101,
+        [ResourceEnumField(FaName = "عنوان تا تاریخ")]
         ToDateTitle = 102,
         TotalPeriodHorizontal = 103,
         TotalPeriodVertical = 104,

@@ -357,8 +357,8 @@ namespace Domino.FileIO.Excel
         public List<XbrlConcept> ReadXbrlConcepts(out ErrorMessage error)
         {
             error = null;
-            var xlsxFilePath = "~\\Files\\Xbrl\\Presentation_Useful_Columns.xlsx";
-            var xlsxFilePath2 = "~\\Files\\Xbrl\\Elements.xlsx";
+            var xlsxFilePath = "~/Files/Xbrl/Presentation_Useful_Columns.xlsx";
+            var xlsxFilePath2 = "~/Files/Xbrl/Elements.xlsx";
             var fullPath = HostingEnvironment.MapPath(xlsxFilePath);
             var fullPath2 = HostingEnvironment.MapPath(xlsxFilePath2);
 

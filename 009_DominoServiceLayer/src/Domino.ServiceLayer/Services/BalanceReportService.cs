@@ -381,7 +381,7 @@ namespace Domino.ServiceLayer
             var companyId = filter.CompanyType == CompanyType.Company ? filter.CompanyId : 0;
 
             return unitOfWork.CallProcedure<TrialColumnDataModel>(
-                                    "spFilterWorksheetNodes",
+                                    Domino.DataLayer.Constants.SqlStoreProcedures.SpFilterWorksheetNodes,
                                     new SpFilterWorksheetNodesInput
                                     {
                                         TreeId = filter.TreeId,

@@ -337,7 +337,7 @@ namespace Domino.ServiceLayer
 
         public BsonElement BuildPeriodIdElement(int periodId)
         {
-            return new BsonElement(DynamicTitles.PeriodId.ToLower(), $"{periodId}");
+            return new BsonElement(DynamicTitles.PeriodId.ToLower(), periodId);
         }
 
         public BsonElement BuildDocumentIdElement(string documentId)

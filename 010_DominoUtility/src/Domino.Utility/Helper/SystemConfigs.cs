@@ -61,7 +61,9 @@ namespace Domino.Utility.Helper
                 { SecurityItem.EnableFileUploadBlocking, true },
                 { SecurityItem.UploadTimeSpanSeconds, 10 },
                 { SecurityItem.ShouldCheckFileName, false },
-                { SecurityItem.DeleteFileAfterDownload, false }
+                { SecurityItem.DeleteFileAfterDownload, false },
+                { SecurityItem.DominoWebInsightPortalUrl, "" },
+                { SecurityItem.ExternalClient, "" }
             };
 
             _userDefinedConfigs = new Dictionary<SecurityItem, object>();

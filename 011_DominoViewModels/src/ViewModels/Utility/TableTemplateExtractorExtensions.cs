@@ -231,7 +231,7 @@ namespace Domino.ViewModels.Utility
 
         public static List<string> GetCellAddresses(this string expression)
         {
-            var matches = RegexHandler.FindMatches(expression, ReportGeneratorPatterns.CellAddressPattern);
+            var matches = RegexHandler.FindMatches(expression, GeneralPatterns.LettersPattern + ReportGeneratorPatterns.CellAddressPattern);
             var cellAddresses = new List<string>();
             if (!string.IsNullOrWhiteSpace(expression) && expression.StartsWith("[link"))
             {

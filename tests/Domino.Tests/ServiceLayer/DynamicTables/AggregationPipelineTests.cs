@@ -20,16 +20,16 @@ namespace Domino.Tests.ServiceLayer.DynamicTables
             new DynamicDocumentViewModel { PeriodId = 7, _DocumentProperties = properties };
 
         [Theory]
-        [InlineData(null, "7")]
-        [InlineData(0, "7")]
-        [InlineData(3, "3")]
-        public void CalculationRowsMatchPeriodNormalStateAndNoTempFlag(int? calculationPeriodId, string expectedPeriod)
+        [InlineData(null, 7)]
+        [InlineData(0, 7)]
+        [InlineData(3, 3)]
+        public void CalculationRowsMatchPeriodNormalStateAndNoTempFlag(int? calculationPeriodId, int expectedPeriod)
         {
             var document = Document(new AggregationDocumentProprties { CalculationPeriodId = calculationPeriodId });
 
             var match = Service().GroupFiltering(document, new TableViewModel(), new TableViewModel(), new List<BsonDocument>())["$match"].AsBsonDocument;
 
-            Assert.Equal(expectedPeriod, match[DynamicTitles.PeriodId.ToLower()].AsString);
+            Assert.Equal(expectedPeriod, match[DynamicTitles.PeriodId.ToLower()].AsInt32);
             Assert.Equal((int)StateType.Normal, match[DynamicTitles.StateType].AsInt32);
             Assert.Equal(new BsonDocument("$exists", false), match[DynamicTitles.Temp]);
         }

@@ -1,5 +1,4 @@
 using System;
-using System.Configuration;
 using System.Reflection;
 using Domino.AppConfig;
 using Domino.DataLayer.Contracts;
@@ -26,25 +25,13 @@ namespace Domino.Tests.ServiceLayer.Services
 
         public AppServices()
         {
-            UseTheTestsConfiguration();
+            Domino.Tests.Web.SiteSettings.UseTheTestsConfiguration();
             container = (Container)typeof(ObjectFactory).GetMethod("ConfigSimpleInjector", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
             container.Options.AllowOverridingRegistrations = true;
             container.RegisterSingleton<IUnitOfWork>(Db);
             container.Options.AllowOverridingRegistrations = false;
             container.RegisterPackages();
             scope = container.BeginExecutionContextScope();
-        }
-
-        /// <summary>
-        /// Once a site path has been set (here or by other tests), Mono's System.Web has put its HttpConfigurationSystem
-        /// in place of the client one, and the tests' App.config settings (the databases at 127.0.0.1) read empty.
-        /// </summary>
-        internal static void UseTheTestsConfiguration()
-        {
-            var configSystem = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static);
-            var client = typeof(ConfigurationManager).Assembly.GetType("System.Configuration.ClientConfigurationSystem");
-            if (configSystem != null && client != null && !client.IsInstanceOfType(configSystem.GetValue(null)))
-                configSystem.SetValue(null, Activator.CreateInstance(client, true));
         }
 
         public T Get<T>() where T : class => container.GetInstance<T>();

@@ -16,15 +16,15 @@ namespace Domino.CommonResource.Enums
         [ResourceEnumField(FaName = "تراز")]
         BalanceSheet = 3,
         [ResourceEnumField(FaName = "کدینگ حساب ها")]
-        ChartOfAccount = 4,
+        ChartOfAccount = Tree,
         [ResourceEnumField(FaName = "تجمیعی")]
         Cumulative = 5,
         [ResourceEnumField(FaName = "فایل")]
-        File = 6,
+        File = BalanceSheet,
         [ResourceEnumField(FaName = "قانون")]
-        Rule = 7,
+        Rule = Tree,
         [ResourceEnumField(FaName = "کاربرگ")]
-        Sheet = 8,
+        Sheet = BalanceSheet,
         [ResourceEnumField(FaName = "درختواره")]
         Tree = 9
     }

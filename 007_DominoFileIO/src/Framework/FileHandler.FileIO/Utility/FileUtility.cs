@@ -169,7 +169,7 @@ namespace Domino.FileIO.Utility
         }
         public static bool Delete(string filePath)
         {
-            filePath = filePath.Contains("/") ? filePath.Replace("/", "\\") : filePath;
+            filePath = filePath.Contains("/") ? filePath.Replace('/', Path.DirectorySeparatorChar) : filePath;
             filePath = HostingEnvironment.MapPath(filePath);
             if (string.IsNullOrEmpty(filePath) || !File.Exists(filePath))
             {

@@ -118,7 +118,7 @@ namespace Domino.Security.Filters
             var controller = actionContext.ReadControllerName();
             var actionName = actionContext.GetActionName();
 
-            return $"{controller}_{actionName}".ParseEnum(PermissionType.None);
+            return $"{controller}{actionName}".ParseEnum(PermissionType.None);
         }
 
 

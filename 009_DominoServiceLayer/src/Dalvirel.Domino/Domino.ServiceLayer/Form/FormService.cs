@@ -170,7 +170,7 @@ namespace Domino.ServiceLayer
                     }
                 }
             }
-            return null;
+            return new List<ErrorMessage>();
         }
 
         public FormViewModel Update(FormViewModel model, CustomForm originalForm)

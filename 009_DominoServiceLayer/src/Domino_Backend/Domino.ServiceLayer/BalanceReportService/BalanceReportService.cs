@@ -214,7 +214,7 @@ namespace Domino.ServiceLayer
                 ViewType = filterModel.WorksheetView
             };
 
-            var worksheetList = unitOfWork.CallProcedure<Vm.WorksheetNodeModel>("sp_GetWorksheetNodes", inputModel).ToList();
+            var worksheetList = unitOfWork.CallProcedure<Vm.WorksheetNodeModel>(Domino.DataLayer.Constants.SqlStoreProcedures.SpGetWorksheetNodes, inputModel).ToList();
 
             if (worksheetList.Any())
                 SetNodePaths(worksheetList, filterModel.PeriodId);

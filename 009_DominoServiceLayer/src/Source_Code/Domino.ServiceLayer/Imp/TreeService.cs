@@ -443,7 +443,7 @@ namespace Domino.ServiceLayer
                 FormulaNodeIdList = model.FormulatedNodes.Select(a => new DbIdListModel() { Id = a }).ToList(),
                 DestNodeIdList = model.DestinationNodes.Select(a => new DbIdListModel() { Id = a }).ToList()
             };
-            return unitOfWork.CallProcedure<NodeValueForFormulaModel>("", input, false).ToList();
+            return unitOfWork.CallProcedure<NodeValueForFormulaModel>(Domino.DataLayer.Constants.SqlStoreProcedures.SpGetNodeValuesForFormula, input, false).ToList();
         }
 
         #endregion

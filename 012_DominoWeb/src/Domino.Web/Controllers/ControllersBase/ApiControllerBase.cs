@@ -48,7 +48,7 @@ namespace Domino.Web.Controllers.ControllersBase
                 return null;
             }
 
-            if (authorizationType == AuthorizationType.MiniToken)
+            if (authorizationType == AuthorizationType.Token)
             {
                 token = TokenProvider.CleanToken(token, authorizationType);
                 TokenData fullToken = TokenProvider.UnprotectToken(token);

@@ -1,4 +1,5 @@
 using AutoMapper;
+using System.Linq;
 using Domino.DomainClasses;
 using Domino.ViewModels;
 using Domino.Utility.Extensions;
@@ -33,6 +34,8 @@ namespace Domino.AppConfig.Pakage.AutoMapper
                             ))
                 .ForMember(x => x.ActionName,
                     opt => opt.MapFrom(src => ((ActionName)(src.ActionName)).GetResourceField().FaName))
+                .ForMember(x => x.OriginalActionName, opt => opt.MapFrom(src => src.ActionName))
+                .ForMember(x => x.CreatedByUserId, opt => opt.MapFrom(src => src.UserId))
                 ;
 
             CreateMap<AccountHistory, AccountHistoryViewModel>()
@@ -43,6 +46,24 @@ namespace Domino.AppConfig.Pakage.AutoMapper
                  opt => opt.MapFrom(src => ((ActionName)(src.ActionName)).GetResourceField().FaName))
              ;
 
+            CreateMap<FieldViewModel, DomainClasses.DocumentBaseModels.Field>().ForMember(x => x.Name, opt => opt.MapFrom(src => src.FieldName));
+            CreateMap<DomainClasses.DocumentBaseModels.Field, FieldViewModel>().ForMember(x => x.FieldName, opt => opt.MapFrom(src => src.Name));
+            CreateMap<DynamicDocumentAddModel, DomainClasses.DocumentBaseModels.DynamicDocument>().ForMember(x => x.DocumentProperties, opt => opt.MapFrom(src => src.GetRightProperties()));
+            CreateMap<User, TokenUserInfo>().ForMember(x => x.UserId, opt => opt.MapFrom(src => src.Id)).ForMember(x => x.CompanyId, opt => opt.MapFrom(src => src.CreatedByCategoryId)).ForMember(x => x.State, opt => opt.MapFrom(src => src.StateType));
+            CreateMap<Period, SubmittedPeriodModel>().ForMember(x => x.CompanyId, opt => opt.MapFrom(src => src.CreatedByCategoryId));
+            CreateMap<FoldersGroupModel, TableInfoFilterModel>().ForMember(x => x.CompanyId, opt => opt.MapFrom(src => src.CreatedByCategoryId));
+            CreateMap<User, UserWithCompanyIdSelectItem>().ForMember(x => x.Value, opt => opt.MapFrom(src => src.Id)).ForMember(x => x.Text, opt => opt.MapFrom(src => src.FullName)).ForMember(x => x.CompanyId, opt => opt.MapFrom(src => src.CreatedByCategoryId));
+            CreateMap<XbrlConcept, XbrlConceptViewModel>()
+                .ForMember(x => x.Taxonomy, opt => opt.MapFrom(src => EnumExtensions.GetValues<Taxonomy>().FirstOrDefault(t => t.GetResourceField().Name == src.Taxonomy)))
+                .ForMember(x => x.DataType, opt => opt.MapFrom(src => XbrlDataTypeConverter(src)))
+                .ForMember(x => x.Balance, opt => opt.MapFrom(src => src.Balance == "debit" ? AccountType.Debtor : src.Balance == "credit" ? AccountType.Creditor : AccountType.None));
+            CreateMap<CompanyViewModel, SelectItem>().ForMember(x => x.Value, opt => opt.MapFrom(src => src.Id)).ForMember(x => x.Text, opt => opt.MapFrom(src => src.Name));
+            CreateMap<CompanyViewModel, CompanyWithTypeSelectItem>().IncludeBase<CompanyViewModel, SelectItem>();
+            CreateMap<Company, CompanyViewModel>().ForMember(x => x.CurrencyName, opt => opt.MapFrom(src => src.CurrencyType));
+            CreateMap<CompanyAddModel, Company>().ForMember(x => x.AliasName, opt => opt.MapFrom(src => src.Name)).ForMember(x => x.CurrencyType, opt => opt.MapFrom(src => src.CurrencyName));
+            // A copied report template is a new row (AutoMapper would hand back the same instance); its content is copied on its own
+            CreateMap<ReportTemplate, ReportTemplate>().ForMember(x => x.Id, opt => opt.Ignore()).ForMember(x => x.ReportContent, opt => opt.Ignore());
+            CreateMap<FormValueSetModel, FormValue>().ForMember(x => x.CompanyId, opt => opt.MapFrom(src => src.CreatedByCategoryId)).ForMember(x => x.UserId, opt => opt.MapFrom(src => src.CreatedByUserId));
         }
 
     }

@@ -1,0 +1,85 @@
+using System;
+using System.Collections;
+using System.Linq;
+using Domino.CommonResource.Enums;
+using Domino.DataLayer.Constants;
+using Domino.DataLayer.ProcedureInputs;
+using Domino.DomainClasses;
+using Domino.ViewModels;
+using Xunit;
+
+namespace Domino.Tests.Web.Jobs
+{
+    /// <summary>J13: adjustment documents of a period (api/adjustmentdocument/post -> validation against the period's dates, code, priority, Commit)
+    /// and their items (api/adjustmentdocumentitem/post -> recalculation model, CreateItemAsync, the items' filter procedure).</summary>
+    [Collection("TestSite")]
+    public class AdjustmentsJobTests
+    {
+        private const int PeriodId = 7, TreeId = 2, NodeId = 20;
+        private static readonly DateTime Start = new DateTime(2024, 3, 20), End = new DateTime(2025, 3, 20);
+
+        private static JobSite Open(bool closed = false)
+        {
+            var site = new JobSite();
+            site.Db.Seed(new Period { Id = PeriodId, ReferencePeriod = PeriodId, StartDate = Start, TimeEnd = End })
+                .Seed(new Tree { Id = TreeId, PeriodId = PeriodId, Name = "Reporting", TreeType = TreeType.Reporting })
+                .Seed(new Adjustment { Id = 1, PeriodId = PeriodId, TreeId = TreeId, Code = 100001, Priority = 1, Title = "Opening", StateType = StateType.Enabled })
+                .OnProcedure(SqlStoreProcedures.SpGetNodes, _ => new[] { new NodeViewModel { Id = NodeId, Code = "101", Name = "Cash", AccountType = AccountType.Debtor } })
+                .OnProcedure(SqlStoreProcedures.SpGetNodePath, _ => new[] { new NodePathViewModel { Id = NodeId, Code = "101", Name = "Cash", Path = "Assets/Cash" } });
+            // The items' filter procedure lists the document's items, one page row and the documents.
+            site.Db.OnProcedure(SqlStoreProcedures.SpAdjustmentItemFiltering, input => new IEnumerable[]
+            {
+                site.Db.Set<AdjustmentItem>().Local.Where(i => i.AdjustmentId == ((SpAdjustmentItemFilteringInput)input).AdjustmentId)
+                    .Select(i => new AdjustmentItemShowModel { Id = i.Id, AdjustmentId = i.AdjustmentId, NodeId = i.NodeId, Code = i.Code, Priority = i.Priority, BaseCreditor = i.Creditor }).ToList(),
+                new[] { new AdjustmentItemPageModel() }, new AdjustmentSelectItem[0]
+            });
+            site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = 1, CompanyType = CompanyType.DirectCompany },
+                new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = PeriodId, StartDate = Start, TimeEnd = End, Closed = closed },
+                PermissionType.AdjustmentDocumentPost, PermissionType.AdjustmentDocumentItemPost);
+            return site;
+        }
+
+        private static object NewDocument => new { Title = "Reclassification", TreeId, Priority = 1, TimeCreated = new DateTime(2024, 6, 1), Tags = new string[0] };
+
+        [Fact]
+        public void DocumentIsCreatedAheadOfTheOthersAndTakesAnItem()
+        {
+            using (var site = Open())
+            {
+                var response = site.Post("api/adjustmentdocument/post", NewDocument);
+                var body = JobSite.Json(response);
+                Assert.True(response.IsSuccessStatusCode, body.ToString());
+                Assert.Empty(body["errors"]);
+
+                var created = site.Db.Set<Adjustment>().Local.Single(a => a.Title == "Reclassification");
+                Assert.Equal(new object[] { PeriodId, TreeId, TreeType.Reporting, 1, "u1" }, new object[] { created.PeriodId, created.TreeId, created.TreeType, created.Priority, created.CreatedByUserId });
+                Assert.InRange(created.Code, 100000, 129999);
+                // The document that held priority 1 moves down.
+                Assert.Equal(2, site.Db.Set<Adjustment>().Local.Single(a => a.Id == 1).Priority);
+                var added = body["models"].Single(m => m.Value<bool>("ad"));
+                Assert.Equal(created.Id, (int)added["id"]);
+                Assert.Equal(2, (int)body["lastPriority"]);
+
+                // An item posted into the document: a manual credit on the node, typed by its amount, numbered and stored under the document.
+                var item = site.Post("api/adjustmentdocumentitem/post", new { AdjustmentId = created.Id, TreeId, NodeId, AdjustmentItemType = AdjustmentItemType.Manual, Debtor = "0", Creditor = "1500" });
+                body = JobSite.Json(item);
+                Assert.True(item.IsSuccessStatusCode && !body["errors"].Any(), body.ToString());
+                var stored = site.Db.Set<AdjustmentItem>().Local.Single();
+                Assert.Equal(new object[] { created.Id, NodeId, 1, 1, 1500m, AccountType.Creditor }, new object[] { stored.AdjustmentId, stored.NodeId, stored.Priority, stored.Code, stored.Creditor, stored.AccountType });
+                Assert.Equal(stored.Id, (int)body["models"].Single()["id"]);
+            }
+        }
+
+        [Fact]
+        public void ClosedPeriodTakesNoDocument()
+        {
+            using (var site = Open(closed: true))
+            {
+                var response = site.Post("api/adjustmentdocument/post", NewDocument);
+
+                Assert.Equal(CustomHttpStatusCodes.PeriodClosed, (CustomHttpStatusCodes)response.StatusCode);
+                Assert.Single(site.Db.Set<Adjustment>().Local);
+            }
+        }
+    }
+}

@@ -1,0 +1,42 @@
+using System.Net;
+using Domino.CommonResource.Enums;
+using Domino.DomainClasses;
+using Domino.ViewModels;
+using Xunit;
+
+namespace Domino.Tests.Web.Jobs
+{
+    /// <summary>J28: admin housekeeping (api/dominoendpoint/removetokens signs every user out).</summary>
+    [Collection("TestSite")]
+    public class AdminJobTests
+    {
+        [Fact]
+        public void RemovingTokensSignsEveryoneOut()
+        {
+            using (var site = new JobSite())
+            {
+                site.Db.Seed(new UserToken { UserName = "other", UserId = "u2", Value = "t" });
+                site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = 1, CompanyType = CompanyType.GroupCompany }, null, PermissionType.RootAdmin);
+
+                var r = site.Post("api/dominoendpoint/removetokens", null);
+                Assert.Equal(HttpStatusCode.OK, r.StatusCode);
+                Assert.Empty(site.Db.Set<UserToken>());
+
+                var again = site.Post("api/dominoendpoint/removetokens", null);
+                Assert.Equal(CustomHttpStatusCodes.Unauthorized, (CustomHttpStatusCodes)again.StatusCode);
+            }
+        }
+
+        [Fact]
+        public void RemovingTokensNeedsASignedInUser()
+        {
+            using (var site = new JobSite())
+            {
+                site.Db.Seed(new UserToken { UserName = "other", UserId = "u2", Value = "t" });
+                var r = site.Post("api/dominoendpoint/removetokens", null);
+                Assert.Equal(HttpStatusCode.Unauthorized, r.StatusCode);
+                Assert.Single(site.Db.Set<UserToken>());
+            }
+        }
+    }
+}

@@ -1,0 +1,85 @@
+using System.Collections.Generic;
+using System.Linq;
+using Domino.CommonResource.Constants;
+using Domino.CommonResource.Enums;
+using Domino.ServiceLayer;
+using Domino.DomainClasses;
+using Domino.DomainClasses.DomainClasses;
+using Domino.ViewModels;
+using Xunit;
+
+namespace Domino.Tests.Web.Jobs
+{
+    /// <summary>J17: connections to external modules (rows in SQL Connections; custom select lists from a stored procedure).</summary>
+    [Collection("TestSite")]
+    public class ConnectionsJobTests
+    {
+        private const int PeriodId = 7, CompanyId = 1;
+
+        private static JobSite Open(params PermissionType[] permissions)
+        {
+            var site = new JobSite();
+            site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = CompanyId, CompanyType = CompanyType.DirectCompany },
+                new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = PeriodId }, permissions);
+            return site;
+        }
+
+        private static ConnectionAddModel NewConnection(string name) => new ConnectionAddModel
+        {
+            Name = name,
+            Priority = 1,
+            ControllerName = ControllerName.BalanceSheet,
+            ConnectionProperties = new ModuleConnectionProperties
+            {
+                ExecutableFileName = "bank.exe",
+                Parameters = new List<ModuleConnectionParameter> { new ModuleConnectionParameter { Key = "year", ParameterType = ParameterType.Int, CustomSelectSource = "dbo.Years" } }
+            }
+        };
+
+        [Fact]
+        public void ConnectionIsCreatedListedAndOffersItsProcedureSelectList()
+        {
+            using (var site = Open(PermissionType.BalanceSheetManagement, PermissionType.DominoEndpointGetConnectionDetails))
+            {
+                site.Db.OnProcedure("dbo.Years " + SqlStoredProcedureConstants.PeriodIdInputName, _ => new[] { new SelectItem { Text = "1402", Value = 1402 } });
+
+                var created = site.Post("api/connection/post", NewConnection("Bank"));
+                var body = JobSite.Json(created);
+                Assert.True(created.IsSuccessStatusCode, body.ToString());
+                var stored = site.Db.Set<Connection>().Local.Single();
+                Assert.Equal(new object[] { "Bank", CompanyId, "bank.exe" }, new object[] { stored.Name, stored.CreatedByCategoryId, stored.ConnectionProperties.ExecutableFileName });
+                Assert.Equal(stored.Id, (int)body["models"][0]["id"]);
+
+                var list = JobSite.Json(site.GetFrom("api/connection/filterby?controllerName=" + (int)ControllerName.BalanceSheet));
+                Assert.Equal("Bank", (string)list["list"].Single()["name"]);
+
+                var info = JobSite.Json(site.GetFrom("api/connection/getconnectioninfo?id=" + stored.Id));
+                Assert.Equal(new[] { "year", "1402" }, new[] { (string)info[0]["key"], (string)info[0]["selectList"][0]["text"] });
+                Assert.Equal(PeriodId, ((System.Data.SqlClient.SqlParameter[])site.Db.CallsOf("dbo.Years @periodId").Last().Item2)[0].Value);
+
+                site.Post("api/connection/delete", new IdNameHolderModel<int> { Id = stored.Id });
+                Assert.Empty(site.Db.Set<Connection>().Local);
+
+                // The data-exchange client asks for API connections by name.
+                site.Db.Seed(new CompanyBasic { Id = CompanyId, Name = "Parent", CreatedByPeriodId = PeriodId }).Seed(new Company { Id = CompanyId, PeriodId = PeriodId });
+                site.Db.Seed(new Connection { Id = 50, Name = "Feed", ControllerName = ControllerName.ApiConnection, CreatedByCategoryId = CompanyId, Properties = stored.Properties });
+                var details = JobSite.Json(site.GetFrom("api/dominoendpoint/getconnectiondetails/Feed"));
+                Assert.Equal(new[] { "Parent", "year" }, new[] { (string)details.Single()["companyName"], (string)details.Single()["parameters"][0]["key"] });
+            }
+        }
+
+        [Fact]
+        public void RunOfAModuleThatIsNotDeployedAnswersItsErrorCodeAndEndsItsHistory()
+        {
+            using (var site = Open(PermissionType.DominoEndpointUpdateBalanceSheets))
+            {
+                site.Db.Seed(new Connection { Id = 4, Name = "Bank", ControllerName = ControllerName.ApiConnection, CreatedByCategoryId = CompanyId, Properties = Newtonsoft.Json.JsonConvert.SerializeObject(NewConnection("Bank").ConnectionProperties) });
+
+                var response = site.Post("api/dominoendpoint/updatebalancesheets", new ConnectionRunModel { ConnectionId = 4, PeriodId = PeriodId, UserId = "u1", ParameterValues = new List<ConnectionParameterValue>() });
+
+                Assert.Equal(string.Format(ErrorCodes.NonDefinedErrorWithCode, ExternalModuleExecutor.ModuleNotFound), (string)JobSite.Json(response));
+                Assert.True(site.Db.Set<ConnectionHistory>().Local.Single(h => h.ConnectionId == 4 && h.UserId == "u1").Finished);
+            }
+        }
+    }
+}

@@ -1,0 +1,91 @@
+using System.Linq;
+using System.Net;
+using Domino.CommonResource.Enums;
+using Domino.DataLayer.Constants;
+using Domino.DomainClasses;
+using Domino.ViewModels;
+using Xunit;
+
+namespace Domino.Tests.Web.Jobs
+{
+    /// <summary>
+    /// J9: group review & consolidation (GroupPeriodController, ConsolidateController); J21: background process monitor (ProcessController).
+    /// The consolidation itself and the process list live in the Mongo "ProcessManager" database, reached through ProcessService's own
+    /// MongoClient: these tests stop at the checks made before it.
+    /// </summary>
+    [Collection("TestSite")]
+    public class ConsolidationJobTests
+    {
+        private const int GroupId = 1, AffiliateId = 3, GroupPeriodId = 5, AffiliatePeriodId = 8;
+
+        private static JobSite Open(bool closed = false)
+        {
+            var site = new JobSite();
+            site.Db.Seed(new Period { Id = GroupPeriodId, ReferencePeriod = GroupPeriodId, CreatedByCategoryId = GroupId, Title = "G" },
+                    new Period { Id = AffiliatePeriodId, ReferencePeriod = GroupPeriodId, GroupPeriod = GroupPeriodId, CreatedByCategoryId = AffiliateId, SubmitState = SubmitState.Submitted, Title = "A" })
+                .Seed(new CompanyBasic { Id = AffiliateId, Name = "Affiliate", RootId = GroupId })
+                .Seed(new Company { Id = AffiliateId, PeriodId = GroupPeriodId, ParentId = GroupId })
+                .OnProcedure(SqlStoreProcedures.SpGetHierarchy, _ => new[] { new CompanyViewModel { Id = GroupId }, new CompanyViewModel { Id = AffiliateId, ParentId = GroupId, Name = "Affiliate" } });
+            site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = GroupId, CompanyType = CompanyType.GroupCompany, IsRoot = true },
+                new TokenPeriodInfo { Id = GroupPeriodId, ReferencePeriod = GroupPeriodId, Title = "G", Closed = closed },
+                PermissionType.GroupPeriodFilterBy, PermissionType.GroupPeriodPutSubmit, PermissionType.ConsolidatePost);
+            return site;
+        }
+
+        [Fact]
+        public void GroupReceivesAnAffiliatesSubmittedPeriod()
+        {
+            using (var site = Open())
+            {
+                var list = site.GetFrom("api/groupperiod/filterby?sortProperty=Id&pageNumber=1&pageSize=10");
+                Assert.True(list.StatusCode == HttpStatusCode.OK, list.Content.ReadAsStringAsync().Result);
+                var received = JobSite.Json(list)["list"].Single();
+                Assert.Equal(AffiliatePeriodId, (int)received["id"]);
+                Assert.Equal("Affiliate", (string)received["companyName"]);
+
+                var r = site.Post("api/groupperiod/putsubmit", new PeriodSubmitModel { Id = AffiliatePeriodId, SubmitState = SubmitState.Received, Description = "ok" });
+                Assert.True(r.StatusCode == HttpStatusCode.OK, r.Content.ReadAsStringAsync().Result);
+                var model = JobSite.Json(r)["models"].Single();
+                Assert.Equal((int)SubmitState.Received, (int)model["submitState"]);
+                Assert.Equal("Affiliate", (string)model["companyName"]);
+                Assert.Equal(SubmitState.Received, site.Db.Set<Period>().Find(AffiliatePeriodId).SubmitState);
+                var history = site.Db.Set<OperationHistory>().Single();
+                Assert.Equal(TableName.GroupPeriod, history.TableName);
+                Assert.Equal(SubmitState.Received, history.SubmitState);
+                Assert.Equal("ok", history.Description);
+            }
+        }
+
+        [Fact]
+        public void ConsolidationOfAClosedPeriodIsRefused()
+        {
+            using (var site = Open(closed: true))
+            {
+                var r = site.Post("api/consolidate/post", new ConsolidationProcessModel());
+                Assert.Equal(CustomHttpStatusCodes.PeriodClosed, (CustomHttpStatusCodes)r.StatusCode);
+            }
+        }
+
+        [Theory]
+        [InlineData("undefined")]
+        [InlineData("")]
+        public void CancellingNoProcessIsAccepted(string id)
+        {
+            using (var site = Open())
+            {
+                var r = site.Post("api/process/putcancel", new IdHolderModel<string> { Id = id });
+                Assert.Equal(HttpStatusCode.OK, r.StatusCode);
+            }
+        }
+
+        [Fact]
+        public void ProcessListNeedsASignedInUser()
+        {
+            using (var site = new JobSite())
+            {
+                var r = site.GetFrom("api/process/getlist");
+                Assert.Equal(HttpStatusCode.Unauthorized, r.StatusCode);
+            }
+        }
+    }
+}

@@ -1,0 +1,87 @@
+using System.Collections.Generic;
+using System.Linq;
+using Domino.CommonResource.Constants;
+using Domino.CommonResource.Enums;
+using Domino.CommonResource.Enums.DynaimcTableEnums;
+using Domino.DomainClasses;
+using Domino.DomainClasses.DocumentBaseModels;
+using Domino.ViewModels;
+using MongoDB.Bson;
+using MongoDB.Driver;
+using Xunit;
+using TableEnums = Domino.CommonResource.Enums.TableEnums;
+
+namespace Domino.Tests.Web.Jobs
+{
+    /// <summary>
+    /// J16: calculation documents (Mongo "Document" of the reference period's database) over a dynamic table. Starting the
+    /// calculation registers a process in the ProcessManager database through ProcessService's own MongoClient: tested up to there.
+    /// </summary>
+    [Collection("TestSite")]
+    public class DynamicDocumentsJobTests
+    {
+        private const int PeriodId = 7, ReferencePeriodId = 5;
+
+        private static JobSite Open(out string tableId)
+        {
+            var site = new JobSite();
+            site.Db.Seed(new Period { Id = PeriodId, ReferencePeriod = ReferencePeriodId });
+            var table = new Table
+            {
+                Name = "Sales", Code = 11, PeriodId = PeriodId, Fields = new List<Field>
+                {
+                    new Field { Name = "Code", Order = 1, DataType = TableEnums.DataType.String },
+                    new Field { Name = "Amount", Order = 2, DataType = TableEnums.DataType.Money, DataFormat = "DecMoney" }
+                }
+            };
+            site.Mongo.Set<Table>("Table", ReferencePeriodId).InsertOne(table);
+            tableId = table.Id.ToString();
+            site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = 1, CompanyType = CompanyType.DirectCompany },
+                new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = ReferencePeriodId },
+                PermissionType.DynamicDocumentFilterBy, PermissionType.DynamicDocumentPost, PermissionType.DynamicDocumentCopy, PermissionType.DynamicDocumentApplyCalculation);
+            return site;
+        }
+
+        private static DynamicDocumentAddModel Computational(string title, string tableId) => new DynamicDocumentAddModel
+        {
+            Title = title,
+            DynamicDocumentType = DynamicDocumentType.Computational,
+            DocumentProperties = new ComputationalDocumentProperties
+            {
+                SourceTableId = tableId,
+                SourceFieldFormulas = new List<ComputeFieldFormula> { new ComputeFieldFormula { FieldOrder = 2, ComputeType = ComputeType.Column, Value = 2 } }
+            }
+        };
+
+        [Fact]
+        public void DocumentIsCreatedListedAndCopied()
+        {
+            using (var site = Open(out var tableId))
+            {
+                var created = JobSite.Json(site.Post("api/dynamicdocument/post", Computational("Cost share", tableId)));
+                Assert.Empty(created["errors"]);
+                var stored = site.Mongo.Documents("Document", ReferencePeriodId).Single();
+                Assert.Equal("Cost share", stored["Title"].AsString);
+                Assert.Equal(stored["_id"].ToString(), (string)created["models"][0]["id"]);
+
+                var list = JobSite.Json(site.GetFrom("api/dynamicdocument/filterby?sortProperty=Priority&pageNumber=1&pageSize=10"));
+                Assert.Equal(new[] { "Cost share" }, list["list"].Select(d => (string)d["title"]));
+
+                var copied = JobSite.Json(site.Post("api/dynamicdocument/postcopy", new IdNameCollectionContainerModel<string> { IdList = new List<string> { stored["_id"].ToString() } }));
+                Assert.Equal(2, site.Mongo.Documents("Document", ReferencePeriodId).Count);
+            }
+        }
+
+        [Fact]
+        public void CalculatingAnUnknownDocumentIsRefusedBeforeAProcessIsRegistered()
+        {
+            using (var site = Open(out _))
+            {
+                var response = JobSite.Json(site.Post("api/dynamicdocument/postdocumentscalculation",
+                    new IdNameCollectionContainerModel<string> { IdList = new List<string> { ObjectId.GenerateNewId().ToString() } }));
+                Assert.Equal(ErrorCodes.RecordNotFound, (string)response["errors"].Single()["code"]);
+                Assert.Null((string)response["processId"]);
+            }
+        }
+    }
+}

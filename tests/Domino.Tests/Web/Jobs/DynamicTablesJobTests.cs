@@ -1,0 +1,91 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using Domino.CommonResource.Constants;
+using Domino.CommonResource.Enums;
+using Domino.DomainClasses;
+using Domino.ViewModels;
+using MongoDB.Bson;
+using Xunit;
+using TableEnums = Domino.CommonResource.Enums.TableEnums;
+
+namespace Domino.Tests.Web.Jobs
+{
+    /// <summary>J15: dynamic tables (schemes in Mongo "Table" of the reference period's database, rows in Tab_{code}_{period}) and data exchange.</summary>
+    [Collection("TestSite")]
+    public class DynamicTablesJobTests
+    {
+        private const int PeriodId = 7, ReferencePeriodId = 5;
+
+        private static JobSite Open()
+        {
+            var site = new JobSite();
+            site.Db.Seed(new Period { Id = PeriodId, ReferencePeriod = ReferencePeriodId });
+            site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = 1, CompanyType = CompanyType.DirectCompany },
+                new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = ReferencePeriodId },
+                PermissionType.DynamicTableFilterBy, PermissionType.DynamicTablePost, PermissionType.DynamicTableDataFilterBy, PermissionType.Consolidate,
+                PermissionType.DominoEndpointGetTableScheme, PermissionType.DominoEndpointReceiveData);
+            return site;
+        }
+
+        private static TableAddModel NewTable(string name) => new TableAddModel
+        {
+            Name = name,
+            Fields = new List<FieldViewModel>
+            {
+                new FieldViewModel { FieldName = "Code", DataType = TableEnums.DataType.String },
+                new FieldViewModel { FieldName = "Amount", DataType = TableEnums.DataType.Money, DataFormat = "DecMoney" }
+            }
+        };
+
+        [Fact]
+        public void TableIsCreatedListedDescribedAndReceivesData()
+        {
+            using (var site = Open())
+            {
+                var created = JobSite.Json(site.Post("api/dynamictable/post", NewTable("Sales")));
+                Assert.Empty(created["errors"]);
+                var table = site.Mongo.Documents("Table", ReferencePeriodId).Single(d => d["Name"] == "Sales");
+                Assert.Equal(new BsonArray { "Code", "Amount" }, new BsonArray(table["Fields"].AsBsonArray.Select(f => f["Name"])));
+                string id = table["_id"].ToString(), code = table["Code"].ToString();
+                Assert.Equal(id, (string)created["models"][0]["id"]);
+
+                var list = JobSite.Json(site.GetFrom("api/dynamictable/filterby?sortProperty=Priority&pageNumber=1&pageSize=10"));
+                Assert.Equal(new[] { "Sales" }, list["list"].Select(t => (string)t["name"]));
+                var fields = JobSite.Json(site.GetFrom("api/selectlist/gettablefields?id=" + id));
+                Assert.Equal(new[] { "Code", "Amount" }, fields.Select(f => (string)f["title"]));
+                var selectList = JobSite.Json(site.GetFrom("api/common/gettablelist?controllerName=" + (int)ControllerName.DynamicTable));
+                Assert.Equal(id, (string)selectList.Single()["value"]);
+                var scheme = JobSite.Json(site.GetFrom($"api/dominoendpoint/gettablescheme/{code}/{PeriodId}"));
+                Assert.Equal("Sales", (string)scheme["name"]);
+
+                var received = site.Post("api/dominoendpoint/receivedata", new DataReceiverModel
+                {
+                    TableCode = int.Parse(code), PeriodId = PeriodId, ReferencePeriodId = ReferencePeriodId, Data = new List<string> { "A1;10", "B2;20.5" }
+                });
+                Assert.Equal(HttpStatusCode.OK, received.StatusCode);
+                var rows = site.Mongo.Documents($"Tab_{code}_{PeriodId}", ReferencePeriodId);
+                Assert.Equal(new[] { 10m, 20.5m }, rows.Select(r => r["2"].ToDecimal()));
+                Assert.All(rows, r => Assert.False(r.Contains(DynamicTitles.Temp)));
+
+                var data = JobSite.Json(site.GetFrom($"api/dynamictabledata/filterby?tableId={id}&pageNumber=1&pageSize=10"));
+                Assert.Equal(2, (int)data["total"]);
+                Assert.Equal(rows.Select(r => r["_id"].ToString()), data["list"].Select(r => (string)r["id"]));
+            }
+        }
+
+        [Fact]
+        public void ReceivingDataForAnUnknownTableIsRefused()
+        {
+            using (var site = Open())
+            {
+                var response = site.Post("api/dominoendpoint/receivedata", new DataReceiverModel
+                {
+                    TableCode = 404, PeriodId = PeriodId, ReferencePeriodId = ReferencePeriodId, Data = new List<string> { "A1;10" }
+                });
+                Assert.Equal(802, (int)response.StatusCode);
+                Assert.Equal(Domino.ServiceLayer.CommonMessages.UndefinedScheme, (string)JobSite.Json(response)["message"]);
+            }
+        }
+    }
+}

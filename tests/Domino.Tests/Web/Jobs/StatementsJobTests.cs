@@ -1,0 +1,78 @@
+using System.IO;
+using System.Linq;
+using System.Net;
+using Domino.CommonResource.Enums;
+using Domino.DomainClasses;
+using Domino.ViewModels;
+using Domino.Web.Controllers;
+using Xunit;
+
+namespace Domino.Tests.Web.Jobs
+{
+    /// <summary>J19: financial statements (FinancialStatements in SQL), their pages, and the HTML made of them on disk.</summary>
+    [Collection("TestSite")]
+    public class StatementsJobTests
+    {
+        private const int PeriodId = 7, CompanyId = 1;
+
+        private static JobSite Open(bool closed = false)
+        {
+            var site = new JobSite();
+            site.Db.Seed(new Period { Id = PeriodId, ReferencePeriod = PeriodId });
+            site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = CompanyId, Name = "Co", CompanyType = CompanyType.DirectCompany },
+                new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = PeriodId, Closed = closed },
+                PermissionType.MagazinePost, PermissionType.MagazineSavePages, PermissionType.Reporting_ViewCompaniesFinancialReports, PermissionType.ViewTemplate);
+            return site;
+        }
+
+        // The page editor sends whole documents whose head links the page stylesheet.
+        private const string Page = "<html><head><link rel=\"stylesheet\" href=\"/App/src/styles/magazine-page-html.css\"></head><body><div class=\"page\"><p>Notes to the statements</p></div></body></html>";
+
+        private static MagazineAddModel NewStatement() => new MagazineAddModel { Title = "Annual", MagazineType = MagazineType.TableTemplates };
+
+        [Fact]
+        public void StatementPagesAreSavedReadAndMadeIntoHtml()
+        {
+            using (var site = Open())
+            {
+                var created = site.Post("api/magazine/post", NewStatement());
+                var body = JobSite.Json(created);
+                Assert.True(created.IsSuccessStatusCode, body.ToString());
+                var id = (int)body["models"][0]["id"];
+                Assert.Equal("Annual", site.Db.Set<FinancialStatement>().Local.Single().Title);
+
+                var saved = site.Post("api/magazine/postsavepages", new StatementContent { Id = id, Pages = Page });
+                Assert.True(saved.IsSuccessStatusCode, saved.Content?.ReadAsStringAsync().Result);
+                Assert.Contains("Notes to the statements", (string)JobSite.Json(site.GetFrom("api/magazine/getpages?id=" + id))["pages"]);
+
+                // The HTML version is written under ~/Files/Html (a folder of the deployed site) and handed out by its code.
+                Directory.CreateDirectory(Path.Combine(site.Root, "Files", "Html"));
+                Directory.CreateDirectory(Path.Combine(site.Root, "App", "src", "styles"));
+                File.WriteAllText(Path.Combine(site.Root, "App", "src", "styles", "magazine-page-html.css"), ".page { width: 21cm; }");
+                var html = JobSite.Json(site.GetFrom($"api/filegenerator/gethtml?controllerName={(int)ControllerName.FinancialStatement}&id={id}"));
+                Assert.False(string.IsNullOrEmpty((string)html["model"]), html.ToString());
+                var written = File.ReadAllText(Path.Combine(site.Root, "Files", "Html", "Annual.html"));
+                Assert.Contains("<style>.page { width: 21cm; }</style>", written);
+                Assert.Contains("Notes to the statements", written);
+
+                // The chart page (asked by the chart renderer) computes the template's table for the statement's period.
+                site.Db.Seed(new ReportTemplate { Id = 3, PeriodId = PeriodId, Title = "Sales", TemplateTableType = TemplateTableType.FreeTable, DefaultRowNumber = 2, DefaultColumnNumber = 2, AccountType = AccountType.Group });
+                site.GetFrom("api/tablestructure/getexceldata?id=3");
+                var chart = (System.Web.Mvc.PartialViewResult)site.Get<ReportsController>().RenderChart(id, 3, "c1", CompanyId, CompanyType.DirectCompany, "Co", PeriodId, "u1", true);
+                var request = (ChartRequestModel)chart.Model;
+                Assert.Equal(new object[] { "/Views/TableTemplate/ChartRender.cshtml", "c1", 3, "Sales" }, new object[] { chart.ViewName, request.ChartId, request.Data.Id, request.Data.Name });
+            }
+        }
+
+        [Fact]
+        public void NoStatementIsMadeInAClosedPeriod()
+        {
+            using (var site = Open(closed: true))
+            {
+                var response = site.Post("api/magazine/post", NewStatement());
+                Assert.Equal((HttpStatusCode)CustomHttpStatusCodes.PeriodClosed, response.StatusCode);
+                Assert.Empty(site.Db.Set<FinancialStatement>().Local);
+            }
+        }
+    }
+}

@@ -1,0 +1,80 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using Domino.CommonResource.Constants;
+using Domino.CommonResource.Enums;
+using Domino.DataLayer.Constants;
+using Domino.DataLayer.ProcedureInputs;
+using Domino.DomainClasses;
+using Domino.ViewModels;
+using Xunit;
+
+namespace Domino.Tests.Web.Jobs
+{
+    /// <summary>J10: trees (SQL table Trees, codes from SP_GenerateNewIdCode) and their nodes (Sp_GetCompleteTree, removed through Sp_NodeCrud and re-cached).</summary>
+    [Collection("TestSite")]
+    public class TreesJobTests
+    {
+        private const int CompanyId = 3, PeriodId = 7;
+
+        private static JobSite Open()
+        {
+            var site = new JobSite();
+            site.Db.Seed(new Period { Id = PeriodId, ReferencePeriod = PeriodId });
+            site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = CompanyId, CompanyType = CompanyType.DirectCompany },
+                new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = PeriodId },
+                PermissionType.TreeFilterBy, PermissionType.TreePost, PermissionType.TreeDelete, PermissionType.NodeDelete, PermissionType.ChangeStructure);
+            return site;
+        }
+
+        [Fact]
+        public void TreeIsCreatedShowsItsNodesAndIsDeleted()
+        {
+            using (var site = Open())
+            {
+                site.Db.OnProcedure(SqlStoreProcedures.SpGenerateNewIdCode, _ => new[] { new SelectItem { Value = 900, Text = "10001" } })
+                    .OnProcedure(SqlStoreProcedures.SpChecksOnTree, _ => new[] { new SelectItem { Value = 900, Text = "10001" } });
+
+                var created = site.Post("api/tree/post", new TreeAddModel { Name = "Balance", Pattern = 5, TreeType = TreeType.NumeralTree });
+                Assert.True(created.StatusCode == HttpStatusCode.OK, created.Content.ReadAsStringAsync().Result);
+                Assert.Empty(JobSite.Json(created)["errors"]);
+                var tree = site.Db.Set<Tree>().Single();
+                Assert.Equal(new object[] { 900, "Balance", "10001", PeriodId, CompanyId }, new object[] { tree.Id, tree.Name, tree.Code, tree.PeriodId, tree.CreatedByCategoryId });
+
+                site.Db.OnProcedure(SqlStoreProcedures.SpGetCompleteTree, _ => new[]
+                {
+                    new NodeViewModel { Id = 900, Name = "Balance", Code = "10001", NodeType = NodeType.Group },
+                    new NodeViewModel { Id = 901, ParentId = 900, RootId = 900, Name = "Cash", Code = "1000101", NodeType = NodeType.Account }
+                });
+                var nodes = site.GetFrom("api/tree/getnode?treeId=900");
+                Assert.True(nodes.StatusCode == HttpStatusCode.OK, nodes.Content.ReadAsStringAsync().Result);
+                Assert.Equal("Cash", (string)JobSite.Json(nodes)["models"].Single()["na"]);
+
+                site.Db.OnProcedure(SqlStoreProcedures.SpGetNodes, _ => new[] { new NodeViewModel { Id = 901, ParentId = 900, RootId = 900, Name = "Cash" } });
+                var removed = site.Post("api/tree/deletenode", new NodeDeleteModel { TreeId = 900, IdList = new List<int> { 901 } });
+                Assert.True(removed.StatusCode == HttpStatusCode.OK, removed.Content.ReadAsStringAsync().Result);
+                Assert.Empty(JobSite.Json(removed)["errors"]);
+                var crud = (SpNodeCrudInput)site.Db.CallsOf(SqlStoreProcedures.SpNodeCrud).Single().Item2;
+                Assert.Equal(new[] { 901 }, crud.NodeIdList.Select(n => n.Id));
+                Assert.Single(site.Db.CallsOf(SqlStoreProcedures.SpGetNodesToCache));
+
+                var deleted = site.Post("api/tree/delete", new IdNameHolderModel<int> { Id = 900 });
+                Assert.True(deleted.StatusCode == HttpStatusCode.OK, deleted.Content.ReadAsStringAsync().Result);
+                Assert.Empty(JobSite.Json(deleted)["errors"]);
+                Assert.Empty(site.Db.Set<Tree>());
+            }
+        }
+
+        [Fact]
+        public void TreeWithoutNameIsRefused()
+        {
+            using (var site = Open())
+            {
+                var created = site.Post("api/tree/post", new TreeAddModel { Name = "", Pattern = 5, TreeType = TreeType.NumeralTree });
+                Assert.True(created.StatusCode == HttpStatusCode.OK, created.Content.ReadAsStringAsync().Result);
+                Assert.Contains(ErrorCodes.RequiredTreeName, JobSite.Json(created)["errors"].Select(e => (string)e["code"]));
+                Assert.Empty(site.Db.Set<Tree>());
+            }
+        }
+    }
+}
