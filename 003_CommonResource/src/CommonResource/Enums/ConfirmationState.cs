@@ -10,18 +10,18 @@ namespace Domino.CommonResource.Enums
         [ResourceEnumField(FaName = "تایید شده")]
         Confirmed = 2,
         [ResourceEnumField(FaName = "تغییر")]
-        Change = 3,
+        Change = Confirmed,
         [ResourceEnumField(FaName = "تایید دائم")]
-        ConfirmedPermanent = 4,
+        ConfirmedPermanent = Confirmed,
         [ResourceEnumField(FaName = "نامشخص")]
-        None = 5,
+        None = Temporary,
         [ResourceEnumField(FaName = "باز")]
-        Open = 6,
+        Open = Confirmed,
         [ResourceEnumField(FaName = "پیش نویس")]
         Temp = Temporary,
         [ResourceEnumField(FaName = "تایید نشده")]
-        Unconfirmed = 7,
+        Unconfirmed = Temporary,
         [ResourceEnumField(FaName = "در انتظار تایید")]
-        WaitingForConfirm = 8
+        WaitingForConfirm = Temporary
     }
 }

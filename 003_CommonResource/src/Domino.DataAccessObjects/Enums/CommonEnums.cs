@@ -470,7 +470,7 @@ namespace Domino.CommonResource.Enums
         [ResourceEnumField(FaName = " فعال", Color = Color.Green)]
         Enabled = Active,
         [ResourceEnumField(FaName = "نهایی شده")]
-        Finalized = 9,
+        Finalized = Active,
         [ResourceEnumField(FaName = "پنهان")]
         Hidden = 10,
         [ResourceEnumField(FaName = "غیر فعال", Color = Color.Red)]
@@ -494,7 +494,7 @@ namespace Domino.CommonResource.Enums
         [ResourceEnumField(FaName = "غیرفعال")]
         Passive = 18,
         [ResourceEnumField(FaName = "ثبت شده")]
-        Posted = 19,
+        Posted = Active,
         [ResourceEnumField(FaName = "اصلی")]
         Primary = 20,
         [ResourceEnumField(FaName = "موقت")]

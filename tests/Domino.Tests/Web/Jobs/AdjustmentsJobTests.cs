@@ -11,7 +11,8 @@ using Xunit;
 namespace Domino.Tests.Web.Jobs
 {
     /// <summary>J13: adjustment documents of a period (api/adjustmentdocument/post -> validation against the period's dates, code, priority, Commit)
-    /// and their items (api/adjustmentdocumentitem/post -> recalculation model, CreateItemAsync, the items' filter procedure).</summary>
+    /// and their items (api/adjustmentdocumentitem/post -> recalculation model, CreateItemAsync, the items' filter procedure);
+    /// a new document is active and unconfirmed (api/adjustmentdocument/getadjustmentselectlist, the items' editable flags).</summary>
     [Collection("TestSite")]
     public class AdjustmentsJobTests
     {
@@ -30,12 +31,12 @@ namespace Domino.Tests.Web.Jobs
             site.Db.OnProcedure(SqlStoreProcedures.SpAdjustmentItemFiltering, input => new IEnumerable[]
             {
                 site.Db.Set<AdjustmentItem>().Local.Where(i => i.AdjustmentId == ((SpAdjustmentItemFilteringInput)input).AdjustmentId)
-                    .Select(i => new AdjustmentItemShowModel { Id = i.Id, AdjustmentId = i.AdjustmentId, NodeId = i.NodeId, Code = i.Code, Priority = i.Priority, BaseCreditor = i.Creditor }).ToList(),
+                    .Select(i => new AdjustmentItemShowModel { Id = i.Id, AdjustmentId = i.AdjustmentId, NodeId = i.NodeId, Code = i.Code, Priority = i.Priority, BaseCreditor = i.Creditor, StateType = i.StateType }).ToList(),
                 new[] { new AdjustmentItemPageModel() }, new AdjustmentSelectItem[0]
             });
             site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = 1, CompanyType = CompanyType.DirectCompany },
                 new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = PeriodId, StartDate = Start, TimeEnd = End, Closed = closed },
-                PermissionType.AdjustmentDocumentPost, PermissionType.AdjustmentDocumentItemPost);
+                PermissionType.AdjustmentDocumentPost, PermissionType.AdjustmentDocumentItemPost, PermissionType.AdjustmentOptions);
             return site;
         }
 
@@ -67,6 +68,11 @@ namespace Domino.Tests.Web.Jobs
                 var stored = site.Db.Set<AdjustmentItem>().Local.Single();
                 Assert.Equal(new object[] { created.Id, NodeId, 1, 1, 1500m, AccountType.Creditor }, new object[] { stored.AdjustmentId, stored.NodeId, stored.Priority, stored.Code, stored.Creditor, stored.AccountType });
                 Assert.Equal(stored.Id, (int)body["models"].Single()["id"]);
+
+                // The new document is active and unconfirmed: its item may be edited and removed, and the document is offered among the period's active ones.
+                Assert.True((bool)body["models"].Single()["editable"] && (bool)body["models"].Single()["removable"], body.ToString());
+                var active = site.GetFrom("api/adjustmentdocument/getadjustmentselectlist");
+                Assert.Contains(created.Id, JobSite.Json(active).Select(a => (int)a["value"]));
             }
         }
 

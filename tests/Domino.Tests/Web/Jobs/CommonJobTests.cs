@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Domino.Tests.Web.Jobs
 {
-    /// <summary>J22: folders and tags of a section (api/common gettableinfo, putfolders); J23: generic validation helpers (postisunique).</summary>
+    /// <summary>J22: folders and tags of a section (api/common gettableinfo, putfolders); J23: generic validation helpers (postisunique, postisValidFormula).</summary>
     [Collection("TestSite")]
     public class CommonJobTests
     {
@@ -71,6 +71,19 @@ namespace Domino.Tests.Web.Jobs
                 var r = site.Post("api/common/postisunique", new UniquenessCheckModel { ControllerName = ControllerName.Tree, InputData = new { propertyName = "name", id, value = name } });
                 Assert.True(r.StatusCode == HttpStatusCode.OK, r.Content.ReadAsStringAsync().Result);
                 Assert.Equal(unique, (bool)JobSite.Json(r));
+            }
+        }
+
+        [Theory]
+        [InlineData("[node:101]*2", true)]
+        [InlineData("[node:101*2", false)]
+        public void NodeFormulaIsValidWithItsBracketsClosed(string formula, bool valid)
+        {
+            using (var site = Open())
+            {
+                var r = site.Post("api/common/postisValidFormula", new FormulaViewModel { Formula = formula, ControllerName = ControllerName.Tree });
+                Assert.True(r.StatusCode == HttpStatusCode.OK, r.Content.ReadAsStringAsync().Result);
+                Assert.Equal(valid, (bool)JobSite.Json(r));
             }
         }
     }

@@ -72,6 +72,26 @@ namespace Domino.Tests.Web.Jobs
             }
         }
 
+        // condition sets as ConditionTranslator reads them: ['key'][column]['table'] operator '<type>'][<value>]')]
+        [Theory]
+        [InlineData("(['cs1'][1]['table'] = 'text'][A1]')] & ['cs2'][2]['table'] > 'money'][100]')])", null, "(['cs1&['cs2)")]
+        [InlineData("['cs1'][2]['table'] > 'int'][100]')]", ErrorCodes.ConditionRightSideNotMatchWithLeftSide, null)]
+        public void SourceTableConditionIsValidatedOnPostAndListedAsItsAggregation(string condition, string error, string aggregation)
+        {
+            using (var site = Open(out var tableId))
+            {
+                var model = Computational("Filtered", tableId);
+                ((ComputationalDocumentProperties)model.DocumentProperties).SourceTableCondition = condition;
+                var created = JobSite.Json(site.Post("api/dynamicdocument/post", model));
+                Assert.Equal(error, (string)created["errors"].FirstOrDefault()?["code"]);
+                Assert.Equal(error == null ? 1 : 0, site.Mongo.Documents("Document", ReferencePeriodId).Count);
+                if (error != null) return;
+
+                var list = JobSite.Json(site.GetFrom("api/dynamicdocument/filterby?sortProperty=Priority&pageNumber=1&pageSize=10"));
+                Assert.Equal(aggregation, (string)list["list"].Single()["documentProperties"]["sourceTableConditionAggregation"]);
+            }
+        }
+
         [Fact]
         public void CalculatingAnUnknownDocumentIsRefusedBeforeAProcessIsRegistered()
         {

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using Domino.CommonResource.Constants;
 using Domino.CommonResource.Enums;
 using Domino.DataLayer.Constants;
@@ -10,7 +11,8 @@ using Xunit;
 
 namespace Domino.Tests.Web.Jobs
 {
-    /// <summary>J12: mapping a trial balance's account codes onto a tree node (api/mapping/post -> SetBalanceSheetMapping, template, BulkCommit).</summary>
+    /// <summary>J12: mapping a trial balance's account codes onto a tree node (api/mapping/post -> SetBalanceSheetMapping, template, BulkCommit),
+    /// and mapping rules (api/mappingrule/post, api/mappingruledata/filterby, api/mappingrule/postapplyrules).</summary>
     [Collection("TestSite")]
     public class MappingJobTests
     {
@@ -71,6 +73,69 @@ namespace Domino.Tests.Web.Jobs
                 Assert.Equal(ErrorCodes.BalanceDataCodesHaveBeenMapped, (string)body["errors"].Single()["code"]);
                 Assert.Single(site.Db.Set<Mapping>().Local);
                 Assert.Equal(commits, site.Db.Commits);
+            }
+        }
+            // A rule item as RuleTranslator cuts it: aggregation name after '=', then ']' operator '?' "value" ']' and '#'; this one: code ~= ^100.
+        private const string CodeRule = "[ExactAndCode(=c1\"]~=?\"^100\"]#c1)";
+        private const int AccountNodeId = 30;
+
+        private static JobSite OpenRules()
+        {
+            var site = Open();
+            site.Db.Seed(new BalanceData { Id = 13, BalanceSheetId = SheetId, Code = "2001", Title = "Payables", Creditor = 70 });
+            // The tree: account node 100 holding the leaves 1001 and 1002.
+            site.Db.OnProcedure(SqlStoreProcedures.SpGetCompleteTree, _ => new[]
+                {
+                    new NodeViewModel { Id = AccountNodeId, Code = "100", Name = "Cash", NodeType = NodeType.Account },
+                    new NodeViewModel { Id = 31, Code = "1001", ParentId = AccountNodeId, NodeType = NodeType.Leaf },
+                    new NodeViewModel { Id = 32, Code = "1002", ParentId = AccountNodeId, NodeType = NodeType.Leaf }
+                })
+                .OnProcedure(SqlStoreProcedures.SpGetNodes, _ => new[] { new NodeViewModel { Id = AccountNodeId, Code = "100", Name = "Cash", NodeType = NodeType.Account } });
+            site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = 1, CompanyType = CompanyType.DirectCompany },
+                new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = PeriodId }, PermissionType.MappingRulePost, PermissionType.MappingRuleApply);
+            return site;
+        }
+
+        [Fact]
+        public void ARuleIsCreatedPreviewedAndAppliedOntoTheTree()
+        {
+            using (var site = OpenRules())
+            {
+                var created = site.Post("api/mappingrule/post", new { TreeId, NodeId = AccountNodeId, Priority = 1, Rule = CodeRule });
+                var body = JobSite.Json(created);
+                Assert.True(created.IsSuccessStatusCode, body.ToString());
+                Assert.Empty(body["errors"]);
+                var rule = site.Db.Set<MappingRule>().Local.Single();
+                Assert.Equal(new[] { TreeId, PeriodId, AccountNodeId, 1001 }, new[] { rule.TreeId, rule.PeriodId, rule.NodeId, rule.Code });
+
+                // The preview lists the sheet's rows whose code the rule matches (1001, 1002; not 2001).
+                var preview = JobSite.Json(site.GetFrom($"api/mappingruledata/filterby?TreeId={TreeId}&BalanceSheetId={SheetId}&PageNumber=1&PageSize=10&Rule={WebUtility.UrlEncode(CodeRule)}"));
+                Assert.Equal(new[] { "1001", "1002" }, preview["list"].Select(r => (string)r["code"]));
+                Assert.Equal(2, (int)preview["total"]);
+
+                var applied = site.Post("api/mappingrule/postapplyrules", new { TreeId, BalanceSheetId = SheetId, IdList = new[] { rule.Id } });
+                body = JobSite.Json(applied);
+                Assert.True(applied.IsSuccessStatusCode, body.ToString());
+                Assert.Empty(body["errors"]);
+                // The refreshed node comes back mapped ("im": MappingTreeViewModel.IsMapped).
+                Assert.True((bool)body["models"].Single(n => (int)n["id"] == AccountNodeId)["im"]);
+                var mapping = site.Db.Set<Mapping>().Local.Single();
+                Assert.Equal(new[] { AccountNodeId, TreeId, SheetId, PeriodId }, new[] { mapping.NodeId, mapping.TreeId, mapping.BalanceSheetId, mapping.PeriodId });
+                Assert.Equal(new[] { "1001", "1002" }, mapping.MappingCodes.Select(c => c.BalanceDataCode).OrderBy(c => c));
+                Assert.Equal(new[] { 11, 12 }, site.Db.Set<MappingHistory>().Local.Where(h => h.MappingRuleId == rule.Id && h.NodeId == AccountNodeId).Select(h => h.BalanceDataId).OrderBy(id => id));
+                Assert.Equal(ApplyState.Successful, rule.LastApplyStates.Single(s => s.BalanceSheetId == SheetId).ApplyState);
+            }
+        }
+
+        [Fact]
+        public void ARuleOutsideTheRuleGrammarIsRefused()
+        {
+            using (var site = OpenRules())
+            {
+                var body = JobSite.Json(site.Post("api/mappingrule/post", new { TreeId, NodeId = AccountNodeId, Priority = 1, Rule = "code starts with 100" }));
+
+                Assert.Equal(ErrorCodes.RuleIsNotAcceptable, (string)body["errors"].Single()["code"]);
+                Assert.Empty(site.Db.Set<MappingRule>().Local);
             }
         }
     }

@@ -407,7 +407,7 @@ namespace Domino.ServiceLayer
         private DynamicConditionalOperator GetPhraseConditionalOperator(string expression, out string conditionalOprtatorPhrase)
         {
             conditionalOprtatorPhrase = string.Empty;
-            var conditionalOperatorSegment = expression.Substring(expression.IndexOf("\']", StringComparison.Ordinal) + 1);
+            var conditionalOperatorSegment = expression.Substring(expression.IndexOf("\']", StringComparison.Ordinal) + 2);
             //cut reminder rightSide
             conditionalOperatorSegment = conditionalOperatorSegment.Contains("\'") ? conditionalOperatorSegment.Remove(conditionalOperatorSegment.IndexOf("\'", StringComparison.Ordinal)) : conditionalOperatorSegment;
             conditionalOprtatorPhrase = conditionalOperatorSegment;

@@ -256,7 +256,7 @@ namespace Domino.ServiceLayer
             createExpressionRegex(string accountId, ParameterExpression param)
         {
 
-            var value = Expression.Property(param, "Account");
+            var value = Expression.Property(param, "Code");
             var searchExpression = Expression.Constant(accountId);
             var regexExpression = Expression
                 .Call(typeof(Regex), "IsMatch", null, new Expression[] { value, searchExpression });
@@ -266,9 +266,9 @@ namespace Domino.ServiceLayer
         private Expression<Func<BalanceData, bool>>
             createExpression(int accountId, DynamicConditionalOperator symbol, ParameterExpression param)
         {
-            var item = Expression.Property(param, "Account");
+            var item = Expression.Property(param, "Code");
             var value = Expression.Constant(accountId);
-            var nodeId = Expression.Property(item, "NodeId");
+            var nodeId = Expression.Property(item, "Length");
             return Expression.Lambda<Func<BalanceData, bool>>(
                 this.changeExpressionBaseOnSymbol(nodeId, value, symbol), param);
         }

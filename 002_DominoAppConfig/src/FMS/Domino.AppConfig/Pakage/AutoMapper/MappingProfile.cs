@@ -64,6 +64,8 @@ namespace Domino.AppConfig.Pakage.AutoMapper
             // A copied report template is a new row (AutoMapper would hand back the same instance); its content is copied on its own
             CreateMap<ReportTemplate, ReportTemplate>().ForMember(x => x.Id, opt => opt.Ignore()).ForMember(x => x.ReportContent, opt => opt.Ignore());
             CreateMap<FormValueSetModel, FormValue>().ForMember(x => x.CompanyId, opt => opt.MapFrom(src => src.CreatedByCategoryId)).ForMember(x => x.UserId, opt => opt.MapFrom(src => src.CreatedByUserId));
+            // Applying mapping rules reads the sheet's unmapped rows by SheetId
+            CreateMap<RuleApplyModel, MappingDataCollectionModel>().ForMember(x => x.SheetId, opt => opt.MapFrom(src => src.BalanceSheetId));
         }
 
     }
