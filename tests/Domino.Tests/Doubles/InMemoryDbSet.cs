@@ -97,14 +97,29 @@ namespace Domino.Tests.Doubles
         {
             var element = expression.Type.GetInterfaces().Concat(new[] { expression.Type })
                 .First(t => t.IsGenericType && t.GetGenericTypeDefinition() == typeof(IQueryable<>)).GetGenericArguments()[0];
-            return (IQueryable)Activator.CreateInstance(typeof(InMemoryAsyncEnumerable<>).MakeGenericType(element), expression);
+            return (IQueryable)Activator.CreateInstance(typeof(InMemoryAsyncEnumerable<>).MakeGenericType(element), TruncateTimeAsDate.Rewrite(expression));
         }
 
-        public IQueryable<TElement> CreateQuery<TElement>(Expression expression) { return new InMemoryAsyncEnumerable<TElement>(expression); }
-        public object Execute(Expression expression) { return _inner.Execute(expression); }
-        public TResult Execute<TResult>(Expression expression) { return _inner.Execute<TResult>(expression); }
+        public IQueryable<TElement> CreateQuery<TElement>(Expression expression) { return new InMemoryAsyncEnumerable<TElement>(TruncateTimeAsDate.Rewrite(expression)); }
+        public object Execute(Expression expression) { return _inner.Execute(TruncateTimeAsDate.Rewrite(expression)); }
+        public TResult Execute<TResult>(Expression expression) { return _inner.Execute<TResult>(TruncateTimeAsDate.Rewrite(expression)); }
         public Task<object> ExecuteAsync(Expression expression, CancellationToken cancellationToken) { return Task.FromResult(Execute(expression)); }
         public Task<TResult> ExecuteAsync<TResult>(Expression expression, CancellationToken cancellationToken) { return Task.FromResult(Execute<TResult>(expression)); }
+    }
+
+    /// <summary>DbFunctions.TruncateTime runs only in LINQ to Entities (SQL Server); in memory it is the value's date.</summary>
+    internal sealed class TruncateTimeAsDate : ExpressionVisitor
+    {
+        internal static Expression Rewrite(Expression expression) { return new TruncateTimeAsDate().Visit(expression); }
+
+        protected override Expression VisitMethodCall(MethodCallExpression node)
+        {
+            if (node.Method.DeclaringType != typeof(DbFunctions) || node.Method.Name != "TruncateTime" || node.Type != typeof(DateTime?))
+                return base.VisitMethodCall(node);
+            var value = Visit(node.Arguments[0]);
+            return Expression.Condition(Expression.Property(value, "HasValue"),
+                Expression.Convert(Expression.Property(Expression.Property(value, "Value"), "Date"), typeof(DateTime?)), Expression.Constant(null, typeof(DateTime?)));
+        }
     }
 
     internal class InMemoryAsyncEnumerable<T> : EnumerableQuery<T>, IDbAsyncEnumerable<T>, IQueryable<T>

@@ -717,10 +717,10 @@ namespace Domino.CommonResource.Enums
     public enum TreeSettingType
     {
         Consolidated = 1,
-        Actual = 2,
+        Actual = Consolidated,
         AutoMultipleMove = 3,
-        ConsolidatedChanged = 4,
-        Normal = 5
+        ConsolidatedChanged = Consolidated,
+        Normal = Consolidated
     }
 
     [ResourceEnum(ArrayName = "treeTypes")]

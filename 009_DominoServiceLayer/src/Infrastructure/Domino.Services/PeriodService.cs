@@ -44,7 +44,7 @@ namespace Domino.ServiceLayer
                 companies = companies.Distinct().ToList();
                 var newConsolidatedPeriodIds = this.consolidatedPeriods
                     .Where(x=> x.GroupPeriodId == groupPeriodId && subAffiliateIds.Contains(x.CompanyId) && !updatedCompaniesIds.Contains(x.CompanyId))
-                    .Select(x => x.CompanyId).ToList();
+                    .Select(x => x.CompanyPeriodId).ToList();
                 var newPeriods = this.periods.Where(x => newConsolidatedPeriodIds.Contains(x.Id)).ToList();
                 periods.AddRange(newPeriods);
                 periods = periods.Distinct().ToList();
@@ -102,7 +102,7 @@ namespace Domino.ServiceLayer
                     };
                     foreach (var period in periods)
                     {
-                        var consolidatedPeriod = consolidatedPeriods.FirstOrDefault(x => x.CompanyId == period.Id);
+                        var consolidatedPeriod = consolidatedPeriods.FirstOrDefault(x => x.CompanyPeriodId == period.Id);
                         var confirmedPeriod = mapper.Map<ConfirmedPeriod>(period);
                         confirmedPeriod.Step = consolidatedPeriod?.ConsolidationStep ?? 0;
                         companySelectivePeriods.Periods.Add(confirmedPeriod);

@@ -56,7 +56,7 @@ namespace Domino.ServiceLayer
                 TagIdList = model.TagIdList.Select(c => new Domino.DataLayer.SqlUserDefinedDataTypes.DbIdListModel(c)).ToList()
             };
             
-            var result = _uow.CallProcedure<AdjustmentItemShowModel, AdjustmentItemPageModel, AdjustmentSelectItem>("SpAdjustmentItemFiltering", inputModel, false);
+            var result = _uow.CallProcedure<AdjustmentItemShowModel, AdjustmentItemPageModel, AdjustmentSelectItem>(Domino.DataLayer.Constants.SqlStoreProcedures.SpAdjustmentItemFiltering, inputModel, false);
 
             var pageModel = result.Item2.FirstOrDefault();
             pageModel.AdjustmentList = result.Item3;

@@ -46,7 +46,8 @@ namespace Domino.Tests.ServiceLayer.Services
             Assert.Equal(new[] { 1, 5 }, new[] { input.Id, input.PeriodId });
 
             var groups = companies.FilterBy(new CompanyFilterModel { ActiveCompanyId = 1, ReferencePeriod = 5, CompanyType = CompanyType.Group, PageSize = 10, SortProperty = "Name" });
-            Assert.Equal("Holding", groups.List.Single().Name);
+            // the active company itself is read from its row in the period, under the name it carries there (AliasName)
+            Assert.Equal("HLD", groups.List.Single().Name);
         }
     }
 }

@@ -77,6 +77,23 @@ namespace Domino.Tests.Web.Jobs
         }
 
         [Fact]
+        public void AnItemsInfoCarriesItsAmounts()
+        {
+            using (var site = Open())
+            {
+                site.Db.Seed(new AdjustmentItem { Id = 5, AdjustmentId = 1, PeriodId = PeriodId, TreeId = TreeId, NodeId = NodeId, Code = 1, Priority = 1, Creditor = 1500, AccountType = AccountType.Creditor });
+                site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = 1, CompanyType = CompanyType.DirectCompany },
+                    new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = PeriodId }, PermissionType.ShowAdjustmentInfoOfCurrentPeriod);
+
+                var body = JobSite.Json(site.GetFrom("api/adjustmentdocumentitem/getItemInfo?AdjustmentId=1&ItemId=5"));
+
+                // The edit form reads the stored amounts (AdjustmentItem.Creditor -> AdjustmentItemModel.BaseCreditor).
+                Assert.Equal(new[] { "1500", "0" }, new[] { (string)body["creditor"], (string)body["debtor"] });
+                Assert.Equal("Cash - 101", (string)body["nodeName"]);
+            }
+        }
+
+        [Fact]
         public void ClosedPeriodTakesNoDocument()
         {
             using (var site = Open(closed: true))

@@ -66,7 +66,8 @@ namespace Domino.Tests.Web.Jobs
 
                 var list = Ok(site.GetFrom("api/company/filterby?sortProperty=Name&pageNumber=1&pageSize=10"));
                 Assert.Equal(new[] { "شرکت نمونه", "گروه" }, list["list"].Select(c => (string)c["na"]).OrderBy(n => n));
-                Assert.Empty(Ok(site.Post("api/company/put", new CompanyViewModel { Id = basic.Id, Name = "شرکت تازه", ParentId = RootId, CompanyType = CompanyType.Entity, NationalIdentity = "1234567890", CurrencyName = CurrencyName.Dollar, LogoUrl = company.LogoUrl }))["errors"]);
+                var put = Ok(site.Post("api/company/put", new CompanyViewModel { Id = basic.Id, Name = "شرکت تازه", ParentId = RootId, CompanyType = CompanyType.Entity, NationalIdentity = "1234567890", CurrencyName = CurrencyName.Dollar, LogoUrl = company.LogoUrl }));
+                Assert.Equal("شرکت تازه", (string)put["models"].Single()["na"]);
                 Assert.Equal(new object[] { "شرکت تازه", CurrencyName.Dollar }, new object[] { company.AliasName, company.CurrencyType });
 
                 Assert.Empty(Ok(site.Post("api/company/delete", new IdNameHolderModel<int> { Id = basic.Id }))["errors"]);

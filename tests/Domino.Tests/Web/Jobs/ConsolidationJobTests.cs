@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using Domino.CommonResource.Enums;
@@ -28,7 +29,7 @@ namespace Domino.Tests.Web.Jobs
                 .OnProcedure(SqlStoreProcedures.SpGetHierarchy, _ => new[] { new CompanyViewModel { Id = GroupId }, new CompanyViewModel { Id = AffiliateId, ParentId = GroupId, Name = "Affiliate" } });
             site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = GroupId, CompanyType = CompanyType.GroupCompany, IsRoot = true },
                 new TokenPeriodInfo { Id = GroupPeriodId, ReferencePeriod = GroupPeriodId, Title = "G", Closed = closed },
-                PermissionType.GroupPeriodFilterBy, PermissionType.GroupPeriodPutSubmit, PermissionType.ConsolidatePost);
+                PermissionType.GroupPeriodFilterBy, PermissionType.GroupPeriodPutSubmit, PermissionType.ConsolidatePost, PermissionType.SelectiveConsolidation, PermissionType.OwnershipModification);
             return site;
         }
 
@@ -53,6 +54,35 @@ namespace Domino.Tests.Web.Jobs
                 Assert.Equal(TableName.GroupPeriod, history.TableName);
                 Assert.Equal(SubmitState.Received, history.SubmitState);
                 Assert.Equal("ok", history.Description);
+            }
+        }
+
+        [Fact]
+        public void SelectivePeriodsShowTheStepOfEachConsolidatedPeriod()
+        {
+            using (var site = Open())
+            {
+                site.Db.Set<Period>().Find(AffiliatePeriodId).SubmitState = SubmitState.Confirmed;
+                site.Db.Seed(new ConsolidatedPeriod { GroupPeriodId = GroupPeriodId, CompanyId = AffiliateId, CompanyPeriodId = AffiliatePeriodId, ConsolidationStep = ConsolidationStep.AggregateTrees })
+                    .OnProcedure(SqlStoreProcedures.SpGetHierarchy, _ => new[] { new CompanyViewModel { Id = GroupId }, new CompanyViewModel { Id = AffiliateId, ParentId = GroupId, Name = "Affiliate", MainCompany = true } });
+                var r = site.GetFrom("api/consolidate/getselectiveperiods");
+                Assert.True(r.IsSuccessStatusCode, r.Content.ReadAsStringAsync().Result);
+                Assert.Equal((int)ConsolidationStep.AggregateTrees, (int)JobSite.Json(r).Single()["periods"].Single()["step"]);
+            }
+        }
+
+        [Fact]
+        public void AnOwnershipOfTheMainCompanyIsListedWithTheAffiliatesPeriod()
+        {
+            using (var site = Open())
+            {
+                site.Db.Seed(new Period { Id = 9, ReferencePeriod = GroupPeriodId, GroupPeriod = GroupPeriodId, CreatedByCategoryId = 4, Title = "B" }).Seed(new CompanyBasic { Id = 4, Name = "Beta", RootId = GroupId })
+                    .Seed(new ConsolidatedPeriod { GroupPeriodId = GroupPeriodId, CompanyId = AffiliateId, CompanyPeriodId = AffiliatePeriodId }, new ConsolidatedPeriod { GroupPeriodId = GroupPeriodId, CompanyId = 4, CompanyPeriodId = 9 })
+                    .OnProcedure(SqlStoreProcedures.SpGetHierarchy, _ => new[] { new CompanyViewModel { Id = GroupId }, new CompanyViewModel { Id = AffiliateId, ParentId = GroupId, Name = "Affiliate", MainCompany = true }, new CompanyViewModel { Id = 4, ParentId = GroupId, Name = "Beta" } });
+                var r = site.Post("api/consolidate/putownership", new OwnershipAddModel { OwnerId = AffiliateId, Companies = new List<OwnershipSetModel> { new OwnershipSetModel { AffiliateId = 4, DirectOwnership = 60 } } });
+                Assert.True(r.IsSuccessStatusCode, r.Content.ReadAsStringAsync().Result);
+                Assert.Equal(0.6m, site.Db.Set<Ownership>().Single(o => o.OwnerId == AffiliateId && o.AffiliateId == 4).DirectOwnership);
+                Assert.Equal(9, (int)JobSite.Json(r).SelectToken("$..[?(@.companyId == 4)]")["periodId"]);
             }
         }
 

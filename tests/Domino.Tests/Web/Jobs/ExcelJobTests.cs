@@ -1,8 +1,12 @@
+using System.Collections;
 using System.IO;
 using System.Linq;
 using System.Web.Mvc;
 using Domino.CommonResource.Enums;
+using Domino.DataLayer.Constants;
 using Domino.DomainClasses;
+using Domino.FileStorage.Storage;
+using Domino.ServiceLayer;
 using Domino.ViewModels;
 using Domino.Web.Controllers;
 using OfficeOpenXml;
@@ -20,7 +24,7 @@ namespace Domino.Tests.Web.Jobs
         {
             var site = new JobSite();
             site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = 1, Name = "Holding", CompanyType = CompanyType.DirectCompany },
-                new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = PeriodId }, PermissionType.BalanceSheetFilterBy);
+                new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = PeriodId, Title = "1402" }, PermissionType.BalanceSheetFilterBy);
             return site;
         }
 
@@ -62,6 +66,32 @@ namespace Domino.Tests.Web.Jobs
             using (var site = Open())
             {
                 Assert.IsType<EmptyResult>(site.Get<ReportsController>().DownloadFile("ZZZZZ"));
+            }
+        }
+
+        [Fact]
+        public void AdjustmentReportIsPreviewedExportedAndRemovedWhenOld()
+        {
+            using (var site = Open())
+            {
+                site.Db.Seed(new Adjustment { Id = 5, PeriodId = PeriodId, Code = 100001, Title = "Opening" })
+                    .OnProcedure(SqlStoreProcedures.SpAdjustmentItemFiltering, _ => new IEnumerable[] { new[] { new AdjustmentItemShowModel { Id = 1, AdjustmentId = 5, NodeId = 901, Code = 1, BaseDebtor = 100 } }, new[] { new AdjustmentItemPageModel() }, new AdjustmentSelectItem[0] });
+                var input = new { AdjustmentId = 5, SortProperty = "code" };
+                var preview = site.Post("api/filegenerator/postreportpreview", new { ControllerName = ControllerName.AdjustmentItem, InputData = input });
+                Assert.True(preview.IsSuccessStatusCode, preview.Content.ReadAsStringAsync().Result);
+                var body = JobSite.Json(preview);
+                Assert.Equal("100", (string)body["rows"].Single()["cells"][3]["value"]);
+
+                var code = (string)JobSite.Json(site.Post("api/filegenerator/postreport", new { ControllerName = ControllerName.AdjustmentItem, ReportType = ReportType.Excel, Columns = body["columns"], InputData = input }))["model"];
+                var file = System.Web.Hosting.HostingEnvironment.MapPath((string)JobSite.Json(site.GetFrom("api/dominoendpoint/getfilepath/" + code)));
+                Assert.True(File.Exists(file));
+                // removefiles deletes the files saved more than an hour before.
+                var store = site.Get<ISimpleFileStorage>();
+                var saved = store.FindAll<SavedFileModel>(Consts.SaveFileFolderName, s => s.Code == code, string.Empty).Single();
+                saved.DateTime = saved.DateTime.AddHours(-3);
+                store.AddOrUpdate(Consts.SaveFileFolderName, saved);
+                Assert.True(site.Post("api/dominoendpoint/removefiles", null).IsSuccessStatusCode);
+                Assert.False(File.Exists(file));
             }
         }
     }

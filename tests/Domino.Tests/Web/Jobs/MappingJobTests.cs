@@ -128,6 +128,27 @@ namespace Domino.Tests.Web.Jobs
         }
 
         [Fact]
+        public void ASubstituteNodeIsStoredAndShownWithItsSubstitute()
+        {
+            using (var site = OpenRules())
+            {
+                var leaves = new[] { new NodeViewModel { Id = 31, Code = "1001", RootId = TreeId, AccountType = AccountType.Debtor }, new NodeViewModel { Id = 32, Code = "1002", RootId = TreeId, AccountType = AccountType.Creditor } };
+                site.Db.OnProcedure(SqlStoreProcedures.SpGetNodes, input => leaves.Where(n => ((SpGetNodesInput)input).NodeIdList.Any(i => i.Id == n.Id) || ((SpGetNodesInput)input).SingleNode == n.Id));
+
+                site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = 1, CompanyType = CompanyType.DirectCompany },
+                    new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = PeriodId }, PermissionType.MappingPostSubstituteNode);
+                var response = site.Post("api/substitutenode/post", new { NodeId = 31, SubstituteId = 32 });
+                var body = JobSite.Json(response);
+
+                Assert.True(response.IsSuccessStatusCode, body.ToString());
+                var template = site.Db.Set<MappingTemplate>().Local.Single();
+                Assert.Equal(new[] { 31, 32, TreeId, PeriodId }, new[] { template.NodeId, template.SubstituteNodeId, template.TreeId, template.PeriodId });
+                // The stored SubstituteNodeId comes back as the model's SubstituteId.
+                Assert.Equal(32, (int)body["models"].Single()["substituteId"]);
+            }
+        }
+
+        [Fact]
         public void ARuleOutsideTheRuleGrammarIsRefused()
         {
             using (var site = OpenRules())

@@ -24,7 +24,7 @@ namespace Domino.Tests.Web.Jobs
                     new Period { Id = PreviousPeriodId, ReferencePeriod = GroupPeriodId, GroupPeriod = GroupPeriodId, CreatedByCategoryId = CompanyId, TimeEnd = new DateTime(2025, 3, 20) })
                 .Seed(new TreeSetting { Id = 1, PeriodId = GroupPeriodId, TreeSettingType = TreeSettingType.Actual, Setting = "[2]" });
             site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = CompanyId, CompanyType = CompanyType.OperatingCompany, RootId = 1 },
-                null, PermissionType.CreateSubPeriod, PermissionType.ViewPeriodHistory);
+                null, PermissionType.CreateSubPeriod, PermissionType.ViewPeriodHistory, PermissionType.CopyPeriod);
             return site;
         }
 
@@ -60,6 +60,20 @@ namespace Domino.Tests.Web.Jobs
                 var history = JobSite.Json(site.GetFrom("api/period/gethistory?id=" + id));
                 Assert.False((bool)history["closingHistory"].Single()["closed"]);
                 Assert.Equal((int)SubmitState.NotSubmitted, (int)history["submitHistory"].Single()["submitState"]);
+            }
+        }
+
+        [Fact]
+        public void ParentPeriodsAreTheGroupPeriodsEndingOnTheSameDay()
+        {
+            using (var site = Open())
+            {
+                var group = site.Db.Set<Period>().Find(GroupPeriodId);
+                group.StartDate = new DateTime(2025, 3, 21);
+                group.TimeEnd = new DateTime(2026, 3, 20, 10, 30, 0);
+                var r = site.GetFrom("api/period/getparentperiodlist?endDate=2026-03-20");
+                Assert.True(r.StatusCode == HttpStatusCode.OK, r.Content.ReadAsStringAsync().Result);
+                Assert.Equal(GroupPeriodId, (int)JobSite.Json(r).Single()["value"]);
             }
         }
 

@@ -76,5 +76,34 @@ namespace Domino.Tests.Web.Jobs
                 Assert.Empty(site.Db.Set<Tree>());
             }
         }
+
+        [Fact]
+        public void ConsolidationSettingShowsItsCompaniesAndTakesANewOne()
+        {
+            // The setting is stored as TreeSettingType.Actual and read through ConsolidatedSetting: the root group's companies, 11 selected.
+            using (var site = new JobSite())
+            {
+                var companies = new[] { new CompanyViewModel { Id = 11, ParentId = CompanyId, Name = "A" }, new CompanyViewModel { Id = 12, ParentId = CompanyId, Name = "B" } };
+                site.Db.Seed(new Period { Id = PeriodId, ReferencePeriod = PeriodId }).Seed(new CompanyBasic { Id = CompanyId, IsRoot = true }).Seed(new Company { Id = CompanyId, PeriodId = PeriodId })
+                    .Seed(new TreeSetting { Id = 1, PeriodId = PeriodId, TreeSettingType = TreeSettingType.Actual, Setting = "[11]" });
+                site.Db.OnProcedure(SqlStoreProcedures.SpGetHierarchy, _ => companies)
+                    .OnProcedure(SqlStoreProcedures.SpGetListOfEntities, i => companies.Where(c => ((SpGetListOfEntitiesInput)i).IdList.Any(d => d.Id == c.Id)))
+                    .OnProcedure(SqlStoreProcedures.SpGetNodes, i => ((SpGetNodesInput)i).QueryType == QueryType.SingleNode
+                        ? new[] { new NodeViewModel { Id = CompanyId, RootId = 900, Pattern = 2, NodeType = NodeType.ConsolidateParentNode } } : new NodeViewModel[0])
+                    .OnProcedure(SqlStoreProcedures.SpGenerateNewIdCode, _ => new[] { new SelectItem { Value = 950, Text = "100101" } });
+                site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = CompanyId, CompanyType = CompanyType.Group, IsRoot = true },
+                    new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = PeriodId }, PermissionType.HierarchyMapping, PermissionType.TreePutTreeSetting);
+
+                var shown = site.GetFrom("api/tree/gettreesetting");
+                Assert.True(shown.StatusCode == HttpStatusCode.OK, shown.Content.ReadAsStringAsync().Result);
+                Assert.Equal(new[] { "11:True", "12:False" }, JobSite.Json(shown)["consolidatedNodes"].Select(n => $"{n["id"]}:{n["selected"]}"));
+
+                var put = site.Post("api/tree/puttreesetting", new TreeSettingPutModel { ConsolidatedNodes = new List<int> { 11, 12 } });
+                Assert.True(put.StatusCode == HttpStatusCode.OK, put.Content.ReadAsStringAsync().Result);
+                Assert.Equal(new[] { "11:True", "12:True" }, JobSite.Json(put)["model"]["consolidatedNodes"].Select(n => $"{n["id"]}:{n["selected"]}"));
+                Assert.Equal("[11,12]", site.Db.Set<TreeSetting>().Single().Setting);
+                Assert.Single(site.Db.CallsOf(SqlStoreProcedures.SpNodeCrud));
+            }
+        }
     }
 }

@@ -59,13 +59,17 @@ namespace Domino.AppConfig.Pakage.AutoMapper
                 .ForMember(x => x.Balance, opt => opt.MapFrom(src => src.Balance == "debit" ? AccountType.Debtor : src.Balance == "credit" ? AccountType.Creditor : AccountType.None));
             CreateMap<CompanyViewModel, SelectItem>().ForMember(x => x.Value, opt => opt.MapFrom(src => src.Id)).ForMember(x => x.Text, opt => opt.MapFrom(src => src.Name));
             CreateMap<CompanyViewModel, CompanyWithTypeSelectItem>().IncludeBase<CompanyViewModel, SelectItem>();
-            CreateMap<Company, CompanyViewModel>().ForMember(x => x.CurrencyName, opt => opt.MapFrom(src => src.CurrencyType));
+            CreateMap<Company, CompanyViewModel>().ForMember(x => x.CurrencyName, opt => opt.MapFrom(src => src.CurrencyType)).ForMember(x => x.Name, opt => opt.MapFrom(src => src.AliasName));
             CreateMap<CompanyAddModel, Company>().ForMember(x => x.AliasName, opt => opt.MapFrom(src => src.Name)).ForMember(x => x.CurrencyType, opt => opt.MapFrom(src => src.CurrencyName));
             // A copied report template is a new row (AutoMapper would hand back the same instance); its content is copied on its own
             CreateMap<ReportTemplate, ReportTemplate>().ForMember(x => x.Id, opt => opt.Ignore()).ForMember(x => x.ReportContent, opt => opt.Ignore());
             CreateMap<FormValueSetModel, FormValue>().ForMember(x => x.CompanyId, opt => opt.MapFrom(src => src.CreatedByCategoryId)).ForMember(x => x.UserId, opt => opt.MapFrom(src => src.CreatedByUserId));
             // Applying mapping rules reads the sheet's unmapped rows by SheetId
             CreateMap<RuleApplyModel, MappingDataCollectionModel>().ForMember(x => x.SheetId, opt => opt.MapFrom(src => src.BalanceSheetId));
+            // A node's substitute is stored as SubstituteNodeId and shown as SubstituteId
+            CreateMap<MappingTemplate, MappingRuleViewModel>().ForMember(x => x.SubstituteId, opt => opt.MapFrom(src => src.SubstituteNodeId));
+            // An item's info (edit form) shows its amounts from BaseCreditor / BaseDebtor
+            CreateMap<AdjustmentItem, AdjustmentItemModel>().ForMember(x => x.BaseCreditor, opt => opt.MapFrom(src => src.Creditor)).ForMember(x => x.BaseDebtor, opt => opt.MapFrom(src => src.Debtor));
         }
 
     }
