@@ -420,18 +420,11 @@ namespace Domino.Tests.Doubles
                     case "$exists": ok = (values.Count > 0) == op.Value.ToBoolean(); break;
                     case "$not": ok = !(IsOperatorDocument(op.Value) ? MatchesOperators(values, op.Value.AsBsonDocument) : EqualsAny(values, op.Value)); break;
                     case "$size": ok = values.OfType<BsonArray>().Any(a => a.Count == op.Value.ToInt32()); break;
-                    case "$all": ok = op.Value.AsBsonArray.All(v => EqualsAny(values, v)); break;
                     case "$regex":
                         var regex = op.Value is BsonRegularExpression r ? r.ToRegex() : new Regex(op.Value.AsString, Options(ops.GetValue("$options", "").AsString));
                         ok = Flatten(values).Any(v => v.IsString && regex.IsMatch(v.AsString));
                         break;
                     case "$options": ok = true; break;
-                    case "$elemMatch":
-                        var cond = op.Value.AsBsonDocument;
-                        ok = values.OfType<BsonArray>().SelectMany(a => a).Any(item => IsOperatorDocument(cond) && !cond.Names.Any(n => n == "$and" || n == "$or")
-                            ? MatchesOperators(new List<BsonValue> { item }, cond)
-                            : item is BsonDocument d && Matches(d, cond));
-                        break;
                     default: throw new NotSupportedException("filter operator " + op.Name);
                 }
                 if (!ok) return false;
@@ -472,18 +465,14 @@ namespace Domino.Tests.Doubles
                         case "$unset": Unset(doc, e.Name); break;
                         case "$inc": Set(doc, e.Name, Arithmetic("$add", current ?? 0, e.Value)); break;
                         case "$push":
-                        case "$addToSet":
                             var array = current as BsonArray ?? new BsonArray();
                             var items = e.Value is BsonDocument each && each.Contains("$each") ? each["$each"].AsBsonArray : new BsonArray { e.Value };
-                            foreach (var item in items)
-                                if (op.Name == "$push" || !array.Any(a => Compare(a, item) == 0)) array.Add(item);
+                            foreach (var item in items) array.Add(item);
                             Set(doc, e.Name, array);
                             break;
                         case "$pull":
-                        case "$pullAll":
                             if (!(current is BsonArray from)) break;
-                            var remove = from.Where(item => op.Name == "$pullAll" ? e.Value.AsBsonArray.Any(v => Compare(v, item) == 0)
-                                : IsOperatorDocument(e.Value) ? MatchesOperators(new List<BsonValue> { item }, e.Value.AsBsonDocument)
+                            var remove = from.Where(item => IsOperatorDocument(e.Value) ? MatchesOperators(new List<BsonValue> { item }, e.Value.AsBsonDocument)
                                 : e.Value is BsonDocument cond && item is BsonDocument d ? Matches(d, cond) : Compare(item, e.Value) == 0).ToList();
                             remove.ForEach(item => from.Remove(item));
                             break;
@@ -513,17 +502,6 @@ namespace Domino.Tests.Doubles
                 case "$skip": return docs.Skip(spec.ToInt32()).ToList();
                 case "$limit": return docs.Take(spec.ToInt32()).ToList();
                 case "$count": return new List<BsonDocument> { new BsonDocument(spec.AsString, docs.Count()) };
-                case "$replaceRoot": return docs.Select(d => Eval(d, spec["newRoot"]).AsBsonDocument).ToList();
-                case "$unwind":
-                    var path = (spec.IsString ? spec.AsString : spec["path"].AsString).Substring(1);
-                    var keep = spec is BsonDocument u && u.GetValue("preserveNullAndEmptyArrays", false).ToBoolean();
-                    return docs.SelectMany(d =>
-                    {
-                        var value = Get(d, path);
-                        if (value is BsonArray items && items.Count > 0)
-                            return items.Select(item => { var c = d.DeepClone().AsBsonDocument; Set(c, path, item); return c; });
-                        return keep || (value != null && !value.IsBsonArray && !value.IsBsonNull) ? new[] { d } : new BsonDocument[0];
-                    }).ToList();
                 case "$group": return Group(docs, spec.AsBsonDocument);
                 default: throw new NotSupportedException("aggregate stage " + stage.GetElement(0).Name);
             }
@@ -601,10 +579,6 @@ namespace Domino.Tests.Doubles
                 case "$first": return values.FirstOrDefault() ?? BsonNull.Value;
                 case "$last": return values.LastOrDefault() ?? BsonNull.Value;
                 case "$push": return new BsonArray(values.Select(v => v ?? BsonNull.Value));
-                case "$addToSet":
-                    var set = new BsonArray();
-                    foreach (var v in present) if (!set.Any(s => Compare(s, v) == 0)) set.Add(v);
-                    return set;
                 case "$count": return values.Count;
                 default: throw new NotSupportedException("accumulator " + op);
             }
@@ -629,27 +603,27 @@ namespace Domino.Tests.Doubles
             return a.IsInt64 || b.IsInt64 || l > int.MaxValue || l < int.MinValue ? (BsonValue)l : (int)l;
         }
 
-        public static BsonValue Eval(BsonDocument doc, BsonValue expr, Dictionary<string, BsonValue> vars = null)
+        public static BsonValue Eval(BsonDocument doc, BsonValue expr)
         {
             if (expr is BsonString s && s.Value.StartsWith("$"))
             {
                 if (!s.Value.StartsWith("$$")) return Get(doc, s.Value.Substring(1));
                 var name = s.Value.Substring(2).Split(new[] { '.' }, 2);
-                var root = name[0] == "ROOT" || name[0] == "CURRENT" ? doc : vars != null && vars.TryGetValue(name[0], out var v) ? v : null;
+                var root = name[0] == "ROOT" || name[0] == "CURRENT" ? doc : null;
                 return name.Length == 1 || root == null ? root : Get(root, name[1]);
             }
-            if (expr is BsonArray array) return new BsonArray(array.Select(i => Eval(doc, i, vars) ?? BsonNull.Value));
+            if (expr is BsonArray array) return new BsonArray(array.Select(i => Eval(doc, i) ?? BsonNull.Value));
             if (!(expr is BsonDocument d)) return expr;
             if (!IsOperatorDocument(d))
             {
                 var result = new BsonDocument();
-                foreach (var e in d) { var value = Eval(doc, e.Value, vars); if (value != null) result[e.Name] = value; }
+                foreach (var e in d) { var value = Eval(doc, e.Value); if (value != null) result[e.Name] = value; }
                 return result;
             }
             var op = d.GetElement(0);
             if (op.Name == "$literal") return op.Value;
             var args = op.Value is BsonArray list ? list.ToList() : new List<BsonValue> { op.Value };
-            BsonValue Arg(int i) => Eval(doc, args[i], vars) ?? BsonNull.Value;
+            BsonValue Arg(int i) => Eval(doc, args[i]) ?? BsonNull.Value;
             switch (op.Name)
             {
                 case "$eq": return Compare(Arg(0), Arg(1)) == 0;
@@ -658,37 +632,24 @@ namespace Domino.Tests.Doubles
                 case "$gte": return Compare(Arg(0), Arg(1)) >= 0;
                 case "$lt": return Compare(Arg(0), Arg(1)) < 0;
                 case "$lte": return Compare(Arg(0), Arg(1)) <= 0;
-                case "$and": return args.All(a => Truthy(Eval(doc, a, vars)));
-                case "$or": return args.Any(a => Truthy(Eval(doc, a, vars)));
+                case "$and": return args.All(a => Truthy(Eval(doc, a)));
+                case "$or": return args.Any(a => Truthy(Eval(doc, a)));
                 case "$not": return !Truthy(Arg(0));
                 case "$in": return Arg(1).AsBsonArray.Any(i => Compare(i, Arg(0)) == 0);
-                case "$ifNull": return args.Select(a => Eval(doc, a, vars)).FirstOrDefault(a => a != null && !a.IsBsonNull) ?? BsonNull.Value;
+                case "$ifNull": return args.Select(a => Eval(doc, a)).FirstOrDefault(a => a != null && !a.IsBsonNull) ?? BsonNull.Value;
                 case "$cond":
                     var c = op.Value is BsonDocument cd ? new[] { cd["if"], cd["then"], cd["else"] } : args.ToArray();
-                    return Eval(doc, Truthy(Eval(doc, c[0], vars)) ? c[1] : c[2], vars) ?? BsonNull.Value;
+                    return Eval(doc, Truthy(Eval(doc, c[0])) ? c[1] : c[2]) ?? BsonNull.Value;
                 case "$add": case "$subtract": case "$multiply": case "$divide":
-                    return args.Skip(1).Select(a => Eval(doc, a, vars) ?? BsonNull.Value).Aggregate(Arg(0), (a, b) => Arithmetic(op.Name, a, b));
+                    return args.Skip(1).Select(a => Eval(doc, a) ?? BsonNull.Value).Aggregate(Arg(0), (a, b) => Arithmetic(op.Name, a, b));
                 case "$sum": case "$max": case "$min": case "$avg":
-                    var items = args.Count == 1 && Arg(0) is BsonArray inner ? inner.ToList() : args.Select(a => Eval(doc, a, vars)).ToList();
+                    var items = args.Count == 1 && Arg(0) is BsonArray inner ? inner.ToList() : args.Select(a => Eval(doc, a)).ToList();
                     return Accumulate(op.Name, items);
                 case "$concat": return args.Any(a => Arg(args.IndexOf(a)).IsBsonNull) ? (BsonValue)BsonNull.Value : string.Concat(args.Select((a, i) => Arg(i).AsString));
                 case "$toLower": return Arg(0).IsBsonNull ? "" : Arg(0).ToString().ToLowerInvariant();
                 case "$toString": return Arg(0).IsBsonNull ? (BsonValue)BsonNull.Value : Arg(0).IsString ? Arg(0) : Arg(0).ToString();
                 case "$indexOfCP": return Arg(0).IsBsonNull ? (BsonValue)BsonNull.Value : Arg(0).AsString.IndexOf(Arg(1).AsString, StringComparison.Ordinal);
                 case "$size": return Arg(0).AsBsonArray.Count;
-                case "$arrayElemAt":
-                    var at = Arg(1).ToInt32(); var arr = Arg(0).AsBsonArray;
-                    return at < 0 ? (at + arr.Count >= 0 ? arr[at + arr.Count] : null) : at < arr.Count ? arr[at] : null;
-                case "$filter":
-                case "$map":
-                    var spec = op.Value.AsBsonDocument;
-                    var input = Eval(doc, spec["input"], vars);
-                    if (input == null || input.IsBsonNull) return BsonNull.Value;
-                    var alias = spec.GetValue("as", "this").AsString;
-                    var scoped = input.AsBsonArray.Select(i => new { i, vars = new Dictionary<string, BsonValue>(vars ?? new Dictionary<string, BsonValue>()) { [alias] = i } });
-                    return op.Name == "$filter"
-                        ? new BsonArray(scoped.Where(x => Truthy(Eval(doc, spec["cond"], x.vars))).Select(x => x.i))
-                        : new BsonArray(scoped.Select(x => Eval(doc, spec["in"], x.vars) ?? BsonNull.Value));
                 default: throw new NotSupportedException("expression operator " + op.Name);
             }
         }

@@ -11,7 +11,8 @@ namespace Domino.CommonResource.Patterns
 
         public static string JustNodeFormula = "^" + NodeCode + "$";
 
-        public static string CheckDoubleBrackets = "(^(" + TablePatterns.TableColumn + @")\()+|((^[^\(])+\))+";
+        // the bracketed operands of a formula ([node:101]*2, [3]): each pair closed, none nested
+        public static string CheckDoubleBrackets = @"^[^\[\]]*(\[[^\[\]]+\][^\[\]]*)+$|((^[^\(])+\))+";
 
         public static string CheckDoubleBracketsForGroup = "(^\\(("+NodeCode+")\\)\\)\\))+|((^[^\\(])+\\))+";
 

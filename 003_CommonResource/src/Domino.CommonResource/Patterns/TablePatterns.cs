@@ -7,9 +7,6 @@ namespace Domino.CommonResource.Patterns
     {
         public const string TableName = @"table";
         public const string TableColumnName = @"[A-Za-z_][A-Za-z0-9_]*";
-        // The bracketed operands of a formula ([node:101]*2, [3]): each pair closed, none nested. FormulaGeneratorPatterns.CheckDoubleBrackets
-        // reads it as "(^(" + TableColumn + ")\()+": the value runs to the end of the formula and leaves the "\(" to a branch that never matches.
-        public const string TableColumn = @"[^\[\]]*(\[[^\[\]]+\][^\[\]]*)+$)|((?!)";
         public const string IsTableColumn = @"^" + TableColumnName + @"\[[^\[\]]+\]$";
         public const string AcceptableColumnName = @"^[A-Za-z\u0600-\u06FF_][A-Za-z0-9\u0600-\u06FF_ ]*$";
         public const string AcceptableColumnTypes = @"^(T|C|D|V|N|L|E)$";
