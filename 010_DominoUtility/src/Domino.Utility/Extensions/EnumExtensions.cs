@@ -26,7 +26,7 @@ namespace Domino.Utility.Extensions
                 return string.Empty;
 
             var attribute = value.GetField()?.GetCustomAttribute<DescriptionAttribute>(false);
-            return attribute?.Description ?? value.ToString();
+            return attribute?.Description ?? value.GetField()?.Name ?? value.ToString();
         }
 
         /// <summary>
@@ -69,10 +69,10 @@ namespace Domino.Utility.Extensions
                 .ToList();
         }
 
+        // عضو یک مقدار: نام‌های دیگر همان مقدار (نام مستعار) پس از عضو و بدون ویژگی تعریف شده‌اند
         private static FieldInfo GetField(this Enum value)
         {
-            var name = Enum.GetName(value.GetType(), value);
-            return name == null ? null : value.GetType().GetField(name, BindingFlags.Public | BindingFlags.Static);
+            return value.GetType().GetFields(BindingFlags.Public | BindingFlags.Static).FirstOrDefault(field => Equals(field.GetValue(null), value));
         }
     }
 }
