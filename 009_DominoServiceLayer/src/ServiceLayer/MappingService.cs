@@ -58,8 +58,6 @@ namespace Domino.ServiceLayer
             {
                 case BalanceDataFilterType.SourceNodeMappedBalanceData:
                     return balanceDataList.Where(param => param.NodeName != null && param.NodeName.Contains(searchKey)).ToList();
-                case BalanceDataFilterType.DestinationNodeMappedBalanceData:
-                    return balanceDataList.Where(param => param.NodeName != null && param.NodeName.Contains(searchKey)).ToList();
                 default:
                     return balanceDataList;
             }

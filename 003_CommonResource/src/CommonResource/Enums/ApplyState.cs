@@ -11,9 +11,7 @@ namespace Domino.CommonResource.Enums
         Successful = 1,
         [ResourceEnumField(FaName = "اجرای ناموفق")]
         Failed = 2,
-        [ResourceEnumField(FaName = "اجرای ناموفق")]
         HasError = Failed,
-        [ResourceEnumField(FaName = "اجرا نشده")]
         NotApplied = None
     }
 }

@@ -27,8 +27,7 @@ namespace Domino.CommonResource.Enums
         Export = 10,
         [ResourceEnumField(FaName = "دستی")]
         Manual = 11,
-        [ResourceEnumField(FaName = "ورود دستی")]
-        Manually = 12,
+        Manually = Manual,
         [ResourceEnumField(FaName = "هر دو سطح")]
         OnBothLevels = 13,
         [ResourceEnumField(FaName = "مقدار مرجع")]

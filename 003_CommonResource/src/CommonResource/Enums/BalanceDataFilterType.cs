@@ -9,17 +9,17 @@ namespace Domino.CommonResource.Enums
         Debtor = 4,
         NodeCode = 5,
         NodeName = 6,
-        All = 7,
-        Credit = 8,
+        All = None,
+        Credit = Creditor,
         CreditRemain = 9,
-        Debit = 10,
+        Debit = Debtor,
         DebitRemain = 11,
-        DestinationNodeMappedBalanceData = 12,
+        DestinationNodeMappedBalanceData = NodeName,
         Mapped = 13,
-        Mapping = 14,
-        Name = 15,
+        Mapping = None,
+        Name = Title,
         NotMapped = 16,
-        SourceNodeMappedBalanceData = 17
+        SourceNodeMappedBalanceData = NodeName
     }
 
 }

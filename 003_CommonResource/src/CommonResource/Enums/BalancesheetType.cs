@@ -9,11 +9,8 @@ namespace Domino.CommonResource.Enums
         Manual = 1,
         [ResourceEnumField(FaName = "اتوماتیک")]
         Automatic = 2,
-        [ResourceEnumField(FaName = "جاری")]
-        Current = 3,
-        [ResourceEnumField(FaName = "اکسل")]
-        Excel = 4,
-        [ResourceEnumField(FaName = "جدول")]
-        Table = 5
+        Current = Automatic,
+        Excel = Manual,
+        Table = Automatic
     }
 }

@@ -37,7 +37,6 @@ namespace Domino.CommonResource.Enums
         NegativeDiffGrossFlow = 14,
         [ResourceEnumField(FaName = "تفاضل منفی جریان خالص")]
         NegativeDiffNetFlow = 15,
-        [ResourceEnumField(FaName = "-")]
         Null = None,
         [ResourceEnumField(FaName = "کاهش بدهی")]
         PasivDoWn = 16,
@@ -53,7 +52,6 @@ namespace Domino.CommonResource.Enums
         SumWithFirstPeriodValue = 21,
         [ResourceEnumField(FaName = "جمع با مقدار دوره دوم")]
         SumWithSecondPeriodValue = 22,
-        [ResourceEnumField(FaName = "تعریف نشده")]
-        Undefined = 23
+        Undefined = None
     }
 }

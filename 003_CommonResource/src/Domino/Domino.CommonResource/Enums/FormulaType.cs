@@ -7,11 +7,9 @@ namespace Domino.CommonResource.Enums
         AutomaticAdjustmentItem,
         VarianceAdjustmentItem,
         BalanceAdjustmentItem,
-        AdjustmentItemFormula,
-        Calculate,
+        Calculate = 5,
         CalculatedFormula,
         Journal,
-        Node,
         NodeValue,
         None,
         Range,
@@ -19,6 +17,8 @@ namespace Domino.CommonResource.Enums
         TreeNodeValue,
         Unknown,
         ValueFormula,
-        Variance
+        Variance,
+        AdjustmentItemFormula = AutomaticAdjustmentItem,
+        Node = NodeFormula
     }
 }

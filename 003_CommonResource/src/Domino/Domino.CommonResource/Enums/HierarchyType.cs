@@ -6,10 +6,10 @@ namespace Domino.CommonResource.Enums
         DescendentsIdList,
         AncestorsDetail,
         DescendentsDetail,
-        Descendent = 5,
-        DescendentId = 6,
-        NodeChildren = 7,
-        NodeParent = 8,
-        SelfAndDescendants = 9
+        Descendent = DescendentsDetail,
+        DescendentId = DescendentsIdList,
+        NodeChildren = DescendentsIdList,
+        NodeParent = AncestorsDetail,
+        SelfAndDescendants = DescendentsDetail
     }
 }

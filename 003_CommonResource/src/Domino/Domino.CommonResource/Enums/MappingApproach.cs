@@ -9,9 +9,7 @@ namespace Domino.CommonResource.Enums
 
         [ResourceEnumField(FaName = "خودکار")]
         Automatic = 1,
-        [ResourceEnumField(FaName = "خودکار شرطی")]
-        ConditionalAutoMapping = 2,
-        [ResourceEnumField(FaName = "نگاشت کامل")]
-        FullMapping = 3
+        ConditionalAutoMapping = Manual,
+        FullMapping = Automatic
     }
 }

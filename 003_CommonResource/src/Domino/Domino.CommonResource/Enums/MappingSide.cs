@@ -6,6 +6,6 @@ namespace Domino.CommonResource.Enums
         Destination = 1,
         Source = 2,
         Both = 3,
-        NotSpecified = 4
+        NotSpecified = BalanceSheetTree
     }
 }

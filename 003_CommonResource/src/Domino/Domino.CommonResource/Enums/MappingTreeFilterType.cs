@@ -8,14 +8,14 @@ namespace Domino.CommonResource.Enums
         FileTitle = 3,
         SourceTreeCode= 4,
         SourceTreeTitle = 5,
-        Business = 6,
-        ByMappingCode = 7,
-        Code = 8,
-        CodeExactly = 9,
-        MappingCode = 10,
-        MappingName = 11,
-        Name = 12,
-        NameExactly = 13,
-        Searching = 14
+        Business = SourceTreeCode,
+        ByMappingCode = FileCode,
+        Code = TreeCode,
+        CodeExactly = SourceTreeCode,
+        MappingCode = FileCode,
+        MappingName = FileTitle,
+        Name = TreeTitle,
+        NameExactly = SourceTreeTitle,
+        Searching = TreeTitle
     }
 }

@@ -13,19 +13,13 @@ namespace Domino.CommonResource.Enums
 
         [ResourceEnumField(FaName = "نگاشت درخت")]
         TreeMapping,
-        [ResourceEnumField(FaName = "تراز")]
-        BalanceSheet = 3,
-        [ResourceEnumField(FaName = "کدینگ حساب ها")]
-        ChartOfAccount = Tree,
+        BalanceSheet = BalanceSheetMapping,
+        ChartOfAccount = TreeMapping,
         [ResourceEnumField(FaName = "تجمیعی")]
         Cumulative = 5,
-        [ResourceEnumField(FaName = "فایل")]
-        File = BalanceSheet,
-        [ResourceEnumField(FaName = "قانون")]
-        Rule = Tree,
-        [ResourceEnumField(FaName = "کاربرگ")]
-        Sheet = BalanceSheet,
-        [ResourceEnumField(FaName = "درختواره")]
-        Tree = 9
+        File = BalanceSheetMapping,
+        Rule = TreeMapping,
+        Sheet = BalanceSheetMapping,
+        Tree = TreeMapping
     }
 }

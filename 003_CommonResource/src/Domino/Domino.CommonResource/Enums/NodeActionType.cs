@@ -13,13 +13,13 @@ namespace Domino.CommonResource.Enums
         UpdateAliasCode,
         UpdateAliasName,
         RejectNodes,
-        AccountTypeUpdate = 12,
-        ChangeNodeType = 13,
-        FlowTypeUpdate = 14,
-        PriorityUpdate = 15,
-        Save = 16,
-        Update = 17,
-        ValueUpdate = 18,
-        ValueUpdateWithForeign = 19
+        AccountTypeUpdate = UpdateAccountType,
+        ChangeNodeType = UpdateNodeType,
+        FlowTypeUpdate = UpdateCashFlowCalculation,
+        PriorityUpdate = UpdateOrder,
+        Save = UpdateInfo,
+        Update = UpdateInfo,
+        ValueUpdate = UpdateAliasCode,
+        ValueUpdateWithForeign = UpdateAliasName
     }
 }

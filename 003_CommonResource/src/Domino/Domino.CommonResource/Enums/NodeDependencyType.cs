@@ -6,8 +6,8 @@ namespace Domino.CommonResource.Enums
         Parent = 1,
         NodeFormula = 2,
         AdjustmentItemFormula,
-        AutoAdjustment = 4,
-        Default = 5,
-        Formula = 6
+        AutoAdjustment = AdjustmentItemFormula,
+        Default = None,
+        Formula = NodeFormula
     }
 }

@@ -10,19 +10,13 @@ namespace Domino.CommonResource.Enums
 
         [ResourceEnumField(FaName = "شاخه مشمول تلفیق")]
         Consolidation,
-        [ResourceEnumField(FaName = "خالی")]
-        Blank = 2,
-        [ResourceEnumField(FaName = "گره مشمول تلفیق")]
-        ConsolidationNode = 3,
-        [ResourceEnumField(FaName = "آزاد")]
-        FreeForm = 4,
+        Blank = Consolidation,
+        ConsolidationNode = Consolidation,
+        FreeForm = Normal,
         [ResourceEnumField(FaName = "کامل")]
         Full = 5,
-        [ResourceEnumField(FaName = "گروه")]
-        Group = 6,
-        [ResourceEnumField(FaName = "نگاشت")]
-        Mapping = 7,
-        [ResourceEnumField(FaName = "پولی")]
-        Monetary = 8
+        Group = Consolidation,
+        Mapping = Consolidation,
+        Monetary = Consolidation
     }
 }
