@@ -9,13 +9,9 @@ namespace Domino.CommonResource.Enums
         Successful = 1,
         [ResourceEnumField(FaName = "ناموفق")]
         Failed = 2,
-        [ResourceEnumField(FaName = "ناموفق")]
         Error = Failed,
-        [ResourceEnumField(FaName = "ناموفق")]
         Fail = Failed,
-        [ResourceEnumField(FaName = "ناموفق")]
         Failure = Failed,
-        [ResourceEnumField(FaName = "موفق")]
         Success = Successful
     }
 }

@@ -731,21 +731,13 @@ namespace Domino.CommonResource.Enums
         [Description("اسناد اصلاحی و طبقه بندی")]
         [ResourceEnumField(FaName = "تنظیمات اسناد تعدیل")]
         AdjustmentOptions = 2403,
-        [Description("اطلاعات شرکتها")]
-        [ResourceEnumField(FaName = "مدیریت پیوست ها")]
-        AnnexManagement = 2404,
-        [Description("اطلاعات شرکتها")]
-        [ResourceEnumField(FaName = "مشاهده پیوست ها")]
-        AnnexView = 2405,
+        AnnexManagement = BalanceReportConnectionManage,
+        AnnexView = BalanceReportConnectionList,
         [Description("دوره های مالی")]
         [ResourceEnumField(FaName = "بایگانی دوره مالی")]
         ArchivePeriod = 2406,
-        [Description("فایل تراز")]
-        [ResourceEnumField(FaName = "مدیریت فایل های تراز")]
-        BalanceSheetManagement = 2407,
-        [Description("فایل تراز")]
-        [ResourceEnumField(FaName = "مشاهده فایل های تراز")]
-        BalanceSheetView = 2408,
+        BalanceSheetManagement = BalanceSheetConnectionManage,
+        BalanceSheetView = BalanceSheetConnectionList,
         [Description("اطلاعات شرکتها")]
         [ResourceEnumField(FaName = "مشاهده جزئیات بانک")]
         BankDetailView = 2409,
@@ -791,12 +783,8 @@ namespace Domino.CommonResource.Enums
         [Description("دوره های مالی")]
         [ResourceEnumField(FaName = "حذف دوره مالی")]
         DeletePeriod = 2423,
-        [Description("جدول های داده")]
-        [ResourceEnumField(FaName = "مدیریت جدول های داده")]
-        DynamicTableManagement = 2424,
-        [Description("جدول های داده")]
-        [ResourceEnumField(FaName = "مشاهده جدول های داده")]
-        DynamicTableView = 2425,
+        DynamicTableManagement = DynamicTableConnectionManage,
+        DynamicTableView = DynamicTableConnectionList,
         [Description("جدول های داده")]
         [ResourceEnumField(FaName = "ویرایش جدول داده")]
         EditDataTable = 2426,
@@ -908,9 +896,7 @@ namespace Domino.CommonResource.Enums
         [Description("کاربران")]
         [ResourceEnumField(FaName = "ویرایش دسترسی کاربر")]
         User_UpdateAccess = 2462,
-        [Description("ارتباطات دریافت داده")]
-        [ResourceEnumField(FaName = "مشاهده اتصال سرویس")]
-        ViewApiConnection = 2463,
+        ViewApiConnection = DynamicTableConnectionList,
         [Description("فایل تراز")]
         [ResourceEnumField(FaName = "مشاهده گزینه های فایل تراز")]
         ViewBalanceSheetOption = 2464,
@@ -920,18 +906,14 @@ namespace Domino.CommonResource.Enums
         [Description("گروه ها")]
         [ResourceEnumField(FaName = "مشاهده شرکت ها")]
         ViewCompanies = 2466,
-        [Description("ارتباطات دریافت داده")]
-        [ResourceEnumField(FaName = "مشاهده ارتباطات")]
-        ViewConnections = 2467,
+        ViewConnections = BalanceSheetConnectionList,
         [Description("بخش شرکتهای مشمول تلفیق")]
         [ResourceEnumField(FaName = "مشاهده گزینه های شرکت تلفیقی")]
         ViewConsolidatedCompanyOption = 2468,
         [Description("درخت")]
         [ResourceEnumField(FaName = "مشاهده درختواره های تلفیقی")]
         ViewConsolidationTrees = 2469,
-        [Description("ارتباطات دریافت داده")]
-        [ResourceEnumField(FaName = "مشاهده اتصال محلی")]
-        ViewLocalConnection = 2470,
+        ViewLocalConnection = BalanceReportConnectionList,
         [Description("نگاشت")]
         [ResourceEnumField(FaName = "مشاهده نگاشت ها")]
         ViewMappings = 2471,

@@ -367,7 +367,7 @@ namespace Domino.ServiceLayer
             var res = new ReturnModel<SearchProfile>();
 
             var settings = GetUserSettingsForCompany(companyId);
-            var usr = settings.FirstOrDefault(x => x.Key == CompanySettingKey.SearchProfiles.ToString());
+            var usr = settings.FirstOrDefault(x => x.Key.ParseEnum<CompanySettingKey>() == CompanySettingKey.SearchProfiles);
             if (usr == null)
             {
                 usr = CreateProfileSetting(profile, companyId);
@@ -407,7 +407,7 @@ namespace Domino.ServiceLayer
         {
             var res = new ReturnModel<bool>();
             var settings = GetUserSettingsForCompany(companyId);
-            var usr = settings.FirstOrDefault(x => x.Key == CompanySettingKey.SearchProfiles.ToString());
+            var usr = settings.FirstOrDefault(x => x.Key.ParseEnum<CompanySettingKey>() == CompanySettingKey.SearchProfiles);
             if (usr == null)
             {
                 res.Errors.Add(new ErrorMessage()
@@ -428,7 +428,7 @@ namespace Domino.ServiceLayer
         public List<SearchProfile> GetSearchProfiles(ControllerName controllerName, int companyId)
         {
             var settings = GetUserSettingsForCompany(companyId);
-            var usr = settings.FirstOrDefault(x => x.Key == CompanySettingKey.SearchProfiles.ToString());
+            var usr = settings.FirstOrDefault(x => x.Key.ParseEnum<CompanySettingKey>() == CompanySettingKey.SearchProfiles);
             if (usr != null)
             {
                 var dbProfiles = usr.Value.ListFromJson<SearchProfile>();

@@ -196,7 +196,7 @@ namespace Domino.ServiceLayer
             var permissions = new List<PermissionTypeItem>();
 
             int id = 1;
-            var permissionsList = Enum.GetValues(typeof(PermissionType)).Cast<Enum>().ToList();
+            var permissionsList = Enum.GetValues(typeof(PermissionType)).Cast<Enum>().Distinct().ToList();
 
             foreach (var enumFiled in permissionsList)
             {

@@ -18,17 +18,18 @@ namespace Domino.Tests.Web.Jobs
         private static JobSite Open()
         {
             var site = new JobSite();
-            site.Db.Seed(new Folder { Id = 1, Title = "Old", Priority = 1, PeriodId = PeriodId, ControllerName = ControllerName.Adjustment, CreatedByCategoryId = CompanyId },
-                    new Folder { Id = 2, Title = "Gone", Priority = 2, PeriodId = PeriodId, ControllerName = ControllerName.Adjustment, CreatedByCategoryId = CompanyId })
-                .Seed(new Tag { Id = 1, Title = "Audit", ControllerName = ControllerName.Adjustment, DefaultForCompanyType = CompanyType.OperatingCompany })
-                .Seed(new Tree { Id = 1, PeriodId = PeriodId, Name = "Balance" });
+            site.Db.Seed(new Folder { Id = 1, Title = "Old", Priority = 1, PeriodId = PeriodId, ControllerName = ControllerName.AdjustmentDocument, CreatedByCategoryId = CompanyId },
+                    new Folder { Id = 2, Title = "Gone", Priority = 2, PeriodId = PeriodId, ControllerName = ControllerName.AdjustmentDocument, CreatedByCategoryId = CompanyId })
+                .Seed(new Tag { Id = 1, Title = "Audit", ControllerName = ControllerName.AdjustmentDocument, DefaultForCompanyType = CompanyType.OperatingCompany })
+                .Seed(new Tree { Id = 1, PeriodId = PeriodId, Name = "Balance" })
+                .Seed(new Adjustment { Id = 5, PeriodId = PeriodId, FolderId = 2, Title = "Filed" });
             site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = CompanyId, CompanyType = CompanyType.OperatingCompany },
                 new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = PeriodId }, PermissionType.AdjustmentDocumentFilterBy);
             return site;
         }
 
         private static FoldersGroupModel Folders(params FolderSelectItem[] folders) =>
-            new FoldersGroupModel { ControllerName = ControllerName.Adjustment, Folders = folders.ToList() };
+            new FoldersGroupModel { ControllerName = ControllerName.AdjustmentDocument, Folders = folders.ToList() };
 
         [Fact]
         public void SectionFoldersAreRenamedAddedRemovedAndListed()
@@ -39,12 +40,13 @@ namespace Domino.Tests.Web.Jobs
                 Assert.True(r.StatusCode == HttpStatusCode.OK, r.Content.ReadAsStringAsync().Result);
                 Assert.Empty(JobSite.Json(r)["errors"]);
 
-                var info = site.GetFrom("api/common/gettableinfo?controllerName=" + (int)ControllerName.Adjustment);
+                var info = site.GetFrom("api/common/gettableinfo?controllerName=" + (int)ControllerName.AdjustmentDocument);
                 Assert.True(info.StatusCode == HttpStatusCode.OK, info.Content.ReadAsStringAsync().Result);
                 var body = JobSite.Json(info);
                 Assert.Equal(new[] { "Renamed", "New" }, body["folders"].Select(f => (string)f["text"]));
                 Assert.Equal(new[] { "Audit" }, body["tags"].Select(t => (string)t));
                 Assert.DoesNotContain(site.Db.Set<Folder>(), f => f.Title == "Gone");
+                Assert.Equal(0, site.Db.Set<Adjustment>().Local.Single().FolderId);
             }
         }
 

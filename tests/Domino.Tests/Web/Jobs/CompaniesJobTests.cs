@@ -119,8 +119,8 @@ namespace Domino.Tests.Web.Jobs
                 SignIn(site, "j7-child", ChildId, CompanyType.Simple);
                 var rowId = (int)Ok(site.Post("api/companyinfodata/post", new FormValueSetModel { FormId = formId, Values = new List<KeyValuePair<int, object>> { new KeyValuePair<int, object>(1, "علی") } }))["models"][0]["id"];
                 var file = "data:application/pdf;base64," + Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes("%PDF-1.4 test"));
-                Assert.Empty(Ok(site.Post("api/common/postimportfile", new ImportFileModel { ControllerName = ControllerName.Form, InputData = new FormFileImportModel { FormId = formId, FieldOrder = 2, Id = rowId, File = file, FileName = "a.pdf" } }))["errors"]);
-                var download = new ObjectReceiver { ControllerName = ControllerName.FormData, InputData = new FormFileDownloadModel { FormId = formId, FieldOrder = 2, Id = rowId, CompanyId = ChildId } };
+                Assert.Empty(Ok(site.Post("api/common/postimportfile", new ImportFileModel { ControllerName = ControllerName.CompanyInfo, InputData = new FormFileImportModel { FormId = formId, FieldOrder = 2, Id = rowId, File = file, FileName = "a.pdf" } }))["errors"]);
+                var download = new ObjectReceiver { ControllerName = ControllerName.CompanyInfo, InputData = new FormFileDownloadModel { FormId = formId, FieldOrder = 2, Id = rowId, CompanyId = ChildId } };
                 var code = (string)Ok(site.Post("api/filegenerator/postdownloadfile", download))["model"];
                 var saved = site.Get<Domino.ServiceLayer.ICommonService>().GetFilePathToDownload(code).Path;
                 Assert.Equal("%PDF-1.4 test", File.ReadAllText(Path.Combine(site.Root, saved.TrimStart('/'))));
@@ -131,7 +131,7 @@ namespace Domino.Tests.Web.Jobs
                 Assert.Equal(new[] { "علی", "a.pdf" }, row["cells"].Select(c => (string)c["value"]));
 
                 SignIn(site, "j7-child", ChildId, CompanyType.Simple);
-                Ok(site.Post("api/common/deletefile", new ObjectReceiver { ControllerName = ControllerName.Form, InputData = new FormFileDeleteModel { FormId = formId, FieldOrder = 2, Id = rowId } }));
+                Ok(site.Post("api/common/deletefile", new ObjectReceiver { ControllerName = ControllerName.CompanyInfo, InputData = new FormFileDeleteModel { FormId = formId, FieldOrder = 2, Id = rowId } }));
                 Assert.Equal("", (string)Ok(site.Post("api/filegenerator/postdownloadfile", download))["model"]);
             }
         }

@@ -62,7 +62,7 @@ namespace Domino.Tests.Web.Jobs
 
                 // The data-exchange client asks for API connections by name.
                 site.Db.Seed(new CompanyBasic { Id = CompanyId, Name = "Parent", CreatedByPeriodId = PeriodId }).Seed(new Company { Id = CompanyId, PeriodId = PeriodId });
-                site.Db.Seed(new Connection { Id = 50, Name = "Feed", ControllerName = ControllerName.ApiConnection, CreatedByCategoryId = CompanyId, Properties = stored.Properties });
+                site.Db.Seed(new Connection { Id = 50, Name = "Feed", ControllerName = ControllerName.DynamicTable, CreatedByCategoryId = CompanyId, Properties = stored.Properties });
                 var details = JobSite.Json(site.GetFrom("api/dominoendpoint/getconnectiondetails/Feed"));
                 Assert.Equal(new[] { "Parent", "year" }, new[] { (string)details.Single()["companyName"], (string)details.Single()["parameters"][0]["key"] });
             }
@@ -73,7 +73,7 @@ namespace Domino.Tests.Web.Jobs
         {
             using (var site = Open(PermissionType.DominoEndpointUpdateBalanceSheets))
             {
-                site.Db.Seed(new Connection { Id = 4, Name = "Bank", ControllerName = ControllerName.ApiConnection, CreatedByCategoryId = CompanyId, Properties = Newtonsoft.Json.JsonConvert.SerializeObject(NewConnection("Bank").ConnectionProperties) });
+                site.Db.Seed(new Connection { Id = 4, Name = "Bank", ControllerName = ControllerName.BalanceSheet, CreatedByCategoryId = CompanyId, Properties = Newtonsoft.Json.JsonConvert.SerializeObject(NewConnection("Bank").ConnectionProperties) });
 
                 var response = site.Post("api/dominoendpoint/updatebalancesheets", new ConnectionRunModel { ConnectionId = 4, PeriodId = PeriodId, UserId = "u1", ParameterValues = new List<ConnectionParameterValue>() });
 

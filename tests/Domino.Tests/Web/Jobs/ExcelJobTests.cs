@@ -77,12 +77,12 @@ namespace Domino.Tests.Web.Jobs
                 site.Db.Seed(new Adjustment { Id = 5, PeriodId = PeriodId, Code = 100001, Title = "Opening" })
                     .OnProcedure(SqlStoreProcedures.SpAdjustmentItemFiltering, _ => new IEnumerable[] { new[] { new AdjustmentItemShowModel { Id = 1, AdjustmentId = 5, NodeId = 901, Code = 1, BaseDebtor = 100 } }, new[] { new AdjustmentItemPageModel() }, new AdjustmentSelectItem[0] });
                 var input = new { AdjustmentId = 5, SortProperty = "code" };
-                var preview = site.Post("api/filegenerator/postreportpreview", new { ControllerName = ControllerName.AdjustmentItem, InputData = input });
+                var preview = site.Post("api/filegenerator/postreportpreview", new { ControllerName = ControllerName.AdjustmentDocumentItem, InputData = input });
                 Assert.True(preview.IsSuccessStatusCode, preview.Content.ReadAsStringAsync().Result);
                 var body = JobSite.Json(preview);
                 Assert.Equal("100", (string)body["rows"].Single()["cells"][3]["value"]);
 
-                var code = (string)JobSite.Json(site.Post("api/filegenerator/postreport", new { ControllerName = ControllerName.AdjustmentItem, ReportType = ReportType.Excel, Columns = body["columns"], InputData = input }))["model"];
+                var code = (string)JobSite.Json(site.Post("api/filegenerator/postreport", new { ControllerName = ControllerName.AdjustmentDocumentItem, ReportType = ReportType.Excel, Columns = body["columns"], InputData = input }))["model"];
                 var file = System.Web.Hosting.HostingEnvironment.MapPath((string)JobSite.Json(site.GetFrom("api/dominoendpoint/getfilepath/" + code)));
                 Assert.True(File.Exists(file));
                 // removefiles deletes the files saved more than an hour before.

@@ -49,7 +49,7 @@ namespace Domino.Tests.Web.Jobs
                 Directory.CreateDirectory(Path.Combine(site.Root, "Files", "Html"));
                 Directory.CreateDirectory(Path.Combine(site.Root, "App", "src", "styles"));
                 File.WriteAllText(Path.Combine(site.Root, "App", "src", "styles", "magazine-page-html.css"), ".page { width: 21cm; }");
-                var html = JobSite.Json(site.GetFrom($"api/filegenerator/gethtml?controllerName={(int)ControllerName.FinancialStatement}&id={id}"));
+                var html = JobSite.Json(site.GetFrom($"api/filegenerator/gethtml?controllerName={(int)ControllerName.Magazine}&id={id}"));
                 Assert.False(string.IsNullOrEmpty((string)html["model"]), html.ToString());
                 var written = File.ReadAllText(Path.Combine(site.Root, "Files", "Html", "Annual.html"));
                 Assert.Contains("<style>.page { width: 21cm; }</style>", written);

@@ -47,7 +47,7 @@ namespace Domino.Tests.Web.Jobs
                 Assert.True(loaded.IsSuccessStatusCode, model?.ToString());
                 Assert.Equal(6, model["cells"].Count());
 
-                var locked = JobSite.Json(site.Post("api/common/posteditable", new LockCheckModel<int> { Id = id, Lock = true, ControllerName = ControllerName.ReportTemplate }));
+                var locked = JobSite.Json(site.Post("api/common/posteditable", new LockCheckModel<int> { Id = id, Lock = true, ControllerName = ControllerName.TableTemplate }));
                 Assert.Equal("u1", (string)locked["model"]["lockedByUserId"]);
 
                 Cell(model, "A1")["text"] = "5";

@@ -16,7 +16,6 @@ namespace Domino.CommonResource.Enums
 
         [ResourceEnumField(FaName = "تلفیق")]
         Consolidate,
-        [ResourceEnumField(FaName = "تلفیق")]
-        Consolidation
+        Consolidation = Consolidate
     }
 }

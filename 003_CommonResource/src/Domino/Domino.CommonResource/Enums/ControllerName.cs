@@ -94,22 +94,15 @@ namespace Domino.CommonResource.Enums
         AccountGroupController = 64,
         [ResourceEnumField(FaName = "ارتباط حساب ها", Group = "سایر")]
         AccountRelationController = 65,
-        [ResourceEnumField(FaName = "حسابداری", Group = "سایر")]
-        Accounting = 66,
-        [ResourceEnumField(FaName = "اسناد تعدیل", Group = "سایر")]
-        Adjustment = 67,
-        [ResourceEnumField(FaName = "اسناد تعدیل", Group = "سایر")]
-        AdjustmentController = 68,
-        [ResourceEnumField(FaName = "بندهای سند تعدیل", Group = "سایر")]
-        AdjustmentItem = 69,
-        [ResourceEnumField(FaName = "بندهای سند تعدیل", Group = "سایر")]
-        AdjustmentItemController = 70,
+        Accounting = Tree,
+        Adjustment = AdjustmentDocument,
+        AdjustmentController = AdjustmentDocument,
+        AdjustmentItem = AdjustmentDocumentItem,
+        AdjustmentItemController = AdjustmentDocumentItem,
         [ResourceEnumField(FaName = "قالب هشدار", Group = "سایر")]
         AlertTemplate = 71,
-        [ResourceEnumField(FaName = "مدیریت پیوست ها", Group = "سایر")]
-        AnnexManagement = 72,
-        [ResourceEnumField(FaName = "اتصال سرویس", Group = "سایر")]
-        ApiConnection = 73,
+        AnnexManagement = BalanceReport,
+        ApiConnection = DynamicTable,
         [ResourceEnumField(FaName = "بانک", Group = "سایر")]
         Bank = 74,
         [ResourceEnumField(FaName = "اطلاعات جداول پایه", Group = "سایر")]
@@ -130,8 +123,7 @@ namespace Domino.CommonResource.Enums
         CompanyNodeManagement = 82,
         [ResourceEnumField(FaName = "شرکای شرکت", Group = "سایر")]
         CompanyPartner = 83,
-        [ResourceEnumField(FaName = "صورت های مقایسه ای", Group = "سایر")]
-        ComparativeStatements = 84,
+        ComparativeStatements = Magazine,
         [ResourceEnumField(FaName = "شرح شرط ها", Group = "سایر")]
         ConditionDescriptionController = 85,
         [ResourceEnumField(FaName = "نقشه تلفیق", Group = "سایر")]
@@ -146,56 +138,41 @@ namespace Domino.CommonResource.Enums
         CustomerFee = 90,
         [ResourceEnumField(FaName = "اتصال داده", Group = "سایر")]
         DataConnection = 91,
-        [ResourceEnumField(FaName = "بخش روال های محاسباتی", Group = "سایر")]
-        DynamicDocumentSection = 92,
-        [ResourceEnumField(FaName = "مقادیر جدول شرکت", Group = "سایر")]
-        DynamicTableCompanyValue = 93,
-        [ResourceEnumField(FaName = "جستجوی جداول", Group = "سایر")]
-        DynamicTableSearch = 94,
-        [ResourceEnumField(FaName = "سرویس ها", Group = "سایر")]
-        Endpoint = 95,
+        DynamicDocumentSection = DynamicDocument,
+        DynamicTableCompanyValue = DynamicTableData,
+        DynamicTableSearch = DynamicTableData,
+        Endpoint = DominoEndpoint,
         [ResourceEnumField(FaName = "حقوق مالکانه", Group = "سایر")]
         Equity = 96,
-        [ResourceEnumField(FaName = "اسناد بارگذاری شده خارجی", Group = "سایر")]
-        ExternalDocumentUploadsCategoryDocuments = 97,
-        [ResourceEnumField(FaName = "جداول پشتیبان خارجی", Group = "سایر")]
-        ExternalSupportingSchedulesCategoryTables = 98,
+        ExternalDocumentUploadsCategoryDocuments = DynamicDocument,
+        ExternalSupportingSchedulesCategoryTables = DynamicTable,
         [ResourceEnumField(FaName = "بارگذاری فایل", Group = "سایر")]
         FileUploaderController = 99,
         [ResourceEnumField(FaName = "فیلترها", Group = "سایر")]
         FilterController = 100,
-        [ResourceEnumField(FaName = "مجله ها", Group = "سایر")]
-        FinancialStatement = 101,
-        [ResourceEnumField(FaName = "فرم", Group = "سایر")]
-        Form = 102,
-        [ResourceEnumField(FaName = "داده های فرم", Group = "سایر")]
-        FormData = 103,
-        [ResourceEnumField(FaName = "عمومی", Group = "سایر")]
-        Generic = 104,
+        FinancialStatement = Magazine,
+        Form = CompanyInfo,
+        FormData = CompanyInfo,
+        Generic = Common,
         [ResourceEnumField(FaName = "گروه", Group = "سایر")]
         Group = 105,
         [ResourceEnumField(FaName = "تاریخچه", Group = "سایر")]
         HistoryController = 106,
-        [ResourceEnumField(FaName = "اتصال محلی", Group = "سایر")]
-        LocalConnection = 107,
+        LocalConnection = BalanceReport,
         [ResourceEnumField(FaName = "مکان", Group = "سایر")]
         Location = 108,
         [ResourceEnumField(FaName = "نگاشت کدینگ حساب ها", Group = "سایر")]
         MappingChartOfAccount = 109,
         [ResourceEnumField(FaName = "نگاشت کاربرگ", Group = "سایر")]
         MappingSheet = 110,
-        [ResourceEnumField(FaName = "اتصال ماژول", Group = "سایر")]
-        ModuleConnection = 111,
-        [ResourceEnumField(FaName = "مقادیر گره شرکت", Group = "سایر")]
-        NodeCompanyValue = 112,
+        ModuleConnection = BalanceSheet,
+        NodeCompanyValue = Node,
         [ResourceEnumField(FaName = "اعلان ها", Group = "سایر")]
         NotificationController = 113,
         [ResourceEnumField(FaName = "سفارش", Group = "سایر")]
         Order = 114,
-        [ResourceEnumField(FaName = "PP", Group = "سایر")]
-        PP = 115,
-        [ResourceEnumField(FaName = "PPB", Group = "سایر")]
-        PPB = 116,
+        PP = AdjustmentDocument,
+        PPB = TableTemplate,
         [ResourceEnumField(FaName = "اشخاص", Group = "سایر")]
         Person = 117,
         [ResourceEnumField(FaName = "فهرست قیمت", Group = "سایر")]
@@ -210,38 +187,28 @@ namespace Domino.CommonResource.Enums
         QuestionOptionController = 122,
         [ResourceEnumField(FaName = "نقشه ارتباطات", Group = "سایر")]
         RelationsMap = 123,
-        [ResourceEnumField(FaName = "جدول گزارش", Group = "سایر")]
-        ReportTable = 124,
-        [ResourceEnumField(FaName = "قالب های جدول", Group = "سایر")]
-        ReportTemplate = 125,
-        [ResourceEnumField(FaName = "قالب های جدول", Group = "سایر")]
-        ReportTemplateController = 126,
-        [ResourceEnumField(FaName = "گزارشات", Group = "سایر")]
-        Reports = 127,
+        ReportTable = AdjustmentDocumentItem,
+        ReportTemplate = TableTemplate,
+        ReportTemplateController = TableTemplate,
+        Reports = Tree,
         [ResourceEnumField(FaName = "جستجو", Group = "سایر")]
         SearchController = 128,
         [ResourceEnumField(FaName = "بخش", Group = "سایر")]
         Segment = 129,
         [ResourceEnumField(FaName = "موضوعات", Group = "سایر")]
         SubjectController = 130,
-        [ResourceEnumField(FaName = "سازنده قالب جدول", Group = "سایر")]
-        TableTemplateBuilder = 131,
-        [ResourceEnumField(FaName = "قالب های جدول", Group = "سایر")]
-        TableTemplateController = 132,
-        [ResourceEnumField(FaName = "قالب های جدول", Group = "سایر")]
-        TableTemplates = 133,
-        [ResourceEnumField(FaName = "گروه قالب ها", Group = "سایر")]
-        TemplateGroup = 134,
+        TableTemplateBuilder = TableStructure,
+        TableTemplateController = TableTemplate,
+        TableTemplates = TableTemplate,
+        TemplateGroup = GroupPeriod,
         [ResourceEnumField(FaName = "اشخاص ثالث", Group = "سایر")]
         Thirdparty = 135,
         [ResourceEnumField(FaName = "پرسش های پرتکرار", Group = "سایر")]
         TopQuestionController = 136,
-        [ResourceEnumField(FaName = "درختواره", Group = "سایر")]
-        TreeController = 137,
+        TreeController = Tree,
         [ResourceEnumField(FaName = "ارتباط درختواره ها", Group = "سایر")]
         TreesRelation = 138,
-        [ResourceEnumField(FaName = "فعالیت کاربر", Group = "سایر")]
-        UserAction = 139,
+        UserAction = ActionLog,
         [ResourceEnumField(FaName = "مدیریت کاربران", Group = "سایر")]
         UserManagement = 140,
         [ResourceEnumField(FaName = "خودرو", Group = "سایر")]
@@ -252,9 +219,7 @@ namespace Domino.CommonResource.Enums
         VehicleModel = 143,
         [ResourceEnumField(FaName = "گردش کار", Group = "سایر")]
         WorkFlow = 144,
-        [ResourceEnumField(FaName = "کاربرگ", Group = "سایر")]
-        Worksheet = 145,
-        [ResourceEnumField(FaName = "نامشخص", Group = "سایر")]
+        Worksheet = BalanceReport,
         None = NoName
     }
 }

@@ -18,13 +18,9 @@ namespace Domino.CommonResource.Enums
 
         [Description("خطا در دیتابیس لایت")]
         LiteDbException = 4,
-        [Description("خطای پایگاه داده")]
-        DataBase = 5,
-        [Description("خطا در خواندن/نوشتن فایل یا ورودی")]
+        DataBase = LiteDbException,
         DiskIOError = FileReadWriteException,
-        [Description("خطای پر شدن فضای هارد دیسک")]
         DiskIsFull = OutOfDiskSpace,
-        [Description("سایر خطاها")]
-        Other = 6
+        Other = Unhandled
     }
 }

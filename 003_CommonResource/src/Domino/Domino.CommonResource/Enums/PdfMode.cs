@@ -4,12 +4,12 @@ namespace Domino.CommonResource.Enums
     {
         Single = 1,
         Merge,
-        Address = 3,
-        Content = 4,
-        InternalUse = 5,
-        Magazine = 6,
-        NewProcess = 7,
-        Orginize = 8,
-        Text = 9
+        Address = Merge,
+        Content = Single,
+        InternalUse = Single,
+        Magazine = Merge,
+        NewProcess = Single,
+        Orginize = Merge,
+        Text = Single
     }
 }

@@ -12,9 +12,7 @@ namespace Domino.CommonResource.Enums
 
         [ResourceEnumField(FaName = "دانلود و ذخیره")]
         DownloadAndSave,
-        [ResourceEnumField(FaName = "پیش نمایش")]
-        Preview,
-        [ResourceEnumField(FaName = "ذخیره شده")]
-        Saved
+        Preview = JustDownload,
+        Saved = DownloadAndSave
     }
 }

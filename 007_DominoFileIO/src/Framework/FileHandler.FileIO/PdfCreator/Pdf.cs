@@ -56,7 +56,7 @@ namespace Domino.FileIO.Pdf
            {
                switch (pdfMode)
                 {
-                    case PdfMode.Content: case PdfMode.Text: case PdfMode.NewProcess: case PdfMode.InternalUse:
+                    case PdfMode.Content:
                     {
                         var path = Html.Html.Save(source, fileName, filePath);
                         var result= HtmlToPdf(path, pdfMode, filePath, fileName, isSaveFiles);
@@ -64,7 +64,7 @@ namespace Domino.FileIO.Pdf
                         File.Delete(HostingEnvironment.MapPath(path));
                         return result;
                     }
-                    case PdfMode.Address: case PdfMode.Magazine: case PdfMode.Orginize:
+                    case PdfMode.Address:
                         return HtmlToPdf(source, pdfMode, filePath, fileName, isSaveFiles);
                 }
             }

@@ -118,7 +118,9 @@ namespace Domino.Security.Filters
             var controller = actionContext.ReadControllerName();
             var actionName = actionContext.GetActionName();
 
-            return $"{controller}{actionName}".ParseEnum(PermissionType.None);
+            // a controller under several names: the permission stands under one of them
+            return Enum.GetNames(typeof(ControllerName)).Where(n => n.ParseEnum<ControllerName>() == controller)
+                .Select(n => $"{n}{actionName}".ParseEnum(PermissionType.None)).FirstOrDefault(p => p != PermissionType.None);
         }
 
 
