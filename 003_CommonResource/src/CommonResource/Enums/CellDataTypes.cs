@@ -17,11 +17,11 @@ namespace Domino.CommonResource.Enums
         /// متن
         /// </summary>
         Text = 2,
-        Amount = 3,
-        Full = 4,
-        General = 5,
-        Number = 6,
-        Persian = 7,
-        String = 8
+        Amount = Money,
+        Full = Numeric,
+        General = Numeric,
+        Number = Money,
+        Persian = Text,
+        String = Text
     }
 }

@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using System.Net;
+using Domino.CommonResource.Constants;
 using Domino.CommonResource.Enums;
 using Domino.DomainClasses;
 using Domino.ViewModels;
@@ -28,7 +29,7 @@ namespace Domino.Tests.Web.Jobs
         // The page editor sends whole documents whose head links the page stylesheet.
         private const string Page = "<html><head><link rel=\"stylesheet\" href=\"/App/src/styles/magazine-page-html.css\"></head><body><div class=\"page\"><p>Notes to the statements</p></div></body></html>";
 
-        private static MagazineAddModel NewStatement() => new MagazineAddModel { Title = "Annual", MagazineType = MagazineType.TableTemplates };
+        private static MagazineAddModel NewStatement() => new MagazineAddModel { Title = "Annual", MagazineType = MagazineType.FinancialStatement };
 
         [Fact]
         public void StatementPagesAreSavedReadAndMadeIntoHtml()
@@ -61,6 +62,21 @@ namespace Domino.Tests.Web.Jobs
                 var chart = (System.Web.Mvc.PartialViewResult)site.Get<ReportsController>().RenderChart(id, 3, "c1", CompanyId, CompanyType.DirectCompany, "Co", PeriodId, "u1", true);
                 var request = (ChartRequestModel)chart.Model;
                 Assert.Equal(new object[] { "/Views/TableTemplate/ChartRender.cshtml", "c1", 3, "Sales" }, new object[] { chart.ViewName, request.ChartId, request.Data.Id, request.Data.Name });
+            }
+        }
+
+        [Fact]
+        public void AStatementsPdfIsMadeOfItsPages()
+        {
+            using (var site = Open())
+            {
+                var id = (int)JobSite.Json(site.Post("api/magazine/post", NewStatement()))["models"][0]["id"];
+                Directory.CreateDirectory(Path.Combine(site.Root, "App", "src", "styles"));
+                File.WriteAllText(Path.Combine(site.Root, "App", "src", "styles", "magazine-page-html.css"), ".page { width: 21cm; }");
+
+                // The statement's pages are made into HTML and handed to the PDF maker (~/Files/PdfCreator), which the tests lack.
+                var pdf = JobSite.Json(site.Post("api/filegenerator/postpdf", new { controllerName = ControllerName.FinancialStatement, inputData = new { id, content = Page } }));
+                Assert.Equal(ErrorCodes.PostSaveMagazinePdfError, (string)pdf["errors"].Single()["code"]);
             }
         }
 

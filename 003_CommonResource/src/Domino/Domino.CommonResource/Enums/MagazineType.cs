@@ -10,17 +10,11 @@ namespace Domino.CommonResource.Enums
 
         [ResourceEnumField(FaName = "گزارش محاسبات")]
         TotalCostReport,
-        [ResourceEnumField(FaName = "مالی")]
-        Financial,
-        [ResourceEnumField(FaName = "کنترل بدهی")]
-        IndebtednessControl,
-        [ResourceEnumField(FaName = "عادی")]
-        Normal,
-        [ResourceEnumField(FaName = "قالب های جدول")]
-        TableTemplates,
-        [ResourceEnumField(FaName = "محاسبات")]
-        TotalCost,
-        [ResourceEnumField(FaName = "محاسبات")]
-        Total_Cost
+        Financial = FinancialStatement,
+        IndebtednessControl = TotalCostReport,
+        Normal = FinancialStatement,
+        TableTemplates = FinancialStatement,
+        TotalCost = TotalCostReport,
+        Total_Cost = TotalCostReport
     }
 }

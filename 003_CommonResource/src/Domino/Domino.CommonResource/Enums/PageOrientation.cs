@@ -10,7 +10,6 @@ namespace Domino.CommonResource.Enums
 
         [ResourceEnumField(FaName = "افقی")]
         Landscape = 2,
-        [ResourceEnumField(FaName = "افقی")]
-        Horizontal = 3
+        Horizontal = Landscape
     }
 }

@@ -4,6 +4,6 @@ namespace Domino.CommonResource.Enums
     {
         A4 = 1,
         A3 = 2,
-        Large = 3
+        Large = A3
     }
 }

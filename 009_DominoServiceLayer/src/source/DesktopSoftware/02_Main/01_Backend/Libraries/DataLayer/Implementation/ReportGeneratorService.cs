@@ -204,15 +204,6 @@ namespace Domino.ServiceLayer
 				case CellInfoType.YearFCP:
 				case CellInfoType.YearSCP:
 				case CellInfoType.YearTCP:
-				case CellInfoType.ComparativePeriodOne:
-				case CellInfoType.ComparativePeriodOneDate:
-				case CellInfoType.ComparativePeriodOneYear:
-				case CellInfoType.ComparativePeriodTwo:
-				case CellInfoType.ComparativePeriodTwoDate:
-				case CellInfoType.ComparativePeriodTwoYear:
-				case CellInfoType.ComparativePeriodThree:
-				case CellInfoType.ComparativePeriodThreeDate:
-				case CellInfoType.ComparativePeriodThreeYear:
 					return true;
 				default:
 					return false;
