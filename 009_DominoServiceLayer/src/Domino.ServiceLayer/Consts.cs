@@ -11,19 +11,19 @@ namespace Domino.ServiceLayer
         public const string SaveFileFolderName = "SavedFiles";
 
         /// <summary>
-        /// پرونده وضعیت گزارش های سیستمی (حجم و استثناها)
+        /// پرونده وضعیت گزارش های سیستمی (حجم و استثناها؛ همان که ApiLoggerAttribute و MvcLoggerAttribute استثناها را در آن می نویسند)
         /// </summary>
-        public const string AdministrativeFileFolderName = "AdministrativeLog";
+        public const string AdministrativeFileFolderName = "AdMsg";
 
         /// <summary>
-        /// پوشه گزارش های سیستمی (پرونده های AdLg ثبت کننده رویدادها)
+        /// پوشه گزارش های سیستمی (پرونده های Uact فعالیت کاربران که ApiLoggerAttribute می نویسد)
         /// </summary>
-        public const string AdministrativeLogsPath = "~/Files/AdLg/";
+        public const string AdministrativeLogsPath = "~/Files/Uact/";
 
         /// <summary>
-        /// پوشه نامه های سیستمی
+        /// پوشه گزارش های حساب کاربری (پرونده های Ach ورود و خروج که ApiLoggerAttribute و MvcLoggerAttribute می نویسند)
         /// </summary>
-        public const string AdministrativeMailsPath = "~/Files/AdministrativeMails/";
+        public const string AdministrativeMailsPath = "~/Files/Ach/";
 
         /// <summary>
         /// پرونده آدرس های مسدود (همان که ApiIpBlockerAttribute و MvcIpBlockerAttribute می خوانند)

@@ -171,24 +171,17 @@ namespace Domino.CommonResource.Enums
         GetSystemSettings = 139,
         [ResourceEnumField(FaName = "ویرایش تنظیمات سامانه", Group = "تنظیمات سامانه", AccountFilter = false)]
         SetSystemSettings = 140,
-        [ResourceEnumField(FaName = "فعال کردن کاربر", Group = "سایر")]
-        ActiveUser = 1002,
-        [ResourceEnumField(FaName = "افزودن", Group = "سایر")]
-        Add = 1003,
+        ActiveUser = Unlock,
+        Add = Post,
         [ResourceEnumField(FaName = "مسدود کردن حساب کاربری", Group = "سایر")]
         BlockAccount = 1004,
-        [ResourceEnumField(FaName = "تغییر رمز عبور", Group = "سایر")]
-        ChangePassword = 1005,
-        [ResourceEnumField(FaName = "نامشخص", Group = "سایر")]
-        Empty = 1006,
-        [ResourceEnumField(FaName = "مشاهده همه رکوردها", Group = "سایر")]
-        GetAll = 1007,
-        [ResourceEnumField(FaName = "گزارش سرویس ها", Group = "سایر")]
-        GetApiReport = 1008,
+        ChangePassword = ForceChangePassword,
+        Empty = NoName,
+        GetAll = FilterBy,
+        GetApiReport = SendLogExceptionWarning,
         [ResourceEnumField(FaName = "مشاهده گره های شرکت", Group = "سایر")]
         GetCompanyNodes = 1009,
-        [ResourceEnumField(FaName = "گزارش خطاها و فضای لاگ", Group = "سایر")]
-        GetExceptionAndCapacityReport = 1010,
+        GetExceptionAndCapacityReport = SendLogCapacityWarning,
         [ResourceEnumField(FaName = "مشاهده مدیر", Group = "سایر")]
         GetManager = 1011,
         [ResourceEnumField(FaName = "مشاهده مدیر گره جاری", Group = "سایر")]
@@ -201,21 +194,16 @@ namespace Domino.CommonResource.Enums
         GetRecursiveManager = 1015,
         [ResourceEnumField(FaName = "مشاهده کارکنان زیرمجموعه مستقیم", Group = "سایر")]
         GetUnderlyingEmployees = 1016,
-        [ResourceEnumField(FaName = "توکن نامعتبر", Group = "سایر")]
-        InvalidToken = 1017,
+        InvalidToken = TokenIsExpired,
         [ResourceEnumField(FaName = "فهرست زبان ها", Group = "سایر")]
         ListOfCultures = 1018,
-        [ResourceEnumField(FaName = "ورود به سامانه", Group = "سایر")]
-        Login = 1019,
-        [ResourceEnumField(FaName = "احراز هویت ورود", Group = "سایر")]
-        Login_Authenticate = 1020,
+        Login = GetToken,
+        Login_Authenticate = SendOTP,
         [ResourceEnumField(FaName = "ورود یک مرحله ای", Group = "سایر")]
         OneStepLogin = 1021,
         [ResourceEnumField(FaName = "جستجو", Group = "سایر")]
         Search = 1022,
-        [ResourceEnumField(FaName = "ابطال نشست کاربر", Group = "سایر")]
-        SessionInvalidation = 1023,
-        [ResourceEnumField(FaName = "ورود سیستمی", Group = "سایر")]
-        SystemLogin = 1024
+        SessionInvalidation = TokenIsExpired,
+        SystemLogin = GetToken
    }
 }

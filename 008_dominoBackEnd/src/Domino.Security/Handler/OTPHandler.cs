@@ -12,16 +12,15 @@ namespace Domino.Security.Handler
         static private readonly List<OTPViewModel> OtpList = new List<OTPViewModel>();
         static private readonly object _lock = new object();
         public static OTPViewModel GetOtpViewModel(User user) {
-            return new OTPViewModel { Date = DateTime.Now, UserId = user.Id, UserName = user.UserName, FullName= user.FullName };
+            return new OTPViewModel { Date = DateTime.Now, UserId = user.Id, UserName = user.UserName, FullName= user.FullName, Email = user.Email };
         }
         public static OTPViewModel FindOtpUser(string username) {
             return OtpList.FirstOrDefault(a => a.UserName.ToLower() == username.ToLower());
         }
         public static void LogOTP(OTPViewModel otp) {
             lock (_lock) {
-                if (FindOtpUser(otp.UserName) == null) {
-                    OtpList.Add(otp);
-                }
+                OtpList.Remove(FindOtpUser(otp.UserName));
+                OtpList.Add(otp);
             }
         }
         public static void DeleteOTP(string username) {

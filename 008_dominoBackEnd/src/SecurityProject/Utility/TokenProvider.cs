@@ -154,7 +154,7 @@ namespace Domino.Security.Utility
         private static bool IsNotBasicToken(string token)
         {
             return !string.IsNullOrWhiteSpace(token)
-                   && token.StartsWith("Basic ")
+                   && !token.StartsWith("Basic ")
                    && !token.EndsWith("Basic ");
         }
 

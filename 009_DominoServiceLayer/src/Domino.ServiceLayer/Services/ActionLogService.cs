@@ -350,7 +350,7 @@ namespace Domino.ServiceLayer
             {
                 logList = logList.Where(x => FilterModel.ActionNames.Contains(x.ActionName)).ToList();
             }
-            var result = logList.GroupBy(x => x.UserId).ToList().Select(x => x.OrderByDescending(a => a.Date).FirstOrDefault()).ToList().OrderBy("CreatedByUserId", 1).ToList();
+            var result = logList.GroupBy(x => x.UserId).ToList().Select(x => x.OrderByDescending(a => a.Date).FirstOrDefault()).ToList().OrderBy("UserId", 1).ToList();
             return result;
         }
 

@@ -1,19 +1,20 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Text;
 
 namespace Domino.Utility.Helper
 {
     /// <summary>
-    /// ثبت رویدادها در فایل روزانه App_Data/Logs/yyyy-MM-dd.log سایت (بیرون از سایت، کنار برنامه)
+    /// ثبت رویدادها در فایل ApplicationLogs/{title}.txt سایت (همان که ReportGeneratorService می خواند؛ بیرون از سایت، کنار برنامه)
     /// </summary>
     public static class Logger
     {
         private static readonly object SyncRoot = new object();
 
         // در سایت، پوشه پایه برنامه همان ریشه سایت است
-        public static string LogFolder => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "App_Data", "Logs");
+        public static string LogFolder => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ApplicationLogs");
 
         public static void WriteEntry(string title, params string[] lines)
         {
@@ -21,7 +22,8 @@ namespace Domino.Utility.Helper
                 .AppendFormat("{0:yyyy-MM-dd HH:mm:ss.fff} [{1}]", DateTime.Now, title)
                 .AppendLine();
 
-            foreach (var line in lines ?? new string[0])
+            // a trailing null (as callers pass for "no details") adds no line: the readers resume from the last line
+            foreach (var line in (lines ?? new string[0]).Where(line => line != null))
                 entry.Append('\t').AppendLine(line);
 
             try
@@ -29,7 +31,7 @@ namespace Domino.Utility.Helper
                 lock (SyncRoot)
                 {
                     Directory.CreateDirectory(LogFolder);
-                    File.AppendAllText(Path.Combine(LogFolder, DateTime.Now.ToString("yyyy-MM-dd") + ".log"), entry.ToString(), Encoding.UTF8);
+                    File.AppendAllText(Path.Combine(LogFolder, title + ".txt"), entry.ToString(), Encoding.UTF8);
                 }
             }
             catch (IOException e)

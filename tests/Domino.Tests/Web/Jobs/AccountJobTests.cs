@@ -81,6 +81,45 @@ namespace Domino.Tests.Web.Jobs
             }
         }
 
+        /// <summary>Runs an MVC action inside its action filters ([ValidateCaptcha], [MvcLogger], ...) as ControllerActionInvoker does.</summary>
+        private sealed class FilteredAction : ControllerActionInvoker
+        {
+            public static ActionResult Run(Controller controller, string method, object model)
+            {
+                var info = typeof(MvcAccount).GetMethods().Single(m => m.Name == method && m.GetParameters().Single().ParameterType == model.GetType());
+                var action = new ReflectedActionDescriptor(info, method, new ReflectedControllerDescriptor(controller.GetType()));
+                var filters = new FilterInfo(FilterProviders.Providers.GetFilters(controller.ControllerContext, action)).ActionFilters;
+                return new FilteredAction().InvokeActionMethodWithFilters(controller.ControllerContext, filters, action, new Dictionary<string, object> { { "model", model } }).Result;
+            }
+        }
+
+        [Fact]
+        public void TheLoginChecksItsCaptchaAndIsListedInTheLoginHistory()
+        {
+            using (var site = new JobSite())
+            {
+                SeedUser(site);
+                site.Db.OnProcedure(SqlStoreProcedures.SpGetListOfEntities, input => ((SpGetListOfEntitiesInput)input).IdList.Select(c => new CompanyViewModel { Id = c.Id, Name = "Holding" }));
+                var account = site.Mvc<MvcAccount>();
+                var login = new LoginViewModel { UserName = "ali", Password = Password, Captcha = "4321" };
+
+                var noCaptcha = Assert.IsType<HttpStatusCodeResult>(FilteredAction.Run(account, "GetToken", login));
+                Assert.Equal((int)CustomHttpStatusCodes.CaptchaValueError, noCaptcha.StatusCode);
+
+                // the captcha cookie as getcaptcha issues it, and the posted answer
+                System.Web.HttpContext.Current.Request.Cookies.Add(new System.Web.HttpCookie("captchastring", Domino.Security.Utility.CaptchaHelpers.Encrypt(4321)));
+                account.ValueProvider = new NameValueCollectionValueProvider(new System.Collections.Specialized.NameValueCollection { { "Captcha", "4321" } }, System.Globalization.CultureInfo.InvariantCulture);
+                var token = (TokenViewModel)Assert.IsType<JsonNetResult>(FilteredAction.Run(account, "GetToken", login)).ResponseBody;
+
+                site.UseToken(MiniToken(token));
+                var history = site.GetFrom("api/actionlog/getloginhistory");
+                Assert.True(history.IsSuccessStatusCode, Body(history));
+                var entry = Assert.Single(JobSite.Json(history)["models"]);
+                Assert.Equal((int)ActionResultState.Success, (int)entry["resultState"]);
+                Assert.Equal(0, (int)JobSite.Json(history)["failedLoginCount"]);
+            }
+        }
+
         [Fact]
         public void AForcedPasswordChangeSignsInWithTheNewPassword()
         {

@@ -38,7 +38,7 @@ namespace Domino.ActionLogger.Filter
         {
             var userName = "";
             _actionArguments.TryGetValue(ReportColumnFaNames.UserName, out userName);
-            if (SystemConfigs.IgnoreAccountLog == false && SystemConfigs.IgnoreLoginLog == false && !userName.IsSystemAdmin())
+            if (SystemConfigs.IgnoreAccountLog == false && SystemConfigs.IgnoreLoginLog == false && userName?.IsSystemAdmin() != true)
             {
                 var actionName = filterContext.GetActionName();
                 if (_actionsToLog.Contains(actionName))

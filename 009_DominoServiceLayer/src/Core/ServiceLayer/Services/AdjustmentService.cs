@@ -102,7 +102,7 @@ namespace Domino.ServiceLayer
         string NormalizeFormula(string content, out bool isChanged)
         {
             string pattern = @"((?:OwnerPost|OwnerShare)\[\d+((.|·)\d+)?\])";
-            var ss = @"(^|[^\d\w]){1}\d+((.|·)\d+)?((?:-L|-R|-Bot|-Top|-NO)[\d])({1}[^\d\w]|$)";
+            var ss = @"(^|[^\d\w]){1}\d+((.|·)\d+)?((?:-L|-R|-Bot|-Top|-NO)[\d])([^\d\w]|$){1}";
             string pattern1 = $@"({ss})";
             isChanged = false;
 
@@ -112,7 +112,7 @@ namespace Domino.ServiceLayer
             {
                 isChanged = true;
 
-                matches.ForEach(match =>
+                matches.Distinct().ToList().ForEach(match =>
                 {
                     content = content.Replace(match, "{" + match + "}");
                 });
@@ -123,7 +123,7 @@ namespace Domino.ServiceLayer
             if (matches.Any())
             {
                 isChanged = true;
-                matches.ForEach(match =>
+                matches.Distinct().ToList().ForEach(match =>
                 {
                     content = content.Replace(match, "{" + match + "}");
                 });
@@ -134,7 +134,7 @@ namespace Domino.ServiceLayer
             if (matches.Any())
             {
                 isChanged = true;
-                matches.ForEach(match =>
+                matches.Distinct().ToList().ForEach(match =>
                 {
                     var newMatch = match.Replace("·", ".");
                     newMatch = newMatch.Substring(0, newMatch.LastIndexOf("-"));

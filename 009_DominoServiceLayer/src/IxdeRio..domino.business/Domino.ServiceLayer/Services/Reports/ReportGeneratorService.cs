@@ -28,7 +28,7 @@ namespace Domino.ServiceLayer
 
         public void UpdateReportTemplatesForVersion306()
         {
-            var filePath = HostingEnvironment.MapPath("~//ServiceLayer/Services/Reports/BusinessRuleEnforcement.txt");
+            var filePath = HostingEnvironment.MapPath("~/ApplicationLogs/Keystone log - Processing.txt");
             var periodId = 0;
             var reportId = 0;
             if (File.Exists(filePath))
@@ -67,7 +67,7 @@ namespace Domino.ServiceLayer
                                     unitOfWork.MarkAsChanged(reportContent);
                                     ResetLinkSourcePeriods(periodId1, reportContent.ReportTemplateId);
                                     unitOfWork.BulkCommit();
-                                    Domino.Utility.Helper.Logger.WriteEntry("Keystone log - Processing", $"{periodId1},{reportContent.ReportTemplateId}", null);
+                                    Domino.Utility.Helper.Logger.WriteEntry("Keystone log - Processing", $"Period:{periodId1}-ReportTemplate:{reportContent.ReportTemplateId}", null);
                                     reportId = reportContent.ReportTemplateId;
                                 }
 

@@ -100,7 +100,7 @@ namespace Domino.ServiceLayer
                 if (codeGroupedMatches.HasItems())
                 {
                     needToSave = true;
-                    codeGroupedMatches.ForEach(i =>
+                    codeGroupedMatches.Distinct().ToList().ForEach(i =>
                     {
                         nodeValue.Formula = nodeValue.Formula.Replace(i, $"[{i}]");
                     });
@@ -111,7 +111,7 @@ namespace Domino.ServiceLayer
                 if (nodeIdGroupedMatches.HasItems())
                 {
                     needToSave = true;
-                    nodeIdGroupedMatches.ForEach(i =>
+                    nodeIdGroupedMatches.Distinct().ToList().ForEach(i =>
                     {
                         nodeValue.Formula = nodeValue.Formula.Replace(i, $"'{i}'");
                     });
@@ -122,7 +122,7 @@ namespace Domino.ServiceLayer
                 if (matches.HasItems())
                 {
                     needToSave = true;
-                    matches.ForEach(i =>
+                    matches.Distinct().ToList().ForEach(i =>
                     {
                         nodeValue.Formula = nodeValue.Formula.Replace(i, string.Concat("{", i, "}"));
                     });

@@ -353,6 +353,7 @@ namespace Domino.ServiceLayer
 		{
 
 			var count = reportTemplates.Count(x => x.ReportContent.Summary == null);
+			var templateIds = reportTemplates.Where(x => x.ReportContent.Summary == null).OrderBy(t => t.Id).Select(t => t.Id).ToList();
 
 			const int page = 10;
 
@@ -362,11 +363,10 @@ namespace Domino.ServiceLayer
 
 			for (var i = 0; i < totalPages; i++)
 			{
+				var pageIds = templateIds.Skip(i * page).Take(page).ToList();
 				var templates = reportTemplates.Include(v => v.ReportContent)
-					.Where(x => x.ReportContent.Summary == null)
+					.Where(x => pageIds.Contains(x.Id))
 					.OrderBy(t => t.Id)
-					.Skip(i * page)
-					.Take(page)
 					.ToList();
 
 				foreach (var template in templates)
