@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Domino.Tests.Web.Jobs
 {
-    /// <summary>J28: admin housekeeping (api/dominoendpoint/removetokens signs every user out).</summary>
+    /// <summary>J28: admin housekeeping (api/dominoendpoint/removetokens signs every user out; reformatformulas).</summary>
     [Collection("TestSite")]
     public class AdminJobTests
     {
@@ -24,6 +24,22 @@ namespace Domino.Tests.Web.Jobs
 
                 var again = site.Post("api/dominoendpoint/removetokens", null);
                 Assert.Equal(CustomHttpStatusCodes.Unauthorized, (CustomHttpStatusCodes)again.StatusCode);
+            }
+        }
+
+        [Fact]
+        public void ReformattingFormulasWrapsEachReferenceOnce()
+        {
+            using (var site = new JobSite())
+            {
+                var node = new NodeValue { Id = 1, TreeId = 3, Formula = "[12]+[12]-'7'" };
+                site.Db.Seed(node);
+                site.Db.Seed(new AdjustmentItem { Id = 1, AdjustmentAutoItem = new Domino.DomainClasses.DomainClasses.AdjustmentAutoItem { AdjustmentItemId = 1, BaseFormula = "[12]*2" } });
+
+                var r = site.Post("api/dominoendpoint/reformatformulas", null);
+
+                Assert.True(r.StatusCode == HttpStatusCode.OK, r.Content?.ReadAsStringAsync().Result);
+                Assert.Equal("[[12]]+[[12]]-''7''", node.Formula);
             }
         }
 
