@@ -177,7 +177,8 @@ namespace Domino.CommonResource.Enums
         BlockAccount = 1004,
         ChangePassword = ForceChangePassword,
         Empty = NoName,
-        GetAll = FilterBy,
+        [ResourceEnumField(FaName = "مشاهده همه رکوردها", Group = "سایر")]
+        GetAll = 1007,
         GetApiReport = SendLogExceptionWarning,
         [ResourceEnumField(FaName = "مشاهده گره های شرکت", Group = "سایر")]
         GetCompanyNodes = 1009,
