@@ -83,7 +83,7 @@ namespace Domino.ServiceLayer
 
             GetTableCollection(referencePeriodId).DeleteOne(filter);
 
-            noSqlContext.DropCollection(BuildCollectionName(code.Value, periodId));
+            noSqlContext.DropCollection(BuildCollectionName(code.Value, periodId), referencePeriodId);
         }
 
         public int GetLastPriority(int periodId, int referencePeriodId)

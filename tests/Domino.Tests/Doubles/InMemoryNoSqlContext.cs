@@ -50,6 +50,7 @@ namespace Domino.Tests.Doubles
         public IMongoCollection<T> Set<T>(string collectionName, int periodId) where T : class => Set<T>(collectionName, PeriodDatabase(periodId));
 
         public void DropCollection(string collectionName) => _collections.Remove(DatabaseName + "." + collectionName);
+        public void DropCollection(string collectionName, int periodId) => _collections.Remove(PeriodDatabase(periodId) + "." + collectionName);
 
         public void Dispose() { }
     }

@@ -12,7 +12,8 @@ namespace Domino.CommonResource.Patterns
         public const string AcceptableColumnTypes = @"^(T|C|D|V|N|L|E)$";
         // An operand of a node formula ([node:101]+[node:102]) once FormulaValidator has removed its brackets and symbols.
         public const string Variable = @"\d+";
-        public const string TableColumnFunctionName = @"node:";
+        // ...or of a document's formula, whose table columns are read as [3] (FormulaExtractor)
+        public const string TableColumnFunctionName = @"(node:)?";
         public const string GeneralTableColumnFunctionName = @"node:";
         public const string ExactCompareFunctionName = @"(Exact)";
         public const string VariantCompareFunctionName = @"(Variant)";

@@ -54,6 +54,11 @@ namespace Domino.DataLayer.Context
             _mongoDb.DropCollection(collectionName);
         }
 
+        public void DropCollection(string collectionName, int periodId)
+        {
+            _mongoClient.GetDatabase($"{_dbAddress}-{periodId}").DropCollection(collectionName);
+        }
+
         #endregion
 
         #region [ Dispose ]

@@ -9,5 +9,6 @@ namespace Domino.DataLayer.Contracts
         IMongoCollection<T> Set<T>(string collectionName, string databaseName) where T : class;
         IMongoCollection<T> Set<T>(string collectionName, int periodId) where T : class;
         void DropCollection(string collectionName);
+        void DropCollection(string collectionName, int periodId);
     }
 }

@@ -40,7 +40,7 @@ namespace Domino.ServiceLayer
             foreach (var availableMapping in mappings)
             {
                 var selectedMappingCodes =
-                    availableMapping.MappingCodes.Where(mappingCode => mappingCode.BalanceDataCode == model.Code)
+                    availableMapping.MappingCodes.Where(mappingCode => model.Codes.Contains(mappingCode.BalanceDataCode))
                         .ToList();
                 if (selectedMappingCodes.Count == 0)
                     continue;

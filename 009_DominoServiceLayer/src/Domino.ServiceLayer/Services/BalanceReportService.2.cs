@@ -91,8 +91,8 @@ namespace Domino.ServiceLayer
             var groupCompanyData = balanceData.Where(a => a.CompanyId == group.Value).ToList();
             if (!groupCompanyData.Any())
                 return null;
-            var sumCreditor = groupCompanyData.Sum(a => a.TotalCreditor + a.CreditorBalance);
-            var sumDebtor = groupCompanyData.Sum(a => a.TotalDebtor + a.DebtorBalance);
+            var sumCreditor = groupCompanyData.Sum(a => a.Creditors());
+            var sumDebtor = groupCompanyData.Sum(a => a.Debtors());
             if (sumCreditor == 0 && sumDebtor == 0)
                 return null;
             return new TrialColumnDataModel
@@ -107,8 +107,8 @@ namespace Domino.ServiceLayer
 
         private TotalColumnDataModel BuildTotalColumn(SelectItem group, AccountType accountType, List<GroupBalanceReport> balanceData, bool useConfirmedBalance)
         {
-            var sumCreditor = useConfirmedBalance ? balanceData.Sum(a => a.TotalCreditor + a.ConfirmedCreditorBalance) : balanceData.Sum(a => a.TotalCreditor + a.CreditorBalance);
-            var sumDebtor = useConfirmedBalance ? balanceData.Sum(a => a.TotalDebtor + a.ConfirmedDebtorBalance) : balanceData.Sum(a => a.TotalDebtor + a.DebtorBalance);
+            var sumCreditor = useConfirmedBalance ? balanceData.Sum(a => a.TotalCreditor + a.ConfirmedCreditorFlow) : balanceData.Sum(a => a.Creditors());
+            var sumDebtor = useConfirmedBalance ? balanceData.Sum(a => a.TotalDebtor + a.ConfirmedDebtorFlow) : balanceData.Sum(a => a.Debtors());
 
             if (sumCreditor == 0 && sumDebtor == 0)
                 return null;

@@ -106,9 +106,9 @@ namespace Domino.ServiceLayer
             switch (model.PropertyName)
             {
                 // چک نام یکتاست
-                case nameof(DynamicDocument.Title):
+                case "title":
                     return IsPropertyValueUnique(periodId, referencePeriodId, model.GetStringId(), model.GetStringValue());
-                case nameof(DynamicDocument.Code):
+                case "code":
                     return IsRepetitiveCode(periodId, referencePeriodId, model.GetStringId(), model.GetIntValue());
                 default:
                     return false;

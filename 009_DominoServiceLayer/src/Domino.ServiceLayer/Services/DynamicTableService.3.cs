@@ -97,7 +97,7 @@ namespace Domino.ServiceLayer
         public TablePageModel TablesFilterBy(TableFilterModel model)
         {
             var schemes = FindNonPatternTables(model.ReferencePeriodId, model.PeriodId).ToList()
-                .Where(t => model.ShowArchived || !(t.ArchivedPeriods?.Contains(model.PeriodId) ?? t.Archived))
+                .Where(t => model.ShowArchived || !(t.Archived || t.ArchivedPeriods?.Contains(model.PeriodId) == true))
                 .ToList();
 
             if (!string.IsNullOrEmpty(model.SearchKey))
@@ -122,7 +122,7 @@ namespace Domino.ServiceLayer
             list.ForEach(t =>
             {
                 t.ReferencePeriodId = model.ReferencePeriodId;
-                t.Archived = schemes.First(s => s.Id.ToString() == t.Id).ArchivedPeriods?.Contains(model.PeriodId) ?? t.Archived;
+                t.Archived = t.Archived || schemes.First(s => s.Id.ToString() == t.Id).ArchivedPeriods?.Contains(model.PeriodId) == true;
             });
 
             response.Total = list.Count;

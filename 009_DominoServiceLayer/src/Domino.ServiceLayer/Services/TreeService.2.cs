@@ -242,8 +242,8 @@ namespace Domino.ServiceLayer
         /// </summary>
         private Tuple<List<ErrorMessage>, List<NodeViewModel>> a(int periodId, int companyId, int rootGroup, List<int> companyIds, int? referencePeriod)
         {
-            var rootGroupNode = GetNode(rootGroup, periodId);
-            return AddConsolidationNodesUnder(periodId, companyId, new List<NodeViewModel> { rootGroupNode }, companyIds, referencePeriod);
+            var rootGroupNodes = GetConsolidationParentNodes(periodId).Where(n => n.CreatedByCategoryId == rootGroup).ToList();
+            return AddConsolidationNodesUnder(periodId, companyId, rootGroupNodes, companyIds, referencePeriod);
         }
 
         /// <summary>
@@ -251,14 +251,19 @@ namespace Domino.ServiceLayer
         /// </summary>
         private Tuple<List<ErrorMessage>, List<NodeViewModel>> cyw(int periodId, List<int> companyIds)
         {
-            var parents = unitOfWork.CallProcedure<NodeViewModel>(Domino.DataLayer.Constants.SqlStoreProcedures.SpGetNodes, new Domino.DataLayer.ProcedureInputs.SpGetNodesInput
+            var parents = GetConsolidationParentNodes(periodId);
+            var period = periodSet.FirstOrDefault(p => p.Id == periodId);
+
+            return AddConsolidationNodesUnder(periodId, period?.CreatedByCategoryId ?? 0, parents, companyIds, periodId);
+        }
+
+        private List<NodeViewModel> GetConsolidationParentNodes(int periodId)
+        {
+            return unitOfWork.CallProcedure<NodeViewModel>(Domino.DataLayer.Constants.SqlStoreProcedures.SpGetNodes, new Domino.DataLayer.ProcedureInputs.SpGetNodesInput
             {
                 QueryType = QueryType.SelectConsolidationBranches,
                 PeriodId = periodId
             }).Where(n => n.NodeType == NodeType.ConsolidateParentNode).ToList();
-            var period = periodSet.FirstOrDefault(p => p.Id == periodId);
-
-            return AddConsolidationNodesUnder(periodId, period?.CreatedByCategoryId ?? 0, parents, companyIds, periodId);
         }
 
         #endregion

@@ -193,7 +193,7 @@ namespace Domino.ServiceLayer
             {
                 var computationalDocumentPropertiesViewModel = _mapper.Map<ComputationalDocumentPropertiesViewModel>(item.ComputationalProperties());
                 computationalDocumentPropertiesViewModel.SourceTableConditionAggregation = string.IsNullOrEmpty(computationalDocumentPropertiesViewModel.SourceTableCondition) ? string.Empty : conditionTranslator.GetAggregationPhrase(computationalDocumentPropertiesViewModel.SourceTableCondition);
-                foreach (var field in computationalDocumentPropertiesViewModel.SourceFieldFormulas.Where(x => x.ComputeType == Enums.DynaimcTableEnums.ComputeType.Formula))
+                foreach (var field in computationalDocumentPropertiesViewModel.SourceFieldFormulas.Where(x => x.ComputeType == Enums.DynaimcTableEnums.ComputeType.Formula && x.Formula != null))
                 {
                     field.Value = field.Formula;
                 }

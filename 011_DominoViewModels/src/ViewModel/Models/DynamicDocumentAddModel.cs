@@ -240,7 +240,7 @@ namespace Domino.ViewModels
                 return;
             }
 
-            foreach (var formula in properties.SourceFieldFormulas.Where(a => a.ComputeType == ComputeType.ArmotizationCalculation))
+            foreach (var formula in properties.SourceFieldFormulas.Where(a => a.ComputeType == ComputeType.ArmotizationCalculation || a.Value is Newtonsoft.Json.Linq.JArray))
             {
                 formula.Value = JsonConvert.DeserializeObject<List<int>>(formula.Value.ToString());
             }

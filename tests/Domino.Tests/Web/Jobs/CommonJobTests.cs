@@ -75,13 +75,15 @@ namespace Domino.Tests.Web.Jobs
         }
 
         [Theory]
-        [InlineData("[node:101]*2", true)]
-        [InlineData("[node:101*2", false)]
-        public void NodeFormulaIsValidWithItsBracketsClosed(string formula, bool valid)
+        [InlineData(ControllerName.Tree, "[node:101]*2", true)]
+        [InlineData(ControllerName.Tree, "[node:101*2", false)]
+        [InlineData(ControllerName.DynamicDocument, "[3]*1.5", true)]
+        [InlineData(ControllerName.DynamicDocument, "[3*1.5", false)]
+        public void FormulaIsValidWithItsBracketsClosed(ControllerName controller, string formula, bool valid)
         {
             using (var site = Open())
             {
-                var r = site.Post("api/common/postisValidFormula", new FormulaViewModel { Formula = formula, ControllerName = ControllerName.Tree });
+                var r = site.Post("api/common/postisValidFormula", new FormulaViewModel { Formula = formula, ControllerName = controller });
                 Assert.True(r.StatusCode == HttpStatusCode.OK, r.Content.ReadAsStringAsync().Result);
                 Assert.Equal(valid, (bool)JobSite.Json(r));
             }

@@ -23,7 +23,7 @@ namespace Domino.Tests.Web.Jobs
             site.Db.Seed(new Period { Id = PeriodId, ReferencePeriod = ReferencePeriodId });
             site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = 1, CompanyType = CompanyType.DirectCompany },
                 new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = ReferencePeriodId },
-                PermissionType.DynamicTableFilterBy, PermissionType.DynamicTablePost, PermissionType.DynamicTableDataFilterBy, PermissionType.Consolidate,
+                PermissionType.DynamicTableFilterBy, PermissionType.DynamicTablePost, PermissionType.DynamicTableDelete, PermissionType.DynamicTableDataFilterBy, PermissionType.Consolidate,
                 PermissionType.DominoEndpointGetTableScheme, PermissionType.DominoEndpointReceiveData);
             return site;
         }
@@ -71,6 +71,13 @@ namespace Domino.Tests.Web.Jobs
                 var data = JobSite.Json(site.GetFrom($"api/dynamictabledata/filterby?tableId={id}&pageNumber=1&pageSize=10"));
                 Assert.Equal(2, (int)data["total"]);
                 Assert.Equal(rows.Select(r => r["_id"].ToString()), data["list"].Select(r => (string)r["id"]));
+
+                // Deleting the table drops its rows (kept in the reference period's database) and answers the last priority of the others.
+                Assert.Empty(JobSite.Json(site.Post("api/dynamictable/post", NewTable("Costs")))["errors"]);
+                var deleted = JobSite.Json(site.Post("api/dynamictable/delete", new IdNameHolderModel<string> { Id = id }));
+                Assert.Empty(deleted["errors"]);
+                Assert.Empty(site.Mongo.Documents($"Tab_{code}_{PeriodId}", ReferencePeriodId));
+                Assert.Equal(site.Mongo.Documents("Table", ReferencePeriodId).Single(d => d["Name"] == "Costs")["Priority"].ToInt32(), (int)deleted["lastPriority"]);
             }
         }
 

@@ -41,7 +41,7 @@ namespace Domino.Tests.Web.Jobs
                 var tree = site.Db.Set<Tree>().Single();
                 Assert.Equal(new object[] { 900, "Balance", "10001", PeriodId, CompanyId }, new object[] { tree.Id, tree.Name, tree.Code, tree.PeriodId, tree.CreatedByCategoryId });
 
-                site.Db.OnProcedure(SqlStoreProcedures.SpGetCompleteTree, _ => new[]
+                site.Db.OnProcedure(SqlStoreProcedures.SpGetCompleteTree, i => ((SpGetCompleteTreeInput)i).TreeId != 900 ? new NodeViewModel[0] : new[]
                 {
                     new NodeViewModel { Id = 900, Name = "Balance", Code = "10001", NodeType = NodeType.Group },
                     new NodeViewModel { Id = 901, ParentId = 900, RootId = 900, Name = "Cash", Code = "1000101", NodeType = NodeType.Account }
@@ -80,7 +80,8 @@ namespace Domino.Tests.Web.Jobs
         [Fact]
         public void ConsolidationSettingShowsItsCompaniesAndTakesANewOne()
         {
-            // The setting is stored as TreeSettingType.Actual and read through ConsolidatedSetting: the root group's companies, 11 selected.
+            // The setting is stored as TreeSettingType.Actual and read through ConsolidatedSetting: the root group's companies, 11 selected;
+            // a company added to it gets its node under the root group's consolidation parent nodes.
             using (var site = new JobSite())
             {
                 var companies = new[] { new CompanyViewModel { Id = 11, ParentId = CompanyId, Name = "A" }, new CompanyViewModel { Id = 12, ParentId = CompanyId, Name = "B" } };
@@ -88,8 +89,8 @@ namespace Domino.Tests.Web.Jobs
                     .Seed(new TreeSetting { Id = 1, PeriodId = PeriodId, TreeSettingType = TreeSettingType.Actual, Setting = "[11]" });
                 site.Db.OnProcedure(SqlStoreProcedures.SpGetHierarchy, _ => companies)
                     .OnProcedure(SqlStoreProcedures.SpGetListOfEntities, i => companies.Where(c => ((SpGetListOfEntitiesInput)i).IdList.Any(d => d.Id == c.Id)))
-                    .OnProcedure(SqlStoreProcedures.SpGetNodes, i => ((SpGetNodesInput)i).QueryType == QueryType.SingleNode
-                        ? new[] { new NodeViewModel { Id = CompanyId, RootId = 900, Pattern = 2, NodeType = NodeType.ConsolidateParentNode } } : new NodeViewModel[0])
+                    .OnProcedure(SqlStoreProcedures.SpGetNodes, i => ((SpGetNodesInput)i).QueryType == QueryType.SelectConsolidationBranches
+                        ? new[] { new NodeViewModel { Id = 940, RootId = 900, Pattern = 2, NodeType = NodeType.ConsolidateParentNode, CreatedByCategoryId = CompanyId } } : new NodeViewModel[0])
                     .OnProcedure(SqlStoreProcedures.SpGenerateNewIdCode, _ => new[] { new SelectItem { Value = 950, Text = "100101" } });
                 site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = CompanyId, CompanyType = CompanyType.Group, IsRoot = true },
                     new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = PeriodId }, PermissionType.HierarchyMapping, PermissionType.TreePutTreeSetting);

@@ -34,7 +34,7 @@ namespace Domino.Tests.Web.Jobs
             using (var site = Open(new TokenCompanyInfo { Id = GroupId, CompanyType = CompanyType.Group }))
             {
                 site.Db.Seed(new Tree { Id = TreeId, PeriodId = PeriodId, CurrencyType = CurrencyType.Rial })
-                    .Seed(new GroupBalanceReport { Id = 1, PeriodId = PeriodId, TreeId = TreeId, NodeId = NodeId, CompanyId = 11, DebtorFlow = 600 },
+                    .Seed(new GroupBalanceReport { Id = 1, PeriodId = PeriodId, TreeId = TreeId, NodeId = NodeId, CompanyId = 11, TotalDebtor = 500, DebtorFlow = 100 },
                           new GroupBalanceReport { Id = 2, PeriodId = PeriodId, TreeId = TreeId, NodeId = NodeId, CompanyId = 12, CreditorFlow = 300 })
                     .OnProcedure(SqlStoreProcedures.SpGetListOfEntities, _ => new[] { new CompanyViewModel { Id = 11, Name = "Alpha" }, new CompanyViewModel { Id = 12, Name = "Beta" } })
                     .OnProcedure(SqlStoreProcedures.SpGetNodes, input => ((SpGetNodesInput)input).QueryType == QueryType.SingleNode
@@ -47,6 +47,7 @@ namespace Domino.Tests.Web.Jobs
                     .Seed(new BalanceReport { Id = 1, PeriodId = 17, TreeId = TreeId, NodeId = 5001, DebtorFlow = 70 });
                 var query = $"?treeId={TreeId}&nodeId={NodeId}&companyId=-1&sortProperty=Title&pageNumber=1&pageSize=10";
 
+                // Company 11's balance is its opening total and its flow (500 + 100), counted once.
                 var trial = site.GetFrom("api/balancereportdata/filterby" + query);
                 Assert.True(trial.StatusCode == HttpStatusCode.OK, trial.Content.ReadAsStringAsync().Result);
                 var rows = JobSite.Json(trial)["list"];

@@ -75,7 +75,7 @@ namespace Domino.Security.Filters
 
         private bool IsLastUploadTimeNotExpired(DateTime? lastUploadTime)
         {
-            var currentDate = DateTime.Now;
+            var currentDate = DateTime.UtcNow;
             var totalSeconds = (currentDate - lastUploadTime)?.TotalSeconds;
             var differenceSeconds = SystemConfigs.UploadTimeSpanSeconds;
             return totalSeconds <= differenceSeconds;

@@ -547,8 +547,8 @@ namespace Domino.ServiceLayer
 
                             row.Cells.Add(new FormDataCellViewModel
                             {
-                                Name = $"{modelValue.Key}",
-                                Order = modelValue.Key,
+                                Name = $"{field.Order}",
+                                Order = field.Order,
                                 Value = singleValue
                             });
                         }

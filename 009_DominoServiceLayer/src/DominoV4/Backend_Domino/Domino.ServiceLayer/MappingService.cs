@@ -124,7 +124,7 @@ namespace Domino.ServiceLayer
             }
 
             var existedRules = mappingTemplates.Where(c =>
-                    c.PeriodId == model.PeriodId && (nodeIds.Contains(c.NodeId) || nodeIds.Contains(c.SubstituteNodeId)))
+                    c.PeriodId == model.PeriodId && c.SubstituteNodeId > 0 && (nodeIds.Contains(c.NodeId) || nodeIds.Contains(c.SubstituteNodeId)))
                 .ToList();
 
             if (isAdding && existedRules.Any(c => c.NodeId == model.NodeId))

@@ -5,6 +5,7 @@ using Domino.ViewModels;
 using Domino.Utility.Extensions;
 using Domino.CommonResource.Attributes;
 using Domino.CommonResource.Enums;
+using Domino.DataLayer.ProcedureInputs;
 
 namespace Domino.AppConfig.Pakage.AutoMapper
 {
@@ -62,7 +63,24 @@ namespace Domino.AppConfig.Pakage.AutoMapper
             CreateMap<Company, CompanyViewModel>().ForMember(x => x.CurrencyName, opt => opt.MapFrom(src => src.CurrencyType)).ForMember(x => x.Name, opt => opt.MapFrom(src => src.AliasName));
             CreateMap<CompanyAddModel, Company>().ForMember(x => x.AliasName, opt => opt.MapFrom(src => src.Name)).ForMember(x => x.CurrencyType, opt => opt.MapFrom(src => src.CurrencyName));
             // A copied report template is a new row (AutoMapper would hand back the same instance); its content is copied on its own
-            CreateMap<ReportTemplate, ReportTemplate>().ForMember(x => x.Id, opt => opt.Ignore()).ForMember(x => x.ReportContent, opt => opt.Ignore());
+            CreateMap<ReportTemplate, ReportTemplate>().ForMember(x => x.Id, opt => opt.Ignore()).ForMember(x => x.ReportContent, opt => opt.Ignore())
+                .ForMember(x => x.Locked, opt => opt.Ignore()).ForMember(x => x.LockedByUserId, opt => opt.Ignore()).ForMember(x => x.LockTime, opt => opt.Ignore());
+            // Copies of a branch, a table and a mapping are new objects (a table or a mapping a new row)
+            CreateMap<NodeViewModel, NodeViewModel>();
+            CreateMap<DomainClasses.DocumentBaseModels.Table, DomainClasses.DocumentBaseModels.Table>().ForMember(x => x.Id, opt => opt.Ignore());
+            CreateMap<Mapping, Mapping>().ForMember(x => x.Id, opt => opt.Ignore());
+            // A tree is searched by its Id (TreeId of Sp_GetCompleteTree)
+            CreateMap<SearchTreeViewModel, SpGetCompleteTreeInput>().ForMember(x => x.TreeId, opt => opt.MapFrom(src => src.Id))
+                .ForMember(x => x.SearchCodeOnly, opt => opt.MapFrom(src => src.SearchOnlyCode)).ForMember(x => x.SearchNameOnly, opt => opt.MapFrom(src => src.SearchOnlyName))
+                .ForMember(x => x.BranchSelection, opt => opt.MapFrom(src => src.BranchSelectable.GetValueOrDefault()));
+            // A refreshed node is sent with its ids as strings (id, pi)
+            CreateMap<NodeViewModel, NodeRefreshModel>().ForMember(x => x.StrId, opt => opt.MapFrom(src => src.Id.ToString())).ForMember(x => x.StrParentId, opt => opt.MapFrom(src => src.ParentId.ToString()));
+            CreateMap<Tree, SelectItem>().ForMember(x => x.Value, opt => opt.MapFrom(src => src.Id)).ForMember(x => x.Text, opt => opt.MapFrom(src => src.Name));
+            CreateMap<Tree, TreeCurrencySelectItem>().ForMember(x => x.Value, opt => opt.MapFrom(src => src.Id)).ForMember(x => x.Text, opt => opt.MapFrom(src => src.Name));
+            // An adjustment's tags (a JSON list of tag ids) are read from Tag (FillTagList puts their names in Tags)
+            CreateMap<Adjustment, AdjustmentViewModel>().ForMember(x => x.Tag, opt => opt.MapFrom(src => src.Tags)).ForMember(x => x.Tags, opt => opt.Ignore());
+            // A new node mapping's destination is the model's node
+            CreateMap<MappingDataAddModel, NodeMapping>().ForMember(x => x.DestinationNodeId, opt => opt.MapFrom(src => src.NodeId));
             CreateMap<FormValueSetModel, FormValue>().ForMember(x => x.CompanyId, opt => opt.MapFrom(src => src.CreatedByCategoryId)).ForMember(x => x.UserId, opt => opt.MapFrom(src => src.CreatedByUserId));
             // Applying mapping rules reads the sheet's unmapped rows by SheetId
             CreateMap<RuleApplyModel, MappingDataCollectionModel>().ForMember(x => x.SheetId, opt => opt.MapFrom(src => src.BalanceSheetId));

@@ -160,8 +160,8 @@ namespace Domino.Web.Controllers.Api
             if (error != null)
             {
                 response.Errors.Add(error);
-                _tableService.Value.FillResponseModel(response, periodId,
-                    refPeriodId);
+                _tableService.Value.FillResponseModel(response, refPeriodId,
+                    periodId);
                 return Ok(response);
             }
 
@@ -170,8 +170,8 @@ namespace Domino.Web.Controllers.Api
             if (error1 != null)
             {
                 response.Errors.Add(error1);
-                _tableService.Value.FillResponseModel(response, periodId,
-                    refPeriodId);
+                _tableService.Value.FillResponseModel(response, refPeriodId,
+                    periodId);
                 return Ok(response);
             }
 
@@ -190,8 +190,8 @@ namespace Domino.Web.Controllers.Api
                     (periodId, refPeriodId, item.Priority));
             }
 
-            _tableService.Value.FillResponseModel(response, periodId, 
-                refPeriodId);
+            _tableService.Value.FillResponseModel(response, refPeriodId, 
+                periodId);
             return Ok(response);
         }
 

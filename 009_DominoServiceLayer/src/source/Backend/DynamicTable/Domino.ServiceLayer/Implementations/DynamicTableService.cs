@@ -93,7 +93,7 @@ namespace Domino.ServiceLayer
                     foreach (var item in g.List)
                     {
                         var scheme = schemes.FirstOrDefault(m => m.Id.ToString() == item.Id);
-                        item.Archived = scheme.ArchivedPeriods?.Contains(filters.PeriodId) ?? scheme.Archived;
+                        item.Archived = scheme.Archived || scheme.ArchivedPeriods?.Contains(filters.PeriodId) == true;
                     }
                 }
             }

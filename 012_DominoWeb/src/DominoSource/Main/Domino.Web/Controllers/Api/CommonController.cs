@@ -519,7 +519,7 @@ namespace Domino.Web.Controllers.Api
                 () =>
                 {
                     var path = FindPath.FindImageUploadPath(location);
-                    var fileName = $"{Guid.NewGuid()}.{model.FileType.ToString().ToLower()}";
+                    var fileName = $"{Guid.NewGuid()}";
                     return FileUtility.UploadImage(model.FileBytes, path,fileName);
                 },
                 () =>

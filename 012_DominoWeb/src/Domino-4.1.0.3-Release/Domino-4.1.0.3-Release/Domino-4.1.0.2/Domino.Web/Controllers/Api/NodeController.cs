@@ -291,6 +291,35 @@ namespace Domino.Web.Controllers.Api
             return Ok(response);
         }
 
+        [HttpPost]
+        [CheckPeriod]
+        [CheckConsolidationProcess]
+        [PermissionRequired]
+        [Route("api/tree/putnode")]
+        public async Task<IHttpActionResult> Put([FromBody] NodeEditModel model)
+        {
+            MiniTokenData currentData = GetUserData();
+            model.PeriodId = currentData.Period.Id;
+            model.ReferencePeriod = currentData.Period.ReferencePeriod;
+            model.CompanyId = currentData.Company.Id;
+            model.CompanyType = currentData.Company.CompanyType;
+            model.UserId = currentData.User.UserId;
+            _treeService.Value.ExtractInfoToUpdate(model);
+            List<NodeUpdateModel> nodes = _treeService.Value.CompleteNodesToUpdate(model);
+            NodeErrorMessage permissionError = CheckUserRightPermissions(nodes, _tokenHandler.Value.GetPermissionsByUser(currentData.User.UserName));
+            if (permissionError != null)
+            {
+                return Ok(_treeService.Value.BuildResponseModel(model, null, nodes, new List<NodeErrorMessage> { permissionError }));
+            }
+
+            List<NodeErrorMessage> errors = _treeService.Value.ValidateNodesToUpdate(model, nodes);
+            List<int> refreshedNodes = _treeService.Value.InsertNodes(nodes.Where(a => a.ModificationTypes.Contains(ModificationType.Added)).ToList(), model.PeriodId, model.TreeId, errors);
+            refreshedNodes.AddRange(_treeService.Value.UpdateNodes(nodes.Where(a => !a.ModificationTypes.Contains(ModificationType.Added)).ToList(), model, errors));
+            await _nodeService.Value.AddOrUpdateCachedNodesAsync(model.PeriodId, model.TreeId);
+
+            return Ok(_treeService.Value.BuildResponseModel(model, refreshedNodes, nodes, errors));
+        }
+
         [HttpGet]
         [PermissionRequired(PermissionType.ChangeStructure)]
         [Route("api/nodevaluepart/filterby")]
