@@ -64,7 +64,7 @@ namespace Domino.Tests.Domain
 
             var title = kind == "year" ? Titles.FinancialYear : kind == "month" ? " " + Titles.FinancialMonth : Titles.FinancialPeriod;
             Assert.EndsWith(title + persianEnd, period.Title);
-            Assert.Equal((StateType.OpenedAndActive, SubmitState.SubmitWip, false), (period.StateType, period.SubmitState, period.Closed));
+            Assert.Equal((StateType.Active, SubmitState.NotSubmitted, false), (period.StateType, period.SubmitState, period.Closed));
         }
 
         [Fact]

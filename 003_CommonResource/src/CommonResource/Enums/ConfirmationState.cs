@@ -9,19 +9,12 @@ namespace Domino.CommonResource.Enums
         Temporary = 1,
         [ResourceEnumField(FaName = "تایید شده")]
         Confirmed = 2,
-        [ResourceEnumField(FaName = "تغییر")]
         Change = Confirmed,
-        [ResourceEnumField(FaName = "تایید دائم")]
         ConfirmedPermanent = Confirmed,
-        [ResourceEnumField(FaName = "نامشخص")]
         None = Temporary,
-        [ResourceEnumField(FaName = "باز")]
         Open = Confirmed,
-        [ResourceEnumField(FaName = "پیش نویس")]
         Temp = Temporary,
-        [ResourceEnumField(FaName = "تایید نشده")]
         Unconfirmed = Temporary,
-        [ResourceEnumField(FaName = "در انتظار تایید")]
         WaitingForConfirm = Temporary
     }
 }

@@ -7,10 +7,10 @@ namespace Domino.CommonResource.Enums
         DefaultTemplateStyle,
         DefaultMagazineStyle,
         DefaultTemplatePreviewOptions,
-        PreviewMagazineAfterPdfUpload,
-        PreviewTableTemplateAfterPdfUpload,
-        PreviewTableTemplateOptions,
-        TemplatePreview,
-        TemplatePreviewOption
+        PreviewMagazineAfterPdfUpload = DefaultMagazineStyle,
+        PreviewTableTemplateAfterPdfUpload = DefaultTemplateStyle,
+        PreviewTableTemplateOptions = DefaultTemplatePreviewOptions,
+        TemplatePreview = DefaultTemplatePreviewOptions,
+        TemplatePreviewOption = DefaultTemplatePreviewOptions
     }
 }

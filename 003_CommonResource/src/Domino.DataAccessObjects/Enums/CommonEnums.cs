@@ -74,15 +74,15 @@ namespace Domino.CommonResource.Enums
         SelectConsolidationNodes = 14,
         AncestorsOfList = 15,
         GetDescendents = 16,
-        GetFormulasByCodeList = 17,
-        GetNode = 18,
-        GetNodeAncestors = 19,
+        GetFormulasByCodeList = SelectByConsolidateCompany,
+        GetNode = Record,
+        GetNodeAncestors = AncestorsOfList,
         GetNodeEffected = 20,
         GetNodeFormulas = 21,
-        NodesByCodeList = 22,
-        NodesByIdList = 23,
-        NodesDescendents = 24,
-        SingleNode = 25
+        NodesByCodeList = SelectByCodeList,
+        NodesByIdList = SelectByIdList,
+        NodesDescendents = SelectDescendentsByIdList,
+        SingleNode = Record
     }
 
     public enum ReportEntity
@@ -102,18 +102,18 @@ namespace Domino.CommonResource.Enums
         ActionLog = 13,
         BindCell = 14,
         Adjustment = 15,
-        AdjustmentItem = 16,
-        BalanceSheetComplete = 17,
-        BalanceSheetSimple = 18,
-        CellBind = 19,
-        CompanyInfoReport = 20,
-        NodeMapping = 21,
+        AdjustmentItem = AdjustmentItems,
+        BalanceSheetComplete = CompleteBalanceSheet,
+        BalanceSheetSimple = SimpleBalanceSheet,
+        CellBind = BindCell,
+        CompanyInfoReport = CompanyInfo,
+        NodeMapping = NodeMappingReport,
         NodeReport = 22,
-        NodeValue = 23,
-        UserActivity = 24,
-        WorksheetCompanyTrial = 25,
-        WorksheetGroupTotal = 26,
-        WorksheetGroupTrial = 27
+        NodeValue = TreeNodes,
+        UserActivity = ActionLog,
+        WorksheetCompanyTrial = TrialBalanceForCompany,
+        WorksheetGroupTotal = TotalBalanceForGroup,
+        WorksheetGroupTrial = TrialBalanceForGroup
     }
 
     public enum ReportFunctions
@@ -190,8 +190,7 @@ namespace Domino.CommonResource.Enums
         NoAvailableRoomToPlaceDataOnTheDestinationNode = 12,
         [Description("گره ها از قبل در دوره وجود دارند")]
         NodesAlreadyExistInPeriod = 13,
-        [Description("بدون خطا")]
-        None = 14,
+        None = NoError,
         [Description("کد کافی برای گره جدید وجود ندارد")]
         NotEnoughCodeForNewNode = 15,
         [Description("قرار دادن در برگ امکان پذیر نیست")]
@@ -211,15 +210,15 @@ namespace Domino.CommonResource.Enums
         Failed = 2,
         Succeed = 3,
         PasswordRequired = 4,
-        ACCOUNT_PROPOSED = 5,
-        Claimed = 6,
-        NEW_ACCOUNT = 7,
+        ACCOUNT_PROPOSED = Succeed,
+        Claimed = Succeed,
+        NEW_ACCOUNT = Waiting,
         NeedPassword = PasswordRequired,
         Ok = Succeed,
-        PasswordExpired = 8,
-        PasswordProvided = 9,
-        Started = 10,
-        UnClaimed = 11
+        PasswordExpired = PasswordRequired,
+        PasswordProvided = Succeed,
+        Started = Waiting,
+        UnClaimed = Waiting
     }
 
     public enum ScopeAccess
@@ -431,7 +430,7 @@ namespace Domino.CommonResource.Enums
         DominoWebInsightPortalUrl = 101,
         [ResourceEnumField(FaName = "مشتری خارجی",
             Group = "SSO", DataType = TableEnums.DataType.String)]
-        ExternalClient = 102
+        ExternalClient = Client
     }
 
     public enum SortDirection : byte
@@ -449,58 +448,32 @@ namespace Domino.CommonResource.Enums
 
         [ResourceEnumField(FaName = " فعال", Color = Color.Green)]
         Active = 1,
-        [ResourceEnumField(FaName = "تایید شده")]
-        Approved = 2,
-        [ResourceEnumField(FaName = "ردیف عادی")]
-        CommonRow = 3,
-        [ResourceEnumField(FaName = "کامل")]
-        Complete = 4,
-        [ResourceEnumField(FaName = "تکمیل شده")]
-        Completed = 5,
-        [ResourceEnumField(FaName = "قطعی")]
-        Definite = 6,
-        [ResourceEnumField(FaName = "غیر فعال", Color = Color.Red)]
+        Approved = Active,
+        CommonRow = Active,
+        Complete = Active,
+        Completed = Active,
+        Definite = Active,
         Disable = Disabled,
-        [ResourceEnumField(FaName = "پیش نویس")]
-        Draft = 7,
-        [ResourceEnumField(FaName = "ردیف تایید شده ویرایش شده")]
-        EditedConfirmedRow = 8,
-        [ResourceEnumField(FaName = " فعال", Color = Color.Green)]
+        Draft = Disabled,
+        EditedConfirmedRow = Disabled,
         Enable = Active,
-        [ResourceEnumField(FaName = " فعال", Color = Color.Green)]
         Enabled = Active,
-        [ResourceEnumField(FaName = "نهایی شده")]
         Finalized = Active,
-        [ResourceEnumField(FaName = "پنهان")]
-        Hidden = 10,
-        [ResourceEnumField(FaName = "غیر فعال", Color = Color.Red)]
+        Hidden = Disabled,
         InActive = Disabled,
-        [ResourceEnumField(FaName = "غیر فعال", Color = Color.Red)]
         Inactive = Disabled,
-        [ResourceEnumField(FaName = "اولیه")]
-        Initial = 11,
-        [ResourceEnumField(FaName = "سطح آخر ناقص")]
-        LackOfCompleteLastLevel = 12,
-        [ResourceEnumField(FaName = "ویرایش شده")]
-        Modified = 13,
-        [ResourceEnumField(FaName = "جدید")]
-        New = 14,
-        [ResourceEnumField(FaName = "عادی")]
-        Normal = 15,
-        [ResourceEnumField(FaName = "تعیین نشده")]
-        NotSet = 16,
-        [ResourceEnumField(FaName = "باز و فعال")]
-        OpenedAndActive = 17,
-        [ResourceEnumField(FaName = "غیرفعال")]
-        Passive = 18,
-        [ResourceEnumField(FaName = "ثبت شده")]
+        Initial = Disabled,
+        LackOfCompleteLastLevel = Disabled,
+        Modified = Active,
+        New = Active,
+        Normal = Active,
+        NotSet = Active,
+        OpenedAndActive = Active,
+        Passive = Disabled,
         Posted = Active,
-        [ResourceEnumField(FaName = "اصلی")]
-        Primary = 20,
-        [ResourceEnumField(FaName = "موقت")]
-        Temporary = 21,
-        [ResourceEnumField(FaName = "حذف شده")]
-        Deleted = 22
+        Primary = Active,
+        Temporary = Active,
+        Deleted = Disabled
     }
 
     public enum Subject
@@ -522,23 +495,18 @@ namespace Domino.CommonResource.Enums
         Confirmed = 2,
         [ResourceEnumField(FaName = "برگشت شده")]
         Rejected = 3,
-        [ResourceEnumField(FaName = "جاری")]
-        Current = 4,
-        [ResourceEnumField(FaName = "پیش نویس")]
-        Draft = 5,
-        [ResourceEnumField(FaName = "دریافت شده")]
-        Received = 6,
-        [ResourceEnumField(FaName = "بررسی شده")]
-        Reviewed = 7,
-        [ResourceEnumField(FaName = "در حال ارسال")]
-        SubmitWip = 8
+        Current = NotSubmitted,
+        Draft = NotSubmitted,
+        Received = Submitted,
+        Reviewed = Confirmed,
+        SubmitWip = NotSubmitted
     }
 
     public enum TableName
     {
         Unknown = 0,
         Period = 1,
-        GroupPeriod = 2
+        GroupPeriod = Period
     }
 
     [ResourceEnum(ArrayName = "taxonomy")]
@@ -634,7 +602,7 @@ namespace Domino.CommonResource.Enums
         Period = 3,
         Permissions = 4,
         MappingEnabled = 5,
-        Mapping = 6
+        Mapping = MappingEnabled
     }
 
     public enum Topic
@@ -971,8 +939,8 @@ namespace Domino.CommonResource.Enums
         UserHelp = 4,
         Page = 5,
         CompanyLogo = 7,
-        Domino = 8,
-        Logo = 9
+        Domino = None,
+        Logo = CompanyLogo
     }
 
     public enum UserSettingKey
@@ -980,8 +948,8 @@ namespace Domino.CommonResource.Enums
         Unknown = 0,
         MagazinePdf = 1,
         MagazinePdfPage = 2,
-        MagazineMultiPagePdfOptions = 3,
-        MagazineSinglePagePdfOptions = 4
+        MagazineMultiPagePdfOptions = MagazinePdf,
+        MagazineSinglePagePdfOptions = MagazinePdfPage
     }
 
     public enum ValueDisplay
@@ -1111,7 +1079,7 @@ namespace Domino.CommonResource.Enums
     {
         List = 0,
         TreeView = 1,
-        Normal = 2
+        Normal = TreeView
     }
 
     public enum XbrlDataType

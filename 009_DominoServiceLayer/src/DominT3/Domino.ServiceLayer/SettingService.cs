@@ -308,7 +308,7 @@ namespace Domino.ServiceLayer
             var settingKey = key?.ParseEnum(default(PeriodSettingKey));
             return GetPeriodSettings(periodId)
                 .Where(setting => settingKey == null || setting.Key == settingKey)
-                .Select(setting => new SettingKeyValue { Key = setting.Key.ToString(), Value = setting.Value }).ToList();
+                .Select(setting => new SettingKeyValue { Key = setting.Key.GetDescription(), Value = setting.Value }).ToList();
         }
 
         public void CopyPeriodSettings(int sourcePeriodId, int destinationPeriodId, string userId)
@@ -453,7 +453,7 @@ namespace Domino.ServiceLayer
         public List<SecurityItemEditModel> GetSecurityItems()
         {
             List<SecurityItemEditModel> SecurityItems = new List<SecurityItemEditModel>();
-            var items = EnumExtensions.GetValues<Domino.CommonResource.Enums.SecurityItem>();
+            var items = EnumExtensions.GetValues<Domino.CommonResource.Enums.SecurityItem>().Distinct();
             foreach (var item in items)
             {
                 var attr = item.GetResourceField();
@@ -462,7 +462,7 @@ namespace Domino.ServiceLayer
                     SecurityItemEditModel model = new SecurityItemEditModel
                     {
                         Id = Convert.ToInt32(item),
-                        Title = item.ToString(),
+                        Title = item.GetDescription(),
                         Description = attr.FaName,
                         Value = SystemConfigs.GetSecurityItemValue((SecurityItem)item),
                         GroupName = attr.Group,
@@ -480,7 +480,7 @@ namespace Domino.ServiceLayer
             var res = new CommonResponse();
 
             List<KeyValuePair<SecurityItem, object>> ItemsToRestart = new List<KeyValuePair<SecurityItem, object>>();
-            var items = Domino.Utility.Extensions.EnumExtensions.GetValues<Domino.CommonResource.Enums.SecurityItem>();
+            var items = Domino.Utility.Extensions.EnumExtensions.GetValues<Domino.CommonResource.Enums.SecurityItem>().Distinct();
             foreach (Domino.CommonResource.Enums.SecurityItem binderType in items)
             {
                 var updateItem = updateItems.FirstOrDefault(x => x.Key == (int)binderType);

@@ -23,7 +23,6 @@ namespace Domino.Utility.Helper
                 case UplaodLocation.Page:
                     return UploadPathes.PagePath;
                 case UplaodLocation.CompanyLogo:
-                case UplaodLocation.Logo:
                     return UploadPathes.CompanyLogoPath;
                 default:
                     return UploadPathes.GeneralPath;

@@ -62,8 +62,7 @@ namespace Domino.Utility.Helper
                 { SecurityItem.UploadTimeSpanSeconds, 10 },
                 { SecurityItem.ShouldCheckFileName, false },
                 { SecurityItem.DeleteFileAfterDownload, false },
-                { SecurityItem.DominoWebInsightPortalUrl, "" },
-                { SecurityItem.ExternalClient, "" }
+                { SecurityItem.DominoWebInsightPortalUrl, "" }
             };
 
             _userDefinedConfigs = new Dictionary<SecurityItem, object>();

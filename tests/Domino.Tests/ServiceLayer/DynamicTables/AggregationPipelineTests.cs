@@ -30,7 +30,7 @@ namespace Domino.Tests.ServiceLayer.DynamicTables
             var match = Service().GroupFiltering(document, new TableViewModel(), new TableViewModel(), new List<BsonDocument>())["$match"].AsBsonDocument;
 
             Assert.Equal(expectedPeriod, match[DynamicTitles.PeriodId.ToLower()].AsInt32);
-            Assert.Equal((int)StateType.Normal, match[DynamicTitles.StateType].AsInt32);
+            Assert.Equal((int)StateType.Active, match[DynamicTitles.StateType].AsInt32);
             Assert.Equal(new BsonDocument("$exists", false), match[DynamicTitles.Temp]);
         }
 

@@ -30,8 +30,8 @@ namespace Domino.Tests.ServiceLayer.Services
             string user = Guid.NewGuid().ToString(), other = Guid.NewGuid().ToString();
             var company = new Random().Next(100000, int.MaxValue);
 
-            settings.SetSettings(Settings(user, company, "Theme", "dark", "XbrlActivation", "True", "DefaultTemplateStyle", "s1"));
-            settings.SetSettings(Settings(user, company, "Theme", "light", "DefaultTemplateStyle", "s2"));
+            settings.SetSettings(Settings(user, company, "Theme", "dark", "XbrlActivation", "True", "CustomReportInfo", "s1"));
+            settings.SetSettings(Settings(user, company, "Theme", "light", "CustomReportInfo", "s2"));
             settings.SetSettings(Settings(other, company, "Theme", "blue"));
 
             var loaded = settings.LoadSettings(user, company, company).ToDictionary(s => s.Key, s => s.Value);
@@ -41,15 +41,15 @@ namespace Domino.Tests.ServiceLayer.Services
                 ["Theme"] = "light",
                 ["XbrlActivation"] = "True",
                 ["AutoSetComparativesForImperoStatementTb"] = "True",
-                ["DefaultTemplateStyle"] = "s2"
+                ["CustomReportInfo"] = "s2"
             }, loaded);
             Assert.Single(app.Db.Set<PeriodSetting>());
         }
 
         [Theory]
-        [InlineData("PreviewTableTemplateAfterPdfUpload", ErrorCodes.UserDoesNotHavePermissionToSetTableTemplateDefaultStyle)]
-        [InlineData("PreviewMagazineAfterPdfUpload", ErrorCodes.UserDoesNotHavePermissionToSetMagazineDefaultStyle)]
-        [InlineData("TemplatePreview", ErrorCodes.UserDoesNotHavePermissionToSetTableTemplatePreviewOptions)]
+        [InlineData("DefaultTemplateStyle", ErrorCodes.UserDoesNotHavePermissionToSetTableTemplateDefaultStyle)]
+        [InlineData("DefaultMagazineStyle", ErrorCodes.UserDoesNotHavePermissionToSetMagazineDefaultStyle)]
+        [InlineData("DefaultTemplatePreviewOptions", ErrorCodes.UserDoesNotHavePermissionToSetTableTemplatePreviewOptions)]
         public void GuardedPeriodSettingsNeedTheirPermission(string key, string error)
         {
             var result = app.Get<ISettingService>().SetSettings(Settings("u", 7, key, "True"));

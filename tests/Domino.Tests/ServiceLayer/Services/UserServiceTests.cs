@@ -78,7 +78,7 @@ namespace Domino.Tests.ServiceLayer.Services
         public void PassiveOrTamperedUsersAreRefused()
         {
             var user = CreateUser();
-            user.StateType = StateType.Passive;
+            user.StateType = StateType.Disabled;
             Assert.Equal(CustomHttpStatusCodes.UserPassive, users.AuthenticateUser("maryam", Password).Item2);
 
             // the profile code binds the hash to the user: a hash copied from elsewhere does not sign in

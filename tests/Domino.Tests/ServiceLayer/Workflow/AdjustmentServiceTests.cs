@@ -26,7 +26,7 @@ namespace Domino.Tests.ServiceLayer.Workflow
                 Assert.Equal(2, copy.PeriodId);
                 Assert.NotEqual(100001, copy.Code);
                 Assert.Equal(5, copy.Priority);
-                Assert.Equal(ConfirmationState.Unconfirmed, copy.ConfirmationState);
+                Assert.Equal(ConfirmationState.Temporary, copy.ConfirmationState);
                 Assert.Equal(2, Assert.Single(copy.AdjustmentItems).PeriodId);
             }
         }

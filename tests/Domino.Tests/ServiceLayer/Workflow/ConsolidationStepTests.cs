@@ -41,7 +41,7 @@ namespace Domino.Tests.ServiceLayer.Workflow
         [Fact]
         public async Task CopyPeriodOntoItselfIsRefused()
         {
-            var response = await Service.CopyPeriodAsync(new PeriodCopyModel { PeriodCopyType = PeriodCopyType.Override, BasePeriodId = 7, DestinationPeriodId = 7 });
+            var response = await Service.CopyPeriodAsync(new PeriodCopyModel { PeriodCopyType = PeriodCopyType.Select, BasePeriodId = 7, DestinationPeriodId = 7 });
             Assert.Equal(ErrorCodes.UnableToCopyPeriodDataToItSelf, Assert.Single(response.Errors).Code);
         }
     }

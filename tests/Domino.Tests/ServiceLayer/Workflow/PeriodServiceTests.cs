@@ -15,7 +15,7 @@ namespace Domino.Tests.ServiceLayer.Workflow
     public class PeriodServiceTests
     {
         [Theory]
-        [InlineData(true, SubmitState.Draft, ErrorCodes.ClosedPeriodDeleteFailed)]
+        [InlineData(true, SubmitState.NotSubmitted, ErrorCodes.ClosedPeriodDeleteFailed)]
         [InlineData(false, SubmitState.Submitted, ErrorCodes.SubmittedPeriodDeleteFailed)]
         [InlineData(false, SubmitState.Confirmed, ErrorCodes.ConfirmedPeriodDeleteFailed)]
         public void ClosedOrSubmittedPeriodIsNotDeleted(bool closed, SubmitState submitState, string expected)

@@ -33,7 +33,7 @@ namespace Domino.Tests.Web.Jobs
             site.Db.Seed(user);
             site.Db.Seed(new CompanyBasic { Id = 1, IsRoot = true, Name = "Holding", CompanyType = CompanyType.DirectCompany });
             site.Db.Seed(new Company { Id = 1, PeriodId = 5, StateType = StateType.Active });
-            site.Db.Seed(new Period { Id = 5, ReferencePeriod = 5, CreatedByCategoryId = 1, StateType = StateType.Approved });
+            site.Db.Seed(new Period { Id = 5, ReferencePeriod = 5, CreatedByCategoryId = 1, StateType = StateType.Active });
             site.Db.Seed(new Access { Id = 1, Name = "all", AccessType = AccessType.Company, Permissions = new[] { new AccessPermission { AccessId = 1, PermissionType = PermissionType.ViewUsers } } });
             site.Db.Seed(new UserAccess { UserId = "u1", AccessId = 1, CompanyId = 1 });
             return user;
@@ -148,7 +148,7 @@ namespace Domino.Tests.Web.Jobs
                 var opened = site.Db.Set<User>().Single(u => u.UserName == "sso.user");
                 Assert.True(opened.SSOUser);
                 var answer = (SSOLoginResponseModel)Assert.IsType<JsonNetResult>(account.GetToken(new SsoTempTokenHolder { tt = (string)back.ViewBag.tt })).ResponseBody;
-                Assert.Equal(SSOLoginStatus.Started, answer.Status);
+                Assert.Equal((SSOLoginStatus.Waiting, "sso.user"), (answer.Status, answer.UserName));
             }
         }
 

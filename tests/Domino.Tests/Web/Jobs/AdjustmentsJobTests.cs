@@ -24,7 +24,7 @@ namespace Domino.Tests.Web.Jobs
             var site = new JobSite();
             site.Db.Seed(new Period { Id = PeriodId, ReferencePeriod = PeriodId, StartDate = Start, TimeEnd = End })
                 .Seed(new Tree { Id = TreeId, PeriodId = PeriodId, Name = "Reporting", TreeType = TreeType.Reporting })
-                .Seed(new Adjustment { Id = 1, PeriodId = PeriodId, TreeId = TreeId, Code = 100001, Priority = 1, Title = "Opening", StateType = StateType.Enabled })
+                .Seed(new Adjustment { Id = 1, PeriodId = PeriodId, TreeId = TreeId, Code = 100001, Priority = 1, Title = "Opening", StateType = StateType.Active })
                 .OnProcedure(SqlStoreProcedures.SpGetNodes, _ => new[] { new NodeViewModel { Id = NodeId, Code = "101", Name = "Cash", AccountType = AccountType.Debtor } })
                 .OnProcedure(SqlStoreProcedures.SpGetNodePath, _ => new[] { new NodePathViewModel { Id = NodeId, Code = "101", Name = "Cash", Path = "Assets/Cash" } });
             // The items' filter procedure lists the document's items, one page row and the documents.
@@ -35,7 +35,7 @@ namespace Domino.Tests.Web.Jobs
                 new[] { new AdjustmentItemPageModel() }, new AdjustmentSelectItem[0]
             });
             site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = 1, CompanyType = CompanyType.DirectCompany },
-                new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = PeriodId, StartDate = Start, TimeEnd = End, Closed = closed },
+                new TokenPeriodInfo { StateType = StateType.Active, Id = PeriodId, ReferencePeriod = PeriodId, StartDate = Start, TimeEnd = End, Closed = closed },
                 PermissionType.AdjustmentDocumentPost, PermissionType.AdjustmentDocumentItemPost, PermissionType.AdjustmentOptions);
             return site;
         }
@@ -83,7 +83,7 @@ namespace Domino.Tests.Web.Jobs
             {
                 site.Db.Seed(new AdjustmentItem { Id = 5, AdjustmentId = 1, PeriodId = PeriodId, TreeId = TreeId, NodeId = NodeId, Code = 1, Priority = 1, Creditor = 1500, AccountType = AccountType.Creditor });
                 site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = 1, CompanyType = CompanyType.DirectCompany },
-                    new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = PeriodId }, PermissionType.ShowAdjustmentInfoOfCurrentPeriod);
+                    new TokenPeriodInfo { StateType = StateType.Active, Id = PeriodId, ReferencePeriod = PeriodId }, PermissionType.ShowAdjustmentInfoOfCurrentPeriod);
 
                 var body = JobSite.Json(site.GetFrom("api/adjustmentdocumentitem/getItemInfo?AdjustmentId=1&ItemId=5"));
 

@@ -21,7 +21,7 @@ namespace Domino.Tests.Web.Jobs
         {
             var site = new JobSite();
             site.SignIn(new TokenUserInfo { UserId = userId, UserName = userId }, new TokenCompanyInfo { Id = CompanyId, CompanyType = CompanyType.DirectCompany },
-                new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = PeriodId },
+                new TokenPeriodInfo { StateType = StateType.Active, Id = PeriodId, ReferencePeriod = PeriodId },
                 PermissionType.BalanceSheetFilterBy, PermissionType.BalanceSheetPost, PermissionType.BalanceSheetDelete, PermissionType.EditDataTable,
                 PermissionType.ViewConsolidationTrees);
             return site;

@@ -18,7 +18,7 @@ namespace Domino.Tests.Web.Jobs
         {
             var site = new JobSite();
             site.SignIn(new TokenUserInfo { UserId = userId, UserName = "manager" }, new TokenCompanyInfo { Id = 1, CompanyType = CompanyType.Group, IsRoot = true },
-                new TokenPeriodInfo { Id = 5, ReferencePeriod = 5 }, PermissionType.CompanyFilterBy);
+                new TokenPeriodInfo { StateType = StateType.Active, Id = 5, ReferencePeriod = 5 }, PermissionType.CompanyFilterBy);
             return site;
         }
 

@@ -23,7 +23,7 @@ namespace Domino.Tests.Web.Jobs
                 .Seed(new Tag { Id = 1, Title = "Audit", ControllerName = ControllerName.Adjustment, DefaultForCompanyType = CompanyType.OperatingCompany })
                 .Seed(new Tree { Id = 1, PeriodId = PeriodId, Name = "Balance" });
             site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = CompanyId, CompanyType = CompanyType.OperatingCompany },
-                new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = PeriodId }, PermissionType.AdjustmentDocumentFilterBy);
+                new TokenPeriodInfo { StateType = StateType.Active, Id = PeriodId, ReferencePeriod = PeriodId }, PermissionType.AdjustmentDocumentFilterBy);
             return site;
         }
 

@@ -37,7 +37,7 @@ namespace Domino.Tests.Web.Jobs
         private static void SignIn(JobSite site, string userId, int companyId, CompanyType type)
         {
             site.SignIn(new TokenUserInfo { UserId = userId, UserName = "manager" }, new TokenCompanyInfo { Id = companyId, CompanyType = type, IsRoot = companyId == RootId },
-                new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = PeriodId },
+                new TokenPeriodInfo { StateType = StateType.Active, Id = PeriodId, ReferencePeriod = PeriodId },
                 PermissionType.CompanyFilterBy, PermissionType.CompanyPost, PermissionType.CompanyPut, PermissionType.CompanyDelete, PermissionType.CompanyInfoFilterBy, PermissionType.CompanyInfoPost,
                 PermissionType.CompanyInfoDataFilterBy, PermissionType.CompanyInfoDataPost);
         }
@@ -93,7 +93,7 @@ namespace Domino.Tests.Web.Jobs
             using (var site = Open())
             {
                 site.SignIn(new TokenUserInfo { UserId = "j6-viewer", UserName = "viewer" }, new TokenCompanyInfo { Id = RootId, CompanyType = CompanyType.Group, IsRoot = true },
-                    new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = PeriodId }, PermissionType.CompanyFilterBy);
+                    new TokenPeriodInfo { StateType = StateType.Active, Id = PeriodId, ReferencePeriod = PeriodId }, PermissionType.CompanyFilterBy);
                 Assert.True(site.GetFrom("api/company/filterby?sortProperty=Name&pageNumber=1&pageSize=10").IsSuccessStatusCode);
                 Assert.Equal((System.Net.HttpStatusCode)CustomHttpStatusCodes.ForceLogout, site.Post("api/company/delete", new IdNameHolderModel<int> { Id = 3 }).StatusCode);
             }

@@ -20,7 +20,7 @@ namespace Domino.Tests.Web.Jobs
         {
             var site = new JobSite();
             site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = CompanyId, CompanyType = CompanyType.DirectCompany },
-                new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = PeriodId }, permissions);
+                new TokenPeriodInfo { StateType = StateType.Active, Id = PeriodId, ReferencePeriod = PeriodId }, permissions);
             return site;
         }
 

@@ -28,7 +28,7 @@ namespace Domino.Tests.Web.Jobs
                 .Seed(new Company { Id = AffiliateId, PeriodId = GroupPeriodId, ParentId = GroupId })
                 .OnProcedure(SqlStoreProcedures.SpGetHierarchy, _ => new[] { new CompanyViewModel { Id = GroupId }, new CompanyViewModel { Id = AffiliateId, ParentId = GroupId, Name = "Affiliate" } });
             site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = GroupId, CompanyType = CompanyType.GroupCompany, IsRoot = true },
-                new TokenPeriodInfo { Id = GroupPeriodId, ReferencePeriod = GroupPeriodId, Title = "G", Closed = closed },
+                new TokenPeriodInfo { StateType = StateType.Active, Id = GroupPeriodId, ReferencePeriod = GroupPeriodId, Title = "G", Closed = closed },
                 PermissionType.GroupPeriodFilterBy, PermissionType.GroupPeriodPutSubmit, PermissionType.ConsolidatePost, PermissionType.SelectiveConsolidation, PermissionType.OwnershipModification);
             return site;
         }
@@ -38,21 +38,22 @@ namespace Domino.Tests.Web.Jobs
         {
             using (var site = Open())
             {
+                site.Db.Seed(new Period { Id = 9, ReferencePeriod = GroupPeriodId, GroupPeriod = GroupPeriodId, CreatedByCategoryId = AffiliateId, SubmitState = SubmitState.NotSubmitted, Title = "B" });
                 var list = site.GetFrom("api/groupperiod/filterby?sortProperty=Id&pageNumber=1&pageSize=10");
                 Assert.True(list.StatusCode == HttpStatusCode.OK, list.Content.ReadAsStringAsync().Result);
                 var received = JobSite.Json(list)["list"].Single();
                 Assert.Equal(AffiliatePeriodId, (int)received["id"]);
                 Assert.Equal("Affiliate", (string)received["companyName"]);
 
-                var r = site.Post("api/groupperiod/putsubmit", new PeriodSubmitModel { Id = AffiliatePeriodId, SubmitState = SubmitState.Received, Description = "ok" });
+                var r = site.Post("api/groupperiod/putsubmit", new PeriodSubmitModel { Id = AffiliatePeriodId, SubmitState = SubmitState.Confirmed, Description = "ok" });
                 Assert.True(r.StatusCode == HttpStatusCode.OK, r.Content.ReadAsStringAsync().Result);
                 var model = JobSite.Json(r)["models"].Single();
-                Assert.Equal((int)SubmitState.Received, (int)model["submitState"]);
+                Assert.Equal((int)SubmitState.Confirmed, (int)model["submitState"]);
                 Assert.Equal("Affiliate", (string)model["companyName"]);
-                Assert.Equal(SubmitState.Received, site.Db.Set<Period>().Find(AffiliatePeriodId).SubmitState);
+                Assert.Equal(SubmitState.Confirmed, site.Db.Set<Period>().Find(AffiliatePeriodId).SubmitState);
                 var history = site.Db.Set<OperationHistory>().Single();
-                Assert.Equal(TableName.GroupPeriod, history.TableName);
-                Assert.Equal(SubmitState.Received, history.SubmitState);
+                Assert.Equal(TableName.Period, history.TableName);
+                Assert.Equal(SubmitState.Confirmed, history.SubmitState);
                 Assert.Equal("ok", history.Description);
             }
         }
@@ -76,7 +77,7 @@ namespace Domino.Tests.Web.Jobs
         {
             using (var site = Open())
             {
-                site.Db.Seed(new Period { Id = 9, ReferencePeriod = GroupPeriodId, GroupPeriod = GroupPeriodId, CreatedByCategoryId = 4, Title = "B" }).Seed(new CompanyBasic { Id = 4, Name = "Beta", RootId = GroupId })
+                site.Db.Seed(new Period { Id = 9, ReferencePeriod = GroupPeriodId, GroupPeriod = GroupPeriodId, CreatedByCategoryId = 4, SubmitState = SubmitState.Submitted, Title = "B" }).Seed(new CompanyBasic { Id = 4, Name = "Beta", RootId = GroupId })
                     .Seed(new ConsolidatedPeriod { GroupPeriodId = GroupPeriodId, CompanyId = AffiliateId, CompanyPeriodId = AffiliatePeriodId }, new ConsolidatedPeriod { GroupPeriodId = GroupPeriodId, CompanyId = 4, CompanyPeriodId = 9 })
                     .OnProcedure(SqlStoreProcedures.SpGetHierarchy, _ => new[] { new CompanyViewModel { Id = GroupId }, new CompanyViewModel { Id = AffiliateId, ParentId = GroupId, Name = "Affiliate", MainCompany = true }, new CompanyViewModel { Id = 4, ParentId = GroupId, Name = "Beta" } });
                 var r = site.Post("api/consolidate/putownership", new OwnershipAddModel { OwnerId = AffiliateId, Companies = new List<OwnershipSetModel> { new OwnershipSetModel { AffiliateId = 4, DirectOwnership = 60 } } });

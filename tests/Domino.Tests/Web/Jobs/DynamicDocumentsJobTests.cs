@@ -37,7 +37,7 @@ namespace Domino.Tests.Web.Jobs
             site.Mongo.Set<Table>("Table", ReferencePeriodId).InsertOne(table);
             tableId = table.Id.ToString();
             site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = 1, CompanyType = CompanyType.DirectCompany },
-                new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = ReferencePeriodId },
+                new TokenPeriodInfo { StateType = StateType.Active, Id = PeriodId, ReferencePeriod = ReferencePeriodId },
                 PermissionType.DynamicDocumentFilterBy, PermissionType.DynamicDocumentPost, PermissionType.DynamicDocumentCopy, PermissionType.DynamicDocumentApplyCalculation);
             return site;
         }

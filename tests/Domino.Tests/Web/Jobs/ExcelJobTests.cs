@@ -24,7 +24,7 @@ namespace Domino.Tests.Web.Jobs
         {
             var site = new JobSite();
             site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = 1, Name = "Holding", CompanyType = CompanyType.DirectCompany },
-                new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = PeriodId, Title = "1402" }, PermissionType.BalanceSheetFilterBy);
+                new TokenPeriodInfo { StateType = StateType.Active, Id = PeriodId, ReferencePeriod = PeriodId, Title = "1402" }, PermissionType.BalanceSheetFilterBy);
             return site;
         }
 

@@ -28,7 +28,7 @@ namespace Domino.Tests.Web.Jobs
             site.Db.OnProcedure(SqlStoreProcedures.SpChecksOnTree, _ => new[] { 0 })
                 .OnProcedure(SqlStoreProcedures.SpGetNodes, _ => new[] { new NodeViewModel { Id = NodeId, Name = "Cash and bank", AccountType = AccountType.Asset } });
             site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = 1, CompanyType = CompanyType.DirectCompany },
-                new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = PeriodId }, PermissionType.GetMappingData);
+                new TokenPeriodInfo { StateType = StateType.Active, Id = PeriodId, ReferencePeriod = PeriodId }, PermissionType.GetMappingData);
             return site;
         }
 
@@ -92,7 +92,7 @@ namespace Domino.Tests.Web.Jobs
                 })
                 .OnProcedure(SqlStoreProcedures.SpGetNodes, _ => new[] { new NodeViewModel { Id = AccountNodeId, Code = "100", Name = "Cash", NodeType = NodeType.Account } });
             site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = 1, CompanyType = CompanyType.DirectCompany },
-                new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = PeriodId }, PermissionType.MappingRulePost, PermissionType.MappingRuleApply);
+                new TokenPeriodInfo { StateType = StateType.Active, Id = PeriodId, ReferencePeriod = PeriodId }, PermissionType.MappingRulePost, PermissionType.MappingRuleApply);
             return site;
         }
 
@@ -136,7 +136,7 @@ namespace Domino.Tests.Web.Jobs
                 site.Db.OnProcedure(SqlStoreProcedures.SpGetNodes, input => leaves.Where(n => ((SpGetNodesInput)input).NodeIdList.Any(i => i.Id == n.Id) || ((SpGetNodesInput)input).SingleNode == n.Id));
 
                 site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = 1, CompanyType = CompanyType.DirectCompany },
-                    new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = PeriodId }, PermissionType.MappingPostSubstituteNode);
+                    new TokenPeriodInfo { StateType = StateType.Active, Id = PeriodId, ReferencePeriod = PeriodId }, PermissionType.MappingPostSubstituteNode);
                 var response = site.Post("api/substitutenode/post", new { NodeId = 31, SubstituteId = 32 });
                 var body = JobSite.Json(response);
 

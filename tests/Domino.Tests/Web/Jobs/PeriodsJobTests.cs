@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using Domino.CommonResource.Constants;
@@ -52,7 +53,7 @@ namespace Domino.Tests.Web.Jobs
 
                 var period = site.Db.Set<Period>().Find(id);
                 Assert.Equal(CompanyId, period.CreatedByCategoryId);
-                Assert.Equal(SubmitState.SubmitWip, period.SubmitState);
+                Assert.Equal(SubmitState.NotSubmitted, period.SubmitState);
                 Assert.Equal(PreviousPeriodId, period.FirstComparativePeriod);
                 Assert.Contains(site.Db.Set<TreeSetting>(), s => s.PeriodId == id && s.TreeSettingType == TreeSettingType.Actual);
                 Assert.Equal(id, ((SpPeriodIdCompanyIdUserIdInput)site.Db.CallsOf(SqlStoreProcedures.SpCopyReferencePeriodTrees).Single().Item2).PeriodId);
@@ -60,6 +61,22 @@ namespace Domino.Tests.Web.Jobs
                 var history = JobSite.Json(site.GetFrom("api/period/gethistory?id=" + id));
                 Assert.False((bool)history["closingHistory"].Single()["closed"]);
                 Assert.Equal((int)SubmitState.NotSubmitted, (int)history["submitHistory"].Single()["submitState"]);
+            }
+        }
+
+        [Fact]
+        public void CreateCopyMakesANewPeriodWithTheBasePeriodsSettings()
+        {
+            using (var site = Open())
+            {
+                site.Db.Seed(new PeriodSetting { Id = 1, PeriodId = PreviousPeriodId, Key = PeriodSettingKey.DefaultTemplateStyle, Value = "s" })
+                    .Seed(new TreeSetting { Id = 2, PeriodId = PreviousPeriodId, TreeSettingType = TreeSettingType.Actual, Setting = "[2]" });
+                var copy = NewPeriod(GroupPeriodId);
+                var r = site.Post("api/period/postcopy", new PeriodCopyModel { BasePeriodId = PreviousPeriodId, PeriodCopyType = PeriodCopyType.Create, PeriodItems = new List<PeriodItems>(),
+                    GroupPeriod = copy.GroupPeriod, StartDate = copy.StartDate, TimeEnd = copy.TimeEnd, PeriodState = copy.PeriodState, PeriodType = copy.PeriodType, AuditState = copy.AuditState });
+                Assert.True(r.StatusCode == HttpStatusCode.OK, r.Content.ReadAsStringAsync().Result);
+                var id = (int)JobSite.Json(r)["models"].Single()["id"];
+                Assert.Equal("s", site.Db.Set<PeriodSetting>().Single(s => s.PeriodId == id && s.Key == PeriodSettingKey.DefaultTemplateStyle).Value);
             }
         }
 

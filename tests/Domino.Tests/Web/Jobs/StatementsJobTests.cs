@@ -20,7 +20,7 @@ namespace Domino.Tests.Web.Jobs
             var site = new JobSite();
             site.Db.Seed(new Period { Id = PeriodId, ReferencePeriod = PeriodId });
             site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = CompanyId, Name = "Co", CompanyType = CompanyType.DirectCompany },
-                new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = PeriodId, Closed = closed },
+                new TokenPeriodInfo { StateType = StateType.Active, Id = PeriodId, ReferencePeriod = PeriodId, Closed = closed },
                 PermissionType.MagazinePost, PermissionType.MagazineSavePages, PermissionType.Reporting_ViewCompaniesFinancialReports, PermissionType.ViewTemplate);
             return site;
         }

@@ -23,7 +23,7 @@ namespace Domino.Tests.Web.Jobs
         private static JobSite Open(TokenCompanyInfo company)
         {
             var site = new JobSite();
-            site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, company, new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = PeriodId },
+            site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, company, new TokenPeriodInfo { StateType = StateType.Active, Id = PeriodId, ReferencePeriod = PeriodId },
                 PermissionType.BalanceReportFilterBy, PermissionType.Worksheet_View);
             return site;
         }

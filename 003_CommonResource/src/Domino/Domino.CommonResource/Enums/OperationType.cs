@@ -5,9 +5,9 @@ namespace Domino.CommonResource.Enums
         Unknown = 0,
         PeriodCloseStateChange = 101,
         PeriodSubmitStateChange = 102,
-        Period = 103,
-        PeriodClose = 104,
-        PeriodSubmit = 105,
-        SubmitStateChange = 106
+        Period = PeriodCloseStateChange,
+        PeriodClose = PeriodCloseStateChange,
+        PeriodSubmit = PeriodSubmitStateChange,
+        SubmitStateChange = PeriodSubmitStateChange
     }
 }

@@ -10,17 +10,11 @@ namespace Domino.CommonResource.Enums
 
         [ResourceEnumField(FaName = "کپی به دوره مالی منتخب")]
         Select = 1,
-        [ResourceEnumField(FaName = "کپی به دوره مالی دیگر")]
-        CopyToOtherPeriod = 2,
-        [ResourceEnumField(FaName = "حذف")]
-        Erase = 3,
-        [ResourceEnumField(FaName = "صریح")]
-        Explicit = 4,
-        [ResourceEnumField(FaName = "جدید")]
-        New = 5,
-        [ResourceEnumField(FaName = "بازنویسی")]
-        Override = 6,
-        [ResourceEnumField(FaName = "قالب های منتخب")]
-        SelectedTemplates = 7
+        CopyToOtherPeriod = Select,
+        Erase = Select,
+        Explicit = Select,
+        New = Create,
+        Override = Select,
+        SelectedTemplates = Create
     }
 }

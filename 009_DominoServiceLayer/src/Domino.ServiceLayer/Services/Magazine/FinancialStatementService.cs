@@ -342,7 +342,7 @@ namespace Domino.ServiceLayer
                 ReferencePeriod = referencePeriod
             };
 
-            var savedSettings = _settingService.GetUserSetting(singlePage ? UserSettingKey.MagazineSinglePagePdfOptions.ToString() : UserSettingKey.MagazineMultiPagePdfOptions.ToString(), userId);
+            var savedSettings = _settingService.GetUserSetting(singlePage ? nameof(UserSettingKey.MagazineSinglePagePdfOptions) : nameof(UserSettingKey.MagazineMultiPagePdfOptions), userId);
             if (!string.IsNullOrWhiteSpace(savedSettings))
             {
                 var previousSavedOptions = JsonConvert.DeserializeObject<FinancialStatementPdfOptions>(savedSettings);
