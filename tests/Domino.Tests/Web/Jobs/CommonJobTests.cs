@@ -24,7 +24,7 @@ namespace Domino.Tests.Web.Jobs
                 .Seed(new Tree { Id = 1, PeriodId = PeriodId, Name = "Balance" })
                 .Seed(new Adjustment { Id = 5, PeriodId = PeriodId, FolderId = 2, Title = "Filed" });
             site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = CompanyId, CompanyType = CompanyType.OperatingCompany },
-                new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = PeriodId }, PermissionType.AdjustmentDocumentFilterBy);
+                new TokenPeriodInfo { StateType = StateType.Active, Id = PeriodId, ReferencePeriod = PeriodId }, PermissionType.AdjustmentDocumentFilterBy);
             return site;
         }
 
