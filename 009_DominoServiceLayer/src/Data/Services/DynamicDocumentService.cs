@@ -41,7 +41,7 @@ namespace Domino.ServiceLayer
 
                     break;
                 case DynamicDocumentType.Row:
-                case DynamicDocumentType.Column:
+                case DynamicDocumentType.Transferor:
                     var apportionmentError = ValidateApportionmentDocument(dynamicDocument);
                     if (apportionmentError != null)
                         customError.Add(apportionmentError);

@@ -115,7 +115,7 @@ namespace Domino.ServiceLayer
                  item.FolderName = folders.FirstOrDefault(f => f.Id == item.FolderId)?.Title ?? "-");
 
 
-            foreach (var item in Enum.GetValues(typeof(Enums.DynaimcTableEnums.DynamicDocumentType)))
+            foreach (var item in Enum.GetValues(typeof(Enums.DynaimcTableEnums.DynamicDocumentType)).Cast<object>().Distinct())
             {
                 FillViewModel(viewModels, (Enums.DynaimcTableEnums.DynamicDocumentType)item, periodId);
             }

@@ -92,6 +92,28 @@ namespace Domino.Tests.Web.Jobs
             }
         }
 
+        // ValidateDocument checks a DeleteCost document (stored as 6) under its name there, Pivot
+        [Fact]
+        public void DeleteCostConditionIsValidatedOnPost()
+        {
+            using (var site = Open(out var tableId))
+            {
+                var created = JobSite.Json(site.Post("api/dynamicdocument/post", new DynamicDocumentAddModel
+                {
+                    Title = "Removed",
+                    DynamicDocumentType = DynamicDocumentType.DeleteCost,
+                    DocumentProperties = new DeleteCostDocumentProperties
+                    {
+                        SourceTableId = tableId,
+                        SourceTableCondition = "['cs1'][2]['table'] > 'int'][100]')]",
+                        DestinationValues = new List<DeleteCostDestinationValue> { new DeleteCostDestinationValue { SourceFieldOrder = 2, DestinationFieldOrder = 2 } }
+                    }
+                }));
+                Assert.Equal(ErrorCodes.ConditionRightSideNotMatchWithLeftSide, (string)created["errors"].Single()["code"]);
+                Assert.Empty(site.Mongo.Documents("Document", ReferencePeriodId));
+            }
+        }
+
         [Fact]
         public void CalculatingAnUnknownDocumentIsRefusedBeforeAProcessIsRegistered()
         {

@@ -133,7 +133,7 @@ namespace Domino.ServiceLayer
                     UpdateComputedFields(document, periodId,referencePeriodId);
                     break;
                 case DynamicDocumentType.Accurate:
-                case DynamicDocumentType.Aggregation:
+                case DynamicDocumentType.Transferor:
                     RemoveDocumentData(document, referencePeriodId);
                     break;
                 case DynamicDocumentType.Temporary:
