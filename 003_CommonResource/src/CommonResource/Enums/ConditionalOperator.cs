@@ -29,7 +29,6 @@ namespace Domino.CommonResource.Enums
         IsNotNull = 10,
         [ResourceEnumField(FaName = "بدون مقدار")]
         IsNull = 11,
-        [ResourceEnumField(Name = "<>", FaName = "<>")]
         NotEqual = Unequal
     }
 }

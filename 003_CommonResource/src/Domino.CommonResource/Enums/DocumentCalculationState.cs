@@ -11,7 +11,6 @@ namespace Domino.CommonResource
         Successful = 1,
         [ResourceEnumField(FaName = "محاسبه ناموفق")]
         Failed = 2,
-        [ResourceEnumField(FaName = "محاسبه موفق")]
         Calculated = Successful,
         [ResourceEnumField(FaName = "در حال محاسبه")]
         InProgress = 3,

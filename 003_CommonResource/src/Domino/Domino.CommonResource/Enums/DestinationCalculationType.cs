@@ -10,15 +10,10 @@ namespace Domino.CommonResource.Enums
 
         [ResourceEnumField(FaName = "مقداردهی")]
         SetValue = 2,
-        [ResourceEnumField(FaName = "با جدول محاسبات")]
-        ByCalculationTable = 3,
-        [ResourceEnumField(FaName = "با شرط")]
-        ByCondition = 4,
-        [ResourceEnumField(FaName = "سند")]
-        Document = 5,
-        [ResourceEnumField(FaName = "بی اثر در محاسبه")]
-        NotInfluentialOnCalculation = 6,
-        [ResourceEnumField(FaName = "ردیف")]
-        Row = 7
+        ByCalculationTable = SetValue,
+        ByCondition = SetValue,
+        Document = Create,
+        NotInfluentialOnCalculation = Create,
+        Row = SetValue
     }
 }

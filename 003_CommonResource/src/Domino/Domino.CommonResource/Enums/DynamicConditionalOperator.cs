@@ -55,9 +55,7 @@ namespace Domino.CommonResource.Enums
 
         [ResourceEnumField(Name = "= not like", FaName = "Not Like")]
         NotLike = 16,
-        [ResourceEnumField(Name = ">", FaName = ">")]
         GreatThan = GreaterThan,
-        [ResourceEnumField(Name = ">=", FaName = ">=")]
         GreaterThanAndEqual = GreaterThanOrEqual,
         [ResourceEnumField(FaName = "شامل فهرست")]
         IncludeList = 17,
@@ -67,9 +65,7 @@ namespace Domino.CommonResource.Enums
         IncludeRegex = 19,
         [ResourceEnumField(FaName = "شامل متن")]
         IncludeString = 20,
-        [ResourceEnumField(Name = "<=", FaName = "<=")]
         LessThanAndEqual = LessThanOrEqual,
-        [ResourceEnumField(Name = "<>", FaName = "<>")]
         NotEqual = Unequal,
         [ResourceEnumField(FaName = "شامل فهرست نباشد")]
         NotIncludeList = 21,

@@ -10,7 +10,6 @@ namespace Domino.CommonResource.Enums
 
         [ResourceEnumField(FaName = "کپی جدول و محتوا")]
         CopySchmeData = 2,
-        [ResourceEnumField(FaName = "کپی جدول و داده")]
-        TableWithData = 3
+        TableWithData = CopySchmeData
     }
 }

@@ -7,13 +7,13 @@ namespace Domino.CommonResource.Enums
         Apportion,
         ExpenseCenter,
         Calculation,
-        ApportionTable = 6,
-        CalculationTable = 7,
-        DestinationTable = 8,
-        Document = 9,
-        ExpenseCenterTable = 10,
-        ExpenseTable = 11,
-        NormalTable = 12,
-        SourceTable = 13
+        ApportionTable = Apportion,
+        CalculationTable = Calculation,
+        DestinationTable = Destination,
+        Document = Source,
+        ExpenseCenterTable = ExpenseCenter,
+        ExpenseTable = ExpenseCenter,
+        NormalTable = Apportion,
+        SourceTable = Source
     }
 }

@@ -9,6 +9,6 @@ namespace Domino.CommonResource.Enums
         Date = 3,
 
         File = 4,
-        Quantitative = 5
+        Quantitative = Int
     }
 }

@@ -4,6 +4,6 @@ namespace Domino.CommonResource.Enums
     {
         Insert =1,
         Update=2,
-        Permanent = 3
+        Permanent = Update
     }
 }
