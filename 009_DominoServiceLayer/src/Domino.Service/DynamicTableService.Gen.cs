@@ -48,7 +48,9 @@ namespace Domino.ServiceLayer
                         }
                         calculationDocuments.Add(_mapper.Map<DynamicDocumentViewModel>(document));
                     }
-                }), () =>
+                }));
+            ExecuteHandler.TryExecute
+                ((() =>
                 {
                     if (processingUpdateModel.Percent == null)
                     {
@@ -82,7 +84,7 @@ namespace Domino.ServiceLayer
                         _secondaryTableIds.AddRange(CalculateDocumentByType(document, model, processingUpdateModel));
                         indexOfStartLocation++;
                     }
-                });
+                }));
             return _secondaryTableIds.Distinct().ToList();
         }
 

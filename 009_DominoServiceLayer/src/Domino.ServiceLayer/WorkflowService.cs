@@ -43,7 +43,7 @@ namespace Domino.ServiceLayer
             {
                 if (CollectionHelpers.HasItems(lockedPeriodIds))
                 {
-                    var newPeriodIdList = periodList.Where(p => lockedPeriodIds.Contains(p.Id)).Select(p => p.Id).ToList();
+                    var newPeriodIdList = periodList.Where(p => lockedPeriodIds.Contains(p.Id)).Select(p => p.CreatedByCategoryId).ToList();
                     if (processService.GetProcessStatus(processInfo.Id) != status) return;
                     await ownershipService.DisabledOwnershipsAsync(model.GroupPeriodId, newPeriodIdList);
                     SetConsolidationPointStatus(processInfo, ConsolidationPoint.RollingBackMappingTree, false);
@@ -52,7 +52,7 @@ namespace Domino.ServiceLayer
                 if (CollectionHelpers.HasItems(approvedPeriodIds))
                 {
                     var consolidatedPeriodIdList = (await periodService.GetConsolidatedPeriodsAsync(model.GroupPeriodId))
-                        .Where(p => approvedPeriodIds.Contains(p.CompanyId))
+                        .Where(p => approvedPeriodIds.Contains(p.CompanyPeriodId))
                         .Select(p => p.CompanyId)
                         .ToList();
                     if (processService.GetProcessStatus(processInfo.Id) != status) return;
@@ -81,8 +81,8 @@ namespace Domino.ServiceLayer
             var draftPeriodIds = GetDraftPeriodIds(model.PeriodList);
             if (!CollectionHelpers.HasItems(draftPeriodIds) && !CollectionHelpers.HasItems(openPeriodIds)) return;
             SetConsolidationPointStatus(processInfo, ConsolidationPoint.CreatingMappingTreeAndTransaction, false);
-            var newPeriodIdList = periodList.Where(p => openPeriodIds.Contains(p.Id)).Select(p => p.Id).ToList();
-            var notNewPeriodIdList = periodList.Where(p => draftPeriodIds.Contains(p.Id)).Select(p => p.Id).ToList();
+            var newPeriodIdList = periodList.Where(p => openPeriodIds.Contains(p.Id)).Select(p => p.CreatedByCategoryId).ToList();
+            var notNewPeriodIdList = periodList.Where(p => draftPeriodIds.Contains(p.Id)).Select(p => p.CreatedByCategoryId).ToList();
             if (processService.GetProcessStatus(processInfo.Id) != status) return;
             await periodService.UpdateMappingTreesIntegrationAsync(model.GroupPeriodId,
                 model.CreatedByCategoryId, model.CreatedByUserId, newPeriodIdList, notNewPeriodIdList);

@@ -75,8 +75,8 @@ namespace Domino.ServiceLayer
             {
             var deletedIds = models.Where(t => !t.Exists).Select(t => t.Id).ToList();
             if (!deletedIds.Any()) return;
-            unitOfWork.DeleteThisRange(periods.Where(p => deletedIds.Contains(p.CompanyId)));
-            periods.RemoveAll(t => deletedIds.Any(q => t.CompanyId == q));
+            unitOfWork.DeleteThisRange(periods.Where(p => deletedIds.Contains(p.CompanyPeriodId)));
+            periods.RemoveAll(t => deletedIds.Any(q => t.CompanyPeriodId == q));
             }
 
         private async Task ProcessConsolidationAsync(ConsolidationProcessModel model)
@@ -91,7 +91,7 @@ namespace Domino.ServiceLayer
 
             foreach (var model in changedModels)
                 {
-                var ConsolidatedPeriod = periods.FirstOrDefault(p => p.CompanyId == model.Id);
+                var ConsolidatedPeriod = periods.FirstOrDefault(p => p.CompanyPeriodId == model.Id);
                 if (ConsolidatedPeriod == null) continue;
                 ConsolidatedPeriod.ConsolidationStep = model.Step;
                 unitOfWork.MarkAsChanged(ConsolidatedPeriod);

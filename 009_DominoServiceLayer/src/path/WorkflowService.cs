@@ -112,7 +112,7 @@ namespace Domino.ServiceLayer
                 ProcessModel.PeriodsStepBefore = await Service.periodService.GetConsolidatedPeriodsStateAsync(ProcessModel.GroupPeriodId);
                 ProcessModel.PeriodCountBefore = ProcessModel.PeriodsStepBefore.Count;
 
-                await Service.ExecuteConsolidationAsync(ProcessModel, ProgressModel, ProcessStatus.Processing);
+                await Service.ExecuteConsolidationAsync(ProcessModel, ProgressModel, ProcessStatus.Reverting);
 
                 ProcessModel.PeriodsStepAfter = await Service.periodService.GetConsolidatedPeriodsStateAsync(ProcessModel.GroupPeriodId);
                 ProcessModel.PeriodCountAfter = ProcessModel.PeriodsStepAfter.Count;
@@ -131,11 +131,11 @@ namespace Domino.ServiceLayer
                 var periodIds = ProcessModel.PeriodList.Select(t => t.PeriodId).ToList();
                 var periods = await Service.periodService.GetPeriodListAsync(periodIds);
 
-                await Service.CreateSubTrees(ProgressModel, ProcessStatus.Processing, ProcessModel, periods);
-                await Service.RollingBackMappingTree(ProgressModel, ProcessStatus.Processing, ProcessModel, periods);
-                var groupNodeUpdates = await Service.RecalculateGroupAsync(ProgressModel, ProcessStatus.Processing, ProcessModel, periods);
+                await Service.CreateSubTrees(ProgressModel, ProcessStatus.Reverting, ProcessModel, periods);
+                await Service.RollingBackMappingTree(ProgressModel, ProcessStatus.Reverting, ProcessModel, periods);
+                var groupNodeUpdates = await Service.RecalculateGroupAsync(ProgressModel, ProcessStatus.Reverting, ProcessModel, periods);
 
-                var nodeFormulas = await Service.BuildNodeFormulasAsync(ProcessModel, ProgressModel, usedValues, groupNodeUpdates, ProcessStatus.Processing);
+                var nodeFormulas = await Service.BuildNodeFormulasAsync(ProcessModel, ProgressModel, usedValues, groupNodeUpdates, ProcessStatus.Reverting);
                 if (nodeFormulas == null)
                 {
                     ProgressModel.Percent = 0;
@@ -148,7 +148,7 @@ namespace Domino.ServiceLayer
                     return;
                 }
 
-                await Service.SaveNodeFormulasAsync(ProcessModel, ProgressModel, nodeFormulas, ProcessStatus.Processing);
+                await Service.SaveNodeFormulasAsync(ProcessModel, ProgressModel, nodeFormulas, ProcessStatus.Reverting);
 
                 ProgressModel.Percent = 0;
                 if (Error != null)

@@ -14,7 +14,7 @@ namespace Domino.Tests.CommonResource
         public void EveryCodeIsFoundAgainByItsValueAndHasAMessage()
         {
             var codes = typeof(ErrorCodes).GetFields(BindingFlags.Public | BindingFlags.Static)
-                .Where(f => f.IsLiteral && f.Name != nameof(ErrorCodes.NumToken)).ToList();
+                .Where(f => f.IsLiteral && f.Name != nameof(ErrorCodes.NumToken) && f.Name != nameof(ErrorCodes.NonDefinedErrorWithCode)).ToList();
 
             Assert.True(codes.Count > 400);
             foreach (var code in codes)

@@ -443,8 +443,8 @@ namespace Domino.CommonResource.Constants
         public const string NodesInCellMustBeTextualOrNonTextual = "NodesInCellMustBeTextualOrNonTextual";
         [Description("گره های سلول ${CellAddress} باید گره های نگاشت باشند")]
         public const string NodesInReportContentMustBeMappingNodes = "NodesInReportContentMustBeMappingNodes";
-        [Description("خطای تعریف نشده ای رخ داد")]
-        public const string NonDefinedErrorWithCode = "NonDefinedErrorWithCode";
+        [Description("خطای تعریف نشده ای با کد {0} رخ داد")]
+        public const string NonDefinedErrorWithCode = "NonDefinedErrorWithCode: {0}";
         [Description("مقدار ردیف ${row} دارای کاراکتر غیرعددی است")]
         public const string NonDigitCharacterInValue = "NonDigitCharacterInValue";
         [Description("کد ردیف ${row} دارای کاراکتر غیرعددی است")]

@@ -14,9 +14,9 @@ namespace Domino.CommonResource.Enums
         DoneSuccessfully = 4,
         DoneWithError = 5,
         InQueue = 6,
-        Aborted = 7,
-        Active = 8,
-        AtWork = 9,
+        Aborted = CanceledByUser,
+        Active = InProgress,
+        AtWork = InProgress,
         Cancel = CanceledByUser,
         Canceled = CanceledByUser,
         Cancelled = CanceledByUser,
@@ -25,15 +25,15 @@ namespace Domino.CommonResource.Enums
         Error = DoneWithError,
         Failed = DoneWithError,
         INPROGRESS = InProgress,
-        NotYetProcessedTask = 10,
+        NotYetProcessedTask = InQueue,
         Processing = InProgress,
         Progressing = InProgress,
         Publish = 11,
         Queued = InQueue,
         Reverting = Rollbacking,
         Running = InProgress,
-        Started = 12,
-        Stop = 13
+        Started = InProgress,
+        Stop = CanceledByUser
     }
     public enum ProcessType
     {
@@ -43,12 +43,12 @@ namespace Domino.CommonResource.Enums
         NodeReport = 4,
         Consolidation = 5,
         Connection = 6,
-        ConsolidateOwnerships = 7,
-        CreatePdf = 8,
-        Document = 9,
-        GetStatement = 10,
-        MagazinePdfGenerate = 11,
-        StartConsolidation = 12
+        ConsolidateOwnerships = Consolidation,
+        CreatePdf = PdfCreation,
+        Document = DynamicDocumentCalculation,
+        GetStatement = NodeReport,
+        MagazinePdfGenerate = PdfCreation,
+        StartConsolidation = Consolidation
     }
 
     public enum ProductInfo

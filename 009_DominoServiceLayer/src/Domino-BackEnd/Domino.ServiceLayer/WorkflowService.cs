@@ -118,7 +118,7 @@ namespace Domino.ServiceLayer
                 SetConsolidationPointStatus(setting, ConsolidationPoint.Calculation, false);
 
                 var periodIds = periodList.Where(
-                        period => operationRequired.Up.Contains(period.Id)).Select(period => period.Id)
+                        period => operationRequired.Up.Contains(period.Id)).Select(period => period.CreatedByCategoryId)
                     .ToList();
 
                 if (processService.GetProcessStatus(setting.Id) != currentstatus)
@@ -140,7 +140,7 @@ namespace Domino.ServiceLayer
 
                 var periodIds = periodList.Where(
                         period => operationRequired.Down.Contains(period.Id))
-                    .Select(period => period.Id).ToList();
+                    .Select(period => period.CreatedByCategoryId).ToList();
 
                 if (processService.GetProcessStatus(setting.Id) != currentstatus)
                 {

@@ -17,8 +17,8 @@ namespace Domino.ServiceLayer.Process
         private static string connStr = DataBaseInfo.GetProcessConnectionString();
         private static readonly MongoClient client = new MongoClient(connStr);
         private static readonly IMongoDatabase database = client.GetDatabase(dbStr);
-        private static readonly IMongoCollection<ProcessingItem> processcol = database.GetCollection<ProcessingItem>("Process");
-        private static readonly string appServer = WebConfigurationManager.AppSettings["AppServer"];
+        private static readonly IMongoCollection<ProcessingItem> processcol = database.GetCollection<ProcessingItem>("ProcessingItem");
+        private static readonly string appServer = WebConfigurationManager.AppSettings["AppServerIP"];
 
         public static bool HaveProgressingProcess(string userId)
         {

@@ -35,7 +35,7 @@ namespace Domino.ServiceLayer
 		}
 		public async Task ConsolidatePeriodListAsync(ConsolidationProcessModel model)
 		{
-			var companyIds = model.PeriodList.Where(x => x.Step <= ConsolidationStep.Consolidation).Select(x => x.CompanyId).ToList();
+			var companyIds = model.PeriodList.Where(x => x.InitialStep == ConsolidationStep.NotConsolidated && x.Step != ConsolidationStep.NotConsolidated).Select(x => x.PeriodId).ToList();
 
 			if (companyIds.Any())
 			{

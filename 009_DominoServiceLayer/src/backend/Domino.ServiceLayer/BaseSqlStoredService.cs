@@ -145,7 +145,7 @@ namespace Domino.ServiceLayer
         protected async Task<IEnumerable<TN>> ChangePriorityAsync<T, TN>(IQueryable<T> collection, int oldPriority, int newPriority, int? recordsToReturn = null) where T : class, IPriorityHolder, ISqlEntity, IIntegralIdHolder where TN : class
         {
             var entityId = collection.Where(x => x.Priority == oldPriority).Select(x => x.Id).FirstOrDefault();
-            if (entityId > 0)
+            if (entityId > 0 && oldPriority != newPriority)
             {
                 var targetRecords = collection.Where(x => x.Priority >= newPriority);
                 if (oldPriority < newPriority)

@@ -200,7 +200,7 @@ namespace Domino.ServiceLayer
                 ProgressModel = processingUpdateModel
             };
 
-            if (processService.GetProcessStatus(runner.ProgressModel.Id) != ProcessStatus.Failed)
+            if (processService.GetProcessStatus(runner.ProgressModel.Id) != ProcessStatus.Reverting)
                 return;
 
             runner.Error = runner.ProgressModel.Output.Errors.FirstOrDefault();

@@ -23,7 +23,7 @@ namespace Domino.Tests.Web.Jobs
         {
             var site = new JobSite();
             site.Db.Seed(new Period { Id = PeriodId, ReferencePeriod = PeriodId, StartDate = Start, TimeEnd = End })
-                .Seed(new Tree { Id = TreeId, PeriodId = PeriodId, Name = "Reporting", TreeType = TreeType.Reporting })
+                .Seed(new Tree { Id = TreeId, PeriodId = PeriodId, Name = "Mapping", TreeType = TreeType.Mapping })
                 .Seed(new Adjustment { Id = 1, PeriodId = PeriodId, TreeId = TreeId, Code = 100001, Priority = 1, Title = "Opening", StateType = StateType.Enabled })
                 .OnProcedure(SqlStoreProcedures.SpGetNodes, _ => new[] { new NodeViewModel { Id = NodeId, Code = "101", Name = "Cash", AccountType = AccountType.Debtor } })
                 .OnProcedure(SqlStoreProcedures.SpGetNodePath, _ => new[] { new NodePathViewModel { Id = NodeId, Code = "101", Name = "Cash", Path = "Assets/Cash" } });
@@ -53,7 +53,7 @@ namespace Domino.Tests.Web.Jobs
                 Assert.Empty(body["errors"]);
 
                 var created = site.Db.Set<Adjustment>().Local.Single(a => a.Title == "Reclassification");
-                Assert.Equal(new object[] { PeriodId, TreeId, TreeType.Reporting, 1, "u1" }, new object[] { created.PeriodId, created.TreeId, created.TreeType, created.Priority, created.CreatedByUserId });
+                Assert.Equal(new object[] { PeriodId, TreeId, TreeType.Mapping, 1, "u1" }, new object[] { created.PeriodId, created.TreeId, created.TreeType, created.Priority, created.CreatedByUserId });
                 Assert.InRange(created.Code, 100000, 129999);
                 // The document that held priority 1 moves down.
                 Assert.Equal(2, site.Db.Set<Adjustment>().Local.Single(a => a.Id == 1).Priority);
@@ -68,6 +68,9 @@ namespace Domino.Tests.Web.Jobs
                 var stored = site.Db.Set<AdjustmentItem>().Local.Single();
                 Assert.Equal(new object[] { created.Id, NodeId, 1, 1, 1500m, AccountType.Creditor }, new object[] { stored.AdjustmentId, stored.NodeId, stored.Priority, stored.Code, stored.Creditor, stored.AccountType });
                 Assert.Equal(stored.Id, (int)body["models"].Single()["id"]);
+                // The document has no trial balance: the item's node still goes to the company's worksheet refresh.
+                var refresh = (SpRefreshCompanyWorksheetFlowInput)site.Db.CallsOf(SqlStoredProcedures.SpRefreshCompanyWorksheetFlow).Single().Item2;
+                Assert.Equal(new object[] { TreeId, NodeId }, new object[] { refresh.TreeId, refresh.NodeUpdates.Single().NodeId });
 
                 // The new document is active and unconfirmed: its item may be edited and removed, and the document is offered among the period's active ones.
                 Assert.True((bool)body["models"].Single()["editable"] && (bool)body["models"].Single()["removable"], body.ToString());

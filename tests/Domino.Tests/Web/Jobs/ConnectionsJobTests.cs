@@ -69,7 +69,7 @@ namespace Domino.Tests.Web.Jobs
         }
 
         [Fact]
-        public void RunOfAModuleThatIsNotDeployedAnswersItsErrorCodeAndEndsItsHistory()
+        public void RunOfAModuleAnswersItsErrorCodeAndEndsItsHistory()
         {
             using (var site = Open(PermissionType.DominoEndpointUpdateBalanceSheets))
             {
@@ -79,6 +79,17 @@ namespace Domino.Tests.Web.Jobs
 
                 Assert.Equal(string.Format(ErrorCodes.NonDefinedErrorWithCode, ExternalModuleExecutor.ModuleNotFound), (string)JobSite.Json(response));
                 Assert.True(site.Db.Set<ConnectionHistory>().Local.Single(h => h.ConnectionId == 4 && h.UserId == "u1").Finished);
+
+                // Deployed under ~/Files/ExternalModules/<name>/, the module runs with its output folder and its exit code is answered.
+                var module = System.IO.Path.Combine(site.Root, "Files", "ExternalModules", "bank", "bank.exe");
+                System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(module));
+                System.IO.File.WriteAllText(module, "#!/bin/sh\necho \"$2\" > \"$1/ran.txt\"\nexit 3\n");
+                System.Diagnostics.Process.Start("chmod", "+x " + module).WaitForExit();
+                response = site.Post("api/dominoendpoint/updatebalancesheets", new ConnectionRunModel { ConnectionId = 4, PeriodId = PeriodId, UserId = "u1", ParameterValues = new List<ConnectionParameterValue>() });
+
+                Assert.Equal(string.Format(ErrorCodes.NonDefinedErrorWithCode, 3), (string)JobSite.Json(response));
+                var folder = site.Db.Set<ConnectionHistory>().Local.Last(h => h.ConnectionId == 4).FolderName;
+                Assert.Equal(PeriodId.ToString(), System.IO.File.ReadAllText(System.IO.Path.Combine(site.Root, "Files", "ExternalModules", "bank", "u1", folder, "ran.txt")).Trim());
             }
         }
     }

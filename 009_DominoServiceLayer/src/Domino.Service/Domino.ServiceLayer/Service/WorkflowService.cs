@@ -350,7 +350,8 @@ namespace Domino.ServiceLayer
         /// <returns></returns>
         private async Task ExecuteConsolidationAsync(ConsolidationProcessModel processInput, ProcessingUpdateModel processUpdateModel, ProcessStatus processStatus)
         {
-            await periodService.UpdateConsolidationInPeriodAsync(processInput);
+            await periodService.ConsolidatePeriodListAsync(processInput);
+            await periodService.FinalizePeriodListAsync(processInput);
             SetConsolidationPointStatus(processUpdateModel, ConsolidationPoint.Prepare, true);
         }
 

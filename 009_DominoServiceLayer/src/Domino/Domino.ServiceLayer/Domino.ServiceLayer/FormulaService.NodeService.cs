@@ -63,7 +63,7 @@ namespace Domino.ServiceLayer
 
                     treeRecalculation.CompanyNodeUpdates.Add(new SpCompanyNodeUpdate()
                     {
-                        SheetId = item.BalanceSheetId.Value,
+                        SheetId = item.BalanceSheetId ?? 0,
                         NodeId = item.NodeId
                     });
                 }
@@ -125,7 +125,7 @@ namespace Domino.ServiceLayer
 
                         treeRecalculation.CompanyNodeUpdates.Add(new SpCompanyNodeUpdate()
                         {
-                            SheetId = itemEntity.BalanceSheetId.Value,
+                            SheetId = itemEntity.BalanceSheetId ?? 0,
                             NodeId = itemEntity.NodeId
                         });
                     }
@@ -159,7 +159,7 @@ namespace Domino.ServiceLayer
 
                     treeRecalculation.CompanyNodeUpdates.Add(new SpCompanyNodeUpdate()
                     {
-                        SheetId = newItem.BalanceSheetId.Value,
+                        SheetId = newItem.BalanceSheetId ?? 0,
                         NodeId = newItem.NodeId
                     });
                 }
@@ -210,7 +210,7 @@ namespace Domino.ServiceLayer
 
                     treeRecalculation.CompanyNodeUpdates.Add(new SpCompanyNodeUpdate()
                     {
-                        SheetId = item.BalanceSheetId.Value,
+                        SheetId = item.BalanceSheetId ?? 0,
                         NodeId = item.NodeId
                     });
                 }

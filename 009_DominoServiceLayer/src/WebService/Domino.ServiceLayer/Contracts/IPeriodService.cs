@@ -84,6 +84,8 @@ namespace Domino.ServiceLayer
         Task<List<ConsolidatedPeriodModel>> GetConsolidatedPeriodsStateAsync(int groupPeriodId);
         void CompleteConsolidationModel(ConsolidationProcessModel model);
         Task UpdateConsolidationInPeriodAsync(ConsolidationProcessModel model);
+        Task ConsolidatePeriodListAsync(ConsolidationProcessModel model);
+        Task FinalizePeriodListAsync(ConsolidationProcessModel model);
         Task UpdateMappingTreesIntegrationAsync(int periodId, int groupId, string userId, List<int> companiesToDelete, List<int> companiesToAdd);
         Task UpdateSubTreesIntegrationAsync(int periodId, int groupId);
 

@@ -57,7 +57,7 @@ namespace Domino.ServiceLayer
         public static int ExecuteModule(string executablePath, List<string> parameters, string moduleFolderName, string folderName,
             int periodId, string connectionName, string processId)
         {
-            var executable = HostingEnvironment.MapPath(executablePath) ?? executablePath;
+            var executable = HostingEnvironment.MapPath(executablePath.Replace('\\', '/')) ?? executablePath;
             if (!File.Exists(executable))
             {
                 Logger.WriteEntry("External module not found", $"{connectionName}: {executable}");
@@ -65,7 +65,7 @@ namespace Domino.ServiceLayer
             }
 
             var outputVirtualFolder = string.IsNullOrWhiteSpace(folderName) ? moduleFolderName : $"{moduleFolderName}\\{folderName}";
-            var outputFolder = HostingEnvironment.MapPath(outputVirtualFolder) ?? outputVirtualFolder;
+            var outputFolder = HostingEnvironment.MapPath(outputVirtualFolder.Replace('\\', '/')) ?? outputVirtualFolder;
             Directory.CreateDirectory(outputFolder);
 
             var arguments = new List<string> { outputFolder, periodId.ToString() };
