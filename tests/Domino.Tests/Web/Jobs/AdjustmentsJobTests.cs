@@ -69,7 +69,7 @@ namespace Domino.Tests.Web.Jobs
                 Assert.Equal(new object[] { created.Id, NodeId, 1, 1, 1500m, AccountType.Creditor }, new object[] { stored.AdjustmentId, stored.NodeId, stored.Priority, stored.Code, stored.Creditor, stored.AccountType });
                 Assert.Equal(stored.Id, (int)body["models"].Single()["id"]);
                 // The document has no trial balance: the item's node still goes to the company's worksheet refresh.
-                var refresh = (SpRefreshCompanyWorksheetFlowInput)site.Db.CallsOf(SqlStoredProcedures.SpRefreshCompanyWorksheetFlow).Single().Item2;
+                var refresh = (SpRefreshCompanyWorksheetFlowInput)site.Db.CallsOf(SqlStoreProcedures.SpRefreshCompanyWorksheetFlow).Single().Item2;
                 Assert.Equal(new object[] { TreeId, NodeId }, new object[] { refresh.TreeId, refresh.NodeUpdates.Single().NodeId });
 
                 // The new document is active and unconfirmed: its item may be edited and removed, and the document is offered among the period's active ones.
