@@ -51,7 +51,7 @@ namespace Domino.ServiceLayer
                     {
                         treeOfThisNode.ModifiedNodes.Add(adjustmentItem.NodeId);
                     }
-                    else if (model.CompanyType == CompanyType.Main)
+                    else if (model.CompanyType == CompanyType.Group)
                     {
                         treeOfThisNode.GroupNodeUpdates.Add(new SpGroupNodeUpdate
                         {

@@ -137,7 +137,7 @@ namespace Domino.ViewModels
         {
             if (companyType == CompanyType.Constituent)
                 return;
-            if (companyType != CompanyType.Consolidated)
+            if (companyType != CompanyType.Subsidiary)
                 return;
             if (Value.IsConsolidated())
                 Value = "";

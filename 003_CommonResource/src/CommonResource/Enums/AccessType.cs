@@ -13,13 +13,9 @@ namespace Domino.CommonResource.Enums
         Group = 3,
         [ResourceEnumField(FaName = "ویژه شرکت")]
         Subsidiary = 4,
-        [ResourceEnumField(FaName = "ویژه شعبه")]
-        Branch = 5,
-        [ResourceEnumField(FaName = "ویژه هلدینگ")]
-        Holding = 6,
-        [ResourceEnumField(FaName = "نسخه موبایل")]
-        Mobile = 7,
-        [ResourceEnumField(FaName = "نسخه وب")]
-        Web = 8
+        Branch = Subsidiary,
+        Holding = Group,
+        Mobile = Group,
+        Web = Subsidiary
     }
 }

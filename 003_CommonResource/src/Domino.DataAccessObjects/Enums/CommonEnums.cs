@@ -989,12 +989,12 @@ namespace Domino.CommonResource.Enums
         NoModify = 1,
         Negate = 2,
         Minus = 3,
-        AddNegativeMark = 4,
+        AddNegativeMark = Minus,
         Normal = NoModify,
-        Opposite = 5,
-        Plus = 6,
-        ReversalNegatives = 7,
-        Reversed = 8
+        Opposite = Negate,
+        Plus = NoModify,
+        ReversalNegatives = Negate,
+        Reversed = Negate
     }
 
     [ResourceEnum(ArrayName = "valueSources")]
@@ -1140,6 +1140,6 @@ namespace Domino.CommonResource.Enums
         Zero = 1,
         Dash = 2,
         ShowDash = Dash,
-        ZeroAsBlank = 3
+        ZeroAsBlank = Zero
     }
 }

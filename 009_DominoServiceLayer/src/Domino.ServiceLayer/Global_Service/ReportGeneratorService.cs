@@ -248,7 +248,7 @@ namespace Domino.ServiceLayer
                 var content = mapper.Map<ReportContent>(exportedTemplatesData.ReportContent);
                 var contentData = BuildTableTemplateData(content, exportedTemplatesData.AccountType, companyType);
 
-                if (companyType == CompanyType.Parent)
+                if (companyType == CompanyType.Subsidiary)
                 {
                     ApplyCompanyCellRules(contentData);
                 }
@@ -267,7 +267,7 @@ namespace Domino.ServiceLayer
 
         private void ApplyCompanyCellRules(TableTemplateData data)
         {
-            data.ReportRows.SelectMany(a => a.RowCells).ToList().ForEach(p => p.CleanUnrelatedValue(CompanyType.Parent));
+            data.ReportRows.SelectMany(a => a.RowCells).ToList().ForEach(p => p.CleanUnrelatedValue(CompanyType.Subsidiary));
         }
     }
 }

@@ -161,7 +161,7 @@ namespace Domino.ServiceLayer
 
             switch (model.CompanyType)
             {
-                case CompanyType.Branch:
+                case CompanyType.Group:
                     if (adjustment.DefaultCompanyId != model.DefaultCompanyId)
                     {
                         return new ErrorMessage { Code = ErrorCodes.ForbiddenCompanyChange };

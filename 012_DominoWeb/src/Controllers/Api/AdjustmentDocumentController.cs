@@ -337,7 +337,7 @@ namespace Domino.Web.Controllers.Api
             {
                 PermissionType.ViewTreeToolBox,
                 PermissionType.ViewChartOption,
-                currentData.Company.CompanyType==CompanyType.Holding ? PermissionType.ViewBalanceSheetOption : PermissionType.ViewConsolidatedCompanyOption
+                currentData.Company.CompanyType==CompanyType.Subsidiary ? PermissionType.ViewBalanceSheetOption : PermissionType.ViewConsolidatedCompanyOption
             };
             if (!this.UserHasPermissions(permissions))
             {

@@ -20,7 +20,7 @@ namespace Domino.Tests.ServiceLayer.Services
         {
             companies = app.Get<ICompanyService>();
             app.Db.Seed(new CompanyBasic { Id = 1, Name = "Holding", CompanyType = CompanyType.Group, CreatedByPeriodId = 5 },
-                new CompanyBasic { Id = 2, Name = "Alpha Steel", CompanyType = CompanyType.Company, CreatedByPeriodId = 5 });
+                new CompanyBasic { Id = 2, Name = "Alpha Steel", CompanyType = CompanyType.Subsidiary, CreatedByPeriodId = 5 });
             app.Db.Seed(new Company { Id = 1, PeriodId = 5, AliasName = "HLD" }, new Company { Id = 2, PeriodId = 5, AliasName = "ALS" });
         }
 
@@ -33,9 +33,9 @@ namespace Domino.Tests.ServiceLayer.Services
             app.Db.OnProcedure(SqlStoreProcedures.SpGetHierarchy, input => new[]
             {
                 new CompanyViewModel { Id = 1, Name = "Holding" },
-                new CompanyViewModel { Id = 2, Name = "Alpha Steel", ParentId = 1, CompanyType = CompanyType.Company },
-                new CompanyViewModel { Id = 3, Name = "Beta", Description = "steel works", ParentId = 2, CompanyType = CompanyType.Company },
-                new CompanyViewModel { Id = 4, Name = "Gamma", ParentId = 1, CompanyType = CompanyType.Company }
+                new CompanyViewModel { Id = 2, Name = "Alpha Steel", ParentId = 1, CompanyType = CompanyType.Subsidiary },
+                new CompanyViewModel { Id = 3, Name = "Beta", Description = "steel works", ParentId = 2, CompanyType = CompanyType.Subsidiary },
+                new CompanyViewModel { Id = 4, Name = "Gamma", ParentId = 1, CompanyType = CompanyType.Subsidiary }
             });
 
             var page = companies.FilterBy(new CompanyFilterModel { ActiveCompanyId = 1, ReferencePeriod = 5, SearchKey = "STEEL", PageNumber = 1, PageSize = 10, SortProperty = "Name" });

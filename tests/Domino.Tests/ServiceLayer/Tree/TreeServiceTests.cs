@@ -27,7 +27,7 @@ namespace Domino.Tests.ServiceLayer.Tree
                 var item = new AutoItemValueRequirement
                 {
                     IsConditional = conditional, ConditionalOperator = op, LeftSidePhrase = left, RightSidePhrase = "3",
-                    BaseFormula = "100", IfTrueFormula = "10", IfFalseFormula = "20", CompanyType = CompanyType.Company
+                    BaseFormula = "100", IfTrueFormula = "10", IfFalseFormula = "20", CompanyType = CompanyType.Subsidiary
                 };
                 Assert.Equal(decimal.Parse(expected), services.Get<ITreeService>().CalculateAutoAdjustmentItemValue(item, 1, AccountType.None));
             }
@@ -54,7 +54,7 @@ namespace Domino.Tests.ServiceLayer.Tree
                 services.Db.Seed(new TreeEntity { Id = 4, PeriodId = 1 });
                 services.Db.OnProcedure(SqlStoreProcedures.SpCheckTreeBeforeDelete,
                     input => used ? new[] { new LeafUsage { NodeName = "Cash", NodeCode = "101" } } : new LeafUsage[0]);
-                var error = services.Get<ITreeService>().CheckBeforeDeleteTree(4, 1, true, 9, CompanyType.Company);
+                var error = services.Get<ITreeService>().CheckBeforeDeleteTree(4, 1, true, 9, CompanyType.Subsidiary);
                 Assert.Equal(expected, error?.Code);
             }
         }

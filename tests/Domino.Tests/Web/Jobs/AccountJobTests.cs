@@ -31,7 +31,7 @@ namespace Domino.Tests.Web.Jobs
             var hash = CryptoHelper.HashPassword(Password);
             var user = new User { Id = "u1", UserName = "ali", StateType = StateType.Active, PasswordHash = hash, ProfileCode = CryptoHelper.Encrypt("u1^" + hash) };
             site.Db.Seed(user);
-            site.Db.Seed(new CompanyBasic { Id = 1, IsRoot = true, Name = "Holding", CompanyType = CompanyType.DirectCompany });
+            site.Db.Seed(new CompanyBasic { Id = 1, IsRoot = true, Name = "Holding", CompanyType = CompanyType.Group });
             site.Db.Seed(new Company { Id = 1, PeriodId = 5, StateType = StateType.Active });
             site.Db.Seed(new Period { Id = 5, ReferencePeriod = 5, CreatedByCategoryId = 1, StateType = StateType.Approved });
             site.Db.Seed(new Access { Id = 1, Name = "all", AccessType = AccessType.Company, Permissions = new[] { new AccessPermission { AccessId = 1, PermissionType = PermissionType.ViewUsers } } });

@@ -34,7 +34,7 @@ namespace Domino.Tests.Web.Jobs
                     .Select(i => new AdjustmentItemShowModel { Id = i.Id, AdjustmentId = i.AdjustmentId, NodeId = i.NodeId, Code = i.Code, Priority = i.Priority, BaseCreditor = i.Creditor, StateType = i.StateType }).ToList(),
                 new[] { new AdjustmentItemPageModel() }, new AdjustmentSelectItem[0]
             });
-            site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = 1, CompanyType = CompanyType.DirectCompany },
+            site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = 1, CompanyType = CompanyType.Subsidiary },
                 new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = PeriodId, StartDate = Start, TimeEnd = End, Closed = closed },
                 PermissionType.AdjustmentDocumentPost, PermissionType.AdjustmentDocumentItemPost, PermissionType.AdjustmentOptions);
             return site;
@@ -82,7 +82,7 @@ namespace Domino.Tests.Web.Jobs
             using (var site = Open())
             {
                 site.Db.Seed(new AdjustmentItem { Id = 5, AdjustmentId = 1, PeriodId = PeriodId, TreeId = TreeId, NodeId = NodeId, Code = 1, Priority = 1, Creditor = 1500, AccountType = AccountType.Creditor });
-                site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = 1, CompanyType = CompanyType.DirectCompany },
+                site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = 1, CompanyType = CompanyType.Subsidiary },
                     new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = PeriodId }, PermissionType.ShowAdjustmentInfoOfCurrentPeriod);
 
                 var body = JobSite.Json(site.GetFrom("api/adjustmentdocumentitem/getItemInfo?AdjustmentId=1&ItemId=5"));

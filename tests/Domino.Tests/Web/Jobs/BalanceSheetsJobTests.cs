@@ -20,7 +20,7 @@ namespace Domino.Tests.Web.Jobs
         private static JobSite Open(string userId)
         {
             var site = new JobSite();
-            site.SignIn(new TokenUserInfo { UserId = userId, UserName = userId }, new TokenCompanyInfo { Id = CompanyId, CompanyType = CompanyType.DirectCompany },
+            site.SignIn(new TokenUserInfo { UserId = userId, UserName = userId }, new TokenCompanyInfo { Id = CompanyId, CompanyType = CompanyType.Subsidiary },
                 new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = PeriodId },
                 PermissionType.BalanceSheetFilterBy, PermissionType.BalanceSheetPost, PermissionType.BalanceSheetDelete, PermissionType.EditDataTable,
                 PermissionType.ViewConsolidationTrees);

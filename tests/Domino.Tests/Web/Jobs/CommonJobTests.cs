@@ -20,9 +20,9 @@ namespace Domino.Tests.Web.Jobs
             var site = new JobSite();
             site.Db.Seed(new Folder { Id = 1, Title = "Old", Priority = 1, PeriodId = PeriodId, ControllerName = ControllerName.Adjustment, CreatedByCategoryId = CompanyId },
                     new Folder { Id = 2, Title = "Gone", Priority = 2, PeriodId = PeriodId, ControllerName = ControllerName.Adjustment, CreatedByCategoryId = CompanyId })
-                .Seed(new Tag { Id = 1, Title = "Audit", ControllerName = ControllerName.Adjustment, DefaultForCompanyType = CompanyType.OperatingCompany })
+                .Seed(new Tag { Id = 1, Title = "Audit", ControllerName = ControllerName.Adjustment, DefaultForCompanyType = CompanyType.Subsidiary })
                 .Seed(new Tree { Id = 1, PeriodId = PeriodId, Name = "Balance" });
-            site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = CompanyId, CompanyType = CompanyType.OperatingCompany },
+            site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = CompanyId, CompanyType = CompanyType.Subsidiary },
                 new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = PeriodId }, PermissionType.AdjustmentDocumentFilterBy);
             return site;
         }

@@ -55,7 +55,7 @@ namespace Domino.Tests.Web.Jobs
             using (var site = Open())
             {
                 SignIn(site, "j6-user", RootId, CompanyType.Group);
-                var created = Ok(site.Post("api/company/post", new CompanyAddModel { Name = "شرکت نمونه", ParentId = RootId, CompanyType = CompanyType.Entity, CurrencyName = CurrencyName.Dollar, NationalIdentity = "1234567890", File = Png, FileName = "logo.png" }));
+                var created = Ok(site.Post("api/company/post", new CompanyAddModel { Name = "شرکت نمونه", ParentId = RootId, CompanyType = CompanyType.Subsidiary, CurrencyName = CurrencyName.Dollar, NationalIdentity = "1234567890", File = Png, FileName = "logo.png" }));
                 var basic = site.Db.Set<CompanyBasic>().Local.Single(c => c.Name == "شرکت نمونه");
                 var company = site.Db.Set<Company>().Local.Single(c => c.Id == basic.Id);
                 Assert.Equal(new object[] { RootId, PeriodId, 1, PeriodId }, new object[] { company.ParentId, company.PeriodId, company.Depth, basic.CreatedByPeriodId });
@@ -66,7 +66,7 @@ namespace Domino.Tests.Web.Jobs
 
                 var list = Ok(site.GetFrom("api/company/filterby?sortProperty=Name&pageNumber=1&pageSize=10"));
                 Assert.Equal(new[] { "شرکت نمونه", "گروه" }, list["list"].Select(c => (string)c["na"]).OrderBy(n => n));
-                var put = Ok(site.Post("api/company/put", new CompanyViewModel { Id = basic.Id, Name = "شرکت تازه", ParentId = RootId, CompanyType = CompanyType.Entity, NationalIdentity = "1234567890", CurrencyName = CurrencyName.Dollar, LogoUrl = company.LogoUrl }));
+                var put = Ok(site.Post("api/company/put", new CompanyViewModel { Id = basic.Id, Name = "شرکت تازه", ParentId = RootId, CompanyType = CompanyType.Subsidiary, NationalIdentity = "1234567890", CurrencyName = CurrencyName.Dollar, LogoUrl = company.LogoUrl }));
                 Assert.Equal("شرکت تازه", (string)put["models"].Single()["na"]);
                 Assert.Equal(new object[] { "شرکت تازه", CurrencyName.Dollar }, new object[] { company.AliasName, company.CurrencyType });
 
@@ -110,13 +110,13 @@ namespace Domino.Tests.Web.Jobs
         {
             using (var site = Open())
             {
-                site.Db.Seed(new CompanyBasic { Id = ChildId, Name = "شرکت نمونه", CompanyType = CompanyType.Simple, CreatedByPeriodId = PeriodId });
+                site.Db.Seed(new CompanyBasic { Id = ChildId, Name = "شرکت نمونه", CompanyType = CompanyType.Subsidiary, CreatedByPeriodId = PeriodId });
                 site.Db.Seed(new Company { Id = ChildId, PeriodId = PeriodId, ParentId = RootId, Depth = 1 });
-                SignIn(site, "j7-root", RootId, CompanyType.Masterdata);
+                SignIn(site, "j7-root", RootId, CompanyType.Group);
                 var formId = (int)Ok(site.Post("api/companyinfo/post", NewForm()))["models"][0]["id"];
                 Assert.Equal("مشخصات", (string)Ok(site.GetFrom("api/companyinfo/filterby"))["list"].Single()["title"]);
 
-                SignIn(site, "j7-child", ChildId, CompanyType.Simple);
+                SignIn(site, "j7-child", ChildId, CompanyType.Subsidiary);
                 var rowId = (int)Ok(site.Post("api/companyinfodata/post", new FormValueSetModel { FormId = formId, Values = new List<KeyValuePair<int, object>> { new KeyValuePair<int, object>(1, "علی") } }))["models"][0]["id"];
                 var file = "data:application/pdf;base64," + Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes("%PDF-1.4 test"));
                 Assert.Empty(Ok(site.Post("api/common/postimportfile", new ImportFileModel { ControllerName = ControllerName.Form, InputData = new FormFileImportModel { FormId = formId, FieldOrder = 2, Id = rowId, File = file, FileName = "a.pdf" } }))["errors"]);
@@ -125,12 +125,12 @@ namespace Domino.Tests.Web.Jobs
                 var saved = site.Get<Domino.ServiceLayer.ICommonService>().GetFilePathToDownload(code).Path;
                 Assert.Equal("%PDF-1.4 test", File.ReadAllText(Path.Combine(site.Root, saved.TrimStart('/'))));
 
-                SignIn(site, "j7-root", RootId, CompanyType.Masterdata);
+                SignIn(site, "j7-root", RootId, CompanyType.Group);
                 var row = Ok(site.GetFrom($"api/companyinfodata/filterby?formId={formId}&sortProperty=1&pageNumber=1&pageSize=10"))["list"].Single();
                 Assert.Equal("شرکت نمونه", (string)row["companyName"]);
                 Assert.Equal(new[] { "علی", "a.pdf" }, row["cells"].Select(c => (string)c["value"]));
 
-                SignIn(site, "j7-child", ChildId, CompanyType.Simple);
+                SignIn(site, "j7-child", ChildId, CompanyType.Subsidiary);
                 Ok(site.Post("api/common/deletefile", new ObjectReceiver { ControllerName = ControllerName.Form, InputData = new FormFileDeleteModel { FormId = formId, FieldOrder = 2, Id = rowId } }));
                 Assert.Equal("", (string)Ok(site.Post("api/filegenerator/postdownloadfile", download))["model"]);
             }
@@ -141,7 +141,7 @@ namespace Domino.Tests.Web.Jobs
         {
             using (var site = Open())
             {
-                SignIn(site, "j7-empty", RootId, CompanyType.Masterdata);
+                SignIn(site, "j7-empty", RootId, CompanyType.Group);
                 var formId = (int)Ok(site.Post("api/companyinfo/post", NewForm()))["models"][0]["id"];
                 var refused = Ok(site.Post("api/companyinfodata/post", new FormValueSetModel { FormId = formId, Values = new List<KeyValuePair<int, object>>() }));
                 Assert.Equal("NoValueForRequiredField", (string)refused["errors"].Single()["code"]);

@@ -19,7 +19,7 @@ namespace Domino.Tests.Web.Jobs
         private static JobSite Open(params PermissionType[] permissions)
         {
             var site = new JobSite();
-            site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = CompanyId, CompanyType = CompanyType.DirectCompany },
+            site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = CompanyId, CompanyType = CompanyType.Subsidiary },
                 new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = PeriodId }, permissions);
             return site;
         }

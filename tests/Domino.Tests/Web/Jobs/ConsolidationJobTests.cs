@@ -27,7 +27,7 @@ namespace Domino.Tests.Web.Jobs
                 .Seed(new CompanyBasic { Id = AffiliateId, Name = "Affiliate", RootId = GroupId })
                 .Seed(new Company { Id = AffiliateId, PeriodId = GroupPeriodId, ParentId = GroupId })
                 .OnProcedure(SqlStoreProcedures.SpGetHierarchy, _ => new[] { new CompanyViewModel { Id = GroupId }, new CompanyViewModel { Id = AffiliateId, ParentId = GroupId, Name = "Affiliate" } });
-            site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = GroupId, CompanyType = CompanyType.GroupCompany, IsRoot = true },
+            site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = GroupId, CompanyType = CompanyType.Group, IsRoot = true },
                 new TokenPeriodInfo { Id = GroupPeriodId, ReferencePeriod = GroupPeriodId, Title = "G", Closed = closed },
                 PermissionType.GroupPeriodFilterBy, PermissionType.GroupPeriodPutSubmit, PermissionType.ConsolidatePost, PermissionType.SelectiveConsolidation, PermissionType.OwnershipModification);
             return site;

@@ -36,7 +36,7 @@ namespace Domino.Tests.Web.Jobs
             };
             site.Mongo.Set<Table>("Table", ReferencePeriodId).InsertOne(table);
             tableId = table.Id.ToString();
-            site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = 1, CompanyType = CompanyType.DirectCompany },
+            site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = 1, CompanyType = CompanyType.Subsidiary },
                 new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = ReferencePeriodId },
                 PermissionType.DynamicDocumentFilterBy, PermissionType.DynamicDocumentPost, PermissionType.DynamicDocumentCopy, PermissionType.DynamicDocumentApplyCalculation);
             return site;

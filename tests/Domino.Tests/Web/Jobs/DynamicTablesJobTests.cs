@@ -21,7 +21,7 @@ namespace Domino.Tests.Web.Jobs
         {
             var site = new JobSite();
             site.Db.Seed(new Period { Id = PeriodId, ReferencePeriod = ReferencePeriodId });
-            site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = 1, CompanyType = CompanyType.DirectCompany },
+            site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = 1, CompanyType = CompanyType.Subsidiary },
                 new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = ReferencePeriodId },
                 PermissionType.DynamicTableFilterBy, PermissionType.DynamicTablePost, PermissionType.DynamicTableDataFilterBy, PermissionType.Consolidate,
                 PermissionType.DominoEndpointGetTableScheme, PermissionType.DominoEndpointReceiveData);

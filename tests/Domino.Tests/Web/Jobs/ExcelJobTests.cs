@@ -23,7 +23,7 @@ namespace Domino.Tests.Web.Jobs
         private static JobSite Open()
         {
             var site = new JobSite();
-            site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = 1, Name = "Holding", CompanyType = CompanyType.DirectCompany },
+            site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = 1, Name = "Holding", CompanyType = CompanyType.Subsidiary },
                 new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = PeriodId, Title = "1402" }, PermissionType.BalanceSheetFilterBy);
             return site;
         }

@@ -26,8 +26,8 @@ namespace Domino.Tests.Web.Jobs
                 .Seed(new BalanceData { Id = 11, BalanceSheetId = SheetId, Code = "1001", Title = "Cash", Debtor = 100 },
                       new BalanceData { Id = 12, BalanceSheetId = SheetId, Code = "1002", Title = "Bank", Creditor = 50 });
             site.Db.OnProcedure(SqlStoreProcedures.SpChecksOnTree, _ => new[] { 0 })
-                .OnProcedure(SqlStoreProcedures.SpGetNodes, _ => new[] { new NodeViewModel { Id = NodeId, Name = "Cash and bank", AccountType = AccountType.Asset } });
-            site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = 1, CompanyType = CompanyType.DirectCompany },
+                .OnProcedure(SqlStoreProcedures.SpGetNodes, _ => new[] { new NodeViewModel { Id = NodeId, Name = "Cash and bank", AccountType = AccountType.Debtor } });
+            site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = 1, CompanyType = CompanyType.Subsidiary },
                 new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = PeriodId }, PermissionType.GetMappingData);
             return site;
         }
@@ -91,7 +91,7 @@ namespace Domino.Tests.Web.Jobs
                     new NodeViewModel { Id = 32, Code = "1002", ParentId = AccountNodeId, NodeType = NodeType.Leaf }
                 })
                 .OnProcedure(SqlStoreProcedures.SpGetNodes, _ => new[] { new NodeViewModel { Id = AccountNodeId, Code = "100", Name = "Cash", NodeType = NodeType.Account } });
-            site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = 1, CompanyType = CompanyType.DirectCompany },
+            site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = 1, CompanyType = CompanyType.Subsidiary },
                 new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = PeriodId }, PermissionType.MappingRulePost, PermissionType.MappingRuleApply);
             return site;
         }
@@ -135,7 +135,7 @@ namespace Domino.Tests.Web.Jobs
                 var leaves = new[] { new NodeViewModel { Id = 31, Code = "1001", RootId = TreeId, AccountType = AccountType.Debtor }, new NodeViewModel { Id = 32, Code = "1002", RootId = TreeId, AccountType = AccountType.Creditor } };
                 site.Db.OnProcedure(SqlStoreProcedures.SpGetNodes, input => leaves.Where(n => ((SpGetNodesInput)input).NodeIdList.Any(i => i.Id == n.Id) || ((SpGetNodesInput)input).SingleNode == n.Id));
 
-                site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = 1, CompanyType = CompanyType.DirectCompany },
+                site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = 1, CompanyType = CompanyType.Subsidiary },
                     new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = PeriodId }, PermissionType.MappingPostSubstituteNode);
                 var response = site.Post("api/substitutenode/post", new { NodeId = 31, SubstituteId = 32 });
                 var body = JobSite.Json(response);

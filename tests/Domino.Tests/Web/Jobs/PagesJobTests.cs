@@ -30,7 +30,7 @@ namespace Domino.Tests.Web.Jobs
         {
             using (var site = new JobSite())
             {
-                site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "ali" }, new TokenCompanyInfo { Id = 1, CompanyType = CompanyType.DirectCompany }, null);
+                site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "ali" }, new TokenCompanyInfo { Id = 1, CompanyType = CompanyType.Subsidiary }, null);
                 WriteFile(site, "Files/Help/domino-help.json", new[]
                 {
                     new UserTip { Id = "a", Menu = Menu.Trees, Title = "Trees" },

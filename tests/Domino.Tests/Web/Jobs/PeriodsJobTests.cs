@@ -23,7 +23,7 @@ namespace Domino.Tests.Web.Jobs
             site.Db.Seed(new Period { Id = GroupPeriodId, ReferencePeriod = GroupPeriodId, CreatedByCategoryId = 1, Title = "G" },
                     new Period { Id = PreviousPeriodId, ReferencePeriod = GroupPeriodId, GroupPeriod = GroupPeriodId, CreatedByCategoryId = CompanyId, TimeEnd = new DateTime(2025, 3, 20) })
                 .Seed(new TreeSetting { Id = 1, PeriodId = GroupPeriodId, TreeSettingType = TreeSettingType.Actual, Setting = "[2]" });
-            site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = CompanyId, CompanyType = CompanyType.OperatingCompany, RootId = 1 },
+            site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = CompanyId, CompanyType = CompanyType.Subsidiary, RootId = 1 },
                 null, PermissionType.CreateSubPeriod, PermissionType.ViewPeriodHistory, PermissionType.CopyPeriod);
             return site;
         }

@@ -19,7 +19,7 @@ namespace Domino.Tests.Web.Jobs
         {
             var site = new JobSite();
             site.Db.Seed(new Period { Id = PeriodId, ReferencePeriod = PeriodId });
-            site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = CompanyId, Name = "Co", CompanyType = CompanyType.DirectCompany },
+            site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = CompanyId, Name = "Co", CompanyType = CompanyType.Subsidiary },
                 new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = PeriodId, Closed = closed },
                 PermissionType.MagazinePost, PermissionType.MagazineSavePages, PermissionType.Reporting_ViewCompaniesFinancialReports, PermissionType.ViewTemplate);
             return site;
@@ -58,7 +58,7 @@ namespace Domino.Tests.Web.Jobs
                 // The chart page (asked by the chart renderer) computes the template's table for the statement's period.
                 site.Db.Seed(new ReportTemplate { Id = 3, PeriodId = PeriodId, Title = "Sales", TemplateTableType = TemplateTableType.FreeTable, DefaultRowNumber = 2, DefaultColumnNumber = 2, AccountType = AccountType.Group });
                 site.GetFrom("api/tablestructure/getexceldata?id=3");
-                var chart = (System.Web.Mvc.PartialViewResult)site.Get<ReportsController>().RenderChart(id, 3, "c1", CompanyId, CompanyType.DirectCompany, "Co", PeriodId, "u1", true);
+                var chart = (System.Web.Mvc.PartialViewResult)site.Get<ReportsController>().RenderChart(id, 3, "c1", CompanyId, CompanyType.Subsidiary, "Co", PeriodId, "u1", true);
                 var request = (ChartRequestModel)chart.Model;
                 Assert.Equal(new object[] { "/Views/TableTemplate/ChartRender.cshtml", "c1", 3, "Sales" }, new object[] { chart.ViewName, request.ChartId, request.Data.Id, request.Data.Name });
             }

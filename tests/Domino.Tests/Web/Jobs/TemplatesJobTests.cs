@@ -18,7 +18,7 @@ namespace Domino.Tests.Web.Jobs
         {
             var site = new JobSite();
             site.Db.Seed(new Period { Id = PeriodId, ReferencePeriod = PeriodId });
-            site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = CompanyId, Name = "Co", CompanyType = CompanyType.DirectCompany },
+            site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = CompanyId, Name = "Co", CompanyType = CompanyType.Subsidiary },
                 new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = PeriodId },
                 PermissionType.TableTemplatePost, PermissionType.ViewTemplate, PermissionType.TableStructureSaveExcelData, PermissionType.TableTemplatePreview,
                 PermissionType.TableTemplateCopy, PermissionType.TableStructureGetCustomReportInfo, PermissionType.TableStructureAdminUnlock);

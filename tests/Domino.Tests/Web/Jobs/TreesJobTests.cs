@@ -21,7 +21,7 @@ namespace Domino.Tests.Web.Jobs
         {
             var site = new JobSite();
             site.Db.Seed(new Period { Id = PeriodId, ReferencePeriod = PeriodId });
-            site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = CompanyId, CompanyType = CompanyType.DirectCompany },
+            site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = CompanyId, CompanyType = CompanyType.Subsidiary },
                 new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = PeriodId },
                 PermissionType.TreeFilterBy, PermissionType.TreePost, PermissionType.TreeDelete, PermissionType.NodeDelete, PermissionType.ChangeStructure);
             return site;

@@ -25,7 +25,7 @@ namespace Domino.Tests.Web.Jobs
         {
             var site = new JobSite();
             site.Db.Seed(new User { Id = userId, UserName = "manager", FirstName = "مدیر", LastName = "سامانه", CreatedByCategoryId = CompanyId });
-            site.SignIn(new TokenUserInfo { UserId = userId, UserName = "manager" }, new TokenCompanyInfo { Id = CompanyId, CompanyType = CompanyType.DirectCompany }, null,
+            site.SignIn(new TokenUserInfo { UserId = userId, UserName = "manager" }, new TokenCompanyInfo { Id = CompanyId, CompanyType = CompanyType.Subsidiary }, null,
                 PermissionType.UserFilterBy, PermissionType.UserPost, PermissionType.AccessFilterBy, PermissionType.AccessPost, PermissionType.OnlineUserFilterBy, PermissionType.ActionLogFilterBy);
             return site;
         }
@@ -50,7 +50,7 @@ namespace Domino.Tests.Web.Jobs
                 var users = Ok(site.GetFrom("api/user/filterby?sortProperty=UserName&pageNumber=1&pageSize=10"));
                 Assert.Equal(new[] { "manager", "sara" }, users["list"].Select(u => (string)u["userName"]).OrderBy(n => n));
 
-                var role = Ok(site.Post("api/access/post", new AccessAddModel { Name = "حسابرسان", AccessType = AccessType.Web, Permissions = new List<PermissionViewModel> { new PermissionViewModel { PermissionType = PermissionType.UserFilterBy } } }));
+                var role = Ok(site.Post("api/access/post", new AccessAddModel { Name = "حسابرسان", AccessType = AccessType.Subsidiary, Permissions = new List<PermissionViewModel> { new PermissionViewModel { PermissionType = PermissionType.UserFilterBy } } }));
                 Assert.Empty(role["errors"]);
                 Assert.Equal(PermissionType.UserFilterBy, site.Db.Set<Access>().Local.Single(a => a.Name == "حسابرسان").Permissions.Single().PermissionType);
                 Assert.Equal("حسابرسان", (string)Ok(site.GetFrom("api/access/filterby?sortProperty=Name&pageNumber=1&pageSize=10"))["list"].Single()["name"]);

@@ -42,7 +42,7 @@ namespace Domino.Tests.Web.Jobs
                         : new[] { new NodeViewModel { Id = 5001, Name = "Bank", Code = "5001", NodeType = NodeType.Account } });
                 // Company 11's own period 17: its node 5001 is mapped under the group's node, with its balance.
                 site.Db.Seed(new ConsolidatedPeriod { GroupPeriodId = PeriodId, CompanyId = 11, CompanyPeriodId = 17 })
-                    .Seed(new CompanyBasic { Id = 11, CompanyType = CompanyType.Company })
+                    .Seed(new CompanyBasic { Id = 11, CompanyType = CompanyType.Subsidiary })
                     .Seed(new NodeMapping { Id = 1, PeriodId = 17, TreeId = TreeId, DestinationNodeId = NodeId, NodeMappingSources = new List<NodeMappingSource> { new NodeMappingSource { Id = 1, SourceNodeId = 5001 } } })
                     .Seed(new BalanceReport { Id = 1, PeriodId = 17, TreeId = TreeId, NodeId = 5001, DebtorFlow = 70 });
                 var query = $"?treeId={TreeId}&nodeId={NodeId}&companyId=-1&sortProperty=Title&pageNumber=1&pageSize=10";

@@ -212,7 +212,7 @@ namespace Domino.ServiceLayer
                 case SubmitState.Confirmed:
                     return new ErrorMessage { Code = ErrorCodes.ConfirmedPeriodDeleteFailed };
             }
-            if (model.CompanyType == CompanyType.Simple && model.Items.Contains(PeriodItem.DCA))
+            if (model.CompanyType == CompanyType.Group && model.Items.Contains(PeriodItem.DCA))
             {
                 if (periods.Any(c => c.GroupPeriod == model.Id))
                 {

@@ -767,7 +767,7 @@ namespace Domino.ServiceLayer
                 model.Debtor = originalItem.Debtor.ToString();
             }
 
-            if (model.CompanyType == CompanyType.Consolidated)
+            if (model.CompanyType == CompanyType.Subsidiary)
                 model.CompanyId = null;
 
             if (originalItem.Code != null && model.Code == null)
@@ -894,7 +894,7 @@ namespace Domino.ServiceLayer
                             conflictedItem = allBalanceItems.FirstOrDefault(a => a.NodeId == item.NodeId && a.CompanyId == item.CompanyId && a.Id != item.Id);
                         }
                         break;
-                    case CompanyType.Consolidated:
+                    case CompanyType.Subsidiary:
                         if (allBalanceItems.Any(a => a.NodeId == item.NodeId && a.Id != item.Id))
                         {
                             duplicateItem = item;

@@ -146,7 +146,7 @@ namespace Domino.ServiceLayer
 
         private Dictionary<NodeViewModel, string> GetNodeValuesBySource(List<NodeViewModel> nodes, int periodId, CompanyType companyType, bool accountingValue, int consolidatedCompanyPeriod, bool signed, ValueSource valueSource)
         {
-            if (companyType != CompanyType.Consolidation)
+            if (companyType != CompanyType.Group)
                 return GetBalanceReportValues(nodes, periodId, accountingValue, signed);
             return BuildGroupNodeValues(nodes, periodId, accountingValue, consolidatedCompanyPeriod, signed, valueSource);
         }

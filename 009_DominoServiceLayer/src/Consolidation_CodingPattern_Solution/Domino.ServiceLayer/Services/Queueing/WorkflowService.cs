@@ -132,7 +132,7 @@ namespace Domino.ServiceLayer
                 CopyAdjustmentsAndFormulas(periodCopyModel);
             }
 
-            if (periodCopyModel.CompanyType == CompanyType.Company && periodItems.Contains(PeriodItems.GroupNodeMappings))
+            if (periodCopyModel.CompanyType == CompanyType.Group && periodItems.Contains(PeriodItems.GroupNodeMappings))
             {
                 await FinishPeriodCopyAsync(periodCopyModel);
             }
@@ -140,13 +140,13 @@ namespace Domino.ServiceLayer
             var moduleIds = new List<CopyRecordsConnection<int>>();
 
             if ((periodCopyModel.CompanyType == CompanyType.Consolidation && periodItems.Contains(PeriodItems.CompaniesStatement)) ||
-                periodCopyModel.CompanyType == CompanyType.Company && periodItems.Contains(PeriodItems.GroupStatementTemplate))
+                periodCopyModel.CompanyType == CompanyType.Group && periodItems.Contains(PeriodItems.GroupStatementTemplate))
             {
                 moduleIds = CopyPeriodTemplates(periodCopyModel);
             }
 
             if ((periodCopyModel.CompanyType == CompanyType.Consolidation && periodItems.Contains(PeriodItems.CompaniesStatement)) ||
-                (periodCopyModel.CompanyType == CompanyType.Company && periodItems.Contains(PeriodItems.GroupStatement)))
+                (periodCopyModel.CompanyType == CompanyType.Group && periodItems.Contains(PeriodItems.GroupStatement)))
             {
                 financialStatementService.CopyPeriodStatements(basePeriodId, addedPeriodId, periodCopyModel.UserId, moduleIds,
                     periodCopyModel.Folders, periodCopyModel.PeriodCopyType == PeriodCopyType.Erase);
@@ -190,9 +190,9 @@ namespace Domino.ServiceLayer
             #region Recalculation
 
             var recalculateFormulas = new List<string>();
-            if (periodItems.Contains(PeriodItems.ChartOfAccounts) && (periodCopyModel.CompanyType == CompanyType.Company ? periodService.NumberOfConsolidatedPeriodsInPeriod(addedPeriodId).Value > 0 : mappingService.HasEffectedFile(addedPeriodId)))
+            if (periodItems.Contains(PeriodItems.ChartOfAccounts) && (periodCopyModel.CompanyType == CompanyType.Group ? periodService.NumberOfConsolidatedPeriodsInPeriod(addedPeriodId).Value > 0 : mappingService.HasEffectedFile(addedPeriodId)))
             {
-                if (periodCopyModel.CompanyType == CompanyType.Company)
+                if (periodCopyModel.CompanyType == CompanyType.Group)
                 {
                     await SaveCopiedPeriodAsync(periodCopyModel);
                 }
@@ -219,12 +219,12 @@ namespace Domino.ServiceLayer
         {
             if (processService.GetProcessStatus(processingUpdateModel.Id) != processStatus) return null;
 
-            var keyValuePairs = await nodeService.GetUsedValuesInFormulasAsync(consolidationProcessModel.GroupPeriodId, CompanyType.Company);
+            var keyValuePairs = await nodeService.GetUsedValuesInFormulasAsync(consolidationProcessModel.GroupPeriodId, CompanyType.Group);
 
             SetConsolidationPointStatus(processingUpdateModel, ConsolidationPoint.InputDataCheck, false);
             if (processService.GetProcessStatus(processingUpdateModel.Id) != processStatus) return null;
             var calculationGraph = await nodeService.GetCalculationGraph(consolidationProcessModel.GroupPeriodId,
-                consolidationProcessModel.CreatedByCategoryId, CompanyType.Company, true);
+                consolidationProcessModel.CreatedByCategoryId, CompanyType.Group, true);
 
             SetConsolidationPointStatus(processingUpdateModel, ConsolidationPoint.InputDataCheck, false);
             if (calculationGraph == null || !calculationGraph.GraphNodes.Any()) return null;
@@ -266,7 +266,7 @@ namespace Domino.ServiceLayer
 
             SetConsolidationPointStatus(processingUpdateModel, ConsolidationPoint.InputDataCheck, false);
             if (processService.GetProcessStatus(processingUpdateModel.Id) != processStatus) return null;
-            var recalculationStepsDictionary = nodeService.FindFormulasRecalculationSteps(calculationGraph, modifiesList, CompanyType.Company, consolidationProcessModel.CreatedByCategoryId);
+            var recalculationStepsDictionary = nodeService.FindFormulasRecalculationSteps(calculationGraph, modifiesList, CompanyType.Group, consolidationProcessModel.CreatedByCategoryId);
 
             SetConsolidationPointStatus(processingUpdateModel, ConsolidationPoint.InputDataCheck, true);
             return recalculationStepsDictionary;

@@ -80,7 +80,7 @@ namespace Domino.Web.Controllers.Api
 
             TreeViewModel tree = _treeService.Value.GetTree<TreeViewModel>(model.TreeId, model.PeriodId);
 
-            if (tree.TreeType == TreeType.DefaultView && model.CompanyType== CompanyType.Consolidated)
+            if (tree.TreeType == TreeType.DefaultView && model.CompanyType== CompanyType.Subsidiary)
             {
                 _mappingService.Value.DeleteNodeTemplates(model.TreeId, model.IdList, model.PeriodId);
             }
@@ -139,7 +139,7 @@ namespace Domino.Web.Controllers.Api
 
             if (nodeViewModel.AssignmentType == AssignmentType.OnBothLevels && nodeViewModel.NodeType == NodeType.Group)
             {
-                if (currentData.Company.CompanyType == CompanyType.Consolidated)
+                if (currentData.Company.CompanyType == CompanyType.Subsidiary)
                 {
                     _mappingService.Value.DeleteNodeTemplates(nodeViewModel.RootId.Value, updatedNodeIdList, currentData.Period.Id);
                 }
@@ -297,7 +297,7 @@ namespace Domino.Web.Controllers.Api
         public IHttpActionResult GetValueParts([FromUri] NodeValueFilterModel model)
         {
             MiniTokenData currentData = GetUserData();
-            if (currentData.Company.CompanyType == CompanyType.Consolidated)
+            if (currentData.Company.CompanyType == CompanyType.Subsidiary)
             {
                 return Ok();
             }
