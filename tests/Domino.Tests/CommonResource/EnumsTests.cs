@@ -23,15 +23,5 @@ namespace Domino.Tests.CommonResource
         {
             Assert.Equal(Enum.Parse(enumType, read), Enum.Parse(enumType, written));
         }
-
-        // CheckFileExtensions looks up the header of a file type by fileType.ToString().ToLower()
-        [Theory]
-        [InlineData(FileType.xlsx, "xlsx")]
-        [InlineData(FileType.PNG, "png")]
-        [InlineData(FileType.Pdf, "pdf")]
-        public void FileTypeNamesGiveTheirExtension(FileType type, string extension)
-        {
-            Assert.Equal(extension, type.ToString().ToLower());
-        }
     }
 }

@@ -22,6 +22,7 @@ namespace Domino.Tests.FileIO
             new object[] { Jpg, FileType.jpeg, "jpg", "", "jpg" },
             new object[] { Zip, FileType.xlsx, "", "xlsx", "xlsx" },
             new object[] { Zip, FileType.docx, "", "", "docx" },
+            new object[] { Pdf, FileType.PDF, "", "", "pdf" },
             new object[] { Pdf, FileType.xlsx, "", "", "" },
             new object[] { Png, FileType.pdf, "", "", "" },
             new object[] { new byte[] { 137, 80 }, FileType.png, "", "", "" },

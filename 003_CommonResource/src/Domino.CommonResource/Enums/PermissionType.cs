@@ -722,20 +722,12 @@ namespace Domino.CommonResource.Enums
         [AdministrativePermission]
         PutSystemSettings = 2400,
         #endregion
-        [Description("کاربران")]
-        [ResourceEnumField(FaName = "مشاهده دسترسی ها")]
-        Access_View = 2401,
-        [Description("درخت")]
-        [ResourceEnumField(FaName = "افزودن گره")]
-        AddNode = 2402,
-        [Description("اسناد اصلاحی و طبقه بندی")]
-        [ResourceEnumField(FaName = "تنظیمات اسناد تعدیل")]
-        AdjustmentOptions = 2403,
+        Access_View = AccessFilterBy,
+        AddNode = NodePost,
+        AdjustmentOptions = AdjustmentDocumentFilterBy,
         AnnexManagement = BalanceReportConnectionManage,
         AnnexView = BalanceReportConnectionList,
-        [Description("دوره های مالی")]
-        [ResourceEnumField(FaName = "بایگانی دوره مالی")]
-        ArchivePeriod = 2406,
+        ArchivePeriod = PeriodArchive,
         BalanceSheetManagement = BalanceSheetConnectionManage,
         BalanceSheetView = BalanceSheetConnectionList,
         [Description("اطلاعات شرکتها")]
@@ -750,190 +742,86 @@ namespace Domino.CommonResource.Enums
         [Description("اطلاعات شرکتها")]
         [ResourceEnumField(FaName = "مشاهده محصولات جانبی")]
         ByProductView = 2412,
-        [Description("درخت")]
-        [ResourceEnumField(FaName = "تغییر ساختار درختواره")]
-        ChangeStructure = 2413,
+        ChangeStructure = NodePut,
         [Description("اطلاعات شرکتها")]
         [ResourceEnumField(FaName = "مشاهده چک ها")]
         ChequeView = 2414,
-        [Description("گروه ها")]
-        [ResourceEnumField(FaName = "ویرایش شرکت")]
-        CompanyModify = 2415,
-        [Description("گروه ها")]
-        [ResourceEnumField(FaName = "مشاهده شرکت ها")]
-        CompanyView = 2416,
+        CompanyModify = CompanyPut,
+        CompanyView = CompanyFilterBy,
         [Description("گروه ها")]
         [ResourceEnumField(FaName = "مشاهده نمودار شرکت ها")]
         CompanyViewChart = 2417,
-        [Description("بخش شرکتهای مشمول تلفیق")]
-        [ResourceEnumField(FaName = "اجرای تلفیق")]
-        Consolidate = 2418,
-        [Description("دوره های مالی")]
-        [ResourceEnumField(FaName = "دوره مالی تلفیقی")]
-        ConsolidatedPeriod = 2419,
-        [Description("دوره های مالی")]
-        [ResourceEnumField(FaName = "کپی دوره مالی")]
-        CopyPeriod = 2420,
-        [Description("دوره های مالی")]
-        [ResourceEnumField(FaName = "ایجاد دوره مالی ریشه")]
-        CreateRootPeriod = 2421,
-        [Description("دوره های مالی")]
-        [ResourceEnumField(FaName = "ایجاد دوره مالی فرعی")]
-        CreateSubPeriod = 2422,
-        [Description("دوره های مالی")]
-        [ResourceEnumField(FaName = "حذف دوره مالی")]
-        DeletePeriod = 2423,
+        Consolidate = DynamicTableFilterBy,
+        ConsolidatedPeriod = PeriodPutSubmit,
+        CopyPeriod = PeriodPost,
+        CreateRootPeriod = PeriodPost,
+        CreateSubPeriod = PeriodPost,
+        DeletePeriod = PeriodDelete,
         DynamicTableManagement = DynamicTableConnectionManage,
         DynamicTableView = DynamicTableConnectionList,
-        [Description("جدول های داده")]
-        [ResourceEnumField(FaName = "ویرایش جدول داده")]
-        EditDataTable = 2426,
-        [Description("درخت")]
-        [ResourceEnumField(FaName = "ویرایش گره")]
-        EditNode = 2427,
+        EditDataTable = BalanceSheetFilterBy,
+        EditNode = NodePut,
         [Description("اطلاعات شرکتها")]
         [ResourceEnumField(FaName = "ویرایش حقوق مالکانه")]
         EquityModify = 2428,
-        [Description("مجله")]
-        [ResourceEnumField(FaName = "مشاهده تاریخ های صورت مالی")]
-        Financial_Statement_View_FinDates = 2429,
-        [Description("مدیریت سامانه")]
-        [ResourceEnumField(FaName = "دریافت IP عمومی کاربر")]
-        GetClientGlobalIP = 2430,
-        [Description("نگاشت")]
-        [ResourceEnumField(FaName = "مشاهده داده های نگاشت")]
-        GetMappingData = 2431,
-        [Description("نگاشت")]
-        [ResourceEnumField(FaName = "مشاهده داده های نگاشت درختواره")]
-        GetTreeMappingData = 2432,
-        [Description("درخت")]
-        [ResourceEnumField(FaName = "مشاهده درختواره ها")]
-        GetTrees = 2433,
-        [Description("دوره های مالی ارسال شده به گروه")]
-        [ResourceEnumField(FaName = "دوره مالی گروه")]
-        GroupPeriod = 2434,
-        [Description("نگاشت")]
-        [ResourceEnumField(FaName = "نگاشت سلسله مراتبی")]
-        HierarchyMapping = 2435,
+        Financial_Statement_View_FinDates = MagazineFilterBy,
+        GetClientGlobalIP = PutSystemSettings,
+        GetMappingData = BalanceSheetMapping,
+        GetTreeMappingData = TreeMapping,
+        GetTrees = TreeFilterBy,
+        GroupPeriod = PeriodPutSubmit,
+        HierarchyMapping = TreePutTreeSetting,
         [Description("اطلاعات شرکتها")]
         [ResourceEnumField(FaName = "ثبت جزئیات سفارش بر اساس پروژه")]
         InsertOrderDetailsByProject = 2436,
-        [Description("دوره های مالی")]
-        [ResourceEnumField(FaName = "دوره مالی عملیاتی")]
-        OperatingPeriod = 2437,
-        [Description("بخش شرکتهای مشمول تلفیق")]
-        [ResourceEnumField(FaName = "ویرایش درصد مالکیت")]
-        OwnershipModification = 2438,
-        [Description("دوره های مالی")]
-        [ResourceEnumField(FaName = "حالت بستن دوره مالی")]
-        PeriodClosingMode = 2439,
-        [Description("دوره های مالی")]
-        [ResourceEnumField(FaName = "ویرایش دوره مالی")]
-        PeriodEdit = 2440,
-        [Description("مجله")]
-        [ResourceEnumField(FaName = "پیش نمایش مجله")]
-        PreviewMagazine = 2441,
-        [Description("قالب جدول")]
-        [ResourceEnumField(FaName = "پیش نمایش قالب های جدول")]
-        PreviewTableTemplates = 2442,
+        OperatingPeriod = PeriodPutSubmit,
+        OwnershipModification = ConsolidateGetOwnerships,
+        PeriodClosingMode = PeriodPutClosed,
+        PeriodEdit = PeriodPut,
+        PreviewMagazine = MagazineFilterBy,
+        PreviewTableTemplates = TableTemplatePreview,
         [Description("اطلاعات شرکتها")]
         [ResourceEnumField(FaName = "ایجاد قیمت")]
         PriceCreate = 2443,
         [Description("اطلاعات شرکتها")]
         [ResourceEnumField(FaName = "ایجاد پروژه")]
         ProjectCreate = 2444,
-        [Description("مجله")]
-        [ResourceEnumField(FaName = "مشاهده گزارش های مالی شرکت ها")]
-        Reporting_ViewCompaniesFinancialReports = 2445,
-        [Description("مدیریت سامانه")]
-        [ResourceEnumField(FaName = "مدیر ارشد سامانه")]
-        RootAdmin = 2446,
+        Reporting_ViewCompaniesFinancialReports = MagazineFilterBy,
+        RootAdmin = PutSystemSettings,
         [Description("اطلاعات شرکتها")]
         [ResourceEnumField(FaName = "قیمت فروش")]
         SalePrice = 2447,
-        [Description("بخش شرکتهای مشمول تلفیق")]
-        [ResourceEnumField(FaName = "تلفیق انتخابی")]
-        SelectiveConsolidation = 2448,
-        [Description("دوره های مالی")]
-        [ResourceEnumField(FaName = "تعیین دوره مالی شرکت")]
-        SetCompanyPriod = 2449,
-        [Description("دوره های مالی")]
-        [ResourceEnumField(FaName = "تعیین دوره های مقایسه ای")]
-        SetComparatives = 2450,
-        [Description("مجله")]
-        [ResourceEnumField(FaName = "تنظیم پیش نمایش مجله پس از بارگذاری pdf")]
-        SetPreviewMagazineAfterPdfUploadSetting = 2451,
-        [Description("قالب جدول")]
-        [ResourceEnumField(FaName = "تنظیم پیش نمایش قالب جدول پس از بارگذاری pdf")]
-        SetPreviewTableTemplateAfterPdfUploadSetting = 2452,
-        [Description("قالب جدول")]
-        [ResourceEnumField(FaName = "تنظیمات پیش نمایش قالب جدول")]
-        SetTemplatePreviewOptions = 2453,
-        [Description("درخت")]
-        [ResourceEnumField(FaName = "مقداردهی گره")]
-        SetValue = 2454,
-        [Description("اسناد اصلاحی و طبقه بندی")]
-        [ResourceEnumField(FaName = "مشاهده اطلاعات اسناد تعدیل دوره جاری")]
-        ShowAdjustmentInfoOfCurrentPeriod = 2455,
-        [Description("فعالیت های کاربران")]
-        [ResourceEnumField(FaName = "مشاهده فضای استفاده شده لاگ")]
-        ShowUsageLogCapacity = 2456,
-        [Description("قالب جدول")]
-        [ResourceEnumField(FaName = "ویرایش ترتیب قالب ها")]
-        TemplateOrderEdit = 2457,
+        SelectiveConsolidation = ConsolidatePost,
+        SetCompanyPriod = PeriodFilterBy,
+        SetComparatives = PeriodPutComparatives,
+        SetPreviewMagazineAfterPdfUploadSetting = CustomizeMagazineTools,
+        SetPreviewTableTemplateAfterPdfUploadSetting = CustomizeTableTemplateTools,
+        SetTemplatePreviewOptions = TableTemplateSetPreviewOptions,
+        SetValue = TreeImportFile,
+        ShowAdjustmentInfoOfCurrentPeriod = AdjustmentDocumentItemFilterBy,
+        ShowUsageLogCapacity = ActionLogDelete,
+        TemplateOrderEdit = TableTemplatePutPriority,
         [Description("دسترسی خارجی")]
         [ResourceEnumField(FaName = "جزئیات اشخاص ثالث")]
         ThirdPartyDetail = 2458,
-        [Description("دوره های مالی")]
-        [ResourceEnumField(FaName = "ویرایش تنظیمات حساس دوره مالی")]
-        UpdatePeriodDangerZone = 2459,
-        [Description("دوره های مالی")]
-        [ResourceEnumField(FaName = "ویرایش تنظیمات دوره مالی")]
-        UpdatePeriodSetting = 2460,
-        [Description("کاربران")]
-        [ResourceEnumField(FaName = "تغییر مشخصات کاربری")]
-        User_ChangeProfile = 2461,
-        [Description("کاربران")]
-        [ResourceEnumField(FaName = "ویرایش دسترسی کاربر")]
-        User_UpdateAccess = 2462,
+        UpdatePeriodDangerZone = PeriodPutComparatives,
+        UpdatePeriodSetting = PeriodPut,
+        User_ChangeProfile = UserPut,
+        User_UpdateAccess = UserPostAccess,
         ViewApiConnection = DynamicTableConnectionList,
-        [Description("فایل تراز")]
-        [ResourceEnumField(FaName = "مشاهده گزینه های فایل تراز")]
-        ViewBalanceSheetOption = 2464,
-        [Description("گروه ها")]
-        [ResourceEnumField(FaName = "مشاهده گزینه های نمودار")]
-        ViewChartOption = 2465,
-        [Description("گروه ها")]
-        [ResourceEnumField(FaName = "مشاهده شرکت ها")]
-        ViewCompanies = 2466,
+        ViewBalanceSheetOption = BalanceSheetFilterBy,
+        ViewChartOption = TreeFilterBy,
+        ViewCompanies = CompanyFilterBy,
         ViewConnections = BalanceSheetConnectionList,
-        [Description("بخش شرکتهای مشمول تلفیق")]
-        [ResourceEnumField(FaName = "مشاهده گزینه های شرکت تلفیقی")]
-        ViewConsolidatedCompanyOption = 2468,
-        [Description("درخت")]
-        [ResourceEnumField(FaName = "مشاهده درختواره های تلفیقی")]
-        ViewConsolidationTrees = 2469,
+        ViewConsolidatedCompanyOption = ConsolidateFilterBy,
+        ViewConsolidationTrees = TreeFilterBy,
         ViewLocalConnection = BalanceReportConnectionList,
-        [Description("نگاشت")]
-        [ResourceEnumField(FaName = "مشاهده نگاشت ها")]
-        ViewMappings = 2471,
-        [Description("دوره های مالی")]
-        [ResourceEnumField(FaName = "مشاهده تاریخچه دوره مالی")]
-        ViewPeriodHistory = 2472,
-        [Description("دوره های مالی")]
-        [ResourceEnumField(FaName = "مشاهده خلاصه دوره مالی")]
-        ViewPeriodSummary = 2473,
-        [Description("قالب جدول")]
-        [ResourceEnumField(FaName = "مشاهده قالب")]
-        ViewTemplate = 2474,
-        [Description("درخت")]
-        [ResourceEnumField(FaName = "مشاهده ابزار درختواره")]
-        ViewTreeToolBox = 2475,
-        [Description("کاربران")]
-        [ResourceEnumField(FaName = "مشاهده کاربران")]
-        ViewUsers = 2476,
-        [Description("گزارش کاربرگ 6020")]
-        [ResourceEnumField(FaName = "مشاهده کاربرگ")]
-        Worksheet_View = 2477
+        ViewMappings = TreeFilterBy,
+        ViewPeriodHistory = PeriodFilterBy,
+        ViewPeriodSummary = PeriodFilterBy,
+        ViewTemplate = TableTemplateFilterBy,
+        ViewTreeToolBox = TreeFilterBy,
+        ViewUsers = UserFilterBy,
+        Worksheet_View = BalanceReportFilterBy
     }
 }

@@ -35,7 +35,7 @@ namespace Domino.ServiceLayer
             string date = $"{ backupModel.BackupDate.Year }_";
             date += $"{ backupModel.BackupDate.Month }_";
             date += $"{ $"{backupModel.BackupDate.Day}_".AddDateTimeToFileName() }";
-            string fileName = $"export_{ date }.{ FileType.Dominop.ToString().ToLower() }";
+            string fileName = $"export_{ date }.{ nameof(FileType.dbuf) }";
 
             var filePath = FileUtility.GenerateEncodedFile(backupModel, "Export", fileName);
 

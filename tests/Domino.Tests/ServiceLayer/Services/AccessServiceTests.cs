@@ -24,7 +24,7 @@ namespace Domino.Tests.ServiceLayer.Services
 
             Assert.Equal(ErrorCodes.RequiredPermissionList, access.Create(new AccessAddModel { Name = "empty" }).Errors.Single().Code);
 
-            var created = access.Create(new AccessAddModel { Name = "auditor", Permissions = { new PermissionViewModel { PermissionType = PermissionType.SetTemplatePreviewOptions } } }).Models.Single();
+            var created = access.Create(new AccessAddModel { Name = "auditor", Permissions = { new PermissionViewModel { PermissionType = PermissionType.TableTemplateSetPreviewOptions } } }).Models.Single();
             Assert.True(created.Id > 0);
             Assert.False(access.IsAccessNameUnique(0, "auditor"));
             Assert.True(access.IsAccessNameUnique(created.Id, "auditor"));

@@ -34,7 +34,7 @@ namespace Domino.Tests.Web.Jobs
             site.Db.Seed(new CompanyBasic { Id = 1, IsRoot = true, Name = "Holding", CompanyType = CompanyType.DirectCompany });
             site.Db.Seed(new Company { Id = 1, PeriodId = 5, StateType = StateType.Active });
             site.Db.Seed(new Period { Id = 5, ReferencePeriod = 5, CreatedByCategoryId = 1, StateType = StateType.Approved });
-            site.Db.Seed(new Access { Id = 1, Name = "all", AccessType = AccessType.Company, Permissions = new[] { new AccessPermission { AccessId = 1, PermissionType = PermissionType.ViewUsers } } });
+            site.Db.Seed(new Access { Id = 1, Name = "all", AccessType = AccessType.Company, Permissions = new[] { new AccessPermission { AccessId = 1, PermissionType = PermissionType.UserFilterBy } } });
             site.Db.Seed(new UserAccess { UserId = "u1", AccessId = 1, CompanyId = 1 });
             return user;
         }

@@ -36,7 +36,7 @@ namespace Domino.Tests.Web.Jobs
             });
             site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = 1, CompanyType = CompanyType.DirectCompany },
                 new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = PeriodId, StartDate = Start, TimeEnd = End, Closed = closed },
-                PermissionType.AdjustmentDocumentPost, PermissionType.AdjustmentDocumentItemPost, PermissionType.AdjustmentOptions);
+                PermissionType.AdjustmentDocumentPost, PermissionType.AdjustmentDocumentItemPost, PermissionType.AdjustmentDocumentFilterBy);
             return site;
         }
 
@@ -83,7 +83,7 @@ namespace Domino.Tests.Web.Jobs
             {
                 site.Db.Seed(new AdjustmentItem { Id = 5, AdjustmentId = 1, PeriodId = PeriodId, TreeId = TreeId, NodeId = NodeId, Code = 1, Priority = 1, Creditor = 1500, AccountType = AccountType.Creditor });
                 site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = 1, CompanyType = CompanyType.DirectCompany },
-                    new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = PeriodId }, PermissionType.ShowAdjustmentInfoOfCurrentPeriod);
+                    new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = PeriodId }, PermissionType.AdjustmentDocumentItemFilterBy);
 
                 var body = JobSite.Json(site.GetFrom("api/adjustmentdocumentitem/getItemInfo?AdjustmentId=1&ItemId=5"));
 

@@ -16,7 +16,7 @@ namespace Domino.Tests.Web.Jobs
             using (var site = new JobSite())
             {
                 site.Db.Seed(new UserToken { UserName = "other", UserId = "u2", Value = "t" });
-                site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = 1, CompanyType = CompanyType.GroupCompany }, null, PermissionType.RootAdmin);
+                site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = 1, CompanyType = CompanyType.GroupCompany }, null, PermissionType.PutSystemSettings);
 
                 var r = site.Post("api/dominoendpoint/removetokens", null);
                 Assert.Equal(HttpStatusCode.OK, r.StatusCode);

@@ -22,8 +22,7 @@ namespace Domino.Tests.Web.Jobs
             var site = new JobSite();
             site.SignIn(new TokenUserInfo { UserId = userId, UserName = userId }, new TokenCompanyInfo { Id = CompanyId, CompanyType = CompanyType.DirectCompany },
                 new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = PeriodId },
-                PermissionType.BalanceSheetFilterBy, PermissionType.BalanceSheetPost, PermissionType.BalanceSheetDelete, PermissionType.EditDataTable,
-                PermissionType.ViewConsolidationTrees);
+                PermissionType.BalanceSheetFilterBy, PermissionType.BalanceSheetPost, PermissionType.BalanceSheetDelete, PermissionType.TreeFilterBy);
             return site;
         }
 

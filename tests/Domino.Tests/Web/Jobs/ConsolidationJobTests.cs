@@ -29,7 +29,7 @@ namespace Domino.Tests.Web.Jobs
                 .OnProcedure(SqlStoreProcedures.SpGetHierarchy, _ => new[] { new CompanyViewModel { Id = GroupId }, new CompanyViewModel { Id = AffiliateId, ParentId = GroupId, Name = "Affiliate" } });
             site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = GroupId, CompanyType = CompanyType.GroupCompany, IsRoot = true },
                 new TokenPeriodInfo { Id = GroupPeriodId, ReferencePeriod = GroupPeriodId, Title = "G", Closed = closed },
-                PermissionType.GroupPeriodFilterBy, PermissionType.GroupPeriodPutSubmit, PermissionType.ConsolidatePost, PermissionType.SelectiveConsolidation, PermissionType.OwnershipModification);
+                PermissionType.GroupPeriodFilterBy, PermissionType.GroupPeriodPutSubmit, PermissionType.ConsolidatePost, PermissionType.ConsolidateGetOwnerships);
             return site;
         }
 

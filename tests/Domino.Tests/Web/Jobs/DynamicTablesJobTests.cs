@@ -23,7 +23,7 @@ namespace Domino.Tests.Web.Jobs
             site.Db.Seed(new Period { Id = PeriodId, ReferencePeriod = ReferencePeriodId });
             site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = 1, CompanyType = CompanyType.DirectCompany },
                 new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = ReferencePeriodId },
-                PermissionType.DynamicTableFilterBy, PermissionType.DynamicTablePost, PermissionType.DynamicTableDataFilterBy, PermissionType.Consolidate,
+                PermissionType.DynamicTableFilterBy, PermissionType.DynamicTablePost, PermissionType.DynamicTableDataFilterBy,
                 PermissionType.DominoEndpointGetTableScheme, PermissionType.DominoEndpointReceiveData);
             return site;
         }

@@ -28,7 +28,7 @@ namespace Domino.Tests.Web.Jobs
             site.Db.OnProcedure(SqlStoreProcedures.SpChecksOnTree, _ => new[] { 0 })
                 .OnProcedure(SqlStoreProcedures.SpGetNodes, _ => new[] { new NodeViewModel { Id = NodeId, Name = "Cash and bank", AccountType = AccountType.Asset } });
             site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = 1, CompanyType = CompanyType.DirectCompany },
-                new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = PeriodId }, PermissionType.GetMappingData);
+                new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = PeriodId }, PermissionType.BalanceSheetMapping);
             return site;
         }
 

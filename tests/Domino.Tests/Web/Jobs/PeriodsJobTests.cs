@@ -24,7 +24,7 @@ namespace Domino.Tests.Web.Jobs
                     new Period { Id = PreviousPeriodId, ReferencePeriod = GroupPeriodId, GroupPeriod = GroupPeriodId, CreatedByCategoryId = CompanyId, TimeEnd = new DateTime(2025, 3, 20) })
                 .Seed(new TreeSetting { Id = 1, PeriodId = GroupPeriodId, TreeSettingType = TreeSettingType.Actual, Setting = "[2]" });
             site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = CompanyId, CompanyType = CompanyType.OperatingCompany, RootId = 1 },
-                null, PermissionType.CreateSubPeriod, PermissionType.ViewPeriodHistory, PermissionType.CopyPeriod);
+                null, PermissionType.PeriodPost, PermissionType.PeriodFilterBy);
             return site;
         }
 

@@ -19,7 +19,7 @@ namespace Domino.Tests.Web.Jobs
         private static JobSite Open()
         {
             var site = new JobSite();
-            site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = 1, CompanyType = CompanyType.DirectCompany }, null, PermissionType.RootAdmin);
+            site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = 1, CompanyType = CompanyType.DirectCompany }, null, PermissionType.PutSystemSettings);
             return site;
         }
 

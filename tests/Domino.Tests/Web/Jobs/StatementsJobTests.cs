@@ -21,7 +21,7 @@ namespace Domino.Tests.Web.Jobs
             site.Db.Seed(new Period { Id = PeriodId, ReferencePeriod = PeriodId });
             site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = CompanyId, Name = "Co", CompanyType = CompanyType.DirectCompany },
                 new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = PeriodId, Closed = closed },
-                PermissionType.MagazinePost, PermissionType.MagazineSavePages, PermissionType.Reporting_ViewCompaniesFinancialReports, PermissionType.ViewTemplate);
+                PermissionType.MagazinePost, PermissionType.MagazineSavePages, PermissionType.MagazineFilterBy, PermissionType.TableTemplateFilterBy);
             return site;
         }
 

@@ -20,7 +20,7 @@ namespace Domino.Tests.Web.Jobs
             site.Db.Seed(new Period { Id = PeriodId, ReferencePeriod = PeriodId });
             site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = CompanyId, Name = "Co", CompanyType = CompanyType.DirectCompany },
                 new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = PeriodId },
-                PermissionType.TableTemplatePost, PermissionType.ViewTemplate, PermissionType.TableStructureSaveExcelData, PermissionType.TableTemplatePreview,
+                PermissionType.TableTemplatePost, PermissionType.TableTemplateFilterBy, PermissionType.TableStructureSaveExcelData, PermissionType.TableTemplatePreview,
                 PermissionType.TableTemplateCopy, PermissionType.TableStructureGetCustomReportInfo, PermissionType.TableStructureAdminUnlock);
             return site;
         }

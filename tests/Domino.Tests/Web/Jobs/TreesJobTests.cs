@@ -23,7 +23,7 @@ namespace Domino.Tests.Web.Jobs
             site.Db.Seed(new Period { Id = PeriodId, ReferencePeriod = PeriodId });
             site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = CompanyId, CompanyType = CompanyType.DirectCompany },
                 new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = PeriodId },
-                PermissionType.TreeFilterBy, PermissionType.TreePost, PermissionType.TreeDelete, PermissionType.NodeDelete, PermissionType.ChangeStructure);
+                PermissionType.TreeFilterBy, PermissionType.TreePost, PermissionType.TreeDelete, PermissionType.NodeDelete, PermissionType.NodePut);
             return site;
         }
 
@@ -92,7 +92,7 @@ namespace Domino.Tests.Web.Jobs
                         ? new[] { new NodeViewModel { Id = CompanyId, RootId = 900, Pattern = 2, NodeType = NodeType.ConsolidateParentNode } } : new NodeViewModel[0])
                     .OnProcedure(SqlStoreProcedures.SpGenerateNewIdCode, _ => new[] { new SelectItem { Value = 950, Text = "100101" } });
                 site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = CompanyId, CompanyType = CompanyType.Group, IsRoot = true },
-                    new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = PeriodId }, PermissionType.HierarchyMapping, PermissionType.TreePutTreeSetting);
+                    new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = PeriodId }, PermissionType.TreePutTreeSetting);
 
                 var shown = site.GetFrom("api/tree/gettreesetting");
                 Assert.True(shown.StatusCode == HttpStatusCode.OK, shown.Content.ReadAsStringAsync().Result);

@@ -24,7 +24,7 @@ namespace Domino.Tests.Web.Jobs
         {
             var site = new JobSite();
             site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, company, new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = PeriodId },
-                PermissionType.BalanceReportFilterBy, PermissionType.Worksheet_View);
+                PermissionType.BalanceReportFilterBy);
             return site;
         }
 

@@ -1,4 +1,5 @@
 using Domino.CommonResource.Enums;
+using Domino.Utility.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -74,7 +75,7 @@ namespace Domino.FileIO.Utility
             try
             {
                 byte[] contentTypes = content.Take(20).ToArray();
-                var typeDictionary = AcceptableFileHeaders.FirstOrDefault(a => a.Key == fileType.ToString().ToLower());
+                var typeDictionary = AcceptableFileHeaders.FirstOrDefault(a => a.Key.ParseEnum(FileType.Unknown) == fileType);
                 bool isCompatible = true;
                 for (int i = 0; i < typeDictionary.Value.Length; i++)
                 {
