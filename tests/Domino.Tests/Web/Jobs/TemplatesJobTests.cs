@@ -21,7 +21,7 @@ namespace Domino.Tests.Web.Jobs
             site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = CompanyId, Name = "Co", CompanyType = CompanyType.DirectCompany },
                 new TokenPeriodInfo { Id = PeriodId, ReferencePeriod = PeriodId },
                 PermissionType.TableTemplatePost, PermissionType.TableTemplateFilterBy, PermissionType.TableStructureSaveExcelData, PermissionType.TableTemplatePreview,
-                PermissionType.TableTemplateCopy, PermissionType.TableStructureGetCustomReportInfo, PermissionType.TableStructureAdminUnlock);
+                PermissionType.TableTemplateCopy, PermissionType.TableStructureGetCustomReportInfo, PermissionType.TableStructureAdminUnlock, PermissionType.TableTemplateExport, PermissionType.TableTemplateImportFile);
             return site;
         }
 
@@ -75,6 +75,23 @@ namespace Domino.Tests.Web.Jobs
 
                 site.Post("api/common/postadminunlock", new LockCheckModel<int> { Id = id });
                 Assert.False(site.Db.Set<ReportTemplate>().Local.Single(t => t.Id == id).Locked);
+            }
+        }
+
+        [Fact]
+        public void ExportedTemplatesAreImportedBack()
+        {
+            using (var site = Open())
+            {
+                var id = NewTemplate(site);
+                var code = (string)JobSite.Json(site.GetFrom("api/tabletemplate/gettoexport?IdList=" + id));
+                var path = (string)JobSite.Json(site.GetFrom("api/dominoendpoint/getfilepath/" + code));
+                var file = System.IO.File.ReadAllBytes(System.Web.Hosting.HostingEnvironment.MapPath(path));
+
+                var imported = site.Post("api/common/postimportfile", new ImportFileModel { ControllerName = ControllerName.ReportTemplate,
+                    InputData = new ImportReportTemplateModel { File = "data:;base64," + System.Convert.ToBase64String(file), FileName = System.IO.Path.GetFileName(path) } });
+                Assert.True(imported.IsSuccessStatusCode, imported.Content.ReadAsStringAsync().Result);
+                Assert.Equal(2, site.Db.Set<ReportTemplate>().Local.Count(t => t.Title.StartsWith("Balance")));
             }
         }
 
