@@ -441,6 +441,8 @@ namespace Domino.ServiceLayer
                 CalculateCellValue(cell, options, cells, nodeValues, null);
             }
 
+            cells.Where(c => c.GetValueType() == CellValueType.TextAsIs && c.Text.IsNumber()).ToList().ForEach(c => c.SetOriginalValue());
+
             var formulaCells = cells.Where(c => c.IsAddressParsableCell()).ToList();
             foreach (var address in OrderDependencyKeys(BuildCellDependencyMap(formulaCells)))
             {

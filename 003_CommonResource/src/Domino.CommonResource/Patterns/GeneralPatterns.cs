@@ -23,6 +23,8 @@ namespace Domino.CommonResource.Patterns
         public static string NationalIdentityPattern = @"^\d{10}$";
         public static string ArithmeticPattern = @"[\+\-\*\/\(\)]+";
         public static string OnlyCurrencyPattern = @"^(IRR|USD|EUR|JPY|AED|KWD|CNY|SEK|NOK|RUB|INR|GBP|CAD|AUD|TRY|OMR|BHD|QAR|SAR|THB)$";
+        // an amount of a cell: digits with thousands separators, a sign or parentheses for a negative ("(1,500)")
+        public static string OnlyAmountPattern = @"^\(?-?\d[\d,]*(\.\d+)?\)?$";
         public static string TimePattern = @"([0-1][0-9]|2[0-3]):[0-5][0-9]:[0-5][0-9]$";
         public static string DatePartPattern = @"([0-9])|([0-2][0-9])|[3][0-1]$";
         public static string NumberRangePattern = @"^((\-?\d+)-(\-?\d+))$";

@@ -718,8 +718,7 @@ namespace Domino.CommonResource.Enums
         Actuality = 12,
         [ResourceEnumField(FaName = "درختواره تعدیل")]
         Adjustment = 13,
-        [ResourceEnumField(FaName = "درختواره دارایی")]
-        Asset = 14,
+        Asset = Mapping,
         [ResourceEnumField(FaName = "درختواره مانده")]
         Balance = 15,
         [ResourceEnumField(FaName = "درختواره گردش مانده")]
@@ -809,8 +808,7 @@ namespace Domino.CommonResource.Enums
         Leaf = Mapping,
         [ResourceEnumField(FaName = "درختواره مانده باقیمانده")]
         LeftBalance = 64,
-        [ResourceEnumField(FaName = "درختواره بدهی")]
-        Liability = 65,
+        Liability = Mapping,
         [ResourceEnumField(FaName = "درختواره سامانه محلی")]
         LocalSystem = 66,
         [ResourceEnumField(FaName = "درختواره نامه")]
@@ -865,8 +863,7 @@ namespace Domino.CommonResource.Enums
         Root = 93,
         [ResourceEnumField(FaName = "درختواره کاربرگ")]
         Sheet = 94,
-        [ResourceEnumField(FaName = "درختواره سیفاسا")]
-        Sifasa = 95,
+        Sifasa = TextualTree,
         [ResourceEnumField(FaName = "درختواره گروه ویژه")]
         SpecialGroup = 96,
         [ResourceEnumField(FaName = "درختواره استاندارد")]

@@ -25,9 +25,9 @@ namespace Domino.Tests.Web.Jobs
             return site;
         }
 
-        private static int NewTemplate(JobSite site)
+        private static int NewTemplate(JobSite site, int rows = 3)
         {
-            var created = site.Post("api/tabletemplate/post", new TableTemplateAddModel { Title = "Balance", TemplateTableType = TemplateTableType.FreeTable, DefaultRowNumber = 3, DefaultColumnNumber = 2, AccountType = AccountType.Group, Priority = 1 });
+            var created = site.Post("api/tabletemplate/post", new TableTemplateAddModel { Title = "Balance", TemplateTableType = TemplateTableType.FreeTable, DefaultRowNumber = rows, DefaultColumnNumber = 2, AccountType = AccountType.Debtor, Priority = 1 });
             var body = JobSite.Json(created);
             Assert.True(created.IsSuccessStatusCode, body.ToString());
             return (int)body["models"][0]["id"];
@@ -92,6 +92,36 @@ namespace Domino.Tests.Web.Jobs
                     InputData = new ImportReportTemplateModel { File = "data:;base64," + System.Convert.ToBase64String(file), FileName = System.IO.Path.GetFileName(path) } });
                 Assert.True(imported.IsSuccessStatusCode, imported.Content.ReadAsStringAsync().Result);
                 Assert.Equal(2, site.Db.Set<ReportTemplate>().Local.Count(t => t.Title.StartsWith("Balance")));
+            }
+        }
+
+        [Fact]
+        public void TypedAmountsAndFunctionsArePreviewedAndExportedComputed()
+        {
+            using (var site = Open())
+            {
+                var id = NewTemplate(site, 4);
+                var model = JobSite.Json(site.GetFrom("api/tablestructure/getexceldata?id=" + id))["model"];
+                Cell(model, "A1")["text"] = "1,200";
+                Cell(model, "A2")["text"] = "800";
+                Cell(model, "A3")["text"] = "450";
+                Cell(model, "A4")["value"] = "=sum(A)";
+                Cell(model, "B1")["text"] = "Q1";
+                Cell(model, "B2")["text"] = "-500";
+                Cell(model, "B3")["text"] = "300";
+                Cell(model, "B4")["value"] = "=max(B)";
+
+                var preview = JobSite.Json(site.Post("api/tabletemplate/postpreview", new JObject { ["tableTemplateId"] = id, ["data"] = model }))["models"];
+                Assert.Equal(new[] { "2,450", "300" }, new[] { "A4", "B4" }.Select(a => (string)preview.Single(c => (string)c["value"] == a)["text"]));
+
+                var export = JobSite.Json(site.Post("api/filegenerator/postdownloadexcel", new { ControllerName = ControllerName.TableTemplate, InputData = new JObject { ["idList"] = new JArray(id), ["data"] = model } }));
+                var file = System.Web.Hosting.HostingEnvironment.MapPath((string)JobSite.Json(site.GetFrom("api/dominoendpoint/getfilepath/" + (string)export["model"])));
+                using (var package = new OfficeOpenXml.ExcelPackage(new System.IO.FileInfo(file)))
+                {
+                    var sheet = package.Workbook.Worksheets.First();
+                    Assert.Equal(new[] { 1200m, 800m, 450m, 2450m, -500m, 300m, 300m }, new[] { "A1", "A2", "A3", "A4", "B2", "B3", "B4" }.Select(a => System.Convert.ToDecimal(sheet.Cells[a].Value)));
+                    Assert.Equal("Q1", sheet.Cells["B1"].Value);
+                }
             }
         }
 

@@ -50,7 +50,7 @@ namespace Domino.ViewModels.Utility
                     var valueToAssign = value.Value;
 
                     if (!string.IsNullOrEmpty(value.Value) &&
-                        value.Value.IsMatch(GeneralPatterns.OnlyCurrencyPattern))
+                        value.Value.IsMatch(GeneralPatterns.OnlyAmountPattern))
                     {
                         if (valueToAssign.Contains(","))
                         {

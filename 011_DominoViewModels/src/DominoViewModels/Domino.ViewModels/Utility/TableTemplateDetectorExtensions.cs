@@ -97,7 +97,8 @@ namespace Domino.ViewModels.Utility
 
         public static bool IsNumber(this string expression)
         {
-            return RegexHandler.IsMatch(expression, GeneralPatterns.NumberPattern);
+            // the whole text: digits (with thousands separators) before the number's end, so "Q1" is no number
+            return RegexHandler.IsMatch(expression, @"^-?[\d,]*" + GeneralPatterns.NumberPattern);
         }
 
         public static bool IsNumberWithComma(this string expression)
