@@ -31,8 +31,7 @@ namespace Domino.CommonResource.Enums
         Debit = Debtor,
         Debt = Debtor,
         DebtorCreditor = Both,
-        [ResourceEnumField(FaName = "پیش فرض")]
-        Default = 14,
+        Default = None,
         [ResourceEnumField(FaName = "کل")]
         General = 15,
         [ResourceEnumField(FaName = "گروه")]
