@@ -91,7 +91,7 @@ namespace Domino.Tests.Doubles
             if (options?.Sort != null) docs = Bson.Sort(docs, options.Sort.Render(Args()));
             if (options?.Skip != null) docs = docs.Skip(options.Skip.Value);
             if (options?.Limit != null && options.Limit.Value > 0) docs = docs.Take(options.Limit.Value);
-            IBsonSerializer<TProjection> serializer = (IBsonSerializer<TProjection>)_serializer;
+            IBsonSerializer<TProjection> serializer = options?.Projection == null ? (IBsonSerializer<TProjection>)_serializer : null;
             if (options?.Projection != null)
             {
                 var projection = options.Projection.Render(Args(true));

@@ -32,7 +32,7 @@ namespace Domino.CommonResource.Enums
         DataBank = Group,
         DecisionApp = Group,
         Default = Subsidiary,
-        DifferentComp = Group,
+        DifferentComp = Subsidiary,
         DirectCompany = Subsidiary,
         EmployeeApp = Subsidiary,
         Entity = Subsidiary,

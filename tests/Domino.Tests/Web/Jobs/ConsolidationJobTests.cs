@@ -11,8 +11,7 @@ namespace Domino.Tests.Web.Jobs
 {
     /// <summary>
     /// J9: group review & consolidation (GroupPeriodController, ConsolidateController); J21: background process monitor (ProcessController).
-    /// The consolidation itself and the process list live in the Mongo "ProcessManager" database, reached through ProcessService's own
-    /// MongoClient: these tests stop at the checks made before it.
+    /// The consolidation's process and the process list live in the Mongo "ProcessManager" database, replaced by the MongoDB double (JobSite).
     /// </summary>
     [Collection("TestSite")]
     public class ConsolidationJobTests
@@ -94,6 +93,19 @@ namespace Domino.Tests.Web.Jobs
             {
                 var r = site.Post("api/consolidate/post", new ConsolidationProcessModel());
                 Assert.Equal(CustomHttpStatusCodes.PeriodClosed, (CustomHttpStatusCodes)r.StatusCode);
+            }
+        }
+
+        [Fact]
+        public void AStartedConsolidationRefusesAnotherUntilItEnds()
+        {
+            using (var site = Open())
+            {
+                var model = new ConsolidationProcessModel { PeriodList = new List<ConsolidatedPeriodModel> { new ConsolidatedPeriodModel { CompanyId = AffiliateId, PeriodId = AffiliatePeriodId, CompanyData = new List<int> { AffiliateId } } } };
+                var r = site.Post("api/consolidate/post", model);
+                Assert.True(r.IsSuccessStatusCode, r.Content.ReadAsStringAsync().Result);
+                Assert.NotNull((string)JobSite.Json(r)["processId"]);
+                Assert.Equal(CustomHttpStatusCodes.PeriodConsolidation, (CustomHttpStatusCodes)site.Post("api/consolidate/post", model).StatusCode);
             }
         }
 

@@ -6,9 +6,13 @@ using System.Reflection;
 using System.Text;
 using System.Web.Http;
 using Domino.AppConfig;
+using Domino.CommonResource.Constants;
 using Domino.CommonResource.Enums;
 using Domino.DataLayer.Contracts;
+using Domino.DomainClasses;
 using Domino.Security.Handler;
+using Domino.ServiceLayer;
+using Domino.ServiceLayer.Process;
 using Domino.Tests.Doubles;
 using Domino.Tests.FileIO;
 using Domino.ViewModels;
@@ -22,8 +26,8 @@ using SimpleInjector.Integration.WebApi;
 namespace Domino.Tests.Web.Jobs
 {
     /// <summary>
-    /// The site as InitApp composes it (behind the licence step), with SQL Server (IUnitOfWork) and MongoDB (INoSqlContext)
-    /// replaced by in-memory doubles; the real WebApiConfig is hosted in an in-memory HttpServer, and files go to a
+    /// The site as InitApp composes it (behind the licence step), with SQL Server (IUnitOfWork), MongoDB (INoSqlContext) and the
+    /// ProcessManager database replaced by in-memory doubles; the real WebApiConfig is hosted in an in-memory HttpServer, and files go to a
     /// temporary site root. SignIn issues a token through the real ITokenService, as the login does.
     /// </summary>
     internal sealed class JobSite : IDisposable
@@ -53,6 +57,11 @@ namespace Domino.Tests.Web.Jobs
             container.RegisterSingleton<IUnitOfWork>(Db);
             container.RegisterSingleton<INoSqlContext>(Mongo);
             container.Options.AllowOverridingRegistrations = false;
+            // The ProcessManager database (PM), which ProcessInfoProvider and ProcessService reach through their own MongoClient, is
+            // replaced like SQL Server and MongoDB: both read and write its "ProcessingItem" collection in the MongoDB double.
+            var processes = Mongo.Set<ProcessingItem>("ProcessingItem", DataBaseInfo.GetProcessDataBaseName());
+            typeof(ProcessInfoProvider).GetField("processcol", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, processes);
+            container.RegisterInitializer<ProcessService>(s => typeof(ProcessService).GetField("_collection", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(s, processes));
 
             config.DependencyResolver = new SimpleInjectorWebApiDependencyResolver(container);
             GlobalConfiguration.Configuration.DependencyResolver = config.DependencyResolver;

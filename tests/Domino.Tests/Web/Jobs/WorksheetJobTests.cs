@@ -54,7 +54,8 @@ namespace Domino.Tests.Web.Jobs
                 Assert.Equal(new[] { "Alpha:600:0", "Beta:0:300" }, rows.Select(r => $"{r["title"]}:{r["debtor"]}:{r["creditor"]}"));
 
                 // A search in the files' rows goes to SP_GetNodesByDestinationNodeId.
-                site.Db.OnProcedure(SqlStoreProcedures.SpFilterWorksheetNodes, _ => new[] { new TrialColumnDataModel { Id = 11, Title = "Alpha", Debtor = 600 } });
+                site.Db.OnProcedure(SqlStoreProcedures.SpFilterWorksheetNodes, input => input is SpFilterWorksheetNodesInput i && i.PeriodId == PeriodId && i.NodeId == NodeId && i.SheetSearchKey == "Cash"
+                    ? new[] { new TrialColumnDataModel { Id = 11, Title = "Alpha", Debtor = 600 } } : new TrialColumnDataModel[0]);
                 Assert.Equal("Alpha", (string)JobSite.Json(site.GetFrom("api/balancereportdata/filterby" + query + "&sheetSearchKey=Cash"))["list"].Single()["title"]);
 
                 var total = site.GetFrom("api/totalbalancereportdata/filterby" + query);
