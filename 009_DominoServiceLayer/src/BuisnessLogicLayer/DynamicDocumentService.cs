@@ -341,7 +341,28 @@ namespace Domino.ServiceLayer
 
         public void ReformatDocumentFormulas()
         {
+            const string tableRegexPattern = @"(\[#\d+\])|((\[\d+\]))";
 
+            foreach (var referencePeriodId in periodSet.Select(p => p.ReferencePeriod).Distinct().ToList())
+            {
+                var collection = getCollection(referencePeriodId);
+                foreach (var document in collection.AsQueryable().Where(d => d.DynamicDocumentType == DynamicDocumentType.Computational).ToList())
+                {
+                    var formulas = (document.DocumentProperties as ComputationalDocumentProperties)?.SourceFieldFormulas?
+                        .Where(f => f.ComputeType == ComputeType.Formula && !string.IsNullOrEmpty((f.Value as string) ?? f.Formula)).ToList();
+                    if (formulas?.Any() != true)
+                        continue;
+
+                    foreach (var field in formulas)
+                    {
+                        var formula = (field.Value as string) ?? field.Formula;
+                        Domino.Utility.Helper.RegexHandler.FindMatches(formula, tableRegexPattern).Distinct().ToList().ForEach(i => formula = formula.Replace(i, $"[{i}]"));
+                        if (field.Value is string) field.Value = formula; else field.Formula = formula;
+                    }
+
+                    collection.ReplaceOne(d => d.Id == document.Id, document);
+                }
+            }
         }
     }
 }

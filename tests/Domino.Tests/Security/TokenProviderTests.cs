@@ -32,6 +32,15 @@ namespace Domino.Tests.Security
         }
 
         [Fact]
+        public void FullTokenHeaderIsAcceptedAsBearerOnly()
+        {
+            var token = TokenProvider.ProtectToken(NewTokenData());
+
+            Assert.True(TokenProvider.IsAuthorizationToken("Bearer " + token, AuthorizationType.TokenType));
+            Assert.False(TokenProvider.IsAuthorizationToken("Basic " + token, AuthorizationType.TokenType));
+        }
+
+        [Fact]
         public void TamperedTokensAndTokensOfTheOtherKindAreRefused()
         {
             var parts = TokenProvider.ProtectToken(NewTokenData()).Split('.');

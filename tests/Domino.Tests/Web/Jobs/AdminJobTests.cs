@@ -1,12 +1,16 @@
+using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using Domino.CommonResource.Enums;
+using Domino.CommonResource.Enums.DynaimcTableEnums;
 using Domino.DomainClasses;
+using Domino.DomainClasses.DocumentBaseModels;
 using Domino.ViewModels;
 using Xunit;
 
 namespace Domino.Tests.Web.Jobs
 {
-    /// <summary>J28: admin housekeeping (api/dominoendpoint/removetokens signs every user out; reformatformulas).</summary>
+    /// <summary>J28: admin housekeeping (api/dominoendpoint/removetokens signs every user out; reformatformulas, resetownershipformulas).</summary>
     [Collection("TestSite")]
     public class AdminJobTests
     {
@@ -34,12 +38,21 @@ namespace Domino.Tests.Web.Jobs
             {
                 var node = new NodeValue { Id = 1, TreeId = 3, Formula = "[12]+[12]-'7'" };
                 site.Db.Seed(node);
-                site.Db.Seed(new AdjustmentItem { Id = 1, AdjustmentAutoItem = new Domino.DomainClasses.DomainClasses.AdjustmentAutoItem { AdjustmentItemId = 1, BaseFormula = "[12]*2" } });
+                var autoItem = new Domino.DomainClasses.DomainClasses.AdjustmentAutoItem { AdjustmentItemId = 1, BaseFormula = "[12]*2", LeftSidePhrase = "OwnerShare[12]" };
+                site.Db.Seed(new AdjustmentItem { Id = 1, AdjustmentAutoItem = autoItem });
+                site.Db.Seed(new Period { Id = 7, ReferencePeriod = 5 });
+                site.Mongo.Set<DynamicDocument>("Document", 5).InsertOne(new DynamicDocument { PeriodId = 7, DynamicDocumentType = DynamicDocumentType.Computational,
+                    DocumentProperties = new ComputationalDocumentProperties { SourceFieldFormulas = new List<ComputeFieldFormula> { new ComputeFieldFormula { FieldOrder = 3, ComputeType = ComputeType.Formula, Value = "[1]+[1]*[2]" } } } });
 
                 var r = site.Post("api/dominoendpoint/reformatformulas", null);
 
                 Assert.True(r.StatusCode == HttpStatusCode.OK, r.Content?.ReadAsStringAsync().Result);
                 Assert.Equal("[[12]]+[[12]]-''7''", node.Formula);
+                Assert.Equal("[[1]]+[[1]]*[[2]]", site.Mongo.Documents("Document", 5).Single()["DocumentProperties"]["SourceFieldFormulas"][0]["Value"].AsString);
+                Assert.Equal("OwnerShare[{12}]", autoItem.LeftSidePhrase);
+
+                Assert.Equal(HttpStatusCode.OK, site.Post("api/dominoendpoint/resetownershipformulas", null).StatusCode);
+                Assert.Equal("{OwnerShare[12]}", autoItem.LeftSidePhrase);
             }
         }
 

@@ -46,7 +46,35 @@ namespace Domino.ServiceLayer
 
         public void ResetOwnershipsInFormulas()
         {
+            var autoitems = adjustmentItemSet.Include(c => c.AdjustmentAutoItem).Where(c => c.AdjustmentAutoItem != null).ToList().Select(c => c.AdjustmentAutoItem);
 
+            foreach (var autoitem in autoitems)
+            {
+                var formulas = string.Concat(autoitem.BaseFormula, autoitem.IfTrueFormula, autoitem.IfFalseFormula, autoitem.LeftSidePhrase, autoitem.RightSidePhrase);
+                autoitem.BaseFormula = ResetOwnerships(autoitem.BaseFormula);
+                autoitem.IfTrueFormula = ResetOwnerships(autoitem.IfTrueFormula);
+                autoitem.IfFalseFormula = ResetOwnerships(autoitem.IfFalseFormula);
+                autoitem.LeftSidePhrase = ResetOwnerships(autoitem.LeftSidePhrase);
+                autoitem.RightSidePhrase = ResetOwnerships(autoitem.RightSidePhrase);
+
+                if (formulas != string.Concat(autoitem.BaseFormula, autoitem.IfTrueFormula, autoitem.IfFalseFormula, autoitem.LeftSidePhrase, autoitem.RightSidePhrase))
+                {
+                    _uow.MarkAsChanged(autoitem);
+                }
+            }
+
+            _uow.BulkCommit();
+        }
+
+        // the number of an ownership that NormalizeFormula wrapped (OwnerShare[{12}]) goes back into its reference, wrapped once ({OwnerShare[12]})
+        string ResetOwnerships(string content)
+        {
+            RegexHandler.FindMatches(content, @"((?:OwnerPost|OwnerShare)\[\{\d+((.|·)\d+)?\}\])").Distinct().ToList().ForEach(match =>
+            {
+                content = content.Replace(match, "{" + match.Replace("[{", "[").Replace("}]", "]") + "}");
+            });
+
+            return content;
         }
 
         public void ReformatFormulas()
