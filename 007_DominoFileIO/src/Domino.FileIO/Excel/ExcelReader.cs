@@ -384,7 +384,7 @@ namespace Domino.FileIO.Excel
                 error.KeyValues.Add(new KeyValuePair
                 {
                     Key = "name",
-                    Value = "Elements_Filtered.xlsx",
+                    Value = "Elements.xlsx",
                 });
                 return null;
             }

@@ -51,11 +51,12 @@ namespace Domino.Tests.Web.Jobs
         [InlineData(null, "1,2")]
         [InlineData("login", "1")]
         [InlineData("nothing", "")]
-        public void ChangeLogListsTheVersionsWithTheSearchedChange(string searchKey, string versions)
+        [InlineData(null, "", false)]
+        public void ChangeLogListsTheVersionsWithTheSearchedChange(string searchKey, string versions, bool written = true)
         {
             using (var site = new JobSite())
             {
-                WriteFile(site, "Files/ChangeLog/changelog.json", new[]
+                if (written) WriteFile(site, "Files/ChangeLog/changelog.json", new[]
                 {
                     new VersionViewModel { Id = 1, Version = "4.1", ChangeLogs = new[] { new ChangeLogViewModel { Id = 10, AppVersionId = 1, Title = "Fix login" } }.ToList() },
                     new VersionViewModel { Id = 2, Version = "4.2", ChangeLogs = new[] { new ChangeLogViewModel { Id = 20, AppVersionId = 2, Title = "New report" } }.ToList() }
@@ -95,7 +96,7 @@ namespace Domino.Tests.Web.Jobs
 
         [Theory]
         [InlineData(null, null)]
-        [InlineData("/Trees/index", "Trees")]
+        [InlineData("/trees/index", "trees")]
         [InlineData("/elsewhere/x", "BasicInfo")]
         public void BasicInfoSendsTheLoginBackOnlyToAKnownPage(string returnUrl, string redirectedTo)
         {

@@ -1,9 +1,14 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Text.RegularExpressions;
+using System.Web;
 using Domino.CommonResource.Constants;
 using Domino.CommonResource.Enums;
 using Domino.DomainClasses;
+using Domino.ServiceLayer;
 using Domino.ViewModels;
 using Domino.Web.Controllers;
 using Xunit;
@@ -22,7 +27,7 @@ namespace Domino.Tests.Web.Jobs
             site.Db.Seed(new Period { Id = PeriodId, ReferencePeriod = PeriodId });
             site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = CompanyId, Name = "Co", CompanyType = CompanyType.Subsidiary },
                 new TokenPeriodInfo { StateType = StateType.Active, Id = PeriodId, ReferencePeriod = PeriodId, Closed = closed },
-                PermissionType.MagazinePost, PermissionType.MagazineSavePages, PermissionType.MagazineFilterBy, PermissionType.TableTemplateFilterBy);
+                PermissionType.MagazinePost, PermissionType.MagazinePut, PermissionType.MagazineSavePages, PermissionType.MagazineFilterBy, PermissionType.TableTemplateFilterBy);
             return site;
         }
 
@@ -41,6 +46,9 @@ namespace Domino.Tests.Web.Jobs
                 Assert.True(created.IsSuccessStatusCode, body.ToString());
                 var id = (int)body["models"][0]["id"];
                 Assert.Equal("Annual", site.Db.Set<FinancialStatement>().Local.Single().Title);
+                // Its start page is changed before it has pages.
+                var put = site.Post("api/magazine/put", new MagazineViewModel { Id = id, Title = "Annual", StartPageNumber = 3, PeriodId = PeriodId });
+                Assert.True(put.IsSuccessStatusCode, put.Content.ReadAsStringAsync().Result);
 
                 var saved = site.Post("api/magazine/postsavepages", new StatementContent { Id = id, Pages = Page });
                 Assert.True(saved.IsSuccessStatusCode, saved.Content?.ReadAsStringAsync().Result);
@@ -50,9 +58,10 @@ namespace Domino.Tests.Web.Jobs
                 Directory.CreateDirectory(Path.Combine(site.Root, "Files", "Html"));
                 Directory.CreateDirectory(Path.Combine(site.Root, "App", "src", "styles"));
                 File.WriteAllText(Path.Combine(site.Root, "App", "src", "styles", "magazine-page-html.css"), ".page { width: 21cm; }");
+                // ...under a dated name, so statements with one title keep their own files.
                 var html = JobSite.Json(site.GetFrom($"api/filegenerator/gethtml?controllerName={(int)ControllerName.Magazine}&id={id}"));
                 Assert.False(string.IsNullOrEmpty((string)html["model"]), html.ToString());
-                var written = File.ReadAllText(Path.Combine(site.Root, "Files", "Html", "Annual.html"));
+                var written = File.ReadAllText(Assert.Single(Directory.GetFiles(Path.Combine(site.Root, "Files", "Html"), "Annual_*.html")));
                 Assert.Contains("<style>.page { width: 21cm; }</style>", written);
                 Assert.Contains("Notes to the statements", written);
 
@@ -62,6 +71,18 @@ namespace Domino.Tests.Web.Jobs
                 var chart = (System.Web.Mvc.PartialViewResult)site.Get<ReportsController>().RenderChart(id, 3, "c1", CompanyId, CompanyType.Subsidiary, "Co", PeriodId, "u1", true);
                 var request = (ChartRequestModel)chart.Model;
                 Assert.Equal(new object[] { "/Views/TableTemplate/ChartRender.cshtml", "c1", 3, "Sales" }, new object[] { chart.ViewName, request.ChartId, request.Data.Id, request.Data.Name });
+
+                // The PDF sends the chart renderer (chromium, which the tests lack) to a chart page that reads the table it wrote.
+                site.Db.Set<ReportContent>().Local.Single().Charts = "[{\"Id\":\"c1\",\"Width\":400,\"Height\":300}]";
+                var sent = Assert.ThrowsAny<Exception>(() => site.Get<IReportGeneratorService>().GetReportTemplateChartsHtml(new List<TableTemplateDataViewModel> { request.Data },
+                    new List<ChartHtmlModel> { new ChartHtmlModel { ReportTemplateId = 3, ChartId = "c1" } }, "localhost", "http"));
+                var url = new Uri(Regex.Match(sent.Message, "\"(http[^\"]+)\"").Groups[1].Value);
+                var route = url.AbsolutePath.Split('/');
+                Assert.Equal("reports", route[1]);
+                var action = typeof(ReportsController).GetMethods().Single(m => m.Name.Equals(route[2], StringComparison.OrdinalIgnoreCase));
+                var query = HttpUtility.ParseQueryString(url.Query);
+                chart = (System.Web.Mvc.PartialViewResult)action.Invoke(site.Get<ReportsController>(), action.GetParameters().Select(p => Convert.ChangeType(query[p.Name], p.ParameterType)).ToArray());
+                Assert.Equal(new object[] { "c1", 3, "Sales" }, new object[] { ((ChartRequestModel)chart.Model).ChartId, ((ChartRequestModel)chart.Model).Data.Id, ((ChartRequestModel)chart.Model).Data.Name });
             }
         }
 

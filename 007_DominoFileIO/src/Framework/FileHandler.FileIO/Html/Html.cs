@@ -33,8 +33,8 @@ namespace Domino.FileIO.Html
             return ExecuteHandler.TryExecute(
                 () =>
                 {
-                    filePath = !string.IsNullOrEmpty(filePath) ? filePath : "~/Files/Html/";
                     fileName = !string.IsNullOrEmpty(filePath) ? fileName : fileName.AddDateTimeToFileName().SpacesToHyphen();
+                    filePath = !string.IsNullOrEmpty(filePath) ? filePath : "~/Files/Html/";
                     fileName = string.IsNullOrEmpty(fileName) ? fileName.AddDateTimeToFileName(): fileName;
                     var fileAddress = fileName + ".html";
                     File.WriteAllText(HostingEnvironment.MapPath(filePath + fileAddress), content,Encoding.UTF8);

@@ -141,7 +141,7 @@ namespace Domino.ServiceLayer
             magazine.FolderId = model.FolderId.GetValueOrDefault();
             magazine.AutoSetComparatives = model.AutoSetComparatives;
             magazine.UpdateComparatives(model.ComparativePeriods);
-            if (isStatementTitlePageNumberChanged)
+            if (isStatementTitlePageNumberChanged && !string.IsNullOrEmpty(magazine.Pages))
             {
                 magazine.Pages = HtmlParser.ResetPageNumbers(magazine.Pages, model.StartPageNumber);
             }

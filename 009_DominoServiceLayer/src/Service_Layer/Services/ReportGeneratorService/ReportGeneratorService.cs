@@ -396,8 +396,7 @@ namespace Domino.ServiceLayer
              string siteName, string requestScheme)
         {
             var fileName = "temp".AddDateTimeToFileName();
-            var filePath = "Files/Temp" + fileName + ".xml";
-            FileUtility.GenerateFile(templateContents.ListToJson(), "Files/Temp", fileName + ".xml");
+            var filePath = FileUtility.GenerateFile(templateContents.ListToJson(), "~/Files/Temp/", fileName + ".txt");
             foreach (var chart in chartList)
             {
                 var chartRelatedInfo = GetChartInfo(chart.ReportTemplateId, chart.ChartId, false);
@@ -407,8 +406,8 @@ namespace Domino.ServiceLayer
                     FileUtility.Delete(filePath);
                     continue;
                 }
-                var url = string.Format("/Home/Chart/?name={0}&tableTemplateId={1}&chartId={2}", fileName, chart.ReportTemplateId, chart.ChartId);
-                chartRelatedInfo.Url = requestScheme + "://" + siteName + "/api" + url;
+                var url = string.Format("/reports/renderchartfromsource?sourceName={0}&tableTemplateId={1}&chartId={2}", fileName, chart.ReportTemplateId, chart.ChartId);
+                chartRelatedInfo.Url = requestScheme + "://" + siteName + url;
                 chart.ImageSrc = chartService.RenderChart(chartRelatedInfo);
             }
             FileUtility.Delete(filePath);

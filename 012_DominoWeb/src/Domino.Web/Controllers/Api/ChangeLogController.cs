@@ -46,7 +46,7 @@ namespace Domino.Web.Controllers.Api
             }
             
             if (changeLogVM == null)
-                return Ok();
+                return Ok(new List<VersionViewModel>());
             return Ok(changeLogVM);
         }
     }
