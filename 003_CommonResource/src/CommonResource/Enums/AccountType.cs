@@ -11,8 +11,7 @@ namespace Domino.CommonResource.Enums
         Creditor = 1,
         [ResourceEnumField(FaName = "بدهکار")]
         Debtor = 2,
-        [ResourceEnumField(FaName = "حساب معین")]
-        Account_Definite = 3,
+        Account_Definite = None,
         [ResourceEnumField(FaName = "حسابداری")]
         Accounting = 4,
         [ResourceEnumField(FaName = "حساب تجمیعی")]
@@ -36,11 +35,9 @@ namespace Domino.CommonResource.Enums
         General = 15,
         [ResourceEnumField(FaName = "گروه")]
         Group = 16,
-        [ResourceEnumField(FaName = "عادی")]
-        Normal = 17,
+        Normal = None,
         Null = None,
-        [ResourceEnumField(FaName = "حساب انتظامی")]
-        OffBalanceSheet = 18,
+        OffBalanceSheet = Debtor,
         Passive = Creditor,
         [ResourceEnumField(FaName = "سود و زیان")]
         Profit = 20

@@ -951,30 +951,24 @@ namespace Domino.CommonResource.Enums
         BaseValue = 2,
         [ResourceEnumField(FaName = "مانده سند")]
         AdjustmentValue = 3,
-        [ResourceEnumField(FaName = "مبلغ")]
-        Amount = 4,
-        [ResourceEnumField(FaName = "شرکت")]
-        Company = 5,
-        [ResourceEnumField(FaName = "شرکت یا تلفیقی")]
-        CompanyOrConsolidated = 6,
-        [ResourceEnumField(FaName = "پیش فرض")]
-        Default = 7,
-        [ResourceEnumField(FaName = "مقدار اصلی")]
-        OriginalValue = 8,
-        [ResourceEnumField(FaName = "تراز آزمایشی")]
-        TrialBalance = 9
+        Amount = FinalValue,
+        Company = FinalValue,
+        CompanyOrConsolidated = FinalValue,
+        Default = FinalValue,
+        OriginalValue = BaseValue,
+        TrialBalance = FinalValue
     }
 
     public enum ValueState
     {
         Final = 0,
         Initial = 1,
-        Calculated = 2,
-        Default = 3,
-        Dynamic = 4,
-        None = 5,
-        Normal = 6,
-        Previous = 7
+        Calculated = Final,
+        Default = Final,
+        Dynamic = Final,
+        None = Final,
+        Normal = Final,
+        Previous = Initial
     }
 
     [ResourceEnum(ArrayName = "valueTypes")]
@@ -990,8 +984,7 @@ namespace Domino.CommonResource.Enums
         Boolean = 3,
         [ResourceEnumField(FaName = "مبلغ تغییر")]
         ChangeAmount = 4,
-        [ResourceEnumField(FaName = "ارزی")]
-        Currency = 5,
+        Currency = Fiscal,
         [ResourceEnumField(FaName = "اعشاری")]
         Decimal = 6,
         [ResourceEnumField(FaName = "فیلد قطعی")]
@@ -1000,22 +993,17 @@ namespace Domino.CommonResource.Enums
         Formula = 8,
         [ResourceEnumField(FaName = "عدد مستقل")]
         IndependentNumber = 9,
-        [ResourceEnumField(FaName = "عدد صحیح")]
-        Int = 10,
-        [ResourceEnumField(FaName = "عدد")]
-        Number = 11,
-        [ResourceEnumField(FaName = "متن عددی")]
-        NumbericText = 12,
-        [ResourceEnumField(FaName = "عددی")]
-        Numeric = 13,
+        Int = Numeral,
+        Number = Numeral,
+        NumbericText = Decimal,
+        Numeric = Numeral,
         [ResourceEnumField(FaName = "عنوان عددی")]
         NumericTitle = 14,
         [ResourceEnumField(FaName = "درصد")]
         Percent = 15,
         [ResourceEnumField(FaName = "مبلغ وضعیت")]
         StatuesAmount = 16,
-        [ResourceEnumField(FaName = "متن")]
-        Text = 17
+        Text = NonNumeral
     }
 
     public enum WorksheetExcelType : byte

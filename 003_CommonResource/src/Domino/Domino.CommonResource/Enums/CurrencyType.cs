@@ -10,17 +10,13 @@ namespace Domino.CommonResource.Enums
 
         [ResourceEnumField(FaName = "سایر ارزها")]
         OtherCurrencies = 2,
-        [ResourceEnumField(FaName = "ریال به قیمت تمام شده")]
-        CostPriceRial = 3,
+        CostPriceRial = Rial,
         Currency = OtherCurrencies,
         Foreign = OtherCurrencies,
         Local = Rial,
-        [ResourceEnumField(FaName = "ناچیز")]
-        Negligible = 7,
-        [ResourceEnumField(FaName = "تک ارزی")]
-        OneCurrency = 8,
-        [ResourceEnumField(FaName = "ارز گزارشگری")]
-        ReportingCurrency = 9,
+        Negligible = Rial,
+        OneCurrency = Rial,
+        ReportingCurrency = Rial,
         Toman = Rial,
         USD = OtherCurrencies
     }

@@ -15,15 +15,11 @@ namespace Domino.CommonResource.Enums
         WithoutFlow = 3,
         [ResourceEnumField(FaName = "بستانکار")]
         Creditor = 4,
-        [ResourceEnumField(FaName = "انباشته")]
-        Cumulative = 5,
+        Cumulative = All,
         [ResourceEnumField(FaName = "بدهکار")]
         Debtor = 6,
-        [ResourceEnumField(FaName = "سلسله مراتبی")]
-        Hierarchical = 7,
-        [ResourceEnumField(FaName = "عنوان")]
-        Label = 8,
-        [ResourceEnumField(FaName = "ساده")]
-        Simple = 9
+        Hierarchical = All,
+        Label = All,
+        Simple = All
     }
 }
