@@ -1222,7 +1222,6 @@ namespace Domino.FileIO.Excel
             switch (tableRole)
             {
                 case DynamicTableRole.ModeratorF:
-                case DynamicTableRole.ModeratorC:
                     var check1 = record.TryGetValue("1", out BsonValue value1x);
                     stateTypeInt = (int) (check1 && value1x == BsonBoolean.True
                         ? StateType.Enable

@@ -57,23 +57,15 @@ namespace Domino.CommonResource.Enums
         NotLike = 16,
         GreatThan = GreaterThan,
         GreaterThanAndEqual = GreaterThanOrEqual,
-        [ResourceEnumField(FaName = "شامل فهرست")]
-        IncludeList = 17,
-        [ResourceEnumField(FaName = "شامل الگوهای فهرست")]
-        IncludeListRegex = 18,
-        [ResourceEnumField(FaName = "شامل الگو")]
-        IncludeRegex = 19,
-        [ResourceEnumField(FaName = "شامل متن")]
-        IncludeString = 20,
+        IncludeList = In,
+        IncludeListRegex = Like,
+        IncludeRegex = Match,
+        IncludeString = Contain,
         LessThanAndEqual = LessThanOrEqual,
         NotEqual = Unequal,
-        [ResourceEnumField(FaName = "شامل فهرست نباشد")]
-        NotIncludeList = 21,
-        [ResourceEnumField(FaName = "شامل الگوهای فهرست نباشد")]
-        NotIncludeListRegex = 22,
-        [ResourceEnumField(FaName = "الگو")]
-        Regex = 23,
-        [ResourceEnumField(FaName = "تعریف نشده")]
-        Undefined = 24
+        NotIncludeList = NotIn,
+        NotIncludeListRegex = NotLike,
+        Regex = Match,
+        Undefined = None
     }
 }

@@ -23,15 +23,12 @@ namespace Domino.CommonResource.Enums
 
         [ResourceEnumField(FaName = "فایل")]
         File = 6,
-        [ResourceEnumField(FaName = "عدد صحیح")]
-        Int = 7,
+        Int = CustomSelect,
         [ResourceEnumField(FaName = "گره")]
         Node = 8,
         [ResourceEnumField(FaName = "پیوند کوتاه")]
         ShortLink = 9,
-        [ResourceEnumField(FaName = "متن")]
-        String = 10,
-        [ResourceEnumField(FaName = "جدول")]
-        Table = 11
+        String = Input,
+        Table = File
     }
 }

@@ -244,7 +244,6 @@ namespace Domino.ServiceLayer
             switch (role)
             {
                 case DynamicTableRole.MainTable:
-                case DynamicTableRole.ExpenseTable:
                     return row.Elements.FirstOrDefault(x => x.Name == 1.ToString()).Value == BsonBoolean.True ? StateType.CommonRow : StateType.EditedConfirmedRow;
 
                 case DynamicTableRole.Source:

@@ -336,7 +336,6 @@ namespace Domino.ServiceLayer
             var state = StateType.Complete;
             switch (role)
             {
-                case DynamicTableRole.CommandCenter:
                 case DynamicTableRole.ExpenseCenter:
                     state = bsonDocument.TryGetValue(DynamicTitles.CheckKeyLastLevel, out var checkKeyLastLevel) && (checkKeyLastLevel.Equals(BsonBoolean.True)) ? StateType.Complete : StateType.LackOfCompleteLastLevel;
                     break;
@@ -363,7 +362,6 @@ namespace Domino.ServiceLayer
             var updateCommands = Builders<BsonDocument>.Update.Set(DynamicTitles.StateType, model.StateType);
             switch (scheme.TableRole)
             {
-                case DynamicTableRole.CommandCenter:
                 case DynamicTableRole.ExpenseCenter:
                     updateCommands = updateCommands.Set(DynamicTitles.CheckKeyLastLevel, model.StateType == StateType.Complete);
                     break;
