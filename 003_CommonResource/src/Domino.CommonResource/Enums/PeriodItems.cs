@@ -86,10 +86,8 @@ namespace Domino.CommonResource.Enums
         ReportSettings = 46,
         [ResourceEnumField(FaName = "روند معکوس")]
         ReverseTrend = 47,
-        [ResourceEnumField(FaName = "تحلیل تکمیلی")]
-        SupplementaryAnalysis = 48,
-        [ResourceEnumField(FaName = "جدول پشتیبان")]
-        SupportingSchedule = 49,
+        SupplementaryAnalysis = ApportionmentDynamicDocuments,
+        SupportingSchedule = ComputationDynamicDocuments,
         [ResourceEnumField(FaName = "هدف شمسی")]
         TargetJalasi = 50,
         [ResourceEnumField(FaName = "هدف میلادی")]
