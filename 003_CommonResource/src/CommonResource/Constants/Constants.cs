@@ -31,14 +31,14 @@ namespace Domino.CommonResource.Constants
         public const string CopyTemplateSuffixWithNum = @"( - کپی \d+)?$";
         public const string CopyTemplateSuffixWithNumTemplate = "{0} - کپی {1}";
 
-        // the node references in the formula of a report cell ([node:'code'] and [field:'code'])
+        // the node references in the formula of a report cell ([node:'code']); a node cell (IsTreeNode) holds them as well
         public static class ReportKeys
         {
             public const string TreeNodePrefix = "[node:'";
-            public const string SelectedFieldPrefix = "[field:'";
+            public const string SelectedFieldPrefix = TreeNodePrefix;
             public const string CloseSignedTag = "']";
             public const string NewTreeCellFormat = "[node:'{0}']";
-            public const string NewSelectedCellFormat = "[field:'{0}']";
+            public const string NewSelectedCellFormat = NewTreeCellFormat;
         }
 
         #endregion

@@ -19,7 +19,8 @@ namespace Domino.CommonResource.Patterns
         public const string VariantCompareFunctionName = @"(Variant)";
         public const string ConstantNameBeginning = @"\[node:";
         public const string IterableTableName = @"table";
-        public const string IterableTableColumnNameBeginning = @"\[row:";
+        // a node phrase of a cell ([node:'code'], TreeNodePhraseComplexPattern): the node cell (IsTreeNode, CellInfoType.NodeInCell)
+        public const string IterableTableColumnNameBeginning = @"\[node:";
     }
 
     public static class ListEnumrablePatterns

@@ -10,7 +10,7 @@ namespace Domino.Tests.ServiceLayer.Reports
         [Theory]
         [InlineData("", "", CellValueType.Empty)]
         [InlineData("عنوان", "", CellValueType.Text)]
-        [InlineData("", "[row:1101]", CellValueType.Tree)]
+        [InlineData("", "[node:'1101']", CellValueType.Tree)]
         [InlineData("", "linked", CellValueType.Linked)]
         [InlineData("", "=sum(A1,A2)", CellValueType.Function)]
         [InlineData("", "Convert", CellValueType.Consolidated)]
