@@ -258,6 +258,7 @@ namespace Domino.ServiceLayer
                 switch (searchResult.Select(o => o.TreeType).FirstOrDefault())
                 {
                     case TreeType.Asset:
+                    case TreeType.Liability:
                     case TreeType.Incom:
                         ApplyFiscalValues(conflictedCell, calcResultList);
                         break;

@@ -1,6 +1,8 @@
 using System.Linq;
 using Domino.CommonResource.Constants;
 using Domino.CommonResource.Enums;
+using Domino.DataLayer.Constants;
+using Domino.DataLayer.ProcedureInputs;
 using Domino.DomainClasses;
 using Domino.ViewModels;
 using Newtonsoft.Json.Linq;
@@ -25,9 +27,9 @@ namespace Domino.Tests.Web.Jobs
             return site;
         }
 
-        private static int NewTemplate(JobSite site, int rows = 3)
+        private static int NewTemplate(JobSite site, int rows = 3, int cols = 2)
         {
-            var created = site.Post("api/tabletemplate/post", new TableTemplateAddModel { Title = "Balance", TemplateTableType = TemplateTableType.FreeTable, DefaultRowNumber = rows, DefaultColumnNumber = 2, AccountType = AccountType.Debtor, Priority = 1 });
+            var created = site.Post("api/tabletemplate/post", new TableTemplateAddModel { Title = "Balance", TemplateTableType = TemplateTableType.FreeTable, DefaultRowNumber = rows, DefaultColumnNumber = cols, AccountType = AccountType.Debtor, Priority = 1 });
             var body = JobSite.Json(created);
             Assert.True(created.IsSuccessStatusCode, body.ToString());
             return (int)body["models"][0]["id"];
@@ -100,7 +102,7 @@ namespace Domino.Tests.Web.Jobs
         {
             using (var site = Open())
             {
-                var id = NewTemplate(site, 4);
+                var id = NewTemplate(site, 4, 3);
                 var model = JobSite.Json(site.GetFrom("api/tablestructure/getexceldata?id=" + id))["model"];
                 Cell(model, "A1")["text"] = "1,200";
                 Cell(model, "A2")["text"] = "800";
@@ -110,16 +112,24 @@ namespace Domino.Tests.Web.Jobs
                 Cell(model, "B2")["text"] = "-500";
                 Cell(model, "B3")["text"] = "300";
                 Cell(model, "B4")["value"] = "=max(B)";
+                // C1 holds Mapping-tree node 101 (id 901), its code turned to its id: its value in the period is shown and =sum(C) adds it.
+                Cell(model, "C1")["value"] = "[node:'101']";
+                Cell(model, "C1")["extraParams"]["valueAccountType"] = (int)AccountType.Debtor; // the cell editor's value side, the cell's account type
+                Cell(model, "C2")["text"] = "50";
+                Cell(model, "C3")["value"] = "=sum(C)";
+                var node = new NodeViewModel { Id = 901, Code = "101", Value = "1000", AccountType = AccountType.Debtor, TreeType = TreeType.Mapping };
+                site.Db.OnProcedure(SqlStoreProcedures.SpGetNodes, i => ((SpGetNodesInput)i).PeriodId == PeriodId && (((SpGetNodesInput)i).NodeCodeList.Any(c => c.Text == node.Code) || ((SpGetNodesInput)i).NodeIdList.Any(n => n.Id == node.Id)) ? new[] { node } : new NodeViewModel[0])
+                    .OnProcedure(SqlStoreProcedures.SpGetNodeValuesForReportTemplate, i => ((SpGetNodeValuesForReportTemplateInput)i).PeriodId == PeriodId && ((SpGetNodeValuesForReportTemplateInput)i).NodeIdList.Any(n => n.Id == node.Id) ? new[] { node } : new NodeViewModel[0]);
 
                 var preview = JobSite.Json(site.Post("api/tabletemplate/postpreview", new JObject { ["tableTemplateId"] = id, ["data"] = model }))["models"];
-                Assert.Equal(new[] { "2,450", "300" }, new[] { "A4", "B4" }.Select(a => (string)preview.Single(c => (string)c["value"] == a)["text"]));
+                Assert.Equal(new[] { "2,450", "300", "1,050" }, new[] { "A4", "B4", "C3" }.Select(a => (string)preview.Single(c => (string)c["value"] == a)["text"]));
 
                 var export = JobSite.Json(site.Post("api/filegenerator/postdownloadexcel", new { ControllerName = ControllerName.TableTemplate, InputData = new JObject { ["idList"] = new JArray(id), ["data"] = model } }));
                 var file = System.Web.Hosting.HostingEnvironment.MapPath((string)JobSite.Json(site.GetFrom("api/dominoendpoint/getfilepath/" + (string)export["model"])));
                 using (var package = new OfficeOpenXml.ExcelPackage(new System.IO.FileInfo(file)))
                 {
                     var sheet = package.Workbook.Worksheets.First();
-                    Assert.Equal(new[] { 1200m, 800m, 450m, 2450m, -500m, 300m, 300m }, new[] { "A1", "A2", "A3", "A4", "B2", "B3", "B4" }.Select(a => System.Convert.ToDecimal(sheet.Cells[a].Value)));
+                    Assert.Equal(new[] { 1200m, 800m, 450m, 2450m, -500m, 300m, 300m, 1000m, 1050m }, new[] { "A1", "A2", "A3", "A4", "B2", "B3", "B4", "C1", "C3" }.Select(a => System.Convert.ToDecimal(sheet.Cells[a].Value)));
                     Assert.Equal("Q1", sheet.Cells["B1"].Value);
                 }
             }
