@@ -61,6 +61,7 @@ namespace Domino.Tests.Web.Jobs
                 var history = JobSite.Json(site.GetFrom("api/period/gethistory?id=" + id));
                 Assert.False((bool)history["closingHistory"].Single()["closed"]);
                 Assert.Equal((int)SubmitState.NotSubmitted, (int)history["submitHistory"].Single()["submitState"]);
+                Assert.Equal(ErrorCodes.PeriodAlreadyExists, (string)JobSite.Json(site.Post("api/period/post", NewPeriod(GroupPeriodId)))["errors"].Single()["code"]);
             }
         }
 

@@ -88,6 +88,17 @@ namespace Domino.AppConfig.Pakage.AutoMapper
             CreateMap<MappingTemplate, MappingRuleViewModel>().ForMember(x => x.SubstituteId, opt => opt.MapFrom(src => src.SubstituteNodeId));
             // An item's info (edit form) shows its amounts from BaseCreditor / BaseDebtor
             CreateMap<AdjustmentItem, AdjustmentItemModel>().ForMember(x => x.BaseCreditor, opt => opt.MapFrom(src => src.Creditor)).ForMember(x => x.BaseDebtor, opt => opt.MapFrom(src => src.Debtor));
+            // A form is stored with its company and user (CompanyId, UserId)
+            CreateMap<FormViewModel, CustomForm>().ForMember(x => x.CompanyId, opt => opt.MapFrom(src => src.CreatedByCategoryId)).ForMember(x => x.UserId, opt => opt.MapFrom(src => src.CreatedByUserId));
+            CreateMap<CustomForm, FormViewModel>().ForMember(x => x.CreatedByCategoryId, opt => opt.MapFrom(src => src.CompanyId)).ForMember(x => x.CreatedByUserId, opt => opt.MapFrom(src => src.UserId));
+            // A period is unique by its end (TimeEnd), also when edited or copied
+            CreateMap<PeriodAddModel, PeriodUniquenessCheckModel>().ForMember(x => x.EndDate, opt => opt.MapFrom(src => src.TimeEnd));
+            // A statement's PDF is made for the current company's period (CurrentCompanyPeriodId, CurrentCompany...)
+            CreateMap<FinancialStatement, TableTemplatePreviewOptions>().ForMember(x => x.CurrentCompanyPeriodId, opt => opt.MapFrom(src => src.PeriodId)).ForMember(x => x.Name, opt => opt.MapFrom(src => src.Title));
+            CreateMap<FinancialStatementPdfOptions, TableTemplatePreviewOptions>().ForMember(x => x.CurrentCompanyPeriodId, opt => opt.MapFrom(src => src.PeriodId))
+                .ForMember(x => x.CurrentCompanyId, opt => opt.MapFrom(src => src.CompanyId)).ForMember(x => x.CurrentCompanyType, opt => opt.MapFrom(src => src.CompanyType)).ForMember(x => x.CurrentCompanyName, opt => opt.MapFrom(src => src.CompanyName));
+            // A template's table is its content under the template's id
+            CreateMap<ReportContent, TableTemplateData>().ForMember(x => x.Id, opt => opt.MapFrom(src => src.ReportTemplateId));
         }
 
     }
