@@ -10,25 +10,20 @@ namespace Domino.CommonResource.Enums
         Rial = 1,
         [ResourceEnumField(FaName = "میلیون ریال")]
         MillionRial = 2,
-        [ResourceEnumField(FaName = "همه")]
-        All = 3,
+        All = None,
         [ResourceEnumField(FaName = "مبلغ به ارز اصلی")]
         AmountInOriginalCurrency = 4,
         ByThousand = MillionRial,
-        [ResourceEnumField(FaName = "پیش فرض")]
-        Default = 6,
+        Default = None,
         [ResourceEnumField(FaName = "استاندارد IFRS")]
         IfrsType = 7,
-        [ResourceEnumField(FaName = "اصلی")]
-        Main = 8,
+        Main = Rial,
         Milion = MillionRial,
         Million = MillionRial,
         MillionRials = MillionRial,
-        [ResourceEnumField(FaName = "ارز اصلی")]
-        OriginalCurrency = 9,
+        OriginalCurrency = AmountInOriginalCurrency,
         Real = Rial,
         ToMillionReal = MillionRial,
-        [ResourceEnumField(FaName = "جمع کل")]
-        Total = 10
+        Total = Rial
     }
 }

@@ -312,7 +312,6 @@ namespace Domino.FileIO.Excel
                 switch (field.DataType)
                 {
                     case TableEnums.DataType.Date:
-                    case TableEnums.DataType.DateTime:
                     case TableEnums.DataType.Time:
                     case TableEnums.DataType.Numeral:
                         {

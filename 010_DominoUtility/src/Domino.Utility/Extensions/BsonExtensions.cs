@@ -38,12 +38,10 @@ namespace Domino.Utility.Extensions
                 case DataType.Int:
                     return new BsonInt64(Convert.ToInt64(decimal.Parse(text, NumberStyle, CultureInfo.InvariantCulture)));
                 case DataType.Decimal:
-                case DataType.Double:
                     return new BsonDouble(double.Parse(text, NumberStyle, CultureInfo.InvariantCulture));
                 case DataType.Money:
                     return new BsonDecimal128(decimal.Parse(text, NumberStyle, CultureInfo.InvariantCulture));
                 case DataType.DateTime:
-                case DataType.Date:
                     var date = value is DateTime dateTime
                         ? dateTime
                         : IsPersianDateFormat(dataFormat) ? text.ToGeorgianDate() : DateTime.Parse(text, CultureInfo.InvariantCulture);
@@ -80,13 +78,11 @@ namespace Domino.Utility.Extensions
             {
                 case DataType.Int:
                 case DataType.Decimal:
-                case DataType.Double:
                     return Convert.ToDecimal(bsonValue.ToString(), CultureInfo.InvariantCulture).DecimalToShowFormat(10, false);
                 case DataType.Money:
                     var money = Convert.ToDecimal(bsonValue.IsDecimal128 ? (object)bsonValue.AsDecimal : bsonValue.ToString(), CultureInfo.InvariantCulture);
                     return money.DecimalToShowFormat(IsIntMoneyFormat(dataFormat) ? 0 : 2);
                 case DataType.DateTime:
-                case DataType.Date:
                     var date = bsonValue.ToUniversalTime().AddUtcOffset();
                     return IsPersianDateFormat(dataFormat) ? date.ToPersianDate() : date.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture);
                 case DataType.Bool:
@@ -124,12 +120,10 @@ namespace Domino.Utility.Extensions
                     case DataType.Int:
                         return ErrorCodes.AssignedValueMustBeInt;
                     case DataType.Decimal:
-                    case DataType.Double:
                         return ErrorCodes.AssignedValueMustBeDouble;
                     case DataType.Money:
                         return ErrorCodes.AssignedValueMustBePrice;
                     case DataType.DateTime:
-                    case DataType.Date:
                         return IsPersianDateFormat(dataFormat) ? ErrorCodes.AssignedValueMustBePersianDate : ErrorCodes.AssignedValueMustBeGregorianDate;
                     default:
                         return ErrorCodes.AssignedValueMustBeCompatibleWithFormat;

@@ -27,7 +27,6 @@ namespace Domino.ViewModels
             switch (DataType)
             {
                 case TableEnums.DataType.String:
-                case TableEnums.DataType.Text:
                 case TableEnums.DataType.Number:
                     DataFormat = "";
                     break;
