@@ -22,7 +22,8 @@ namespace Domino.CommonResource.Enums.TableEnums
         Enum = 7,
         [ResourceEnumField(FaName = "بیت")]
         Bit = 8,
-        Boolean = Bool,
+        [ResourceEnumField(FaName = "داده منطقی")]
+        Boolean = 25,
         [ResourceEnumField(FaName = "ارز")]
         Currency = 9,
         Date = DateTime,

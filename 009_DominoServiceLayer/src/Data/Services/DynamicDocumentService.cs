@@ -404,6 +404,19 @@ namespace Domino.ServiceLayer
                     if (source.DataFormat.Trim() != destination.DataFormat.Trim())
                         error.Code = ErrorCodes.AssignedFieldFormatMisMatch;
                     break;
+                case DataType.Boolean:
+                    var sourceFormats = source.DataFormats.Select(p => p.Value).ToList();
+                    var destinationFormats = destination.DataFormats.Select(p => p.Value).ToList();
+                    if (sourceFormats.Any(p => !destinationFormats.Contains(p)) || destinationFormats.Any(p => !sourceFormats.Contains(p)))
+                        error.Code = ErrorCodes.AssignedFieldFormatMisMatch;
+                    else
+                    {
+                        var sourceKeys = source.DataFormats.Select(p => p.Value).ToList();
+                        var destinationKeys = destination.DataFormats.Select(p => p.Value).ToList();
+                        if (sourceKeys.Any(p => !destinationKeys.Contains(p)) || destinationKeys.Any(p => !sourceKeys.Contains(p)))
+                            error.Code = ErrorCodes.AssignedFieldFormatMisMatch;
+                    }
+                    break;
             }
 
             if (string.IsNullOrEmpty(error.Code))
@@ -474,6 +487,13 @@ namespace Domino.ServiceLayer
                     {
                         error.Code = ErrorCodes.AssignedValueMustBeCompatibleWithFormat;
                         error.KeyValues.Add(new KeyValuePair() { Key = KeyValuesConstants.Format, Value = field.DataFormat });
+                    }
+                    break;
+                case DataType.Boolean:
+                    if (!field.DataFormats.Select(p => p.Value).Contains(value.ToString().ToLower()))
+                    {
+                        error.Code = ErrorCodes.AssignedValueMustBeCompatibleWithFormat;
+                        error.KeyValues.Add(new KeyValuePair() { Key = KeyValuesConstants.Format, Value = string.Join(QueryPart.SeperatorComma, field.DataFormats.Select(p => p.Value)) });
                     }
                     break;
             }
