@@ -19,7 +19,7 @@ namespace Domino.Tests.Web.Jobs
         private static JobSite Open()
         {
             var site = new JobSite();
-            site.Db.Seed(new Period { Id = PeriodId, ReferencePeriod = PeriodId });
+            site.Db.Seed(new Period { Id = PeriodId, ReferencePeriod = PeriodId, Title = "سال مالی منتهی به 1402-12-29" });
             site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = CompanyId, Name = "Co", CompanyType = CompanyType.Subsidiary },
                 new TokenPeriodInfo { StateType = StateType.Active, Id = PeriodId, ReferencePeriod = PeriodId },
                 PermissionType.TableTemplatePost, PermissionType.TableTemplateFilterBy, PermissionType.TableStructureSaveExcelData, PermissionType.TableTemplatePreview,
@@ -74,6 +74,7 @@ namespace Domino.Tests.Web.Jobs
                 // The report's header texts (company name, dates...) offered to the cells.
                 var infos = JobSite.Json(site.GetFrom("api/tablestructure/getcustomreportinfo"));
                 Assert.Equal("[Co]", (string)infos.Single(i => (int)i["cellInfoType"] == (int)CellInfoType.CompanyName)["defaultValue"]);
+                Assert.Equal("[ردیف]", (string)infos.Single(i => (int)i["cellInfoType"] == (int)CellInfoType.RowNumber)["defaultValue"]);
 
                 site.Post("api/common/postadminunlock", new LockCheckModel<int> { Id = id });
                 Assert.False(site.Db.Set<ReportTemplate>().Local.Single(t => t.Id == id).Locked);
