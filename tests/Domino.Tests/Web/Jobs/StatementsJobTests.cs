@@ -24,7 +24,7 @@ namespace Domino.Tests.Web.Jobs
         private static JobSite Open(bool closed = false)
         {
             var site = new JobSite();
-            site.Db.Seed(new Period { Id = PeriodId, ReferencePeriod = PeriodId });
+            site.Db.Seed(new Period { Id = PeriodId, ReferencePeriod = PeriodId, Title = "سال مالی منتهی به 1402-12-29" });
             site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = CompanyId, Name = "Co", CompanyType = CompanyType.Subsidiary },
                 new TokenPeriodInfo { StateType = StateType.Active, Id = PeriodId, ReferencePeriod = PeriodId, Closed = closed },
                 PermissionType.MagazinePost, PermissionType.MagazinePut, PermissionType.MagazineSavePages, PermissionType.MagazineFilterBy, PermissionType.TableTemplateFilterBy);
