@@ -74,9 +74,9 @@ namespace Domino.ServiceLayer
         {
             switch (model.PropertyName)
             {
-                case "Title":
+                case "title":
                     return IsTitleTaken(periodId, model.GetIntId(), model.GetStringValue());
-                case "Code":
+                case "code":
                     return IsCodeTaken(periodId, model.GetIntId(), model.GetIntValue());
             }
 

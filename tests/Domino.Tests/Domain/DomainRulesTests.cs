@@ -53,10 +53,10 @@ namespace Domino.Tests.Domain
         }
 
         [Theory]
-        [InlineData("2023-03-21", "2024-03-19", "year", "1402/12/29")]
-        [InlineData("2024-03-20", "2025-03-20", "year", "1403/12/30")]
-        [InlineData("2023-03-21", "2023-06-21", "month", "1402/03/31")]
-        [InlineData("2023-03-21", "2024-12-20", "period", "1403/09/30")]
+        [InlineData("2023-03-21", "2024-03-19", "year", "1402-12-29")]
+        [InlineData("2024-03-20", "2025-03-20", "year", "1403-12-30")]
+        [InlineData("2023-03-21", "2023-06-21", "month", "1402-03-31")]
+        [InlineData("2023-03-21", "2024-12-20", "period", "1403-09-30")]
         public void NewPeriodIsTitledByItsLengthAndOpened(string start, string end, string kind, string persianEnd)
         {
             var period = new Period { StartDate = DateTime.Parse(start), TimeEnd = DateTime.Parse(end) };

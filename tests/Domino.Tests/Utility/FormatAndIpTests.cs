@@ -43,7 +43,7 @@ namespace Domino.Tests.Utility
             var nowruz1403 = new DateTime(2024, 3, 20);
 
             Assert.Equal("1403/01/01", nowruz1403.ToPersianDate());
-            Assert.Equal("1403/1/1", nowruz1403.ToPersianDate(false));
+            Assert.Equal("1403-01-01", nowruz1403.ToPersianDate(true));
             Assert.Equal("1403-01", nowruz1403.ToPersianYearAndMonthString());
             Assert.Equal("1403_01_01-14_05_09", nowruz1403.AddHours(14).AddMinutes(5).AddSeconds(9).ToFullPersianDateTimeString("_", "_", "-", true));
             Assert.Equal(nowruz1403, "1403-01-01".ToGeorgianDate());

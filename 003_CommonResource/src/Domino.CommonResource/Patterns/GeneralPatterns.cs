@@ -9,7 +9,7 @@ namespace Domino.CommonResource.Patterns
         public static string IntNumberPattern = @"-?\d+$";
         public static string UnsignedNumberPattern = @"(\d+\.?|\.?\d+)$";
         public static string NumberPattern = @"-?(\d+\.?|\.?\d+)$";
-        public static string PersianDatePattern = @"(((1||2)\d{3})-([1-9]|1[0-2])-([1-9]|[1|2]\d|3[0-1]))|(((1|2)\d{3})-(0[1-9]|1[0-2])-(0[1-9]|[1|2]\d|3[0-1]))";
+        public static string PersianDatePattern = @"(((1|2)\d{3})-(0[1-9]|1[0-2])-(0[1-9]|[1|2]\d|3[0-1]))|(((1||2)\d{3})-([1-9]|1[0-2])-([1-9]|[1|2]\d|3[0-1]))";
         public static string OptionalDayPersianDatePattern = @"^((1||2)\d{3})\/((0?[1-9])|(1[0-2]))(\/((0?[1-9])|([12][0-9])|3[01]))?$";
         public static string PersianSingleDigitDatePattern = @"((1389)-(0?[1-9])-(0?[1-9]))";
         public static string NumbersWithComma = @"\d{1,3}(,\d{3})*";

@@ -496,16 +496,16 @@ namespace Domino.ServiceLayer
                     }
                 }
             }
-            else if (createModelInput.Id > 0 && createModelList.NodesToCopy.Any(a => a.ClientId == createModelInput.ClientId))
+            else if (createModelInput.Id > 0 && createModelList.NodesToCopy.Any(a => a.Id == createModelInput.Id))
             {
                 NodeViewModel directParent = createModelList.ParentsOfNewNodesList.FirstOrDefault(a => a.Id == createModelInput.ParentId);
 
-                NodeViewModel copiedNode = createModelList.NodesToCopy.FirstOrDefault(a => a.ClientId == createModelInput.ClientId);
+                NodeViewModel copiedNode = createModelList.NodesToCopy.FirstOrDefault(a => a.Id == createModelInput.Id);
                 response.AddRange(this.CopyChildNodes(createModelList, createModelInput, copiedNode, companyCode, directParent.Id, directParent.Depth));
             }
             else if (createModelInput.Id == 0)
             {
-                parentToAssign = createModelList.ParentsOfNewNodesList.FirstOrDefault(a => a.ClientId == createModelInput.ClientId);
+                parentToAssign = createModelList.ParentsOfNewNodesList.FirstOrDefault(a => a.Id == createModelInput.ParentId);
                 if (parentToAssign == null)
                 {
                     parentToAssign =

@@ -11,17 +11,17 @@ namespace Domino.Utility.Extensions
         private static readonly PersianCalendar PersianCalendar = new PersianCalendar();
 
         /// <summary>
-        /// تاریخ شمسی به صورت 1402/01/05 (بدون صفر: 1402/1/5)
+        /// تاریخ شمسی به صورت 1402/01/05 (با خط تیره: 1402-01-05)
         /// </summary>
-        public static string ToPersianDate(this DateTime date, bool withLeadingZero = true)
+        public static string ToPersianDate(this DateTime date, bool withDash = false)
         {
             var year = PersianCalendar.GetYear(date);
             var month = PersianCalendar.GetMonth(date);
             var day = PersianCalendar.GetDayOfMonth(date);
 
-            return withLeadingZero
-                ? $"{year:0000}/{month:00}/{day:00}"
-                : $"{year}/{month}/{day}";
+            return withDash
+                ? $"{year:0000}-{month:00}-{day:00}"
+                : $"{year:0000}/{month:00}/{day:00}";
         }
 
         /// <summary>

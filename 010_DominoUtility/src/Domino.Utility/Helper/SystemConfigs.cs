@@ -35,7 +35,7 @@ namespace Domino.Utility.Helper
                 { SecurityItem.ForIsIran, false },
                 { SecurityItem.LoginAutoComplete, false },
                 { SecurityItem.ShowCaptcha, false },
-                { SecurityItem.IgnoreCaptcha, false },
+                { SecurityItem.IgnoreCaptcha, true },
                 { SecurityItem.PasswordMinChar, 8 },
                 { SecurityItem.PasswordExpiration, false },
                 { SecurityItem.PasswordDueMonth, 1 },

@@ -94,12 +94,36 @@ namespace Domino.Tests.Web.Jobs
         }
 
         [Fact]
-        public void TheLoginChecksItsCaptchaAndIsListedInTheLoginHistory()
+        public void AFormLoginWithTheShippedSettingsPassesItsFiltersAndIsListedInTheLoginHistory()
         {
             using (var site = new JobSite())
             {
                 SeedUser(site);
                 site.Db.OnProcedure(SqlStoreProcedures.SpGetListOfEntities, input => ((SpGetListOfEntitiesInput)input).IdList.Select(c => new CompanyViewModel { Id = c.Id, Name = "Holding" }));
+                var account = site.Mvc<MvcAccount>();
+
+                // the login page shows no captcha, and the form's post is taken without one
+                Assert.False((bool)Assert.IsType<ViewResult>(account.Login("/")).ViewBag.ShowCaptcha);
+                var token = (TokenViewModel)Assert.IsType<JsonNetResult>(FilteredAction.Run(account, "GetToken", new LoginViewModel { UserName = "ali", Password = Password })).ResponseBody;
+
+                site.UseToken(MiniToken(token));
+                var history = site.GetFrom("api/actionlog/getloginhistory");
+                Assert.True(history.IsSuccessStatusCode, Body(history));
+                var entry = Assert.Single(JobSite.Json(history)["models"]);
+                Assert.Equal((int)ActionResultState.Success, (int)entry["resultState"]);
+                Assert.Equal(0, (int)JobSite.Json(history)["failedLoginCount"]);
+            }
+        }
+
+        [Fact]
+        public void ACheckedCaptchaMustBeAnswered()
+        {
+            using (var site = new JobSite())
+            using (new SettingsJobTests.SettingsInSite(site.Root))
+            {
+                SeedUser(site);
+                site.Db.OnProcedure(SqlStoreProcedures.SpGetListOfEntities, input => ((SpGetListOfEntitiesInput)input).IdList.Select(c => new CompanyViewModel { Id = c.Id, Name = "Holding" }));
+                SystemConfigs.OverwriteConfigs(new List<KeyValuePair<SecurityItem, object>> { new KeyValuePair<SecurityItem, object>(SecurityItem.ShowCaptcha, true), new KeyValuePair<SecurityItem, object>(SecurityItem.IgnoreCaptcha, false) });
                 var account = site.Mvc<MvcAccount>();
                 var login = new LoginViewModel { UserName = "ali", Password = Password, Captcha = "4321" };
 
@@ -109,14 +133,7 @@ namespace Domino.Tests.Web.Jobs
                 // the captcha cookie as getcaptcha issues it, and the posted answer
                 System.Web.HttpContext.Current.Request.Cookies.Add(new System.Web.HttpCookie("captchastring", Domino.Security.Utility.CaptchaHelpers.Encrypt(4321)));
                 account.ValueProvider = new NameValueCollectionValueProvider(new System.Collections.Specialized.NameValueCollection { { "Captcha", "4321" } }, System.Globalization.CultureInfo.InvariantCulture);
-                var token = (TokenViewModel)Assert.IsType<JsonNetResult>(FilteredAction.Run(account, "GetToken", login)).ResponseBody;
-
-                site.UseToken(MiniToken(token));
-                var history = site.GetFrom("api/actionlog/getloginhistory");
-                Assert.True(history.IsSuccessStatusCode, Body(history));
-                var entry = Assert.Single(JobSite.Json(history)["models"]);
-                Assert.Equal((int)ActionResultState.Success, (int)entry["resultState"]);
-                Assert.Equal(0, (int)JobSite.Json(history)["failedLoginCount"]);
+                Assert.IsType<JsonNetResult>(FilteredAction.Run(account, "GetToken", login));
             }
         }
 

@@ -63,14 +63,16 @@ namespace Domino.Tests.Web.Jobs
         }
 
         [Theory]
-        [InlineData("Balance", 0, false)]
-        [InlineData("Balance", 1, true)]
-        [InlineData("Cash", 0, true)]
-        public void TreeNameUniquenessIsAnswered(string name, int id, bool unique)
+        [InlineData(ControllerName.Tree, "name", "Balance", 0, false)]
+        [InlineData(ControllerName.Tree, "name", "Balance", 1, true)]
+        [InlineData(ControllerName.Tree, "name", "Cash", 0, true)]
+        [InlineData(ControllerName.Adjustment, "title", "Filed", 0, false)]
+        [InlineData(ControllerName.Adjustment, "title", "Filed", 5, true)]
+        public void NameUniquenessIsAnswered(ControllerName controller, string propertyName, string name, int id, bool unique)
         {
             using (var site = Open())
             {
-                var r = site.Post("api/common/postisunique", new UniquenessCheckModel { ControllerName = ControllerName.Tree, InputData = new { propertyName = "name", id, value = name } });
+                var r = site.Post("api/common/postisunique", new UniquenessCheckModel { ControllerName = controller, InputData = new { propertyName, id, value = name } });
                 Assert.True(r.StatusCode == HttpStatusCode.OK, r.Content.ReadAsStringAsync().Result);
                 Assert.Equal(unique, (bool)JobSite.Json(r));
             }

@@ -24,7 +24,9 @@ namespace Domino.Tests.Web.Jobs
         private static JobSite Open(bool closed = false)
         {
             var site = new JobSite();
-            site.Db.Seed(new Period { Id = PeriodId, ReferencePeriod = PeriodId, Title = "سال مالی منتهی به 1402-12-29" });
+            var period = new Period { Id = PeriodId, ReferencePeriod = PeriodId, StartDate = new System.DateTime(2023, 3, 21), TimeEnd = new System.DateTime(2024, 3, 19) };
+            period.InitializePeriod(); // titled as the site titles a new period, with its end date
+            site.Db.Seed(period);
             site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = CompanyId, Name = "Co", CompanyType = CompanyType.Subsidiary },
                 new TokenPeriodInfo { StateType = StateType.Active, Id = PeriodId, ReferencePeriod = PeriodId, Closed = closed },
                 PermissionType.MagazinePost, PermissionType.MagazinePut, PermissionType.MagazineSavePages, PermissionType.MagazineFilterBy, PermissionType.TableTemplateFilterBy);

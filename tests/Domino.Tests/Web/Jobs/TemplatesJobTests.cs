@@ -19,7 +19,9 @@ namespace Domino.Tests.Web.Jobs
         private static JobSite Open()
         {
             var site = new JobSite();
-            site.Db.Seed(new Period { Id = PeriodId, ReferencePeriod = PeriodId, Title = "سال مالی منتهی به 1402-12-29" });
+            var period = new Period { Id = PeriodId, ReferencePeriod = PeriodId, StartDate = new System.DateTime(2023, 3, 21), TimeEnd = new System.DateTime(2024, 3, 19) };
+            period.InitializePeriod(); // titled as the site titles a new period, with its end date
+            site.Db.Seed(period);
             site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = CompanyId, Name = "Co", CompanyType = CompanyType.Subsidiary },
                 new TokenPeriodInfo { StateType = StateType.Active, Id = PeriodId, ReferencePeriod = PeriodId },
                 PermissionType.TableTemplatePost, PermissionType.TableTemplateFilterBy, PermissionType.TableStructureSaveExcelData, PermissionType.TableTemplatePreview,
@@ -75,6 +77,7 @@ namespace Domino.Tests.Web.Jobs
                 var infos = JobSite.Json(site.GetFrom("api/tablestructure/getcustomreportinfo"));
                 Assert.Equal("[Co]", (string)infos.Single(i => (int)i["cellInfoType"] == (int)CellInfoType.CompanyName)["defaultValue"]);
                 Assert.Equal("[ردیف]", (string)infos.Single(i => (int)i["cellInfoType"] == (int)CellInfoType.RowNumber)["defaultValue"]);
+                Assert.Equal("[1402-12-29]", (string)infos.Single(i => (int)i["cellInfoType"] == (int)CellInfoType.CurrentPersianDate)["defaultValue"]);
 
                 site.Post("api/common/postadminunlock", new LockCheckModel<int> { Id = id });
                 Assert.False(site.Db.Set<ReportTemplate>().Local.Single(t => t.Id == id).Locked);

@@ -5,6 +5,7 @@ using Domino.CommonResource.Constants;
 using Domino.CommonResource.Enums;
 using Domino.DataLayer.Constants;
 using Domino.DataLayer.ProcedureInputs;
+using Domino.DataLayer.SqlUserDefinedDataTypes;
 using Domino.DomainClasses;
 using Domino.ViewModels;
 using Xunit;
@@ -23,7 +24,7 @@ namespace Domino.Tests.Web.Jobs
             site.Db.Seed(new Period { Id = PeriodId, ReferencePeriod = PeriodId });
             site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = CompanyId, CompanyType = CompanyType.Subsidiary },
                 new TokenPeriodInfo { StateType = StateType.Active, Id = PeriodId, ReferencePeriod = PeriodId },
-                PermissionType.TreeFilterBy, PermissionType.TreePost, PermissionType.TreeDelete, PermissionType.NodeDelete, PermissionType.NodePut);
+                PermissionType.TreeFilterBy, PermissionType.TreePost, PermissionType.TreeDelete, PermissionType.NodeDelete, PermissionType.NodePut, PermissionType.AddNode);
             return site;
         }
 
@@ -62,6 +63,25 @@ namespace Domino.Tests.Web.Jobs
                 Assert.True(deleted.StatusCode == HttpStatusCode.OK, deleted.Content.ReadAsStringAsync().Result);
                 Assert.Empty(JobSite.Json(deleted)["errors"]);
                 Assert.Empty(site.Db.Set<Tree>());
+            }
+        }
+
+        [Fact]
+        public void ANodeIsAddedUnderAnExistingNode()
+        {
+            using (var site = Open())
+            {
+                site.Db.Seed(new Tree { Id = 900, Name = "Balance", Code = "10001", Pattern = 5, PeriodId = PeriodId, CreatedByCategoryId = CompanyId, TreeType = TreeType.NumeralTree });
+                var cash = new NodeViewModel { Id = 901, ParentId = 900, RootId = 900, Name = "Cash", Code = "1000101", Depth = 1, NodeType = NodeType.Group };
+                site.Db.OnProcedure(SqlStoreProcedures.SpGetNodes, i => (((SpGetNodesInput)i).NodeIdList ?? new List<DbIdListModel>()).Where(n => n.Id == 901).Select(_ => cash))
+                    .OnProcedure(SqlStoreProcedures.SpGenerateNewIdCode, _ => new[] { new SelectItem { Value = 902, Text = "1000102" } })
+                    .OnProcedure(SqlStoreProcedures.SpNodeCrud, i => ((SpNodeCrudInput)i).Nodes.Select(n => n.Id));
+
+                // a new node has a client id ("u..."), and its parent's id as its client parent id
+                var put = site.Post("api/tree/putnode", new NodeEditModel { TreeId = 900, List = new List<NodeUpdateModel> { new NodeUpdateModel { ClientId = "u1", ClientParentId = "901", Name = "Bank", NodeTemplate = NodeTemplate.Monetary } } });
+                Assert.True(put.StatusCode == HttpStatusCode.OK, put.Content.ReadAsStringAsync().Result);
+                var added = ((SpNodeCrudInput)site.Db.CallsOf(SqlStoreProcedures.SpNodeCrud).First().Item2).Nodes.Single();
+                Assert.Equal((902, "1000102", 901, 2, "Bank"), (added.Id, added.Code, added.ParentId, added.Depth, added.Name));
             }
         }
 
