@@ -69,7 +69,7 @@ namespace Domino.Tests.Web.Jobs
         }
 
         [Fact]
-        public void RunOfAModuleAnswersItsErrorCodeAndEndsItsHistory()
+        public void RunOfAModuleAnswersItsErrorCodeOrReadsItsOutputIntoBalanceSheets()
         {
             using (var site = Open(PermissionType.DominoEndpointUpdateBalanceSheets))
             {
@@ -90,6 +90,14 @@ namespace Domino.Tests.Web.Jobs
                 Assert.Equal(string.Format(ErrorCodes.NonDefinedErrorWithCode, 3), (string)JobSite.Json(response));
                 var folder = site.Db.Set<ConnectionHistory>().Local.Last(h => h.ConnectionId == 4).FolderName;
                 Assert.Equal(PeriodId.ToString(), System.IO.File.ReadAllText(System.IO.Path.Combine(site.Root, "Files", "ExternalModules", "bank", "u1", folder, "ran.txt")).Trim());
+
+                // A module that writes a trial balance for sheet 9 and ends well: its output file is read into the sheet's balance data.
+                site.Db.Seed(new CompanyBasic { Id = CompanyId, CompanyType = CompanyType.Subsidiary }).Seed(new Period { Id = PeriodId, StateType = StateType.Active }).Seed(new BalanceSheet { Id = 9, PeriodId = PeriodId, CreatedByCategoryId = CompanyId, CurrencyType = CurrencyType.Rial });
+                System.IO.File.WriteAllText(module, "#!/bin/sh\necho '{\"Destination\":\"9\",\"Cols\":[\"code\",\"title\",\"debtor\",\"creditor\"],\"Records\":[[\"1010\",\"Cash\",\"250\",\"0\"],[\"2010\",\"Loan\",\"0\",\"250\"]]}' > \"$1/tb.txt\"\n");
+                response = site.Post("api/dominoendpoint/updatebalancesheets", new ConnectionRunModel { ConnectionId = 4, PeriodId = PeriodId, UserId = "u1", ParameterValues = new List<ConnectionParameterValue>() });
+
+                Assert.Equal("[]", response.Content.ReadAsStringAsync().Result);
+                Assert.Equal(new[] { "1010", "2010" }, site.Db.Set<BalanceData>().Where(d => d.BalanceSheetId == 9).Select(d => d.Code).OrderBy(c => c));
             }
         }
     }

@@ -426,12 +426,12 @@ namespace Domino.ServiceLayer
 
         private static string GetBalanceSheetTablePath(string file)
         {
-            var baseFolder = Path.GetFullPath(HostingEnvironment.MapPath("~/Content/BalanceSheetFileTables/"));
+            var baseFolder = Path.GetFullPath(HostingEnvironment.MapPath(SettingsGenerator.ExternalModuleFolder));
             if (!baseFolder.EndsWith(Path.DirectorySeparatorChar.ToString()))
             {
                 baseFolder += Path.DirectorySeparatorChar;
             }
-            var filePath = Path.GetFullPath(Path.Combine(baseFolder, file));
+            var filePath = Path.GetFullPath(HostingEnvironment.MapPath($"~{file}"));
             if (!filePath.StartsWith(baseFolder, StringComparison.OrdinalIgnoreCase))
             {
                 throw new ArgumentException("The file is not located in the balance sheet tables folder.", nameof(file));

@@ -632,7 +632,7 @@ namespace Domino.ServiceLayer
             List<string> files;
 
             var folder = string.IsNullOrWhiteSpace(folderName) ? moduleFolderName : $"{moduleFolderName}\\{folderName}";
-            files = Directory.GetFiles(HostingEnvironment.MapPath(folder)).ToList();
+            files = Directory.GetFiles(HostingEnvironment.MapPath(folder.Replace('\\', '/'))).ToList();
             files = files.Where(
                 a => !a.EndsWith(Titles.JsonFileExtension)
                     && !a.Contains(Titles.MessageFileName)).ToList();
@@ -657,7 +657,7 @@ namespace Domino.ServiceLayer
                     {
                         result.Add(new FileProperty
                         {
-                            Address = $"{folder.RemoveTilde()}\\{file}",
+                            Address = $"{folder.RemoveTilde()}\\{file}".Replace('\\', '/'),
                             FileName = file,
                             FileType = FileType.Output
                         });
@@ -673,7 +673,7 @@ namespace Domino.ServiceLayer
                 case ControllerName.ModuleConnection:
                 case ControllerName.ApiConnection:
                     var folder = string.IsNullOrWhiteSpace(folderName) ? moduleFolderName : $"{moduleFolderName}\\{folderName}";
-                    var files = Directory.GetFiles(HostingEnvironment.MapPath(folder), $"*{Titles.JsonFileExtension}").ToList();
+                    var files = Directory.GetFiles(HostingEnvironment.MapPath(folder.Replace('\\', '/')), $"*{Titles.JsonFileExtension}").ToList();
                     return files.Any();
                 default:
                     return false;
@@ -682,7 +682,7 @@ namespace Domino.ServiceLayer
 
         private Tuple<MessageType, List<ErrorMessage>> ReadModuleMessage(string moduleFolderName, string folderName)
         {
-            var fileName = Directory.GetFiles(HostingEnvironment.MapPath($"{moduleFolderName}\\{folderName}"), Titles.MessageFileName).FirstOrDefault();
+            var fileName = Directory.GetFiles(HostingEnvironment.MapPath($"{moduleFolderName}\\{folderName}".Replace('\\', '/')), Titles.MessageFileName).FirstOrDefault();
             if (string.IsNullOrEmpty(fileName))
             {
                 return null;
@@ -837,7 +837,7 @@ namespace Domino.ServiceLayer
                 : subFileName;
 
             var folder = GetFolderName(fileName, userId, folderName);
-            var files = Directory.GetFiles(HostingEnvironment.MapPath(folder), $"*{Titles.JsonFileExtension}").ToList();
+            var files = Directory.GetFiles(HostingEnvironment.MapPath(folder.Replace('\\', '/')), $"*{Titles.JsonFileExtension}").ToList();
             var result = new List<FileProperty>();
             files.ForEach(
                 a =>
