@@ -845,7 +845,7 @@ namespace Domino.ServiceLayer
                     var file = a.Substring(a.LastIndexOf(Titles.Slash) + 1);
                     result.Add(new FileProperty
                     {
-                        Address = $"{folder.RemoveTilde()}\\{file}",
+                        Address = $"{folder.RemoveTilde()}\\{file}".Replace('\\', '/'),
                         FileName = file
                     });
                 });
