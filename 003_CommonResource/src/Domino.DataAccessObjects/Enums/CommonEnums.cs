@@ -30,7 +30,7 @@ namespace Domino.CommonResource.Enums
         Progressing = InProgress,
         Publish = 11,
         Queued = InQueue,
-        Reverting = Rollbacking,
+        Reverting = CanceledByUser,
         Running = InProgress,
         Started = InProgress,
         Stop = CanceledByUser

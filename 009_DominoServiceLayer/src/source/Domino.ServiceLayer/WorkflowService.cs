@@ -214,7 +214,7 @@ namespace Domino.ServiceLayer
                 CreatedByCategoryId = model.CreatedByCategoryId,
                 CreatedByUserId = model.CreatedByUserId,
                 PeriodTitle = model.PeriodTitle,
-                PeriodList = model.PeriodList.Select(period => period).ToList()
+                PeriodList = model.PeriodList.Select(period => new ConsolidatedPeriodModel { Id = period.Id, CompanyId = period.CompanyId, PeriodId = period.PeriodId, CompanyName = period.CompanyName, CompanyEnName = period.CompanyEnName, Exists = period.Exists, CompanyData = period.CompanyData, Step = period.InitialStep, InitialStep = period.Step }).ToList()
             };
 
             await ExecuteHandler.TryExecuteAsync(runner.RunAsync, runner.Rollback);

@@ -1,10 +1,14 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using Domino.CommonResource.Constants;
 using Domino.CommonResource.Enums;
 using Domino.DataLayer.Constants;
+using Domino.DataLayer.ProcedureInputs;
 using Domino.DomainClasses;
 using Domino.ViewModels;
+using MongoDB.Bson;
+using MongoDB.Driver;
 using Xunit;
 
 namespace Domino.Tests.Web.Jobs
@@ -96,16 +100,37 @@ namespace Domino.Tests.Web.Jobs
             }
         }
 
+        /// <summary>
+        /// The process manager runs the consolidation through the endpoint; the user cancels it (api/process/putcancel) once the run has
+        /// integrated the new company's trees: the run stops, its rollback removes that integration without adding the period again,
+        /// and the process ends closed as cancelled, so another consolidation is accepted.
+        /// </summary>
         [Fact]
-        public void AStartedConsolidationRefusesAnotherUntilItEnds()
+        public void AStartedConsolidationRefusesAnotherUntilItEndsAndACancelledOneIsRolledBack()
         {
             using (var site = Open())
             {
-                var model = new ConsolidationProcessModel { PeriodList = new List<ConsolidatedPeriodModel> { new ConsolidatedPeriodModel { CompanyId = AffiliateId, PeriodId = AffiliatePeriodId, CompanyData = new List<int> { AffiliateId } } } };
+                var model = new ConsolidationProcessModel { PeriodList = new List<ConsolidatedPeriodModel> { new ConsolidatedPeriodModel { Id = AffiliatePeriodId, CompanyId = AffiliateId, PeriodId = AffiliatePeriodId, Exists = true, Step = ConsolidationStep.Consolidate, CompanyData = new List<int> { AffiliateId } } } };
                 var r = site.Post("api/consolidate/post", model);
                 Assert.True(r.IsSuccessStatusCode, r.Content.ReadAsStringAsync().Result);
-                Assert.NotNull((string)JobSite.Json(r)["processId"]);
+                var id = (string)JobSite.Json(r)["processId"];
                 Assert.Equal(CustomHttpStatusCodes.PeriodConsolidation, (CustomHttpStatusCodes)site.Post("api/consolidate/post", model).StatusCode);
+
+                site.Db.OnProcedure("SpIntegrateMappingTrees", _ =>
+                {
+                    if (site.Db.CallsOf("SpIntegrateMappingTrees").Count() == 1)
+                        site.Post("api/process/putcancel", new IdHolderModel<string> { Id = id });
+                    return null;
+                });
+                site.Post("api/dominoendpoint/initializeprocess/" + id, null);
+                Assert.True(site.Post("api/dominoendpoint/startconsolidationprocess/" + id, null).IsSuccessStatusCode);
+                var integrations = site.Db.CallsOf("SpIntegrateMappingTrees").Select(c => (SpIntegrateMappingTreesInput)c.Item2).ToList();
+                Assert.Equal(new[] { AffiliateId }, integrations.SelectMany(i => i.CompaniesToAdd).Select(c => c.Id));
+                Assert.Equal(new[] { AffiliateId }, integrations.SelectMany(i => i.CompaniesToDelete).Select(c => c.Id));
+                Assert.Equal(AffiliatePeriodId, site.Db.Set<ConsolidatedPeriod>().Single().CompanyPeriodId);
+                var process = site.Mongo.Set<ProcessingItem>("ProcessingItem", DataBaseInfo.GetProcessDataBaseName()).Find(p => p.Id == ObjectId.Parse(id)).Single();
+                Assert.True(process.Closed && process.ProcessStatus == ProcessStatus.Aborted, process.ProcessStatus + " " + process.OutputData);
+                Assert.True(site.Post("api/consolidate/post", model).IsSuccessStatusCode);
             }
         }
 
