@@ -216,7 +216,7 @@ namespace Domino.ServiceLayer
 
             filter.Add(new BsonDocument
             {
-                {DynamicTitles.Temp,new BsonDocument{{"$eq", false}}}
+                {DynamicTitles.Temp,new BsonDocument{{"$exists", false}}}
             });
 
             filter.Add(

@@ -68,7 +68,7 @@ namespace Domino.ServiceLayer
             BsonArray array = new BsonArray(exp);
             return new BsonDocument
             {
-                { "$max", array }
+                { "$and", array }
             };
         }
         private BsonDocument AnyExpression(List<BsonDocument> exp)
@@ -76,7 +76,7 @@ namespace Domino.ServiceLayer
             BsonArray array = new BsonArray(exp);
             return new BsonDocument
             {
-                { "$subtract", array }
+                { "$or", array }
             };
         }
         #endregion
