@@ -80,7 +80,7 @@ namespace Domino.ServiceLayer
                             break;
                         }
 
-                        MarkDocumentsCalculationStates(indexOfStartLocation, calculationDocuments, processingUpdateModel);
+                        MarkDocumentsCalculationStates(indexOfStartLocation + 1, calculationDocuments, processingUpdateModel);
                         _secondaryTableIds.AddRange(CalculateDocumentByType(document, model, processingUpdateModel));
                         indexOfStartLocation++;
                     }

@@ -15,7 +15,8 @@ namespace Domino.Tests.Web.Jobs
 {
     /// <summary>
     /// J16: calculation documents (Mongo "Document" of the reference period's database) over a dynamic table. Starting the
-    /// calculation registers a process in the ProcessManager database through ProcessService's own MongoClient: tested up to there.
+    /// calculation registers a process in the ProcessManager database (the MongoDB double, JobSite), which the process manager then
+    /// initializes and runs through api/dominoendpoint.
     /// </summary>
     [Collection("TestSite")]
     public class DynamicDocumentsJobTests
@@ -38,7 +39,8 @@ namespace Domino.Tests.Web.Jobs
             tableId = table.Id.ToString();
             site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = 1, CompanyType = CompanyType.Subsidiary },
                 new TokenPeriodInfo { StateType = StateType.Active, Id = PeriodId, ReferencePeriod = ReferencePeriodId },
-                PermissionType.DynamicDocumentFilterBy, PermissionType.DynamicDocumentPost, PermissionType.DynamicDocumentCopy, PermissionType.DynamicDocumentApplyCalculation);
+                PermissionType.DynamicDocumentFilterBy, PermissionType.DynamicDocumentPost, PermissionType.DynamicDocumentCopy, PermissionType.DynamicDocumentApplyCalculation,
+                PermissionType.DynamicDocumentPutStateType, PermissionType.DominoEndpointReceiveData);
             return site;
         }
 
@@ -111,6 +113,30 @@ namespace Domino.Tests.Web.Jobs
                 }));
                 Assert.Equal(ErrorCodes.ConditionRightSideNotMatchWithLeftSide, (string)created["errors"].Single()["code"]);
                 Assert.Empty(site.Mongo.Documents("Document", ReferencePeriodId));
+            }
+        }
+
+        // A row-computational document with a fixed value, made active and calculated: the process the site registers, run as the process
+        // manager runs it (initializeprocess, startcalculationprocess), sets that value in its table's rows (received as the site receives them).
+        [Fact]
+        public void CalculationProcessWritesTheComputedValuesIntoTheTableRows()
+        {
+            using (var site = Open(out var tableId))
+            {
+                site.Post("api/dominoendpoint/receivedata", new DataReceiverModel
+                { TableCode = 11, PeriodId = PeriodId, ReferencePeriodId = ReferencePeriodId, Data = new List<string> { "A1;10", "B2;20.5" } });
+                var documentId = (string)JobSite.Json(site.Post("api/dynamicdocument/post", Computational("Fixed amount", tableId)))["models"][0]["id"];
+                site.Post("api/common/putstatetype", new ChangeStateTypeModel
+                { ControllerName = ControllerName.DynamicDocument, InputData = new BaseChangeStateTypeModel<string> { IdList = new List<string> { documentId }, StateType = StateType.Active } });
+
+                var processId = (string)JobSite.Json(site.Post("api/dynamicdocument/postdocumentscalculation",
+                    new IdNameCollectionContainerModel<string> { IdList = new List<string> { documentId } }))["processId"];
+                site.Post("api/dominoendpoint/initializeprocess/" + processId, null);
+                site.Post("api/dominoendpoint/startcalculationprocess/" + processId, null);
+
+                var rows = site.Mongo.Documents($"Tab_11_{PeriodId}", ReferencePeriodId);
+                Assert.Equal(new[] { 2m, 2m }, rows.Select(r => r["2"].ToDecimal()));
+                Assert.All(rows, r => Assert.Equal(documentId, r["transaction"]["documentid"].AsString));
             }
         }
 
