@@ -52,10 +52,12 @@ namespace Domino.ServiceLayer
             ExecuteHandler.TryExecute
                 ((() =>
                 {
+                    // Percent 0 closes the process as aborted (ProcessService.UpdateProcess): a run starts at 1, as InitializeProcess sets it
                     if (processingUpdateModel.Percent == null)
                     {
-                        processingUpdateModel.Percent = 0;
+                        processingUpdateModel.Percent = 1;
                     }
+                    _calculationStates.Clear();
                     for (int i = 0; i < calculationDocuments.Count; i++)
                     {
                         DynamicDocumentViewModel document = calculationDocuments[i];
@@ -81,7 +83,9 @@ namespace Domino.ServiceLayer
                         }
 
                         MarkDocumentsCalculationStates(indexOfStartLocation + 1, calculationDocuments, processingUpdateModel);
+                        var errorsBefore = processingUpdateModel.Output.Errors?.Count ?? 0;
                         _secondaryTableIds.AddRange(CalculateDocumentByType(document, model, processingUpdateModel));
+                        UpdateLastDocumentChanges(document, processingUpdateModel, CallType.ComputationalCalculation, model.PeriodId, model.ReferencePeriodId, errorsBefore);
                         indexOfStartLocation++;
                     }
                 }));

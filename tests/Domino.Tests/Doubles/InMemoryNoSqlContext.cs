@@ -608,6 +608,7 @@ namespace Domino.Tests.Doubles
         {
             if (expr is BsonString s && s.Value.StartsWith("$"))
             {
+                if (s.Value == "$") throw new NotSupportedException("'$' by itself is not a valid FieldPath");
                 if (!s.Value.StartsWith("$$")) return Get(doc, s.Value.Substring(1));
                 var name = s.Value.Substring(2).Split(new[] { '.' }, 2);
                 var root = name[0] == "ROOT" || name[0] == "CURRENT" ? doc : null;

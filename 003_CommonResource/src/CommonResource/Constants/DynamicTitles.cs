@@ -37,7 +37,7 @@ namespace Domino.CommonResource.Constants
         public const string Match = "$match";
         public const string Group = "$group";
         public const string Project = "$project";
-        public const string Count = "count";
+        public const string Count = "$count";
         public const string Data = "data";
         public const string Code = "code";
         public static string PeriodId = "PeriodId";

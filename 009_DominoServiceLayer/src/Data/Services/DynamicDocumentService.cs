@@ -326,7 +326,7 @@ namespace Domino.ServiceLayer
                 {
                     case CalculationValueType.SourceTableField:
 
-                        var sourceField = sourceTableScheme.Fields.FirstOrDefault(p => p.Order == item.CalculationTableField);
+                        var sourceField = sourceTableScheme.Fields.FirstOrDefault(p => p.Order == item.SourceField);
                         error = ValidateFieldFormatCompatibility(destianionField, sourceField);
                         break;
                     case CalculationValueType.CalculationTableField:

@@ -30,6 +30,7 @@ namespace Domino.ServiceLayer
         public const string Ne = "$ne";
         public const string Sum = "$sum";
         public const string Max = "$max";
+        public const string Min = "$min";
         public const string Avg = "$avg";
         public const string Concat = "$concat";
         public const string Multiply = "$multiply";
@@ -40,7 +41,7 @@ namespace Domino.ServiceLayer
     /// </summary>
     public static class AggregationGroupOperations
     {
-        public const string Sum = "$sum";
+        public const string Sum = "sum";
     }
 
     /// <summary>

@@ -427,12 +427,12 @@ namespace Domino.ServiceLayer
         private readonly ConcurrentDictionary<int, int> _taskModel = new ConcurrentDictionary<int, int>();
 
         /// <summary>
-        /// سطرهای جدول که با مرحله match داده شده جور می شوند، از skip به اندازه limit
+        /// سطرهای جدول که با شرط عبارت match داده شده (تنها عنصر آن) جور می شوند، از skip به اندازه limit
         /// </summary>
         private List<BsonDocument> GetMatchedDocuments(int tableCode, int periodId, int referencePeriodId, BsonDocument matchStage,
             TableViewModel table, int skip, int limit, FindOptions findOptions)
         {
-            var filter = matchStage.TryGetValue(MongoQueryManagement.Match, out BsonValue match) ? match.AsBsonDocument : matchStage;
+            var filter = matchStage[0].AsBsonDocument;
 
             return GetDynamicCollection(tableCode, periodId, referencePeriodId)
                 .Find(new BsonDocumentFilterDefinition<BsonDocument>(filter), findOptions)
@@ -463,7 +463,7 @@ namespace Domino.ServiceLayer
 
         /// <summary>
         /// یک بخش از سطرهای مبدا محاسبه سطری: مقدار ستون های محاسباتی با projection ساخته و در همان سطرها نوشته می شود
-        /// (با شناسه سند و فهرست ستون های به روز شده)، و پس از هر processCounter سطر یک درصد به پیشرفت فرایند افزوده می شود
+        /// (با شناسه سند و فهرست ستون های به روز شده)، و پس از هر processCounter سطر پیشرفت فرایند به روز می شود
         /// </summary>
         private void UpdateDestinationTable(int tableCode, int periodId, int referencePeriodId, BsonDocument filter, BsonDocument projection,
             int skip, int limit, string documentId, BsonDocument updatedFields, ref long remainCountToAffirmProcess, ref object locker,
@@ -507,23 +507,24 @@ namespace Domino.ServiceLayer
                 if (remainCountToAffirmProcess <= 0)
                 {
                     remainCountToAffirmProcess = processCounter;
-                    result.Percent = (result.Percent ?? 0) + 1;
                     processService.UpdateProcess(result);
                 }
             }
         }
 
         /// <summary>
-        /// وضعیت محاسبه سند پس از محاسبه: با خطا ناموفق، بی خطا موفق
+        /// وضعیت محاسبه سند پس از محاسبه: با خطا ناموفق، بی خطا موفق (در سند و در خروجی فرایند)؛ خطاهای سند آنهایی اند که پس از errorsBefore خطای پیشین افزوده شده اند
         /// </summary>
         private void UpdateLastDocumentChanges(DynamicDocumentViewModel document, ProcessingUpdateModel process, CallType callType,
-            int periodId, int referencePeriodId)
+            int periodId, int referencePeriodId, int errorsBefore = 0)
         {
-            var state = process.Output?.Errors?.Any() == true
+            var state = process.Output?.Errors?.Count > errorsBefore
                 ? DocumentCalculationState.Failed
                 : DocumentCalculationState.Calculated;
 
             UpdateDocumentCalculationState(new List<string> { document.Id }, state, referencePeriodId);
+            if (process.Output?.Output is List<DynamicDocumentCalculationState> states)
+                states.Where(s => s.Id == document.Id).ToList().ForEach(s => s.DocumentCalculationState = state);
         }
 
         /// <summary>
@@ -566,7 +567,7 @@ namespace Domino.ServiceLayer
         }
 
         /// <summary>
-        /// ثبت یک بخش از سطرهای تجمیع در جدول مقصد و افزایش درصد پیشرفت (هر tempCount سطر یک درصد)
+        /// ثبت یک بخش از سطرهای تجمیع در جدول مقصد و افزایش درصد پیشرفت
         /// </summary>
         private void ProcessBatch(CalculateAggregationModel model, ProcessingUpdateModel cachedModel, List<BsonDocument> rows, int skip, int size,
             int tempTask, int tempCount, object locker, CancellationToken token)
@@ -581,7 +582,6 @@ namespace Domino.ServiceLayer
 
             lock (locker)
             {
-                cachedModel.Percent = (cachedModel.Percent ?? 0) + (tempCount == 0 ? 0 : batch.Count / tempCount);
                 processService.UpdateProcess(cachedModel);
             }
         }

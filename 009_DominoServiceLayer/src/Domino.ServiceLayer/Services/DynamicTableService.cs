@@ -198,7 +198,8 @@ namespace Domino.ServiceLayer
                     { $"{DynamicTitles.Count}", $"{AggregationGroupOperations.Sum}" }
                 };
 
-            var dynamicTablePhrases = new BsonDocument[] { matchPhrase, bson_projectPhrase };
+            // the phrase's one element holds the condition, under $match, $and or matchFilter as its builders name it
+            var dynamicTablePhrases = new BsonDocument[] { new BsonDocument(MongoQueryManagement.Match, matchPhrase[0]), bson_projectPhrase };
 
             var items = GetDynamicCollection(tableCode, periodId, referencePeriodId)
                         .Aggregate<BsonDocument>(dynamicTablePhrases, new AggregateOptions { AllowDiskUse = true }).FirstOrDefault();
@@ -342,7 +343,8 @@ namespace Domino.ServiceLayer
 
         public BsonElement BuildDocumentIdElement(string documentId)
         {
-            return new BsonElement(DynamicTitles.DocumentId, documentId);
+            // the rows are found by the path transaction.documentid (RecordsExistInTable, RemoveDocumentData): the id is written under it, not as a dotted name
+            return new BsonElement(DynamicTitles.DocumentId.Split('.')[0], new BsonDocument(DynamicTitles.DocumentId.Split('.')[1], documentId));
         }
 
         public BsonElement BuildStateTypeElement(StateType state)

@@ -104,13 +104,13 @@ namespace Domino.ServiceLayer
                 {
                     case ColumnFunction.Sum:
                         {
-                            functionValue = new BsonDocument { { MongoQueryManagement.Sum, 1 } };
+                            functionValue = new BsonDocument { { MongoQueryManagement.Sum, $"${DynamicTitles.Document}.{item.FieldOrder}" } };
                             break;
                         }
 
                     case ColumnFunction.Min:
                         {
-                            functionValue = new BsonDocument { { MongoQueryManagement.Sum, $"${DynamicTitles.Document}.{item.FieldOrder}" } };
+                            functionValue = new BsonDocument { { MongoQueryManagement.Min, $"${DynamicTitles.Document}.{item.FieldOrder}" } };
                             break;
                         }
                     case ColumnFunction.Max:

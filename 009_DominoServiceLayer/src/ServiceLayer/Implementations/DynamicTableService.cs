@@ -453,7 +453,7 @@ namespace Domino.ServiceLayer
                 () =>
                 {
                     UpdateLastDocumentChanges(document, process, CallType.ComputationalCalculation,
-                        document.PeriodId, document.PeriodId);
+                        document.PeriodId, destinationTable.ReferencePeriodId);
                 });
 
         }

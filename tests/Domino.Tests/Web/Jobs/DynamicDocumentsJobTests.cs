@@ -1,13 +1,18 @@
 using System.Collections.Generic;
 using System.Linq;
+using Domino.CommonResource;
 using Domino.CommonResource.Constants;
+using Domino.CommonResource.Contracts;
 using Domino.CommonResource.Enums;
 using Domino.CommonResource.Enums.DynaimcTableEnums;
+using Domino.DataLayer.Constants;
+using Domino.DataLayer.ProcedureInputs;
 using Domino.DomainClasses;
 using Domino.DomainClasses.DocumentBaseModels;
 using Domino.ViewModels;
 using MongoDB.Bson;
 using MongoDB.Driver;
+using Newtonsoft.Json.Linq;
 using Xunit;
 using TableEnums = Domino.CommonResource.Enums.TableEnums;
 
@@ -116,27 +121,145 @@ namespace Domino.Tests.Web.Jobs
             }
         }
 
-        // A row-computational document with a fixed value, made active and calculated: the process the site registers, run as the process
-        // manager runs it (initializeprocess, startcalculationprocess), sets that value in its table's rows (received as the site receives them).
-        [Fact]
-        public void CalculationProcessWritesTheComputedValuesIntoTheTableRows()
+        private static string AddTable(JobSite site, string name, int code, DynamicTableRole role, params Field[] fields)
         {
-            using (var site = Open(out var tableId))
+            var table = new Table { Name = name, Code = code, PeriodId = PeriodId, TableRole = role, Fields = fields.ToList() };
+            site.Mongo.Set<Table>("Table", ReferencePeriodId).InsertOne(table);
+            return table.Id.ToString();
+        }
+
+        private static Field Text(string name, int order) => new Field { Name = name, Order = order, DataType = TableEnums.DataType.String };
+        private static Field Money(string name, int order) => new Field { Name = name, Order = order, DataType = TableEnums.DataType.Money, DataFormat = "DecMoney" };
+
+        // Tables in the layout an Apportionment reads (BuildApportionRow): Costs (accounting: code, title, account, amount in 7), Centers
+        // (expense centers: last level, center, share), Allocations (its destination) and the period's Calculation table, with their rows
+        private static ApportionmentDocumentProperties ApportionmentTables(JobSite site, string cost, params string[] centers)
+        {
+            var properties = new ApportionmentDocumentProperties
             {
+                EffectiveDate = new System.DateTime(2024, 3, 20), ApportionBase = 3, OtherFields = new List<DestinationFieldProperties>(),
+                SourceTableId = AddTable(site, "Costs", 21, DynamicTableRole.Accounting, Text("Code", 1), Text("Title", 2), Text("Account", 3), Money("Amount", 7)),
+                ExpenseCenterTableId = AddTable(site, "Centers", 22, DynamicTableRole.ExpenseCenter,
+                    new Field { Name = "Last level", Order = 1, DataType = TableEnums.DataType.Bool }, Text("Center", 2), Money("Share", 3)),
+                DestinationTableId = AddTable(site, "Allocations", 23, DynamicTableRole.None, Text("Document", 1), Text("Title", 2), Text("Center", 5), Money("Amount", 7))
+            };
+            AddTable(site, "Calculations", 24, DynamicTableRole.Calculation, Text("Document", 1), Text("Date", 2), Text("Title", 3));
+            foreach (var (code, data) in new[] { (21, new[] { cost }), (22, centers) })
+                site.Post("api/dominoendpoint/receivedata", new DataReceiverModel { TableCode = code, PeriodId = PeriodId, ReferencePeriodId = ReferencePeriodId, Data = data.ToList() });
+            return properties;
+        }
+
+        private static void Calculate(JobSite site, List<string> ids)
+        {
+            site.Post("api/common/putstatetype", new ChangeStateTypeModel
+            { ControllerName = ControllerName.DynamicDocument, InputData = new BaseChangeStateTypeModel<string> { IdList = ids, StateType = StateType.Active } });
+            var processId = (string)JobSite.Json(site.Post("api/dynamicdocument/postdocumentscalculation", new IdNameCollectionContainerModel<string> { IdList = ids }))["processId"];
+            site.Post("api/dominoendpoint/initializeprocess/" + processId, null);
+            site.Post("api/dominoendpoint/startcalculationprocess/" + processId, null);
+        }
+
+        private static string PostDocument(JobSite site, string title, DynamicDocumentType type, IDocumentProperties properties)
+        {
+            var created = JobSite.Json(site.Post("api/dynamicdocument/post", new DynamicDocumentAddModel { Title = title, DynamicDocumentType = type, DocumentProperties = properties }));
+            Assert.Empty(created["errors"]);
+            return (string)created["models"][0]["id"];
+        }
+
+        // Documents of every type, made active and calculated in one process, run as the process manager runs it (initializeprocess,
+        // startcalculationprocess), in the order they were sent, over rows received as the site receives them. Sales (the Open table):
+        // an Aggregation copies its rows to Cost summary and a Column document sends their sum, max and min to the tree's nodes; then a
+        // Computational document sets every Amount to 2 and a DeleteCost document deletes row C3. An Apportionment splits the accounting
+        // table Costs over the expense centers of Centers by their shares into Allocations.
+        [Fact]
+        public void CalculationProcessComputesDocumentsOfEveryTypeInOneRun()
+        {
+            using (var site = Open(out var sales))
+            {
+                site.Db.Seed(new Tree { Id = 900, Name = "Balance", Code = "10001", Pattern = 5, PeriodId = PeriodId, CreatedByCategoryId = 1, TreeType = TreeType.NumeralTree });
+                var apportionment = ApportionmentTables(site, "S1;Rent;A100;;;;100", "true;C1;30", "true;C2;70");
+                var summary = AddTable(site, "Cost summary", 25, DynamicTableRole.None, Text("Code", 1), Money("Amount", 2));
                 site.Post("api/dominoendpoint/receivedata", new DataReceiverModel
-                { TableCode = 11, PeriodId = PeriodId, ReferencePeriodId = ReferencePeriodId, Data = new List<string> { "A1;10", "B2;20.5" } });
-                var documentId = (string)JobSite.Json(site.Post("api/dynamicdocument/post", Computational("Fixed amount", tableId)))["models"][0]["id"];
-                site.Post("api/common/putstatetype", new ChangeStateTypeModel
-                { ControllerName = ControllerName.DynamicDocument, InputData = new BaseChangeStateTypeModel<string> { IdList = new List<string> { documentId }, StateType = StateType.Active } });
+                { TableCode = 11, PeriodId = PeriodId, ReferencePeriodId = ReferencePeriodId, Data = new List<string> { "A1;10", "B2;20.5", "C3;4" } });
 
-                var processId = (string)JobSite.Json(site.Post("api/dynamicdocument/postdocumentscalculation",
-                    new IdNameCollectionContainerModel<string> { IdList = new List<string> { documentId } }))["processId"];
-                site.Post("api/dominoendpoint/initializeprocess/" + processId, null);
-                site.Post("api/dominoendpoint/startcalculationprocess/" + processId, null);
+                var ids = new List<string>
+                {
+                    PostDocument(site, "Summary", DynamicDocumentType.Aggregation, new AggregationDocumentProprties
+                    {
+                        SourceTableId = sales, DestinationTableId = summary, DestinationCalculationType = DestinationCalculationType.Create,
+                        DestinationValues = new List<DestinationValueProperty>
+                        {
+                            new DestinationValueProperty { DestinationField = 1, CalculationValueType = CalculationValueType.SourceTableColumn, SourceField = 1 },
+                            new DestinationValueProperty { DestinationField = 2, CalculationValueType = CalculationValueType.SourceTableColumn, SourceField = 2 }
+                        }
+                    }),
+                    PostDocument(site, "Totals", DynamicDocumentType.Column, new ColumnDocumentProperties
+                    {
+                        SourceTableId = sales, TreeId = 900, DestinationValues = new List<ColumnDestinationValue>
+                        {
+                            new ColumnDestinationValue { NodeId = 901, FieldOrder = 2, ColumnFunction = ColumnFunction.Sum },
+                            new ColumnDestinationValue { NodeId = 902, FieldOrder = 2, ColumnFunction = ColumnFunction.Max },
+                            new ColumnDestinationValue { NodeId = 903, FieldOrder = 2, ColumnFunction = ColumnFunction.Min }
+                        }
+                    }),
+                    PostDocument(site, "Fixed amount", DynamicDocumentType.Computational, (IDocumentProperties)Computational("Fixed amount", sales).DocumentProperties),
+                    PostDocument(site, "Remove C3", DynamicDocumentType.DeleteCost, new DeleteCostDocumentProperties
+                    {
+                        SourceTableId = sales, SourceTableCondition = "['cs1'][1]['table'] = 'text'][C3]')]",
+                        DestinationValues = new List<DeleteCostDestinationValue> { new DeleteCostDestinationValue { SourceFieldOrder = 2, DestinationFieldOrder = 2 } }
+                    }),
+                    PostDocument(site, "Rent split", DynamicDocumentType.Apportionment, apportionment)
+                };
+                Calculate(site, ids);
 
-                var rows = site.Mongo.Documents($"Tab_11_{PeriodId}", ReferencePeriodId);
-                Assert.Equal(new[] { 2m, 2m }, rows.Select(r => r["2"].ToDecimal()));
-                Assert.All(rows, r => Assert.Equal(documentId, r["transaction"]["documentid"].AsString));
+                string Rows(int code, params string[] fields) => string.Join(" ", site.Mongo.Documents($"Tab_{code}_{PeriodId}", ReferencePeriodId)
+                    .Select(r => string.Join(":", fields.Select(f => r[f].IsDecimal128 ? r[f].ToDecimal().ToString("0.##") : r[f].ToString()))).OrderBy(r => r));
+                Assert.Equal("A1:10 B2:20.5 C3:4", Rows(25, "1", "2"));
+                var nodeValues = site.Db.CallsOf(SqlStoreProcedures.SpUpdateNodeValues).Select(c => (SpUpdateNodeValuesInput)c.Item2).Last(u => u.NodeValues.Any(v => v.Value == 901));
+                Assert.Equal(new[] { "901:34.5", "902:20.5", "903:4" }, nodeValues.NodeValues.OrderBy(v => v.Value).Select(v => $"{v.Value}:{v.Text}"));
+                Assert.Equal("A1:2 B2:2", Rows(11, "1", "2"));
+                Assert.Equal("C1:30:Rent C2:70:Rent", Rows(23, "5", "7", "2"));
+                Assert.All(site.Mongo.Documents("Tab_23_" + PeriodId, ReferencePeriodId), r => Assert.Equal(ids[4], r["transaction"]["documentid"].AsString));
+
+                Assert.All(site.Mongo.Documents("Document", ReferencePeriodId), d => Assert.Equal((int)DocumentCalculationState.Calculated, d["DocumentCalculationState"].ToInt32()));
+                var process = site.Mongo.Documents("ProcessingItem", DataBaseInfo.GetProcessDataBaseName()).Single();
+                Assert.Equal((int)ProcessStatus.DoneSuccessfully, process["ProcessStatus"].ToInt32());
+                var states = JObject.Parse(process["OutputData"].AsString)["Output"];
+                Assert.Equal(ids.Select(id => $"{id}:{(int)DocumentCalculationState.Calculated}"), states.Select(s => $"{s["Id"]}:{s["DocumentCalculationState"]}"));
+            }
+        }
+
+        // A document whose source rows its condition leaves out reports its error and ends Failed, the next one still computes and ends
+        // Calculated, and the process ends with the error
+        [Fact]
+        public void ADocumentWithErrorsEndsFailedAndTheOthersCalculated()
+        {
+            using (var site = Open(out var sales))
+            {
+                var apportionment = ApportionmentTables(site, "S1;Rent;A100;;;;100", "true;C1;30");
+                apportionment.SourceTableCondition = "['cs1'][1]['table'] = 'text'][S9]')]";
+                site.Post("api/dominoendpoint/receivedata", new DataReceiverModel { TableCode = 11, PeriodId = PeriodId, ReferencePeriodId = ReferencePeriodId, Data = new List<string> { "A1;10" } });
+                var ids = new List<string> { PostDocument(site, "Rent split", DynamicDocumentType.Apportionment, apportionment), (string)JobSite.Json(site.Post("api/dynamicdocument/post", Computational("Fixed amount", sales)))["models"][0]["id"] };
+                Calculate(site, ids);
+
+                var states = site.Mongo.Documents("Document", ReferencePeriodId).ToDictionary(d => d["_id"].ToString(), d => (DocumentCalculationState)d["DocumentCalculationState"].ToInt32());
+                Assert.Equal(new[] { DocumentCalculationState.Failed, DocumentCalculationState.Calculated }, ids.Select(id => states[id]).ToArray());
+                Assert.Equal(2m, site.Mongo.Documents("Tab_11_" + PeriodId, ReferencePeriodId).Single()["2"].ToDecimal());
+                var process = site.Mongo.Documents("ProcessingItem", DataBaseInfo.GetProcessDataBaseName()).Single();
+                Assert.Equal((int)ProcessStatus.DoneWithError, process["ProcessStatus"].ToInt32());
+                Assert.Equal(ErrorCodes.CancelCalculationNoSourceRecord, (string)JObject.Parse(process["OutputData"].AsString)["Errors"].Single()["Code"]);
+            }
+        }
+
+        // CheckRepeatedCodeInExpenseTable: an Apportionment over an expense-center table that holds a center's code twice is refused
+        [Fact]
+        public void ApportionmentOverAnExpenseTableWithARepeatedCodeIsRefused()
+        {
+            using (var site = Open(out _))
+            {
+                var apportionment = ApportionmentTables(site, "S1;Rent;A100;;;;100", "true;C1;30", "true;C1;70");
+                var created = JobSite.Json(site.Post("api/dynamicdocument/post", new DynamicDocumentAddModel { Title = "Rent split", DynamicDocumentType = DynamicDocumentType.Apportionment, DocumentProperties = apportionment }));
+                Assert.Equal(ErrorCodes.RepeatedCodeInExpenseCenterTable, (string)created["errors"].Single()["code"]);
+                Assert.Equal("C1", (string)created["errors"].Single()["keyValues"][0]["value"]);
             }
         }
 

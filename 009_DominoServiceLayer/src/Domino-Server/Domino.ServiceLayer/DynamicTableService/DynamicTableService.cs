@@ -163,14 +163,14 @@ namespace Domino.ServiceLayer
                 ReferencePeriodId = referencePeriodId
             };
 
-            var sourcePeriodAndReferencePeriod = GetAggregationSourcePeriodAndReference(document);
+            var sourcePeriodAndReferencePeriod = GetAggregationSourcePeriodAndReference(aggregationProperties.SourcePeriodId, periodId, referencePeriodId);
             model.SourcePeriodId = sourcePeriodAndReferencePeriod.Item1;
             model.SourcePeriodReferencePeriodId = sourcePeriodAndReferencePeriod.Item2;
 
             if (!string.IsNullOrEmpty(aggregationProperties.CalculationTableId))
             {
                 model.CalculationTable = FindScheme(aggregationProperties.CalculationTableId, periodId, referencePeriodId);
-                var calculationPeriodAndReferencePeriod = GetAggregationCalculationPeriodAndReference(document);
+                var calculationPeriodAndReferencePeriod = GetAggregationCalculationPeriodAndReference(aggregationProperties.CalculationPeriodId, periodId, referencePeriodId);
                 model.CalculationPeriodId = calculationPeriodAndReferencePeriod.Item1;
                 model.CalculationPeriodReferencePeriodId = calculationPeriodAndReferencePeriod.Item2;
             }

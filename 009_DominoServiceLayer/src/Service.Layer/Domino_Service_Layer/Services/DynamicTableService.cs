@@ -440,10 +440,10 @@ namespace Domino.ServiceLayer
 
             foreach (var field in aggregationProperties.DestinationValues)
             {
-                if (field.CalculationValueType == CalculationValueType.FieldOfSource && !projection.TryGetElement($"k{field.DestinationField}", out element))
+                if (field.CalculationValueType == CalculationValueType.FieldOfSource && !projection.TryGetElement($"{field.DestinationField}", out element))
                 {
-                    var value = HasValueRange(field) ? BuildRangeExpression(field, $"{field.Value}") : (BsonValue)$"${field.Value}";
-                    projection.Add(new BsonElement($"k{field.DestinationField}", value));
+                    var value = HasValueRange(field) ? BuildRangeExpression(field, $"{field.SourceField}") : (BsonValue)$"${field.SourceField}";
+                    projection.Add(new BsonElement($"{field.DestinationField}", value));
                 }
             }
 

@@ -33,7 +33,7 @@ namespace Domino.ServiceLayer
             var query1 = new BsonDocument
             {
 
-                {DynamicTitles.PeriodId, new BsonDocument
+                {DynamicTitles.Match, new BsonDocument
                     {
                         BuildPeriodIdElement(periodId)
                     }
@@ -61,7 +61,7 @@ namespace Domino.ServiceLayer
             var query4 = new BsonDocument
                 {
                     {
-                        "$match", new BsonDocument
+                        "$project", new BsonDocument
                         {
                             {DynamicTitles.Id, 0 },
                             {DynamicTitles.Code, "$" + DynamicTitles.Id + "." + 2.ToString() },
