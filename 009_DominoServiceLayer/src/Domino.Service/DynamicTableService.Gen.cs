@@ -134,8 +134,8 @@ namespace Domino.ServiceLayer
                     RunApportionCalculation(model1, processingUpdateModel);
                     break;
                 case DynamicDocumentType.ApportionDocument:
-                    CalculateApportionModel model2 = BuildApportionModel2(item, model.PeriodId, model.ReferencePeriodId);
-                    ExecuteApportionment(model2, processingUpdateModel);
+                    ApportionProcessor transfer = new ApportionProcessor { Service = this, Process = processingUpdateModel, Apportion = BuildApportionModel2(item, model.PeriodId, model.ReferencePeriodId) };
+                    ExecuteHandler.TryExecute(transfer.RunApportionTransfer, transfer.AddFatalCalculationError);
                     break;
                 case DynamicDocumentType.DynamicDeclaration:
                     RunDynamicCalculation(item, processingUpdateModel, model);

@@ -169,7 +169,8 @@ namespace Domino.Tests.Web.Jobs
         // startcalculationprocess), in the order they were sent, over rows received as the site receives them. Sales (the Open table):
         // an Aggregation copies its rows to Cost summary and a Column document sends their sum, max and min to the tree's nodes; then a
         // Computational document sets every Amount to 2 and a DeleteCost document deletes row C3. An Apportionment splits the accounting
-        // table Costs over the expense centers of Centers by their shares into Allocations.
+        // table Costs over the expense centers of Centers by their shares into Allocations. An Aggregation keyed on Center sums the
+        // Expenses of each center into Center totals, and a Transferor moves each row of Costs to the one center its condition picks.
         [Fact]
         public void CalculationProcessComputesDocumentsOfEveryTypeInOneRun()
         {
@@ -177,7 +178,12 @@ namespace Domino.Tests.Web.Jobs
             {
                 site.Db.Seed(new Tree { Id = 900, Name = "Balance", Code = "10001", Pattern = 5, PeriodId = PeriodId, CreatedByCategoryId = 1, TreeType = TreeType.NumeralTree });
                 var apportionment = ApportionmentTables(site, "S1;Rent;A100;;;;100", "true;C1;30", "true;C2;70");
+                site.Post("api/dominoendpoint/receivedata", new DataReceiverModel { TableCode = 21, PeriodId = PeriodId, ReferencePeriodId = ReferencePeriodId, Data = new List<string> { "S2;Power;A200;;;;60" } });
                 var summary = AddTable(site, "Cost summary", 25, DynamicTableRole.None, Text("Code", 1), Money("Amount", 2));
+                var expenses = AddTable(site, "Expenses", 26, DynamicTableRole.None, Text("Center", 1), Money("Amount", 2));
+                var totals = AddTable(site, "Center totals", 27, DynamicTableRole.None, Text("Center", 1), Money("Amount", 2));
+                var transfers = AddTable(site, "Transfers", 28, DynamicTableRole.None, Text("Document", 1), Text("Title", 2), Text("Center", 5), Money("Amount", 7));
+                site.Post("api/dominoendpoint/receivedata", new DataReceiverModel { TableCode = 26, PeriodId = PeriodId, ReferencePeriodId = ReferencePeriodId, Data = new List<string> { "C1;100", "C1;20", "C2;250" } });
                 site.Post("api/dominoendpoint/receivedata", new DataReceiverModel
                 { TableCode = 11, PeriodId = PeriodId, ReferencePeriodId = ReferencePeriodId, Data = new List<string> { "A1;10", "B2;20.5", "C3;4" } });
 
@@ -207,7 +213,21 @@ namespace Domino.Tests.Web.Jobs
                         SourceTableId = sales, SourceTableCondition = "['cs1'][1]['table'] = 'text'][C3]')]",
                         DestinationValues = new List<DeleteCostDestinationValue> { new DeleteCostDestinationValue { SourceFieldOrder = 2, DestinationFieldOrder = 2 } }
                     }),
-                    PostDocument(site, "Rent split", DynamicDocumentType.Apportionment, apportionment)
+                    PostDocument(site, "Rent split", DynamicDocumentType.Apportionment, apportionment),
+                    PostDocument(site, "Center totals", DynamicDocumentType.Aggregation, new AggregationDocumentProprties
+                    {
+                        SourceTableId = expenses, DestinationTableId = totals, DestinationCalculationType = DestinationCalculationType.Create, DestinationKeys = new List<int> { 1 },
+                        DestinationValues = new List<DestinationValueProperty>
+                        {
+                            new DestinationValueProperty { DestinationField = 1, CalculationValueType = CalculationValueType.SourceTableColumn, SourceField = 1 },
+                            new DestinationValueProperty { DestinationField = 2, CalculationValueType = CalculationValueType.SourceTableColumn, SourceField = 2 }
+                        }
+                    }),
+                    PostDocument(site, "Transfer to C2", DynamicDocumentType.Transferor, new ApportionmentDocumentProperties
+                    {
+                        EffectiveDate = apportionment.EffectiveDate, OtherFields = new List<DestinationFieldProperties>(), SourceTableId = apportionment.SourceTableId,
+                        ExpenseCenterTableId = apportionment.ExpenseCenterTableId, ExpenseCenterTableCondition = "['cs1'][2]['table'] = 'text'][C2]')]", DestinationTableId = transfers
+                    })
                 };
                 Calculate(site, ids);
 
@@ -217,8 +237,12 @@ namespace Domino.Tests.Web.Jobs
                 var nodeValues = site.Db.CallsOf(SqlStoreProcedures.SpUpdateNodeValues).Select(c => (SpUpdateNodeValuesInput)c.Item2).Last(u => u.NodeValues.Any(v => v.Value == 901));
                 Assert.Equal(new[] { "901:34.5", "902:20.5", "903:4" }, nodeValues.NodeValues.OrderBy(v => v.Value).Select(v => $"{v.Value}:{v.Text}"));
                 Assert.Equal("A1:2 B2:2", Rows(11, "1", "2"));
-                Assert.Equal("C1:30:Rent C2:70:Rent", Rows(23, "5", "7", "2"));
+                Assert.Equal("C1:18:Power C1:30:Rent C2:42:Power C2:70:Rent", Rows(23, "5", "7", "2"));
                 Assert.All(site.Mongo.Documents("Tab_23_" + PeriodId, ReferencePeriodId), r => Assert.Equal(ids[4], r["transaction"]["documentid"].AsString));
+                Assert.Equal("C1:120 C2:250", Rows(27, "1", "2"));
+                var transferor = site.Mongo.Documents("Document", ReferencePeriodId).Single(d => d["_id"].ToString() == ids[6]);
+                Assert.Equal("C2:100:Rent C2:60:Power", Rows(28, "5", "7", "2"));
+                Assert.All(site.Mongo.Documents("Tab_28_" + PeriodId, ReferencePeriodId), r => Assert.Equal($"{ids[6]}:{transferor["Code"]}", $"{r["transaction"]["documentid"]}:{r["1"]}"));
 
                 Assert.All(site.Mongo.Documents("Document", ReferencePeriodId), d => Assert.Equal((int)DocumentCalculationState.Calculated, d["DocumentCalculationState"].ToInt32()));
                 var process = site.Mongo.Documents("ProcessingItem", DataBaseInfo.GetProcessDataBaseName()).Single();

@@ -77,18 +77,19 @@ namespace Domino.Tests.Web.Jobs
         }
             // A rule item as RuleTranslator cuts it: aggregation name after '=', then ']' operator '?' "value" ']' and '#'; this one: code ~= ^100.
         private const string CodeRule = "[ExactAndCode(=c1\"]~=?\"^100\"]#c1)";
-        private const int AccountNodeId = 30;
+        private const int AccountNodeId = 30, PayablesNodeId = 40;
 
         private static JobSite OpenRules()
         {
             var site = Open();
             site.Db.Seed(new BalanceData { Id = 13, BalanceSheetId = SheetId, Code = "2001", Title = "Payables", Creditor = 70 });
-            // The tree: account node 100 holding the leaves 1001 and 1002.
+            // The tree: account node 100 holding the leaves 1001 and 1002, and account node 200 with no leaves.
             site.Db.OnProcedure(SqlStoreProcedures.SpGetCompleteTree, _ => new[]
                 {
                     new NodeViewModel { Id = AccountNodeId, Code = "100", Name = "Cash", NodeType = NodeType.Account },
                     new NodeViewModel { Id = 31, Code = "1001", ParentId = AccountNodeId, NodeType = NodeType.Leaf },
-                    new NodeViewModel { Id = 32, Code = "1002", ParentId = AccountNodeId, NodeType = NodeType.Leaf }
+                    new NodeViewModel { Id = 32, Code = "1002", ParentId = AccountNodeId, NodeType = NodeType.Leaf },
+                    new NodeViewModel { Id = PayablesNodeId, Code = "200", Name = "Payables", NodeType = NodeType.Account }
                 })
                 .OnProcedure(SqlStoreProcedures.SpGetNodes, _ => new[] { new NodeViewModel { Id = AccountNodeId, Code = "100", Name = "Cash", NodeType = NodeType.Account } });
             site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = 1, CompanyType = CompanyType.Subsidiary },
@@ -113,15 +114,19 @@ namespace Domino.Tests.Web.Jobs
                 Assert.Equal(new[] { "1001", "1002" }, preview["list"].Select(r => (string)r["code"]));
                 Assert.Equal(2, (int)preview["total"]);
 
-                var applied = site.Post("api/mappingrule/postapplyrules", new { TreeId, BalanceSheetId = SheetId, IdList = new[] { rule.Id } });
+                // A second rule onto node 200, which holds no leaf for its code 2001, maps the code onto that node.
+                Assert.Empty(JobSite.Json(site.Post("api/mappingrule/post", new { TreeId, NodeId = PayablesNodeId, Priority = 2, Rule = CodeRule.Replace("^100", "^200") }))["errors"]);
+                var applied = site.Post("api/mappingrule/postapplyrules", new { TreeId, BalanceSheetId = SheetId, IdList = site.Db.Set<MappingRule>().Local.Select(r => r.Id) });
                 body = JobSite.Json(applied);
                 Assert.True(applied.IsSuccessStatusCode, body.ToString());
                 Assert.Empty(body["errors"]);
                 // The refreshed node comes back mapped ("im": MappingTreeViewModel.IsMapped).
                 Assert.True((bool)body["models"].Single(n => (int)n["id"] == AccountNodeId)["im"]);
-                var mapping = site.Db.Set<Mapping>().Local.Single();
-                Assert.Equal(new[] { AccountNodeId, TreeId, SheetId, PeriodId }, new[] { mapping.NodeId, mapping.TreeId, mapping.BalanceSheetId, mapping.PeriodId });
+                var mapping = site.Db.Set<Mapping>().Local.Single(m => m.NodeId == AccountNodeId);
+                Assert.Equal(new[] { TreeId, SheetId, PeriodId }, new[] { mapping.TreeId, mapping.BalanceSheetId, mapping.PeriodId });
                 Assert.Equal(new[] { "1001", "1002" }, mapping.MappingCodes.Select(c => c.BalanceDataCode).OrderBy(c => c));
+                Assert.Equal(new[] { AccountNodeId, PayablesNodeId }, site.Db.Set<Mapping>().Local.Select(m => m.NodeId).OrderBy(id => id));
+                Assert.Equal("2001", site.Db.Set<Mapping>().Local.Single(m => m.NodeId == PayablesNodeId).MappingCodes.Single().BalanceDataCode);
                 Assert.Equal(new[] { 11, 12 }, site.Db.Set<MappingHistory>().Local.Where(h => h.MappingRuleId == rule.Id && h.NodeId == AccountNodeId).Select(h => h.BalanceDataId).OrderBy(id => id));
                 Assert.Equal(ApplyState.Successful, rule.LastApplyStates.Single(s => s.BalanceSheetId == SheetId).ApplyState);
             }

@@ -98,7 +98,7 @@ namespace Domino.ServiceLayer
             var grouKeys = new BsonDocument();
             foreach (var key in aggregationProperties.DestinationKeys)
             {
-                var sourceField = Convert.ToInt32(keyValues.FirstOrDefault(x => x.DestinationField == key)?.Value);
+                var sourceField = Convert.ToInt32(keyValues.FirstOrDefault(x => x.DestinationField == key)?.SourceField);
                 grouKeys.Add(new BsonElement(key.ToString(), $"${sourceField}"));
             }
 
@@ -110,7 +110,7 @@ namespace Domino.ServiceLayer
             foreach (var field in aggregationProperties.DestinationValues)
             {
                 if (field.CalculationValueType == CalculationValueType.FieldOfSource)
-                    grouOperation.Add(new BsonElement($"k{field.DestinationField}", new BsonDocument { { "$sum", $"${field.Value}" } }));
+                    grouOperation.Add(new BsonElement($"k{field.DestinationField}", new BsonDocument { { "$sum", $"${field.SourceField}" } }));
             }
 
             return new BsonDocument { { "$group", grouOperation } };
@@ -121,14 +121,14 @@ namespace Domino.ServiceLayer
             var aggregationProperties = document.AggregationProperties();
             var grouOperation = new BsonDocument();
             foreach (var key in aggregationProperties.DestinationKeys)
-                grouOperation.Add(new BsonElement(key.ToString(), $"$_id.k{key}"));
+                grouOperation.Add(new BsonElement(key.ToString(), $"$_id.{key}"));
 
             foreach (var field in aggregationProperties.DestinationValues)
             {
                 if (field.CalculationValueType == CalculationValueType.FieldOfSource && !aggregationProperties.DestinationKeys.Contains(field.DestinationField))
                 {
-                    var value = HasValueRange(field) ? BuildRangeExpression(field, $"{field.DestinationField}") : (BsonValue)$"${field.DestinationField}";
-                    grouOperation.Add(new BsonElement($"k{field.DestinationField}", value));
+                    var value = HasValueRange(field) ? BuildRangeExpression(field, $"k{field.DestinationField}") : (BsonValue)$"$k{field.DestinationField}";
+                    grouOperation.Add(new BsonElement($"{field.DestinationField}", value));
                 }
             }
 
@@ -158,7 +158,7 @@ namespace Domino.ServiceLayer
 
             var amounPropertyFormula = new BsonDocument
             {
-                { "$sum", substrParameters }
+                { "$substr", substrParameters }
             };
 
             return amounPropertyFormula;

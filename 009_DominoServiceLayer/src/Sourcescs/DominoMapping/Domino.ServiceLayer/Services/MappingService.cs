@@ -188,6 +188,7 @@ namespace Domino.ServiceLayer
                         continue;
                     }
                     dataGroup.CanSetMapping = true;
+                    dataGroup.NodeId = destinationNode.Id;
                     continue;
                 }
 
