@@ -77,19 +77,21 @@ namespace Domino.Tests.Web.Jobs
         }
             // A rule item as RuleTranslator cuts it: aggregation name after '=', then ']' operator '?' "value" ']' and '#'; this one: code ~= ^100.
         private const string CodeRule = "[ExactAndCode(=c1\"]~=?\"^100\"]#c1)";
-        private const int AccountNodeId = 30, PayablesNodeId = 40;
+        private const int AccountNodeId = 30, PayablesNodeId = 40, CurrentLiabilitiesNodeId = 50;
 
         private static JobSite OpenRules()
         {
             var site = Open();
             site.Db.Seed(new BalanceData { Id = 13, BalanceSheetId = SheetId, Code = "2001", Title = "Payables", Creditor = 70 });
-            // The tree: account node 100 holding the leaves 1001 and 1002, and account node 200 with no leaves.
+            // The tree: account node 100 holding the leaves 1001 and 1002, account node 200 with no leaves, and account node 210 holding the code 21.
             site.Db.OnProcedure(SqlStoreProcedures.SpGetCompleteTree, _ => new[]
                 {
                     new NodeViewModel { Id = AccountNodeId, Code = "100", Name = "Cash", NodeType = NodeType.Account },
                     new NodeViewModel { Id = 31, Code = "1001", ParentId = AccountNodeId, NodeType = NodeType.Leaf },
                     new NodeViewModel { Id = 32, Code = "1002", ParentId = AccountNodeId, NodeType = NodeType.Leaf },
-                    new NodeViewModel { Id = PayablesNodeId, Code = "200", Name = "Payables", NodeType = NodeType.Account }
+                    new NodeViewModel { Id = PayablesNodeId, Code = "200", Name = "Payables", NodeType = NodeType.Account },
+                    new NodeViewModel { Id = CurrentLiabilitiesNodeId, Code = "210", Name = "Current liabilities", NodeType = NodeType.Account },
+                    new NodeViewModel { Id = 51, Code = "21", ParentId = CurrentLiabilitiesNodeId, NodeType = NodeType.Leaf }
                 })
                 .OnProcedure(SqlStoreProcedures.SpGetNodes, _ => new[] { new NodeViewModel { Id = AccountNodeId, Code = "100", Name = "Cash", NodeType = NodeType.Account } });
             site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = 1, CompanyType = CompanyType.Subsidiary },
@@ -114,8 +116,16 @@ namespace Domino.Tests.Web.Jobs
                 Assert.Equal(new[] { "1001", "1002" }, preview["list"].Select(r => (string)r["code"]));
                 Assert.Equal(2, (int)preview["total"]);
 
+                // Length NOT_EQUAL 4 previews the codes of another length.
+                site.Db.Seed(new BalanceData { Id = 14, BalanceSheetId = SheetId, Code = "2101", Creditor = 35500 }, new BalanceData { Id = 15, BalanceSheetId = SheetId, Code = "2102", Creditor = 4000 },
+                    new BalanceData { Id = 16, BalanceSheetId = SheetId, Code = "41", Creditor = 80000 });
+                preview = JobSite.Json(site.GetFrom($"api/mappingruledata/filterby?TreeId={TreeId}&BalanceSheetId={SheetId}&PageNumber=1&PageSize=10&Rule={WebUtility.UrlEncode("[ExactAndCode(=c1\"]NOT_EQUAL?\"4\"]#c1)")}"));
+                Assert.Equal("41", (string)preview["list"].Single()["code"]);
+
                 // A second rule onto node 200, which holds no leaf for its code 2001, maps the code onto that node.
                 Assert.Empty(JobSite.Json(site.Post("api/mappingrule/post", new { TreeId, NodeId = PayablesNodeId, Priority = 2, Rule = CodeRule.Replace("^100", "^200") }))["errors"]);
+                // A third rule places automatically: 2101 and 2102 by their code part 21, onto the node holding 21.
+                Assert.Empty(JobSite.Json(site.Post("api/mappingrule/post", new { TreeId, Priority = 3, Rule = CodeRule.Replace("^100", "^21"), AutoPlacement = true, SubStart = 1, SubLength = 2 }))["errors"]);
                 var applied = site.Post("api/mappingrule/postapplyrules", new { TreeId, BalanceSheetId = SheetId, IdList = site.Db.Set<MappingRule>().Local.Select(r => r.Id) });
                 body = JobSite.Json(applied);
                 Assert.True(applied.IsSuccessStatusCode, body.ToString());
@@ -125,8 +135,9 @@ namespace Domino.Tests.Web.Jobs
                 var mapping = site.Db.Set<Mapping>().Local.Single(m => m.NodeId == AccountNodeId);
                 Assert.Equal(new[] { TreeId, SheetId, PeriodId }, new[] { mapping.TreeId, mapping.BalanceSheetId, mapping.PeriodId });
                 Assert.Equal(new[] { "1001", "1002" }, mapping.MappingCodes.Select(c => c.BalanceDataCode).OrderBy(c => c));
-                Assert.Equal(new[] { AccountNodeId, PayablesNodeId }, site.Db.Set<Mapping>().Local.Select(m => m.NodeId).OrderBy(id => id));
+                Assert.Equal(new[] { AccountNodeId, PayablesNodeId, CurrentLiabilitiesNodeId }, site.Db.Set<Mapping>().Local.Select(m => m.NodeId).OrderBy(id => id));
                 Assert.Equal("2001", site.Db.Set<Mapping>().Local.Single(m => m.NodeId == PayablesNodeId).MappingCodes.Single().BalanceDataCode);
+                Assert.Equal(new[] { "2101", "2102" }, site.Db.Set<Mapping>().Local.Single(m => m.NodeId == CurrentLiabilitiesNodeId).MappingCodes.Select(c => c.BalanceDataCode).OrderBy(c => c));
                 Assert.Equal(new[] { 11, 12 }, site.Db.Set<MappingHistory>().Local.Where(h => h.MappingRuleId == rule.Id && h.NodeId == AccountNodeId).Select(h => h.BalanceDataId).OrderBy(id => id));
                 Assert.Equal(ApplyState.Successful, rule.LastApplyStates.Single(s => s.BalanceSheetId == SheetId).ApplyState);
             }

@@ -222,7 +222,7 @@ namespace Domino.ServiceLayer
                     return DynamicConditionalOperator.LessThan;
                 case "=":
                     return DynamicConditionalOperator.Equal;
-                case "NOT_EQUAL":
+                case "not_equal":
                     return DynamicConditionalOperator.NotEqual;
                 case "<=":
                     return DynamicConditionalOperator.LessThanOrEqual;

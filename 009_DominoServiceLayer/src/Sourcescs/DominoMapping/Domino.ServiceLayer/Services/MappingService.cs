@@ -241,7 +241,8 @@ namespace Domino.ServiceLayer
                 }
             }
 
-            treeService.CreateLeavesForAutoMapping(groupDataToExpandWithParentNodePair, treeId);
+            if (groupDataToExpandWithParentNodePair.Any())
+                treeService.CreateLeavesForAutoMapping(groupDataToExpandWithParentNodePair, treeId);
         }
 
         private bool SaveMappings(List<RuleMatchGroup> ruleMatchGroups, RuleApplyModel ruleApplyModel)
