@@ -63,6 +63,7 @@ namespace Domino.ServiceLayer
                         var calcRows = GroupFiltering(calcModel.Document, calcModel.SourceTable, calcModel.CalculationTable, sourceRow);
                         var groupKey = GetGroupKey(calcModel.Document);
                         var groupPhrase = GetAggregationCalculationGroup(properties.DestinationValues, groupKey);
+                        AddCalculationFirstRowNeedsToGroup(groupPhrase, groupFirstRows);
                         var groupOutput = GetCalculationGroupOutput(calcModel.CalculationTable.Code,
                             calcModel.Document.PeriodId, calcModel.ReferencePeriodId, calcRows, groupPhrase, properties.DestinationValues, groupFirstRows);
                         var results = ExtractFromAggregationResult(calcModel.Document, calcModel.DestinationTable, sourceRow, groupOutput, groupFirstRows);
@@ -130,7 +131,7 @@ namespace Domino.ServiceLayer
                         {KeConstants.CommonTitles.InputFlag, false}
                     }
                 },
-                { KeConstants.OperatorTitles.And, calcPhrases }
+                { "$or", calcPhrases }
             };
 
 
@@ -255,7 +256,7 @@ namespace Domino.ServiceLayer
 
             if (calcRows != null && calcRows.Any())
             {
-                var groupValueConditions = conditionTranslator.GetConditionPresentationForm(properties.CalculationTableCondition).ConditionSets.Where(i => i.RightSidePhraseType == Domino.CommonResource.Enums.DynaimcTableEnums.DocumentConditionalPhraseType.SourceTable).ToList();
+                var groupValueConditions = conditionTranslator.GetConditionPresentationForm(properties.CalculationTableCondition).ConditionSets.Where(i => i.RightSidePhraseType == Domino.CommonResource.Enums.DynaimcTableEnums.DocumentConditionalPhraseType.SelfColumns).ToList();
                 var aggrValues = properties.DestinationValues.Where(i => i.GroupingType != GroupingType.GroupBy).ToList();
 
                 for (int j = 0; j < sourceRows.Count; j++)
@@ -325,7 +326,7 @@ namespace Domino.ServiceLayer
                         var aggrResult = new AggregationResult
                         {
                             SourceRow = sourceRow,
-                            CalcRow = firstRow,
+                            CalcRow = aggrRow,
                             GroupResult = aggrRow
                         };
                         results.Add(aggrResult);

@@ -168,7 +168,7 @@ namespace Domino.ServiceLayer
     {
         public static string GetNumericFixPrefix(int fieldOrder)
         {
-            return $"F{fieldOrder}";
+            return $"first{fieldOrder}";
         }
 
         public static string GetNumericFixAggregationPrefix(int fieldOrder)

@@ -405,7 +405,7 @@ namespace Domino.ServiceLayer
                 case CalculationValueType.LinkedTraceAccount:
                     {
                         isFind = linkedAccountOutput != null && 
-                                 linkedAccountOutput.TryGetValue($"c{valueProperty.DestinationField}", out fieldValue);
+                                 linkedAccountOutput.TryGetValue($"{valueProperty.DestinationField}", out fieldValue);
                         break;
                     }
 
@@ -414,7 +414,7 @@ namespace Domino.ServiceLayer
                 #region CalculationValueType.InnerTable
                 case CalculationValueType.InnerTable:
                     {
-                        isFind = aggregaitonOutput != null && aggregaitonOutput.TryGetValue($"c{valueProperty.Value}", out fieldValue);
+                        isFind = aggregaitonOutput != null && aggregaitonOutput.TryGetValue($"{valueProperty.Value}", out fieldValue);
                         if (isFind && HasValueRange(valueProperty))
                         {
                             fieldValue = fieldValue.ToString().Substring(valueProperty.ValueFrom - 1,

@@ -26,7 +26,7 @@ namespace Domino.ServiceLayer
 
             var filter = new BsonDocument();
 
-            foreach (var condition in conditionSets.Where(cs => cs.RightSidePhraseType == Domino.CommonResource.Enums.DynaimcTableEnums.DocumentConditionalPhraseType.SourceTable))
+            foreach (var condition in conditionSets.Where(cs => cs.RightSidePhraseType == Domino.CommonResource.Enums.DynaimcTableEnums.DocumentConditionalPhraseType.SelfColumns))
             {
                 if (!filter.Any(el =>
                         el.Value.ToString() == $"${condition.LeftSidePhrase}"))
@@ -49,13 +49,13 @@ namespace Domino.ServiceLayer
                 group.Add(new BsonElement($"{destinationValue.DestinationField}",
                     new BsonDocument
                     {
-                        {"UNREADABLE_ACCUMULATOR", string.Format("UNREADABLE_VALUE_FORMAT", destinationValue.Value)}
+                        {KeConstants.GroupingTitles.Sum, string.Format(KeConstants.NumericFormat, destinationValue.Value)}
                     }));
             }
 
             return new BsonDocument
             {
-                {"UNREADABLE_STAGE",group}
+                {KeConstants.OperatorTitles.Aggregation,group}
             };
 
         }
@@ -83,14 +83,14 @@ namespace Domino.ServiceLayer
 
                     if (destinationDoc != null)
                     {
-                        var filter = BuildIdFilter2(sourceDoc);
+                        var filter = BuildIdFilter(sourceDoc);
 
                         if (filter != null)
                         {
 
                             var update = BuildUpdateDefinition(document, destinationDoc, destinationFieldIds);
 
-                            var wr = new UpdateOneModel<BsonDocument>(filter, update);
+                            var wr = new UpdateManyModel<BsonDocument>(filter, update);
 
                             wm.Add(wr);
 

@@ -186,6 +186,23 @@ namespace Domino.Tests.Web.Jobs
                 site.Post("api/dominoendpoint/receivedata", new DataReceiverModel { TableCode = 26, PeriodId = PeriodId, ReferencePeriodId = ReferencePeriodId, Data = new List<string> { "C1;100", "C1;20", "C2;250" } });
                 site.Post("api/dominoendpoint/receivedata", new DataReceiverModel
                 { TableCode = 11, PeriodId = PeriodId, ReferencePeriodId = ReferencePeriodId, Data = new List<string> { "A1;10", "B2;20.5", "C3;4" } });
+                // Aggregations of type SetValue fill Price of existing Sales rows from Price list by Product, one Sales-shaped table per mode:
+                // ManualCalculation (35), Conditional (36: CalculateCondition), NotConditional (37: ZeroingWhenSettling, Sum, Constant)
+                var prices = AddTable(site, "Price list", 38, DynamicTableRole.None, Text("Product", 1), Money("Price", 2));
+                site.Post("api/dominoendpoint/receivedata", new DataReceiverModel { TableCode = 38, PeriodId = PeriodId, ReferencePeriodId = ReferencePeriodId, Data = new List<string> { "A;10", "B;25" } });
+                AggregationDocumentProprties SetPrices(int code, System.Action<DestinationValueProperty> variant)
+                {
+                    var table = AddTable(site, "Sales " + code, code, DynamicTableRole.None, Text("Product", 1), Money("Qty", 2), Money("Price", 3));
+                    site.Post("api/dominoendpoint/receivedata", new DataReceiverModel { TableCode = code, PeriodId = PeriodId, ReferencePeriodId = ReferencePeriodId, Data = new List<string> { "A;2;", "B;5;", "A;1;", "C;3;" } });
+                    var price = new DestinationValueProperty { DestinationField = 3, CalculationValueType = CalculationValueType.CalculationtableColumn, Value = 2, CalculationTableField = 2, ReferenceField = 2 };
+                    variant(price);
+                    return new AggregationDocumentProprties
+                    {
+                        SourceTableId = table, DestinationTableId = table, CalculationTableId = prices, DestinationCalculationType = DestinationCalculationType.SetValue,
+                        CalculationTableCondition = "['cs1'][1]['table'] = 'table'][1]')]", DestinationTableCondition = "['cs1'][1]['table'] = 'table'][1]')]",
+                        DestinationValues = new List<DestinationValueProperty> { price }
+                    };
+                }
 
                 var ids = new List<string>
                 {
@@ -227,7 +244,13 @@ namespace Domino.Tests.Web.Jobs
                     {
                         EffectiveDate = apportionment.EffectiveDate, OtherFields = new List<DestinationFieldProperties>(), SourceTableId = apportionment.SourceTableId,
                         ExpenseCenterTableId = apportionment.ExpenseCenterTableId, ExpenseCenterTableCondition = "['cs1'][2]['table'] = 'text'][C2]')]", DestinationTableId = transfers
-                    })
+                    }),
+                    PostDocument(site, "Prices (manual)", DynamicDocumentType.Aggregation, SetPrices(35, v => { })),
+                    PostDocument(site, "Prices (conditional)", DynamicDocumentType.Aggregation, SetPrices(36, v => v.CalculateCondition = true)),
+                    PostDocument(site, "Prices (not conditional)", DynamicDocumentType.Aggregation, SetPrices(37, v =>
+                    {
+                        v.ZeroingWhenSettling = true; v.CalculationValueType = CalculationValueType.Sum; v.CalculationType = CalculationType.Constant;
+                    }))
                 };
                 Calculate(site, ids);
 
@@ -243,6 +266,9 @@ namespace Domino.Tests.Web.Jobs
                 var transferor = site.Mongo.Documents("Document", ReferencePeriodId).Single(d => d["_id"].ToString() == ids[6]);
                 Assert.Equal("C2:100:Rent C2:60:Power", Rows(28, "5", "7", "2"));
                 Assert.All(site.Mongo.Documents("Tab_28_" + PeriodId, ReferencePeriodId), r => Assert.Equal($"{ids[6]}:{transferor["Code"]}", $"{r["transaction"]["documentid"]}:{r["1"]}"));
+                string Prices(int code) => string.Join(" ", site.Mongo.Documents($"Tab_{code}_{PeriodId}", ReferencePeriodId)
+                    .Select(r => $"{r["1"]}:{r["2"].ToDecimal():0.##}:{(r.Contains("3") ? r["3"].ToDecimal().ToString("0.##") : "-")}").OrderBy(r => r));
+                Assert.All(new[] { 35, 36, 37 }, code => Assert.Equal("A:1:10 A:2:10 B:5:25 C:3:-", Prices(code)));
 
                 Assert.All(site.Mongo.Documents("Document", ReferencePeriodId), d => Assert.Equal((int)DocumentCalculationState.Calculated, d["DocumentCalculationState"].ToInt32()));
                 var process = site.Mongo.Documents("ProcessingItem", DataBaseInfo.GetProcessDataBaseName()).Single();

@@ -122,7 +122,7 @@ namespace Domino.ServiceLayer
         {
             if (string.IsNullOrEmpty(properties.CalculationTableId))
                 return new List<int>();
-            var fieldIdsFromProperties = properties.DestinationValues.Where(x => x.CalculationValueType == CalculationValueType.FromCalculationTable).Select(x => (int)x.Value).ToList();
+            var fieldIdsFromProperties = properties.DestinationValues.Where(x => x.CalculationValueType == CalculationValueType.FromCalculationTable).Select(x => Convert.ToInt32(x.Value)).ToList();
             var fieldIdsFromFilter = conditionTranslator.GetConditionPresentationForm(properties.DestinationTableCondition).ConditionSets.Where(x => x.RightSidePhraseType == Domino.CommonResource.Enums.DynaimcTableEnums.DocumentConditionalPhraseType.CalculationTable).Select(x => int.Parse(x.RightSidePhrase)).ToList();
             var neededFields = new List<int>();
             neededFields.AddRange(fieldIdsFromProperties);

@@ -38,7 +38,7 @@ namespace Domino.ServiceLayer
                 var destValue = GetDestinationValue(destinationValueProperty, destTable, sourceRow, calcFirstRow, calcGroupResult);
                 if (destValue != null)
                 {
-                    update = update.Set($"Data.F_{destinationValueProperty.DestinationField}", destValue.Item1);
+                    update = update.Set($"{destinationValueProperty.DestinationField}", destValue.Item1);
                     if (destValue.Item2)
                     {
                         //If the value was actually set then we want to clear the empty state. Otherwise, the state might be not completed or not specific.
@@ -207,10 +207,10 @@ namespace Domino.ServiceLayer
                 if (!matchFilterItems.Any(item => item.Name == conditionSet.RightSidePhrase))
                     matchFilterItems.Add(new BsonElement(conditionSet.RightSidePhrase, $"${conditionSet.RightSidePhrase}"));
             }
-            var data = new BsonElement("Data", new BsonDocument()
+            var data = new BsonElement(DynamicTitles.Data, new BsonDocument()
             {
                 {
-                    "ACCUMULATOR",
+                    "$push",
                     new BsonDocument() { { DynamicTitles.RowId, $"${DynamicTitles.RowId}" } }
                 }
             });
@@ -299,14 +299,14 @@ namespace Domino.ServiceLayer
                     {
                         DynamicTitles.Temp, new BsonDocument()
                         {
-                            {"$eq" , false}
+                            {"$exists" , false}
                         }
                     }
                 }
             };
             if (conditionSets.Any(conditionSet => conditionSet.ConditionalOperator == Domino.CommonResource.Enums.DynamicConditionalOperator.Equal))
             {
-                conditionTranslator.TurnConditionSetsToMatchPhrases(conditionSets.Where(conditionSet => conditionSet.ConditionalOperator == Domino.CommonResource.Enums.DynamicConditionalOperator.Equal).ToList(), calculationTable.Fields).ForEach((v =>
+                conditionTranslator.TurnConditionSetsToMatchPhrases(conditionSets.Where(conditionSet => conditionSet.RightSidePhraseType != Domino.CommonResource.Enums.DynaimcTableEnums.DocumentConditionalPhraseType.SelfColumns).ToList(), calculationTable.Fields).ForEach((v =>
                 {
                     defaultConditionList.Add(v);
                 }));
@@ -333,7 +333,7 @@ namespace Domino.ServiceLayer
             BsonDocument fieldsFilterItems = new BsonDocument { { DynamicTitles.Id, data } };
             foreach (var referenceField in referenceFields)
             {
-                fieldsFilterItems.Add(new BsonElement($"F_{referenceField}", new BsonDocument { { "$first", $"$Data.F_{referenceField}" } }));
+                fieldsFilterItems.Add(new BsonElement(string.Format(DynamicTitles.FirstNeededIndex, referenceField), new BsonDocument { { "$first", string.Format(DynamicTitles.Single, referenceField) } }));
             }
             var fieldsList = new BsonDocument
             {
@@ -374,7 +374,7 @@ namespace Domino.ServiceLayer
                 var destValue = GetDestinationValue(destinationValueProperty, model.DestinationTable, null, calcFirstRow, null);
                 if (destValue != null)
                 {
-                    update = update.Set($"Data.F_{destinationValueProperty.DestinationField}", destValue.Item1);
+                    update = update.Set($"{destinationValueProperty.DestinationField}", destValue.Item1);
                     if (destValue.Item2)
                     {
                         //If the value was actually set then we want to clear the empty state. Otherwise, the state might be not completed or not specific.
