@@ -116,7 +116,7 @@ namespace Domino.ServiceLayer
         /// </summary>
         private void SaveValue(NodeUpdateModel updatedNode, TreeViewModel root, int periodId, decimal calculatedValue, ValueState valueState, NodeValue nodeValue)
         {
-            if (root.AssignmentType != AssignmentType.Written)
+            if (root.AssignmentType != AssignmentType.Formula)
                 return;
 
             if (nodeValue is null && calculatedValue == decimal.Zero && string.IsNullOrEmpty(updatedNode.Formula))

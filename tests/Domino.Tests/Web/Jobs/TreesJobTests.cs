@@ -24,7 +24,7 @@ namespace Domino.Tests.Web.Jobs
             site.Db.Seed(new Period { Id = PeriodId, ReferencePeriod = PeriodId });
             site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = CompanyId, CompanyType = CompanyType.Subsidiary },
                 new TokenPeriodInfo { StateType = StateType.Active, Id = PeriodId, ReferencePeriod = PeriodId },
-                PermissionType.TreeFilterBy, PermissionType.TreePost, PermissionType.TreeDelete, PermissionType.NodeDelete, PermissionType.NodePut, PermissionType.AddNode);
+                PermissionType.TreeFilterBy, PermissionType.TreePost, PermissionType.TreeDelete, PermissionType.NodeDelete, PermissionType.NodePut, PermissionType.AddNode, PermissionType.SetValue);
             return site;
         }
 
@@ -82,6 +82,30 @@ namespace Domino.Tests.Web.Jobs
                 Assert.True(put.StatusCode == HttpStatusCode.OK, put.Content.ReadAsStringAsync().Result);
                 var added = ((SpNodeCrudInput)site.Db.CallsOf(SqlStoreProcedures.SpNodeCrud).First().Item2).Nodes.Single();
                 Assert.Equal((902, "1000102", 901, 2, "Bank"), (added.Id, added.Code, added.ParentId, added.Depth, added.Name));
+
+                // a value tree, and a formula tree (as FillRootData makes a PureFormula one) whose nodes 7101 and 7102 hold 1000 and 250
+                site.Db.Seed(new Tree { Id = 7200, Name = "Values", Code = "72", Pattern = 2, PeriodId = PeriodId, CreatedByCategoryId = CompanyId, TreeType = TreeType.NumeralTree, AssignmentType = AssignmentType.Value });
+                var formulaTree = new Tree { Name = "Formulas", Pattern = 2, PeriodId = PeriodId, CreatedByCategoryId = CompanyId, TreeType = TreeType.PureFormula };
+                formulaTree.FillRootData(7100, "71");
+                site.Db.Seed(formulaTree).Seed(new NodeValue { Id = 1, TreeId = 7100, NodeId = 7101, PeriodId = PeriodId, Value = "1000" }, new NodeValue { Id = 2, TreeId = 7100, NodeId = 7102, PeriodId = PeriodId, Value = "250" });
+                var treeNodes = new[] { 7201, 7101, 7102, 7103 }.Select(id => new NodeViewModel { Id = id, ParentId = id / 100 * 100, RootId = id / 100 * 100, Name = "N" + id, DisplayName = "N" + id, Code = id.ToString(), DisplayCode = id.ToString(), Depth = 1, NodeType = NodeType.Account,
+                    AssignmentType = id == 7201 ? AssignmentType.Value : AssignmentType.Formula }).ToList();
+                site.Db.OnProcedure(SqlStoreProcedures.SpGetNodes, i => treeNodes.Where(n => (((SpGetNodesInput)i).NodeIdList ?? new List<DbIdListModel>()).Any(d => d.Id == n.Id) || (((SpGetNodesInput)i).NodeCodeList ?? new List<DbTextListModel>()).Any(d => d.Text == n.Code)))
+                    .OnProcedure(SqlStoreProcedures.SpGetNodeValuesForFormula, i => site.Db.Set<NodeValue>().ToList().Where(v => ((SpGetNodeValuesForFormulaInput)i).FormulaNodeIdList.Any(d => d.Id == v.NodeId))
+                        .Select(v => new NodeValueForFormulaModel { NodeId = v.NodeId, PeriodId = v.PeriodId, Value = v.Value }));
+
+                // a node's value sent with it on the value tree is set through SP_UpdateNodeValues, then its ancestors recalculated
+                var valuePut = site.Post("api/tree/putnode", new { treeId = 7200, list = new[] { new { id = "7201", pi = "7200", na = "N7201", co = "7201", v = "1500" } } });
+                Assert.True(valuePut.StatusCode == HttpStatusCode.OK, valuePut.Content.ReadAsStringAsync().Result);
+                var values = (SpUpdateNodeValuesInput)site.Db.CallsOf(SqlStoreProcedures.SpUpdateNodeValues).Single().Item2;
+                Assert.Equal(new[] { "7201=1500" }, values.NodeValues.Select(v => $"{v.Value}={v.Text}"));
+                Assert.Contains(site.Db.CallsOf(SqlStoreProcedures.SpCalculateNodesAncestors), c => ((SpCalculateNodesAncestorsInput)c.Item2).NodeIdList.Any(d => d.Id == 7201));
+
+                // a formula sent on the formula tree is computed from its nodes' values and stored with its value as a NodeValue row
+                var formulaPut = site.Post("api/tree/putnode", new { treeId = 7100, list = new[] { new { id = "7103", pi = "7100", na = "N7103", co = "7103", f = "[node:7101]-[node:7102]" } } });
+                Assert.True(formulaPut.StatusCode == HttpStatusCode.OK, formulaPut.Content.ReadAsStringAsync().Result);
+                var stored = site.Db.Set<NodeValue>().Single(v => v.NodeId == 7103);
+                Assert.Equal((7100, PeriodId, "750", "[node:7101]-[node:7102]"), (stored.TreeId, stored.PeriodId, stored.Value, stored.Formula));
             }
         }
 

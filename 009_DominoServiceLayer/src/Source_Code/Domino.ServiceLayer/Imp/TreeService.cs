@@ -361,7 +361,7 @@ namespace Domino.ServiceLayer
                             foreach (var nodeItem in result1)
                             {
                                 var a = new { code = nodeItem.Value[0], company = int.Parse(nodeItem.Value[1]) };
-                                var oldNode = oldViewModels.FirstOrDefault(b => b.Value == a.code);
+                                var oldNode = oldViewModels.FirstOrDefault(b => b.Code == a.code);
                                 var method = oldNode.AssignmentType;
                                 switch (method)
                                 {
@@ -395,7 +395,7 @@ namespace Domino.ServiceLayer
                             var result1 = FormulaExtractor.ExtractCodes(node.Formula);
                             foreach (var code in result1)
                             {
-                                var oldNode = oldViewModels.FirstOrDefault(b => b.Value == code.Value);
+                                var oldNode = oldViewModels.FirstOrDefault(b => b.Code == code.Value);
                                 var method = oldNode.AssignmentType;
                                 switch (method)
                                 {

@@ -315,6 +315,8 @@ namespace Domino.Web.Controllers.Api
             List<NodeErrorMessage> errors = _treeService.Value.ValidateNodesToUpdate(model, nodes);
             List<int> refreshedNodes = _treeService.Value.InsertNodes(nodes.Where(a => a.ModificationTypes.Contains(ModificationType.Added)).ToList(), model.PeriodId, model.TreeId, errors);
             refreshedNodes.AddRange(_treeService.Value.UpdateNodes(nodes.Where(a => !a.ModificationTypes.Contains(ModificationType.Added)).ToList(), model, errors));
+            refreshedNodes.AddRange(_treeService.Value.UpdateNodeValues(nodes, model, errors));
+            refreshedNodes.AddRange(_treeService.Value.UpdateNodeFormula(nodes, model, errors));
             await _nodeService.Value.AddOrUpdateCachedNodesAsync(model.PeriodId, model.TreeId);
 
             return Ok(_treeService.Value.BuildResponseModel(model, refreshedNodes, nodes, errors));
