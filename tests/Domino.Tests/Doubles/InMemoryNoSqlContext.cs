@@ -134,8 +134,18 @@ namespace Domino.Tests.Doubles
             var rendered = pipeline.Render(Args());
             IEnumerable<BsonDocument> docs = Docs.ToList();
             foreach (var stage in rendered.Documents)
-                docs = Bson.Stage(docs, stage);
+                docs = ReferenceEquals(stage, rendered.Documents.Last()) && stage.GetElement(0).Name == "$out" ? Out(docs, stage[0]) : Bson.Stage(docs, stage);
             return new ListCursor<TResult>(docs.Select(d => Bson.Deserialize(rendered.OutputSerializer, d)).ToList());
+        }
+
+        /// <summary>$out (only as the last stage, as the server has it): the pipeline's documents replace the named collection's ("coll" in this database, or { db, coll }); the cursor reads them back.</summary>
+        private List<BsonDocument> Out(IEnumerable<BsonDocument> docs, BsonValue target)
+        {
+            var output = docs.Select(d => d.DeepClone().AsBsonDocument).ToList();
+            var collection = _context.Documents(target.IsString ? target.AsString : target["coll"].AsString, target.IsString ? CollectionNamespace.DatabaseNamespace.DatabaseName : target["db"].AsString);
+            collection.Clear();
+            collection.AddRange(output);
+            return output;
         }
 
         public override Task<IAsyncCursor<TResult>> AggregateAsync<TResult>(PipelineDefinition<T, TResult> pipeline, AggregateOptions options = null, CancellationToken cancellationToken = default)

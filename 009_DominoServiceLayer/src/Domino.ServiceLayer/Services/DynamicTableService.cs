@@ -261,7 +261,7 @@ namespace Domino.ServiceLayer
 
                 foreach (var field in displayedFieldViewModels)
                 {
-                    bool isFindOrderProperty = bsonDocument.TryGetValue($"c{field.Order}", out BsonValue bsonValue);
+                    bool isFindOrderProperty = bsonDocument.TryGetValue($"{field.Order}", out BsonValue bsonValue);
                     outputRow[i] = isFindOrderProperty ?
                                     bsonValue.BsonToDisplayingString(field.DataType, field.DataFormat, field.DataFormats?.ToDictionary(_ => _.Value, _ => _.Text)) :
                                      string.Empty;

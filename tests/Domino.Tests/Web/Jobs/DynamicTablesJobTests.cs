@@ -1,11 +1,14 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
+using System.Web.Hosting;
 using Domino.CommonResource.Constants;
 using Domino.CommonResource.Enums;
 using Domino.DomainClasses;
 using Domino.ViewModels;
 using MongoDB.Bson;
+using OfficeOpenXml;
 using Xunit;
 using TableEnums = Domino.CommonResource.Enums.TableEnums;
 
@@ -24,7 +27,8 @@ namespace Domino.Tests.Web.Jobs
             site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = 1, CompanyType = CompanyType.Subsidiary },
                 new TokenPeriodInfo { StateType = StateType.Active, Id = PeriodId, ReferencePeriod = ReferencePeriodId },
                 PermissionType.DynamicTableFilterBy, PermissionType.DynamicTablePost, PermissionType.DynamicTableDelete, PermissionType.DynamicTableDataFilterBy,
-                PermissionType.DominoEndpointGetTableScheme, PermissionType.DominoEndpointReceiveData);
+                PermissionType.DominoEndpointGetTableScheme, PermissionType.DominoEndpointReceiveData,
+                PermissionType.DynamicTableImportFile, PermissionType.DynamicTableGetExcel, PermissionType.DynamicTableCopy);
             return site;
         }
 
@@ -34,7 +38,9 @@ namespace Domino.Tests.Web.Jobs
             Fields = new List<FieldViewModel>
             {
                 new FieldViewModel { FieldName = "Code", DataType = TableEnums.DataType.String },
-                new FieldViewModel { FieldName = "Amount", DataType = TableEnums.DataType.Money, DataFormat = "DecMoney" }
+                new FieldViewModel { FieldName = "Amount", DataType = TableEnums.DataType.Money, DataFormat = "DecMoney" },
+                new FieldViewModel { FieldName = "Rate", DataType = TableEnums.DataType.Decimal },
+                new FieldViewModel { FieldName = "Color", DataType = TableEnums.DataType.Enum, DataFormats = new List<CommonSelectItem<string>> { new CommonSelectItem<string> { Value = "R", Text = "Red" }, new CommonSelectItem<string> { Value = "G", Text = "Green" } } }
             }
         };
 
@@ -46,14 +52,14 @@ namespace Domino.Tests.Web.Jobs
                 var created = JobSite.Json(site.Post("api/dynamictable/post", NewTable("Sales")));
                 Assert.Empty(created["errors"]);
                 var table = site.Mongo.Documents("Table", ReferencePeriodId).Single(d => d["Name"] == "Sales");
-                Assert.Equal(new BsonArray { "Code", "Amount" }, new BsonArray(table["Fields"].AsBsonArray.Select(f => f["Name"])));
+                Assert.Equal(new BsonArray { "Code", "Amount", "Rate", "Color" }, new BsonArray(table["Fields"].AsBsonArray.Select(f => f["Name"])));
                 string id = table["_id"].ToString(), code = table["Code"].ToString();
                 Assert.Equal(id, (string)created["models"][0]["id"]);
 
                 var list = JobSite.Json(site.GetFrom("api/dynamictable/filterby?sortProperty=Priority&pageNumber=1&pageSize=10"));
                 Assert.Equal(new[] { "Sales" }, list["list"].Select(t => (string)t["name"]));
                 var fields = JobSite.Json(site.GetFrom("api/selectlist/gettablefields?id=" + id));
-                Assert.Equal(new[] { "Code", "Amount" }, fields.Select(f => (string)f["title"]));
+                Assert.Equal(new[] { "Code", "Amount", "Rate", "Color" }, fields.Select(f => (string)f["title"]));
                 var selectList = JobSite.Json(site.GetFrom("api/common/gettablelist?controllerName=" + (int)ControllerName.DynamicTable));
                 Assert.Equal(id, (string)selectList.Single()["value"]);
                 var scheme = JobSite.Json(site.GetFrom($"api/dominoendpoint/gettablescheme/{code}/{PeriodId}"));
@@ -61,7 +67,7 @@ namespace Domino.Tests.Web.Jobs
 
                 var received = site.Post("api/dominoendpoint/receivedata", new DataReceiverModel
                 {
-                    TableCode = int.Parse(code), PeriodId = PeriodId, ReferencePeriodId = ReferencePeriodId, Data = new List<string> { "A1;10", "B2;20.5" }
+                    TableCode = int.Parse(code), PeriodId = PeriodId, ReferencePeriodId = ReferencePeriodId, Data = new List<string> { "A1;10;2.5;R", "B2;20.5;0.125;G" }
                 });
                 Assert.Equal(HttpStatusCode.OK, received.StatusCode);
                 var rows = site.Mongo.Documents($"Tab_{code}_{PeriodId}", ReferencePeriodId);
@@ -71,6 +77,24 @@ namespace Domino.Tests.Web.Jobs
                 var data = JobSite.Json(site.GetFrom($"api/dynamictabledata/filterby?tableId={id}&pageNumber=1&pageSize=10"));
                 Assert.Equal(2, (int)data["total"]);
                 Assert.Equal(rows.Select(r => r["_id"].ToString()), data["list"].Select(r => (string)r["id"]));
+
+                // An .xlsx adds rows, a list column given by its text or key is stored as its key; an export writes the rows (a Decimal column too); a copy keeps them.
+                using (var package = new ExcelPackage())
+                {
+                    var sheet = package.Workbook.Worksheets.Add("Sales");
+                    sheet.Cells["A1"].LoadFromArrays(new[] { new object[] { "Code", "Amount", "Rate", "Color" }, new object[] { "C3", 5, 3, "Red" }, new object[] { "D4", 40, 0.04, "G" } });
+                    var imported = JobSite.Json(site.Post("api/common/postimportfile", new ImportFileModel { ControllerName = ControllerName.DynamicTable,
+                        InputData = new DynamicTableAddModel { Id = id, FileName = "sales.xlsx", File = "data:;base64," + System.Convert.ToBase64String(package.GetAsByteArray()) } }));
+                    Assert.Empty(imported["errors"]);
+                }
+                Assert.Equal(new[] { "R", "G", "R", "G" }, rows.Select(r => r["4"].AsString));
+                var excel = JobSite.Json(site.Post("api/filegenerator/postdownloadexcel", new { ControllerName = ControllerName.DynamicTableSearch, InputData = new { TableId = id, Columns = new[] { 1, 3 }, SortProperty = "2" } }));
+                Assert.Empty(excel["errors"]);
+                using (var package = new ExcelPackage(new FileInfo(HostingEnvironment.MapPath((string)JobSite.Json(site.GetFrom("api/dominoendpoint/getfilepath/" + excel["model"]))))))
+                    Assert.Equal(new[] { "Code", "Rate", "C3", "3", "A1", "2.5", "B2", "0.125", "D4", "0.04" }, package.Workbook.Worksheets.First().Cells.Select(c => c.Text));
+                var copied = JobSite.Json(site.Post("api/dynamictable/postcopy", new DynamicTableCopyModel { Id = id, CopyType = DynamicTableCopyType.CopySchmeData }));
+                Assert.Empty(copied["errors"]);
+                Assert.Equal(new[] { "A1", "B2", "C3", "D4" }, site.Mongo.Documents($"Tab_{copied["models"][0]["code"]}_{PeriodId}", ReferencePeriodId).Select(r => r["1"].AsString));
 
                 // Deleting the table drops its rows (kept in the reference period's database) and answers the last priority of the others.
                 Assert.Empty(JobSite.Json(site.Post("api/dynamictable/post", NewTable("Costs")))["errors"]);

@@ -424,7 +424,7 @@ namespace Domino.ServiceLayer
                                     else
                                     {
                                         // after passing validation, convert
-                                        documentValues.Add(new BsonElement(string.Format(DynamicTitles.ColumnIndex, field.Order), tempValue.ConvertToBsonValue(field.DataType, field.DataFormat, field.DataFormats?.ToDictionary(x => x.Text, y => y.Value))));
+                                        documentValues.Add(new BsonElement(string.Format(DynamicTitles.ColumnIndex, field.Order), tempValue.ConvertToBsonValue(field.DataType, field.DataFormat, field.DataFormats?.ToDictionary(x => x.Value, y => y.Text))));
                                     }
                                 }
                             }

@@ -149,7 +149,7 @@ namespace Domino.ServiceLayer
                                             excelWriter.WriteCellValueSax(writer, dataItem[j],
                                                 CellValues.Number);
                                             break;
-                                        case DataType.Decimal:
+                                        case DataType.Money:
                                             if (Regex.IsMatch(item.DataFormat,
                                                 DynamicTablesPatterns.IntMoneyFormat))
                                             {
