@@ -25,7 +25,7 @@ namespace Domino.ServiceLayer
         private async Task<List<int>> GetAffectedIdsAsync(RecalculationModel model)
         {
             var allAdjustmentItems = adjustmentItemService.GetAdjustmentsItems(model.AdjustmentIdList);
-            var adjustmentItemsWithFormula = allAdjustmentItems.Where(p => p.AdjustmentAutoItem != null).ToList();
+            var adjustmentItemsWithFormula = allAdjustmentItems.Where(p => p.AdjustmentItemType == AdjustmentItemType.Variance).ToList();
             var adjustmentItemIds = adjustmentItemsWithFormula.Select(q => q.Id).ToList();
 
             if (adjustmentItemsWithFormula.Any())
@@ -38,7 +38,7 @@ namespace Domino.ServiceLayer
                     var node = await nodeService
                         .GetNodeAsync(adjustmentItem.NodeId, adjustmentItem.PeriodId);
 
-                    var requiredAdjustments = allAdjustmentItems.Where(p => p.TreeId == adjustmentItem.TreeId)
+                    var requiredAdjustments = allAdjustmentItems.Where(p => p.TreeId == adjustmentItem.TreeId && p.Id != adjustmentItem.Id)
                         .ToList();
                     nodeService.RecalculateVarianceAdjustmentItem(adjustmentItem, requiredAdjustments, node);
 
@@ -63,7 +63,7 @@ namespace Domino.ServiceLayer
                     {
                         treeOfThisNode.CompanyNodeUpdates.Add(new SpCompanyNodeUpdate
                         {
-                            SheetId = adjustmentItem.BalanceSheetId.Value,
+                            SheetId = adjustmentItem.BalanceSheetId ?? 0,
                             NodeId = adjustmentItem.NodeId
                         });
                     }

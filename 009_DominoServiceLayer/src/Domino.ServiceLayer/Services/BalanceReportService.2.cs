@@ -173,7 +173,7 @@ namespace Domino.ServiceLayer
         private List<BalanceReportBase> GetLeafBalanceReports(LeafMappingFilterModel queryModel)
         {
             var result = new List<BalanceReportBase>();
-            if (queryModel.CompanyType == CompanyType.Group)
+            if (queryModel.CompanyType != CompanyType.Group)
             {
                 result = FindBalanceReports(queryModel.PeriodId, queryModel.TreeId, queryModel.NodeId).Cast<BalanceReportBase>().ToList();
             }

@@ -76,6 +76,39 @@ namespace Domino.Tests.Web.Jobs
                 Assert.True((bool)body["models"].Single()["editable"] && (bool)body["models"].Single()["removable"], body.ToString());
                 var active = site.GetFrom("api/adjustmentdocument/getadjustmentselectlist");
                 Assert.Contains(created.Id, JobSite.Json(active).Select(a => (int)a["value"]));
+
+                // A Variance item balances the document's other items, and follows them when a further item comes.
+                var nodes = new[] { new NodeViewModel { Id = NodeId, Code = "101", Name = "Cash", AccountType = AccountType.Debtor },
+                    new NodeViewModel { Id = 21, Code = "102", Name = "Payables", AccountType = AccountType.Creditor },
+                    new NodeViewModel { Id = 51, Code = "5101", DisplayCode = "5101", Name = "Sales", AccountType = AccountType.Debtor, TreeType = TreeType.BalanceReport },
+                    new NodeViewModel { Id = 901, Code = "901", Name = "Loans", AccountType = AccountType.Debtor } };
+                Action<object> post = model => { var r = site.Post("api/adjustmentdocumentitem/post", model); Assert.True(r.IsSuccessStatusCode && !JobSite.Json(r)["errors"].Any(), JobSite.Json(r).ToString()); };
+                site.Db.OnProcedure(SqlStoreProcedures.SpGetNodes, i => nodes.Where(n => ((SpGetNodesInput)i).SingleNode == n.Id || ((SpGetNodesInput)i).NodeIdList.Any(x => x.Id == n.Id) || ((SpGetNodesInput)i).NodeCodeList.Any(c => c.Text == n.Code)))
+                    .OnProcedure(SqlStoreProcedures.SpGetNodePath, _ => nodes.Select(n => new NodePathViewModel { Id = n.Id, Code = n.Code, Name = n.Name, Path = n.Name }));
+                post(new { AdjustmentId = created.Id, TreeId, NodeId, AdjustmentItemType = AdjustmentItemType.Variance });
+                var variance = site.Db.Set<AdjustmentItem>().Local.Single(i => i.AdjustmentItemType == AdjustmentItemType.Variance);
+                Assert.Equal(new object[] { 1500m, AccountType.Debtor }, new object[] { variance.Debtor, variance.AccountType });
+                post(new { AdjustmentId = created.Id, TreeId, NodeId = 21, AdjustmentItemType = AdjustmentItemType.Manual, Debtor = "0", Creditor = "150" });
+                variance = site.Db.Set<AdjustmentItem>().Local.Single(i => i.AdjustmentItemType == AdjustmentItemType.Variance);
+                Assert.Equal(new object[] { 1650m, AccountType.Debtor }, new object[] { variance.Debtor, variance.AccountType });
+
+                // A Formula item, in its own document with a balance sheet, keeps the amount and side of its formula (a tenth of 5101's 40,000 debit, on a creditor node).
+                site.Db.Seed(new Adjustment { Id = 3, PeriodId = PeriodId, TreeId = TreeId, Code = 100003, Priority = 3, Title = "Accruals", StateType = StateType.Active, BalanceSheetId = 4 })
+                    .OnProcedure(SqlStoreProcedures.SpGetNodeValues, _ => new[] { new BalanceReport { NodeId = 51, TotalDebtor = 40000 } });
+                post(new { AdjustmentId = 3, TreeId, NodeId = 21, AdjustmentItemType = AdjustmentItemType.Formula, AccountType = AccountType.Creditor, BaseFormula = "[node:5101]*0.1" });
+                var formula = site.Db.Set<AdjustmentItem>().Local.Single(i => i.AdjustmentId == 3);
+                Assert.Equal(new object[] { 4000m, 0m, AccountType.Creditor }, new object[] { formula.Creditor, formula.Debtor, formula.AccountType });
+
+                // As the group, a Balance item for one company closes that company's balance of the node (not the group's total).
+                site.Db.Seed(new GroupBalanceReport { PeriodId = PeriodId, TreeId = TreeId, NodeId = 901, CompanyId = 41, TotalDebtor = 6000 },
+                    new GroupBalanceReport { PeriodId = PeriodId, TreeId = TreeId, NodeId = 901, CompanyId = 11, TotalDebtor = 2500 });
+                site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = 3, CompanyType = CompanyType.Group },
+                    new TokenPeriodInfo { StateType = StateType.Active, Id = PeriodId, ReferencePeriod = PeriodId, StartDate = Start, TimeEnd = End }, PermissionType.AdjustmentDocumentItemPost);
+                var amount = JobSite.Json(site.GetFrom($"api/adjustmentdocumentitem/getnodeamount?AdjustmentId=3&TreeId={TreeId}&NodeId=901&CompanyId=41"));
+                Assert.Equal("6,000", (string)amount["balance"]);
+                post(new { AdjustmentId = 3, TreeId, NodeId = 901, CompanyId = 41, AdjustmentItemType = AdjustmentItemType.Balance });
+                var balance = site.Db.Set<AdjustmentItem>().Local.Single(i => i.AdjustmentItemType == AdjustmentItemType.Balance);
+                Assert.Equal(new object[] { 41, 6000m, AccountType.Creditor }, new object[] { balance.CompanyId, balance.Creditor, balance.AccountType });
             }
         }
 
