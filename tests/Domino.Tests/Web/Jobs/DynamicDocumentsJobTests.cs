@@ -186,6 +186,14 @@ namespace Domino.Tests.Web.Jobs
                 site.Post("api/dominoendpoint/receivedata", new DataReceiverModel { TableCode = 26, PeriodId = PeriodId, ReferencePeriodId = ReferencePeriodId, Data = new List<string> { "C1;100", "C1;20", "C2;250" } });
                 site.Post("api/dominoendpoint/receivedata", new DataReceiverModel
                 { TableCode = 11, PeriodId = PeriodId, ReferencePeriodId = ReferencePeriodId, Data = new List<string> { "A1;10", "B2;20.5", "C3;4" } });
+                // Aggregations with a calculation table create their rows: one keyed (on its second field) over its source, Center sales, as its
+                // calculation table too; one over Center list, each of whose rows takes the count and sum of the Center sales rows of its center
+                var centerSales = AddTable(site, "Center sales", 30, DynamicTableRole.None, Text("Center", 1), Money("Amount", 2));
+                var centerList = AddTable(site, "Center list", 31, DynamicTableRole.None, Text("Center", 1), Text("Name", 2));
+                var salesByCenter = AddTable(site, "Sales by center", 32, DynamicTableRole.None, Money("Total", 1), Text("Center", 2), Money("Rows", 3));
+                var centerReport = AddTable(site, "Center report", 33, DynamicTableRole.None, Text("Center", 1), Text("Name", 2), Money("Total", 3), Money("Rows", 4));
+                site.Post("api/dominoendpoint/receivedata", new DataReceiverModel { TableCode = 30, PeriodId = PeriodId, ReferencePeriodId = ReferencePeriodId, Data = new List<string> { "C1;100", "C1;20", "C2;250" } });
+                site.Post("api/dominoendpoint/receivedata", new DataReceiverModel { TableCode = 31, PeriodId = PeriodId, ReferencePeriodId = ReferencePeriodId, Data = new List<string> { "C1;North", "C2;South" } });
 
                 var ids = new List<string>
                 {
@@ -227,6 +235,29 @@ namespace Domino.Tests.Web.Jobs
                     {
                         EffectiveDate = apportionment.EffectiveDate, OtherFields = new List<DestinationFieldProperties>(), SourceTableId = apportionment.SourceTableId,
                         ExpenseCenterTableId = apportionment.ExpenseCenterTableId, ExpenseCenterTableCondition = "['cs1'][2]['table'] = 'text'][C2]')]", DestinationTableId = transfers
+                    }),
+                    PostDocument(site, "Sales by center", DynamicDocumentType.Aggregation, new AggregationDocumentProprties
+                    {
+                        SourceTableId = centerSales, CalculationTableId = centerSales, DestinationTableId = salesByCenter,
+                        DestinationCalculationType = DestinationCalculationType.Create, DestinationKeys = new List<int> { 2 },
+                        DestinationValues = new List<DestinationValueProperty>
+                        {
+                            new DestinationValueProperty { DestinationField = 2, CalculationValueType = CalculationValueType.SourceTableColumn, SourceField = 1 },
+                            new DestinationValueProperty { DestinationField = 1, CalculationValueType = CalculationValueType.Sum, Value = 2, ZeroingWhenSettling = true },
+                            new DestinationValueProperty { DestinationField = 3, CalculationValueType = CalculationValueType.RowsCount, Value = 1 }
+                        }
+                    }),
+                    PostDocument(site, "Center report", DynamicDocumentType.Aggregation, new AggregationDocumentProprties
+                    {
+                        SourceTableId = centerList, CalculationTableId = centerSales, CalculationTableCondition = "['cs1'][1]['table'] = 'table'][1]')]",
+                        DestinationTableId = centerReport, DestinationCalculationType = DestinationCalculationType.Create,
+                        DestinationValues = new List<DestinationValueProperty>
+                        {
+                            new DestinationValueProperty { DestinationField = 1, CalculationValueType = CalculationValueType.SourceTableColumn, SourceField = 1 },
+                            new DestinationValueProperty { DestinationField = 2, CalculationValueType = CalculationValueType.SourceTableColumn, SourceField = 2 },
+                            new DestinationValueProperty { DestinationField = 3, CalculationValueType = CalculationValueType.Sum, Value = 2 },
+                            new DestinationValueProperty { DestinationField = 4, CalculationValueType = CalculationValueType.RowsCount, Value = 1 }
+                        }
                     })
                 };
                 Calculate(site, ids);
@@ -243,6 +274,8 @@ namespace Domino.Tests.Web.Jobs
                 var transferor = site.Mongo.Documents("Document", ReferencePeriodId).Single(d => d["_id"].ToString() == ids[6]);
                 Assert.Equal("C2:100:Rent C2:60:Power", Rows(28, "5", "7", "2"));
                 Assert.All(site.Mongo.Documents("Tab_28_" + PeriodId, ReferencePeriodId), r => Assert.Equal($"{ids[6]}:{transferor["Code"]}", $"{r["transaction"]["documentid"]}:{r["1"]}"));
+                Assert.Equal("C1:120:2 C2:250:1", Rows(32, "2", "1", "3"));
+                Assert.Equal("C1:North:120:2 C2:South:250:1", Rows(33, "1", "2", "3", "4"));
 
                 Assert.All(site.Mongo.Documents("Document", ReferencePeriodId), d => Assert.Equal((int)DocumentCalculationState.Calculated, d["DocumentCalculationState"].ToInt32()));
                 var process = site.Mongo.Documents("ProcessingItem", DataBaseInfo.GetProcessDataBaseName()).Single();

@@ -74,7 +74,7 @@ namespace Domino.ServiceLayer
                     {
                         var calcFilter = GetAggregationCalculationFilter(input.Document, input.SourceTable,
                             input.CalculationPeriodId.Value, input.CalculationTable, sourceRow);
-                        var groupFirst = GetAggregationCalculationGroup(properties.DestinationValues);
+                        var groupFirst = GetAggregationCalculationGroup(properties.DestinationValues, new BsonDocument());
                         if (groupFirst != null)
                         {
                             AddCalculationFirstRowNeedsToGroup(groupFirst, calcFirstRowNeeds);
@@ -196,7 +196,7 @@ namespace Domino.ServiceLayer
                 new BsonDocument(BuildStateTypeElement(StateType.Active)),
                 new BsonDocument {{
                         DynamicTitles.Temp, new BsonDocument
-                        {{Fields.IsDeleted, false}}
+                        {{BasicFields.IsDeletedFlag, false}}
                     }
                 } };
             if (string.IsNullOrEmpty(properties.CalculationTableCondition) ||
@@ -233,7 +233,7 @@ namespace Domino.ServiceLayer
                                         new BsonDocument(BuildStateTypeElement(StateType.Active)),
                                         new BsonDocument {{
                         DynamicTitles.Temp, new BsonDocument
-                        {{Fields.IsDeleted, false}}
+                        {{BasicFields.IsDeletedFlag, false}}
                     }
                 } };
             if (string.IsNullOrEmpty(properties.CalculationTableCondition) ||
@@ -414,7 +414,7 @@ namespace Domino.ServiceLayer
                      calcGroupResult.TryGetValue(string.Format(DynamicTitles.FirstNeeded, destinationValue.DestinationField), out bsonValue);
                             break;
                         case CalculationValueType.FromSourceTable:
-                            existElement = sourceRow.TryGetValue(destinationValue.Value.ToString(), out bsonValue);
+                            existElement = sourceRow.TryGetValue(destinationValue.SourceField.ToString(), out bsonValue);
                             if (existElement && HasValueRange(destinationValue))
                             {
                                 bsonValue = bsonValue.ToString().Substring(destinationValue.ValueFrom - 1,

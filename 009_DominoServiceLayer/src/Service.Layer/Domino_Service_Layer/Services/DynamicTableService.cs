@@ -25,7 +25,7 @@ namespace Domino.ServiceLayer
             var grouKeys = new BsonDocument();
             foreach (var key in aggregationProperties.DestinationKeys)
                 if (!grouKeys.Contains($"k{key}"))
-                    grouKeys.Add(new BsonElement(key.ToString(), $"${key}"));
+                    grouKeys.Add(new BsonElement(key.ToString(), $"${aggregationProperties.DestinationValues.FirstOrDefault(x => x.DestinationField == key)?.SourceField}"));
 
             var grouOperation = new BsonDocument
             {
@@ -41,7 +41,7 @@ namespace Domino.ServiceLayer
                         break;
                     case CalculationValueType.FieldOfSource:
                     case CalculationValueType.ValueOfSource:
-                        grouOperation.Add(new BsonElement($"k{field.DestinationField}", new BsonDocument { { "$sum", $"${field.Value}" } }));
+                        grouOperation.Add(new BsonElement($"k{field.DestinationField}", new BsonDocument { { "$sum", $"${field.SourceField}" } }));
                         break;
                     case CalculationValueType.Sum:
                         grouOperation.Add(new BsonElement($"k{field.DestinationField}", new BsonDocument { { "$sum", $"${field.Value}" } }));
@@ -71,8 +71,8 @@ namespace Domino.ServiceLayer
                 {
                     case CalculationValueType.FieldOfSource:
                     case CalculationValueType.ValueOfSource:
-                        var value = HasValueRange(field) ? BuildRangeExpression(field, field.DestinationField) : (BsonValue)$"${field.DestinationField}";
-                        projectOperation.Add(new BsonElement($"k{field.DestinationField}", value));
+                        var value = HasValueRange(field) ? BuildRangeExpression(field, $"_id.{field.DestinationField}") : (BsonValue)$"$_id.{field.DestinationField}";
+                        projectOperation.Add(new BsonElement($"{field.DestinationField}", value));
                         break;
                     case CalculationValueType.CountOfSourceRows:
                     case CalculationValueType.Sum:
@@ -80,7 +80,7 @@ namespace Domino.ServiceLayer
                     case CalculationValueType.Min:
                     case CalculationValueType.Max:
                         if (!projectOperation.Any(x => x.Name == field.DestinationField.ToString()))
-                            projectOperation.Add(new BsonElement(field.DestinationField.ToString(), 1));
+                            projectOperation.Add(new BsonElement(field.DestinationField.ToString(), $"$k{field.DestinationField}"));
                         break;
                 }
             }
