@@ -203,6 +203,14 @@ namespace Domino.Tests.Web.Jobs
                         DestinationValues = new List<DestinationValueProperty> { price }
                     };
                 }
+                // Aggregations with a calculation table create their rows: one keyed (on its second field) over its source, Center sales, as its
+                // calculation table too; one over Center list, each of whose rows takes the count and sum of the Center sales rows of its center
+                var centerSales = AddTable(site, "Center sales", 30, DynamicTableRole.None, Text("Center", 1), Money("Amount", 2));
+                var centerList = AddTable(site, "Center list", 31, DynamicTableRole.None, Text("Center", 1), Text("Name", 2));
+                var salesByCenter = AddTable(site, "Sales by center", 32, DynamicTableRole.None, Money("Total", 1), Text("Center", 2), Money("Rows", 3));
+                var centerReport = AddTable(site, "Center report", 33, DynamicTableRole.None, Text("Center", 1), Text("Name", 2), Money("Total", 3), Money("Rows", 4));
+                site.Post("api/dominoendpoint/receivedata", new DataReceiverModel { TableCode = 30, PeriodId = PeriodId, ReferencePeriodId = ReferencePeriodId, Data = new List<string> { "C1;100", "C1;20", "C2;250" } });
+                site.Post("api/dominoendpoint/receivedata", new DataReceiverModel { TableCode = 31, PeriodId = PeriodId, ReferencePeriodId = ReferencePeriodId, Data = new List<string> { "C1;North", "C2;South" } });
 
                 var ids = new List<string>
                 {
@@ -250,7 +258,30 @@ namespace Domino.Tests.Web.Jobs
                     PostDocument(site, "Prices (not conditional)", DynamicDocumentType.Aggregation, SetPrices(37, v =>
                     {
                         v.ZeroingWhenSettling = true; v.CalculationValueType = CalculationValueType.Sum; v.CalculationType = CalculationType.Constant;
-                    }))
+                    })),
+                    PostDocument(site, "Sales by center", DynamicDocumentType.Aggregation, new AggregationDocumentProprties
+                    {
+                        SourceTableId = centerSales, CalculationTableId = centerSales, DestinationTableId = salesByCenter,
+                        DestinationCalculationType = DestinationCalculationType.Create, DestinationKeys = new List<int> { 2 },
+                        DestinationValues = new List<DestinationValueProperty>
+                        {
+                            new DestinationValueProperty { DestinationField = 2, CalculationValueType = CalculationValueType.SourceTableColumn, SourceField = 1 },
+                            new DestinationValueProperty { DestinationField = 1, CalculationValueType = CalculationValueType.Sum, Value = 2, ZeroingWhenSettling = true },
+                            new DestinationValueProperty { DestinationField = 3, CalculationValueType = CalculationValueType.RowsCount, Value = 1 }
+                        }
+                    }),
+                    PostDocument(site, "Center report", DynamicDocumentType.Aggregation, new AggregationDocumentProprties
+                    {
+                        SourceTableId = centerList, CalculationTableId = centerSales, CalculationTableCondition = "['cs1'][1]['table'] = 'table'][1]')]",
+                        DestinationTableId = centerReport, DestinationCalculationType = DestinationCalculationType.Create,
+                        DestinationValues = new List<DestinationValueProperty>
+                        {
+                            new DestinationValueProperty { DestinationField = 1, CalculationValueType = CalculationValueType.SourceTableColumn, SourceField = 1 },
+                            new DestinationValueProperty { DestinationField = 2, CalculationValueType = CalculationValueType.SourceTableColumn, SourceField = 2 },
+                            new DestinationValueProperty { DestinationField = 3, CalculationValueType = CalculationValueType.Sum, Value = 2 },
+                            new DestinationValueProperty { DestinationField = 4, CalculationValueType = CalculationValueType.RowsCount, Value = 1 }
+                        }
+                    })
                 };
                 Calculate(site, ids);
 
@@ -269,6 +300,8 @@ namespace Domino.Tests.Web.Jobs
                 string Prices(int code) => string.Join(" ", site.Mongo.Documents($"Tab_{code}_{PeriodId}", ReferencePeriodId)
                     .Select(r => $"{r["1"]}:{r["2"].ToDecimal():0.##}:{(r.Contains("3") ? r["3"].ToDecimal().ToString("0.##") : "-")}").OrderBy(r => r));
                 Assert.All(new[] { 35, 36, 37 }, code => Assert.Equal("A:1:10 A:2:10 B:5:25 C:3:-", Prices(code)));
+                Assert.Equal("C1:120:2 C2:250:1", Rows(32, "2", "1", "3"));
+                Assert.Equal("C1:North:120:2 C2:South:250:1", Rows(33, "1", "2", "3", "4"));
 
                 Assert.All(site.Mongo.Documents("Document", ReferencePeriodId), d => Assert.Equal((int)DocumentCalculationState.Calculated, d["DocumentCalculationState"].ToInt32()));
                 var process = site.Mongo.Documents("ProcessingItem", DataBaseInfo.GetProcessDataBaseName()).Single();
