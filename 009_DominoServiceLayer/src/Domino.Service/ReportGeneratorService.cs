@@ -178,7 +178,7 @@ namespace Domino.ServiceLayer
                 var allValues = cellGroup
                     .SelectMany(c => c.Value.GetNodesCodeList()).Distinct().ToList();
 
-                var tempPeriodId = ResolveComparativePeriodId(periodId, finPeriod, comparativePeriods);
+                var tempPeriodId = finPeriod != 0 ? comparativePeriods.FirstOrDefault(o => o.Id == finPeriod)?.Id ?? 0 : periodId;
 
                 if (tempPeriodId == 0) continue;
 

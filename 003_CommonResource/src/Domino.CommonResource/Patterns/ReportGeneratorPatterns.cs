@@ -29,7 +29,7 @@ comparativePeriodDisplayName";
                                                   TablePatterns.TableColumnName +
                                                   @")\[[^@\[\]>\%]+(@(\d+))?(>\%){1}[^@\[\]>\%]+(\%>)?\]";
 
-        public static string TreeNodePattern = @"" + TablePatterns.ConstantNameBeginning + "[^@\\s<]+";
+        public static string TreeNodePattern = @"" + TablePatterns.ConstantNameBeginning + "[^@\\s<]+?\\]";
 
         public static string TreeNodeNamePattern = TablePatterns.ConstantNameBeginning+ "(?!((comparativePeriodName)|(comparativePeriodDisplayName)|(comparativePeriod)|(comparativeYear)))[^@\\s<]+";
 
@@ -66,7 +66,7 @@ comparativePeriodDisplayName";
 
         public static string FunctionPattern = @"" + _basicReportFunctionName + @"\(" + @"(.*?)\)$";
 
-        public static readonly string ColumnFunctionsPattern = @"" + _basicReportFunctionName + "\\(." + @"+?\)";
+        public static readonly string ColumnFunctionsPattern = @"" + _basicReportFunctionName + "\\([a-zA-Z]" + @"+?\)";
 
         public static readonly string TotalSumFunctionPattern = @"" + "^" + "=sum" + @"\(.*?\)$";
         public static readonly string GroupSumFunctionPattern = @"" + "^" + "=G" + _basicReportFunctionName + @"\(.*?\)$";

@@ -180,7 +180,7 @@ namespace Domino.ServiceLayer
                 var financialPeriod = itemGroup.Key;
                 var tempNodesCode = itemGroup.SelectMany(a => a.Value.GetNodesIdList()).Distinct().ToList();
                 
-                var intendedPeriodId = ResolveComparativePeriodId(tablePeriodId, financialPeriod, comparativePeriods);
+                var intendedPeriodId = financialPeriod != 0 ? comparativePeriods.FirstOrDefault(o => o.Id == financialPeriod)?.Id ?? 0 : tablePeriodId;
 
                 if (intendedPeriodId != 0)
                     result.Add(financialPeriod, treeService.GetNodesByIdList(tempNodesCode, intendedPeriodId));

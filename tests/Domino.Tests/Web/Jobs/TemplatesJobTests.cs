@@ -14,7 +14,7 @@ namespace Domino.Tests.Web.Jobs
     [Collection("TestSite")]
     public class TemplatesJobTests
     {
-        private const int PeriodId = 7, CompanyId = 1;
+        private const int PeriodId = 7, CompanyId = 1, ComparativeId = 6;
 
         private static JobSite Open()
         {
@@ -106,7 +106,7 @@ namespace Domino.Tests.Web.Jobs
         {
             using (var site = Open())
             {
-                var id = NewTemplate(site, 4, 3);
+                var id = NewTemplate(site, 4, 5);
                 var model = JobSite.Json(site.GetFrom("api/tablestructure/getexceldata?id=" + id))["model"];
                 Cell(model, "A1")["text"] = "1,200";
                 Cell(model, "A2")["text"] = "800";
@@ -121,12 +121,28 @@ namespace Domino.Tests.Web.Jobs
                 Cell(model, "C1")["extraParams"]["valueAccountType"] = (int)AccountType.Debtor; // the cell editor's value side, the cell's account type
                 Cell(model, "C2")["text"] = "50";
                 Cell(model, "C3")["value"] = "=sum(C)";
+                // Functions over a list of cells and over a range of a column's rows.
+                Cell(model, "D1")["value"] = "=sum(A1,A2,A3)";
+                Cell(model, "D2")["value"] = "=AVG(A1,A2)";
+                Cell(model, "D3")["value"] = "=sum(A:1:3)";
+                // A debtor cell adding a debtor and a creditor node.
+                Cell(model, "E1")["value"] = "[node:'101']+[node:'102']";
+                Cell(model, "E1")["extraParams"]["valueAccountType"] = (int)AccountType.Debtor;
+                Cell(model, "E2")["value"] = "=sum(E)";
                 var node = new NodeViewModel { Id = 901, Code = "101", Value = "1000", AccountType = AccountType.Debtor, TreeType = TreeType.Mapping };
-                site.Db.OnProcedure(SqlStoreProcedures.SpGetNodes, i => ((SpGetNodesInput)i).PeriodId == PeriodId && (((SpGetNodesInput)i).NodeCodeList.Any(c => c.Text == node.Code) || ((SpGetNodesInput)i).NodeIdList.Any(n => n.Id == node.Id)) ? new[] { node } : new NodeViewModel[0])
-                    .OnProcedure(SqlStoreProcedures.SpGetNodeValuesForReportTemplate, i => ((SpGetNodeValuesForReportTemplateInput)i).PeriodId == PeriodId && ((SpGetNodeValuesForReportTemplateInput)i).NodeIdList.Any(n => n.Id == node.Id) ? new[] { node } : new NodeViewModel[0]);
+                var creditor = new NodeViewModel { Id = 902, Code = "102", Value = "40", AccountType = AccountType.Creditor, TreeType = TreeType.Mapping };
+                var compared = new NodeViewModel { Id = 901, Code = "101", Value = "500", AccountType = AccountType.Debtor, TreeType = TreeType.Mapping };
+                site.Db.Set<Period>().Local.Single(p => p.Id == PeriodId).UpdateComparatives(new System.Collections.Generic.List<ComparativePeriod> { new ComparativePeriod { Order = 1, Id = ComparativeId } });
+                var comparative = new Period { Id = ComparativeId, ReferencePeriod = ComparativeId, StartDate = new System.DateTime(2022, 3, 21), TimeEnd = new System.DateTime(2023, 3, 20) };
+                comparative.InitializePeriod();
+                site.Db.Seed(comparative);
+                System.Func<int, NodeViewModel[]> nodesOf = period => period == PeriodId ? new[] { node, creditor } : period == ComparativeId ? new[] { compared } : new NodeViewModel[0];
+                site.Db.OnProcedure(SqlStoreProcedures.SpGetNodes, i => nodesOf(((SpGetNodesInput)i).PeriodId).Where(n => ((SpGetNodesInput)i).NodeCodeList.Any(c => c.Text == n.Code) || ((SpGetNodesInput)i).NodeIdList.Any(d => d.Id == n.Id)).ToArray())
+                    .OnProcedure(SqlStoreProcedures.SpGetNodeValuesForReportTemplate, i => nodesOf(((SpGetNodeValuesForReportTemplateInput)i).PeriodId).Where(n => ((SpGetNodeValuesForReportTemplateInput)i).NodeIdList.Any(d => d.Id == n.Id)).ToArray());
 
                 var preview = JobSite.Json(site.Post("api/tabletemplate/postpreview", new JObject { ["tableTemplateId"] = id, ["data"] = model }))["models"];
                 Assert.Equal(new[] { "2,450", "300", "1,050" }, new[] { "A4", "B4", "C3" }.Select(a => (string)preview.Single(c => (string)c["value"] == a)["text"]));
+                Assert.Equal(new[] { "2,450", "1,000", "2,450", "960" }, new[] { "D1", "D2", "D3", "E2" }.Select(a => (string)preview.Single(c => (string)c["value"] == a)["text"]));
 
                 var export = JobSite.Json(site.Post("api/filegenerator/postdownloadexcel", new { ControllerName = ControllerName.TableTemplate, InputData = new JObject { ["idList"] = new JArray(id), ["data"] = model } }));
                 var file = System.Web.Hosting.HostingEnvironment.MapPath((string)JobSite.Json(site.GetFrom("api/dominoendpoint/getfilepath/" + (string)export["model"])));
@@ -136,6 +152,12 @@ namespace Domino.Tests.Web.Jobs
                     Assert.Equal(new[] { 1200m, 800m, 450m, 2450m, -500m, 300m, 300m, 1000m, 1050m }, new[] { "A1", "A2", "A3", "A4", "B2", "B3", "B4", "C1", "C3" }.Select(a => System.Convert.ToDecimal(sheet.Cells[a].Value)));
                     Assert.Equal("Q1", sheet.Cells["B1"].Value);
                 }
+
+                // C1's node in the comparative period (its id, as the site offers it), the only node cell of the preview.
+                Cell(model, "C1")["extraParams"]["financialPeriod"] = ComparativeId;
+                Cell(model, "E1")["value"] = "";
+                preview = JobSite.Json(site.Post("api/tabletemplate/postpreview", new JObject { ["tableTemplateId"] = id, ["data"] = model }))["models"];
+                Assert.Equal("550", (string)preview.Single(c => (string)c["value"] == "C3")["text"]);
             }
         }
 
