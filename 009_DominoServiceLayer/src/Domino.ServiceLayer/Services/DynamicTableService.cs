@@ -666,8 +666,8 @@ namespace Domino.ServiceLayer
             }
 
 
-            if (customField.DataType == TableEnums.DataType.Number
-              || (customField.DataType == TableEnums.DataType.Money && Regex.IsMatch(customField.DataFormat, DynamicTablesPatterns.IntMoneyFormat)))
+            if (customField.DataType == TableEnums.DataType.Number || customField.DataType == TableEnums.DataType.Numeric
+              || (customField.DataType == TableEnums.DataType.Money && Regex.IsMatch(customField.DataFormat, DynamicTablesPatterns.AcceptableMoneyFormat)))
             {
                 var poperationResult = new BsonDocument();
 
@@ -724,7 +724,7 @@ namespace Domino.ServiceLayer
         BsonDocument BuildDifferenceExpression(BsonValue firstItem, BsonValue lastItem)
         {
             BsonDocument sumPoperatorPhrase = new BsonDocument();
-            sumPoperatorPhrase.Add($"${AggregationMultipleCalculations.Divide}", new BsonArray { firstItem, lastItem, });
+            sumPoperatorPhrase.Add("$subtract", new BsonArray { firstItem, lastItem, });
 
             return sumPoperatorPhrase;
         }

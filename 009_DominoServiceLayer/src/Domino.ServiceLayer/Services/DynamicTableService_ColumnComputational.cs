@@ -102,6 +102,12 @@ namespace Domino.ServiceLayer
                 var functionValue = new BsonDocument();
                 switch (item.ColumnFunction)
                 {
+                    case ColumnFunction.Count:
+                        {
+                            functionValue = new BsonDocument { { MongoQueryManagement.Sum, 1 } };
+                            break;
+                        }
+
                     case ColumnFunction.Sum:
                         {
                             functionValue = new BsonDocument { { MongoQueryManagement.Sum, $"${DynamicTitles.Document}.{item.FieldOrder}" } };
@@ -116,6 +122,11 @@ namespace Domino.ServiceLayer
                     case ColumnFunction.Max:
                         {
                             functionValue = new BsonDocument { { MongoQueryManagement.Max, $"${DynamicTitles.Document}.{item.FieldOrder}" } };
+                            break;
+                        }
+                    case ColumnFunction.Average:
+                        {
+                            functionValue = new BsonDocument { { MongoQueryManagement.Avg, $"${DynamicTitles.Document}.{item.FieldOrder}" } };
                             break;
                         }
                 }
@@ -160,7 +171,7 @@ namespace Domino.ServiceLayer
 
             var result = new List<BsonElement>();
 
-            foreach (var source in properties.SourceFieldFormulas.Where(x => x.Value != null))
+            foreach (var source in properties.SourceFieldFormulas.Where(x => x.Value is List<int>))
             {
                 var tableField = ((TableAddModel)table).Fields.FirstOrDefault(x => x.Order == source.FieldOrder);
                 if (tableField == null)
@@ -170,19 +181,21 @@ namespace Domino.ServiceLayer
 
                 switch (tableField.DataType)
                 {
+                    case DataType.Number:
                     case DataType.Numeric:
+                    case DataType.Money:
                         {
                             if (tableFieldColumnValues.Count == 1)
                             {
-                                result.Add(new BsonElement($"{tableField.Order}", new BsonDocument { { MongoQueryManagement.Avg, new BsonArray { $"${DynamicTitles.Document}.{tableFieldColumnValues[0]}", 0, -1 } } }));
+                                result.Add(new BsonElement($"{tableField.Order}", new BsonDocument { { GetDynamicPropertyValue(OperatorMongodb.GetFieldValue), new BsonArray { $"${DynamicTitles.Document}.{tableFieldColumnValues[0]}", 0 } } }));
                             }
                             else
                             {
                                 var bsonArray = new BsonArray();
                                 foreach (var fieldOrder in tableFieldColumnValues)
                                 {
-                                    BsonDocument bson = new BsonDocument { { MongoQueryManagement.Avg, new BsonArray { $"${DynamicTitles.Document}.{fieldOrder}", string.Empty } } };
-                                    bsonArray.Add(new BsonDocument { { MongoQueryManagement.Avg, new BsonArray { bson, 0, -1 } } });
+                                    BsonDocument bson = new BsonDocument { { GetDynamicPropertyValue(OperatorMongodb.GetFieldValue), new BsonArray { $"${DynamicTitles.Document}.{fieldOrder}", 0 } } };
+                                    bsonArray.Add(bson);
                                 }
                                 result.Add(new BsonElement($"{tableField.Order}", new BsonDocument { { MongoQueryManagement.Sum, bsonArray } }));
                             }
@@ -208,7 +221,7 @@ namespace Domino.ServiceLayer
                                             MongoQueryManagement.Concat,new BsonArray
                                             {
                                                 $"${DynamicTitles.Document}.{fieldOrder}",
-                                                0
+                                                string.Empty
                                             }
                                         }
                                     };

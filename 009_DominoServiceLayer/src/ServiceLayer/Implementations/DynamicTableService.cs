@@ -418,7 +418,7 @@ namespace Domino.ServiceLayer
 
                 if (false ==
                     RegexHandler.IsMatch((item.Value?.ToString()) ?? item.Formula,
-                        GeneralPatterns.NumberPattern))
+                        "^" + GeneralPatterns.NumberPattern))
                 {
 
                     all = false;
@@ -549,7 +549,7 @@ namespace Domino.ServiceLayer
 
             var elements = new List<BsonElement>();
 
-            var dynamicFields = property.SourceFieldFormulas.Where(ff => ff.Value == null).ToList();
+            var dynamicFields = property.SourceFieldFormulas.Where(ff => !(ff.Value is List<int>)).ToList();
 
             var companyReplacement = new Dictionary<string, string>();
 

@@ -186,6 +186,15 @@ namespace Domino.Tests.Web.Jobs
                 site.Post("api/dominoendpoint/receivedata", new DataReceiverModel { TableCode = 26, PeriodId = PeriodId, ReferencePeriodId = ReferencePeriodId, Data = new List<string> { "C1;100", "C1;20", "C2;250" } });
                 site.Post("api/dominoendpoint/receivedata", new DataReceiverModel
                 { TableCode = 11, PeriodId = PeriodId, ReferencePeriodId = ReferencePeriodId, Data = new List<string> { "A1;10", "B2;20.5", "C3;4" } });
+                // Payroll: a Computational document sets Pay by a formula, Note by a list of text columns, Total to a constant and Base by a
+                // list of number columns; Costs: a Column document sends the sum, count and average of its Amounts to the nodes of tree 910
+                site.Db.Seed(new Tree { Id = 910, Name = "Costs", Code = "10002", Pattern = 5, PeriodId = PeriodId, CreatedByCategoryId = 1, TreeType = TreeType.NumeralTree });
+                var payroll = AddTable(site, "Payroll", 40, DynamicTableRole.None, Text("Employee", 1), new Field { Name = "Hours", Order = 2, DataType = TableEnums.DataType.Int }, Money("Wage", 3),
+                    new Field { Name = "Rate", Order = 4, DataType = TableEnums.DataType.Decimal }, Money("Pay", 5), Text("Note", 6), new Field { Name = "Total", Order = 7, DataType = TableEnums.DataType.Decimal }, Money("Base", 8));
+                var costs = AddTable(site, "Costs", 41, DynamicTableRole.None, Text("Code", 1), Money("Amount", 2));
+                site.Post("api/dominoendpoint/receivedata", new DataReceiverModel
+                { TableCode = 40, PeriodId = PeriodId, ReferencePeriodId = ReferencePeriodId, Data = new List<string> { "Sara;40;12.5;1.5;;x;;", "Ali;30;10;2;;y;;", "Reza;20;8;2.5;;z;;" } });
+                site.Post("api/dominoendpoint/receivedata", new DataReceiverModel { TableCode = 41, PeriodId = PeriodId, ReferencePeriodId = ReferencePeriodId, Data = new List<string> { "a;100", "b;250", "c;40", "d;10" } });
 
                 var ids = new List<string>
                 {
@@ -227,6 +236,25 @@ namespace Domino.Tests.Web.Jobs
                     {
                         EffectiveDate = apportionment.EffectiveDate, OtherFields = new List<DestinationFieldProperties>(), SourceTableId = apportionment.SourceTableId,
                         ExpenseCenterTableId = apportionment.ExpenseCenterTableId, ExpenseCenterTableCondition = "['cs1'][2]['table'] = 'text'][C2]')]", DestinationTableId = transfers
+                    }),
+                    PostDocument(site, "Pay", DynamicDocumentType.Computational, new ComputationalDocumentProperties
+                    {
+                        SourceTableId = payroll, SourceFieldFormulas = new List<ComputeFieldFormula>
+                        {
+                            new ComputeFieldFormula { FieldOrder = 5, ComputeType = ComputeType.Formula, Value = "[2]*[3]-[3]/[4]*2" },
+                            new ComputeFieldFormula { FieldOrder = 6, ComputeType = ComputeType.Column, Value = new List<int> { 1, 6 } },
+                            new ComputeFieldFormula { FieldOrder = 7, ComputeType = ComputeType.Formula, Value = "100" },
+                            new ComputeFieldFormula { FieldOrder = 8, ComputeType = ComputeType.Column, Value = new List<int> { 3, 4 } }
+                        }
+                    }),
+                    PostDocument(site, "Cost figures", DynamicDocumentType.Column, new ColumnDocumentProperties
+                    {
+                        SourceTableId = costs, TreeId = 910, DestinationValues = new List<ColumnDestinationValue>
+                        {
+                            new ColumnDestinationValue { NodeId = 911, FieldOrder = 2, ColumnFunction = ColumnFunction.Sum },
+                            new ColumnDestinationValue { NodeId = 912, FieldOrder = 2, ColumnFunction = ColumnFunction.Count },
+                            new ColumnDestinationValue { NodeId = 913, FieldOrder = 2, ColumnFunction = ColumnFunction.Average }
+                        }
                     })
                 };
                 Calculate(site, ids);
@@ -243,6 +271,9 @@ namespace Domino.Tests.Web.Jobs
                 var transferor = site.Mongo.Documents("Document", ReferencePeriodId).Single(d => d["_id"].ToString() == ids[6]);
                 Assert.Equal("C2:100:Rent C2:60:Power", Rows(28, "5", "7", "2"));
                 Assert.All(site.Mongo.Documents("Tab_28_" + PeriodId, ReferencePeriodId), r => Assert.Equal($"{ids[6]}:{transferor["Code"]}", $"{r["transaction"]["documentid"]}:{r["1"]}"));
+                Assert.Equal("Ali:290:Aliy:100:12 Reza:153.6:Rezaz:100:10.5 Sara:483.33:Sarax:100:14", Rows(40, "1", "5", "6", "7", "8"));
+                var costFigures = site.Db.CallsOf(SqlStoreProcedures.SpUpdateNodeValues).Select(c => (SpUpdateNodeValuesInput)c.Item2).Last(u => u.NodeValues.Any(v => v.Value == 911));
+                Assert.Equal(new[] { "911:400", "912:4", "913:100" }, costFigures.NodeValues.OrderBy(v => v.Value).Select(v => $"{v.Value}:{v.Text}"));
 
                 Assert.All(site.Mongo.Documents("Document", ReferencePeriodId), d => Assert.Equal((int)DocumentCalculationState.Calculated, d["DocumentCalculationState"].ToInt32()));
                 var process = site.Mongo.Documents("ProcessingItem", DataBaseInfo.GetProcessDataBaseName()).Single();

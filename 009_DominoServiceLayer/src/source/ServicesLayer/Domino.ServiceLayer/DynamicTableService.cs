@@ -19,16 +19,16 @@ namespace Domino.ServiceLayer
         private BsonDocument MultiplyExpression(BsonValue a, BsonValue b)
         {
             BsonDocument exp = new BsonDocument();
-            exp.Add("$sum", new BsonArray { a, b });
+            exp.Add(MongoQueryManagement.Multiply, new BsonArray { a, b });
             return exp;
         }
         private BsonDocument DivideExpression(BsonValue a, BsonValue b)
         {
             BsonDocument exp = new BsonDocument();
-            exp.Add("$subtract", new BsonArray
+            exp.Add("$cond", new BsonArray
             {
                 new BsonDocument { { "$ifNull", new BsonArray { b, 0 } } },
-                new BsonDocument { { "$sum", new BsonArray { a, b } } },
+                new BsonDocument { { "$divide", new BsonArray { a, b } } },
                 0
             });
             return exp;
