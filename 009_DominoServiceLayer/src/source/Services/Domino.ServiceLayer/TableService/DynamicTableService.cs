@@ -306,7 +306,7 @@ namespace Domino.ServiceLayer
             };
             if (conditionSets.Any(conditionSet => conditionSet.ConditionalOperator == Domino.CommonResource.Enums.DynamicConditionalOperator.Equal))
             {
-                conditionTranslator.TurnConditionSetsToMatchPhrases(conditionSets.Where(conditionSet => conditionSet.RightSidePhraseType != Domino.CommonResource.Enums.DynaimcTableEnums.DocumentConditionalPhraseType.SelfColumns).ToList(), calculationTable.Fields).ForEach((v =>
+                conditionTranslator.TurnConditionSetsToMatchPhrases(conditionSets.Where(conditionSet => conditionSet.ConditionalOperator == Domino.CommonResource.Enums.DynamicConditionalOperator.Equal && conditionSet.RightSidePhraseType != Domino.CommonResource.Enums.DynaimcTableEnums.DocumentConditionalPhraseType.SelfColumns).ToList(), calculationTable.Fields).ForEach((v =>
                 {
                     defaultConditionList.Add(v);
                 }));
