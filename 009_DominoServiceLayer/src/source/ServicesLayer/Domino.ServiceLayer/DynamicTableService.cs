@@ -28,7 +28,7 @@ namespace Domino.ServiceLayer
             exp.Add("$cond", new BsonArray
             {
                 new BsonDocument { { "$ifNull", new BsonArray { b, 0 } } },
-                new BsonDocument { { "$divide", new BsonArray { a, b } } },
+                new BsonDocument { { $"${AggregationMultipleCalculations.Divide}", new BsonArray { a, b } } },
                 0
             });
             return exp;

@@ -210,7 +210,7 @@ namespace Domino.ServiceLayer
             var data = new BsonElement(DynamicTitles.Data, new BsonDocument()
             {
                 {
-                    "$push",
+                    GetDynamicPropertyValue(AggregationSingleCalculations.Push),
                     new BsonDocument() { { DynamicTitles.RowId, $"${DynamicTitles.RowId}" } }
                 }
             });
