@@ -218,7 +218,15 @@ namespace Domino.ActionLogger.Utility
             var content = actionExecutedContext.ReadRequestContent();
             if (!string.IsNullOrWhiteSpace(content))
             {
-                var jObject = JObject.Parse(content);
+                JObject jObject;
+                try
+                {
+                    jObject = JObject.Parse(content);
+                }
+                catch
+                {
+                    return result;
+                }
                 foreach (var jProperty in jObject.Children<JProperty>().Where(a=>_keywords.Contains(a.Name)))
                 {
                     var value1 = jProperty.Name;
