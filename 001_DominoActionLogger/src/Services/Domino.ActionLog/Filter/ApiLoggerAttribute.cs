@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
+using System.Threading.Tasks;
 using System.Web.Http;
 using System.Web.Http.Filters;
 using Domino.ActionLogger.Utility;
@@ -23,7 +24,7 @@ namespace Domino.ActionLogger.Filter
         };
         private readonly List<ActionName> _actionsToNotLogAsUserActivity = new List<ActionName>
             { ActionName.Login,ActionName.GetApiReport,ActionName.GetExceptionAndCapacityReport};
-        public override async void OnActionExecuted(HttpActionExecutedContext actionExecutedContext)
+        public override void OnActionExecuted(HttpActionExecutedContext actionExecutedContext)
         {
             
             var authorizationType = actionExecutedContext.GetAuthorizationType();
@@ -51,7 +52,7 @@ namespace Domino.ActionLogger.Filter
             }
             logInformation.ControllerName = actionExecutedContext.ReadControllerName();
             logInformation.FromData = actionExecutedContext.GetFormData();
-            logInformation.ActionResponseInfo = await actionExecutedContext.GetActionResponseInfo();
+            logInformation.ActionResponseInfo = Task.Run(() => actionExecutedContext.GetActionResponseInfo()).GetAwaiter().GetResult();
             logInformation.NetworkIp = actionExecutedContext.GetClientIp();
             logInformation.Url = actionExecutedContext.GetRequestUrl();
             logInformation.UserId = currentData?.UserId;
