@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Web.Http;
 using System.Web.Http.Filters;
 using Domino.ActionLogger.Utility;
@@ -21,7 +23,7 @@ namespace Domino.ActionLogger.Filter
             {ActionName.GetApiReport,SystemConfigs.ShouldCheckLogException},
         };
 
-        public override async void OnActionExecuted(HttpActionExecutedContext actionExecutedContext)
+        public override async Task OnActionExecutedAsync(HttpActionExecutedContext actionExecutedContext, CancellationToken cancellationToken)
         {
             var authorizationType = actionExecutedContext.GetAuthorizationType();
             if (authorizationType == AuthorizationType.Empty)
