@@ -29,7 +29,7 @@ namespace Domino.ActionLogger.Filter
                 var actionName = filterContext.GetActionName();
                 if (_actionsToLog.Contains(actionName))
                 {
-                    _actionArguments = filterContext.GetFormData();
+                    filterContext.HttpContext.Items[typeof(MvcLoggerAttribute).FullName] = filterContext.GetFormData();
                 }
             }
             base.OnActionExecuting(filterContext);
@@ -37,7 +37,8 @@ namespace Domino.ActionLogger.Filter
         public override void OnActionExecuted(ActionExecutedContext filterContext)
         {
             var userName = "";
-            _actionArguments.TryGetValue(ReportColumnFaNames.UserName, out userName);
+            var actionArguments = filterContext.HttpContext.Items[typeof(MvcLoggerAttribute).FullName] as Dictionary<string, string> ?? new Dictionary<string, string>();
+            actionArguments.TryGetValue(ReportColumnFaNames.UserName, out userName);
             if (SystemConfigs.IgnoreAccountLog == false && SystemConfigs.IgnoreLoginLog == false && userName?.IsSystemAdmin() != true)
             {
                 var actionName = filterContext.GetActionName();
@@ -49,7 +50,7 @@ namespace Domino.ActionLogger.Filter
                         ActionName = filterContext.GetActionName(),
                         ActionMethod = filterContext.GetActionMethod(),
                         ControllerName = filterContext.ReadControllerNameFromContext(),
-                        FromData = _actionArguments,
+                        FromData = actionArguments,
                         ActionResponseInfo = actionResponseInfo,
                         NetworkIp = filterContext.GetClientIp(),
                         AccountId = filterContext.GetAccountId(actionResponseInfo.ActionResultState)
@@ -112,7 +113,7 @@ namespace Domino.ActionLogger.Filter
                 ActionName = actionName,
                 ActionMethod = ActionMethod.Post,
                 ControllerName = firstLog.ControllerName,
-                FromData = _actionArguments,
+                FromData = firstLog.FromData,
                 ActionResponseInfo = new ActionResponseInfoModel
                 {
                     ActionResultState= ActionResultState.Success,
