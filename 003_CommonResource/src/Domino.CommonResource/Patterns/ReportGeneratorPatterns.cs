@@ -13,9 +13,7 @@ namespace Domino.CommonResource.Patterns
 
         public static string InformationConstants = @"(_(S|E)(T|N|D)(Y|M|D)(Y|P))";
 
-        public static string ComparativePeriodNameConstants = @"
-comparativePeriodName
-comparativePeriodDisplayName";
+        public static string ComparativePeriodNameConstants = @"((comparativePeriodName)|(comparativePeriodDisplayName))";
         public static string ComparativePeriodDateConstants = "comparativePeriod" + DynamicTablesPatterns.AcceptableDateFormat;
 
         public static string ComparativePeriodYearConstants = "comparativeYear";
