@@ -31,7 +31,7 @@ namespace Domino.CommonResource.Enums
         [Description("Contains")]
         Contains = 8,
 
-        [Description("Contains")]
+        [Description("NotContains")]
         NotContains = 9
     }
 }
