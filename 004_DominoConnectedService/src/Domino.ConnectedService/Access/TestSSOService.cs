@@ -109,7 +109,7 @@ namespace Domino.ConnectedService.Access
             {
 
                 startProcess.StartInfo.FileName = HostingEnvironment.MapPath(ssoCreatorPath);
-                startProcess.StartInfo.Arguments = $"\"{SSOHelper.EscapeArgument(returnUrl)}\" \"0\"";
+                startProcess.StartInfo.Arguments = $"\"{SSOHelper.EscapeArgument(returnUrl)}\" \"2\"";
                 startProcess.StartInfo.UseShellExecute = false;
                 startProcess.StartInfo.RedirectStandardOutput = true;
                 startProcess.StartInfo.RedirectStandardError = true;
