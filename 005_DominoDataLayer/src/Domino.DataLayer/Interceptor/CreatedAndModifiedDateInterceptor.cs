@@ -18,6 +18,10 @@ namespace Domino.DataLayer.Interceptor
                     {
                         interceptionContext.Result = HandleUpdateCommand(updateCommand);
                     }
+                    else if (interceptionContext.OriginalResult is DbInsertCommandTree storeInsertCommand)
+                    {
+                        interceptionContext.Result = HandleInsertCommand(storeInsertCommand);
+                    }
 
                     break;
                 case System.Data.Entity.Core.Metadata.Edm.DataSpace.CSpace:
