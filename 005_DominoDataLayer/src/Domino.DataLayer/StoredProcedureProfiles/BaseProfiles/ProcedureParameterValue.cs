@@ -23,7 +23,7 @@ namespace Domino.DataLayer.Procedures.BaseProfiles
             if (value is Enum)
                 return Convert.ToInt32(value);
 
-            if (value is IEnumerable items && !(value is string))
+            if (value is IEnumerable items && !(value is string) && !(value is byte[]))
                 return ToDataTable(items, GetItemType(value.GetType()));
 
             return value;
