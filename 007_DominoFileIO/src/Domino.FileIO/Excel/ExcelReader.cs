@@ -171,6 +171,8 @@ namespace Domino.FileIO.Excel
             var fileStream = FileUtility.ReadFileStream(file);
 
             var excelReader = ExcelReaderHelper.ReadExcelFile(fileStream, fileType);
+            if (excelReader == null)
+                return nodeValues;
             int row = 1;
 
             var dataRows = excelReader.AsDataSet().Tables[0].Rows;
