@@ -443,7 +443,9 @@ namespace Domino.FileIO.Html
             {
                 if (imageNode.GetClasses().Any(a => a == "chart-image")) continue;
                 var src = imageNode.GetAttributeValue("src", "").Replace("\\", "/");
-                var path = HostingEnvironment.MapPath(src.Substring(src.IndexOf("/Images", StringComparison.OrdinalIgnoreCase)));
+                var imagesIndex = src.IndexOf("/Images", StringComparison.OrdinalIgnoreCase);
+                if (imagesIndex < 0) continue;
+                var path = HostingEnvironment.MapPath(src.Substring(imagesIndex));
                 imageNode.SetAttributeValue("src", path);
             }
             return doc.DocumentNode.OuterHtml;
