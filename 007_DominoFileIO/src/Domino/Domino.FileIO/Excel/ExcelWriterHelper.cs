@@ -1161,7 +1161,7 @@ namespace Domino.FileIO.Excel
                     if (!string.IsNullOrEmpty(num) && amountType == AmountType.Million && type == CellDataTypes.Amount)
                     {
                         formulaMillion = (decimal.Parse(num) / 1000000).ToString();
-                        formula = formula.Replace(num, formulaMillion);
+                        formula = Regex.Replace(formula, @"(?<![\d.])" + Regex.Escape(num) + @"(?![\d.])", formulaMillion);
                     }
                 }
 
@@ -1211,7 +1211,7 @@ namespace Domino.FileIO.Excel
             var items = cell.CellsInFormula.Select(item =>
                   cells.FirstOrDefault(s => s.Address == item)).ToList();
 
-            return items.Exists(s =>
+            return items.Exists(s => s != null &&
                 (s.CellValueType == CellValueType.GeneralFormula ||
                 s.CellValueType == CellValueType.ConstantFormula ||
                 s.CellValueType == CellValueType.Select ||
@@ -1302,11 +1302,11 @@ namespace Domino.FileIO.Excel
                     var res = value.Substring(start + 1, end - start - 1);
 
                     var cols = res.Split(':');
-                    if (cols.Length > 1)
+                    if (cols.Length > 2)
                     {
                         value = value.Substring(0, start).ToUpper() + "(" + cols[0] + cols[1] + ":" + cols[0] + cols[2] + ")";
                     }
-                    else
+                    else if (cols.Length == 1)
                     {
                         value = CompleteFormula(value.ToUpper(), res, startIndex, endIndex);
                     }
