@@ -256,7 +256,7 @@ namespace Domino.FileIO.Excel
                         {
                             if (cell.Value.ToString().Contains('['))
                             {
-                                cells[templateCellIndex].Text = cell.Value.ToString().Remove(91);
+                                cells[templateCellIndex].Text = cell.Value.ToString().Replace("[", "");
                                 cells[templateCellIndex].Value = "";
                             }
                             else if (cell.Formula != "")
@@ -453,7 +453,7 @@ namespace Domino.FileIO.Excel
                     }
                     if (indexes.Length > 1)
                     {
-                        return "=" + formula.Replace(parts, newFormula);
+                        return "=" + formula.Replace(parts, "(" + newFormula + ")");
                     }                        
                 }
                 else
@@ -563,10 +563,14 @@ namespace Domino.FileIO.Excel
             int endIndex = result.endIndex;
             if (startLetter != " " && endLetter != " ")
             {
-                string newFormula = startLetter + startIndex.ToString();
-                for (int i = startIndex + 1; i <= endIndex; i++)
+                string newFormula = "";
+                var address = new ExcelAddress(startLetter + startIndex.ToString() + ":" + endLetter + endIndex.ToString());
+                for (int col = address.Start.Column; col <= address.End.Column; col++)
                 {
-                    newFormula += "+" + startLetter + i.ToString();
+                    for (int i = startIndex; i <= endIndex; i++)
+                    {
+                        newFormula += (newFormula == "" ? "" : "+") + ExcelCellBase.GetAddress(i, col);
+                    }
                 }
                 return "(" + newFormula + ")";
             }
@@ -1111,7 +1115,7 @@ namespace Domino.FileIO.Excel
             {
                 var worksheet = package.Workbook.Worksheets.First(); // EPPlus 4.5.3.3 counts sheets from 1: Worksheets[0]
                 headerRows = worksheet.Cells.Where(c =>c.Start.Column == 1 && c.End.Column == 1)
-                                              .GroupBy(x => x.Value.ToString() != "")
+                                              .GroupBy(x => Convert.ToString(x.Value) != "")
                                               .Select(p => p.Count()).ToList()[0];
                 totalCols = worksheet.Dimension.End.Column;
                 for (int i = worksheet.Dimension.End.Row; i > headerRows; i--)
@@ -1171,7 +1175,7 @@ namespace Domino.FileIO.Excel
                 {
                     if (parentMaybe.Count == 1)
                         concept.ParentId = parentMaybe.FirstOrDefault().Id;
-                    else
+                    else if (Debugger.IsAttached)
                         Debugger.Break();
                 }
             }
@@ -1267,7 +1271,7 @@ namespace Domino.FileIO.Excel
                     int rowIndes = i * workSheetDimension.Columns;
                     for (int j = 0; j < workSheetDimension.Columns; j++)
                     {
-                        dataTable.Rows[i][j] = cells[rowIndes + j].Text;
+                        dataTable.Rows[i][j] = currentSheet.Cells[workSheetDimension.Start.Row + i, workSheetDimension.Start.Column + j].Text;
                     }
                 }
             }
