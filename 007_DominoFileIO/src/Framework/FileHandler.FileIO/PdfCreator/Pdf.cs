@@ -33,6 +33,8 @@ namespace Domino.FileIO.Pdf
                     process.StartInfo.CreateNoWindow = false;
                     process.StartInfo.Verb = "runas";
                     process.Start();
+                    process.BeginOutputReadLine();
+                    process.BeginErrorReadLine();
                     process.WaitForExit(3000000);
                     var exitCode = process.ExitCode;
                     process.Close();
