@@ -86,10 +86,12 @@ namespace Domino.FileIO.Utility
             else
             {
 
-                FileStream fileStream = File.OpenRead(filePath);
-                MemoryStream memoryStream = new MemoryStream();
-                fileStream.CopyTo(memoryStream);
-                return Convert.ToBase64String(memoryStream.ToArray());
+                using (FileStream fileStream = File.OpenRead(filePath))
+                using (MemoryStream memoryStream = new MemoryStream())
+                {
+                    fileStream.CopyTo(memoryStream);
+                    return Convert.ToBase64String(memoryStream.ToArray());
+                }
 
             }
 
