@@ -15,7 +15,9 @@ namespace Domino.Security.Handler
             return new OTPViewModel { Date = DateTime.Now, UserId = user.Id, UserName = user.UserName, FullName= user.FullName, Email = user.Email };
         }
         public static OTPViewModel FindOtpUser(string username) {
-            return OtpList.FirstOrDefault(a => a.UserName.ToLower() == username.ToLower());
+            lock (_lock) {
+                return OtpList.FirstOrDefault(a => a.UserName.ToLower() == username.ToLower());
+            }
         }
         public static void LogOTP(OTPViewModel otp) {
             lock (_lock) {
