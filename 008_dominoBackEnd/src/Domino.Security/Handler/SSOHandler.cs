@@ -29,7 +29,9 @@ namespace Domino.Security.Handler {
 
         public static SSOTempTokenModel FindSSOUser(string username)
         {
-            return SSOTempList.FirstOrDefault(a => a.UserName.ToLower() == username.ToLower());
+            lock (_lock) {
+                return SSOTempList.FirstOrDefault(a => a.UserName.ToLower() == username.ToLower());
+            }
         }
         public static void DeleteSSOUser(string username) {
             lock (_lock) {
@@ -42,7 +44,9 @@ namespace Domino.Security.Handler {
 
         public static string GetUserNameByTempToken(string tempToken)
         {
-            return SSOTempList.Find(a => a.TempToken == tempToken)?.UserName ?? string.Empty;
+            lock (_lock) {
+                return SSOTempList.Find(a => a.TempToken == tempToken)?.UserName ?? string.Empty;
+            }
         }
 
         public static void DeleteTempToken(string tempToken) {
