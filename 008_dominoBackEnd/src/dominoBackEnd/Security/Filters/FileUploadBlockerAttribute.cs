@@ -106,7 +106,7 @@ namespace Domino.Security.Filters
             var validator = (ICacheableFileStorage)GlobalConfiguration.Configuration.DependencyResolver
                 .GetService(typeof(ICacheableFileStorage));
             var fileUploadLogViewModels = validator.FindAll<FileUploadLogViewModel>("FileUploadLogViewModel", string.Empty);
-            return fileUploadLogViewModels.Where(x => x.UserId.Equals(userId)).LastOrDefault();
+            return fileUploadLogViewModels.Where(x => string.Equals(x.UserId, userId)).LastOrDefault();
         }
 
         private void UpdateLastFileUploadLog(FileUploadLogViewModel lastFileUploadLog)
