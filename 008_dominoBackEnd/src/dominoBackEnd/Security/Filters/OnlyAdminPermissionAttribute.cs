@@ -36,7 +36,7 @@ namespace Domino.Security.Filters
 
                     if (!userInfo.IsSystemAdmin())
                     {
-                        actionContext.Response = new HttpResponseMessage(HttpStatusCode.OK);
+                        actionContext.Response = new HttpResponseMessage((HttpStatusCode)CustomHttpStatusCodes.Unauthorized);
                     }
 
                 }
