@@ -51,7 +51,7 @@ namespace Domino.ServiceLayer
         {
             return
                 GetMappings(treeId, sheetId, periodId)
-                .Where(q => mappingIds.Contains(q.TreeId) == false).ToList();
+                .Where(q => q.MappingCodes.Any(c => mappingIds.Contains(c.BalanceDataId))).ToList();
         }
         private List<MappingTreeViewModel> ApplyMappingFilter(List<MappingTreeViewModel> parentMappings, MappingTreeFilterModel model)
         {
