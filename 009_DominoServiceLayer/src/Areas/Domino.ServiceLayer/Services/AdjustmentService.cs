@@ -26,7 +26,7 @@ namespace Domino.ServiceLayer
 				? ConfirmAdjustmentItems(confirmedAdjustments, trees, adjustmentItems)
 				: ConfirmAdjustmentItems(confirmedAdjustments, trees, null);
 
-			result.Failed.ForEach(id => { adjustments.RemoveAll(x => x.Id == id); });
+			result.Failed.ForEach(id => { adjustments.RemoveAll(x => x.Id == id); confirmedAdjustments.RemoveAll(x => x.Id == id); });
 			_uow.Commit();
 
 			if (changeStateTypeModel.CompanyType == CompanyType.Branch)
