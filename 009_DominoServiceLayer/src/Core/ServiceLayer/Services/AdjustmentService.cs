@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Data.Entity;
 using Domino.DomainClasses.DomainClasses;
 using Domino.DomainClasses;
@@ -140,10 +141,7 @@ namespace Domino.ServiceLayer
             {
                 isChanged = true;
 
-                matches.Distinct().ToList().ForEach(match =>
-                {
-                    content = content.Replace(match, "{" + match + "}");
-                });
+                content = Regex.Replace(content, @"(?!^|[^\d])\d+((.|·)\d+)?(?![\d]|(OF))", m => "{" + m.Value + "}");
             }
 
             matches = RegexHandler.FindMatches(content, pattern);
