@@ -176,13 +176,13 @@ namespace Domino.ServiceLayer
         public FormViewModel Update(FormViewModel model, CustomForm originalForm)
         {
             var sameOrderFields = model.Fields.Where(p => p.Order != 0).ToList();
-            int order = 1;
-            sameOrderFields.ForEach(p => p.Order = order++);
+            int order = originalForm.Fields.Select(p => p.Order).DefaultIfEmpty(0).Max();
+            sameOrderFields.ForEach(p => order = Math.Max(order, p.Order));
 
             var newOrderFields = model.Fields.Where(p => p.Order == 0).ToList();
             if (ListHelper.HasItems(newOrderFields))
             {
-                int newOrder = originalForm.Fields.Count;
+                int newOrder = order;
                 newOrderFields.ForEach(p => p.Order = ++newOrder);
             }
 
@@ -270,12 +270,13 @@ namespace Domino.ServiceLayer
                 list = list.Where(p => !p.Archived).ToList();
             if (!string.IsNullOrWhiteSpace(model.SearchKey))
                 list = list.Where(p => p.Title.Contains(model.SearchKey)).ToList();
+            var total = list.Count;
             if (model.PageNumber > 0)
                 list = list.OrderBy(p => p.Priority).ToList().Paging(model.PageNumber, model.PageSize).ToList();
             return new PageWithPriorityModel<FormViewModel>
             {
                 List = list.OrderBy(p => p.Priority).ToList(),
-                Total = list.Count,
+                Total = total,
                 LastPriority = GetLastPriority()
             };
         }
