@@ -112,7 +112,7 @@ namespace Domino.ServiceLayer
                 temporaryDocument.Add(BuildStateTypeElement(StateType.Definite));
                 temporaryDocument.Add(BuildPeriodIdElement(document.PeriodId));
                 temporaryDocument.SetElement(new BsonElement(isFromDeleteCost, true));
-                temporaryDocument.SetElement(new BsonElement(serverCreationDate, DynamicTitles.Code));
+                temporaryDocument.SetElement(new BsonElement(serverCreationDate, new BsonDateTime(DateTime.Now)));
                 temporaryDocument.SetElement(new BsonElement(tempExpireTime, tempExpireTimeValue));
                 temporaryDocument.SetElement(new BsonElement("T", new BsonDouble(-1)));
 
