@@ -246,6 +246,9 @@ namespace Domino.ServiceLayer
 
                 NodePathViewModel node = nodes.FirstOrDefault(f => f.Code == key);
 
+                if (node == null)
+                    continue;
+
                 FormulaTooltipModel item = new FormulaTooltipModel
                 {
                     Key = node.Code,
@@ -265,6 +268,9 @@ namespace Domino.ServiceLayer
                     var relationId = allBalanceNodesFormula[i];
 
                     var specilize = nameSpecilizeValue.FirstOrDefault(f => f.Value == relationId);
+
+                    if (specilize == null)
+                        continue;
 
                     formulaValue.Add(new FormulaTooltipModel
                     {
