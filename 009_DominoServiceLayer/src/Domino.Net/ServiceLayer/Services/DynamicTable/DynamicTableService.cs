@@ -123,11 +123,20 @@ namespace Domino.ServiceLayer
                 if (field == null
                     || field.DataFormat != _field.DataFormat
                     || field.DataType != _field.DataType
-                    || field.DataFormats != _field.DataFormats)
+                    || !SameDataFormats(field.DataFormats, _field.DataFormats))
                     return result;
             }
 
             return null;
+        }
+
+        private static bool SameDataFormats(IEnumerable<CommonSelectItem<string>> a, IEnumerable<CommonSelectItem<string>> b)
+        {
+            if (a == null || b == null)
+                return a == null && b == null;
+
+            return a.Count() == b.Count()
+                   && a.Zip(b, (x, y) => x?.Text == y?.Text && x?.Value == y?.Value).All(same => same);
         }
 
         private Table NewPatternTable(int periodId, int referencePeriodId, int companyId, string userId, int priority)
