@@ -243,6 +243,7 @@ namespace Domino.ServiceLayer
             var period = treeService.Get((int)TreeType.Consolidation, companyId);
             var sheets = balanceSheetService.GetAll();
             var removedIds = new List<int>();
+            var spCompanyNodeUpdates = new List<SpCompanyNodeUpdate>();
 
             messages.Add(settingService.GetSettingInProcess(model.ProcessUpdateModel, companyId));
             if (messages.All(_ => _ == null))
@@ -344,10 +345,11 @@ namespace Domino.ServiceLayer
                     dynamicDocumentService.GenerateBalanceAndProfitLossNodesColumn(periodDatas, sheetId, process: model.ProcessUpdateModel);
                     dynamicDocumentService.GenerateSystemReportForNotes(periodDatas, sheetId, process: model.ProcessUpdateModel);
                     dynamicDocumentService.GenerateSystemReportForNotesAfterGrouping(sheetId, process: model.ProcessUpdateModel);
+                    spCompanyNodeUpdates.AddRange(await GetSpCompanyProcessAsync(processResult, model.ProcessUpdateModel));
                 }
             }
 
-            return Tuple.Create(messages, new List<SpCompanyNodeUpdate>());
+            return Tuple.Create(messages, spCompanyNodeUpdates);
         }
     }
 }
