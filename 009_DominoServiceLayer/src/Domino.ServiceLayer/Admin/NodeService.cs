@@ -99,7 +99,7 @@ namespace Domino.ServiceLayer
 
                 if (nodesToRecalc.HasItems())
                 {
-                    var groupingNode = nodesToRecalc.GroupBy(x => x.ParentId).ToList();
+                    var groupingNode = nodesToRecalc.Where(x => x.ParentId.HasValue).GroupBy(x => x.ParentId).ToList();
 
                     foreach (var groupNodeByParentId in groupingNode)
                     {
