@@ -104,13 +104,13 @@ namespace Domino.ServiceLayer
 
             errorCode = RefreshUserTokenPart(tokenData);
 
-            errorCode = RefreshPeriodTokenPart(tokenData);
+            errorCode = RefreshPeriodTokenPart(tokenData) ?? errorCode;
 
             RefreshCompanyTokenPart(tokenData);
 
             if (tokenData.Period != null)
             {
-                errorCode = RefreshMappingTokenPart(tokenData);
+                errorCode = RefreshMappingTokenPart(tokenData) ?? errorCode;
             }
 
             return errorCode;
@@ -127,28 +127,28 @@ namespace Domino.ServiceLayer
 
             if (tokenPartsToRefresh.Contains(TokenPart.Company))
             {
-                errorCode = RefreshPeriodTokenPart(tokenData);
+                errorCode = RefreshPeriodTokenPart(tokenData) ?? errorCode;
                 RefreshCompanyTokenPart(tokenData);
 
                 if (tokenData.Period != null)
                 {
-                    errorCode = RefreshMappingTokenPart(tokenData);
+                    errorCode = RefreshMappingTokenPart(tokenData) ?? errorCode;
                 }
             }
 
             if (tokenPartsToRefresh.Contains(TokenPart.Period))
             {
-                errorCode = RefreshPeriodTokenPart(tokenData);
+                errorCode = RefreshPeriodTokenPart(tokenData) ?? errorCode;
 
                 if (tokenData.Period != null)
                 {
-                    errorCode = RefreshMappingTokenPart(tokenData);
+                    errorCode = RefreshMappingTokenPart(tokenData) ?? errorCode;
                 }
             }
 
             if (tokenPartsToRefresh.Contains(TokenPart.Mapping))
             {
-                errorCode = RefreshMappingTokenPart(tokenData);
+                errorCode = RefreshMappingTokenPart(tokenData) ?? errorCode;
             }
             
             return errorCode;
@@ -288,13 +288,13 @@ namespace Domino.ServiceLayer
         public int GetCurrentPeriodIdForUser(int companyId, int selectedPeriodId, List<ActivePeriod> activePeriods)
         {
             var selectedPeriod = _periodDbSet.Find(selectedPeriodId);
-            if (selectedPeriod == null || selectedPeriod.CreatedByCategoryId == companyId)
+            if (selectedPeriod != null && selectedPeriod.CreatedByCategoryId == companyId)
             {
                 return selectedPeriodId;
             }
 
             var foundPeriod = activePeriods.FirstOrDefault(c => c.CompanyId == companyId);
-            if (foundPeriod != null && _periodDbSet.Find(foundPeriod.PeriodId).CreatedByCategoryId == companyId)
+            if (foundPeriod != null && _periodDbSet.Find(foundPeriod.PeriodId)?.CreatedByCategoryId == companyId)
             {
                 return foundPeriod.PeriodId;
             }
