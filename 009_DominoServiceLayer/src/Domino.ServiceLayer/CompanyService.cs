@@ -889,8 +889,10 @@ namespace Domino.ServiceLayer
 
       if (existing.ParentId != null)
       {
-        return IsParentInConsolidationTree(existing.ParentId.Value, id, model.PeriodId,
+        ErrorMessage consolidationError = IsParentInConsolidationTree(existing.ParentId.Value, id, model.PeriodId,
           ErrorCodes.CompanyStateTypeCantChangeDueToConsolidation);
+        if (consolidationError != null)
+          return consolidationError;
       }
 
       if (model.StateType == StateType.InActive && existing.ParentId != null
@@ -946,7 +948,8 @@ namespace Domino.ServiceLayer
       List<CompanyViewModel> result = new List<CompanyViewModel>();
       var parentModel = Get(companyId, periodId);
 
-      result.Add(parentModel);
+      if (parentModel != null)
+        result.Add(parentModel);
 
       List<CompanyViewModel> models = GetGroupDescendants<CompanyViewModel>(companyId, periodId);
       result.AddRange(models);
