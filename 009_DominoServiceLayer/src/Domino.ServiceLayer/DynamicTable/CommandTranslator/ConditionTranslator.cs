@@ -926,10 +926,7 @@ namespace Domino.ServiceLayer
                 var columnIndex = int.Parse(item.LeftSidePhrase);
                 var leftSideField = leftSideFields.FirstOrDefault(a => a.Order == columnIndex);
                 var filter = DecideToReturnWhichFilter(item, leftSideField, rightTableCells);
-                if (filter != null)
-                {
-                    leftSideMongoFindQueries.Add(filter);
-                }
+                leftSideMongoFindQueries.Add(filter ?? Builders<BsonDocument>.Filter.Empty);
             }
 
             return TurnConditionToBsonQuery(collection.ConditionsAggregation, leftSideMongoFindQueries);
@@ -1373,10 +1370,7 @@ namespace Domino.ServiceLayer
                 var columnIndex = int.Parse(item.LeftSidePhrase);
                 var leftSideField = leftSideFields.FirstOrDefault(a => a.Order == columnIndex);
                 var filter = DecideToReturnWhichFilterForList(item, leftSideField, rightTableCells);
-                if (filter != null)
-                {
-                    leftSideMongoFindQueries.Add(filter);
-                }
+                leftSideMongoFindQueries.Add(filter ?? new BsonDocument());
             }
 
             return TurnConditionToMatchPhrase(collection.ConditionsAggregation, leftSideMongoFindQueries);
@@ -1690,6 +1684,8 @@ namespace Domino.ServiceLayer
                     return FilterForDynamicTableGreatAndEqualToMatchPhrase(leftSidePhrase, rightSideValue);
                 case DynamicConditionalOperator.LessThanAndEqual:
                     return FilterForDynamicTableLessAndEqualToMatchPhrase(leftSidePhrase, rightSideValue);
+                case DynamicConditionalOperator.IncludeString:
+                    return FilterForRegex(leftSidePhrase, BsonRegularExpression.Create(new Regex(string.Format(@"^0*{0}$", Regex.Escape(rightSideValue?.ToString() ?? string.Empty)), RegexOptions.IgnoreCase)));
                 default:
                     return null;
             }
