@@ -36,7 +36,7 @@ namespace Domino.ServiceLayer
                 return;
             int fraction = processObj.Share / 2;
             fraction = fraction == 0 ? 1 : fraction;
-            var loopTill = total / fraction;
+            var loopTill = total;
             var initPercentage = loopTill;
             int percent = 0;
             int limit = 10000;
@@ -46,6 +46,7 @@ namespace Domino.ServiceLayer
             object lockingObjforPercenteage = new object();
             object lockingObj = new object();
             object lockingObjforUpdate = new object();
+            bool hasFailed = false;
             for (int i = 0; i < loopCount; i++)
             {
                 var sourceRows = GetDataSegment(calcModel.SourceTable.Code, calcModel.SourcePeriodId.Value, calcModel.SourcePeriodReferencePeriodId.Value,
@@ -73,8 +74,8 @@ namespace Domino.ServiceLayer
                         }
                         lock (lockingObjforPercenteage)
                         {
-                            loopTill -= 40;
-                            var per = initPercentage == 0 ? 0 : ((initPercentage - loopTill) * 100) / initPercentage;
+                            loopTill -= sourceRow.Count;
+                            var per = initPercentage == 0 ? 0 : ((initPercentage - loopTill) * fraction) / initPercentage;
                             if (per > percent)
                             {
                                 percent = (int)per;
@@ -92,11 +93,12 @@ namespace Domino.ServiceLayer
                 }, () =>
                 {
                     tokenSource.Cancel();
+                    hasFailed = true;
                     this.WriteSimpleLogs(LogCategory.SqlPerformance, $"قرار است رکوردهای زیر نوشته شوند" + String.Join("\n", taskList.Select(i => i.AsyncState.ToString()).ToList()));
                 });
             }
 
-            if (this.processService.GetProcessStatus(processObj.Id) != ProcessStatus.Running)
+            if (hasFailed || this.processService.GetProcessStatus(processObj.Id) != ProcessStatus.Running)
                 return;
 
             ExecuteBulkWrites(calcModel, processObj, dtActionReqList, processObj.Share / 2, 20000);
@@ -131,8 +133,11 @@ namespace Domino.ServiceLayer
                         {KeConstants.CommonTitles.InputFlag, false}
                     }
                 },
-                { "$or", calcPhrases }
             };
+            if (calcPhrases.Count > 0)
+            {
+                matchPhrase.Add("$or", calcPhrases);
+            }
 
 
             return new BsonDocument
@@ -208,7 +213,7 @@ namespace Domino.ServiceLayer
                         aggrValue = new BsonDocument { { KeConstants.GroupingTitles.Avg, string.Format(KeConstants.NumericFormat, dv.Value) } };
                         break;
                     case CalculationValueType.Min:
-                        aggrValue = FieldValueExpression(dv.Value.ToString());
+                        aggrValue = new BsonDocument { { "$min", string.Format(KeConstants.NumericFormat, dv.Value) } };
                         break;
                     case CalculationValueType.Max:
                         aggrValue = FieldNegationExpression(dv.Value.ToString());
