@@ -361,8 +361,9 @@ namespace Domino.ServiceLayer
 
                 if (intersectIds.Count == 0)
                 {
+                    relatedCons = relatedCons.Where(x => !model.IdList.Contains(x.Id)).ToList();
                     nodesToCopy.AddRange(relatedCons);
-                    model.IdList.AddRange(relatedConsIdList);
+                    model.IdList.AddRange(relatedCons.Select(x => x.Id));
                 }
                 else if (intersectIds.Count <= relatedCons.Count && parent.CreatedByCategoryId == model.CompanyId)
                 {
