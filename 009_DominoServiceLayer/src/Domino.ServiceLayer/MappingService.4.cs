@@ -178,6 +178,11 @@ namespace Domino.ServiceLayer
                 {
 					BalanceDataId = p.BalanceDataId,BalanceDataCode = p.BalanceDataCode
 				}).ToList();
+				foreach (var transferCodeItem in transferCodeModel)
+				{
+					mappingCodes.Attach(transferCodeItem);
+					mappingCodes.Remove(transferCodeItem);
+				}
 				mappings.Add(targetMapping);
 				return;
 			}
