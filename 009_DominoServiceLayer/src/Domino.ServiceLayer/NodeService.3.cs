@@ -35,7 +35,7 @@ namespace Domino.ServiceLayer
             }
             if (CollectionHelpers.HasItems(recalculationModel.EdgesToAdd))
             {
-                errors = await DeleteEdgesAsync(graph, recalculationModel.EdgesToAdd, recalculationModel.PeriodId, recalculationModel.CompanyType, true);
+                errors.AddRange(await DeleteEdgesAsync(graph, recalculationModel.EdgesToAdd, recalculationModel.PeriodId, recalculationModel.CompanyType, true));
             }
             return errors;
         }
