@@ -199,7 +199,7 @@ namespace Domino.ServiceLayer
         {
             foreach (var node in nodes.Where(o => ((NodeAddModel)o).AccountType == AccountType.Default))
             {
-                var value = decimal.Parse(node.Value);
+                decimal.TryParse(node.Value, out var value);
                 ((NodeAddModel)node).AccountType = value < 0 ? AccountType.Creditor : AccountType.Debtor;
                 node.Value = value < 0 ? (-1 * value).ToString() : value.ToString();
             }
@@ -388,7 +388,7 @@ namespace Domino.ServiceLayer
                         {
                             if (!string.IsNullOrEmpty(colum.Text))
                             {
-                                var v = item.ExtraParams.AccountType != AccountType.Creditor ? colum.DebtorValue ?? colum.OriginalValue.ToString() : colum.CreditorValue ?? colum.OriginalValue.ToString();
+                                var v = item.ExtraParams?.AccountType != AccountType.Creditor ? colum.DebtorValue ?? colum.OriginalValue.ToString() : colum.CreditorValue ?? colum.OriginalValue.ToString();
                                 dict.Add(address, v);
                             }
                             else
