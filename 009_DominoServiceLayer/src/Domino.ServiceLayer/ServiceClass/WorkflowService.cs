@@ -114,7 +114,7 @@ namespace Domino.ServiceLayer
 
             if (relatedMappedFiles.Any(x => x.SheetId == autoBalanceSheetUpdateModel.SheetId))
             {
-                var treeIds = relatedMappedFiles.Where(x => x.SheetId != autoBalanceSheetUpdateModel.SheetId)
+                var treeIds = relatedMappedFiles.Where(x => x.SheetId == autoBalanceSheetUpdateModel.SheetId)
                     .Select(x => x.TreeId)
                     .ToList();
 
@@ -169,7 +169,7 @@ namespace Domino.ServiceLayer
                 CompanyType.Adjustment, true);
             if (calculationGraph == null || !CollectionHelpers.HasItems(calculationGraph.GraphNodes))
             {
-                return null;
+                return ret;
             }
 
             var keysList = nodeService.CompareUsedValuesInFormulaAfterOperation(
