@@ -255,7 +255,7 @@ namespace Domino.ServiceLayer
                         PeriodId = companyPeriod.CompanyPeriodId,
                         CompanyId = companyPeriod.CompanyId,
                         CompanyName = companies.FirstOrDefault((cwt) => cwt.Value == companyPeriod.CompanyId)?.Text,
-                        CompanyType = companies.FirstOrDefault((cwt) => cwt.Value == companyPeriod.CompanyId).CompanyType
+                        CompanyType = companies.FirstOrDefault((cwt) => cwt.Value == companyPeriod.CompanyId)?.CompanyType ?? default(CompanyType)
                     });
 
             }
