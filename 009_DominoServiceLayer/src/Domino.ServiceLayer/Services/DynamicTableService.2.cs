@@ -162,7 +162,7 @@ namespace Domino.ServiceLayer
             {
                 model.ExpenseTable = FindScheme(properties.ExpenseCenterTableId, orgUnitStructureId, referencePeriodId);
                 model.DefaultAccountCode = properties.DestinationAccountCodes?.Any(accountCode => accountCode.WithFlow) != true ? string.Empty : properties.DestinationAccountCodes?.FirstOrDefault(accountCode => accountCode.WithFlow)?.AccountCode;
-                model.WithFlow = properties.DestinationAccountCodes?.Any(accountCode => !accountCode.WithFlow) != true && (properties.DestinationAccountCodes?.FirstOrDefault(accountCode => accountCode.WithFlow).WithFlow ?? false);
+                model.WithFlow = properties.DestinationAccountCodes?.Any(accountCode => !accountCode.WithFlow) != true && (properties.DestinationAccountCodes?.FirstOrDefault(accountCode => accountCode.WithFlow)?.WithFlow ?? false);
             }
             return model;
         }
