@@ -285,7 +285,7 @@ namespace Domino.ServiceLayer
             return new BsonDocument()
                  {
                         {
-                            GetDynamicPropertyValue(AggregationSingleCalculations.Push),
+                            "$sort",
                             new BsonDocument
                             {
                                 {
@@ -487,11 +487,11 @@ namespace Domino.ServiceLayer
                             i++;
                             break;
                         }
-                    case CalculationBasicOpertors.Minus when i > 0:
+                    case CalculationBasicOpertors.Minus:
                         {
                             //e.g. "a + (-1 * b)"
 
-                            if (calculationPhrase[i - 1] == CalculationParenthesisOpertors.OpenParenthesis)
+                            if (i == 0 || calculationPhrase[i - 1] == CalculationParenthesisOpertors.OpenParenthesis)
                             {
                                 int digitsCharsNumber;
                                 decimal number = ParseNumber(calculationPhrase, i + 1, out digitsCharsNumber);
@@ -532,12 +532,23 @@ namespace Domino.ServiceLayer
                             //) -> CloseParenthesis
 
                             char charOperatator = operators.Pop();
-                            if (charOperatator != CalculationParenthesisOpertors.OpenParenthesis)
+                            Stack<char> groupOperators = new Stack<char>();
+                            while (charOperatator != CalculationParenthesisOpertors.OpenParenthesis)
                             {
-                                bsonValue = operands.Pop();
-                                BsonValue bsonValue2 = operands.Pop();
-                                operands.Push(BuildOperatorExpression(charOperatator, bsonValue2, bsonValue));
+                                groupOperators.Push(charOperatator);
+                                charOperatator = operators.Pop();
                             }
+                            Stack<BsonValue> groupOperands = new Stack<BsonValue>();
+                            for (int k = groupOperators.Count; k >= 0; k--)
+                            {
+                                groupOperands.Push(operands.Pop());
+                            }
+                            bsonValue = groupOperands.Pop();
+                            while (groupOperators.Count > 0)
+                            {
+                                bsonValue = BuildOperatorExpression(groupOperators.Pop(), bsonValue, groupOperands.Pop());
+                            }
+                            operands.Push(bsonValue);
                             i++;//skeep ')' character
                             break;
                         }
@@ -586,6 +597,11 @@ namespace Domino.ServiceLayer
                                                   MultiplyExpression(lastOperand, bsonValue) :
                                                   DivideExpression(lastOperand, bsonValue));
                                 i += summationBracketCoundNumbers + 1;
+                            }
+                            else
+                            {
+                                operators.Push(ch);
+                                i++;
                             }
                             #endregion
 
