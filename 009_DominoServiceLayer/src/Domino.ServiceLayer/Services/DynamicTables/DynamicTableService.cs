@@ -248,7 +248,7 @@ namespace Domino.ServiceLayer
 
             if (destinationDocument != null && destinationTableAccountCodes.Count == 1)
                 if (destinationTableAccountCodes.FirstOrDefault(r => r.Default) != null)
-                    return destinationTableAccountCodes.FirstOrDefault(r => !r.Default)?.AccountCode;
+                    return destinationTableAccountCodes.FirstOrDefault(r => r.Default)?.AccountCode;
 
             if (destinationTableAccountField != 0)
             {
@@ -354,7 +354,7 @@ namespace Domino.ServiceLayer
                         if (isFieldIsAllowed)
                         {
                             var yy = value.ToString();
-                            var xx = similarRowsTaxAmmount.Sum(r => decimal.Parse(r));
+                            var xx = similarRowsTaxAmmount.Sum(r => decimal.Parse(string.IsNullOrEmpty(r) ? "0" : r));
                             var tmpPrice = decimal.Parse(string.IsNullOrEmpty(yy) ? "0" : yy) - xx;
                             isNeedToRecalculate = tmpPrice > decimal.Zero;
                             var m = tmpPrice.ToString("N4");
