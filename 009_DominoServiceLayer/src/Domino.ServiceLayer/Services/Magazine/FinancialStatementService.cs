@@ -983,6 +983,7 @@ namespace Domino.ServiceLayer
 
             if (c == 0)
                 c = reportRows.LastOrDefault()?.RowNumber ?? 0;
+            var firstRow = c;
 
             while (downloadedPageTableHeight > 0)
             {
@@ -994,7 +995,7 @@ namespace Domino.ServiceLayer
                 }
 
                 downloadedPageTableHeight = downloadedPageTableHeight - Convert.ToDouble(templateRow.Height.Replace("px", string.Empty));
-                if (downloadedPageTableHeight <= 0)
+                if (downloadedPageTableHeight <= 0 && c != firstRow)
                     continue;
 
                 reportRows.Add(templateRow);
