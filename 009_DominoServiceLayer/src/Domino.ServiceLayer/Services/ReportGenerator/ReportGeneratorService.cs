@@ -329,21 +329,30 @@ namespace Domino.ServiceLayer
 
         private string ResolveCellReference(List<TableTemplateCell> allTemplateCells, TableTemplateCell tableTemplateCell, string rootAddress, string parentAddress)
         {
+            return ResolveCellReference(allTemplateCells, tableTemplateCell, rootAddress, parentAddress, new HashSet<string> { rootAddress, parentAddress });
+        }
+
+        private string ResolveCellReference(List<TableTemplateCell> allTemplateCells, TableTemplateCell tableTemplateCell, string rootAddress, string parentAddress, HashSet<string> path)
+        {
             var valueReferenceAddresses = GetReferencedAddresses(tableTemplateCell);
             string consolidateReferenceAddress = string.Empty;
             if (valueReferenceAddresses == null || !valueReferenceAddresses.Any()) return consolidateReferenceAddress;
             if (valueReferenceAddresses.Contains(tableTemplateCell.Address)) return tableTemplateCell.Address;
             if (valueReferenceAddresses.Contains(parentAddress)) return parentAddress;
             if (valueReferenceAddresses.Contains(rootAddress)) return rootAddress;
+            var loopAddress = valueReferenceAddresses.FirstOrDefault(path.Contains);
+            if (loopAddress != null) return loopAddress;
 
+            path.Add(tableTemplateCell.Address);
             foreach (var valueReferenceAddress in valueReferenceAddresses)
             {
                 var cell = allTemplateCells.FirstOrDefault(t => t.Address == valueReferenceAddress);
                 if (cell == null) continue;
 
-                consolidateReferenceAddress = ResolveCellReference(allTemplateCells, cell, rootAddress, tableTemplateCell.Address);
+                consolidateReferenceAddress = ResolveCellReference(allTemplateCells, cell, rootAddress, tableTemplateCell.Address, path);
                 if (!string.IsNullOrEmpty(consolidateReferenceAddress)) return consolidateReferenceAddress;
             }
+            path.Remove(tableTemplateCell.Address);
 
             return consolidateReferenceAddress;
         }
