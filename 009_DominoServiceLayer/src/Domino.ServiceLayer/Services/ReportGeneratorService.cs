@@ -134,10 +134,15 @@ namespace Domino.ServiceLayer
 
                 if (lastLine.Contains("Starting for Period"))
                 {
-                    isStarted = true;
+                    isStarted = false;
                     periodId = int.Parse(lastLine.Split('-')[0].Split(':')[1]);
                     reportTemplateId = 0;
                     cellId = 0;
+                }
+                else if (lastLine.Contains("procssed for Period"))
+                {
+                    isStarted = true;
+                    periodId = int.Parse(lastLine.Split(' ').Last());
                 }
                 else
                 {
@@ -221,8 +226,8 @@ namespace Domino.ServiceLayer
                 foreach (var item in itemList)
                 {
                     var templateCells = item.Cells;
-                    List<TableTemplateLinkSourceCell> templateLinkCell = templateCells.Where(m => !m.Value.Contains("@")
-                                                                                              && !string.IsNullOrEmpty(m.Value)).ToList();
+                    List<TableTemplateLinkSourceCell> templateLinkCell = templateCells.Where(m => !string.IsNullOrEmpty(m.Value)
+                                                                                              && !m.Value.Contains("@")).ToList();
                     if (templateLinkCell.HasItems())
                     {
                         foreach (var linkItem in templateLinkCell)
@@ -244,7 +249,7 @@ namespace Domino.ServiceLayer
                             // the copy summary to find the old link source template id.
                             if (!reportTemplates.Contains(linkTemplateId) & isPeriodCopySummaryInitialized)
                             {
-                                var newReportTemplateId = periodCopySummary.ReportTemplates.FirstOrDefault(rt => rt[0] == reportTemplate.templateId)?[1] ?? 0;
+                                var newReportTemplateId = periodCopySummary.ReportTemplates.FirstOrDefault(rt => rt[0] == linkTemplateId)?[1] ?? 0;
                                 if (newReportTemplateId != 0)
                                     linkTemplateId = newReportTemplateId;
                             }
