@@ -158,7 +158,7 @@ namespace Domino.ServiceLayer
 
             var allCells = tableTemplateRowViewModel.SelectMany(i => i.RowCells).Where(x => cellsOrder.Contains(x.Address)).ToList();
 
-            foreach (var cellBind in cellBinds)
+            foreach (var cellBind in bindsToBalance)
             {
                 var cell = allCells.FirstOrDefault(x => x.Address == cellBind.FirstCell);
 
@@ -216,11 +216,23 @@ namespace Domino.ServiceLayer
                             if (beCalculatedValue > minCalculatedValue || beCalculatedValue < maxCalculatedValue)
                             {
                                 errorCells.Add(errorDescription);
+
+                                var cellBindDescription = mapper.Map<CelLBindDescription>(cellBind);
+
+                                cellBindDescription.TableTemplateName = tableTemplateName;
+
+                                cellsBindDescription.Add(cellBindDescription);
                             }
                         }
                         else if ((beCalculatedValue < minCalculatedValue) || (beCalculatedValue > maxCalculatedValue))
                         {
                             errorCells.Add(errorDescription);
+
+                            var cellBindDescription = mapper.Map<CelLBindDescription>(cellBind);
+
+                            cellBindDescription.TableTemplateName = tableTemplateName;
+
+                            cellsBindDescription.Add(cellBindDescription);
                         }
 
 
