@@ -549,6 +549,7 @@ namespace Domino.ServiceLayer
             catch (Exception ex)
             {
                 Logger.WriteEntry("Failed Copy Template", new[] { "In Copy Period(s) data", "Error: " + ex.Message, "Trace: " + ex.StackTrace });
+                throw;
             }
             return result;
         }
