@@ -134,7 +134,7 @@ namespace Domino.ServiceLayer
                         .Where(d => d.CreatedByCategoryId == treeId));
                     safeNodes.Add(rootGroup);
 
-                    itemCount += CountCopiedNodes(periodId, treeId, 1, companies, categoriesIds, safeNodes);
+                    itemCount += CountCopiedNodes(treeId, treeId, 1, companies, categoriesIds, safeNodes);
                 }
             }
 
@@ -321,7 +321,7 @@ namespace Domino.ServiceLayer
                 var groupPeriod = periodSet.FirstOrDefault(i => i.Id == model.PeriodId).GroupPeriod.Value;
                 var subTree = GetConsolidateBranch<NodeViewModel>(model.NodeId, groupPeriod, false, true, false).Where(m => m.ConsolidateCompany != null && missingCompanyIds.Contains(m.ConsolidateCompany.Value)).ToList();
                 
-                var missingSubItems = BuildNodeCopies(model.PeriodId, model.TreeId, subTree, fullNodes);
+                var missingSubItems = BuildNodeCopies(model.CompanyId, model.PeriodId, subTree, fullNodes);
                 if (missingSubItems.Item1 != null) return missingSubItems.Item1;
                 
                 ExecuteNodeCrud(missingSubItems.Item2, model.TreeId, model.PeriodId);

@@ -93,7 +93,7 @@ namespace Domino.ServiceLayer
                 selectedNodesWithConsolidateList.Where(n => !allNodeForSelectIds.Contains(n.Id)).ToList();
             var consolidateNodeIds = selectedNodesWithConsolidateList.Select(n => n.Id).ToList();
             allRemainsSelectedNodes.AddRange(selectedNodesWithConsolidateList.Where(n => n.RootId.HasValue && consolidateNodeIds.Contains(n.RootId.Value)));
-            return BuildNodeCopies(resetModelComes.PeriodId, resetModelComes.TreeId, allRemainsSelectedNodes, allNodeForSelect);
+            return BuildNodeCopies(resetModelComes.CompanyId, resetModelComes.PeriodId, allRemainsSelectedNodes, allNodeForSelect);
         }
 
         private void LogTreeChange(TreeChangeLogModel comesModel)
