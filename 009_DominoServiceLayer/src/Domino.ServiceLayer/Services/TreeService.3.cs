@@ -23,8 +23,8 @@ namespace Domino.ServiceLayer
             if (!isReferencePeriod)
             {
                 var selectedPeriod = await periodSet.FirstOrDefaultAsync(x => x.Id == periodId);
-                groupPeriod = selectedPeriod.GroupPeriod.Value;
-                referenceCompanyId = selectedPeriod.CreatedByCategoryId;
+                groupPeriod = selectedPeriod?.GroupPeriod ?? 0;
+                referenceCompanyId = selectedPeriod?.CreatedByCategoryId ?? companyId;
             }
 
             var treeSettings = await treeSettingSet.Where(x => x.PeriodId == periodId || x.PeriodId == groupPeriod)
