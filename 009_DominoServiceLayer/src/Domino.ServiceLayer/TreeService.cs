@@ -307,7 +307,7 @@ namespace Domino.ServiceLayer
                 {
                     messages.AddRange(periodErrors);
                     nodeIds = nodeIds.Except(periodErrors.Select(e => int.Parse(e.NodeId))).ToList();
-                    formulaNodes = formulaNodes.Where(n => nodeIds.Contains(n.Id)).ToList();
+                    formulaNodes = formulaNodes.Where(n => n.ModificationTypes.Contains(ModificationType.Add) || nodeIds.Contains(n.Id)).ToList();
                 }
             }
 
