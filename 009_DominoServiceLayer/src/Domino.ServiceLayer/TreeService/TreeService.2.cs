@@ -157,7 +157,8 @@ namespace Domino.ServiceLayer
                 return exportValidation;
 
             var complete = BuildCompanyNodeValues(new List<int> { model.TreeId }, model.PeriodId).FirstOrDefault(w => w.Value == model.TreeId)?.Text ?? string.Empty;
-            if (!bool.Parse(complete))
+            bool isComplete;
+            if (!bool.TryParse(complete, out isComplete) || !isComplete)
                 return new ErrorMessage { Code = Constants.ErrorCodes.NoNodeToImport };
 
             return null;
@@ -245,6 +246,7 @@ namespace Domino.ServiceLayer
             if (!nodes.Any())
                 return null;
 
+            rows = rows.Where(f => nodes.Any(ff => ff.Code == f.Code)).ToList();
             rows.ForEach(f => f.Id = nodes.First(ff => ff.Code == f.Code).Id);
             return rows;
         }
