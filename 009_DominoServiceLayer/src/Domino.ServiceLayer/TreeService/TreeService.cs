@@ -21,8 +21,7 @@ namespace Domino.ServiceLayer
             NodePasteModel pasteModel = mapper.Map<NodePasteModel>(syncModel);
             List<int> movedNodes = new List<int>();
             List<NodeViewModel> referenceBranches = syncModel.ReferenceNodes.Where(_ => branches.Any(__ => __ == _.Id)).ToList();
-            List<int> parentIdList = referenceBranches.Select(_ => _.ParentId.GetValueOrDefault())
-                .Except(referenceBranches.Select(_ => _.Id)).ToList();
+            List<int> parentIdList = referenceBranches.Select(_ => _.ParentId.GetValueOrDefault()).ToList();
             parentIdList.AddRange(syncModel.CurrentNodes.Where(_ => branches.Any(__ => __ == _.Id)).Select(_ => _.ParentId.GetValueOrDefault()));
             List<NodeViewModel> parents = GetNodesByIdList(parentIdList.Distinct().ToList(), syncModel.PeriodId, false, false);
 
