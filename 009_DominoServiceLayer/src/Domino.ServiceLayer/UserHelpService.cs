@@ -107,6 +107,7 @@ namespace Domino.ServiceLayer
 
         private HelpViewModel AddChildren(List<HelpViewModel> allHelps, HelpViewModel selectedHelp)
         {
+            selectedHelp.Children.Clear();
             var subRows = allHelps.Where(x => !string.IsNullOrEmpty(x.ParentId) && x.ParentId == selectedHelp.Id).ToList();
             if (subRows.Any())
             {
