@@ -147,7 +147,7 @@ namespace Domino.ServiceLayer
                                         case DataType.String:
                                         case DataType.DateTime:
                                             excelWriter.WriteCellValueSax(writer, dataItem[j],
-                                                CellValues.Number);
+                                                CellValues.String);
                                             break;
                                         case DataType.Money:
                                             if (Regex.IsMatch(item.DataFormat,
