@@ -199,7 +199,7 @@ namespace Domino.ServiceLayer
         {
             List<NodeFormulaModel> nodeFormulaModelList = BuildNodeFormulaModels(adjustmentItem);
 
-            if (adjustmentItem.CompanyId == effectiveSiblings.First().CompanyId)
+            if (effectiveSiblings.Any() && adjustmentItem.CompanyId == effectiveSiblings.First().CompanyId)
             {
                 return nodeFormulaModelList.FirstOrDefault();
             }
