@@ -155,8 +155,7 @@ namespace Domino.ServiceLayer
         {
             var updateModel = new ViewModels.ViewModels.ProcessingUpdateModel()
             {
-                Id = model.ProcessId,
-                Share = (100 - model.Documents.Count) / model.Documents.Count
+                Id = model.ProcessId
             };
 
             await ExecuteHandler.TryExecuteAsync(Calculation, ExceptionHandling);
@@ -164,6 +163,8 @@ namespace Domino.ServiceLayer
             async Task Calculation()
             {
                 model.Documents = dynamicDocumentService.FindDocumentsToCalculate(model.DocumentsIdList, model.PeriodId, model.ReferencePeriodId).Models;
+
+                updateModel.Share = (100 - model.Documents.Count) / model.Documents.Count;
 
                 var nodeChangedDocumentIds = dynamicTableService.CalculateDocuments(model, updateModel);
 
