@@ -684,7 +684,7 @@ namespace Domino.ServiceLayer
                     _simpleFileStorage.Find<ViewModels.OTPViewModel>(OTPHandler.OTPFileName, a => a.UserName == user.UserName, a => a.Date, false, string.Empty)
                     ?? null;
                 if (signalRConnectionId != null)
-                    oTPHashed = signalRConnectionId.OTP;
+                    oTPHashed = this.GetPasswordHash(signalRConnectionId.OTP);
             }
             if (signalRConnectionId == null || oTPHashed == null)
             {
