@@ -27,6 +27,11 @@ namespace Domino.ServiceLayer
         /// </summary>
         public ErrorMessage CheckRepeatedCodeInExpenseTable(TableViewModel scheme, int periodId)
         {
+            return CheckRepeatedCodeInExpenseTable(scheme, periodId, false);
+        }
+
+        private ErrorMessage CheckRepeatedCodeInExpenseTable(TableViewModel scheme, int periodId, bool tempOnly)
+        {
             if (scheme.TableRole != DynamicTableRole.ExpenseCenter)
                 return null;
 
@@ -39,6 +44,8 @@ namespace Domino.ServiceLayer
                     }
                 }
             };
+            if (tempOnly)
+                query1[DynamicTitles.Match].AsBsonDocument.Add(BuildTempElement(true));
             var targetFieldTitle = CodeField.ToString();
             var query2 = new BsonDocument
             {
@@ -119,13 +126,8 @@ namespace Domino.ServiceLayer
                     return response;
                 }
 
-                if (model.Type == ModuleOutputType.Permanent || (!model.Type.HasValue && dynamicTableModuleOutput.OutputType == ModuleOutputType.Permanent))
-                    if (!deletedSchemes.Contains(scheme.Code))
-                    {
-                        var filter1 = Builders<BsonDocument>.Filter.Eq(DynamicTitles.PeriodId.ToLower(), new BsonInt32(model.PeriodId));
-                        GetDynamicCollection(scheme.Code, model.PeriodId, model.ReferencePeriodId).DeleteMany(filter1);
-                        deletedSchemes.Add(scheme.Code);
-                    }
+                var replaceExisting = (model.Type == ModuleOutputType.Permanent || (!model.Type.HasValue && dynamicTableModuleOutput.OutputType == ModuleOutputType.Permanent))
+                    && !deletedSchemes.Contains(scheme.Code);
 
                 var filter = Builders<BsonDocument>.Filter.Eq(DynamicTitles.Temp, true);
 
@@ -151,13 +153,21 @@ namespace Domino.ServiceLayer
 
                 if (scheme.TableRole == DynamicTableRole.ExpenseCenter)
                 {
-                    errorMessage = CheckRepeatedCodeInExpenseTable(scheme, model.PeriodId);
+                    errorMessage = CheckRepeatedCodeInExpenseTable(scheme, model.PeriodId, replaceExisting);
                     if (errorMessage != null)
                     {
                         response.Errors.Add(errorMessage);
                         GetDynamicCollection(scheme.Code, model.PeriodId, model.ReferencePeriodId).DeleteMany(filter);
                         return response;
                     }
+                }
+
+                if (replaceExisting)
+                {
+                    var filter1 = Builders<BsonDocument>.Filter.Eq(DynamicTitles.PeriodId.ToLower(), new BsonInt32(model.PeriodId))
+                        & Builders<BsonDocument>.Filter.Ne(DynamicTitles.Temp, true);
+                    GetDynamicCollection(scheme.Code, model.PeriodId, model.ReferencePeriodId).DeleteMany(filter1);
+                    deletedSchemes.Add(scheme.Code);
                 }
 
                 var changes = Builders<BsonDocument>.Update.Unset(DynamicTitles.Temp);
@@ -261,10 +271,10 @@ namespace Domino.ServiceLayer
                 task.Wait();
                 result = task.Result;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 GetDynamicCollection(table.Code, model.PeriodId, model.ReferencePeriodId).DeleteMany(filter);
-                return result;
+                return new Tuple<int?, string>(803, ex.InnerException?.Message ?? ex.Message);
             }
 
             if (result != null)
