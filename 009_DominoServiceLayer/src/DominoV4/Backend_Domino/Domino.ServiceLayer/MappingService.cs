@@ -157,7 +157,7 @@ namespace Domino.ServiceLayer
                     }
                 };
 
-            if (existedRules.Any(c => c.SubstituteNodeId == model.SubstituteId))
+            if (existedRules.Any(c => c.SubstituteNodeId == model.SubstituteId && c.Id != model.Id))
                 return new ErrorMessage
                 {
                     Code = ErrorCodes.NodeAlreadyIsSubstitute,
