@@ -268,7 +268,7 @@ namespace Domino.ServiceLayer
                 foreach (var node in worksheetList.Where(m => m.Level == level).ToList())
                 {
                     var parentNode = worksheetList.FirstOrDefault(p => p.Id == node.ParentId);
-                    node.Path = parentNode?.Path + Constants.PathSplitter + node.Name;
+                    node.Path = parentNode != null ? parentNode.Path + Constants.PathSplitter + node.Name : node.Path ?? Constants.PathSplitter + node.Name;
                     node.PathParent = parentNode?.Path ?? string.Empty;
                 }
             }
