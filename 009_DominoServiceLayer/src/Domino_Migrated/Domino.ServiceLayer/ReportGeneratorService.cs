@@ -207,7 +207,7 @@ namespace Domino.ServiceLayer
 
                                 dataRow.Value = dataRow.Value.Replace(tempStr, replaceVal);
 
-                                if (!string.IsNullOrEmpty(dataRow.Value) && !dataRow.Value.EndsWith(CultureInfoConstant.LinkConsList))
+                                if (!string.IsNullOrEmpty(dataRow.Value) && dataRow.Value.EndsWith(CultureInfoConstant.LinkConsList))
                                 {
                                     dataRow.Value = dataRow.Value.Remove(dataRow.Value.Length - 1);
                                 }
