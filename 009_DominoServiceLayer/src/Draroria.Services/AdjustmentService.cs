@@ -226,9 +226,9 @@ namespace Domino.ServiceLayer
 
             var takeCount = reportPreview.Columns.Any(r => !r.Excluded && r.AddComment) ? rowCountInPage / 2 : rowCountInPage;
 
-            var pageCount = rowCount / rowCountInPage;
+            var pageCount = rowCount / takeCount;
 
-            if (rowCount % rowCountInPage > 0)
+            if (rowCount % takeCount > 0)
             {
                 pageCount++;
             }
