@@ -32,7 +32,7 @@ namespace Domino.ServiceLayer
                 var destinationSummary = destinationPeriod.PeriodCopySummary;
                 var copiedReportTemplateIds = copiedReportTemplates.Select(x => new[] { x.OldRecordId, x.NewRecordId }).ToList();
                 var reportTemplateIdsToRemove = destinationSummary.ReportTemplates.Select(x => x[0])
-                    .Intersect(copiedReportTemplateIds.Select(x => x[1])).ToList();
+                    .Intersect(copiedReportTemplateIds.Select(x => x[0])).ToList();
                 destinationSummary.ReportTemplates.RemoveAll(x => reportTemplateIdsToRemove.Contains(x[0]));
                 destinationSummary.ReportTemplates.AddRange(copiedReportTemplateIds);
                 var copySummaryString = JsonConvert.SerializeObject(destinationSummary);
