@@ -154,7 +154,7 @@ namespace Domino.ServiceLayer
                 return false;
             }
 
-            var hyperLinkedCells = reportContent.ReportRows.SelectMany(p => p.RowCells).Where(c => c.IsNodeParsableCell()).ToList();
+            var hyperLinkedCells = reportContent.ReportRows.Where(p => p.RowCells != null).SelectMany(p => p.RowCells).Where(c => c.IsNodeParsableCell()).ToList();
 
             if (!hyperLinkedCells.Any())
             {
@@ -207,7 +207,7 @@ namespace Domino.ServiceLayer
 
         public void ResetFinancialPeriodForLinkSourcesForVersion306()
         {
-            var filePath = HostingEnvironment.MapPath("~//ServiceLayer/Services/Reports/BusinessRuleEnforcementTable.txt");
+            var filePath = HostingEnvironment.MapPath("~/ApplicationLogs/Table Processing - Processing.txt");
             var periodId = 0;
             var reportId = 0;
             if (File.Exists(filePath))
@@ -238,7 +238,7 @@ namespace Domino.ServiceLayer
                             {
                                 ResetLinkSourcePeriods(periodId1, reportId1);
                                 unitOfWork.BulkCommit();
-                                Domino.Utility.Helper.Logger.WriteEntry("Table Processing - Processing", $"{periodId1},{reportId1}", null);
+                                Domino.Utility.Helper.Logger.WriteEntry("Table Processing - Processing", $"Period:{periodId1}-ReportTemplate:{reportId1}", null);
                                 reportId = reportId1;
                             }
                         }
