@@ -273,7 +273,7 @@ namespace Domino.ServiceLayer
 
             foreach (var document in reportData.Records)
             {
-                foreach (var subdocument in document.GetValue(AggregateOperators.Group).AsBsonArray)
+                foreach (var subdocument in document.GetValue(Domino.CommonResource.Constants.DynamicTitles.Data).AsBsonArray)
                 {
                     var subdoc = subdocument.AsBsonDocument;
                     var row = BuildDataRow(currentCells, currentRowNumber, subdoc, reportData.Fields);

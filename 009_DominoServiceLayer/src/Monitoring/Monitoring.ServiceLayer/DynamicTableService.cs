@@ -264,7 +264,7 @@ namespace Domino.ServiceLayer
                 {
                     DynamicTitles.Temp, new BsonDocument
                     {
-                        { "$ne", false }
+                        { "$ne", true }
                     }
                 }
             };
@@ -322,9 +322,9 @@ namespace Domino.ServiceLayer
                     break;
             }
 
-            var countElement = projectList.Distinct().Select(projectId => new BsonElement(projectId.ToString(), new BsonDocument(AggregateOperators.First, $"${projectId}")));
+            var countElement = projectList.Distinct().Select(projectId => new BsonElement(projectId.ToString(), $"${projectId}"));
             var groupElement = new BsonElement(DynamicTitles.Id, new BsonDocument { idElement });
-            var projectElement = new BsonElement(AggregateOperators.Group, new BsonDocument { { AggregateOperators.Last, new BsonDocument(countElement) } });
+            var projectElement = new BsonElement(DynamicTitles.Data, new BsonDocument { { "$push", new BsonDocument(countElement) } });
             var sumElement = groupSumList.Distinct().Select(sumId => new BsonElement(sumId.ToString(), new BsonDocument(AggregateOperators.Sum, $"${sumId}"))).ToList();
 
             var document = new BsonDocument{
