@@ -80,7 +80,7 @@ namespace Domino.ServiceLayer
                             AddCalculationFirstRowNeedsToGroup(groupFirst, calcFirstRowNeeds);
                             diskUseTest = GetCalculationGroupOutputOld(input.CalculationTable.Code, input.CalculationPeriodId.Value, input.CalculationPeriodReferencePeriodId.Value, calcFilter, groupFirst,
                                 properties.DestinationValues, calcFirstRowNeeds);
-                            calcFirstRow = ExtractFirstCalculationRow(diskUseTest, calcFirstRowNeeds);
+                            calcFirstRow = diskUseTest == null && calcFirstRowNeeds.Any() ? null : ExtractFirstCalculationRow(diskUseTest, calcFirstRowNeeds);
 
                         }
                         else
@@ -275,7 +275,7 @@ namespace Domino.ServiceLayer
                         break;
                     case CalculationValueType.Min:
                         groupInner = new BsonDocument
-                            {{ "$sum", string.Format(DynamicTitles.Single, destinationValue.Value) }};
+                            {{ "$min", string.Format(DynamicTitles.Single, destinationValue.Value) }};
                         break;
                     case CalculationValueType.Max:
                         groupInner = new BsonDocument
@@ -417,8 +417,10 @@ namespace Domino.ServiceLayer
                             existElement = sourceRow.TryGetValue(destinationValue.SourceField.ToString(), out bsonValue);
                             if (existElement && HasValueRange(destinationValue))
                             {
-                                bsonValue = bsonValue.ToString().Substring(destinationValue.ValueFrom - 1,
-                                    destinationValue.ValueTo - destinationValue.ValueFrom + 1);
+                                var text = bsonValue.ToString();
+                                var start = Math.Min(destinationValue.ValueFrom - 1, text.Length);
+                                bsonValue = text.Substring(start,
+                                    Math.Min(destinationValue.ValueTo - destinationValue.ValueFrom + 1, text.Length - start));
                             }
                             break;
                         case CalculationValueType.FromCalculationTable:
