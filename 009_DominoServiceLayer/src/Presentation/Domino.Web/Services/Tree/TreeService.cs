@@ -192,6 +192,8 @@ namespace Domino.ServiceLayer
             foreach (TreeChangeLogViewModel model in changeLogs)
             {
                 NodeViewModel node = referenceNodes.FirstOrDefault(crvm => crvm.Id == model.NodeId);
+                if (node == null)
+                    continue;
                 var obj = new ValueConnection()
                 {
                     FirstItem = node.Id,
