@@ -160,6 +160,10 @@ namespace Domino.ServiceLayer
             var operationResult = new ReportPreviewResponseModel();
             model.ShouldCompareCells = true;
             ReturnModel<TableTemplateDataViewModel> previewReportModel = CalculateReportTableData(model);
+            if (previewReportModel == null)
+            {
+                return operationResult;
+            }
             if (CollectionHelpers.HasItems(previewReportModel.Errors))
             {
                 operationResult.Errors = previewReportModel.Errors;
@@ -187,7 +191,8 @@ namespace Domino.ServiceLayer
             allCells.AddRange(rowsCells.Where(c => c.IsLinker()));
             allCells.AddRange(rowsCells.Where(c => !string.IsNullOrWhiteSpace(c.Tag)));
 
-            operationResult.Models = allCells.Distinct().Select(c => new DynamicReportCell { Value = c.Address, Text = c.Text }).ToList();
+            operationResult.Models = (operationResult.Models ?? new List<DynamicReportCell>())
+                .Concat(allCells.Distinct().Select(c => new DynamicReportCell { Value = c.Address, Text = c.Text })).ToList();
 
             operationResult.HiddenRows = previewReportModel.Model.HiddenRows;
             operationResult.HiddenCols = previewReportModel.Model.HiddenCols;
