@@ -272,7 +272,7 @@ namespace Domino.ServiceLayer
 
             if (accountType != AccountType.Null)
             {
-                var baseValue = extractCode[2] == FormulaValueSource.BaseValue ? (node.AccountType == AccountType.Creditor ? periodNodeValue.Sum(c => c.Creditor) - periodNodeValue.Sum(c => c.Debtor) : periodNodeValue.Sum(c => c.Debtor) - periodNodeValue.Sum(c => c.Creditor)) : (node.AccountType == AccountType.Creditor ? periodNodeValue.Sum(c => c.Creditor) - periodNodeValue.Sum(c => c.Debtor) : periodNodeValue.Sum(c => c.Debtor) - periodNodeValue.Sum(c => c.Creditor));
+                var baseValue = extractCode[2] == FormulaValueSource.BaseValue ? (node.AccountType == AccountType.Creditor ? periodNodeValue.Sum(c => c.Creditor) - periodNodeValue.Sum(c => c.Debtor) : periodNodeValue.Sum(c => c.Debtor) - periodNodeValue.Sum(c => c.Creditor)) : (node.AccountType == AccountType.Creditor ? periodNodeValue.Sum(c => c.Creditors) - periodNodeValue.Sum(c => c.Debtors) : periodNodeValue.Sum(c => c.Debtors) - periodNodeValue.Sum(c => c.Creditors));
 
                 firstPeriodValue = accountType != node.AccountType ? (-1 * baseValue).ToString() : baseValue.ToString();
 
