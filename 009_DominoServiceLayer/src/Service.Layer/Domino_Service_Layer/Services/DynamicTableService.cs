@@ -414,7 +414,7 @@ namespace Domino.ServiceLayer
 
                     token.ThrowIfCancellationRequested();
 
-                    CompleteUniqueRows(model.Document, model.DestinationTable, rows);
+                    CompleteUniqueRows(model.Document, model.DestinationTable, rows, segmentIndex * dataSegmentSize);
                     SaveAggregationRows(rows, model.DestinationTable, model.Document.PeriodId, model.Document.Title);
                 }, i, token);
                 dataSegments.Add(segment);
