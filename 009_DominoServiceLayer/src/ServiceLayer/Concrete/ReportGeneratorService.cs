@@ -328,11 +328,12 @@ namespace Domino.ServiceLayer
     
             var existingLinks = links.Select(x => x.SourceTag).ToList();
             var contentSummary = reportContent.ContentSummary;
-            contentSummary.LinkedTags.RemoveAll(x => existingLinks.Contains(x.SourceTag));
+            contentSummary?.LinkedTags.RemoveAll(x => existingLinks.Contains(x.SourceTag));
 
             reportContent.UpdateRows(templateData.ReportRows);
-            reportContent.Linked = contentSummary.LinkedTags.Any();
-            reportContent.UpdateSummary(contentSummary);
+            reportContent.Linked = contentSummary?.LinkedTags.Any() ?? false;
+            if (contentSummary != null)
+                reportContent.UpdateSummary(contentSummary);
             unitOfWork.MarkAsChanged(reportContent);
 
         }
