@@ -19,6 +19,7 @@ namespace Domino.ServiceLayer
             var dynamicTableChanged = CheckDynamicTableChanged(oldTable, model);
             var deletedFields = GetMatchingTableFields(oldTable, model).OrderByDescending(f => f.Order).ToList();
             var changePriorityModel = CompareFieldChanges(oldTable, model, model.ReferencePeriodId, model.PeriodId);
+            var oldFields = oldTable.Fields;
             oldTable.Name = model.Name;
             oldTable.FolderId = model.FolderId.GetValueOrDefault();
             oldTable.Fields = model.Fields.Select(MapToField)
@@ -43,7 +44,7 @@ namespace Domino.ServiceLayer
 
                     GetDynamicCollection(oldTable.Code, model.PeriodId, model.ReferencePeriodId).UpdateMany(new BsonDocument(), filterUnset);
 
-                    foreach (var field in oldTable.Fields.Where(f => f.Order > deletedField.Order).ToList())
+                    foreach (var field in oldFields.Where(f => f.Order > deletedField.Order).OrderBy(f => f.Order).ToList())
                     {
                         var filter = Builders<BsonDocument>.Update.Rename(field.Order.ToString(), (field.Order - 1).ToString());
 
