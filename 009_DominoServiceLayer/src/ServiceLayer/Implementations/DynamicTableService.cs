@@ -262,6 +262,9 @@ namespace Domino.ServiceLayer
 
             if (CollectionHelpers.HasItems(formulaCondition))
             {
+                if (formulaCondition.Any(f => !f.StartsWith($"[{(int)TableType.Source:D}]", StringComparison.InvariantCultureIgnoreCase)))
+                    filter.Add(new BsonDocument { { "_id", new BsonDocument { { "$exists", false } } } });
+
                 return new BsonDocument
                 {
                     {"matchFilter",AllExpression(filter)}
