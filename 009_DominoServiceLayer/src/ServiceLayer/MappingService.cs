@@ -19,7 +19,7 @@ namespace Domino.ServiceLayer
         public BalanceDataPageModel SetMappingInfoForBalanceSheet(BalanceDataFilterModel model, List<BalanceDataMappingModel> balanceDataList)
         {
             // check if filter contain period, tree, sheet Ids
-            if (IsRequiredPropertySelected(model.PeriodId, model.TreeId.Value, model.SheetId))
+            if (model.TreeId.HasValue && IsRequiredPropertySelected(model.PeriodId, model.TreeId.Value, model.SheetId))
             {
                 AssignNodeIds(balanceDataList, model.TreeId.Value, model.PeriodId, model.SheetId);
                 AttachTreeNodes(balanceDataList, model.PeriodId);
@@ -175,7 +175,7 @@ namespace Domino.ServiceLayer
 
             var destinationNodes = treeService.GetNodesByIdList(model.IdList, destinationPeriod.Id, false, false);
             
-            var destinationLeaveIds = destinationNodes.Where(param => param.NodeType != NodeType.Consolidate).Select(param => param.Id).ToList();
+            var destinationLeaveIds = destinationNodes.Where(param => param.NodeType == NodeType.Consolidate).Select(param => param.Id).ToList();
             
             if (destinationLeaveIds.Any())
             {
