@@ -126,7 +126,7 @@ namespace Domino.ServiceLayer
         public int GetCurrentPeriodIdForUser(int companyId, int selectedPeriodId, List<ActivePeriod> activePeriods)
             {
             var selectedPeriod = GetPeriod(selectedPeriodId);
-            if (selectedPeriod == null || selectedPeriod.CreatedByCategoryId == companyId)
+            if (selectedPeriod != null && selectedPeriod.CreatedByCategoryId == companyId)
                 {
                 return selectedPeriodId;
                 }
