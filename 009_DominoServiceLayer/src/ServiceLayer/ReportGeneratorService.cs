@@ -174,7 +174,7 @@ namespace Domino.ServiceLayer
                 {
                     var treeId = eachMatch.Substring(eachMatch.IndexOf("_", StringComparison.Ordinal) + 1);
                     treeId = treeId.Remove(treeId.IndexOf("_", StringComparison.Ordinal));
-                    var nodeId = eachMatch.Substring(eachMatch.IndexOf("_", StringComparison.Ordinal) + 1);
+                    var nodeId = eachMatch.Substring(eachMatch.IndexOf("_", eachMatch.IndexOf("_", StringComparison.Ordinal) + 1, StringComparison.Ordinal) + 1);
                     nodeId = nodeId.Remove(nodeId.IndexOf("_", StringComparison.Ordinal));
                     var intTreeId = int.Parse(treeId);
                     var intNodeId = int.Parse(nodeId);
@@ -221,7 +221,7 @@ namespace Domino.ServiceLayer
             foreach (var td in tds178)
             {                
                 var trimmedText = td.Value.Trim();
-                var strs = trimmedText.Substring(trimmedText.IndexOf(":", StringComparison.Ordinal) + 1, trimmedText.Length - 2).Split(':');
+                var strs = trimmedText.Substring(trimmedText.IndexOf(":", StringComparison.Ordinal) + 1, trimmedText.Length - trimmedText.IndexOf(":", StringComparison.Ordinal) - 2).Split(':');
                 var value = strs[2];
                 if (string.IsNullOrWhiteSpace(tableId))
                 {
