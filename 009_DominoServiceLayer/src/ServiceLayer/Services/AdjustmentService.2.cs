@@ -84,11 +84,11 @@ namespace Domino.ServiceLayer
         
         private decimal CalculateAmountDifference(List<AdjustmentItem> allItems)
         {
-            allItems = allItems.Where(x => (x.Debtor - x.Creditor) >= 0).ToList();
+            allItems = allItems.ToList();
 
             decimal positive = allItems.Where(a => (a.Debtor - a.Creditor) >= 0).Sum(a => (a.Debtor - a.Creditor));
             decimal negative = allItems.Where(a => (a.Debtor - a.Creditor) < 0).Sum(a => (a.Debtor - a.Creditor));
-            return positive - negative;
+            return positive + negative;
         }
 
         private IQueryable<AdjustmentItem> QueryItemsByPeriod(int periodId, List<int> adjustmentIds)
