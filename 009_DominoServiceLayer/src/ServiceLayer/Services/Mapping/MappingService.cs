@@ -50,7 +50,12 @@ namespace Domino.ServiceLayer
                 {
                     nodeIdListToBeDeleted.AddRange(treeService.GetNodeDescendentIdList(node.Id, periodId, false));
                 }
-                mappingDataDeleteModel.IdList.AddRange(BuildHistoryModels(nodeIdListToBeDeleted, periodId, treeId, oldMappingList).IdList);
+                var keptMapping = oldMappingList.FirstOrDefault(nm => nm.Id == oldNodeMapping && nm.NodeMappingSources.All(nms => nodeIdListToBeDeleted.Contains(nms.SourceNodeId)));
+                mappingDataDeleteModel.IdList.AddRange(BuildHistoryModels(nodeIdListToBeDeleted, periodId, treeId, oldMappingList.Where(nm => nm != keptMapping).ToList()).IdList);
+                if (keptMapping != null)
+                {
+                    mappingDataDeleteModel.IdList.AddRange(keptMapping.NodeMappingSources.Select(nms => nms.SourceNodeId));
+                }
                 _uow.BulkCommit();
                 if (oldNodeMapping != null)
                 {
@@ -62,6 +67,10 @@ namespace Domino.ServiceLayer
 
                     nodeIdListToBeDeleted.ForEach(nId =>
                     {
+                        if (keptMapping != null && keptMapping.NodeMappingSources.Any(nms => nms.SourceNodeId == nId))
+                        {
+                            return;
+                        }
                         var newMapping = new NodeMappingSource()
                         {
                             SourceNodeId = nId,
