@@ -245,6 +245,7 @@ namespace Domino.ServiceLayer
                             c.OldDebit != c.NewDebit
                             || c.OldCredit != c.NewCredit
                             || c.OldObligation != c.NewObligation
+                            || c.OldAdjustments != c.NewAdjustments
                     )) return;
 
             // just refresh flows when one of amounts is changed
