@@ -230,7 +230,7 @@ namespace Domino.ServiceLayer
                     .ToList();
                 nodeNames = nodeNames.Except(tagNames).ToList();
                 currentGraphNodes = linkGraph.GraphNodes.Where(l => nodeNames.Contains(l.Key)).ToList();
-                linkDictionary.Add(level, currentGraphNodes.Select(l => l.GetData()).ToList());
+                linkDictionary.Add(level, currentGraphNodes.Select(l => l.GetData()).Where(d => d != null).ToList());
                 level++;
             } while (currentGraphNodes.HasItems());
             return linkDictionary;
@@ -403,7 +403,6 @@ namespace Domino.ServiceLayer
 
                 if (chartRelatedInfo == null)
                 {
-                    FileUtility.Delete(filePath);
                     continue;
                 }
                 var url = string.Format("/reports/renderchartfromsource?sourceName={0}&tableTemplateId={1}&chartId={2}", fileName, chart.ReportTemplateId, chart.ChartId);
