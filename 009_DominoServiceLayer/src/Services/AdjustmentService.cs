@@ -35,7 +35,10 @@ namespace Domino.ServiceLayer
                 var recalculteItemList = adjustmentItemSet.Include(x => x.AdjustmentAutoItem)
                     .Where(x => container.AdjustmentItems.Contains(x.Id)).ToList();
 
-                var assetId = recalculteItemList.Select(x => x.AdjustmentId).Distinct().ToList();
+                var adjustmentIdList = recalculteItemList.Select(x => x.AdjustmentId).Distinct().ToList();
+                var adjustmentTrees = adjustmentSet.Where(x => adjustmentIdList.Contains(x.Id))
+                    .Select(x => new { x.Id, x.TreeId }).ToList();
+                var assetId = adjustmentTrees.Select(x => x.TreeId).Distinct().ToList();
                 var treesCurrency = treeService.GetTreesByIdList<TreeViewModel>(assetId, model.PeriodId).Select(x=>new
                 {
                     x.Id,
@@ -49,7 +52,7 @@ namespace Domino.ServiceLayer
 
                 recalculteItemList.ForEach(x =>
                     UpdateItemBasedOnAccountType(x, nodeList.FirstOrDefault(s => s.Id == x.NodeId)?.AccountType,
-                        treesCurrency.FirstOrDefault(s => s.Id == x.AdjustmentId)?.CurrencyType));
+                        treesCurrency.FirstOrDefault(s => s.Id == adjustmentTrees.FirstOrDefault(a => a.Id == x.AdjustmentId)?.TreeId)?.CurrencyType));
             }
             
             _uow.BulkCommit();
