@@ -66,7 +66,7 @@ namespace Domino.ServiceLayer
                 .Paging(filterModel.PageNumber, filterModel.PageSize)
                 .ToList();
             result.Sum = nodeValueParts.Sum(x => x.DecimalValue)
-                    .DecimalToShowFormat(tree.ValueType == Domino.CommonResource.Enums.ValueType.Number ? 0 : 2, true);
+                    .DecimalToShowFormat(tree?.ValueType == Domino.CommonResource.Enums.ValueType.Number ? 0 : 2, true);
 
             return result;
         }
