@@ -227,7 +227,7 @@ namespace Domino.ServiceLayer
                     child.ValueType = n.ValueType;
                     if (vm.NodesToCopy != null && vm.NodesToCopy.Any(a => a.ClientId == child.ClientId))
                     {
-                        nodesToSave.AddRange(CopyChildNodes(vm, child, copyNode, codes, n.Id, n.Depth));
+                        nodesToSave.AddRange(CopyChildNodes(vm, child, vm.NodesToCopy.FirstOrDefault(a => a.ClientId == child.ClientId), codes, n.Id, n.Depth));
                     }
                     else if (child.NodeTemplate == NodeTemplate.Mapping)
                     {
