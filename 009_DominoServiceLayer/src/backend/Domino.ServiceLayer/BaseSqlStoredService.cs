@@ -120,7 +120,7 @@ namespace Domino.ServiceLayer
                 _uow.MarkAsChanged(i);
                 i.Priority++;
             });
-                        if(targetPriority == 0)
+                        if(targetPriority == 0 && targetRecords.Any())
             {
                 var lastRecord = targetRecords.FirstOrDefault();
                 lastRecord.Priority = lastPriority + 1;
@@ -147,7 +147,7 @@ namespace Domino.ServiceLayer
             var entityId = collection.Where(x => x.Priority == oldPriority).Select(x => x.Id).FirstOrDefault();
             if (entityId > 0 && oldPriority != newPriority)
             {
-                var targetRecords = collection.Where(x => x.Priority >= newPriority);
+                var targetRecords = collection.Where(x => x.Priority >= newPriority && x.Priority < oldPriority);
                 if (oldPriority < newPriority)
                     targetRecords = collection.Where(x => x.Priority > oldPriority && x.Priority <= newPriority);
 
