@@ -15,6 +15,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace Domino.ServiceLayer
 {
@@ -124,7 +125,7 @@ namespace Domino.ServiceLayer
                     needToSave = true;
                     matches.Distinct().ToList().ForEach(i =>
                     {
-                        nodeValue.Formula = nodeValue.Formula.Replace(i, string.Concat("{", i, "}"));
+                        nodeValue.Formula = Regex.Replace(nodeValue.Formula, Regex.Escape(i) + @"(?!\d)", string.Concat("{", i, "}"));
                     });
                 }
 
