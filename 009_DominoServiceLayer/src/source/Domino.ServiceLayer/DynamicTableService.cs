@@ -85,7 +85,7 @@ namespace Domino.ServiceLayer
             if (string.IsNullOrEmpty(strTableCondition)) return 0;
             foreach (Field tableField in TableFields)
             {
-                string pattarn = string.Format(@"{0}{1}{2}{0}", "(?:^|\\W)", @"DOCUMENT_DYNAMICDOCFIELD", tableField.Order);
+                string pattarn = string.Format(@"{0}{1}{2}{3}", "(?:^|\\W)", @"DOCUMENT_DYNAMICDOCFIELD", tableField.Order, "(?:$|\\W)");
                 if (System.Text.RegularExpressions.Regex.IsMatch(strTableCondition, pattarn))
                 {
                     return tableField.Order;
@@ -105,7 +105,7 @@ namespace Domino.ServiceLayer
                         case Domino.CommonResource.Enums.DynamicTableUsage.Calculation:
                             foreach (Field tableField in TableFields)
                             {
-                                string pattarn = string.Format(@"(?:^|\W){0}-{1}(?:^|\W)", @"DYNAMICTABLE-TESTID", tableField.Order);
+                                string pattarn = string.Format(@"(?:^|\W){0}-{1}(?:$|\W)", @"DYNAMICTABLE-TESTID", tableField.Order);
                                 if (System.Text.RegularExpressions.Regex.IsMatch(DestinationTableCondition, pattarn))
                                 {
                                     return tableField.Order;
@@ -121,7 +121,7 @@ namespace Domino.ServiceLayer
                         case Domino.CommonResource.Enums.DynamicTableUsage.Calculation:
                             foreach (Field tableField in TableFields)
                             {
-                                string pattarn = string.Format(@"(?:^|\W){0}{1}(?:^|\W)", @"DOCUMENT_DYNAMICDOCFIELD", tableField.Order);
+                                string pattarn = string.Format(@"(?:^|\W){0}{1}(?:$|\W)", @"DOCUMENT_DYNAMICDOCFIELD", tableField.Order);
                                 if (System.Text.RegularExpressions.Regex.IsMatch(DestinationTableCondition, pattarn))
                                 {
                                     return tableField.Order;
@@ -137,8 +137,8 @@ namespace Domino.ServiceLayer
                             foreach (Field tableField in TableFields)
                             {
 
-                                string TestPattarn = string.Format(@"(?:^|\W){0}{1}(?:^|\W)", @"DYNAMICTABLE-TESTID", tableField.Order);
-                                string FieldPattarn = string.Format(@"(?:^|\W){0}{1}(?:^|\W)", @"DOCUMENT_DYNAMICDOCFIELD", tableField.Order);
+                                string TestPattarn = string.Format(@"(?:^|\W){0}{1}(?:$|\W)", @"DYNAMICTABLE-TESTID", tableField.Order);
+                                string FieldPattarn = string.Format(@"(?:^|\W){0}{1}(?:$|\W)", @"DOCUMENT_DYNAMICDOCFIELD", tableField.Order);
                                 if (System.Text.RegularExpressions.Regex.IsMatch(DestinationTableCondition, TestPattarn) || System.Text.RegularExpressions.Regex.IsMatch(DestinationTableCondition, FieldPattarn))
                                 {
 
@@ -149,7 +149,7 @@ namespace Domino.ServiceLayer
                         case Domino.CommonResource.Enums.DynamicTableUsage.Destination:
                             foreach (Field tableField in TableFields)
                             {
-                                string pattarn = string.Format(@"(?:^|\W){0}{1}(?:^|\W)", @"DYNAMICTABLE-INSPECTRESULTID", tableField.Order);
+                                string pattarn = string.Format(@"(?:^|\W){0}{1}(?:$|\W)", @"DYNAMICTABLE-INSPECTRESULTID", tableField.Order);
                                 if (System.Text.RegularExpressions.Regex.IsMatch(DestinationTableCondition, pattarn))
                                 {
                                     return tableField.Order;
