@@ -96,7 +96,8 @@ namespace Domino.ServiceLayer
 
             model.RecalculationModel.ShouldCheckForLoop = formulas.Any();
             model.RecalculationModel.ShouldUpdateGraph = formulas.Any();
-            model.RecalculationModel.FormulasToAdd.AddRange(formulas);
+            var addedFormulas = formulas.ToList();
+            model.RecalculationModel.FormulasToAdd.AddRange(addedFormulas);
 
             var validationErrorList = await PreparationBeforeOperation(model.RecalculationModel);
             if (validationErrorList.Any())
@@ -131,7 +132,7 @@ namespace Domino.ServiceLayer
             /* Recheck formulas now, after possible exclusions  */
             model.RecalculationModel.ShouldCheckForLoop = formulas.Any();
             model.RecalculationModel.ShouldUpdateGraph = formulas.Any();
-            model.RecalculationModel.FormulasToAdd.AddRange(formulas);
+            model.RecalculationModel.FormulasToAdd.RemoveAll(x => addedFormulas.Contains(x) && !formulas.Contains(x));
 
         }
 
