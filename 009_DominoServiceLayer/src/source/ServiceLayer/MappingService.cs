@@ -124,7 +124,7 @@ namespace Domino.ServiceLayer
                 return null;
             }
 
-            var destinationNodes = parentMappings.SelectMany(lnm => lnm.NodeMappingSources).Where(lnm => parents.Contains(lnm.SourceNodeId)).Select(lnm => lnm.SourceNodeId).ToList();
+            var destinationNodes = parentMappings.Where(lnm => lnm.NodeMappingSources.Any(lnms => parents.Contains(lnms.SourceNodeId))).Select(lnm => lnm.DestinationNodeId).ToList();
             if (!destinationNodes.IsAny())
             {
                 return null;
@@ -142,7 +142,7 @@ namespace Domino.ServiceLayer
                 var ultimateSourceNodeIds = new List<int>();
                 while (failiarSourceNodeIds.IsAny())
                 {
-                    var failiarNodes = nodes.Where(lnm => failiarSourceNodeIds.Contains(lnm.ParentId.Value)).ToList();
+                    var failiarNodes = nodes.Where(lnm => lnm.ParentId.HasValue && failiarSourceNodeIds.Contains(lnm.ParentId.Value)).ToList();
 
                     ultimateSourceNodeIds.AddRange(failiarNodes.Select(lnm => lnm.Id));
 
