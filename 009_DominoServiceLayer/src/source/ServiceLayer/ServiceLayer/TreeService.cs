@@ -25,7 +25,7 @@ namespace Domino.ServiceLayer
             var changeLogModel = mapper.Map<TreeChangeLogModel>(syncModel);
             var pasteModel = mapper.Map<NodePasteModel>(syncModel);
             var movedNodeIds = new List<int>();
-            var nodeIds = changeLogs.Select(p => p.Id).ToList();
+            var nodeIds = changeLogs.Select(p => p.NodeId).ToList();
             var referenceNodes = syncModel.ReferenceNodes.Where(p => nodeIds.Contains(p.Id)).ToList();
             var parentIds = referenceNodes.Select(p => p.ParentId.Value).Except(referenceNodes.Select(p => p.Id)).ToList();
             parentIds.AddRange(syncModel.CurrentNodes.Where(p => nodeIds.Contains(p.Id)).Select(p => p.ParentId.Value));
@@ -38,7 +38,7 @@ namespace Domino.ServiceLayer
                 if (referenceNode != null && currentNode != null && referenceNode.ParentId != currentNode.ParentId && referenceNode.ParentId != syncModel.Id)
                 {
                     var parentNode = parentNodes.FirstOrDefault(q => q.Id == referenceNode.ParentId);
-                    if (parentNode.NodeType == NodeType.Operator)
+                    if (parentNode != null && parentNode.NodeType == NodeType.Operator)
                         operatorIds.Add(parentNode.Id);
                 }
             }
@@ -57,6 +57,8 @@ namespace Domino.ServiceLayer
                 {
                     var currentParent = currentNode.ParentId == syncModel.Id ? mapper.Map<NodeViewModel>(syncModel.Tree) : parentNodes.FirstOrDefault(q => q.Id == currentNode.ParentId);
                     var referenceParent = referenceNode.ParentId == syncModel.Id ? mapper.Map<NodeViewModel>(syncModel.Tree) : parentNodes.FirstOrDefault(q => q.Id == referenceNode.ParentId);
+                    if (referenceParent == null)
+                        continue;
                     currentNode.ParentId = referenceNode.ParentId;
                     currentNode.Depth = referenceParent.Depth + 1;
                     CutNodeInDatabase(currentNode.Id, syncModel.PeriodId, currentParent.Id, referenceParent.Id);
