@@ -95,6 +95,7 @@ namespace Domino.ServiceLayer
             }
 
             result = GetMappingTree(model);
+            result.IsEffected = balanceSheetMappingIsEffected;
 
             result.IsTreeEffected = IsTreeEffected(model.PeriodId, model.TreeId);
             
