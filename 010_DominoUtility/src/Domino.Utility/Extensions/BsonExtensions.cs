@@ -78,7 +78,7 @@ namespace Domino.Utility.Extensions
             {
                 case DataType.Int:
                 case DataType.Decimal:
-                    return Convert.ToDecimal(bsonValue.ToString(), CultureInfo.InvariantCulture).DecimalToShowFormat(10, false);
+                    return decimal.Parse(bsonValue.ToString(), NumberStyle, CultureInfo.InvariantCulture).DecimalToShowFormat(10, false);
                 case DataType.Money:
                     var money = Convert.ToDecimal(bsonValue.IsDecimal128 ? (object)bsonValue.AsDecimal : bsonValue.ToString(), CultureInfo.InvariantCulture);
                     return money.DecimalToShowFormat(IsIntMoneyFormat(dataFormat) ? 0 : 2);
