@@ -16,7 +16,7 @@ namespace Domino.Utility.Extensions
         private static readonly string SmtpServer = ConfigurationManager.AppSettings["SmtpServer"];
         private static readonly string SmtpPort = ConfigurationManager.AppSettings["SmtpPort"];
         private static readonly string FromEmailAddress = "noreply@mailsender.example";
-        private static readonly string FromEmailPassword = "<smtp-password>";
+        private static readonly string FromEmailPassword = ConfigurationManager.AppSettings["FromEmailPassword"];
         public static bool SendEmail(string receiverEmail, string subject, string bodyText)
         {
             if (!IsInternetAvailable())
@@ -82,9 +82,13 @@ namespace Domino.Utility.Extensions
                 smtpClient.Credentials = new System.Net.NetworkCredential(FromEmailAddress, FromEmailPassword);
                 smtpClient.EnableSsl = true;
 
-                ExecuteHandler.TryExecute(() => smtpClient.Send(message));
-
-                return true;
+                return ExecuteHandler.TryExecute(
+                            tryFunc: () =>
+                            {
+                                smtpClient.Send(message);
+                                return true;
+                            },
+                            catchFunc: () => false);
             }
         }
 
