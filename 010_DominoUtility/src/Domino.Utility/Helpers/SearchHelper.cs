@@ -164,7 +164,7 @@ namespace Domino.Utility.Helper
                     pattern += ".*";
                 }
 
-                if (character == '-')
+                if (character == '-' && i + 1 < searchKey.Length)
                 {
                     var nextCharacter = searchKey[i + 1];
 
