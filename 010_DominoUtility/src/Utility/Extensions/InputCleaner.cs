@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
@@ -32,7 +33,7 @@ namespace Domino.Utility.Extensions
             = new Regex(@"((<!-- )((?!<!-- ).)*( -->))(\r\n)*", RegexOptions.Compiled | RegexOptions.IgnoreCase | RegexOptions.Singleline);
 
         private static readonly Regex HtmlTagExpression
-            = new Regex(@"(?'tag_start'</?)(?'tag'\w+)((\s+(?'attr'(?'attr_name'\w+)(\s*=\s*(?:"".*?""|'.*?'|[^'"">\s]+)))?)+\s*|\s*)(?'tag_end'/?[\D\d\w\W\s\S]?>)",
+            = new Regex(@"(?'tag_start'</?)(?'tag'\w+)((\s+(?'attr'(?'attr_name'\w+)(\s*=\s*(?:"".*?""|'.*?'|[^'"">\s]+))))*\s*)(?'tag_end'/?[\D\d\w\W\s\S]?>)",
                 RegexOptions.Compiled | RegexOptions.IgnoreCase | RegexOptions.Singleline);
 
         private static readonly List<string> UnallowedTags
@@ -299,9 +300,14 @@ namespace Domino.Utility.Extensions
         /// <returns></returns>
         private static string RemoveUnAllowedTags(this string input)
         {
-            while (UnallowedTags.Any(a => input.Contains("<" + a)))
-                input = HtmlTagExpression
+            while (UnallowedTags.Any(a => input.IndexOf("<" + a, StringComparison.OrdinalIgnoreCase) >= 0))
+            {
+                var cleaned = HtmlTagExpression
                     .Replace(input, m => UnallowedTags.Contains(m.Groups["tag"].Value.ToLowerInvariant()) ? string.Empty : m.Value);
+                if (cleaned == input)
+                    break;
+                input = cleaned;
+            }
 
             return input;
         }
