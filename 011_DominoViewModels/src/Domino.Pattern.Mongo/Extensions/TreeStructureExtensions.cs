@@ -41,7 +41,7 @@ namespace Domino.ViewModels.Utility {
                 result.AddRange(AddAncestorsToSearchResult(filteredNodes, allNodes));
             }
             if (withDescendents) {
-                result.AddRange(AddDescendentsToSearchResult(filteredNodes, allNodes));
+                result.AddRange(AddDescendentsToSearchResult(filteredNodes, allNodes).Where(d => result.All(r => r.Id != d.Id)).ToList());
             }
             var grandMaster = allNodes.FirstOrDefault(a => !a.ParentId.HasValue);
             if (grandMaster != null && filteredNodes.All(a => a.Id != grandMaster.Id)) {
@@ -72,14 +72,13 @@ namespace Domino.ViewModels.Utility {
           where T : class, ITreeStructure<T> {
             var masterBranches = new List<T>();
             if (nodes.Any(a => !a.ParentId.HasValue)) {
-                var masterNode = nodes.FirstOrDefault(a => !a.ParentId.HasValue);
-                masterBranches.Add(masterNode);
+                masterBranches.AddRange(nodes.Where(a => !a.ParentId.HasValue));
             }
-            else {
+            if (nodes.Any(a => a.ParentId.HasValue)) {
                 var allIds = nodes.Select(a => a.Id).ToList();
                 var parentIds = nodes.Where(a => a.ParentId.HasValue).Select(a => a.ParentId.Value).Distinct().ToList();
                 var missingParents = parentIds.Except(allIds).ToList();
-                masterBranches = nodes.Where(a => a.ParentId.HasValue && missingParents.Contains(a.ParentId.Value)).ToList();
+                masterBranches.AddRange(nodes.Where(a => a.ParentId.HasValue && missingParents.Contains(a.ParentId.Value)).ToList());
             }
             return masterBranches;
         }
