@@ -40,7 +40,7 @@ public class TreeTinyViewModel
         }
         var nodeChild = this;
         var pathOrder = new List<string> { nodeChild.Name };
-        while (nodeChild.ParentId.HasValue && nodeChild.Parent != null)
+        while (nodeChild.ParentId.HasValue && nodeChild.Parent != null && nodeChild.ParentId != masterId)
         {
             pathOrder.Add(nodeChild.Parent.Name);
             nodeChild = nodeChild.Parent;
