@@ -88,7 +88,8 @@ namespace Domino.ViewModels
 
         public long FileSizeInMb()
         {
-            return FileBytes.Length / 1024 / 1024;
+            var bytes = FileBytes;
+            return bytes == null ? 0 : bytes.Length / 1024 / 1024;
         }
 
         #endregion
