@@ -96,7 +96,7 @@ namespace Domino.ViewModels.Utility
             {
                 if (isFormula)
                 {
-                    var pattern2 = $@"([=]{{1}}{address}[+\-\*/)]{{1}})|([+\-\*/\(]{{1}}{address})|([=+\-\*/\(]{{1}}{address}$)";
+                    var pattern2 = $@"([=]{{1}}{address}[+\-\*/)]{{1}})|([+\-\*/]{{1}}{address})|((?<=\(){address}[+\-\*/]?)|([=+\-\*/\(]{{1}}{address}$)";
                     expression = expression.ReplacePattern(pattern2, "");
                 }
                 else
@@ -137,7 +137,7 @@ namespace Domino.ViewModels.Utility
                     finalFunction = finalFunction.Remove(finalFunction.LastIndexOf(",", StringComparison.Ordinal));
                 }
 
-                var finalValue = match.Remove(expression.IndexOf("(", StringComparison.Ordinal));
+                var finalValue = match.Remove(match.IndexOf("(", StringComparison.Ordinal) + 1);
                 finalValue += finalFunction + @")";
 
                 if (expression.Contains(match))
