@@ -80,7 +80,7 @@ namespace Domino.ViewModels.Utility
                         if (columnType == typeof(DateTime) && value != null)
                         {
                             var dateTimeValue = DateTime.Parse(value.ToString());
-                            value = column.DataProperties.TimeInculded
+                            value = column.DataProperties != null && column.DataProperties.TimeInculded
                                 ? dateTimeValue.ToFullPersianDateTimeString()
                                 : dateTimeValue.ToPersianDate();
                         }
