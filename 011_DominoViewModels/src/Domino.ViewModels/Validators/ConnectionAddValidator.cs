@@ -12,7 +12,8 @@ namespace Domino.ViewModels.Validators
                 .WithErrorCode(ErrorCodes.RequiredTitle);
 
             RuleFor(a => a.ModuleConnectionProperties())
-                .SetValidator(new ModuleConnectionPropertiesValidator());
+                .SetValidator(new ModuleConnectionPropertiesValidator())
+                .OverridePropertyName("ModuleConnectionProperties");
         }
     }
 }
