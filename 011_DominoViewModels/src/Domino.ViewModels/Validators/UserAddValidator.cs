@@ -26,7 +26,7 @@ namespace Domino.ViewModels.Validators
             RuleFor(u => u.PhoneNumber).Matches(GeneralPatterns.NumberPatternValidation).When(u => !string.IsNullOrWhiteSpace(u.PhoneNumber))
       .WithErrorCode(ErrorCodes.PhoneLengthNotCorrect)
       .MinimumLength(8).WithErrorCode(ErrorCodes.PhoneLengthNotCorrect)
-      .MaximumLength(11).WithErrorCode(ErrorCodes.PhoneLengthNotCorrect);
+      .MaximumLength(11).When(u => !string.IsNullOrWhiteSpace(u.PhoneNumber)).WithErrorCode(ErrorCodes.PhoneLengthNotCorrect);
             RuleFor(u => u.Fax).Matches(GeneralPatterns.NumberPatternValidation).When(u => !string.IsNullOrWhiteSpace(u.Fax))
       .WithErrorCode(ErrorCodes.FaxMustBeNumeric);
             RuleFor(u => u.Fax).MaximumLength(15).WithErrorCode(ErrorCodes.FaxLengthNotCorrect);
