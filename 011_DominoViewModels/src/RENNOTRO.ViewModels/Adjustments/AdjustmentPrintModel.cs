@@ -27,7 +27,7 @@ namespace Domino.ViewModels
         public string CreateByUser { get; set; }
         public string ConfirmByUser { get; set; }
         [JsonIgnore]
-        public int MaxRowLength => Items.Max(a => a.RowLength);
+        public int MaxRowLength => Items.Select(a => a.RowLength).DefaultIfEmpty().Max();
         public List<AdjustmentItemPrintModel> Items { get; set; }
     }
 }

@@ -10,7 +10,7 @@ namespace Domino.ViewModels
 
         public List<ReportRow> Rows { get; set; }
         [JsonIgnore]
-        public int MaxRowLength { get { return Rows.Max(a => a.RowLength); } }
+        public int MaxRowLength { get { return Rows.Select(a => a.RowLength).DefaultIfEmpty().Max(); } }
 
     }
 }
