@@ -127,7 +127,8 @@ namespace Domino.ViewModels
     public void DisplayDoubleValue()
     {
       Value = double.Parse(ValueToSave.ToString(),
-              NumberStyles.AllowThousands | NumberStyles.Float | NumberStyles.AllowTrailingSign);
+              NumberStyles.AllowThousands | NumberStyles.Float | NumberStyles.AllowTrailingSign,
+              CultureInfo.InvariantCulture);
       var value = Convert.ToDouble(Value);
 
       ValueToDisplay = value.ToString(new string('#', 28) + "0." + new string('#', 29));
@@ -179,7 +180,7 @@ namespace Domino.ViewModels
       }
       else
       {
-        var date = value.ToShortDateString();
+        var date = value.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture);
         Value = date;
 
         var parts = GetDateParts(date);
