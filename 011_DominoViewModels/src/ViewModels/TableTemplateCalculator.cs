@@ -20,11 +20,13 @@ namespace Domino.ViewModels.Utility
 
             var sentences = RegexHandler.FindMatches(expression, ReportGeneratorPatterns.TreeNodePattern);
 
+            var searchStart = 0;
             for (int i = 0; i < sentences.Count; i++)
             {
                 var match = sentences[i];
 
-                var matchIndex = expression.IndexOf(match);
+                var matchIndex = expression.IndexOf(match, searchStart, StringComparison.Ordinal);
+                searchStart = matchIndex + match.Length;
                 var prefix = matchIndex == 0 ? "" : expression.Substring(matchIndex - 1, 1);
                 var suffix = matchIndex + match.Length >= expression.Length ? "" : expression.Substring(matchIndex + match.Length, 1);
                 var value = values.FirstOrDefault(a => $"[node:'{a.Id}']" == match);
@@ -54,7 +56,8 @@ namespace Domino.ViewModels.Utility
 
                 var replaceValue = isMinus ? $"({decimal.MinusOne * decimal.Parse(value.Value)})" : $"({value.Value})";
 
-                result = result.Replace(match, replaceValue);
+                var resultIndex = result.IndexOf(match, StringComparison.Ordinal);
+                result = result.Remove(resultIndex, match.Length).Insert(resultIndex, replaceValue);
             }
 
             // check format
