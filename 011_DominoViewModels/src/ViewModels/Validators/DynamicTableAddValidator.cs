@@ -10,7 +10,7 @@ namespace Domino.ViewModels.Validators
         {
             RuleFor(a => a.Name).NotEmpty().WithErrorCode(ErrorCodes.RequiredTableSchemeName);
             RuleFor(a => a.Fields).NotEmpty().WithErrorCode(ErrorCodes.RequiredTableSchemeField);
-            When(a => a.Fields.Any(), () => RuleForEach(a => a.Fields).SetValidator(new DynamicTableFiledValidator()));
+            When(a => a.Fields != null && a.Fields.Any(), () => RuleForEach(a => a.Fields).SetValidator(new DynamicTableFiledValidator()));
         }
 
     }
