@@ -227,7 +227,7 @@ namespace Domino.Web.Controllers.Api
 
                     }
 
-                    if (shouldRefreshPriorities)
+                    if (shouldRefreshPriorities && !errors.Any())
                     {
                         response.Models.AddRange(await _adjustmentService.Value.RearrangePrioritiesAfterDeleteAsync(currentData.Period.Id, adjustmentPriority));
                     }
