@@ -103,10 +103,6 @@ namespace Domino.Web.Controllers
         [Route("account/posttoken")]
         public virtual ActionResult GetToken(LoginViewModel model)
         {
-            if (_tokenHandler.Value.HasToken(model.UserName))
-            {
-                _tokenHandler.Value.RemoveToken(model.UserName);
-            }
             CustomHttpStatusCodes? code;
             TokenRequest tokenRequest = GetTokenRequest(model, out code);
             if (tokenRequest == null && code.HasValue)
@@ -122,6 +118,10 @@ namespace Domino.Web.Controllers
             {
                 RemoveCaptchaCookie();
                 return new CustomHttpStatusCodeResult(code, tokenRequest.UserId);
+            }
+            if (_tokenHandler.Value.HasToken(model.UserName))
+            {
+                _tokenHandler.Value.RemoveToken(model.UserName);
             }
 
             Tuple<string, string> securityTokens = _tokenHandler.Value.GenerateToken(tokenRequest);
@@ -328,7 +328,7 @@ namespace Domino.Web.Controllers
                 }
             }
             var user = identity.Item1;
-            if (model.IsSystemAdmin())
+            if (model.IsSystemAdmin() && !identity.Item2.HasValue)
             {
                 return GetTokenRequestForAdmin(user, out code);
             }
