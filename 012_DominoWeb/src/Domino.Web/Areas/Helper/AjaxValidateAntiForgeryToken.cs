@@ -38,6 +38,7 @@ namespace Domino.Helper.Filters
                     if (!ValidateAft(cookieValue, headerValue, cachedValue))
                     {
                         filterContext.HttpContext.Response.StatusCode = (int)CustomHttpStatusCodes.InvalidAft;
+                        filterContext.Result = new HttpStatusCodeResult((int)CustomHttpStatusCodes.InvalidAft);
                         return;
                     }
                 }
