@@ -276,7 +276,7 @@ namespace Domino.Web.Controllers.Api
             if (companyId == 0)
             {
                 code = CustomHttpStatusCodes.UserWithoutCompany;
-                return res;
+                return null;
             }
 
             _userService.Value.SetUserActiveCompany(tokenData.User.UserId, companyId);
