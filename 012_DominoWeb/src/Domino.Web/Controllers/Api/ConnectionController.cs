@@ -109,6 +109,8 @@ namespace Domino.Web.Controllers.Api
             model.PeriodId = miniTokenData.Period.Id;
 
             var entity = _connectionService.Value.GetConnection(model.Id);
+            if (!HasUserRightPermissionsToManage(entity.ControllerName, userPermissions))
+                return ResponseMessage(CustomResponseMessages.UserDoesNotHavePermission());
 
             responseModel.Models.AddRange(_connectionService.Value.RearrangePrioritiesBeforeUpdate(
                 entity.CreatedByCategoryId,
