@@ -141,6 +141,7 @@ namespace Domino.Web.Controllers.Api
         }
 
         [HttpGet]
+        [PermissionRequired(PermissionType.MappingRuleFilterBy, PermissionType.MappingRulePost, PermissionType.MappingRulePut)]
         [Route("api/mappingruledata/filterby")]
         public IHttpActionResult Preview([FromUri] RulePreviewModel model)
         {
