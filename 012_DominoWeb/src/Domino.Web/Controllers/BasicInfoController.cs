@@ -1,4 +1,5 @@
 using System.Web.Mvc;
+using System.Web.UI;
 using Domino.CommonResource.Constants;
 using Domino.Utility.Helper;
 using Domino.Web.Controllers.ControllersBase;
@@ -7,7 +8,7 @@ namespace Domino.Web.Controllers
 {
     public class BasicInfoController : MvcControllerBase
     {
-        [OutputCache(Duration = 1200, VaryByParam = "none")]
+        [OutputCache(Duration = 1200, VaryByParam = "none", Location = OutputCacheLocation.None)]
         public virtual ActionResult Index(string message)
         {
             ViewBag.ShowCaptcha = SystemConfigs.ShowCaptcha;
