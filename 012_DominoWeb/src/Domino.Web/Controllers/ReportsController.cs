@@ -81,7 +81,7 @@ namespace Domino.Web.Controllers
         [AllowAnonymous]
         public virtual ActionResult RenderChartFromSource(string sourceName, int tableTemplateId, string chartId)
         {
-            var source = FileUtility.ReadFileString($"~/Files/Temp/{sourceName}.txt");
+            var source = FileUtility.ReadFileString($"~/Files/Temp/{Path.GetFileName(sourceName)}.txt");
             var viewModels = source.ListFromJson<TableTemplateDataViewModel>();
             var data = viewModels.FirstOrDefault(a => a.Id == tableTemplateId);
             ChartRequestModel chartRequestModel = new ChartRequestModel { Data = data, ChartId = chartId };
