@@ -41,7 +41,7 @@ namespace Domino.Web.Filters
 
                 if (_controllersToCheck != null && _controllersToCheck.Any())
                 {
-                    if (actionContext.ActionArguments["model"] != null && actionContext.ActionArguments["model"] is IControllerNameHolder)
+                    if (actionContext.ActionArguments.ContainsKey("model") && actionContext.ActionArguments["model"] != null && actionContext.ActionArguments["model"] is IControllerNameHolder)
                     {
                         var controllerName = (actionContext.ActionArguments["model"] as IControllerNameHolder).ControllerName;
                         if (_controllersToCheck.Contains(controllerName) && ProcessInfoProvider.HaveConsolidationProcess(currentUserData.Period.Id))
