@@ -48,8 +48,9 @@ namespace Domino.Web
             ExecuteHandler.TryExecute(() =>
             {
 
-                if (url.ToLower().Contains(".xlsx") || url.ToLower().Contains(".pdf") || url.ToLower().Contains(".html")
-                    || url.ToLower().Contains(".dbuf"))
+                string path = app.Request.Url.LocalPath.ToLower();
+                if (path.EndsWith(".xlsx") || path.EndsWith(".pdf") || path.EndsWith(".html")
+                    || path.EndsWith(".dbuf"))
                 {
                     FileInfo file = new FileInfo(HostingEnvironment.MapPath(app.Request.Url.LocalPath));
                     if (!string.IsNullOrEmpty(app.Request.Url.LocalPath) && !app.Request.Url.LocalPath.ToLower().Contains("pdf/savedfiles"))
