@@ -918,7 +918,7 @@ namespace Domino.Web.Controllers.Api
                     return Ok(mappingBranch);
 
                 case ControllerName.TableTemplateBuilder:
-                    model.PeriodId = model.PeriodId == 0
+                    model.PeriodId = model.Period == 0
                         ? tokenData.Period.Id
                         : _periodService.Value.GetPeriodComparative(tokenData.Period.Id, model.Period);
                     var docIcons = _treeService.Value.GetConsolidateBranch<TreeBranchModel>(model.Id, model.PeriodId);
