@@ -327,7 +327,9 @@ namespace Domino.Web.Controllers.Api
                 else
                 {
                     model.IdList = tableIdList;
+                    var collectedWarnings = response.Warnings;
                     response = _tableService.Value.UpdateArchivedTables(model);
+                    response.Warnings.AddRange(collectedWarnings);
                 }
             }
             else
