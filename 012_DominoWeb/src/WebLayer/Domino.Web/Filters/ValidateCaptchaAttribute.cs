@@ -6,6 +6,7 @@ using Domino.ViewModels;
 using System;
 using System.Net;
 using System.Web;
+using System.Web.Caching;
 using System.Web.Mvc;
 
 namespace Domino.Web.Filters
@@ -70,6 +71,12 @@ namespace Domino.Web.Filters
             if ((DateTime.Now - DateTime.Parse(captchaCreatedTime)).TotalSeconds > 45)
             {
                 filterContext.Result = new HttpStatusCodeResult((HttpStatusCode)560);
+                return;
+            }
+            //each captcha cookie may be checked only once
+            if (HttpRuntime.Cache.Add("captcha_used_" + encriptedValue, true, null, DateTime.Now.AddSeconds(45), System.Web.Caching.Cache.NoSlidingExpiration, CacheItemPriority.Normal, null) != null)
+            {
+                filterContext.Result = new HttpStatusCodeResult((HttpStatusCode)559);
                 return;
             }
             //compair entered value with real value
