@@ -139,6 +139,8 @@ namespace Domino.Web.Controllers.Api
             var response = new ResponseWithPriorityModel<DynamicDocumentViewModel>();
             var document = _documentService.Value.GetDocument(model.Id, periodId, referencePeriodId);
             model.Name = document?.Title ?? string.Empty;
+            if (document == null)
+                return ResponseMessage(CustomResponseMessages.InsufficientInformation());
             var changedNodeIds = _tableService.Value.RemoveDocumentCalculationResult(new List<string> { model.Id }, periodId, referencePeriodId, userInfo.Company.CompanyType, userInfo.User.UserId);
             var isLowerPriority = _documentService.Value.IsLowerPriorityExist(periodId, referencePeriodId, document.Priority);
             _documentService.Value.Delete(model.Id, periodId, referencePeriodId);
