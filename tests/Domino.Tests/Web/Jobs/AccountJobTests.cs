@@ -12,6 +12,7 @@ using Domino.DomainClasses;
 using Domino.Security.Handler;
 using Domino.ServiceLayer;
 using Domino.Utility.CustomActionResults;
+using Domino.Utility.Extensions;
 using Domino.Utility.Helper;
 using Domino.ViewModels;
 using Xunit;
@@ -172,6 +173,30 @@ namespace Domino.Tests.Web.Jobs
                 Assert.Equal(CustomHttpStatusCodes.InvalidUsernamePassword, (CustomHttpStatusCodes)status);
                 Assert.Equal(1, user.AccessFailedCount);
                 Assert.False(site.Get<ITokenService>().HasToken("ali"));
+            }
+        }
+
+        [Fact]
+        public void AWrongPasswordNeitherSignsTheAdminInNorSignsTheSignedInUserOut()
+        {
+            using (var site = new JobSite())
+            {
+                SeedUser(site);
+                site.Db.OnProcedure(SqlStoreProcedures.SpGetListOfEntities, input => ((SpGetListOfEntitiesInput)input).IdList.Select(c => new CompanyViewModel { Id = c.Id, Name = "Holding" }));
+                var hash = CryptoHelper.HashPassword(Password);
+                var admin = UserNameHolderExtensions.GetSystemAdminUsername();
+                site.Db.Seed(new User { Id = "a1", UserName = admin, StateType = StateType.Active, PasswordHash = hash, ProfileCode = CryptoHelper.Encrypt("a1^" + hash) });
+                var account = site.Mvc<MvcAccount>();
+
+                var refused = Assert.IsType<CustomHttpStatusCodeResult>(account.GetToken(new LoginViewModel { UserName = admin, Password = "wrong" }));
+                Assert.Equal(CustomHttpStatusCodes.InvalidUsernamePassword, (CustomHttpStatusCodes)refused.StatusCode);
+                Assert.False(site.Get<ITokenService>().HasToken(admin));
+
+                // ali is signed in; a wrong password typed under his name leaves his token working
+                site.UseToken(MiniToken((TokenViewModel)Assert.IsType<JsonNetResult>(account.GetToken(new LoginViewModel { UserName = "ali", Password = Password })).ResponseBody));
+                Assert.IsType<CustomHttpStatusCodeResult>(site.Mvc<MvcAccount>().GetToken(new LoginViewModel { UserName = "ali", Password = "wrong" }));
+                var options = site.GetFrom("api/common/getcurrentoptions?defaultList=true");
+                Assert.True(options.IsSuccessStatusCode, Body(options));
             }
         }
 
