@@ -49,6 +49,7 @@ namespace Domino.Tests.Web.Jobs
                 Assert.True(r.StatusCode == HttpStatusCode.OK, r.Content?.ReadAsStringAsync().Result);
                 Assert.Equal("[[12]]+[[12]]-''7''", node.Formula);
                 Assert.Equal("[[1]]+[[1]]*[[2]]", site.Mongo.Documents("Document", 5).Single()["DocumentProperties"]["SourceFieldFormulas"][0]["Value"].AsString);
+                Assert.Equal("[{12}]*{2}", autoItem.BaseFormula);
                 Assert.Equal("OwnerShare[{12}]", autoItem.LeftSidePhrase);
 
                 Assert.Equal(HttpStatusCode.OK, site.Post("api/dominoendpoint/resetownershipformulas", null).StatusCode);
