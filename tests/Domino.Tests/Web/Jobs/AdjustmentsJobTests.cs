@@ -130,6 +130,30 @@ namespace Domino.Tests.Web.Jobs
         }
 
         [Fact]
+        public void BalancedDocumentOfARialTreeIsConfirmed()
+        {
+            using (var site = Open())
+            {
+                // A rial tree's document whose items balance: 100 debit on one node, 100 credit on another.
+                site.Db.Seed(new Tree { Id = 3, PeriodId = PeriodId, Name = "Rial", TreeType = TreeType.Mapping, CurrencyType = CurrencyType.Rial })
+                    .Seed(new Adjustment { Id = 2, PeriodId = PeriodId, TreeId = 3, Code = 100002, Priority = 2, Title = "Transfer", StateType = StateType.Active, ConfirmationState = ConfirmationState.Temporary })
+                    .Seed(new AdjustmentItem { Id = 6, AdjustmentId = 2, PeriodId = PeriodId, TreeId = 3, NodeId = NodeId, Code = 1, Priority = 1, Debtor = 100, AccountType = AccountType.Debtor, StateType = StateType.Active },
+                        new AdjustmentItem { Id = 7, AdjustmentId = 2, PeriodId = PeriodId, TreeId = 3, NodeId = 21, Code = 2, Priority = 2, Creditor = 100, AccountType = AccountType.Creditor, StateType = StateType.Active });
+                site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = 1, CompanyType = CompanyType.Subsidiary },
+                    new TokenPeriodInfo { StateType = StateType.Active, Id = PeriodId, ReferencePeriod = PeriodId, StartDate = Start, TimeEnd = End }, PermissionType.AdjustmentDocumentPutConfirmationType);
+
+                var response = site.Post("api/adjustmentdocument/putconfirmationtype", new { IdList = new[] { 2 }, ConfirmationState = ConfirmationState.Confirmed });
+                var body = JobSite.Json(response);
+
+                Assert.True(response.IsSuccessStatusCode && !body["errors"].Any(), body.ToString());
+                Assert.Equal(new[] { 2 }, body["successful"].Select(i => (int)i));
+                Assert.Empty(body["failed"]);
+                var confirmed = site.Db.Set<Adjustment>().Local.Single(a => a.Id == 2);
+                Assert.Equal(new object[] { ConfirmationState.Confirmed, "u1" }, new object[] { confirmed.ConfirmationState, confirmed.ConfirmedByUserId });
+            }
+        }
+
+        [Fact]
         public void ClosedPeriodTakesNoDocument()
         {
             using (var site = Open(closed: true))
