@@ -211,14 +211,15 @@ namespace Domino.Tests.Web.Jobs
                 var centerReport = AddTable(site, "Center report", 33, DynamicTableRole.None, Text("Center", 1), Text("Name", 2), Money("Total", 3), Money("Rows", 4));
                 site.Post("api/dominoendpoint/receivedata", new DataReceiverModel { TableCode = 30, PeriodId = PeriodId, ReferencePeriodId = ReferencePeriodId, Data = new List<string> { "C1;100", "C1;20", "C2;250" } });
                 site.Post("api/dominoendpoint/receivedata", new DataReceiverModel { TableCode = 31, PeriodId = PeriodId, ReferencePeriodId = ReferencePeriodId, Data = new List<string> { "C1;North", "C2;South" } });
-                // Payroll: a Computational document sets Pay by a formula, Note by a list of text columns, Total to a constant and Base by a
-                // list of number columns; Costs: a Column document sends the sum, count and average of its Amounts to the nodes of tree 910
+                // Payroll: a Computational document sets Pay by a formula, Note by a list of text columns, Total to a constant, Base by a list
+                // of number columns and Net by a bracketed formula, left to right ((Hours-Wage)+Rate); Costs: a Column document sends the sum,
+                // count and average of its Amounts to the nodes of tree 910
                 site.Db.Seed(new Tree { Id = 910, Name = "Costs", Code = "10002", Pattern = 5, PeriodId = PeriodId, CreatedByCategoryId = 1, TreeType = TreeType.NumeralTree });
                 var payroll = AddTable(site, "Payroll", 40, DynamicTableRole.None, Text("Employee", 1), new Field { Name = "Hours", Order = 2, DataType = TableEnums.DataType.Int }, Money("Wage", 3),
-                    new Field { Name = "Rate", Order = 4, DataType = TableEnums.DataType.Decimal }, Money("Pay", 5), Text("Note", 6), new Field { Name = "Total", Order = 7, DataType = TableEnums.DataType.Decimal }, Money("Base", 8));
+                    new Field { Name = "Rate", Order = 4, DataType = TableEnums.DataType.Decimal }, Money("Pay", 5), Text("Note", 6), new Field { Name = "Total", Order = 7, DataType = TableEnums.DataType.Decimal }, Money("Base", 8), Money("Net", 9));
                 var costs = AddTable(site, "Costs", 41, DynamicTableRole.None, Text("Code", 1), Money("Amount", 2));
                 site.Post("api/dominoendpoint/receivedata", new DataReceiverModel
-                { TableCode = 40, PeriodId = PeriodId, ReferencePeriodId = ReferencePeriodId, Data = new List<string> { "Sara;40;12.5;1.5;;x;;", "Ali;30;10;2;;y;;", "Reza;20;8;2.5;;z;;" } });
+                { TableCode = 40, PeriodId = PeriodId, ReferencePeriodId = ReferencePeriodId, Data = new List<string> { "Sara;40;12.5;1.5;;x;;;", "Ali;30;10;2;;y;;;", "Reza;20;8;2.5;;z;;;" } });
                 site.Post("api/dominoendpoint/receivedata", new DataReceiverModel { TableCode = 41, PeriodId = PeriodId, ReferencePeriodId = ReferencePeriodId, Data = new List<string> { "a;100", "b;250", "c;40", "d;10" } });
 
                 var ids = new List<string>
@@ -298,7 +299,8 @@ namespace Domino.Tests.Web.Jobs
                             new ComputeFieldFormula { FieldOrder = 5, ComputeType = ComputeType.Formula, Value = "[2]*[3]-[3]/[4]*2" },
                             new ComputeFieldFormula { FieldOrder = 6, ComputeType = ComputeType.Column, Value = new List<int> { 1, 6 } },
                             new ComputeFieldFormula { FieldOrder = 7, ComputeType = ComputeType.Formula, Value = "100" },
-                            new ComputeFieldFormula { FieldOrder = 8, ComputeType = ComputeType.Column, Value = new List<int> { 3, 4 } }
+                            new ComputeFieldFormula { FieldOrder = 8, ComputeType = ComputeType.Column, Value = new List<int> { 3, 4 } },
+                            new ComputeFieldFormula { FieldOrder = 9, ComputeType = ComputeType.Formula, Value = "([2]-[3]+[4])" }
                         }
                     }),
                     PostDocument(site, "Cost figures", DynamicDocumentType.Column, new ColumnDocumentProperties
@@ -330,7 +332,7 @@ namespace Domino.Tests.Web.Jobs
                 Assert.All(new[] { 35, 36, 37 }, code => Assert.Equal("A:1:10 A:2:10 B:5:25 C:3:-", Prices(code)));
                 Assert.Equal("C1:120:2 C2:250:1", Rows(32, "2", "1", "3"));
                 Assert.Equal("C1:North:120:2 C2:South:250:1", Rows(33, "1", "2", "3", "4"));
-                Assert.Equal("Ali:290:Aliy:100:12 Reza:153.6:Rezaz:100:10.5 Sara:483.33:Sarax:100:14", Rows(40, "1", "5", "6", "7", "8"));
+                Assert.Equal("Ali:290:Aliy:100:12:22 Reza:153.6:Rezaz:100:10.5:14.5 Sara:483.33:Sarax:100:14:29", Rows(40, "1", "5", "6", "7", "8", "9"));
                 var costFigures = site.Db.CallsOf(SqlStoreProcedures.SpUpdateNodeValues).Select(c => (SpUpdateNodeValuesInput)c.Item2).Last(u => u.NodeValues.Any(v => v.Value == 911));
                 Assert.Equal(new[] { "911:400", "912:4", "913:100" }, costFigures.NodeValues.OrderBy(v => v.Value).Select(v => $"{v.Value}:{v.Text}"));
 
