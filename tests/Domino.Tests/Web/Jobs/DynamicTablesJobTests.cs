@@ -106,6 +106,25 @@ namespace Domino.Tests.Web.Jobs
         }
 
         [Fact]
+        public void AVerySmallDecimalIsWrittenInTheExport()
+        {
+            using (var site = Open())
+            {
+                // 0.00001 is kept as a double whose text is "1E-05"; showing it must not fail the export.
+                var id = (string)JobSite.Json(site.Post("api/dynamictable/post", NewTable("Rates")))["models"][0]["id"];
+                var code = site.Mongo.Documents("Table", ReferencePeriodId).Single(d => d["Name"] == "Rates")["Code"].ToString();
+                Assert.Equal(HttpStatusCode.OK, site.Post("api/dominoendpoint/receivedata", new DataReceiverModel
+                {
+                    TableCode = int.Parse(code), PeriodId = PeriodId, ReferencePeriodId = ReferencePeriodId, Data = new List<string> { "A1;10;0.00001;R" }
+                }).StatusCode);
+                var excel = site.Post("api/filegenerator/postdownloadexcel", new { ControllerName = ControllerName.DynamicTableSearch, InputData = new { TableId = id, Columns = new[] { 1, 3 }, SortProperty = "2" } });
+                Assert.Equal(HttpStatusCode.OK, excel.StatusCode);
+                using (var package = new ExcelPackage(new FileInfo(HostingEnvironment.MapPath((string)JobSite.Json(site.GetFrom("api/dominoendpoint/getfilepath/" + JobSite.Json(excel)["model"]))))))
+                    Assert.Equal(new[] { "Code", "Rate", "A1", "0.00001" }, package.Workbook.Worksheets.First().Cells.Select(c => c.Text));
+            }
+        }
+
+        [Fact]
         public void ReceivingDataForAnUnknownTableIsRefused()
         {
             using (var site = Open())
