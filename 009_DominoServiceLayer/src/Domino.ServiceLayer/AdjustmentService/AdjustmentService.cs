@@ -1,6 +1,0 @@
-namespace Domino.ServiceLayer
-{
-    public partial class AdjustmentService : BaseSqlStoredService, IAdjustmentService
-    {
-    }
-}
