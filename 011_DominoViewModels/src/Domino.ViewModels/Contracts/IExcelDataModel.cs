@@ -1,11 +1,10 @@
-using Domino.CommonResource.Contracts;
+using Newtonsoft.Json;
 
 namespace Domino.ViewModels.Contracts
 {
-    public interface IExcelDataModel:IUserNameInfo, ICreatedByInfo
+    public interface IExcelDataModel
     {
-        int Id { get; set; }
-        string NetworkIp { get; set; }
+        [JsonIgnore]
         bool DecimalWithSeparator { get; set; }
     }
 }
