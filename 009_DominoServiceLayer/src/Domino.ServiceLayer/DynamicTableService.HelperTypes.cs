@@ -70,22 +70,22 @@ namespace Domino.ServiceLayer
 
             internal BsonElement BuildFlagElement(int a)
             {
-                return new BsonElement(string.Format(StringLookup.a(-737411326), a), 1);
+                return new BsonElement(string.Format(StringLookup.GetString(-737411326), a), 1);
             }
 
             internal BsonElement BuildTextElement(int a)
             {
-                return new BsonElement(string.Format(StringLookup.a(-737411326), a), string.Format(StringLookup.a(-737418317), a));
+                return new BsonElement(string.Format(StringLookup.GetString(-737411326), a), string.Format(StringLookup.GetString(-737418317), a));
             }
 
             internal BsonElement BuildDocumentElement(int a)
             {
-                return new BsonElement(string.Format(StringLookup.a(-737419194), a), new BsonDocument() { { StringLookup.a(-737419192), string.Format(StringLookup.a(-737418317), a) } });
+                return new BsonElement(string.Format(StringLookup.GetString(-737419194), a), new BsonDocument() { { StringLookup.GetString(-737419192), string.Format(StringLookup.GetString(-737418317), a) } });
             }
 
             internal BsonElement BuildNestedDocumentElement(int a)
             {
-                return new BsonElement(string.Format(StringLookup.a(-737419169), a), new BsonDocument() { { StringLookup.a(-737419192), string.Format(StringLookup.a(-737418317), a) } });
+                return new BsonElement(string.Format(StringLookup.GetString(-737419169), a), new BsonDocument() { { StringLookup.GetString(-737419192), string.Format(StringLookup.GetString(-737418317), a) } });
             }
 
             internal DynamicDocumentCalculationState ToCalculationState(DynamicDocumentViewModel a)
@@ -120,7 +120,7 @@ namespace Domino.ServiceLayer
 
             internal decimal ParseDecimalOrZero(string a)
             {
-                return decimal.Parse(string.IsNullOrEmpty(a) ? StringLookup.a(-737412769) : a);
+                return decimal.Parse(string.IsNullOrEmpty(a) ? StringLookup.GetString(-737412769) : a);
             }
 
             internal bool IsDefaultConditionalAccount(ConditionalDestinationAccountCode a)
@@ -187,17 +187,17 @@ namespace Domino.ServiceLayer
 
             internal decimal ParseDecimalValue(string a)
             {
-                return decimal.Parse(string.IsNullOrEmpty(a) ? StringLookup.a(-737412769) : a);
+                return decimal.Parse(string.IsNullOrEmpty(a) ? StringLookup.GetString(-737412769) : a);
             }
 
             internal decimal ParseFloorDecimal(string a)
             {
-                return NumberExtensions.RoundFloor(decimal.Parse(string.IsNullOrEmpty(a) ? StringLookup.a(-737412769) : a, NumberStyles.Float));
+                return NumberExtensions.RoundFloor(decimal.Parse(string.IsNullOrEmpty(a) ? StringLookup.GetString(-737412769) : a, NumberStyles.Float));
             }
 
             internal decimal ParseCeilingDecimal(string a)
             {
-                return NumberExtensions.RoundCeiling(decimal.Parse(string.IsNullOrEmpty(a) ? StringLookup.a(-737412769) : a, NumberStyles.Float));
+                return NumberExtensions.RoundCeiling(decimal.Parse(string.IsNullOrEmpty(a) ? StringLookup.GetString(-737412769) : a, NumberStyles.Float));
             }
 
             internal ObjectId GetRowObjectId(BsonDocument a)
@@ -288,7 +288,7 @@ namespace Domino.ServiceLayer
 
             internal BsonValue GetBsonValueByKey(BsonDocument a)
             {
-                return a[StringLookup.a(-737419167)];
+                return a[StringLookup.GetString(-737419167)];
             }
 
             internal bool IsCalculationTypeOneOrSeven(DestinationValueProperty a)
@@ -581,7 +581,7 @@ namespace Domino.ServiceLayer
 
             internal string FormatElementDecimal(BsonElement a)
             {
-                return a.Value.ToDecimal().ToString(new string('#', 28) + StringLookup.a(-737419145) + new string('#', 29));
+                return a.Value.ToDecimal().ToString(new string('#', 28) + StringLookup.GetString(-737419145) + new string('#', 29));
             }
         }
 
@@ -614,7 +614,7 @@ namespace Domino.ServiceLayer
             internal List<BsonDocument> BuildEmptyResultWithError()
             {
                 ErrorResult = new ErrorMessage() { Code = ErrorCodes.CancelCalculationDueToCalculationError };
-                ErrorResult.KeyValues.Add(new KeyValuePair() { Key = StringLookup.a(-737411896), Value = DocumentModel.Title });
+                ErrorResult.KeyValues.Add(new KeyValuePair() { Key = StringLookup.GetString(-737411896), Value = DocumentModel.Title });
                 return new List<BsonDocument>();
             }
         }
@@ -663,9 +663,9 @@ namespace Domino.ServiceLayer
                         .Set<BsonDocument, string>(DynamicTitles.UpdatedFields, updatedFields);
                     foreach (int fieldOrder in fieldOrders)
                     {
-                        if (row.TryGetValue(string.Format(StringLookup.a(-737411326), fieldOrder), out value))
+                        if (row.TryGetValue(string.Format(StringLookup.GetString(-737411326), fieldOrder), out value))
                         {
-                            update = update.Set<BsonDocument, BsonValue>(string.Format(StringLookup.a(-737411326), fieldOrder), value);
+                            update = update.Set<BsonDocument, BsonValue>(string.Format(StringLookup.GetString(-737411326), fieldOrder), value);
                         }
                     }
                     writeModels.Add(new UpdateOneModel<BsonDocument>(filter, update));
@@ -679,7 +679,7 @@ namespace Domino.ServiceLayer
                 return new ErrorMessage()
                 {
                     Code = ErrorCodes.CancelCalculationDueToUpdateError,
-                    KeyValues = { new KeyValuePair() { Key = StringLookup.a(-737411896), Value = Document.Title } }
+                    KeyValues = { new KeyValuePair() { Key = StringLookup.GetString(-737411896), Value = Document.Title } }
                 };
             }
         }
@@ -722,7 +722,7 @@ namespace Domino.ServiceLayer
             {
                 if (a.ComputeType == ComputeType.Formula)
                 {
-                    return Regex.IsMatch(a.Value?.ToString() ?? a.Formula, string.Format(StringLookup.a(-737419140), OrderNumber));
+                    return Regex.IsMatch(a.Value?.ToString() ?? a.Formula, string.Format(StringLookup.GetString(-737419140), OrderNumber));
                 }
                 return false;
             }
@@ -840,7 +840,7 @@ namespace Domino.ServiceLayer
             internal void AddFatalCalculationError()
             {
                 ErrorMessage error = new ErrorMessage() { Code = ErrorCodes.CancelCalculationFatalError };
-                error.KeyValues.Add(new KeyValuePair() { Key = StringLookup.a(-737411896), Value = Apportion.Document.Title });
+                error.KeyValues.Add(new KeyValuePair() { Key = StringLookup.GetString(-737411896), Value = Apportion.Document.Title });
                 Process.Output.Errors.Add(error);
             }
         }

@@ -393,21 +393,21 @@ namespace Domino.ServiceLayer
 
         private ErrorMessage CreateErrorMessage(NodeViewModel node, string code, NodeViewModel relatedNode, NodeFormulaModel formula)
         {
-            string nodeName = (node.DisplayName ?? node.Name) + StringLookup.a(-737418424) + (node.DisplayCode ?? node.Code) + StringLookup.a(-737412022);
-            var errorMessage = new ErrorMessage() { Code = code, PropertyName = StringLookup.a(-737412058) };
-            errorMessage.KeyValues.Add(new KeyValuePair() { Key = StringLookup.a(-737412056), Value = nodeName });
+            string nodeName = (node.DisplayName ?? node.Name) + StringLookup.GetString(-737418424) + (node.DisplayCode ?? node.Code) + StringLookup.GetString(-737412022);
+            var errorMessage = new ErrorMessage() { Code = code, PropertyName = StringLookup.GetString(-737412058) };
+            errorMessage.KeyValues.Add(new KeyValuePair() { Key = StringLookup.GetString(-737412056), Value = nodeName });
             errorMessage.KeyValues.Add(new KeyValuePair()
             {
-                Key = StringLookup.a(-737411896),
+                Key = StringLookup.GetString(-737411896),
                 Value = (node.Id == 0 ? node.ClientId : node.Id.ToString()) ?? string.Empty
             });
 
             if (formula != null)
             {
                 string formulaDescription = formula.FormulaType == FormulaType.NodeFormula
-                    ? string.Format(StringLookup.a(-737422637), formula.TargetNode, formula.Formula)
-                    : string.Format(StringLookup.a(-737411326), formula.ItemId);
-                errorMessage.KeyValues.Add(new KeyValuePair() { Key = StringLookup.a(-737417272), Value = formulaDescription });
+                    ? string.Format(StringLookup.GetString(-737422637), formula.TargetNode, formula.Formula)
+                    : string.Format(StringLookup.GetString(-737411326), formula.ItemId);
+                errorMessage.KeyValues.Add(new KeyValuePair() { Key = StringLookup.GetString(-737417272), Value = formulaDescription });
             }
 
             if (relatedNode == null)
@@ -415,8 +415,8 @@ namespace Domino.ServiceLayer
                 return errorMessage;
             }
 
-            string relatedNodeName = (relatedNode.DisplayName ?? relatedNode.Name) + StringLookup.a(-737418424) + (relatedNode.DisplayCode ?? relatedNode.Code) + StringLookup.a(-737412022);
-            errorMessage.KeyValues.Add(new KeyValuePair() { Key = StringLookup.a(-737422619), Value = relatedNodeName });
+            string relatedNodeName = (relatedNode.DisplayName ?? relatedNode.Name) + StringLookup.GetString(-737418424) + (relatedNode.DisplayCode ?? relatedNode.Code) + StringLookup.GetString(-737412022);
+            errorMessage.KeyValues.Add(new KeyValuePair() { Key = StringLookup.GetString(-737422619), Value = relatedNodeName });
             return errorMessage;
         }
 

@@ -167,24 +167,24 @@ namespace Domino.ServiceLayer
                     var period = periods.FirstOrDefault(p => p.Id == treeSetting.PeriodId);
                     var company = companies.FirstOrDefault(c => c.Value == period.CreatedByCategoryId);
                     var consolidatedIds = treeSetting.ConsolidatedSetting.Intersect(companyIds).ToList();
-                    string companyNames = string.Join(StringLookup.a(-737412626), companies.Where(c => consolidatedIds.Contains(c.Value)).Select(c => c.Text));
+                    string companyNames = string.Join(StringLookup.GetString(-737412626), companies.Where(c => consolidatedIds.Contains(c.Value)).Select(c => c.Text));
                     var error = new ErrorMessage
                     {
                         Code = ErrorCodes.UnableToDeleteCompanyDueToDescendentPeriodUse
                     };
                     error.KeyValues.Add(new KeyValuePair
                     {
-                        Key = StringLookup.a(-737417408),
+                        Key = StringLookup.GetString(-737417408),
                         Value = company.Text
                     });
                     error.KeyValues.Add(new KeyValuePair
                     {
-                        Key = StringLookup.a(-737412506),
+                        Key = StringLookup.GetString(-737412506),
                         Value = period.Title
                     });
                     error.KeyValues.Add(new KeyValuePair
                     {
-                        Key = StringLookup.a(-737411896),
+                        Key = StringLookup.GetString(-737411896),
                         Value = companyNames
                     });
                     errors.Add(error);

@@ -263,7 +263,7 @@ namespace Domino.ServiceLayer
         {
             var firstPeriodValue = "0";
 
-            var companyId = extractCode[1] == string.Format(StringLookup.a(-737411326), currentCompanyId) ? 0 : int.Parse(extractCode[1]);
+            var companyId = extractCode[1] == string.Format(StringLookup.GetString(-737411326), currentCompanyId) ? 0 : int.Parse(extractCode[1]);
             var flatPeriodNodeValues = nodeValues.Where(c => c.NodeId == node.Id).ToList();
 
             var periodNodeValue = companyId == 0 ? flatPeriodNodeValues.Where(c => c.NodeId == node.Id).ToList() : flatPeriodNodeValues.Where(c => c.NodeId == node.Id && c.CompanyId == companyId).ToList();

@@ -31,7 +31,7 @@ namespace Domino.ServiceLayer
             { -737422619, "RelatedNodeName" },
         };
 
-        public static string a(int id)
+        public static string GetString(int id)
         {
             return Strings[id];
         }
