@@ -206,22 +206,22 @@ namespace Domino.ServiceLayer
             var errors = new List<ErrorMessage>();
             if (model.IsRootGroup)
             {
-                var rootGroupResult = this.a(model.PeriodId, model.CompanyId, model.RootGroup, model.ConsolidationCompaniesToAdd, model.ReferencePeriod);
+                var rootGroupResult = AddConsolidationNodesUnderRootGroup(model.PeriodId, model.CompanyId, model.RootGroup, model.ConsolidationCompaniesToAdd, model.ReferencePeriod);
                 errors.AddRange(rootGroupResult.Item1);
                 model.AddedConsolidationNodes.AddRange(rootGroupResult.Item2);
             }
             else if (model.CompanyType == CompanyType.Consolidated)
             {
-                var rootGroupResult = this.a(model.PeriodId, model.CompanyId, model.RootGroup, model.ConsolidationCompaniesToAdd, model.ReferencePeriod);
+                var rootGroupResult = AddConsolidationNodesUnderRootGroup(model.PeriodId, model.CompanyId, model.RootGroup, model.ConsolidationCompaniesToAdd, model.ReferencePeriod);
                 errors.AddRange(rootGroupResult.Item1);
                 model.AddedConsolidationNodes.AddRange(rootGroupResult.Item2);
-                var companyResult = cyw(model.PeriodId, model.ConsolidationCompaniesToAdd);
+                var companyResult = AddConsolidationNodesUnderPeriodParents(model.PeriodId, model.ConsolidationCompaniesToAdd);
                 errors.AddRange(companyResult.Item1);
                 model.AddedConsolidationNodes.AddRange(companyResult.Item2);
             }
             else
             {
-                var companyResult = cyw(model.PeriodId, model.ConsolidationCompaniesToAdd);
+                var companyResult = AddConsolidationNodesUnderPeriodParents(model.PeriodId, model.ConsolidationCompaniesToAdd);
                 errors.AddRange(companyResult.Item1);
                 model.AddedConsolidationNodes.AddRange(companyResult.Item2);
             }

@@ -240,7 +240,7 @@ namespace Domino.ServiceLayer
         /// <summary>
         /// گره های تلفیقی شرکت ها زیر گره گروه ریشه
         /// </summary>
-        private Tuple<List<ErrorMessage>, List<NodeViewModel>> a(int periodId, int companyId, int rootGroup, List<int> companyIds, int? referencePeriod)
+        private Tuple<List<ErrorMessage>, List<NodeViewModel>> AddConsolidationNodesUnderRootGroup(int periodId, int companyId, int rootGroup, List<int> companyIds, int? referencePeriod)
         {
             var rootGroupNodes = GetConsolidationParentNodes(periodId).Where(n => n.CreatedByCategoryId == rootGroup).ToList();
             return AddConsolidationNodesUnder(periodId, companyId, rootGroupNodes, companyIds, referencePeriod);
@@ -249,7 +249,7 @@ namespace Domino.ServiceLayer
         /// <summary>
         /// گره های تلفیقی شرکت ها زیر همه گره های والد تلفیق دوره
         /// </summary>
-        private Tuple<List<ErrorMessage>, List<NodeViewModel>> cyw(int periodId, List<int> companyIds)
+        private Tuple<List<ErrorMessage>, List<NodeViewModel>> AddConsolidationNodesUnderPeriodParents(int periodId, List<int> companyIds)
         {
             var parents = GetConsolidationParentNodes(periodId);
             var period = periodSet.FirstOrDefault(p => p.Id == periodId);
