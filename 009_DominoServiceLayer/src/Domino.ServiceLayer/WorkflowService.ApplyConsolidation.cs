@@ -54,7 +54,7 @@ namespace Domino.ServiceLayer
                 }
             }
 
-            public async Task ApplyConsolidationKepliatAsync()
+            public async Task ApplyConsolidationRecalculationAsync()
             {
                 try
                 {

@@ -202,7 +202,7 @@ namespace Domino.ServiceLayer
         {
             var consolidationFlow = new ConsolidationFlow(this, processInput, processUpdateModel);
             await consolidationFlow.ApplyConsolidationAsync();
-            if (ContinueProcessing(processUpdateModel)) await consolidationFlow.ApplyConsolidationKepliatAsync();
+            if (ContinueProcessing(processUpdateModel)) await consolidationFlow.ApplyConsolidationRecalculationAsync();
             ContinueProcessing(processUpdateModel);
         }
 
