@@ -15,9 +15,9 @@ namespace Domino.ServiceLayer
         private List<ErrorMessage> ValidateMovedNodes(TreeSyncModel model, List<TreeChangeLogViewModel> changeLogs, List<int> nodeToRemove)
         {
             var errors = new List<ErrorMessage>();
-            var movedNodeIdsInCommon = changeLogs.Select(psm => psm.NodeId).ToList();
-            var list = model.ReferenceNodes.Where(nvm => movedNodeIdsInCommon.Any(ri => ri == nvm.Id)).ToList();
-            var parentIds = list.Select(psm => psm.ParentId.GetValueOrDefault()).Except(list.Select(psm => psm.Id)).ToList();
+            var movedNodeIdsInCommon = changeLogs.Select(log => log.NodeId).ToList();
+            var list = model.ReferenceNodes.Where(node => movedNodeIdsInCommon.Any(ri => ri == node.Id)).ToList();
+            var parentIds = list.Select(node => node.ParentId.GetValueOrDefault()).Except(list.Select(node => node.Id)).ToList();
 
             var referenceNodeList = GetNodesByIdList(parentIds, model.PeriodId, false, false);
 
@@ -25,9 +25,9 @@ namespace Domino.ServiceLayer
             foreach (TreeChangeLogViewModel log in changeLogs)
             {
                 NodeViewModel referenceNode =
-                    model.ReferenceNodes.FirstOrDefault(crvm => crvm.Id == log.NodeId);
+                    model.ReferenceNodes.FirstOrDefault(node => node.Id == log.NodeId);
 
-                NodeViewModel currentNode = model.CurrentNodes.FirstOrDefault(tolm => tolm.Id == log.NodeId);
+                NodeViewModel currentNode = model.CurrentNodes.FirstOrDefault(node => node.Id == log.NodeId);
 
                 if (referenceNode == null || currentNode == null)
                     continue;
@@ -38,8 +38,8 @@ namespace Domino.ServiceLayer
                 if (referenceNode.ParentId == model.Id)
                     continue;
 
-                var parentNode = referenceNodeList.FirstOrDefault(psm => psm.Id == referenceNode.ParentId);
-                if (parentNode == null && !nodeToRemove.Any(psm => psm == referenceNode.ParentId))
+                var parentNode = referenceNodeList.FirstOrDefault(node => node.Id == referenceNode.ParentId);
+                if (parentNode == null && !nodeToRemove.Any(id => id == referenceNode.ParentId))
                 {
                     var error = new ErrorMessage { Code = ErrorCodes.UnableToSyncMoveDueToMissedParent };
                     error.KeyValues.Add(new KeyValuePair()
@@ -60,7 +60,7 @@ namespace Domino.ServiceLayer
             if (nodeWhichShouldBeRemoved.Count == 0)
                 return errors;
 
-            var commonNodes = referenceNodeList.Where(nvm => nodeWhichShouldBeRemoved.Any(ri => ri == nvm.Id)).ToList();
+            var commonNodes = referenceNodeList.Where(node => nodeWhichShouldBeRemoved.Any(ri => ri == node.Id)).ToList();
             var typeChangeError = model.CompanyType == CompanyType.Standard
                 ? ValidateBranchTypeChange(commonNodes, model.Tree, model.PeriodId, model.CompanyId)
                 : ValidateLeafTypeChange(commonNodes, model.Tree, model.PeriodId, model.CompanyId);
@@ -73,12 +73,12 @@ namespace Domino.ServiceLayer
         private List<ErrorMessage> ValidateRepeatedCodes(TreeSyncModel model, List<TreeChangeLogViewModel> changeLogs)
         {
             var res = new List<ErrorMessage>();
-            var changedNodeIds = changeLogs.Select(psm => psm.NodeId).ToList();
-            var refNodes = model.ReferenceNodes.Where(nvm => changedNodeIds.Any(ri => ri == nvm.Id)).ToList();
-            var currNodeIds = refNodes.Select(crvm => crvm.Id).Intersect(model.CurrentNodes.Select(tolm => tolm.Id)).ToList();
+            var changedNodeIds = changeLogs.Select(log => log.NodeId).ToList();
+            var refNodes = model.ReferenceNodes.Where(node => changedNodeIds.Any(ri => ri == node.Id)).ToList();
+            var currNodeIds = refNodes.Select(node => node.Id).Intersect(model.CurrentNodes.Select(node => node.Id)).ToList();
 
             var list = refNodes
-                .Where(tolm => currNodeIds.Any(one => one == tolm.Id))
+                .Where(node => currNodeIds.Any(id => id == node.Id))
                 .Select(x => new SelectItem { Value = x.Id, Text = x.DisplayCode })
                 .ToList();
             var repeatedItems = BuildCompanyNodeValues(list, model.PeriodId);
@@ -87,7 +87,7 @@ namespace Domino.ServiceLayer
             {
                 foreach (SelectItem sele in repeatedItems)
                 {
-                    var node = refNodes.FirstOrDefault(tvm => tvm.Id == sele.Value);
+                    var node = refNodes.FirstOrDefault(refNode => refNode.Id == sele.Value);
                     var error = new ErrorMessage { Code = ErrorCodes.UnableToSyncCodeDueToRepeatedCode };
                     error.KeyValues.Add(new KeyValuePair()
                     {
@@ -191,7 +191,7 @@ namespace Domino.ServiceLayer
             var valueArray = new List<ValueConnection>();
             foreach (TreeChangeLogViewModel model in changeLogs)
             {
-                NodeViewModel node = referenceNodes.FirstOrDefault(crvm => crvm.Id == model.NodeId);
+                NodeViewModel node = referenceNodes.FirstOrDefault(referenceNode => referenceNode.Id == model.NodeId);
                 if (node == null)
                     continue;
                 var obj = new ValueConnection()
@@ -210,8 +210,8 @@ namespace Domino.ServiceLayer
             var nodeWhichShouldBeRemoved = new List<int>();
             foreach (TreeChangeLogViewModel model in changeLogs)
             {
-                NodeViewModel refNode = referenceNodes.FirstOrDefault(crvm => crvm.Id == model.NodeId);
-                NodeViewModel currNode = currentNodes.FirstOrDefault(tolm => tolm.Id == model.NodeId);
+                NodeViewModel refNode = referenceNodes.FirstOrDefault(node => node.Id == model.NodeId);
+                NodeViewModel currNode = currentNodes.FirstOrDefault(node => node.Id == model.NodeId);
 
                 if (refNode is null || currNode is null || refNode.NodeType == currNode.NodeType)
                     continue;
@@ -236,21 +236,21 @@ namespace Domino.ServiceLayer
         private Tuple<List<int>, TreeChangeLogModel> ProcessMoveLogs(TreeSyncModel model, List<TreeChangeLogViewModel> logsModels)
         {
             TreeChangeLogModel changeLogModel = mapper.Map<TreeChangeLogModel>(model);
-            var movedNodeIds = logsModels.Select(psm => psm.NodeId).ToList();
-            var referenceNodes = model.ReferenceNodes.Where(nvm => movedNodeIds.Any(one => one == nvm.Id)).OrderBy(nvm => nvm.Depth).ToList();
+            var movedNodeIds = logsModels.Select(log => log.NodeId).ToList();
+            var referenceNodes = model.ReferenceNodes.Where(node => movedNodeIds.Any(id => id == node.Id)).OrderBy(node => node.Depth).ToList();
             if (model.Tree.TreeType == TreeType.Standard)
             {
-                if (referenceNodes.Any(crvm => !crvm.DisplayCode.IsNullOrEmpty()))
+                if (referenceNodes.Any(node => !node.DisplayCode.IsNullOrEmpty()))
                 {
                     TreeSetting setting = GetTreeSetting(model.PeriodId, TreeSettingType.AutoMultipleMove);
                     if (bool.TryParse(setting?.Setting, out var autoMultipleMove) && autoMultipleMove)
                     {
-                        referenceNodes.RemoveAll(crvm => !crvm.DisplayCode.IsNullOrEmpty());
+                        referenceNodes.RemoveAll(node => !node.DisplayCode.IsNullOrEmpty());
                     }
                 }
             }
 
-            var parentList = referenceNodes.Select(crvm => crvm.ParentId.GetValueOrDefault()).Except(referenceNodes.Select(crvm => crvm.Id)).ToList();
+            var parentList = referenceNodes.Select(node => node.ParentId.GetValueOrDefault()).Except(referenceNodes.Select(node => node.Id)).ToList();
             var allNodes = GetNodesByIdList(parentList.Distinct().ToList(), model.PeriodId, false, false);
             var valueArray = new List<int>();
             var nodeDbList = new List<DbNode>();
@@ -263,7 +263,7 @@ namespace Domino.ServiceLayer
                     continue;
                 }
 
-                NodeViewModel parent = allNodes.FirstOrDefault(crvm => crvm.Id == node.ParentId);
+                NodeViewModel parent = allNodes.FirstOrDefault(candidate => candidate.Id == node.ParentId);
                 if(parent != null)
                 {
                     node.Depth = parent.Depth + 1;
@@ -273,7 +273,7 @@ namespace Domino.ServiceLayer
                 }
                 else
                 {
-                    int parentDepth = nodeDbList.FirstOrDefault(crvm => crvm.Id == node.ParentId).Depth;
+                    int parentDepth = nodeDbList.FirstOrDefault(dbNode => dbNode.Id == node.ParentId).Depth;
                     node.Depth = parentDepth + 1;
                     nodeDbList.Add(mapper.Map<DbNode>(node));
                 }
