@@ -26,7 +26,7 @@ namespace Domino.ServiceLayer
     {
         public void DeleteNodeMappingHistories(MappingDataDeleteModel model)
         {
-            _uow.DeleteFromQuery<NodeMappingHistory>(lnm => lnm.PeriodId == model.PeriodId && lnm.TreeId == model.TreeId && model.IdList.Contains(lnm.SourceNodeId));
+            _uow.DeleteFromQuery<NodeMappingHistory>(history => history.PeriodId == model.PeriodId && history.TreeId == model.TreeId && model.IdList.Contains(history.SourceNodeId));
         }
 
         public ReturnModel<string> GetNodeMappingReport(int periodId, int treeId, int companyId, CompanyType companyType)
@@ -49,7 +49,7 @@ namespace Domino.ServiceLayer
             string activePeriod = string.Empty, treeName = string.Empty;
             if (treeNodes.IsAny())
             {
-                var period = periodSet.FirstOrDefault(lnm => lnm.Id == periodId);
+                var period = periodSet.FirstOrDefault(p => p.Id == periodId);
                 activePeriod = period?.Title;
                 historyMappedNodes = BuildHistoryModels(mapABs, periodId, period.GroupPeriod.Value, treeNodes);
                 treeName = treeService.GetTree<TreeViewModel>(treeId, periodId).Name;
@@ -70,16 +70,16 @@ namespace Domino.ServiceLayer
             {
                 case MappingSide.Destination:
                     {
-                        var existedNodes = nodes.Where(lnm => lnm.Disabled == false).Select(lnm => lnm.Id).ToList();
+                        var existedNodes = nodes.Where(node => node.Disabled == false).Select(node => node.Id).ToList();
                         var nodeMappings = GetMappings(rootId, model.SheetId, model.PeriodId, existedNodes);
                         FindUnmappedBranchIds(nodes, nodeMappings, model.SheetId);
                     }
                     break;
                 case MappingSide.Source:
                     {
-                        var existedNodes = nodes.Where(lnm => lnm.Disabled == false).Select(lnm => lnm.Id).ToList();
+                        var existedNodes = nodes.Where(node => node.Disabled == false).Select(node => node.Id).ToList();
                         var nodeMappings = GetNodeMappings(model.PeriodId, rootId, existedNodes);
-                        FindUnmappedBranchIds(nodes, nodeMappings.SelectMany(lnm => lnm.NodeMappingSources).Select(lnm => lnm.SourceNodeId).ToList(), model.PeriodId);
+                        FindUnmappedBranchIds(nodes, nodeMappings.SelectMany(mapping => mapping.NodeMappingSources).Select(source => source.SourceNodeId).ToList(), model.PeriodId);
 
                     }
                     break;
@@ -98,10 +98,10 @@ namespace Domino.ServiceLayer
         {
             if (leavesUnderNode == null || !leavesUnderNode.IsAny())
             {
-                return nodeMappingSet.Include(lnmclndnss => lnmclndnss.NodeMappingSources).Where(lnm => lnm.PeriodId == periodId && lnm.TreeId == treeId && lnm.DestinationNodeId == destinationNode).SelectMany(lnm => lnm.NodeMappingSources).Select(lnms => lnms.SourceNodeId).ToList();
+                return nodeMappingSet.Include(mapping => mapping.NodeMappingSources).Where(mapping => mapping.PeriodId == periodId && mapping.TreeId == treeId && mapping.DestinationNodeId == destinationNode).SelectMany(mapping => mapping.NodeMappingSources).Select(source => source.SourceNodeId).ToList();
             }
 
-            return nodeMappingSet.Include(lnmclndnss => lnmclndnss.NodeMappingSources).Where(lnm => lnm.PeriodId == periodId && lnm.TreeId == treeId && leavesUnderNode.Contains(lnm.DestinationNodeId)).SelectMany(lnm => lnm.NodeMappingSources).Select(lnm => lnm.SourceNodeId).ToList();
+            return nodeMappingSet.Include(mapping => mapping.NodeMappingSources).Where(mapping => mapping.PeriodId == periodId && mapping.TreeId == treeId && leavesUnderNode.Contains(mapping.DestinationNodeId)).SelectMany(mapping => mapping.NodeMappingSources).Select(source => source.SourceNodeId).ToList();
         }
 
         public void CopyPeriodNodeMappings(int sourcePeriodId, int destinationPeriodId, string userId, List<int> excludedNodes)
@@ -112,7 +112,7 @@ namespace Domino.ServiceLayer
         public MappingDataAddModel AutoSetNodeMappingBasedOnParentMapping(int treeId, int periodId, List<int> newNodes)
         {
             var nodes = treeService.GetNodesByIdList(newNodes, periodId);
-            var parents = nodes.Where(lnm => lnm.ParentId != null).Select(lnm => lnm.ParentId.Value).Distinct().ToList();
+            var parents = nodes.Where(node => node.ParentId != null).Select(node => node.ParentId.Value).Distinct().ToList();
             if (!parents.IsAny())
             {
                 return null;
@@ -124,7 +124,7 @@ namespace Domino.ServiceLayer
                 return null;
             }
 
-            var destinationNodes = parentMappings.Where(lnm => lnm.NodeMappingSources.Any(lnms => parents.Contains(lnms.SourceNodeId))).Select(lnm => lnm.DestinationNodeId).ToList();
+            var destinationNodes = parentMappings.Where(mapping => mapping.NodeMappingSources.Any(source => parents.Contains(source.SourceNodeId))).Select(mapping => mapping.DestinationNodeId).ToList();
             if (!destinationNodes.IsAny())
             {
                 return null;
@@ -136,21 +136,21 @@ namespace Domino.ServiceLayer
                 TreeId = treeId
             };
 
-            foreach (var mapping in parentMappings.Where(lnm => destinationNodes.Contains(lnm.DestinationNodeId)).ToList())
+            foreach (var mapping in parentMappings.Where(parentMapping => destinationNodes.Contains(parentMapping.DestinationNodeId)).ToList())
             {
-                var failiarSourceNodeIds = mapping.NodeMappingSources.Select(lnm => lnm.SourceNodeId).Intersect(parents).ToList();
+                var failiarSourceNodeIds = mapping.NodeMappingSources.Select(source => source.SourceNodeId).Intersect(parents).ToList();
                 var ultimateSourceNodeIds = new List<int>();
                 while (failiarSourceNodeIds.IsAny())
                 {
-                    var failiarNodes = nodes.Where(lnm => lnm.ParentId.HasValue && failiarSourceNodeIds.Contains(lnm.ParentId.Value)).ToList();
+                    var failiarNodes = nodes.Where(node => node.ParentId.HasValue && failiarSourceNodeIds.Contains(node.ParentId.Value)).ToList();
 
-                    ultimateSourceNodeIds.AddRange(failiarNodes.Select(lnm => lnm.Id));
+                    ultimateSourceNodeIds.AddRange(failiarNodes.Select(node => node.Id));
 
                     failiarSourceNodeIds.Clear();
-                    failiarSourceNodeIds = failiarNodes.Where(lnm => lnm.IsLeaf == false).Select(lnm => lnm.Id).ToList();
+                    failiarSourceNodeIds = failiarNodes.Where(node => node.IsLeaf == false).Select(node => node.Id).ToList();
                 }
 
-                ultimateSourceNodeIds.ForEach(lnm => NodeMappingAdd(mapping, lnm));
+                ultimateSourceNodeIds.ForEach(sourceNodeId => NodeMappingAdd(mapping, sourceNodeId));
 
                 _uow.MarkAsChanged(mapping);
                 model.SuccessfulMappedNodeList.Add(mapping.DestinationNodeId, ultimateSourceNodeIds);
