@@ -95,10 +95,10 @@ namespace Domino.ServiceLayer
         /// </summary>
         private DynamicTablePageModel GetTablePage(DynamicTableFilterModel filterModel)
         {
-            var huruf = FindScheme(filterModel.TableId, filterModel.PeriodId, filterModel.ReferencePeriodId);
-            if (huruf == null) return new DynamicTablePageModel();
+            var table = FindScheme(filterModel.TableId, filterModel.PeriodId, filterModel.ReferencePeriodId);
+            if (table == null) return new DynamicTablePageModel();
             var filter = BuildPeriodIdFilter(filterModel.PeriodId);
-            return BuildDynamicPage(huruf, filter, filterModel);
+            return BuildDynamicPage(table, filter, filterModel);
         }
 
         private DynamicTablePageModel GetExpenseCenterTablePage(DynamicTableFilterModel filterModel)
