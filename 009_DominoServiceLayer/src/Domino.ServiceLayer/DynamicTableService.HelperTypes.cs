@@ -225,18 +225,6 @@ namespace Domino.ServiceLayer
                 return a.Default;
             }
 
-            internal void PlaceholderStepOne()
-            {
-            }
-
-            internal void PlaceholderStepTwo()
-            {
-            }
-
-            internal void PlaceholderStepThree()
-            {
-            }
-
             internal bool IsRightSideTypeEight(ConditionSet a)
             {
                 return a.RightSidePhraseType == DocumentConditionalPhraseType.Field;
@@ -262,30 +250,6 @@ namespace Domino.ServiceLayer
                 return a.CalculationValueType == CalculationValueType.Sum;
             }
 
-            internal void PlaceholderStepFour()
-            {
-            }
-
-            internal void PlaceholderStepFive()
-            {
-            }
-
-            internal void PlaceholderStepSix()
-            {
-            }
-
-            internal void PlaceholderStepSeven()
-            {
-            }
-
-            internal void PlaceholderStepEight()
-            {
-            }
-
-            internal void PlaceholderStepNine()
-            {
-            }
-
             internal BsonValue GetBsonValueByKey(BsonDocument a)
             {
                 return a[StringLookup.GetString(-737419167)];
@@ -294,18 +258,6 @@ namespace Domino.ServiceLayer
             internal bool IsCalculationTypeOneOrSeven(DestinationValueProperty a)
             {
                 return a.CalculationValueType == CalculationValueType.Number || a.CalculationValueType == CalculationValueType.Text;
-            }
-
-            internal void PlaceholderStepTen()
-            {
-            }
-
-            internal void PlaceholderStepEleven()
-            {
-            }
-
-            internal void PlaceholderStepTwelve()
-            {
             }
 
             internal bool IsCalculationTypeFourCheck(DestinationValueProperty a)
@@ -326,14 +278,6 @@ namespace Domino.ServiceLayer
             internal int ParseRightSidePhraseInt(ConditionSet a)
             {
                 return int.Parse(a.RightSidePhrase);
-            }
-
-            internal void PlaceholderStepThirteen()
-            {
-            }
-
-            internal void PlaceholderStepFourteen()
-            {
             }
 
             internal AggregationResult ToAggregationResult(BsonDocument a)
@@ -431,18 +375,6 @@ namespace Domino.ServiceLayer
                 return Convert.ToInt32(a.Value);
             }
 
-            internal void PlaceholderStepFifteen()
-            {
-            }
-
-            internal void PlaceholderStepSixteen()
-            {
-            }
-
-            internal void PlaceholderStepSeventeen()
-            {
-            }
-
             internal int GetDestinationFieldAlt(DestinationValueProperty a)
             {
                 return a.DestinationField;
@@ -501,22 +433,6 @@ namespace Domino.ServiceLayer
             internal bool IsNotTableColumn(string a)
             {
                 return !Regex.IsMatch(a, FormulaGeneratorPatterns.TableColumn);
-            }
-
-            internal void PlaceholderStepEighteen()
-            {
-            }
-
-            internal void PlaceholderStepNineteen()
-            {
-            }
-
-            internal void PlaceholderStepTwenty()
-            {
-            }
-
-            internal void PlaceholderStepTwentyOne()
-            {
             }
 
             internal bool IsTableColumn(string a)
