@@ -12,7 +12,7 @@ using Domino.ViewModels;
 namespace Domino.ServiceLayer
 {
     /// <summary>
-    /// اسناد تعدیل: عضوهایی از IAdjustmentService و کمکی هایی که در هیچ بخش دیگر کلاس نبودند (از روی فراخوان ها)
+    /// اسناد تعدیل: عضوهایی از IAdjustmentService و کمکی ها
     /// </summary>
     public partial class AdjustmentService
     {

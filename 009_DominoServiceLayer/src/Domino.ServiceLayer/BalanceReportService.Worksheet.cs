@@ -8,7 +8,7 @@ using Domino.ViewModels.ViewModels.BalanceReport;
 namespace Domino.ServiceLayer
 {
     /// <summary>
-    /// کاربرگ ها: کمکی هایی که فراخوانده می شدند و در هیچ بخش دیگر کلاس نبودند (از روی فراخوان ها)
+    /// کاربرگ ها: کمکی ها
     /// </summary>
     public partial class BalanceReportService
     {

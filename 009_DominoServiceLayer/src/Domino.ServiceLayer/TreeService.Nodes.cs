@@ -10,7 +10,7 @@ using System.Linq;
 namespace Domino.ServiceLayer
 {
     /// <summary>
-    /// شاخه ها، درج، رونوشت و بازخوانی گره ها (اعضایی از ITreeService که در هیچ پاره ای نبودند)
+    /// شاخه ها، درج، رونوشت و بازخوانی گره ها (اعضایی از ITreeService)
     /// </summary>
     public partial class TreeService : ITreeService
     {

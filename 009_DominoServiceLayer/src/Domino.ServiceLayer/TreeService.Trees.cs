@@ -14,7 +14,7 @@ using System.Threading.Tasks;
 namespace Domino.ServiceLayer
 {
     /// <summary>
-    /// خواندن، انتشار و حذف درختواره ها (اعضایی از ITreeService که در هیچ پاره ای نبودند)
+    /// خواندن، انتشار و حذف درختواره ها (اعضایی از ITreeService)
     /// </summary>
     public partial class TreeService : ITreeService
     {

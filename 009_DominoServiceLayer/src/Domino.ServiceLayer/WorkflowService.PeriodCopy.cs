@@ -9,7 +9,7 @@ using Domino.ViewModels;
 namespace Domino.ServiceLayer
 {
     /// <summary>
-    /// گام های کپی دوره (CopyPeriodAsync) که در هیچ بخش دیگر کلاس نبودند
+    /// گام های کپی دوره (CopyPeriodAsync)
     /// </summary>
     public partial class WorkflowService
     {

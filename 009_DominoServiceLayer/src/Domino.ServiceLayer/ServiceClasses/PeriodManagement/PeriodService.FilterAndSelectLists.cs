@@ -13,7 +13,7 @@ using Domino.ViewModels;
 namespace Domino.ServiceLayer
 {
     /// <summary>
-    /// دوره ها: عضوهایی از IPeriodService و کمکی هایی که در هیچ بخش دیگر کلاس نبودند (از روی فراخوان ها)
+    /// دوره ها: عضوهایی از IPeriodService و کمکی ها
     /// </summary>
     public partial class PeriodService
     {
