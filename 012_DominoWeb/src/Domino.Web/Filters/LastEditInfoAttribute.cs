@@ -24,7 +24,7 @@ namespace Domino.Web.Filters
                 AuthorizationType authorizationType = actionContext.GetAuthorizationType();
                 if (authorizationType == AuthorizationType.None)
                 {
-                    actionContext.Response = new HttpResponseMessage((HttpStatusCode)600);
+                    actionContext.Response = new HttpResponseMessage((HttpStatusCode)CustomHttpStatusCodes.InsufficientInformations);
                     base.OnActionExecuting(actionContext);
                     return;
                 }

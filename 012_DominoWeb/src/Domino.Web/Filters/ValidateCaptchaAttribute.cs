@@ -40,7 +40,7 @@ namespace Domino.Web.Filters
             HttpCookie coockie = HttpContext.Current.Request.Cookies["captchastring"];
             if (coockie == null)
             {
-                filterContext.Result = new HttpStatusCodeResult((HttpStatusCode)559);
+                filterContext.Result = new HttpStatusCodeResult((HttpStatusCode)CustomHttpStatusCodes.CaptchaValueError);
                 return;
             }
             string encriptedValue = coockie.Value;
@@ -48,7 +48,7 @@ namespace Domino.Web.Filters
             ValueProviderResult valueProviderResult = filterContext.Controller.ValueProvider.GetValue("Captcha");
             if (valueProviderResult == null)
             {
-                filterContext.Result = new HttpStatusCodeResult((HttpStatusCode)559);
+                filterContext.Result = new HttpStatusCodeResult((HttpStatusCode)CustomHttpStatusCodes.CaptchaValueError);
                 return;
             }
             string captchaString = valueProviderResult.AttemptedValue;
@@ -64,25 +64,25 @@ namespace Domino.Web.Filters
             endTime = new DateTime();
             if (captchId == "" || captchaCreatedTime == "" || !int.TryParse(captchId, out id) || !DateTime.TryParse(captchaCreatedTime, out endTime))
             {
-                filterContext.Result = new HttpStatusCodeResult((HttpStatusCode)559);
+                filterContext.Result = new HttpStatusCodeResult((HttpStatusCode)CustomHttpStatusCodes.CaptchaValueError);
                 return;
             }
 
             if ((DateTime.Now - DateTime.Parse(captchaCreatedTime)).TotalSeconds > 45)
             {
-                filterContext.Result = new HttpStatusCodeResult((HttpStatusCode)560);
+                filterContext.Result = new HttpStatusCodeResult((HttpStatusCode)CustomHttpStatusCodes.CaptchaTimeError);
                 return;
             }
             //each captcha cookie may be checked only once
             if (HttpRuntime.Cache.Add("captcha_used_" + encriptedValue, true, null, DateTime.Now.AddSeconds(45), System.Web.Caching.Cache.NoSlidingExpiration, CacheItemPriority.Normal, null) != null)
             {
-                filterContext.Result = new HttpStatusCodeResult((HttpStatusCode)559);
+                filterContext.Result = new HttpStatusCodeResult((HttpStatusCode)CustomHttpStatusCodes.CaptchaValueError);
                 return;
             }
             //compair entered value with real value
             if (captchaString != captchId)
             {
-                filterContext.Result = new HttpStatusCodeResult((HttpStatusCode)559);
+                filterContext.Result = new HttpStatusCodeResult((HttpStatusCode)CustomHttpStatusCodes.CaptchaValueError);
                 return;
             }
         }

@@ -2,6 +2,7 @@ namespace Domino.Web.Filters
 {
     using System.Net;
     using System.Net.Http;
+    using Domino.CommonResource.Enums;
     using Domino.Utility.Extensions;
     using System.Web.Http.Controllers;
     using System.Web.Http.Filters;
@@ -15,7 +16,7 @@ namespace Domino.Web.Filters
             {
                 if (SystemStatistics.CpuUsage() > 75 || SystemStatistics.MemoryUsage() > 90)
                 {
-                    actionContext.Response = new HttpResponseMessage((HttpStatusCode)602);
+                    actionContext.Response = new HttpResponseMessage((HttpStatusCode)CustomHttpStatusCodes.LimitedCpuOrMemory);
                 }
 
                 ds(actionContext);
