@@ -212,7 +212,7 @@ namespace Domino.FileIO.Excel
         }
         public static ExcelWorksheet SetRowsHeight(this ExcelWorksheet worksheet, List<TableTemplateRow> rows, int rowCount)
         {
-            int def = (int)20;
+            int def = 20;
             int height = 0;
             for (int i = 1; i <= rowCount; i++)
             {
