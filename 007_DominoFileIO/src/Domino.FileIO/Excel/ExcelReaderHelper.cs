@@ -217,7 +217,7 @@ namespace Domino.FileIO.Excel
             for (int i = 1; i <= rowCount; i++)
             {
                 height = (worksheet.Row(i).Height != -1) ? ((int)Math.Ceiling(worksheet.Row(i).Height * 1.3333)): def;
-                rows[i-1].Height = (int)height + "px";
+                rows[i-1].Height = height + "px";
             }
 
             return worksheet;
