@@ -19,12 +19,12 @@ namespace Domino.Web.Filters
                     actionContext.Response = new HttpResponseMessage((HttpStatusCode)CustomHttpStatusCodes.LimitedCpuOrMemory);
                 }
 
-                ds(actionContext);
+                CallBaseOnActionExecuting(actionContext);
 
             });
         }
 
-        private void ds(HttpActionContext actionContext)
+        private void CallBaseOnActionExecuting(HttpActionContext actionContext)
         {
             base.OnActionExecuting(actionContext);
         }
