@@ -16,7 +16,7 @@ namespace Domino.ServiceLayer
         {
             var errors = new List<ErrorMessage>();
             var movedNodeIdsInCommon = changeLogs.Select(log => log.NodeId).ToList();
-            var list = model.ReferenceNodes.Where(node => movedNodeIdsInCommon.Any(ri => ri == node.Id)).ToList();
+            var list = model.ReferenceNodes.Where(node => movedNodeIdsInCommon.Any(id => id == node.Id)).ToList();
             var parentIds = list.Select(node => node.ParentId.GetValueOrDefault()).Except(list.Select(node => node.Id)).ToList();
 
             var referenceNodeList = GetNodesByIdList(parentIds, model.PeriodId, false, false);
@@ -60,7 +60,7 @@ namespace Domino.ServiceLayer
             if (nodeWhichShouldBeRemoved.Count == 0)
                 return errors;
 
-            var commonNodes = referenceNodeList.Where(node => nodeWhichShouldBeRemoved.Any(ri => ri == node.Id)).ToList();
+            var commonNodes = referenceNodeList.Where(node => nodeWhichShouldBeRemoved.Any(id => id == node.Id)).ToList();
             var typeChangeError = model.CompanyType == CompanyType.Standard
                 ? ValidateBranchTypeChange(commonNodes, model.Tree, model.PeriodId, model.CompanyId)
                 : ValidateLeafTypeChange(commonNodes, model.Tree, model.PeriodId, model.CompanyId);
@@ -74,7 +74,7 @@ namespace Domino.ServiceLayer
         {
             var res = new List<ErrorMessage>();
             var changedNodeIds = changeLogs.Select(log => log.NodeId).ToList();
-            var refNodes = model.ReferenceNodes.Where(node => changedNodeIds.Any(ri => ri == node.Id)).ToList();
+            var refNodes = model.ReferenceNodes.Where(node => changedNodeIds.Any(id => id == node.Id)).ToList();
             var currNodeIds = refNodes.Select(node => node.Id).Intersect(model.CurrentNodes.Select(node => node.Id)).ToList();
 
             var list = refNodes
