@@ -23,481 +23,481 @@ namespace Domino.ServiceLayer
     {
         private sealed partial class DelegateCache
         {
-            internal int GetFieldOrder(FieldViewModel a)
+            internal int GetFieldOrder(FieldViewModel field)
             {
-                return a.Order;
+                return field.Order;
             }
 
-            internal string GetFieldName(FieldViewModel a)
+            internal string GetFieldName(FieldViewModel field)
             {
-                return a.FieldName;
+                return field.FieldName;
             }
 
-            internal SelectItem ToIntSelectItem(Table a)
+            internal SelectItem ToIntSelectItem(Table table)
             {
-                return new SelectItem() { Text = a.Name, Value = a.Code };
+                return new SelectItem() { Text = table.Name, Value = table.Code };
             }
 
-            internal CommonSelectItem<string> ToStringSelectItem(Table a)
+            internal CommonSelectItem<string> ToStringSelectItem(Table table)
             {
-                return new CommonSelectItem<string>() { Text = a.Name, Value = a.Id.ToString() };
+                return new CommonSelectItem<string>() { Text = table.Name, Value = table.Id.ToString() };
             }
 
-            internal string GetAccountCode(DestinationAccountCode a)
+            internal string GetAccountCode(DestinationAccountCode accountCode)
             {
-                return a.AccountCode;
+                return accountCode.AccountCode;
             }
 
-            internal int GetFormulaFieldOrder(ComputeFieldFormula a)
+            internal int GetFormulaFieldOrder(ComputeFieldFormula formula)
             {
-                return a.FieldOrder;
+                return formula.FieldOrder;
             }
 
-            internal int GetDestinationField(DestinationValueProperty a)
+            internal int GetDestinationField(DestinationValueProperty destinationValue)
             {
-                return a.DestinationField;
+                return destinationValue.DestinationField;
             }
 
-            internal SelectItem GetPairKey(KeyValuePair<int, string> a)
+            internal SelectItem GetPairKey(KeyValuePair<int, string> pair)
             {
-                return new SelectItem() { Value = a.Key, Text = a.Value };
+                return new SelectItem() { Value = pair.Key, Text = pair.Value };
             }
 
-            internal int GetSelectItemValue(SelectItem a)
+            internal int GetSelectItemValue(SelectItem item)
             {
-                return a.Value;
+                return item.Value;
             }
 
-            internal BsonElement BuildFlagElement(int a)
+            internal BsonElement BuildFlagElement(int order)
             {
-                return new BsonElement(string.Format(StringLookup.GetString(-737411326), a), 1);
+                return new BsonElement(string.Format(StringLookup.GetString(-737411326), order), 1);
             }
 
-            internal BsonElement BuildTextElement(int a)
+            internal BsonElement BuildTextElement(int order)
             {
-                return new BsonElement(string.Format(StringLookup.GetString(-737411326), a), string.Format(StringLookup.GetString(-737418317), a));
+                return new BsonElement(string.Format(StringLookup.GetString(-737411326), order), string.Format(StringLookup.GetString(-737418317), order));
             }
 
-            internal BsonElement BuildDocumentElement(int a)
+            internal BsonElement BuildDocumentElement(int order)
             {
-                return new BsonElement(string.Format(StringLookup.GetString(-737419194), a), new BsonDocument() { { StringLookup.GetString(-737419192), string.Format(StringLookup.GetString(-737418317), a) } });
+                return new BsonElement(string.Format(StringLookup.GetString(-737419194), order), new BsonDocument() { { StringLookup.GetString(-737419192), string.Format(StringLookup.GetString(-737418317), order) } });
             }
 
-            internal BsonElement BuildNestedDocumentElement(int a)
+            internal BsonElement BuildNestedDocumentElement(int order)
             {
-                return new BsonElement(string.Format(StringLookup.GetString(-737419169), a), new BsonDocument() { { StringLookup.GetString(-737419192), string.Format(StringLookup.GetString(-737418317), a) } });
+                return new BsonElement(string.Format(StringLookup.GetString(-737419169), order), new BsonDocument() { { StringLookup.GetString(-737419192), string.Format(StringLookup.GetString(-737418317), order) } });
             }
 
-            internal DynamicDocumentCalculationState ToCalculationState(DynamicDocumentViewModel a)
+            internal DynamicDocumentCalculationState ToCalculationState(DynamicDocumentViewModel document)
             {
-                return new DynamicDocumentCalculationState() { Id = a.Id, DocumentCalculationState = DocumentCalculationState.Pending };
+                return new DynamicDocumentCalculationState() { Id = document.Id, DocumentCalculationState = DocumentCalculationState.Pending };
             }
 
-            internal DynamicDocumentCalculationState ToPendingCalculationState(DynamicDocumentViewModel a)
+            internal DynamicDocumentCalculationState ToPendingCalculationState(DynamicDocumentViewModel document)
             {
-                return new DynamicDocumentCalculationState() { Id = a.Id, DocumentCalculationState = DocumentCalculationState.Pending };
+                return new DynamicDocumentCalculationState() { Id = document.Id, DocumentCalculationState = DocumentCalculationState.Pending };
             }
 
-            internal bool IsDefaultAccount(DestinationAccountCode a)
+            internal bool IsDefaultAccount(DestinationAccountCode accountCode)
             {
-                return a.Default;
+                return accountCode.Default;
             }
 
-            internal bool IsDefaultAccountFlag(DestinationAccountCode a)
+            internal bool IsDefaultAccountFlag(DestinationAccountCode accountCode)
             {
-                return a.Default;
+                return accountCode.Default;
             }
 
-            internal bool IsNonDefaultAccount(DestinationAccountCode a)
+            internal bool IsNonDefaultAccount(DestinationAccountCode accountCode)
             {
-                return !a.Default;
+                return !accountCode.Default;
             }
 
-            internal bool IsDefaultAccountEntry(DestinationAccountCode a)
+            internal bool IsDefaultAccountEntry(DestinationAccountCode accountCode)
             {
-                return a.Default;
+                return accountCode.Default;
             }
 
-            internal decimal ParseDecimalOrZero(string a)
+            internal decimal ParseDecimalOrZero(string value)
             {
-                return decimal.Parse(string.IsNullOrEmpty(a) ? StringLookup.GetString(-737412769) : a);
+                return decimal.Parse(string.IsNullOrEmpty(value) ? StringLookup.GetString(-737412769) : value);
             }
 
-            internal bool IsDefaultConditionalAccount(ConditionalDestinationAccountCode a)
+            internal bool IsDefaultConditionalAccount(ConditionalDestinationAccountCode accountCode)
             {
-                return a.Default;
+                return accountCode.Default;
             }
 
-            internal bool IsDefaultConditionalAccountFlag(ConditionalDestinationAccountCode a)
+            internal bool IsDefaultConditionalAccountFlag(ConditionalDestinationAccountCode accountCode)
             {
-                return a.Default;
+                return accountCode.Default;
             }
 
-            internal bool IsDefaultConditionalAccountEntry(ConditionalDestinationAccountCode a)
+            internal bool IsDefaultConditionalAccountEntry(ConditionalDestinationAccountCode accountCode)
             {
-                return a.Default;
+                return accountCode.Default;
             }
 
-            internal string GetSelectItemText(CommonSelectItem<string> a)
+            internal string GetSelectItemText(CommonSelectItem<string> item)
             {
-                return a.Text;
+                return item.Text;
             }
 
-            internal string GetSelectItemStoredValue(CommonSelectItem<string> a)
+            internal string GetSelectItemStoredValue(CommonSelectItem<string> item)
             {
-                return a.Value;
+                return item.Value;
             }
 
-            internal bool IsConditionalDefaultRow(ConditionalDestinationAccountCode a)
+            internal bool IsConditionalDefaultRow(ConditionalDestinationAccountCode accountCode)
             {
-                return a.Default;
+                return accountCode.Default;
             }
 
-            internal bool IsConditionalDefaultCell(ConditionalDestinationAccountCode a)
+            internal bool IsConditionalDefaultCell(ConditionalDestinationAccountCode accountCode)
             {
-                return a.Default;
+                return accountCode.Default;
             }
 
-            internal bool IsConditionalDefaultColumn(ConditionalDestinationAccountCode a)
+            internal bool IsConditionalDefaultColumn(ConditionalDestinationAccountCode accountCode)
             {
-                return a.Default;
+                return accountCode.Default;
             }
 
-            internal bool HasElementSeven(BsonDocument a)
-            {
-                BsonElement element;
-                return a.TryGetElement(7.ToString(), out element);
-            }
-
-            internal string GetElementSevenText(BsonDocument a)
-            {
-                return a.GetValue(7.ToString()).ToString();
-            }
-
-            internal bool HasElementNine(BsonDocument a)
+            internal bool HasElementSeven(BsonDocument row)
             {
                 BsonElement element;
-                return a.TryGetElement(9.ToString(), out element);
+                return row.TryGetElement(7.ToString(), out element);
             }
 
-            internal string GetElementNineText(BsonDocument a)
+            internal string GetElementSevenText(BsonDocument row)
             {
-                return a.GetValue(9.ToString()).ToString();
+                return row.GetValue(7.ToString()).ToString();
             }
 
-            internal decimal ParseDecimalValue(string a)
+            internal bool HasElementNine(BsonDocument row)
             {
-                return decimal.Parse(string.IsNullOrEmpty(a) ? StringLookup.GetString(-737412769) : a);
+                BsonElement element;
+                return row.TryGetElement(9.ToString(), out element);
             }
 
-            internal decimal ParseFloorDecimal(string a)
+            internal string GetElementNineText(BsonDocument row)
             {
-                return NumberExtensions.RoundFloor(decimal.Parse(string.IsNullOrEmpty(a) ? StringLookup.GetString(-737412769) : a, NumberStyles.Float));
+                return row.GetValue(9.ToString()).ToString();
             }
 
-            internal decimal ParseCeilingDecimal(string a)
+            internal decimal ParseDecimalValue(string value)
             {
-                return NumberExtensions.RoundCeiling(decimal.Parse(string.IsNullOrEmpty(a) ? StringLookup.GetString(-737412769) : a, NumberStyles.Float));
+                return decimal.Parse(string.IsNullOrEmpty(value) ? StringLookup.GetString(-737412769) : value);
             }
 
-            internal ObjectId GetRowObjectId(BsonDocument a)
+            internal decimal ParseFloorDecimal(string value)
             {
-                return a.GetValue(DynamicTitles.RowId).AsObjectId;
+                return NumberExtensions.RoundFloor(decimal.Parse(string.IsNullOrEmpty(value) ? StringLookup.GetString(-737412769) : value, NumberStyles.Float));
             }
 
-            internal bool IsDefaultAccountRowFlag(DestinationAccountCode a)
+            internal decimal ParseCeilingDecimal(string value)
             {
-                return a.Default;
+                return NumberExtensions.RoundCeiling(decimal.Parse(string.IsNullOrEmpty(value) ? StringLookup.GetString(-737412769) : value, NumberStyles.Float));
             }
 
-            internal bool IsDefaultAccountCellFlag(DestinationAccountCode a)
+            internal ObjectId GetRowObjectId(BsonDocument row)
             {
-                return a.Default;
+                return row.GetValue(DynamicTitles.RowId).AsObjectId;
             }
 
-            internal bool IsNonDefaultAccountRow(DestinationAccountCode a)
+            internal bool IsDefaultAccountRowFlag(DestinationAccountCode accountCode)
             {
-                return !a.Default;
+                return accountCode.Default;
             }
 
-            internal bool IsDefaultAccountColumn(DestinationAccountCode a)
+            internal bool IsDefaultAccountCellFlag(DestinationAccountCode accountCode)
             {
-                return a.Default;
+                return accountCode.Default;
             }
 
-            internal bool IsRightSideTypeEight(ConditionSet a)
+            internal bool IsNonDefaultAccountRow(DestinationAccountCode accountCode)
             {
-                return a.RightSidePhraseType == DocumentConditionalPhraseType.Field;
+                return !accountCode.Default;
             }
 
-            internal bool IsRightSideTypeEighteen(ConditionSet a)
+            internal bool IsDefaultAccountColumn(DestinationAccountCode accountCode)
             {
-                return a.RightSidePhraseType == DocumentConditionalPhraseType.Column;
+                return accountCode.Default;
             }
 
-            internal bool IsCalculationTypeFour(DestinationValueProperty a)
+            internal bool IsRightSideTypeEight(ConditionSet condition)
             {
-                return a.CalculationValueType == CalculationValueType.Column;
+                return condition.RightSidePhraseType == DocumentConditionalPhraseType.Field;
             }
 
-            internal bool IsCalculationTypeFive(DestinationValueProperty a)
+            internal bool IsRightSideTypeEighteen(ConditionSet condition)
             {
-                return a.CalculationValueType == CalculationValueType.Sum;
+                return condition.RightSidePhraseType == DocumentConditionalPhraseType.Column;
             }
 
-            internal bool IsCalculationTypeFiveCheck(DestinationValueProperty a)
+            internal bool IsCalculationTypeFour(DestinationValueProperty destinationValue)
             {
-                return a.CalculationValueType == CalculationValueType.Sum;
+                return destinationValue.CalculationValueType == CalculationValueType.Column;
             }
 
-            internal BsonValue GetBsonValueByKey(BsonDocument a)
+            internal bool IsCalculationTypeFive(DestinationValueProperty destinationValue)
             {
-                return a[StringLookup.GetString(-737419167)];
+                return destinationValue.CalculationValueType == CalculationValueType.Sum;
             }
 
-            internal bool IsCalculationTypeOneOrSeven(DestinationValueProperty a)
+            internal bool IsCalculationTypeFiveCheck(DestinationValueProperty destinationValue)
             {
-                return a.CalculationValueType == CalculationValueType.Number || a.CalculationValueType == CalculationValueType.Text;
+                return destinationValue.CalculationValueType == CalculationValueType.Sum;
             }
 
-            internal bool IsCalculationTypeFourCheck(DestinationValueProperty a)
+            internal BsonValue GetBsonValueByKey(BsonDocument row)
             {
-                return a.CalculationValueType == CalculationValueType.Column;
+                return row[StringLookup.GetString(-737419167)];
             }
 
-            internal int GetIntegerValue(DestinationValueProperty a)
+            internal bool IsCalculationTypeOneOrSeven(DestinationValueProperty destinationValue)
             {
-                return Convert.ToInt32(a.Value);
+                return destinationValue.CalculationValueType == CalculationValueType.Number || destinationValue.CalculationValueType == CalculationValueType.Text;
             }
 
-            internal bool IsRightSideTypeEighteenCheck(ConditionSet a)
+            internal bool IsCalculationTypeFourCheck(DestinationValueProperty destinationValue)
             {
-                return a.RightSidePhraseType == DocumentConditionalPhraseType.Column;
+                return destinationValue.CalculationValueType == CalculationValueType.Column;
             }
 
-            internal int ParseRightSidePhraseInt(ConditionSet a)
+            internal int GetIntegerValue(DestinationValueProperty destinationValue)
             {
-                return int.Parse(a.RightSidePhrase);
+                return Convert.ToInt32(destinationValue.Value);
             }
 
-            internal AggregationResult ToAggregationResult(BsonDocument a)
+            internal bool IsRightSideTypeEighteenCheck(ConditionSet condition)
             {
-                return new AggregationResult() { SourceRow = a };
+                return condition.RightSidePhraseType == DocumentConditionalPhraseType.Column;
             }
 
-            internal string GetLeftSidePhrase(ConditionSet a)
+            internal int ParseRightSidePhraseInt(ConditionSet condition)
             {
-                return a.LeftSidePhrase;
+                return int.Parse(condition.RightSidePhrase);
             }
 
-            internal bool IsRightSideTypeEightCheck(ConditionSet a)
+            internal AggregationResult ToAggregationResult(BsonDocument row)
             {
-                return a.RightSidePhraseType == DocumentConditionalPhraseType.Field;
+                return new AggregationResult() { SourceRow = row };
             }
 
-            internal bool IsCalculationTypeInSet(DestinationValueProperty a)
+            internal string GetLeftSidePhrase(ConditionSet condition)
             {
-                return a.CalculationValueType == CalculationValueType.Average || a.CalculationValueType == CalculationValueType.Sum || a.CalculationValueType == CalculationValueType.Formula || a.CalculationValueType == CalculationValueType.Minimum || a.CalculationValueType == CalculationValueType.Maximum;
+                return condition.LeftSidePhrase;
             }
 
-            internal decimal ParseBsonDecimal(BsonValue a)
+            internal bool IsRightSideTypeEightCheck(ConditionSet condition)
             {
-                return decimal.Parse(a.ToString(), NumberStyles.Number | NumberStyles.AllowExponent);
+                return condition.RightSidePhraseType == DocumentConditionalPhraseType.Field;
             }
 
-            internal string GetSelectItemTextCopy(CommonSelectItem<string> a)
+            internal bool IsCalculationTypeInSet(DestinationValueProperty destinationValue)
             {
-                return a.Text;
+                return destinationValue.CalculationValueType == CalculationValueType.Average || destinationValue.CalculationValueType == CalculationValueType.Sum || destinationValue.CalculationValueType == CalculationValueType.Formula || destinationValue.CalculationValueType == CalculationValueType.Minimum || destinationValue.CalculationValueType == CalculationValueType.Maximum;
             }
 
-            internal string GetSelectItemValueCopy(CommonSelectItem<string> a)
+            internal decimal ParseBsonDecimal(BsonValue value)
             {
-                return a.Value;
+                return decimal.Parse(value.ToString(), NumberStyles.Number | NumberStyles.AllowExponent);
             }
 
-            internal decimal ParseBsonDecimalAlt(BsonValue a)
+            internal string GetSelectItemTextCopy(CommonSelectItem<string> item)
             {
-                return decimal.Parse(a.ToString(), NumberStyles.Number | NumberStyles.AllowExponent);
+                return item.Text;
             }
 
-            internal string GetSelectItemTextSecond(CommonSelectItem<string> a)
+            internal string GetSelectItemValueCopy(CommonSelectItem<string> item)
             {
-                return a.Text;
+                return item.Value;
             }
 
-            internal string GetSelectItemValueSecond(CommonSelectItem<string> a)
+            internal decimal ParseBsonDecimalAlt(BsonValue value)
             {
-                return a.Value;
+                return decimal.Parse(value.ToString(), NumberStyles.Number | NumberStyles.AllowExponent);
             }
 
-            internal decimal ParseBsonDecimalThird(BsonValue a)
+            internal string GetSelectItemTextSecond(CommonSelectItem<string> item)
             {
-                return decimal.Parse(a.ToString(), NumberStyles.Number | NumberStyles.AllowExponent);
+                return item.Text;
             }
 
-            internal string GetSelectItemTextThird(CommonSelectItem<string> a)
+            internal string GetSelectItemValueSecond(CommonSelectItem<string> item)
             {
-                return a.Text;
+                return item.Value;
             }
 
-            internal string GetSelectItemValueThird(CommonSelectItem<string> a)
+            internal decimal ParseBsonDecimalThird(BsonValue value)
             {
-                return a.Value;
+                return decimal.Parse(value.ToString(), NumberStyles.Number | NumberStyles.AllowExponent);
             }
 
-            internal decimal ParseBsonDecimalFourth(BsonValue a)
+            internal string GetSelectItemTextThird(CommonSelectItem<string> item)
             {
-                return decimal.Parse(a.ToString(), NumberStyles.Number | NumberStyles.AllowExponent);
+                return item.Text;
             }
 
-            internal string GetSelectItemTextFourth(CommonSelectItem<string> a)
+            internal string GetSelectItemValueThird(CommonSelectItem<string> item)
             {
-                return a.Text;
+                return item.Value;
             }
 
-            internal string GetSelectItemValueFourth(CommonSelectItem<string> a)
+            internal decimal ParseBsonDecimalFourth(BsonValue value)
             {
-                return a.Value;
+                return decimal.Parse(value.ToString(), NumberStyles.Number | NumberStyles.AllowExponent);
             }
 
-            internal int GetDestinationFieldCopy(DestinationValueProperty a)
+            internal string GetSelectItemTextFourth(CommonSelectItem<string> item)
             {
-                return a.DestinationField;
+                return item.Text;
             }
 
-            internal bool IsCalculationTypeFourAlt(DestinationValueProperty a)
+            internal string GetSelectItemValueFourth(CommonSelectItem<string> item)
             {
-                return a.CalculationValueType == CalculationValueType.Column;
+                return item.Value;
             }
 
-            internal int GetIntegerValueCopy(DestinationValueProperty a)
+            internal int GetDestinationFieldCopy(DestinationValueProperty destinationValue)
             {
-                return Convert.ToInt32(a.Value);
+                return destinationValue.DestinationField;
             }
 
-            internal int GetDestinationFieldAlt(DestinationValueProperty a)
+            internal bool IsCalculationTypeFourAlt(DestinationValueProperty destinationValue)
             {
-                return a.DestinationField;
+                return destinationValue.CalculationValueType == CalculationValueType.Column;
             }
 
-            internal bool IsRightSideTypeEightAlt(ConditionSet a)
+            internal int GetIntegerValueCopy(DestinationValueProperty destinationValue)
             {
-                return a.RightSidePhraseType == DocumentConditionalPhraseType.Field;
+                return Convert.ToInt32(destinationValue.Value);
             }
 
-            internal bool IsRightSideTypeEightSecond(ConditionSet a)
+            internal int GetDestinationFieldAlt(DestinationValueProperty destinationValue)
             {
-                return a.RightSidePhraseType == DocumentConditionalPhraseType.Field;
+                return destinationValue.DestinationField;
             }
 
-            internal bool IsRightSideNotEight(ConditionSet a)
+            internal bool IsRightSideTypeEightAlt(ConditionSet condition)
             {
-                return a.RightSidePhraseType != DocumentConditionalPhraseType.Field;
+                return condition.RightSidePhraseType == DocumentConditionalPhraseType.Field;
             }
 
-            internal bool IsRightSideNotEightAlt(ConditionSet a)
+            internal bool IsRightSideTypeEightSecond(ConditionSet condition)
             {
-                return a.RightSidePhraseType != DocumentConditionalPhraseType.Field;
+                return condition.RightSidePhraseType == DocumentConditionalPhraseType.Field;
             }
 
-            internal bool IsRightSideNotEightSecond(ConditionSet a)
+            internal bool IsRightSideNotEight(ConditionSet condition)
             {
-                return a.RightSidePhraseType != DocumentConditionalPhraseType.Field;
+                return condition.RightSidePhraseType != DocumentConditionalPhraseType.Field;
             }
 
-            internal bool IsRightSideNotEightThird(ConditionSet a)
+            internal bool IsRightSideNotEightAlt(ConditionSet condition)
             {
-                return a.RightSidePhraseType != DocumentConditionalPhraseType.Field;
+                return condition.RightSidePhraseType != DocumentConditionalPhraseType.Field;
             }
 
-            internal bool IsRightSideEightFlag(ConditionSet a)
+            internal bool IsRightSideNotEightSecond(ConditionSet condition)
             {
-                return a.RightSidePhraseType == DocumentConditionalPhraseType.Field;
+                return condition.RightSidePhraseType != DocumentConditionalPhraseType.Field;
             }
 
-            internal bool IsRightSideEightMarker(ConditionSet a)
+            internal bool IsRightSideNotEightThird(ConditionSet condition)
             {
-                return a.RightSidePhraseType == DocumentConditionalPhraseType.Field;
+                return condition.RightSidePhraseType != DocumentConditionalPhraseType.Field;
             }
 
-            internal bool IsCalculationTypeFive2(DestinationValueProperty a)
+            internal bool IsRightSideEightFlag(ConditionSet condition)
             {
-                return a.CalculationValueType == CalculationValueType.Sum;
+                return condition.RightSidePhraseType == DocumentConditionalPhraseType.Field;
             }
 
-            internal int GetDestinationFieldThird(DestinationValueProperty a)
+            internal bool IsRightSideEightMarker(ConditionSet condition)
             {
-                return a.DestinationField;
+                return condition.RightSidePhraseType == DocumentConditionalPhraseType.Field;
             }
 
-            internal bool IsNotTableColumn(string a)
+            internal bool IsCalculationTypeFive2(DestinationValueProperty destinationValue)
             {
-                return !Regex.IsMatch(a, FormulaGeneratorPatterns.TableColumn);
+                return destinationValue.CalculationValueType == CalculationValueType.Sum;
             }
 
-            internal bool IsTableColumn(string a)
+            internal int GetDestinationFieldThird(DestinationValueProperty destinationValue)
             {
-                return Regex.IsMatch(a, FormulaGeneratorPatterns.TableColumn);
+                return destinationValue.DestinationField;
             }
 
-            internal bool IsComputeTypeZero(ComputeFieldFormula a)
+            internal bool IsNotTableColumn(string value)
             {
-                return a.ComputeType == ComputeType.Formula;
+                return !Regex.IsMatch(value, FormulaGeneratorPatterns.TableColumn);
             }
 
-            internal int GetFormulaFieldOrderAlt(ComputeFieldFormula a)
+            internal bool IsTableColumn(string value)
             {
-                return a.FieldOrder;
+                return Regex.IsMatch(value, FormulaGeneratorPatterns.TableColumn);
             }
 
-            internal bool IsComputeTypeZeroCheck(ComputeFieldFormula a)
+            internal bool IsComputeTypeZero(ComputeFieldFormula formula)
             {
-                return a.ComputeType == ComputeType.Formula;
+                return formula.ComputeType == ComputeType.Formula;
             }
 
-            internal IEnumerable<KeyValuePair<string, string>> ExtractFormulaCodes(ComputeFieldFormula a)
+            internal int GetFormulaFieldOrderAlt(ComputeFieldFormula formula)
             {
-                return FormulaExtractor.ExtractCodes(a.Value?.ToString() ?? a.Formula);
+                return formula.FieldOrder;
             }
 
-            internal string GetPairKey(KeyValuePair<string, int> a)
+            internal bool IsComputeTypeZeroCheck(ComputeFieldFormula formula)
             {
-                return a.Key;
+                return formula.ComputeType == ComputeType.Formula;
             }
 
-            internal int GetPairValue(KeyValuePair<string, int> a)
+            internal IEnumerable<KeyValuePair<string, string>> ExtractFormulaCodes(ComputeFieldFormula formula)
             {
-                return a.Value;
+                return FormulaExtractor.ExtractCodes(formula.Value?.ToString() ?? formula.Formula);
             }
 
-            internal bool IsComputeTypeOne(ComputeFieldFormula a)
+            internal string GetPairKey(KeyValuePair<string, int> pair)
             {
-                return a.ComputeType == ComputeType.Sum;
+                return pair.Key;
             }
 
-            internal int GetFormulaFieldOrderThird(ComputeFieldFormula a)
+            internal int GetPairValue(KeyValuePair<string, int> pair)
             {
-                return a.FieldOrder;
+                return pair.Value;
             }
 
-            internal SelectItem HasLookupKeySecond(KeyValuePair<int, string> a)
+            internal bool IsComputeTypeOne(ComputeFieldFormula formula)
             {
-                return new SelectItem() { Value = a.Key, Text = a.Value };
+                return formula.ComputeType == ComputeType.Sum;
             }
 
-            internal int GetSelectItemValueAlt(SelectItem a)
+            internal int GetFormulaFieldOrderThird(ComputeFieldFormula formula)
             {
-                return a.Value;
+                return formula.FieldOrder;
             }
 
-            internal int ParseElementName(BsonElement a)
+            internal SelectItem HasLookupKeySecond(KeyValuePair<int, string> pair)
             {
-                return int.Parse(a.Name);
+                return new SelectItem() { Value = pair.Key, Text = pair.Value };
             }
 
-            internal string FormatElementDecimal(BsonElement a)
+            internal int GetSelectItemValueAlt(SelectItem item)
             {
-                return a.Value.ToDecimal().ToString(new string('#', 28) + StringLookup.GetString(-737419145) + new string('#', 29));
+                return item.Value;
+            }
+
+            internal int ParseElementName(BsonElement element)
+            {
+                return int.Parse(element.Name);
+            }
+
+            internal string FormatElementDecimal(BsonElement element)
+            {
+                return element.Value.ToDecimal().ToString(new string('#', 28) + StringLookup.GetString(-737419145) + new string('#', 29));
             }
         }
 
@@ -505,9 +505,9 @@ namespace Domino.ServiceLayer
         {
             public List<int> ExcludedFieldOrders;
 
-            internal bool IsNotExcludedField(DestinationFieldProperties a)
+            internal bool IsNotExcludedField(DestinationFieldProperties fieldProperties)
             {
-                return !ExcludedFieldOrders.Contains(a.DestinationField);
+                return !ExcludedFieldOrders.Contains(fieldProperties.DestinationField);
             }
         }
 
@@ -545,9 +545,9 @@ namespace Domino.ServiceLayer
         {
             public DestinationFieldProperties DestinationFieldProperties;
 
-            internal bool MatchesDestinationField(FieldViewModel a)
+            internal bool MatchesDestinationField(FieldViewModel field)
             {
-                return a.Order == DestinationFieldProperties.DestinationField;
+                return field.Order == DestinationFieldProperties.DestinationField;
             }
         }
 
@@ -604,9 +604,9 @@ namespace Domino.ServiceLayer
         {
             public IEnumerable<int> ComputeOrders;
 
-            internal bool MatchesComputeOrder(ComputeFieldFormula a)
+            internal bool MatchesComputeOrder(ComputeFieldFormula formula)
             {
-                return ComputeOrders.Contains(a.FieldOrder);
+                return ComputeOrders.Contains(formula.FieldOrder);
             }
         }
 
@@ -614,9 +614,9 @@ namespace Domino.ServiceLayer
         {
             public int FieldOrder;
 
-            internal bool MatchesFieldOrder(FieldViewModel a)
+            internal bool MatchesFieldOrder(FieldViewModel field)
             {
-                return a.Order == FieldOrder;
+                return field.Order == FieldOrder;
             }
         }
 
@@ -624,9 +624,9 @@ namespace Domino.ServiceLayer
         {
             public ColumnDestinationValue Column;
 
-            internal bool MatchesColumnNodeId(BsonElement a)
+            internal bool MatchesColumnNodeId(BsonElement element)
             {
-                return a.Name == Column.NodeId.ToString();
+                return element.Name == Column.NodeId.ToString();
             }
         }
 
@@ -634,18 +634,18 @@ namespace Domino.ServiceLayer
         {
             public int OrderNumber;
 
-            internal bool HasOrderReference(ComputeFieldFormula a)
+            internal bool HasOrderReference(ComputeFieldFormula formula)
             {
-                if (a.ComputeType == ComputeType.Formula)
+                if (formula.ComputeType == ComputeType.Formula)
                 {
-                    return Regex.IsMatch(a.Value?.ToString() ?? a.Formula, string.Format(StringLookup.GetString(-737419140), OrderNumber));
+                    return Regex.IsMatch(formula.Value?.ToString() ?? formula.Formula, string.Format(StringLookup.GetString(-737419140), OrderNumber));
                 }
                 return false;
             }
 
-            internal bool ListContainsOrder(ComputeFieldFormula a)
+            internal bool ListContainsOrder(ComputeFieldFormula formula)
             {
-                return a.ComputeType == ComputeType.Sum && ((List<int>)a.Value).Contains(OrderNumber);
+                return formula.ComputeType == ComputeType.Sum && ((List<int>)formula.Value).Contains(OrderNumber);
             }
         }
 
@@ -653,9 +653,9 @@ namespace Domino.ServiceLayer
         {
             public string AccountValue;
 
-            internal bool MatchesAccountValue(ConditionalDestinationAccountCode a)
+            internal bool MatchesAccountValue(ConditionalDestinationAccountCode accountCode)
             {
-                return a.Value == AccountValue;
+                return accountCode.Value == AccountValue;
             }
         }
 
@@ -663,9 +663,9 @@ namespace Domino.ServiceLayer
         {
             public ColumnDestinationValue Column;
 
-            internal bool MatchesElementNodeId(BsonElement a)
+            internal bool MatchesElementNodeId(BsonElement element)
             {
-                return a.Name == Column.NodeId.ToString();
+                return element.Name == Column.NodeId.ToString();
             }
         }
 
@@ -673,9 +673,9 @@ namespace Domino.ServiceLayer
         {
             public IEnumerable<int> FieldOrders;
 
-            internal bool IsFieldOrderIncluded(ColumnDestinationValue a)
+            internal bool IsFieldOrderIncluded(ColumnDestinationValue column)
             {
-                return FieldOrders.Contains(a.FieldOrder);
+                return FieldOrders.Contains(column.FieldOrder);
             }
         }
 
@@ -683,9 +683,9 @@ namespace Domino.ServiceLayer
         {
             public int FieldOrder;
 
-            internal bool MatchesTargetFieldOrder(FieldViewModel a)
+            internal bool MatchesTargetFieldOrder(FieldViewModel field)
             {
-                return a.Order == FieldOrder;
+                return field.Order == FieldOrder;
             }
         }
 
@@ -699,19 +699,19 @@ namespace Domino.ServiceLayer
             public string SelectedTable;
             public IEnumerable<int> SelectedFields;
 
-            internal bool MatchesSelection(DestinationFieldProperties a)
+            internal bool MatchesSelection(DestinationFieldProperties fieldProperties)
             {
-                return a.SelectedTable == SelectedTable && SelectedFields.Contains(a.SelectedField);
+                return fieldProperties.SelectedTable == SelectedTable && SelectedFields.Contains(fieldProperties.SelectedField);
             }
 
-            internal bool MatchesSelectionOfField(DestinationFieldProperties a)
+            internal bool MatchesSelectionOfField(DestinationFieldProperties fieldProperties)
             {
-                return a.SelectedTable == SelectedTable && SelectedFields.Contains(a.SelectedField);
+                return fieldProperties.SelectedTable == SelectedTable && SelectedFields.Contains(fieldProperties.SelectedField);
             }
 
-            internal bool HasSelectionOrDestinationField(DestinationFieldProperties a)
+            internal bool HasSelectionOrDestinationField(DestinationFieldProperties fieldProperties)
             {
-                return (a.SelectedTable != null || a.SelectedField != 0) && SelectedFields.Contains(a.DestinationField);
+                return (fieldProperties.SelectedTable != null || fieldProperties.SelectedField != 0) && SelectedFields.Contains(fieldProperties.DestinationField);
             }
         }
 
@@ -771,9 +771,9 @@ namespace Domino.ServiceLayer
         {
             public IEnumerable<int> CandidateIds;
 
-            internal bool IsIntValueInFieldOrders(DestinationValueProperty a)
+            internal bool IsIntValueInFieldOrders(DestinationValueProperty destinationValue)
             {
-                return a.CalculationValueType == CalculationValueType.Field && CandidateIds.Contains(int.Parse(a.Value.ToString()));
+                return destinationValue.CalculationValueType == CalculationValueType.Field && CandidateIds.Contains(int.Parse(destinationValue.Value.ToString()));
             }
         }
     }
