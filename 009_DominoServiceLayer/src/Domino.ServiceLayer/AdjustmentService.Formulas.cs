@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text.RegularExpressions;
 using System.Data.Entity;
 using Domino.DomainClasses.DomainClasses;
 using Domino.DomainClasses;
@@ -133,15 +132,16 @@ namespace Domino.ServiceLayer
             string pattern = @"((?:OwnerPost|OwnerShare)\[\d+((.|·)\d+)?\])";
             var ss = @"(^|[^\d\w]){1}\d+((.|·)\d+)?((?:-L|-R|-Bot|-Top|-NO)[\d])([^\d\w]|$){1}";
             string pattern1 = $@"({ss})";
+            string numberPattern = @"(?!^|[^\d])\d+((.|·)\d+)?(?![\d]|(OF))";
             isChanged = false;
 
-            List<string> matches = RegexHandler.FindMatches(content, @"(?!^|[^\d])\d+((.|·)\d+)?(?![\d]|(OF))");
+            List<string> matches = RegexHandler.FindMatches(content, numberPattern);
 
             if (matches.Any())
             {
                 isChanged = true;
 
-                content = Regex.Replace(content, @"(?!^|[^\d])\d+((.|·)\d+)?(?![\d]|(OF))", m => "{" + m.Value + "}");
+                content = content.ReplacePattern(numberPattern, "{$0}");
             }
 
             matches = RegexHandler.FindMatches(content, pattern);

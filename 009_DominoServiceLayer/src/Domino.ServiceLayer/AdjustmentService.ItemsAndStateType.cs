@@ -84,8 +84,6 @@ namespace Domino.ServiceLayer
         
         private decimal CalculateAmountDifference(List<AdjustmentItem> allItems)
         {
-            allItems = allItems.ToList();
-
             decimal positive = allItems.Where(a => (a.Debtor - a.Creditor) >= 0).Sum(a => (a.Debtor - a.Creditor));
             decimal negative = allItems.Where(a => (a.Debtor - a.Creditor) < 0).Sum(a => (a.Debtor - a.Creditor));
             return positive + negative;

@@ -182,8 +182,7 @@ namespace Domino.ServiceLayer
             var newOrderFields = model.Fields.Where(p => p.Order == 0).ToList();
             if (ListHelper.HasItems(newOrderFields))
             {
-                int newOrder = order;
-                newOrderFields.ForEach(p => p.Order = ++newOrder);
+                newOrderFields.ForEach(p => p.Order = ++order);
             }
 
             var form = _mapper.Map<CustomForm>(model);

@@ -88,8 +88,7 @@ namespace Domino.ViewModels
 
         public long FileSizeInMb()
         {
-            var bytes = FileBytes;
-            return bytes == null ? 0 : bytes.Length / 1024 / 1024;
+            return (FileBytes?.Length ?? 0) / 1024 / 1024;
         }
 
         #endregion
