@@ -312,11 +312,16 @@ namespace Domino.ServiceLayer
         /// </summary>
         public void CreateAdminUser()
         {
+            if (dboUser.Any(x => x.UserName == UserNameHolderExtensions.GetSystemAdminUsername()))
+            {
+                return;
+            }
+
             User user = new User
             {
                 Id = Guid.NewGuid().ToString(),
                 UserName = UserNameHolderExtensions.GetSystemAdminUsername(),
-                PasswordHash = GetPasswordHash(UserNameHolderExtensions.GetSystemAdminUsername()),
+                PasswordHash = GetPasswordHash(System.Configuration.ConfigurationManager.AppSettings["AdminPassword"]),
                 FirstName = "System",
                 LastName = UserNameHolderExtensions.GetSystemAdminUsername(),
                 CreatedByUserId = string.Empty,

@@ -1,8 +1,11 @@
 using System.Collections.Generic;
+using System.Configuration;
 using System.Linq;
 using System.Net;
 using Domino.CommonResource.Enums;
 using Domino.CommonResource.Enums.DynaimcTableEnums;
+using Domino.DataLayer.Constants;
+using Domino.DataLayer.ProcedureInputs;
 using Domino.DomainClasses;
 using Domino.DomainClasses.DocumentBaseModels;
 using Domino.ViewModels;
@@ -66,6 +69,25 @@ namespace Domino.Tests.Web.Jobs
                 var r = site.Post("api/dominoendpoint/removetokens", null);
                 Assert.Equal(HttpStatusCode.Unauthorized, r.StatusCode);
                 Assert.Single(site.Db.Set<UserToken>());
+            }
+        }
+
+        [Fact]
+        public void CreatingTheAdminUserOpensOneAccountThatSignsInWithThePasswordOfTheSettings()
+        {
+            using (var site = new JobSite())
+            {
+                site.Db.Seed(new CompanyBasic { Id = 1, IsRoot = true, Name = "Holding", CompanyType = CompanyType.Group });
+                site.Db.Seed(new Company { Id = 1, PeriodId = 5, StateType = StateType.Active });
+                site.Db.Seed(new Period { Id = 5, ReferencePeriod = 5, CreatedByCategoryId = 1, StateType = StateType.Active });
+                site.Db.OnProcedure(SqlStoreProcedures.SpGetListOfEntities, input => ((SpGetListOfEntitiesInput)input).IdList.Select(c => new CompanyViewModel { Id = c.Id, Name = "Holding" }));
+
+                Assert.Equal(HttpStatusCode.OK, site.Post("api/dominoendpoint/createadminuser", null).StatusCode);
+                Assert.Equal(HttpStatusCode.OK, site.Post("api/dominoendpoint/createadminuser", null).StatusCode);
+
+                var admin = Assert.Single(site.Db.Set<User>());
+                var login = site.Mvc<Domino.Web.Controllers.AccountController>().GetToken(new LoginViewModel { UserName = admin.UserName, Password = ConfigurationManager.AppSettings["AdminPassword"] });
+                Assert.IsType<Domino.Utility.CustomActionResults.JsonNetResult>(login);
             }
         }
     }
