@@ -25,7 +25,7 @@ namespace Domino.ServiceLayer
         /// <param name="model"></param>
         public List<HelpViewModel> Filterby(HelpFilterModel model)
         {
-            var path = Titles.DominoClientSideDirectory + Titles.HelpFileName;
+            var path = Titles.DominoClientSideDirectory + $"domino-help-product{model.ProductId}.json";
             var flag = FileUtility.CheckFile(path);
             var downloaded = false;
             var jsonContent = string.Empty;

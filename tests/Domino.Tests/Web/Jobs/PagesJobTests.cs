@@ -31,14 +31,15 @@ namespace Domino.Tests.Web.Jobs
             using (var site = new JobSite())
             {
                 site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "ali" }, new TokenCompanyInfo { Id = 1, CompanyType = CompanyType.Subsidiary }, null);
-                WriteFile(site, "Files/Help/domino-help.json", new[]
+                WriteFile(site, "Files/Help/domino-help-product1.json", new[] { new UserTip { Id = "z", Menu = Menu.Trees, Title = "Another product's trees" } });
+                WriteFile(site, "Files/Help/domino-help-product2.json", new[]
                 {
                     new UserTip { Id = "a", Menu = Menu.Trees, Title = "Trees" },
                     new UserTip { Id = "a1", RootId = "a", ParentId = "a", Menu = Menu.Trees, Depth = 1, Title = "A sub-step" },
                     new UserTip { Id = "b", Menu = Menu.Reports, Title = "Reports" }
                 });
 
-                var help = site.GetFrom($"api/help/filterby?menu={menu}" + (searchKey == null ? "" : "&searchKey=" + searchKey));
+                var help = site.GetFrom($"api/help/filterby?productId=2&menu={menu}" + (searchKey == null ? "" : "&searchKey=" + searchKey));
                 Assert.True(help.IsSuccessStatusCode, help.Content.ReadAsStringAsync().Result);
                 var tips = JobSite.Json(help);
 
