@@ -44,8 +44,9 @@ namespace Domino.ViewModels
                 if (item.Contains("-"))
                 {
                     var myBreakPage = item.Split('-');
-                    int firstPage = int.Parse(myBreakPage[0]);
-                    int lastPage = int.Parse(myBreakPage[1]);
+                    int firstPage, lastPage;
+                    if (!int.TryParse(myBreakPage[0], out firstPage) || !int.TryParse(myBreakPage[1], out lastPage))
+                        continue;
                     for (int i = firstPage; i <= lastPage; i++)
                     {
                         pages.Add(i);
