@@ -214,10 +214,6 @@ namespace Domino.ServiceLayer
         {
             var result = GetAdjustmentItems(model);
 
-            result.Total = result.List.Count;
-            result.List = result.List.OrderBy(model.SortProperty, (int)model.SortDirection)
-                .Paging(model.PageNumber, model.PageSize).ToList();
-
             #region ShowBalance
 
             if (model.NodeId != 0)
@@ -226,6 +222,10 @@ namespace Domino.ServiceLayer
             }
 
             #endregion
+
+            result.Total = result.List.Count;
+            result.List = result.List.OrderBy(model.SortProperty, (int)model.SortDirection)
+                .Paging(model.PageNumber, model.PageSize).ToList();
 
             return result;
         }

@@ -141,7 +141,7 @@ namespace Domino.ServiceLayer
 
             foreach (var node in model.List)
             {
-                nodesToAdd.AddRange(CollectNodeUpdates(node, model, newCodes));
+                nodesToAdd.AddRange(CollectNodeUpdates(node, model, newCodes, nodesToAdd));
             }
 
             return nodesToAdd;

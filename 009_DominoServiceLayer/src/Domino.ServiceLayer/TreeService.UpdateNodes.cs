@@ -477,10 +477,13 @@ namespace Domino.ServiceLayer
         /// <param name="companyCode">
         /// The company code.
         /// </param>
+        /// <param name="collectedNodes">
+        /// The nodes already collected, among them new parents of new nodes.
+        /// </param>
         /// <returns>
         /// The <see cref="List{T}"/>.
         /// </returns>
-        private List<NodeUpdateModel> CollectNodeUpdates(NodeUpdateModel createModelInput, NodeEditModel createModelList, List<SelectItem> companyCode)
+        private List<NodeUpdateModel> CollectNodeUpdates(NodeUpdateModel createModelInput, NodeEditModel createModelList, List<SelectItem> companyCode, List<NodeUpdateModel> collectedNodes)
         {
             List<NodeUpdateModel> response = new List<NodeUpdateModel>();
             NodeViewModel parentToAssign;
@@ -492,7 +495,7 @@ namespace Domino.ServiceLayer
                 {
                     foreach (NodeUpdateModel oneChild in createModelInput.Children)
                     {
-                        response.AddRange(this.CollectNodeUpdates(oneChild, createModelList, companyCode));
+                        response.AddRange(this.CollectNodeUpdates(oneChild, createModelList, companyCode, collectedNodes));
                     }
                 }
             }
@@ -509,7 +512,7 @@ namespace Domino.ServiceLayer
                 if (parentToAssign == null)
                 {
                     parentToAssign =
-                        this.mapper.Map<NodeViewModel>(response.FirstOrDefault(a => a.Id == createModelInput.ParentId));
+                        this.mapper.Map<NodeViewModel>(collectedNodes.FirstOrDefault(a => a.ClientId == createModelInput.ClientParentId));
                 }
 
                 createModelInput.ValueType = createModelList.Root.ValueType;

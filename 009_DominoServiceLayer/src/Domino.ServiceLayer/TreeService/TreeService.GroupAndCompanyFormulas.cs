@@ -24,7 +24,7 @@ namespace Domino.ServiceLayer
 
             var nodeDetails = FormulaExtractor.ExtractCodeDetails(formula);
 
-            var allPeriodIds = periodService.GetConsolidatedPeriods(periodId).ToDictionary(x => x.CompanyPeriodId, x => x.GroupPeriodId);
+            var allPeriodIds = periodService.GetConsolidatedPeriods(periodId).ToDictionary(x => x.CompanyId, x => x.CompanyPeriodId);
             var ownershipDetails = FormulaExtractor.ExtractOwnerships(formula);
             var ownershipPercentagebyCode = ownershipService.GetPercentages(groupId, periodId, ownershipDetails , referencePeriod);
             if (ownershipPercentagebyCode != null)
@@ -170,7 +170,7 @@ namespace Domino.ServiceLayer
 
 
             var nodeIdList = groupNodeList.Select(x => x.Id).ToList();
-            var periodIdList = consolidationInfo.Select(x => x.Key).ToList();
+            var periodIdList = consolidationInfo.Select(x => x.Value).ToList();
             periodIdList.Add(periodId);
             var records = GetNodeValueRecords<NodeValue>(0, CompanyType.None, false, nodeIdList, periodIdList);
 

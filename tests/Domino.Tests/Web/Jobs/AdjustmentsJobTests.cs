@@ -164,5 +164,50 @@ namespace Domino.Tests.Web.Jobs
                 Assert.Single(site.Db.Set<Adjustment>().Local);
             }
         }
+
+        [Fact]
+        public void NodeFilterCountsAndTotalsItsItemsOnEveryPage()
+        {
+            using (var site = Open())
+            {
+                // One item of the document on another node, then two on the selected node: one row a page.
+                site.Db.Seed(new AdjustmentItem { Id = 5, AdjustmentId = 1, PeriodId = PeriodId, TreeId = TreeId, NodeId = 21, Code = 1, Priority = 1, Creditor = 50 },
+                    new AdjustmentItem { Id = 6, AdjustmentId = 1, PeriodId = PeriodId, TreeId = TreeId, NodeId = NodeId, Code = 2, Priority = 2, Creditor = 100 },
+                    new AdjustmentItem { Id = 7, AdjustmentId = 1, PeriodId = PeriodId, TreeId = TreeId, NodeId = NodeId, Code = 3, Priority = 3, Creditor = 200 })
+                    .OnProcedure(SqlStoreProcedures.SpGetNodePath, i => ((SpGetPathNodesInput)i).NodeIdList.Select(n => new NodePathViewModel { Id = n.Id, Code = n.Id.ToString(), Name = "Node", Path = "Node" }));
+                site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = 1, CompanyType = CompanyType.Subsidiary },
+                    new TokenPeriodInfo { StateType = StateType.Active, Id = PeriodId, ReferencePeriod = PeriodId }, PermissionType.AdjustmentDocumentItemFilterBy);
+
+                var body = JobSite.Json(site.GetFrom($"api/adjustmentdocumentitem/filterby?AdjustmentId=1&NodeId={NodeId}&ShowAll=false&sortProperty=Priority&pageNumber=1&pageSize=1"));
+
+                // The first page shows the node's first item; the count and totals are those of all the node's items.
+                Assert.Equal(new[] { 6 }, body["list"].Select(i => (int)i["id"]));
+                Assert.Equal(new object[] { 2, "300" }, new object[] { (int)body["total"], (string)body["totalCreditor"] });
+            }
+        }
+
+        [Fact]
+        public void GroupFormulaItemTakesOneCompanysFreeTreeValue()
+        {
+            using (var site = Open())
+            {
+                // Free-tree node 7001 holds 9,000 in the group's period and 3,000 in company 41's period 17; the formula names company 41.
+                var nodes = new[] { new NodeViewModel { Id = 21, Code = "102", Name = "Payables", AccountType = AccountType.Creditor },
+                    new NodeViewModel { Id = 70, Code = "7001", DisplayCode = "7001", Name = "Staff", TreeType = TreeType.FreeTree } };
+                site.Db.Seed(new ConsolidatedPeriod { GroupPeriodId = PeriodId, CompanyId = 41, CompanyPeriodId = 17 })
+                    .Seed(new NodeValue { Id = 1, NodeId = 70, PeriodId = PeriodId, Value = "9000" }, new NodeValue { Id = 2, NodeId = 70, PeriodId = 17, Value = "3000" })
+                    .OnProcedure(SqlStoreProcedures.SpGetNodes, i => nodes.Where(n => ((SpGetNodesInput)i).SingleNode == n.Id || ((SpGetNodesInput)i).NodeIdList.Any(x => x.Id == n.Id) || ((SpGetNodesInput)i).NodeCodeList.Any(c => c.Text == n.Code)))
+                    .OnProcedure(SqlStoreProcedures.SpGetNodeValues, i => site.Db.Set<NodeValue>().ToList()
+                        .Where(v => ((SpGetNodeValuesInput)i).PeriodIdList.Any(p => p.Id == v.PeriodId) && ((SpGetNodeValuesInput)i).NodeIdList.Any(n => n.Id == v.NodeId)))
+                    .OnProcedure(SqlStoreProcedures.SpGetNodePath, _ => nodes.Select(n => new NodePathViewModel { Id = n.Id, Code = n.Code, Name = n.Name, Path = n.Name }));
+                site.SignIn(new TokenUserInfo { UserId = "u1", UserName = "admin" }, new TokenCompanyInfo { Id = 3, CompanyType = CompanyType.Group },
+                    new TokenPeriodInfo { StateType = StateType.Active, Id = PeriodId, ReferencePeriod = PeriodId, StartDate = Start, TimeEnd = End }, PermissionType.AdjustmentDocumentItemPost);
+
+                var response = site.Post("api/adjustmentdocumentitem/post", new { AdjustmentId = 1, TreeId, NodeId = 21, CompanyId = 3, AdjustmentItemType = AdjustmentItemType.Formula, AccountType = AccountType.Creditor, BaseFormula = "[node:7001-41-FinalValue]" });
+
+                Assert.True(response.IsSuccessStatusCode && !JobSite.Json(response)["errors"].Any(), JobSite.Json(response).ToString());
+                Assert.Equal(3000m, site.Db.Set<AdjustmentItem>().Local.Single().Creditor);
+            }
+        }
     }
 }

@@ -150,5 +150,24 @@ namespace Domino.Tests.Web.Jobs
                 Assert.Single(site.Db.CallsOf(SqlStoreProcedures.SpNodeCrud));
             }
         }
+
+        [Fact]
+        public void ANewNodeIsAddedUnderANewNodeSentBeforeIt()
+        {
+            using (var site = Open())
+            {
+                site.Db.Seed(new Tree { Id = 900, Name = "Balance", Code = "10001", Pattern = 5, PeriodId = PeriodId, CreatedByCategoryId = CompanyId, TreeType = TreeType.NumeralTree });
+                var cash = new NodeViewModel { Id = 901, ParentId = 900, RootId = 900, Name = "Cash", Code = "1000101", Depth = 1, NodeType = NodeType.Group };
+                site.Db.OnProcedure(SqlStoreProcedures.SpGetNodes, i => (((SpGetNodesInput)i).NodeIdList ?? new List<DbIdListModel>()).Where(n => n.Id == 901).Select(_ => cash))
+                    .OnProcedure(SqlStoreProcedures.SpGenerateNewIdCode, _ => new[] { new SelectItem { Value = 903, Text = "1000103" } })
+                    .OnProcedure(SqlStoreProcedures.SpNodeCrud, i => ((SpNodeCrudInput)i).Nodes.Select(n => n.Id));
+
+                // "u2" comes after its new parent "u1" and names it by its client id
+                var put = site.Post("api/tree/putnode", new { treeId = 900, list = new[] { new { id = "u1", pi = "901", na = "Bank", nte = NodeTemplate.Monetary }, new { id = "u2", pi = "u1", na = "Deposits", nte = NodeTemplate.Monetary } } });
+                Assert.True(put.StatusCode == HttpStatusCode.OK, put.Content.ReadAsStringAsync().Result);
+                var added = ((SpNodeCrudInput)site.Db.CallsOf(SqlStoreProcedures.SpNodeCrud).First().Item2).Nodes;
+                Assert.Equal(new[] { "902:901:2", "903:902:3" }, added.Select(n => $"{n.Id}:{n.ParentId}:{n.Depth}"));
+            }
+        }
     }
 }
