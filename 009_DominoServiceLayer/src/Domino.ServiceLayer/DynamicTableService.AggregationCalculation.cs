@@ -247,6 +247,8 @@ namespace Domino.ServiceLayer
                 return null;
             }
             var projecPhrase = GetCalculationGroupProject(propertiesDestinationValues, calcFirstRowFields);
+            groupPhrase[KeConstants.OperatorTitles.Aggregation].AsBsonDocument.Set(KeConstants.GroupingTitles.Count, new BsonDocument { { KeConstants.GroupingTitles.Sum, 1 } });
+            projecPhrase[DynamicTitles.Project].AsBsonDocument.Set(KeConstants.GroupingTitles.Count, 1);
 
             var aggrPipeline = new[] { matchPhrase, groupPhrase, projecPhrase };
             var cursor = GetDynamicCollection(tableCode, periodId, referencePeriodId).Aggregate<BsonDocument>(aggrPipeline, new AggregateOptions { AllowDiskUse = true });
@@ -302,7 +304,7 @@ namespace Domino.ServiceLayer
                             {
                                 var field = destTable.Fields.FirstOrDefault(i => i.Order == aggrColumn.DestinationField);
                                 BsonValue aggrValue = BsonNull.Value;
-                                var values = calcRow.Select(i => i.GetElement(aggrColumn.Value.ToString()).Value).ToList();
+                                var values = calcRow.Select(i => i.GetElement(aggrColumn.DestinationField.ToString()).Value).ToList();
                                 switch (aggrColumn.CalculationValueType)
                                 {
                                     case CalculationValueType.Count:
@@ -310,7 +312,8 @@ namespace Domino.ServiceLayer
                                         aggrValue = values.Sum(i => Convert.ToDecimal(i)).ConvertToBsonValue(field.DataType, field.DataFormat, field.DataFormats?.ToDictionary(i => i.Value, i => i.Text));
                                         break;
                                     case CalculationValueType.Avg:
-                                        aggrValue = (values.Sum(i => Convert.ToDecimal(i)) / calcRow.Count).ConvertToBsonValue(field.DataType, field.DataFormat,
+                                        aggrValue = (values.Select((i, k) => Convert.ToDecimal(i) * Convert.ToDecimal(calcRow[k][KeConstants.GroupingTitles.Count])).Sum()
+                                            / calcRow.Sum(i => Convert.ToDecimal(i[KeConstants.GroupingTitles.Count]))).ConvertToBsonValue(field.DataType, field.DataFormat,
                                             field.DataFormats?.ToDictionary(i => i.Value, i => i.Text));
                                         break;
                                     case CalculationValueType.Min:

@@ -295,10 +295,15 @@ namespace Domino.ServiceLayer
 
                     var partOfData = destinationRows.Skip(fromIndex).Take(saveSegmentSize).ToList();
 
-                    SaveAggregationRows(partOfData, model.DestinationTable, model.Document.PeriodId, model.Document.Title);
+                    var error = SaveAggregationRows(partOfData, model.DestinationTable, model.Document.PeriodId, model.Document.Title);
 
                     lock (lockObject)
                     {
+                        if (error != null)
+                        {
+                            processModel.Output.Errors.Add(error);
+                            return;
+                        }
                         segmentStepNo = segmentStepNo + partOfData.Count;
                         if (segmentStepNo >= saveNextStep)
                         {
@@ -415,7 +420,10 @@ namespace Domino.ServiceLayer
                     token.ThrowIfCancellationRequested();
 
                     CompleteUniqueRows(model.Document, model.DestinationTable, rows, segmentIndex * dataSegmentSize);
-                    SaveAggregationRows(rows, model.DestinationTable, model.Document.PeriodId, model.Document.Title);
+                    var error = SaveAggregationRows(rows, model.DestinationTable, model.Document.PeriodId, model.Document.Title);
+                    if (error != null)
+                        lock (lockObject)
+                            processModel.Output.Errors.Add(error);
                 }, i, token);
                 dataSegments.Add(segment);
             }

@@ -37,11 +37,11 @@ namespace Domino.ServiceLayer
                     foreach (string documentId in model.DocumentsIdList)
                     {
                         var document = GetDynamicDocument(documentId, model.PeriodId, model.ReferencePeriodId);
-                        RemoveDocumentCalculationResult(new List<string> { documentId }, model.PeriodId, model.ReferencePeriodId, model.CompanyType, model.UserId);
                         if (document.DocumentCalculationState != DocumentCalculationState.ReadyForCalculation || document.PeriodId != model.PeriodId)
                         {
                             continue;
                         }
+                        RemoveDocumentCalculationResult(new List<string> { documentId }, model.PeriodId, model.ReferencePeriodId, model.CompanyType, model.UserId);
                         if (model.DocumentsIdList.Count == 1)
                         {
                             indexOfStartLocation = calculationDocuments.Count;

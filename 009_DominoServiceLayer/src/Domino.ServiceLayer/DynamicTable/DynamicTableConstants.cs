@@ -109,6 +109,8 @@ namespace Domino.ServiceLayer
             public const string Id = "_id";
             public const string Sum = "$sum";
             public const string Avg = "$avg";
+            // تعداد سطرهای هر گروه (وزن میانگین گروه ها)
+            public const string Count = "count";
         }
     }
 

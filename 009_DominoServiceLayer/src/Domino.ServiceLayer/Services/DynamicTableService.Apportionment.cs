@@ -389,7 +389,7 @@ namespace Domino.ServiceLayer
                 new BsonDocument(BuildStateTypeElement(StateType.Temporary)),
                 new BsonDocument{ { Temp , new BsonDocument { { "$ne", false } } } },
                 AnyExpression(
-                    new List<BsonDocument> { new BsonDocument { { DocumentId , new BsonDocument { { "$ne", false } } } },new BsonDocument { { DocumentId , new BsonDocument { { "$eq", document.Id } } } } })
+                    new List<BsonDocument> { new BsonDocument { { DocumentId , new BsonDocument { { KeConstants.CommonTitles.InputFlag, false } } } },new BsonDocument { { DocumentId , new BsonDocument { { "$eq", document.Id } } } } })
             };
             if (string.IsNullOrEmpty(properties.SourceTableCondition) || (!IsFormulaValid(properties.SourceTableCondition, sourceTable.Fields, Array.Empty<List<FieldViewModel>>())))
             {

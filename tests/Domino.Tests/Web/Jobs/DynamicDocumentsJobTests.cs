@@ -168,9 +168,10 @@ namespace Domino.Tests.Web.Jobs
         // Documents of every type, made active and calculated in one process, run as the process manager runs it (initializeprocess,
         // startcalculationprocess), in the order they were sent, over rows received as the site receives them. Sales (the Open table):
         // an Aggregation copies its rows to Cost summary and a Column document sends their sum, max and min to the tree's nodes; then a
-        // Computational document sets every Amount to 2 and a DeleteCost document deletes row C3. An Apportionment splits the accounting
-        // table Costs over the expense centers of Centers by their shares into Allocations. An Aggregation keyed on Center sums the
-        // Expenses of each center into Center totals, and a Transferor moves each row of Costs to the one center its condition picks.
+        // DeleteCost document deletes row C3 (before a Computational document marks the rows as its own) and the Computational
+        // document sets every Amount to 2. An Apportionment splits the accounting table Costs over the expense centers of Centers by
+        // their shares into Allocations. An Aggregation keyed on Center sums the Expenses of each center into Center totals, and a
+        // Transferor moves each row of Costs to the one center its condition picks.
         [Fact]
         public void CalculationProcessComputesDocumentsOfEveryTypeInOneRun()
         {
@@ -242,12 +243,12 @@ namespace Domino.Tests.Web.Jobs
                             new ColumnDestinationValue { NodeId = 903, FieldOrder = 2, ColumnFunction = ColumnFunction.Min }
                         }
                     }),
-                    PostDocument(site, "Fixed amount", DynamicDocumentType.Computational, (IDocumentProperties)Computational("Fixed amount", sales).DocumentProperties),
                     PostDocument(site, "Remove C3", DynamicDocumentType.DeleteCost, new DeleteCostDocumentProperties
                     {
                         SourceTableId = sales, SourceTableCondition = "['cs1'][1]['table'] = 'text'][C3]')]",
                         DestinationValues = new List<DeleteCostDestinationValue> { new DeleteCostDestinationValue { SourceFieldOrder = 2, DestinationFieldOrder = 2 } }
                     }),
+                    PostDocument(site, "Fixed amount", DynamicDocumentType.Computational, (IDocumentProperties)Computational("Fixed amount", sales).DocumentProperties),
                     PostDocument(site, "Rent split", DynamicDocumentType.Apportionment, apportionment),
                     PostDocument(site, "Center totals", DynamicDocumentType.Aggregation, new AggregationDocumentProprties
                     {
@@ -388,6 +389,76 @@ namespace Domino.Tests.Web.Jobs
                     new IdNameCollectionContainerModel<string> { IdList = new List<string> { ObjectId.GenerateNewId().ToString() } }));
                 Assert.Equal(ErrorCodes.RecordNotFound, (string)response["errors"].Single()["code"]);
                 Assert.Null((string)response["processId"]);
+            }
+        }
+
+        // A ManualCalculation Aggregation sets the average Price of a product's Region prices, grouped by region (two N rows, one S row):
+        // the average of all three rows, not of the two region averages
+        [Fact]
+        public void AnAverageOverSeveralGroupsWeighsEachGroupByItsRows()
+        {
+            using (var site = Open(out _))
+            {
+                var prices = AddTable(site, "Region prices", 38, DynamicTableRole.None, Text("Product", 1), Text("Region", 2), Money("Price", 3));
+                var sales = AddTable(site, "Sales 35", 35, DynamicTableRole.None, Text("Product", 1), Money("Qty", 2), Money("Price", 3));
+                site.Post("api/dominoendpoint/receivedata", new DataReceiverModel { TableCode = 38, PeriodId = PeriodId, ReferencePeriodId = ReferencePeriodId, Data = new List<string> { "A;N;10", "A;N;20", "A;S;60" } });
+                site.Post("api/dominoendpoint/receivedata", new DataReceiverModel { TableCode = 35, PeriodId = PeriodId, ReferencePeriodId = ReferencePeriodId, Data = new List<string> { "A;2;" } });
+                Calculate(site, new List<string> { PostDocument(site, "Average price", DynamicDocumentType.Aggregation, new AggregationDocumentProprties
+                {
+                    SourceTableId = sales, DestinationTableId = sales, CalculationTableId = prices, DestinationCalculationType = DestinationCalculationType.SetValue,
+                    CalculationTableCondition = "(['cs1'][1]['table'] = 'table'][1]')] & ['cs2'][2]['table'] <> 'text'][X]')])", DestinationTableCondition = "['cs1'][1]['table'] = 'table'][1]')]",
+                    DestinationValues = new List<DestinationValueProperty> { new DestinationValueProperty { DestinationField = 3, CalculationValueType = CalculationValueType.Average, Value = 3 } }
+                }) });
+
+                Assert.Equal(30m, site.Mongo.Documents("Tab_35_" + PeriodId, ReferencePeriodId).Single()["3"].ToDecimal());
+            }
+        }
+
+        // CalculateDocuments skips a document that is not ready for calculation (here already Calculated) and keeps its results
+        [Fact]
+        public void ADocumentNotReadyForCalculationKeepsItsResults()
+        {
+            using (var site = Open(out var sales))
+            {
+                site.Post("api/dominoendpoint/receivedata", new DataReceiverModel { TableCode = 11, PeriodId = PeriodId, ReferencePeriodId = ReferencePeriodId, Data = new List<string> { "A1;10" } });
+                var ids = new List<string> { PostDocument(site, "Fixed amount", DynamicDocumentType.Computational, (IDocumentProperties)Computational("Fixed amount", sales).DocumentProperties) };
+                Calculate(site, ids);
+
+                site.Get<Domino.ServiceLayer.IDynamicTableService>().CalculateDocuments(new DocumentCalculateModel
+                { DocumentsIdList = ids, PeriodId = PeriodId, ReferencePeriodId = ReferencePeriodId, CompanyType = CompanyType.Subsidiary, UserId = "u1" }, new Domino.ViewModels.ViewModels.ProcessingUpdateModel());
+                Assert.Equal(2m, site.Mongo.Documents("Tab_11_" + PeriodId, ReferencePeriodId).Single()["2"].ToDecimal());
+            }
+        }
+
+        // A DeleteCost deletes the rows of its table that its condition picks, but not those another document (an Aggregation) made there
+        [Fact]
+        public void DeleteCostLeavesTheRowsOfAnotherDocument()
+        {
+            using (var site = Open(out var sales))
+            {
+                var summary = AddTable(site, "Cost summary", 25, DynamicTableRole.None, Text("Code", 1), Money("Amount", 2));
+                site.Post("api/dominoendpoint/receivedata", new DataReceiverModel { TableCode = 11, PeriodId = PeriodId, ReferencePeriodId = ReferencePeriodId, Data = new List<string> { "C3;4" } });
+                site.Post("api/dominoendpoint/receivedata", new DataReceiverModel { TableCode = 25, PeriodId = PeriodId, ReferencePeriodId = ReferencePeriodId, Data = new List<string> { "C3;7" } });
+                var ids = new List<string>
+                {
+                    PostDocument(site, "Summary", DynamicDocumentType.Aggregation, new AggregationDocumentProprties
+                    {
+                        SourceTableId = sales, DestinationTableId = summary, DestinationCalculationType = DestinationCalculationType.Create,
+                        DestinationValues = new List<DestinationValueProperty>
+                        {
+                            new DestinationValueProperty { DestinationField = 1, CalculationValueType = CalculationValueType.SourceTableColumn, SourceField = 1 },
+                            new DestinationValueProperty { DestinationField = 2, CalculationValueType = CalculationValueType.SourceTableColumn, SourceField = 2 }
+                        }
+                    }),
+                    PostDocument(site, "Remove C3", DynamicDocumentType.DeleteCost, new DeleteCostDocumentProperties
+                    {
+                        SourceTableId = summary, SourceTableCondition = "['cs1'][1]['table'] = 'text'][C3]')]",
+                        DestinationValues = new List<DeleteCostDestinationValue> { new DeleteCostDestinationValue { SourceFieldOrder = 2, DestinationFieldOrder = 2 } }
+                    })
+                };
+                Calculate(site, ids);
+
+                Assert.Equal(4m, site.Mongo.Documents("Tab_25_" + PeriodId, ReferencePeriodId).Single()["2"].ToDecimal());
             }
         }
     }
