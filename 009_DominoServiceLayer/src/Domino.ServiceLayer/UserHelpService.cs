@@ -25,13 +25,14 @@ namespace Domino.ServiceLayer
         /// <param name="model"></param>
         public List<HelpViewModel> Filterby(HelpFilterModel model)
         {
-            var path = Titles.DominoClientSideDirectory + $"domino-help-product{model.ProductId}.json";
+            var fileName = $"domino-help-product{model.ProductId}.json";
+            var path = Titles.DominoClientSideDirectory + fileName;
             var flag = FileUtility.CheckFile(path);
             var downloaded = false;
             var jsonContent = string.Empty;
             if (!flag)
             {
-                downloaded = FileUtility.DownloadFile(Titles.UserGuideLocal + $"domino-help-product{model.ProductId}.json", path);
+                downloaded = FileUtility.DownloadFile(Titles.UserGuideLocal + fileName, path);
             }
 
             if (flag || downloaded)

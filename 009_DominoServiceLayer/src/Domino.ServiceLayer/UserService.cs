@@ -21,6 +21,7 @@ namespace Domino.ServiceLayer
     using Enums = Domino.CommonResource.Enums;
     using Patterns = Domino.CommonResource.Patterns;
     using System.Web;
+    using System.Web.Configuration;
     using Domino.CommonResource.Contracts;
 
     /// <summary>
@@ -321,7 +322,7 @@ namespace Domino.ServiceLayer
             {
                 Id = Guid.NewGuid().ToString(),
                 UserName = UserNameHolderExtensions.GetSystemAdminUsername(),
-                PasswordHash = GetPasswordHash(System.Configuration.ConfigurationManager.AppSettings["AdminPassword"]),
+                PasswordHash = GetPasswordHash(WebConfigurationManager.AppSettings["AdminPassword"]),
                 FirstName = "System",
                 LastName = UserNameHolderExtensions.GetSystemAdminUsername(),
                 CreatedByUserId = string.Empty,
