@@ -410,6 +410,8 @@ namespace Domino.Tests.Web.Jobs
                     DestinationValues = new List<DestinationValueProperty> { new DestinationValueProperty { DestinationField = 3, CalculationValueType = CalculationValueType.Average, Value = 3 } }
                 }) });
 
+                // ExecuteBulkWrites starts its writes without waiting for them
+                Assert.True(System.Threading.SpinWait.SpinUntil(() => site.Mongo.Documents("Tab_35_" + PeriodId, ReferencePeriodId).Single().Contains("3"), 10000));
                 Assert.Equal(30m, site.Mongo.Documents("Tab_35_" + PeriodId, ReferencePeriodId).Single()["3"].ToDecimal());
             }
         }
